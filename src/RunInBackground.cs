@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class RunInBackground : MonoBehaviour
+{
+    void Start()
+    {
+        // Keeps the game updating while the window is unfocused.
+        Application.runInBackground = true;
+    }
+
+    void Update()
+    {
+        
+    }
+}

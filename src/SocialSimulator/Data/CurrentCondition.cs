@@ -1,0 +1,26 @@
+namespace SocialSimulator.Data
+{
+    /// <summary>
+    /// Object that stores the current condition information
+    /// </summary>
+    public class CurrentCondition
+    {
+        // original condition
+        public Condition BaseCondition;
+        // time left to last, in ticks
+        public long Duration;
+        // the duration of the condition when it was initiated
+        public long CalculatedDuration;
+
+        /// <summary>
+        /// Clones the current condition object.
+        /// </summary>
+        /// <returns>The cloned object</returns>
+        internal CurrentCondition Clone()
+        {
+            // The clone shares the same BaseCondition instance and copies only the remaining
+            // Duration.
+            return new CurrentCondition { BaseCondition = BaseCondition, Duration = Duration };
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace SocialSimulator.Data
+{
+    public enum InkType
+    {
+        /// <summary>
+        /// NONE is 0, so a default InkType carries no colour.
+        /// </summary>
+        NONE = 0,
+        RED,
+        BLUE,
+        GREEN,
+        PURPLE,
+        PINK,
+        BROWN,
+        BLACK,
+        YELLOW,
+        WHITE,
+        GREY,
+    }
+}
