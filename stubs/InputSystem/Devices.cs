@@ -1,0 +1,145 @@
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests at (0, 0).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public abstract class InputControl
+    {
+    }
+
+    public abstract class InputDevice : InputControl
+    {
+    }
+
+    public class Pointer : InputDevice
+    {
+        public Vector2Control position { get; } = new Vector2Control();
+    }
+
+    public class Mouse : Pointer
+    {
+        public static Mouse current { get; } = new Mouse();
+    }
+
+    public static class InputSystem
+    {
+        private static readonly AnyButtonPress anyButtonPress = new AnyButtonPress();
+
+        public static IObservable<InputControl> onAnyButtonPress
+        {
+            get { return anyButtonPress; }
+        }
+
+        internal static void AnyButtonPressed()
+        {
+            foreach (IObserver<InputControl> observer in anyButtonPress.observers.ToArray())
+            {
+                observer.OnNext(null);
+            }
+        }
+
+        private sealed class AnyButtonPress : IObservable<InputControl>
+        {
+            internal readonly List<IObserver<InputControl>> observers = new List<IObserver<InputControl>>();
+
+            public IDisposable Subscribe(IObserver<InputControl> observer)
+            {
+                observers.Add(observer);
+                return new Subscription(() => observers.Remove(observer));
+            }
+        }
+
+        private sealed class Subscription : IDisposable
+        {
+            private readonly Action remove;
+
+            internal Subscription(Action remove)
+            {
+                this.remove = remove;
+            }
+
+            public void Dispose()
+            {
+                remove();
+            }
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public class Vector2Control : InputControl
+    {
+        public Vector2 ReadValue()
+        {
+            return Vector2.zero;
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Utilities
+{
+    public struct ReadOnlyArray<TValue> : IReadOnlyList<TValue>
+    {
+        private readonly TValue[] array;
+
+        internal ReadOnlyArray(TValue[] array)
+        {
+            this.array = array;
+        }
+
+        public int Count
+        {
+            get { return array == null ? 0 : array.Length; }
+        }
+
+        public TValue this[int index]
+        {
+            get { return array[index]; }
+        }
+
+        public IEnumerator<TValue> GetEnumerator()
+        {
+            return ((IEnumerable<TValue>)(array ?? new TValue[0])).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public static class Observable
+    {
+        public static IDisposable Call<TValue>(this IObservable<TValue> source, Action<TValue> action)
+        {
+            return source.Subscribe(new CallObserver<TValue>(action));
+        }
+
+        private sealed class CallObserver<TValue> : IObserver<TValue>
+        {
+            private readonly Action<TValue> action;
+
+            internal CallObserver(Action<TValue> action)
+            {
+                this.action = action;
+            }
+
+            public void OnNext(TValue value)
+            {
+                action(value);
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
+        }
+    }
+}
