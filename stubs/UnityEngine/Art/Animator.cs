@@ -5,15 +5,34 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        private readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        private readonly HashSet<string> triggers = new HashSet<string>();
-        private string stateName;
-        private int stateHash;
+        private State held;
 
         public float speed { get; set; } = 1f;
         public bool keepAnimatorStateOnDisable { get; set; }
+
+        // Parameters and the played state; a copy made by Instantiate (which shares this object) starts afresh, as in Unity.
+        private sealed class State
+        {
+            internal object owner;
+            internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+            internal readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+            internal readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+            internal readonly HashSet<string> triggers = new HashSet<string>();
+            internal string stateName;
+            internal int stateHash;
+        }
+
+        private State state
+        {
+            get
+            {
+                if (held == null || !ReferenceEquals(held.owner, this))
+                {
+                    held = new State { owner = this };
+                }
+                return held;
+            }
+        }
 
         public static int StringToHash(string name)
         {
@@ -30,48 +49,48 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value)
         {
-            floats[name] = value;
+            state.floats[name] = value;
         }
 
         public float GetFloat(string name)
         {
-            floats.TryGetValue(name, out float value);
+            state.floats.TryGetValue(name, out float value);
             return value;
         }
 
         public void SetBool(string name, bool value)
         {
-            bools[name] = value;
+            state.bools[name] = value;
         }
 
         public void SetInteger(string name, int value)
         {
-            ints[name] = value;
+            state.ints[name] = value;
         }
 
         public int GetInteger(string name)
         {
-            ints.TryGetValue(name, out int value);
+            state.ints.TryGetValue(name, out int value);
             return value;
         }
 
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
+            state.triggers.Add(name);
         }
 
         public void Play(string stateName)
         {
-            this.stateName = stateName;
-            stateHash = StringToHash(stateName);
+            state.stateName = stateName;
+            state.stateHash = StringToHash(stateName);
         }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
-            if (stateNameHash != 0 && stateNameHash != stateHash)
+            if (stateNameHash != 0 && stateNameHash != state.stateHash)
             {
-                stateName = null;
-                stateHash = stateNameHash;
+                state.stateName = null;
+                state.stateHash = stateNameHash;
             }
         }
 
@@ -87,12 +106,12 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            if (layerIndex != 0 || stateName == null)
+            if (layerIndex != 0 || state.stateName == null)
             {
                 return new AnimatorClipInfo[0];
             }
             AnimationClip clip = new AnimationClip();
-            clip.name = stateName;
+            clip.name = state.stateName;
             return new[] { new AnimatorClipInfo(clip) };
         }
 

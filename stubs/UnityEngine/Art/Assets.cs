@@ -3,6 +3,10 @@ namespace UnityEngine
 {
     public class TextAsset : Object
     {
+        internal TextAsset() : this("")
+        {
+        }
+
         public TextAsset(string text)
         {
             this.text = text ?? "";

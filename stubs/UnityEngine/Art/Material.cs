@@ -3,8 +3,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // Held properties; the owner lets a copy made by Instantiate (which shares this object) take its own copy before writing.
     internal class ShaderProperties
     {
+        internal object owner;
         internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         internal readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         internal readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
@@ -40,10 +42,26 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal readonly ShaderProperties properties = new ShaderProperties();
+        private ShaderProperties held;
+        internal Renderer instanceOwner;
 
         internal Material()
         {
+        }
+
+        private ShaderProperties properties
+        {
+            get
+            {
+                if (held == null || !ReferenceEquals(held.owner, this))
+                {
+                    ShaderProperties copy = new ShaderProperties();
+                    copy.CopyFrom(held);
+                    copy.owner = this;
+                    held = copy;
+                }
+                return held;
+            }
         }
 
         public Material(Material source)
@@ -52,7 +70,7 @@ namespace UnityEngine
             {
                 name = source.name;
                 shader = source.shader;
-                properties.CopyFrom(source.properties);
+                properties.CopyFrom(source.held);
                 mainTextureScale = source.mainTextureScale;
                 mainTextureOffset = source.mainTextureOffset;
             }

@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material shared;
-        private bool instanced;
         private MaterialPropertyBlock block;
 
         public bool enabled { get; set; } = true;
@@ -16,22 +15,16 @@ namespace UnityEngine
         {
             get
             {
-                if (shared == null)
+                if (shared == null || !ReferenceEquals(shared.instanceOwner, this))
                 {
-                    shared = new Material();
-                    instanced = true;
-                }
-                else if (!instanced)
-                {
-                    shared = new Material(shared);
-                    instanced = true;
+                    shared = shared == null ? new Material() : new Material(shared);
+                    shared.instanceOwner = this;
                 }
                 return shared;
             }
             set
             {
                 shared = value;
-                instanced = false;
             }
         }
 
@@ -42,7 +35,7 @@ namespace UnityEngine
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
-            block ??= new MaterialPropertyBlock();
+            block = new MaterialPropertyBlock();
             block.CopyFrom(properties);
         }
     }

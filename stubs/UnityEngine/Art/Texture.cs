@@ -25,6 +25,10 @@ namespace UnityEngine
     {
         internal Color[] pixels;
 
+        internal Texture2D() : this(2, 2)
+        {
+        }
+
         public Texture2D(int width, int height)
         {
             Resize(width, height);

@@ -54,6 +54,23 @@ namespace UnityEngine
             return a < b ? a : b;
         }
 
+        public static float Min(params float[] values)
+        {
+            if (values.Length == 0)
+            {
+                return 0f;
+            }
+            float result = values[0];
+            for (int i = 1; i < values.Length; i++)
+            {
+                if (values[i] < result)
+                {
+                    result = values[i];
+                }
+            }
+            return result;
+        }
+
         public static float Max(float a, float b)
         {
             return a > b ? a : b;
@@ -62,6 +79,23 @@ namespace UnityEngine
         public static int Max(int a, int b)
         {
             return a > b ? a : b;
+        }
+
+        public static float Max(params float[] values)
+        {
+            if (values.Length == 0)
+            {
+                return 0f;
+            }
+            float result = values[0];
+            for (int i = 1; i < values.Length; i++)
+            {
+                if (values[i] > result)
+                {
+                    result = values[i];
+                }
+            }
+            return result;
         }
 
         public static float Sign(float f)
