@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SocialSimulator;
 using SocialSimulator.Data;
 using TMPro;
-using TN.KeyboardUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

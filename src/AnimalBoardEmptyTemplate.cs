@@ -1,4 +1,3 @@
-using TN.KeyboardUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

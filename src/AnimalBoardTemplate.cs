@@ -1,5 +1,4 @@
 using TMPro;
-using TN.KeyboardUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -51,10 +51,10 @@ public class BirthDialog : MonoBehaviour
 			BoatIcon.SetActive(false);
 			PregIcon.SetActive(true);
 		}
-		BabyImage.sprite = c.Gender == Gender.Female ? FemaleBaby : MaleBaby;
-		string genderString = c.Gender == Gender.Female ? GameData.GetLocalizedCommonToken("Female Casual") : GameData.GetLocalizedCommonToken("Male Casual");
+		BabyImage.sprite = c.Gender == Gender.FEMALE ? FemaleBaby : MaleBaby;
+		string genderString = c.Gender == Gender.FEMALE ? GameData.GetLocalizedCommonToken("Female Casual") : GameData.GetLocalizedCommonToken("Male Casual");
 		Title.text = string.Format(GameData.GetLocalizedUIString("Birth Dialog - Title"), genderString, GameData.GetIndefinite(c.Gender));
-		string genderStringP = c.Gender == Gender.Female ? GameData.GetLocalizedCommonToken("Female Pronoun Possessive") : GameData.GetLocalizedCommonToken("Male Pronoun Possessive");
+		string genderStringP = c.Gender == Gender.FEMALE ? GameData.GetLocalizedCommonToken("Female Pronoun Possessive") : GameData.GetLocalizedCommonToken("Male Pronoun Possessive");
 		Prompt.text = string.Format(GameData.GetLocalizedUIString("Birth Dialog - Subtitle"), genderStringP);
 
 		FirstName.text = c.GivenName;
@@ -133,9 +133,9 @@ public class BirthDialog : MonoBehaviour
 	private void Randomize()
 	{
 		SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.SELECT);
-		var name = _c.Gender == Gender.Female ? Names.GetFemaleName(GameData.Instance.r) : Names.GetMaleName(GameData.Instance.r);
+		var name = _c.Gender == Gender.FEMALE ? Names.GetFemaleName(GameData.Instance.r) : Names.GetMaleName(GameData.Instance.r);
 		_token = name;
-		_table = _c.Gender == Gender.Female ? StringTableId.FEMALE_NAMES : StringTableId.MALE_NAMES;
+		_table = _c.Gender == Gender.FEMALE ? StringTableId.FEMALE_NAMES : StringTableId.MALE_NAMES;
 		// The field shows the localized text of the chosen key; OnNameChange then sees a match and
 		// keeps the token.
 		FirstName.text = GameData.GetLocalizedString(_token, _table);

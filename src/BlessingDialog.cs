@@ -98,7 +98,7 @@ public class BlessingDialog : MonoBehaviour
                 {
                     // With no candidate, a random adult NPC at home is taken; an empty list would
                     // make indexing fail.
-                    var l2 = GameData.Instance.CurrentSimulation.Characters.Where(c => c.Type == CharacterType.NPC && c.IsAdult() && c != GameData.Instance.PlayerCharacter && !c.LivesOff).ToArray();
+                    var l2 = GameData.Instance.CurrentSimulation.Characters.Where(c => c.Type == AnimalType.HUMAN && c.IsAdult() && c != GameData.Instance.PlayerCharacter && !c.LivesOff).ToArray();
                     Cards[i].Portrait.Character = l2[r.Next(l2.Length)];
                 }
 

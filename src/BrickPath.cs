@@ -1,6 +1,7 @@
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
+using ScriptableObjects;
 
 /// <summary>
 /// Picks the four quarter sprites of a brick tile by matching its 3x3 neighbourhood of same-type

@@ -42,7 +42,7 @@ public class CameraMagnet : MonoBehaviour
     /// </summary>
     public static void SetModeInData(UniversalAdditionalCameraData data,AntiAliasingMode mode)
     {
-        if (mode == AntiAliasingMode.NONE)
+        if (mode == AntiAliasingMode.OFF)
         {
             data.antialiasing = AntialiasingMode.None;
         }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
+using ScriptableObjects;
 
 /// <summary>
 /// Mirrors a character left or right by negating the X scale of the pivot, or of this object when

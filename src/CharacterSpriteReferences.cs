@@ -6,7 +6,6 @@ using UnityEngine.Rendering.Universal;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Localization.Components;
-using UnityEngine.ResourceManagement.ResourceLocations;
 using UnityEngine.Localization.Tables;
 using UnityEngine.SceneManagement;
 using FMODUnity;

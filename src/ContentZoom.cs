@@ -111,7 +111,7 @@ public class ContentZoom : MonoBehaviour
             // Quest characters are added only for unvisited quests that pass CheckQuestComplete. A
             // TURN_IN first requirement shows its first listed character; otherwise the quest
             // giver is shown.
-            if (GameData.Instance.Quests[i].Status == QuestStatus.NOT_VISITED && GameData.Instance.Quests[i].CheckQuestComplete(0, true))
+            if (GameData.Instance.Quests[i].Status == QuestStatus.ACTIVE && GameData.Instance.Quests[i].CheckQuestComplete(0, true))
             {
                 if (GameData.Instance.Quests[i].Requirements != null && GameData.Instance.Quests[i].Requirements.Count > 0 && GameData.Instance.Quests[i].Requirements[0].Type == QuestRequirementType.TURN_IN && GameData.Instance.Quests[i].Requirements[0].Characters != null && GameData.Instance.Quests[i].Requirements[0].Characters.Count > 0)
                 {

@@ -10,6 +10,8 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
+using ScriptableObjects;
+using static SocialParameters;
 
 public class FamilyTab : MonoBehaviour
 {
@@ -892,7 +894,7 @@ public class FamilyTab : MonoBehaviour
 				}
 				// For adults, the Retired entry is shown as "look for job". Each option carries
 				// the display text, a string key and the table it came from, in that order.
-				Dropdown.options = _jobs.Select((Profession job) => new TMP_Dropdown2.OptionData((c.IsAdult() && job.name == GameData.Instance.Retired.name) ? GameData.GetLocalizedUIString("Family - Job - Look for Job") : (string.IsNullOrWhiteSpace(job.ProfessionName) ? string.Empty : GameData.GetLocalizedProfession(job.ProfessionName, c.Gender)), (c.IsAdult() && job.name == GameData.Instance.Retired.name) ? "Family - Job - Look for Job" : (string.IsNullOrWhiteSpace(job.ProfessionName) ? string.Empty : GameData.GetLocalizedProfession(job.ProfessionName, c.Gender)), (c.IsAdult() && job.name == GameData.Instance.Retired.name) ? StringTableId.String : (string.IsNullOrWhiteSpace(job.ProfessionName) ? StringTableId.String : StringTableId.Professions))).ToList();
+				Dropdown.options = _jobs.Select((Profession job) => new TMP_Dropdown2.OptionData((c.IsAdult() && job.name == GameData.Instance.Retired.name) ? GameData.GetLocalizedUIString("Family - Job - Look for Job") : (string.IsNullOrWhiteSpace(job.ProfessionName) ? string.Empty : GameData.GetLocalizedProfession(job.ProfessionName, c.Gender)), (c.IsAdult() && job.name == GameData.Instance.Retired.name) ? "Family - Job - Look for Job" : (string.IsNullOrWhiteSpace(job.ProfessionName) ? string.Empty : GameData.GetLocalizedProfession(job.ProfessionName, c.Gender)), (c.IsAdult() && job.name == GameData.Instance.Retired.name) ? StringTableId.UI_STRINGS : (string.IsNullOrWhiteSpace(job.ProfessionName) ? StringTableId.UI_STRINGS : StringTableId.PROFESSION_STRINGS))).ToList();
 				if (GameData.Instance.NextDayProfessions.ContainsKey(c))
 				{
 					Dropdown.value = _jobs.IndexOf(GameData.Instance.NextDayProfessions[c]);
@@ -1045,7 +1047,7 @@ public class FamilyTab : MonoBehaviour
 			CosmeticsContainer.SetActive(value: false);
 			CosmeticsContainer2.SetActive(value: false);
 			BabyImage.gameObject.SetActive(value: true);
-			BabyImage.sprite = ((c.Gender == Gender.FE) ? BabyGirl : BabyBoy);
+			BabyImage.sprite = ((c.Gender == Gender.FEMALE) ? BabyGirl : BabyBoy);
 			BabyImage.material = null;
 			ClearMaterial();
 			Material material = null;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using static SocialParameters;
 
 /// <summary>
 /// Holds the scene references for one farm work button and the task it stands for.

@@ -66,7 +66,7 @@ public class FinishedIcon : MonoBehaviour
         {
             Child.SetActive(true);
             // During a cutscene, done is forced to 0, which hides the icon.
-            var done = GameData.Instance.CutsceneMode == CutsceneType.NONE && Data.Entity.EntityState.Status.ContainsKey(StatusCompleted) ? Data.Entity.EntityState.Status[StatusCompleted] : 0;
+            var done = GameData.Instance.CutsceneMode == CutsceneMode.NONE && Data.Entity.EntityState.Status.ContainsKey(StatusCompleted) ? Data.Entity.EntityState.Status[StatusCompleted] : 0;
             var showingTransaction = done != 0;
             // Normally any non-zero flag shows the icon; with ValueComplete set, only an exact
             // match with CompletedValue does.

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using SocialSimulator;
 using SocialSimulator.Data;
-using SocialSimulator.Systems;
+using static StartingInventory;
 
 /// <summary>
 /// Holiday fishing board listing rewards bought with fishing credits, plus a read-only view of the

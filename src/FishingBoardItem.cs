@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using static StartingInventory;
 
 /// <summary>
 /// Scene references for one reward row, with the config entry giving its item and cost.

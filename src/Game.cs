@@ -235,7 +235,7 @@ public class Game : MonoBehaviour
         MusicManager.Instance.MusicOffUntilSceneChange = false;
         // Volume and letterbox are reset only when no cutscene is running, so an active cutscene
         // keeps its own settings.
-        if (GameData.Instance.CutsceneMode == CutsceneMode.Off)
+        if (GameData.Instance.CutsceneMode == CutsceneMode.NONE)
         {
             AmbientManager.Instance.ChangeCutsceneVolume(1.0f);
             GameData.Instance.Letterbox.SetScalar(0);

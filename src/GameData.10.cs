@@ -15,6 +15,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
 using System.IO;
+using ScriptableObjects;
+using static ShopHours;
+using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
@@ -453,7 +456,7 @@ public partial class GameData : MonoBehaviour
         ShopHoursInfo InfoForCurentScene = null;
         // Boolean value is whether a scene is open
 
-        if (FarmSceneManager.Singleton.DemoMode || CutsceneMode == CutsceneMode.NORMAL)
+        if (FarmSceneManager.Singleton.DemoMode || CutsceneMode == CutsceneMode.NONE)
         {
             if (!IgnoreShopHours && !ScenesAlwaysAllowed.Contains(scene))
             {
@@ -641,7 +644,7 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     public void PlaceBuilding(SocialSimulator.Data.BaseItem buildingItem, Action<SocialSimulator.Data.Entity> onComplete, bool openAfterPlaced)
     {
-        if (CutsceneMode == CutsceneMode.NORMAL)
+        if (CutsceneMode == CutsceneMode.NONE)
         {
             if (_speechBubbles.Count > 0)
             {
@@ -687,7 +690,7 @@ public partial class GameData : MonoBehaviour
 
     public void OpenTailorScreen()
     {
-        if (CutsceneMode == CutsceneMode.NORMAL)
+        if (CutsceneMode == CutsceneMode.NONE)
         {
             if (_speechBubbles.Count > 0)
             {
@@ -721,7 +724,7 @@ public partial class GameData : MonoBehaviour
     public void OpenNewYouScreen(SocialSimulator.Data.Character c)
     {
         NewYouCharacter = c;
-        if (CutsceneMode == CutsceneMode.NORMAL)
+        if (CutsceneMode == CutsceneMode.NONE)
         {
             if (_speechBubbles.Count > 0)
             {

@@ -12,7 +12,6 @@ using Steamworks;
 using FMODUnity;
 using System.Linq;
 using UnityEngine.Localization.Settings;
-using TNRD;
 using Humanizer;
 
 #pragma warning disable 0162

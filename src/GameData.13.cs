@@ -417,7 +417,7 @@ public partial class GameData : MonoBehaviour
         }
 
         // clean out the slots
-        if(CutsceneMode == CutsceneMode.None)
+        if(CutsceneMode == CutsceneMode.NONE)
         {
             AddCurrentlyEquippedToCollected();
         }

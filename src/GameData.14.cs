@@ -7,6 +7,7 @@ using Steamworks;
 using UnityEngine.SceneManagement;
 using Newtonsoft.Json;
 using UnityEngine.AI;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {
@@ -163,12 +164,12 @@ public partial class GameData : MonoBehaviour
 				}
 				else 
 				{
-					if (!this.SpawnZoneLocations.ContainsKey(entity.SpawnArea)) 
+					if (!GameData.SpawnZoneLocations.ContainsKey(entity.SpawnArea)) 
 					{
 						throw new Exception("Spawn Zone " + entity.SpawnArea + " does not exist");
 					}
 
-					string scene = this.SpawnZoneLocations[entity.SpawnArea].Scene;
+					string scene = GameData.SpawnZoneLocations[entity.SpawnArea].Scene;
 					if (entity.SpawnerPlot != null && entity.SpawnerPlot.ParentEntity != null) 
 					{
 						// A plot inside an instanced interior lives in the scene "template:uid".
@@ -296,7 +297,7 @@ public partial class GameData : MonoBehaviour
 				string newScene = string.Empty;
 				if (entity.SpawnerPlot != null) 
 				{
-					newScene = this.SpawnZoneLocations[entity.SpawnerPlot.Base.Name].Scene;
+					newScene = GameData.SpawnZoneLocations[entity.SpawnerPlot.Base.Name].Scene;
 				}
 				else if (entity.Destination != null) 
 				{

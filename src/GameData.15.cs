@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine.AI;
 using SocialSimulator.Data;
+using static StartingQuests;
 
 public partial class GameData : MonoBehaviour
 {

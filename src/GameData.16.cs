@@ -5,27 +5,24 @@ using System.Linq;
 using FMODUnity;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
-using TNRD;
 using UnityEngine;
 using UnityEngine.Localization.Tables;
-using Faces;
 using Humanizer;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
-using EQS;
 using FMOD.Studio;
-using Metric;
-using SFB;
 using Steamworks;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
-using UnityEngine.PostProcessing;
-using UnityEngine.Profiling;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = System.Random;
+using ScriptableObjects;
+using static SimpleSchedule;
+using static SocialParameters;
+using static StartingInventory;
+using static StartingQuests;
 
 public partial class GameData : MonoBehaviour
 {
@@ -43,7 +40,7 @@ public partial class GameData : MonoBehaviour
         Character infectTarget = null;
         // The repaired item is mailed back the day after and the pending repair is cleared, so
         // each repair produces exactly one letter.
-        Repair repairTemp = Repairing;
+        StaticItem repairTemp = Repairing;
         if (repairTemp != null)
         {
             Mail temp = new Mail();
@@ -864,7 +861,7 @@ public partial class GameData : MonoBehaviour
                 {
                     Character moviegoer = kvp.Key;
 
-                    if (!SocialSimulator.Data.Extensions.IsBaby(moviegoer) &&
+                    if (!moviegoer.IsBaby() &&
                         !moviegoer.LivesOff && moviegoer.Type == AnimalType.HUMAN)
                     {
                         if (Professions.ContainsKey(moviegoer) && Professions[moviegoer].name == "Witch")
@@ -1015,7 +1012,7 @@ public partial class GameData : MonoBehaviour
                 {
                     // An open disease quest from this NPC stops both healing and death until it is
                     // resolved. A natural cure is held as QuestCure instead.
-                    bool hasQuest = Quests.Any(q => q.Status == QuestStatus.INACTIVE && q.QuestGiver == disease.Character && q.DiseaseQuest);
+                    bool hasQuest = Quests.Any(q => q.Status == QuestStatus.ACTIVE && q.QuestGiver == disease.Character && q.DiseaseQuest);
                     if (!hasQuest && disease.QuestCure)
                     {
                         newDiseases.Add(disease);
@@ -2046,7 +2043,7 @@ public partial class GameData : MonoBehaviour
 
             foreach (Quest quest in Quests)
             {
-                if (quest.Status == QuestStatus.INACTIVE && quest.QuestGiver == dead)
+                if (quest.Status == QuestStatus.ACTIVE && quest.QuestGiver == dead)
                 {
                     quest.Status = QuestStatus.CANCELLED;
                 }
@@ -2084,7 +2081,7 @@ public partial class GameData : MonoBehaviour
             // mail quests lose an extra day for each death.
             for (int i = 0; i < Mail.Count; i++)
             {
-                if (Mail[i].Quest != null && Mail[i].QuestStatus == MailQuestStatus.ACTIVE)
+                if (Mail[i].Quest != null && Mail[i].QuestStatus == MailQuestStatus.UNDECIDED)
                 {
                     Mail[i].Quest.DaysLeft--;
                     if (Mail[i].Quest.DaysLeft == 0)
@@ -2484,7 +2481,7 @@ public partial class GameData : MonoBehaviour
             // accepted and given to the mayor or the oldest villager.
             if (WinterGalaData != null && WinterGalaData.Quest != null && (!CurrentSimulation.Characters.Contains(WinterGalaData.Quest.QuestGiver) || !Tags.ContainsKey(WinterGalaData.Quest.QuestGiver) || Tags[WinterGalaData.Quest.QuestGiver].Contains("Ghost")))
             {
-                WinterGalaData.Quest.Status = QuestStatus.ACCEPTED;
+                WinterGalaData.Quest.Status = QuestStatus.ACTIVE;
                 Character director = CurrentSimulation.Characters.FirstOrDefault(c => Professions.ContainsKey(c) && Professions[c].name == "Mayor");
                 if (director == null)
                 {
@@ -2675,7 +2672,7 @@ public partial class GameData : MonoBehaviour
                 {
                     foreach (Character character in CurrentSimulation.Characters)
                     {
-                        if (!character.LivesOff && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !bedridden.Contains(character) && !SocialSimulator.Data.Extensions.IsBaby(character) && character != director && Tags.ContainsKey(character) && !Tags[character].Contains("Ghost"))
+                        if (!character.LivesOff && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !bedridden.Contains(character) && !character.IsBaby() && character != director && Tags.ContainsKey(character) && !Tags[character].Contains("Ghost"))
                         {
                             judges.Add(character);
                             if (judges.Count >= judgeNum)
@@ -2740,7 +2737,7 @@ public partial class GameData : MonoBehaviour
                     {
                         foreach (Character character in CurrentSimulation.Characters)
                         {
-                            if (!character.LivesOff && character.Type == AnimalType.HUMAN && character != PlayerCharacter && !bedridden.Contains(character) && !SocialSimulator.Data.Extensions.IsBaby(character) && !judges.Contains(character) && character != director && Tags.ContainsKey(character) && !Tags[character].Contains("Ghost"))
+                            if (!character.LivesOff && character.Type == AnimalType.HUMAN && character != PlayerCharacter && !bedridden.Contains(character) && !character.IsBaby() && !judges.Contains(character) && character != director && Tags.ContainsKey(character) && !Tags[character].Contains("Ghost"))
                             {
                                 participants.Add(character);
                                 if (participants.Count >= participantNum)
@@ -2992,7 +2989,7 @@ public partial class GameData : MonoBehaviour
                 {
                     foreach (Character character in CurrentSimulation.Characters)
                     {
-                        if (!character.LivesOff && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !bedridden.Contains(character) && !SocialSimulator.Data.Extensions.IsBaby(character) && Instance.Tags.ContainsKey(character) && !Instance.Tags[character].Contains("Ghost"))
+                        if (!character.LivesOff && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !bedridden.Contains(character) && !character.IsBaby() && Instance.Tags.ContainsKey(character) && !Instance.Tags[character].Contains("Ghost"))
                         {
                             judges.Add(character);
                             if (judges.Count >= judgeNum)
@@ -3863,7 +3860,7 @@ public partial class GameData : MonoBehaviour
 
         for (int i = 0; i < Quests.Count; i++)
         {
-            if (Quests[i].Status == QuestStatus.INACTIVE)
+            if (Quests[i].Status == QuestStatus.ACTIVE)
             {
                 Quest.AddQuestItems(Quests[i]);    
             }
@@ -3918,7 +3915,7 @@ public partial class GameData : MonoBehaviour
         
         for (int i = 0; i < Mail.Count; i++)
         {
-            if (Mail[i].Quest != null && Mail[i].QuestStatus == MailQuestStatus.ACTIVE)
+            if (Mail[i].Quest != null && Mail[i].QuestStatus == MailQuestStatus.UNDECIDED)
             {
                 Mail[i].Quest.DaysLeft--;
                 if (Mail[i].Quest.DaysLeft == 0)

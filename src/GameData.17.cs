@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection.Emit;
 using SocialSimulator;
 using SocialSimulator.Data;
-using TNRD;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
@@ -14,6 +13,7 @@ using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = System.Random;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {
@@ -188,7 +188,7 @@ public partial class GameData : MonoBehaviour
     {
         // Only runs while quest 20 is accepted and no copy of item 2716 exists anywhere, so repeat
         // calls do not hand out a second one.
-        if (!Quests.Any(quest => quest.BaseId == 20 && quest.Status == QuestStatus.ACCEPTED) ||
+        if (!Quests.Any(quest => quest.BaseId == 20 && quest.Status == QuestStatus.ACTIVE) ||
             AnyCopiesOf(2716))
         {
             return;
@@ -336,7 +336,7 @@ public partial class GameData : MonoBehaviour
             // any quest updates
             foreach (var quest in Quests)
             {
-                if (quest.Status == QuestStatus.ACCEPTED)
+                if (quest.Status == QuestStatus.ACTIVE)
                 {
                     foreach (var req in quest.Requirements)
                     {

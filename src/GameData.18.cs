@@ -8,8 +8,6 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
 using SocialSimulator.Data;
-using SocialSimulator.Relationship;
-using SocialSimulator.Connection;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Metadata;
 using UnityEngine.AddressableAssets;
@@ -165,7 +163,7 @@ public partial class GameData : MonoBehaviour
                 finalTags.Add("Material");
             }
         }
-        if(Quests.FirstOrDefault(q => q.QuestGiver == character && q.Status == QuestStatus.ACCEPTED) is Quest inProgressQuest && inProgressQuest != null)
+        if(Quests.FirstOrDefault(q => q.QuestGiver == character && q.Status == QuestStatus.ACTIVE) is Quest inProgressQuest && inProgressQuest != null)
         {
             finalTags.Add("Quest");
         }
@@ -257,7 +255,7 @@ public partial class GameData : MonoBehaviour
         // Candidate targets are residents other than the player. LivesOff residents qualify only
         // when a witch speaker is looking at an OtherWitch. The list is empty when the speaker is
         // a Rickett, so Target rules then match only the player where allowed.
-        List<Character> validList = CurrentSimulation.Characters.Where(c => c.Type == CharacterType.Resident && c != PlayerCharacter && !isRickett && (!c.LivesOff || isWitch && Tags.ContainsKey(c) && Tags[c].Contains("OtherWitch"))).ToList();
+        List<Character> validList = CurrentSimulation.Characters.Where(c => c.Type == AnimalType.HUMAN && c != PlayerCharacter && !isRickett && (!c.LivesOff || isWitch && Tags.ContainsKey(c) && Tags[c].Contains("OtherWitch"))).ToList();
 
         for (var i = 0; i < dialogs.SharedData.Entries.Count; ++i)
         {
@@ -792,13 +790,13 @@ public partial class GameData : MonoBehaviour
                             }
                             break;
                         case DIALOG_TAGS.WEALTHY_FAMILY:
-                            if(CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && Tags.ContainsKey(t) && Tags[t].Contains("Wealthy")).ToArray() is var wealthyPeople && wealthyPeople.Length == 0)
+                            if(CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Wealthy")).ToArray() is var wealthyPeople && wealthyPeople.Length == 0)
                             {
                                 valid = false;
                             }
                             break;
                         case DIALOG_TAGS.POWERFUL_FAMILY:
-                            if(CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && Tags.ContainsKey(t) && Tags[t].Contains("Powerful")).ToArray() is var powerfulPeople && powerfulPeople.Length == 0)
+                            if(CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Powerful")).ToArray() is var powerfulPeople && powerfulPeople.Length == 0)
                             {
                                 valid = false;
                             }
@@ -808,7 +806,7 @@ public partial class GameData : MonoBehaviour
                             // enough. With a target, that target must have one.
                             if(target == null)
                             {
-                                if(CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && t != character && Traits.ContainsKey(t) && Traits[t].Intersect(NEGATIVE_TRAITS).Count() > 0).ToArray() is var negativeTraits && negativeTraits.Length == 0)
+                                if(CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && t != character && Traits.ContainsKey(t) && Traits[t].Intersect(NEGATIVE_TRAITS).Count() > 0).ToArray() is var negativeTraits && negativeTraits.Length == 0)
                                 {
                                     valid = false;
                                 }
@@ -821,7 +819,7 @@ public partial class GameData : MonoBehaviour
                         case DIALOG_TAGS.TARGET_POSITIVE_TRAIT:
                             if (target == null)
                             {
-                                if (CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && t != character && Traits.ContainsKey(t) && Traits[t].Intersect(POSITIVE_TRAITS).Count() > 0).ToArray() is var positiveTraits && positiveTraits.Length == 0)
+                                if (CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && t != character && Traits.ContainsKey(t) && Traits[t].Intersect(POSITIVE_TRAITS).Count() > 0).ToArray() is var positiveTraits && positiveTraits.Length == 0)
                                 {
                                     valid = false;
                                 }
@@ -832,7 +830,7 @@ public partial class GameData : MonoBehaviour
                             }
                             break;
                         case DIALOG_TAGS.POOR_FAMILY:
-                            if (CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && Tags.ContainsKey(t) && Tags[t].Contains("Poor")).ToArray() is var poorPeople && poorPeople.Length == 0)
+                            if (CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Poor")).ToArray() is var poorPeople && poorPeople.Length == 0)
                             {
                                 valid = false;
                             }
@@ -842,7 +840,7 @@ public partial class GameData : MonoBehaviour
                             // including the speaker.
                             if (target == null)
                             {
-                                if (CurrentSimulation.Characters.Where(t => t.Type == CharacterType.Resident && Traits.ContainsKey(t) && Traits[t].Contains("Drunkard")).ToArray() is var drunks && drunks.Length == 0)
+                                if (CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Traits.ContainsKey(t) && Traits[t].Contains("Drunkard")).ToArray() is var drunks && drunks.Length == 0)
                                 {
                                     valid = false;
                                 }

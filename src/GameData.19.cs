@@ -12,15 +12,7 @@ using Newtonsoft.Json;
 using UnityEngine.Localization.Metadata;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization;
-using UnityEngine.Localization.SmartFormat.Extensions;
-using UnityEngine.Localization.SmartFormat.PersistentVariables;
-using UnityEngine.Localization.SmartFormat;
-using UnityEngine.Localization.SmartFormat.Core.Formatting;
-using UnityEngine.Localization.SmartFormat.Core.Extensions;
-using UnityEngine.Localization.SmartFormat.Utilities;
-using UnityEngine.Localization.SmartFormat.Core.Parsing;
 using System.Diagnostics;
-using SocialSimulator.Data.Npc;
 using UnityEngine.Rendering;
 
 public partial class GameData : MonoBehaviour {

@@ -6,17 +6,9 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 using UnityEngine.SceneManagement;
 using System.Linq;
-using SocialSimulator.Data.Instance;
-using SocialSimulator.Data.Instance.Houses;
-using SocialSimulator.Data.Instance.Ponds;
-using SocialSimulator.Data.Instance.Quests;
-using SocialSimulator.Data.Instance.Simulator;
-using SocialSimulator.Data.Instance.Simulator.Personas;
-using SocialSimulator.Data.Static;
-using SocialSimulator.Data.Static.Networks;
-using SocialSimulator.Data.Static.Villages;
 using Object = System.Object;
 using Random = System.Random;
+using static SocialParameters;
 
 public partial class GameData : MonoBehaviour
 {
@@ -26,7 +18,7 @@ public partial class GameData : MonoBehaviour
     /// must format objects and not assume strings. Entries for tags with no case, or whose lookup
     /// only logs, stay "(Tag not implemented)".
     /// </summary>
-    private object[] GetTagsFromCharacter(Character c, DIALOG_TAGS[] tags, Character target, Character target2, float time0, float time1, BaseItem gift = null, List<string> actions = null)
+    private object[] GetTagsFromCharacter(Character c, DIALOG_TAGS[] tags, Character target = null, Character target2 = null, float time0 = 0, float time1 = 0, BaseItem gift = null, List<string> actions = null)
     {
         // Null or empty tags give an empty array, not null, so callers can index or format without
         // a null check.
@@ -393,17 +385,17 @@ public partial class GameData : MonoBehaviour
                 case DIALOG_TAGS.SELF_GENDER:
                     // Gender index used by the localisation tables: nonbinary is 0, male is 1, and
                     // every other gender is 2.
-                    result[i] = (c.Gender == Gender.NONBINARY ? 0 : (c.Gender == Gender.MALE ? 1 : 2)).ToString();
+                    result[i] = (c.Gender == Gender.NB ? 0 : (c.Gender == Gender.MALE ? 1 : 2)).ToString();
                     break;
                 case DIALOG_TAGS.PLAYER_GENDER:
-                    result[i] = (PlayerCharacter.Gender == Gender.NONBINARY ? 0 : (PlayerCharacter.Gender == Gender.MALE ? 1 : 2)).ToString();
+                    result[i] = (PlayerCharacter.Gender == Gender.NB ? 0 : (PlayerCharacter.Gender == Gender.MALE ? 1 : 2)).ToString();
                     break;
                 case DIALOG_TAGS.TARGET_GENDER:
-                    if (target != null) result[i] = (target.Gender == Gender.NONBINARY ? 0 : (target.Gender == Gender.MALE ? 1 : 2)).ToString();
+                    if (target != null) result[i] = (target.Gender == Gender.NB ? 0 : (target.Gender == Gender.MALE ? 1 : 2)).ToString();
                     else Debug.Log("no target exists");
                     break; 
                 case DIALOG_TAGS.TARGET2_GENDER:
-                    if (target2 != null) result[i] = (target2.Gender == Gender.NONBINARY ? 0 : (target2.Gender == Gender.MALE ? 1 : 2)).ToString();
+                    if (target2 != null) result[i] = (target2.Gender == Gender.NB ? 0 : (target2.Gender == Gender.MALE ? 1 : 2)).ToString();
                     else Debug.Log("no target exists");
                     break;
 
@@ -648,9 +640,9 @@ public partial class GameData : MonoBehaviour
                     result[i] = material;
                     break;
                 case DIALOG_TAGS.WEALTHY_FAMILY:
-                    // Only CONTAINER characters tagged "Wealthy" qualify. The result is the
+                    // Only human characters tagged "Wealthy" qualify. The result is the
                     // family's last name.
-                    Character[] wealthyChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && Tags.ContainsKey(t) && Tags[t].Contains("Wealthy")).ToArray();
+                    Character[] wealthyChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Wealthy")).ToArray();
 
                     if (wealthyChildren.Length == 0)
                     {
@@ -666,7 +658,7 @@ public partial class GameData : MonoBehaviour
                     }
                     break;
                 case DIALOG_TAGS.POWERFUL_FAMILY:
-                    Character[] powerfulChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && Tags.ContainsKey(t) && Tags[t].Contains("Powerful")).ToArray();
+                    Character[] powerfulChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Powerful")).ToArray();
 
                     if (powerfulChildren.Length == 0)
                     {
@@ -684,7 +676,7 @@ public partial class GameData : MonoBehaviour
                     {
                         // When no target is given, a character other than the speaker who has a
                         // negative trait becomes the target for the rest of the line.
-                        Character[] negativeTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && t != c && Traits.ContainsKey(t) && Traits[t].Intersect(NEGATIVE_TRAITS).Count() > 0).ToArray();
+                        Character[] negativeTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && t != c && Traits.ContainsKey(t) && Traits[t].Intersect(NEGATIVE_TRAITS).Count() > 0).ToArray();
                         
                         if (negativeTraitsChildren.Length == 0)
                         {
@@ -716,7 +708,7 @@ public partial class GameData : MonoBehaviour
                 case DIALOG_TAGS.TARGET_POSITIVE_TRAIT:
                     if (target == null)
                     {
-                        Character[] positiveTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && t != c && Traits.ContainsKey(t) && Traits[t].Intersect(POSITIVE_TRAITS).Count() > 0).ToArray();
+                        Character[] positiveTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && t != c && Traits.ContainsKey(t) && Traits[t].Intersect(POSITIVE_TRAITS).Count() > 0).ToArray();
                         
                         if (positiveTraitsChildren.Length == 0)
                         {
@@ -742,7 +734,7 @@ public partial class GameData : MonoBehaviour
                     }
                     break;
                 case DIALOG_TAGS.POOR_FAMILY:
-                    Character[] poorChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && Tags.ContainsKey(t) && Tags[t].Contains("Poor")).ToArray();
+                    Character[] poorChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Tags.ContainsKey(t) && Tags[t].Contains("Poor")).ToArray();
 
                     if (poorChildren.Length == 0)
                     {
@@ -760,7 +752,7 @@ public partial class GameData : MonoBehaviour
                     {
                         // Unlike the trait cases, this candidate list does not exclude the
                         // speaker.
-                        Character[] drunkTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == CharacterType.CONTAINER && Traits.ContainsKey(t) && Traits[t].Contains("Drunkard")).ToArray();
+                        Character[] drunkTraitsChildren = CurrentSimulation.Characters.Where(t => t.Type == AnimalType.HUMAN && Traits.ContainsKey(t) && Traits[t].Contains("Drunkard")).ToArray();
 
                         if (drunkTraitsChildren.Length == 0)
                         {

@@ -10,14 +10,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static Analytics;
 using static FarmSceneManager;
-using static FarmSceneManager.StoreMenu;
-using static IntroScript;
-using static LocationManager;
-using static PackageMerger;
-using static SaveManager;
-using static TopDownCameraController;
 
 public partial class GameData : MonoBehaviour
 {

@@ -1,9 +1,9 @@
-using SeldavikMenu;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using static ShopHours;
 
 public partial class GameData : MonoBehaviour
 {
@@ -445,7 +445,7 @@ public partial class GameData : MonoBehaviour
         long timeUntilFaint = PlayerCharacter.TimeUntilFaint(CurrentSimulation.CurrentTime);
         // Dividing the path length by the agent speed gives a travel figure, which is then scaled
         // by 60 into simulation time units.
-        int distance2 = Mathf.RoundToInt(_atlas.FindPathAndDistance(destination, globals, parents, destinations).Item1 / _navAgents[PlayerCharacter].speed);
+        int distance2 = Mathf.RoundToInt(_atlas.FindPathAndDistance(destination, globals, parents, destinations, PlayerCharacter.Allowances).Item1 / _navAgents[PlayerCharacter].speed);
         // A timeUntilFaint of -1 or less means no faint is due. Otherwise travel is refused unless
         // there is a margin of 300 beyond the trip time.
         if (-1 < timeUntilFaint && timeUntilFaint < distance2 * 60 + 300)
@@ -464,7 +464,7 @@ public partial class GameData : MonoBehaviour
             OpenAlertDialog(string.Format(new DialogFormat(), GetLocalizedUIString("Fast Travel - No - Drunk"), GenderString[PlayerCharacter.Gender]));
             return;
         }
-        else if (FollowGhostQuest.Quest != null && FollowGhostQuest.Quest.Status is SocialSimulator.Data.Quest.QuestStatus.ACTIVE && FollowGhostQuest.Ghost != null && !FollowGhostQuest.CutscenePlayed)
+        else if (FollowGhostQuest.Quest != null && FollowGhostQuest.Quest.Status is QuestStatus.ACTIVE && FollowGhostQuest.Ghost != null && !FollowGhostQuest.CutscenePlayed)
         {
             OpenAlertDialog(GetLocalizedUIString("Fast Travel - No"));
             return;

@@ -5,6 +5,8 @@ using UnityEngine;
 using UnityEngine.Localization.Tables;
 using SocialSimulator;
 using SocialSimulator.Data;
+using ScriptableObjects;
+using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
@@ -68,22 +70,22 @@ public partial class GameData : MonoBehaviour
 
     internal string GenerateFarewell(Character character)
     {
-        return GenerateDialog(character, StringTables.AllStringTables.Farewells, excludeTags: new List<string> { "Partner", "Kid" , "PumpkinMerchant", "Pirate", "Captain", "BoatWorker", "Mermaid", "Napoleon" });
+        return GenerateDialog(character, StringTables.AllStringTables.Farewells, exclusive: new List<string> { "Partner", "Kid" , "PumpkinMerchant", "Pirate", "Captain", "BoatWorker", "Mermaid", "Napoleon" });
     }
 
     internal string GenerateInsultReaction(Character character)
     {
-        return GenerateDialog(character, StringTables.AllStringTables.InsultReactions, excludeTags: new List<string>{"Partner", "Kid", "Pirate", "Tourist", "MidnightWitch", "GreenWitch", "GhostCaptain", "GhostTourist", "GhostVillager", "Mermaid", "Lemon", "Rickett", "Hecate", "Napoleon" });
+        return GenerateDialog(character, StringTables.AllStringTables.InsultReactions, exclusive: new List<string>{"Partner", "Kid", "Pirate", "Tourist", "MidnightWitch", "GreenWitch", "GhostCaptain", "GhostTourist", "GhostVillager", "Mermaid", "Lemon", "Rickett", "Hecate", "Napoleon" });
     }
 
     internal string GenerateGiftReaction(Character character, List<string> tags = null, BaseItem gift = null)
     {
-        return GenerateDialog(character, StringTables.AllStringTables.GiftReactions, tags, gift, excludeTags:new List<string> { "TrickOrTreatGift" });
+        return GenerateDialog(character, StringTables.AllStringTables.GiftReactions, tags, gift, exclusive:new List<string> { "TrickOrTreatGift" });
     }
 
     internal string GenerateTalkReaction(Character character)
     {
-        return GenerateDialog(character, StringTables.AllStringTables.Conversations, excludeTags: new List<string> { "Tourist", "Captain", "BoatWorker", "MidnightWitch", "GreenWitch", "GhostCaptain", "GhostTourist", "GhostVillager", "DuringCoven", "Mermaid", "PumpkinMerchant", "Lemon", "Rickett", "Hecate", "Napoleon" });
+        return GenerateDialog(character, StringTables.AllStringTables.Conversations, exclusive: new List<string> { "Tourist", "Captain", "BoatWorker", "MidnightWitch", "GreenWitch", "GhostCaptain", "GhostTourist", "GhostVillager", "DuringCoven", "Mermaid", "PumpkinMerchant", "Lemon", "Rickett", "Hecate", "Napoleon" });
     }
 
     internal string GenerateProposeReaction(Character character, StaticItem item, bool forceSuccess = false)
@@ -305,18 +307,6 @@ public partial class GameData : MonoBehaviour
         return GenerateDialog(character, StringTables.AllStringTables.QuestReactions);
     }
 
-    public CutsceneMode CutsceneMode
-    {
-        get
-        {
-            return cutsceneMode;
-        }
-        set
-        {
-            cutsceneMode = value;
-        }
-    }
-
     public long GetCosmeticTime()
     {
         // A nonzero OverrideTime always wins over the simulation clock.
@@ -439,9 +429,9 @@ public partial class GameData : MonoBehaviour
 
         if (name == "Timothy")
         {
-            foreach (KeyValuePair<Guid, Character> kvp in CurrentSimulation.AllCharacters)
-                if (kvp.Value.GivenName == name && kvp.Value.Surname == "Tweed")
-                    return kvp.Value;
+            foreach (Character character in CurrentSimulation.AllCharacters)
+                if (character.GivenName == name && character.Surname == "Tweed")
+                    return character;
         }
 
         // Assumes a wedding is recorded for today. Item2 is the partner, not the player.
@@ -648,9 +638,9 @@ public partial class GameData : MonoBehaviour
 
         // Fallback: the first non-player character whose given name equals the role name.
         // Dictionary order decides between namesakes.
-        foreach (KeyValuePair<Guid, Character> kvp in CurrentSimulation.AllCharacters)
-            if (kvp.Value.GivenName == name && kvp.Value != PlayerCharacter)
-                return kvp.Value;
+        foreach (Character character in CurrentSimulation.AllCharacters)
+            if (character.GivenName == name && character != PlayerCharacter)
+                return character;
 
         return null;
     }
@@ -730,7 +720,7 @@ public partial class GameData : MonoBehaviour
         // Type 2 starts from MaxPets. Other types start from zero, plus their counted spots.
         houseSpotsUsed[2] = MaxPets;
 
-        foreach(KeyValuePair<EntityState, List<Data.Entity>> kvp in Instance.CurrentSimulation.EntitiesByEntityState.Where(kvp => kvp.Key.Base.Values.ContainsKey("HouseType")))
+        foreach(KeyValuePair<EntityState, List<Entity>> kvp in Instance.CurrentSimulation.EntitiesByEntityState.Where(kvp => kvp.Key.Base.Values.ContainsKey("HouseType")))
         {
             int type = int.Parse(kvp.Key.Base.Values["HouseType"]);
 

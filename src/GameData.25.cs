@@ -6,7 +6,6 @@ using SocialSimulator.Data;
 using Random = System.Random;
 using System.Linq;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using NavMeshComponentsExamples;
 using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
 using UnityEngine.Localization;

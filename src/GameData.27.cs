@@ -4,15 +4,10 @@ using UnityEngine;
 using SocialSimulator.Data;
 using UnityEngine.Events;
 using UnityEngine.Audio;
-using SocialSimulator.Simulation;
 using System.Linq;
 using Newtonsoft.Json;
-using UnityEngine.UIElements;
-using SocialSimulator.Texture;
 using static UnityEngine.EventSystems.EventTrigger;
 using Random = UnityEngine.Random;
-using Assets.Scripts.Data;
-using Assets.Scripts.Data.Structure;
 public partial class GameData : MonoBehaviour
 {
     /// <summary>

@@ -274,7 +274,7 @@ public partial class GameData : MonoBehaviour
                 else if (slot.Item3.Type == ScheduleSlotType.PROFESSION || slot.Item3.Type == ScheduleSlotType.VISIT_STORE || slot.Item3.Type == ScheduleSlotType.HOBBY ||
                     slot.Item3.Type == ScheduleSlotType.SOCIAL || slot.Item3.Type == ScheduleSlotType.FUNERAL || slot.Item3.Type == ScheduleSlotType.WEDDING)
                 {
-                    if (slot.Item3.Slot.LocationType == SlotType.SINGLE_LOCATION)
+                    if (slot.Item3.Slot.LocationType == SlotType.LOCATION)
                         location = string.Format("{0} - {1}, {2}", slot.Item3.Type, slot.Item3.Slot.Scene, slot.Item3.Slot.Location);
                     else
                         location = slot.Item3.Type.ToString();

@@ -4,6 +4,9 @@ using System.Linq;
 using System.Text;
 using SocialSimulator.Data;
 using UnityEngine;
+using ScriptableObjects;
+using static SocialParameters;
+using static StartingInventory;
 
 public partial class GameData : MonoBehaviour
 {
@@ -95,7 +98,7 @@ public partial class GameData : MonoBehaviour
         // the sleep completes.
         StartCoroutine(Instance.Sleep((60 * 21 * 60) - CurrentSimulation.CurrentTime.CurrentTime % (60 * 60 * 24), 0, null, () =>
         {
-            GameData.LoadScene("Section_01", "Release_Spot_01");
+            Instance.LoadScene("Section_01", "Release_Spot_01");
         }));
     }
     #endregion
@@ -418,7 +421,7 @@ public partial class GameData : MonoBehaviour
             // relationship with the player changes according to the network pieces.
             foreach (Character o in CurrentSimulation.Characters)
             {
-                if (!o.LivesOff && o.Type == CharacterType.HUMAN && o != Instance.PlayerCharacter && c != o)
+                if (!o.LivesOff && o.Type == AnimalType.HUMAN && o != Instance.PlayerCharacter && c != o)
                 {
                     List<Tuple<int, float>> MultChange = new List<Tuple<int, float>>();
                     List<Tuple<int, int>> AddChange = new List<Tuple<int, int>>();
@@ -964,7 +967,7 @@ public partial class GameData : MonoBehaviour
         {
             // Rank order is senior manager, then worker, then apprentice. Within a rank the first
             // in dictionary enumeration order is chosen. A null bedridden list excludes no one.
-            Character c = profession.CharacterData.FirstOrDefault(kvp => kvp.Value.Ranking == ProfessionRanking.SENIOR_MNGR && (bedridden == null || !bedridden.Contains(kvp.Key))).Key;
+            Character c = profession.CharacterData.FirstOrDefault(kvp => kvp.Value.Ranking == ProfessionRanking.HEAD && (bedridden == null || !bedridden.Contains(kvp.Key))).Key;
             if (c == null)
             {
                 c = profession.CharacterData.FirstOrDefault(kvp => kvp.Value.Ranking == ProfessionRanking.WORKER && (bedridden == null || !bedridden.Contains(kvp.Key))).Key;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using SocialSimulator;
 using SocialSimulator.Data;
-using SocialSimulator.Farming;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
@@ -9,6 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 using static SocialSimulator.Data.Names;
+using ScriptableObjects;
 
 
 public partial class GameData : MonoBehaviour
@@ -48,7 +48,7 @@ public partial class GameData : MonoBehaviour
         {
             character = CreateAdult(info.CaptainInventory, true);
 
-            if (character.Gender == SocialSimulator.Data.Gender.Female)
+            if (character.Gender == SocialSimulator.Data.Gender.FEMALE)
             {
                 if (info.FirstNamesFemale != null && info.FirstNamesFemale.Length != 0)
                 {
@@ -98,7 +98,7 @@ public partial class GameData : MonoBehaviour
     private void SetBasicBoatInfo(SocialSimulator.Data.Character c, BoatInfo info)
     {
         var firstDest = _atlas.DestinationsBySceneAndName[BoatHouse.BedScene][BoatHouse.BedLocation];
-        Tags[c].Add(info.Type.ToString().FormatName());
+        Tags[c].Add(Names.FormatName(info.Type.ToString()));
         c.Location = new UnityLocation { Scene = firstDest.Scene, LastKnownLocation = new SerializableVector3(firstDest.Position), First = firstDest };
         // The checks prevent duplicates, since CreateFromStartingCharacter may already have added
         // the captain to both lists.
@@ -276,7 +276,7 @@ public partial class GameData : MonoBehaviour
                 var animalCharacter = new SocialSimulator.Data.Character(
                     GetLocalizedAnimalString(animalPrefab.Name),
                     "Bill",
-                    r.Next(2) == 0 ? SocialSimulator.Data.Gender.Male : SocialSimulator.Data.Gender.Female,
+                    r.Next(2) == 0 ? SocialSimulator.Data.Gender.MALE : SocialSimulator.Data.Gender.FEMALE,
                     new BlankArtificialIntellegence()
                 );
                 animalCharacter.FirstNameToken = animalPrefab.Name;
@@ -598,7 +598,7 @@ public partial class GameData : MonoBehaviour
         {
             // ProfessionData must already hold this character; CreateFromStartingCharacter adds
             // them when the profession is set.
-            if (ProfessionData[Professions[character]].CharacterData[character].Ranking == SocialSimulator.Data.ProfessionRanking.APPRENTICE)
+            if (ProfessionData[Professions[character]].CharacterData[character].Ranking == ProfessionRanking.APPRENTICE)
             {
                 // The count includes those already holding the profession plus anyone choosing it
                 // for tomorrow. It must stay below MaxPeople for a new apprentice to fit.
@@ -731,7 +731,7 @@ public partial class GameData : MonoBehaviour
                         var animalCharacter = new SocialSimulator.Data.Character(
                             GetLocalizedAnimalString(animalPrefab.Name),
                             "Bill",
-                            r.Next(2) == 0 ? SocialSimulator.Data.Gender.Male : SocialSimulator.Data.Gender.Female,
+                            r.Next(2) == 0 ? SocialSimulator.Data.Gender.MALE : SocialSimulator.Data.Gender.FEMALE,
                             new BlankArtificialIntellegence()
                         );
 
@@ -784,7 +784,7 @@ public partial class GameData : MonoBehaviour
                             var animalCharacter = new SocialSimulator.Data.Character(
                                 GetLocalizedAnimalString(animalPrefab.Name),
                                 "Bill",
-                                r.Next(2) == 0 ? SocialSimulator.Data.Gender.Male : SocialSimulator.Data.Gender.Female,
+                                r.Next(2) == 0 ? SocialSimulator.Data.Gender.MALE : SocialSimulator.Data.Gender.FEMALE,
                                 new BlankArtificialIntellegence()
                             );
 

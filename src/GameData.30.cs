@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {
@@ -569,7 +570,7 @@ public partial class GameData : MonoBehaviour
 		{
 			foreach (var quest in Quests)
 			{
-				if (quest.Status == QuestStatus.ONGOING)
+				if (quest.Status == QuestStatus.ACTIVE)
 				{
 					if (quest.BaseId == 8)
 					{
@@ -745,13 +746,13 @@ public partial class GameData : MonoBehaviour
 		if (newAgingMode != AgingMode)
 		{
 			//Going to standard or off
-			if (newAgingMode == AgingMode.STANDARD || newAgingMode == AgingMode.OFF)
+			if (newAgingMode == AgingMode.NORMAL || newAgingMode == AgingMode.OFF)
 			{
 				if (AgingMode == AgingMode.SLOW)
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							c.SetStat("Age", c.GetStat("Age") / 2);
 							if (c.HasStat("DeathAge"))
@@ -764,7 +765,7 @@ public partial class GameData : MonoBehaviour
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							c.SetStat("Age", c.GetStat("Age") * 2);
 							if (c.HasStat("DeathAge"))
@@ -780,7 +781,7 @@ public partial class GameData : MonoBehaviour
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							// SLOW to FAST covers both steps at once: divide by 2 twice, i.e. by
 							// 4.
@@ -795,7 +796,7 @@ public partial class GameData : MonoBehaviour
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							c.SetStat("Age", c.GetStat("Age") / 2);
 							if (c.HasStat("DeathAge"))
@@ -811,7 +812,7 @@ public partial class GameData : MonoBehaviour
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							c.SetStat("Age", c.GetStat("Age") * 4);
 							if (c.HasStat("DeathAge"))
@@ -824,7 +825,7 @@ public partial class GameData : MonoBehaviour
 				{
 					foreach (var c in CurrentSimulation.Characters)
 					{
-						if (c.Type == CharacterType.Villager && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
+						if (c.Type == AnimalType.HUMAN && !Tags[c].Contains("Witch") && !Tags[c].Contains("Ghost") && !Tags[c].Contains("Rickett"))
 						{
 							c.SetStat("Age", c.GetStat("Age") * 2);
 							if (c.HasStat("DeathAge"))

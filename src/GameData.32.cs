@@ -6,6 +6,7 @@ using System.Text;
 using SocialSimulator;
 using System.Linq;
 using Debug = UnityEngine.Debug;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {

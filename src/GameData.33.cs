@@ -7,16 +7,15 @@ using FMODUnity;
 using Humanizer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Pathfinding;
-using Shapes2D;
 using SocialSimulator;
 using SocialSimulator.Data;
 using TMPro;
-using Unity.AI;
-using Unity.AI.Navigation;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using ScriptableObjects;
+using static SimpleSchedule;
+using static SkillLevels;
 
 public partial class GameData : MonoBehaviour
 {
@@ -446,7 +445,7 @@ public partial class GameData : MonoBehaviour
 			// Slot 3 holds the player's entry; slots 0 to 2 are the other contestants. Each
 			// category the item's own categories match at the same position scores one point, so
 			// three points is a full match.
-			int[] craftingContestCategories = GameData.GetCraftingContestCategories(BaseItem.AllItemsById[this.CraftingContestData.Items[3]]);
+			int[] craftingContestCategories = this.GetCraftingContestCategories(BaseItem.AllItemsById[this.CraftingContestData.Items[3]]);
 			int num = 0;
 			for (int i = 0; i < craftingContestCategories.Length; i++)
 			{
@@ -463,7 +462,7 @@ public partial class GameData : MonoBehaviour
 			}
 			else
 			{
-				craftingContestCategories = GameData.GetCraftingContestCategories(BaseItem.AllItemsById[this.CraftingContestData.Items[this.CraftingContestData.Winner]]);
+				craftingContestCategories = this.GetCraftingContestCategories(BaseItem.AllItemsById[this.CraftingContestData.Items[this.CraftingContestData.Winner]]);
 				int num2 = 0;
 				for (int j = 0; j < craftingContestCategories.Length; j++)
 				{

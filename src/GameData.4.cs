@@ -5,11 +5,10 @@ using SocialSimulator;
 using UnityEngine.UI;
 using System.Linq;
 using SocialSimulator.Data;
-using SocialSimulator.Data.Perk;
 using FMODUnity;
 using Newtonsoft.Json;
 using System;
-using _Scripts.InteractableEntities;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {
@@ -249,7 +248,7 @@ public partial class GameData : MonoBehaviour
                         if (headData.Key != null)
                         {
                             // One animal is created per stock entry, not per unit counted in it.
-                            var newAnimal = new Character(GetLocalizedAnimalString(animalPrefab.Name), "Bill", r.Next(2) == 0 ? Gender.Male : Gender.Female, new BlankArtificialIntellegence());
+                            var newAnimal = new Character(GetLocalizedAnimalString(animalPrefab.Name), "Bill", r.Next(2) == 0 ? Gender.MALE : Gender.FEMALE, new BlankArtificialIntellegence());
                             newAnimal.FirstNameToken = animalPrefab.Name;
                             newAnimal.FirstNameTable = StringTableId.ANIMAL_STRINGS;
                             newAnimal.Type = animalPrefab.Type;
@@ -284,7 +283,7 @@ public partial class GameData : MonoBehaviour
                     {
                         if (headData.Key != null)
                         {
-                            var newAnimal = new Character(GetLocalizedAnimalString(animalPrefab.Name), "Bill", r.Next(2) == 0 ? Gender.Male : Gender.Female, new BlankArtificialIntellegence());
+                            var newAnimal = new Character(GetLocalizedAnimalString(animalPrefab.Name), "Bill", r.Next(2) == 0 ? Gender.MALE : Gender.FEMALE, new BlankArtificialIntellegence());
                             newAnimal.FirstNameToken = animalPrefab.Name;
                             newAnimal.FirstNameTable = StringTableId.ANIMAL_STRINGS;
                             newAnimal.Type = animalPrefab.Type;

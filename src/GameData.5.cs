@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SocialSimulator;
 using SocialSimulator.Data;
-using SocialSimulator.NPC;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -232,7 +231,7 @@ public partial class GameData : MonoBehaviour
     {
         var serializer = new JsonSerializer();
         SaveData save = null;
-        // This path is not combined with FarmSceneManager.GetSavePath(), unlike DeleteSave.
+        // GetSaveSubdirectory() is already a full path under FarmSceneManager.GetSavePath().
         string pathTest = GetSaveSubdirectory() + text + (GameData.SAVE_COMPRESSION ? ".gz" : ".json");
         if (File.Exists(pathTest))
         {

@@ -1,18 +1,7 @@
 using FMODUnity;
 using Humanizer;
-using Syrira.Utils;
 using Newtonsoft.Json;
-using NodeCanvas.Framework;
-using Polyglot;
-using Rewired;
-using SickDev.ConsoleSystem;
-using SickDev.DevTools;
-using SimpleFileBrowser;
-using SocialSimulator.Crafting;
 using SocialSimulator.Data;
-using SocialSimulator.Dialog;
-using SocialSimulator.Farming;
-using SocialSimulator.Resource;
 using Steamworks;
 using System;
 using System.Buffers;
@@ -29,6 +18,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using ScriptableObjects;
+using static SimpleSchedule;
 
 
 public partial class GameData : MonoBehaviour
@@ -46,14 +37,14 @@ public partial class GameData : MonoBehaviour
 		// in AllCharacters or in the simulation save. The loop stops after 100 passes even if some
 		// entities stay marked, so a save can't hang on an entity that UpdateEntities never
 		// removes.
-		while (GameData.CurrentSimulation.Entities.Any((Entity entity) => entity.MarkedForDelete) && num < 100)
+		while (this.CurrentSimulation.Entities.Any((Entity entity) => entity.MarkedForDelete) && num < 100)
 		{
 			this.UpdateEntities();
 			num++;
 		}
 		// CreateDirectory does nothing if the folder exists, so it is safe to call before every
 		// save.
-		Directory.CreateDirectory(Path.Combine(FarmSceneManager.GetSavePath(), this.GetSaveSubdirectory()));
+		Directory.CreateDirectory(Path.Combine(FarmSceneManager.GetSavePath(), GameData.GetSaveSubdirectory()));
 		JsonSerializer serializer = new JsonSerializer();
 		// Snapshot of the configured professions. Every profession is stored as its position in
 		// this list, so a load must use a list in the same order.
@@ -65,8 +56,8 @@ public partial class GameData : MonoBehaviour
 		// added back after the save object exists.
 		if (this.CutsceneMode == CutsceneMode.TOTAL)
 		{
-			empty = GameData._currentScene;
-			GameData.PlayedCutscenes.Remove(GameData._currentScene);
+			empty = this._currentScene;
+			this.PlayedCutscenes.Remove(this._currentScene);
 		}
 		// While a scene is unloading, the player's position still belongs to the old scene. The
 		// target scene is saved instead, and LocationNotSet tells the loader to ignore the
@@ -76,117 +67,117 @@ public partial class GameData : MonoBehaviour
 			PlayerLocation = new SceneAndPosition
 			{
 				Position = new SerializableVector3(UnityEngine.Object.FindObjectOfType<PlayerScript>().transform.position),
-				Scene = (this.UnloadingScene ? GameData._newScene : GameData._currentScene),
+				Scene = (this.UnloadingScene ? this._newScene : this._currentScene),
 				LocationNotSet = this.UnloadingScene
 			},
-			SimulationSave = GameData.CurrentSimulation.CreateSaveFileData(),
-			CurrentPlayer = GameData.CurrentSimulation.AllCharacters.IndexOf(GameData.PlayerCharacter),
-			PlayerHouse = GameData.Houses.IndexOf(GameData.PlayerHouse),
-			BoatHouse = GameData.Houses.IndexOf(this.BoatHouse)
+			SimulationSave = this.CurrentSimulation.CreateSaveFileData(),
+			CurrentPlayer = this.CurrentSimulation.AllCharacters.IndexOf(this.PlayerCharacter),
+			PlayerHouse = this.Houses.IndexOf(this.PlayerHouse),
+			BoatHouse = this.Houses.IndexOf(this.BoatHouse)
 		};
 		// Each inventory slot is a list of (item, count) pairs. Items are turned into ItemSave.
 		// The counts are copied as they are.
-		saveData.ItemSlots = (from items in GameData.InventorySlots
+		saveData.ItemSlots = (from items in this.InventorySlots
 		select (from kvp in items
 		select new Tuple<ItemSave, int>(ItemSave.Create(kvp.Item1), kvp.Item2)).ToArray<Tuple<ItemSave, int>>()).ToArray<Tuple<ItemSave, int>[]>();
 		saveData.LockedInventoryRows = this.LockedInventoryRows;
-		saveData.Traits = GameData.Traits.ToDictionary((KeyValuePair<Character, string[]> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, string[]> kvp) => kvp.Value);
+		saveData.Traits = this.Traits.ToDictionary((KeyValuePair<Character, string[]> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, string[]> kvp) => kvp.Value);
 		// Only KnownTraits, KnownHobbies, NextMove, RelationsScore, AllRelationsScore and
 		// ItemGifted leave out characters that are no longer in AllCharacters. The other character
 		// maps write -1 for such a key. If two such keys reach ToDictionary, it throws a
 		// duplicate-key exception.
-		saveData.KnownTraits = (from kvp in GameData.KnownTraits
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key)
-		select kvp).ToDictionary((KeyValuePair<Character, bool[]> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, bool[]> kvp) => kvp.Value);
-		saveData.KnownHobbies = (from kvp in GameData.KnownHobbies
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key)
-		select kvp).ToDictionary((KeyValuePair<Character, HashSet<string>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, HashSet<string>> kvp) => kvp.Value);
-		saveData.Favorites = GameData.Favorites.ToDictionary((KeyValuePair<Character, BaseItem[]> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, BaseItem[]> kvp) => (from item in kvp.Value
+		saveData.KnownTraits = (from kvp in this.KnownTraits
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key)
+		select kvp).ToDictionary((KeyValuePair<Character, bool[]> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, bool[]> kvp) => kvp.Value);
+		saveData.KnownHobbies = (from kvp in this.KnownHobbies
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key)
+		select kvp).ToDictionary((KeyValuePair<Character, HashSet<string>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, HashSet<string>> kvp) => kvp.Value);
+		saveData.Favorites = this.Favorites.ToDictionary((KeyValuePair<Character, BaseItem[]> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, BaseItem[]> kvp) => (from item in kvp.Value
 		select item.Id).ToArray<long>());
-		saveData.Family = GameData.Family.ToDictionary((KeyValuePair<Character, List<Tuple<Character, string>>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Tuple<Character, string>>> kvp) => (from kvp2 in kvp.Value
-		select new Tuple<int, string>(GameData.CurrentSimulation.AllCharacters.IndexOf(kvp2.Item1), kvp2.Item2)).ToList<Tuple<int, string>>());
-		saveData.Tags = GameData.Tags.ToDictionary((KeyValuePair<Character, List<string>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<string>> kvp) => kvp.Value);
-		saveData.Quests = (from quest in GameData.Quests
-		select new QuestSave(quest, GameData.CurrentSimulation.AllCharacters)).ToList<QuestSave>();
-		saveData.BoardQuests = (from quest in GameData.BoardQuests
-		select new BoardQuestSave(quest, GameData.CurrentSimulation.AllCharacters)).ToList<BoardQuestSave>();
-		saveData.BoardNew = GameData.BoardNew;
+		saveData.Family = this.Family.ToDictionary((KeyValuePair<Character, List<Tuple<Character, string>>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Tuple<Character, string>>> kvp) => (from kvp2 in kvp.Value
+		select new Tuple<int, string>(this.CurrentSimulation.AllCharacters.IndexOf(kvp2.Item1), kvp2.Item2)).ToList<Tuple<int, string>>());
+		saveData.Tags = this.Tags.ToDictionary((KeyValuePair<Character, List<string>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<string>> kvp) => kvp.Value);
+		saveData.Quests = (from quest in this.Quests
+		select new QuestSave(quest, this.CurrentSimulation.AllCharacters)).ToList<QuestSave>();
+		saveData.BoardQuests = (from quest in this.BoardQuests
+		select new BoardQuestSave(quest, this.CurrentSimulation.AllCharacters)).ToList<BoardQuestSave>();
+		saveData.BoardNew = this.BoardNew;
 		saveData.Mail = (from mail in this.Mail
-		select new MailSave(mail, GameData.CurrentSimulation.AllCharacters)).ToList<MailSave>();
-		saveData.Tracking = (from c in GameData.Tracking
-		select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
-		saveData.Collected = GameData.Collected.ToList<long>();
-		saveData.SkillPerks = GameData.SkillPerks.ToList<int>();
-		saveData.RedeemedCodes = GameData.RedeemedCodes.ToList<string>();
-		saveData.Matchmade = (from kvp in GameData.Matchmade
-		select new Tuple<int, int>(GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Item1), GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Item2))).ToList<Tuple<int, int>>();
-		saveData.PeopleQuests = (from quest in GameData.PeopleQuests
-		select new BoardQuestSave(quest, GameData.CurrentSimulation.AllCharacters)).ToList<BoardQuestSave>();
+		select new MailSave(mail, this.CurrentSimulation.AllCharacters)).ToList<MailSave>();
+		saveData.Tracking = (from c in this.Tracking
+		select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
+		saveData.Collected = this.Collected.ToList<long>();
+		saveData.SkillPerks = this.SkillPerks.ToList<int>();
+		saveData.RedeemedCodes = this.RedeemedCodes.ToList<string>();
+		saveData.Matchmade = (from kvp in this.Matchmade
+		select new Tuple<int, int>(this.CurrentSimulation.AllCharacters.IndexOf(kvp.Item1), this.CurrentSimulation.AllCharacters.IndexOf(kvp.Item2))).ToList<Tuple<int, int>>();
+		saveData.PeopleQuests = (from quest in this.PeopleQuests
+		select new BoardQuestSave(quest, this.CurrentSimulation.AllCharacters)).ToList<BoardQuestSave>();
 		// Pending gifts are saved as (item, count), using ItemSave in place of the live
 		// StaticItem.
-		saveData.Gifts = GameData.Gifts.ToDictionary((KeyValuePair<Character, Tuple<StaticItem, int>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Tuple<StaticItem, int>> kvp) => new Tuple<ItemSave, int>(ItemSave.Create(kvp.Value.Item1), kvp.Value.Item2));
-		saveData.ReservedLocations = (from destination in GameData.ReservedLocations
+		saveData.Gifts = this.Gifts.ToDictionary((KeyValuePair<Character, Tuple<StaticItem, int>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Tuple<StaticItem, int>> kvp) => new Tuple<ItemSave, int>(ItemSave.Create(kvp.Value.Item1), kvp.Value.Item2));
+		saveData.ReservedLocations = (from destination in this.ReservedLocations
 		select new Tuple<string, string>(destination.Scene, destination.Name)).ToList<Tuple<string, string>>();
-		saveData.CurrentSlot = GameData.CurrentSlot.ToDictionary((KeyValuePair<Character, Slot> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Slot> kvp) => kvp.Value);
-		saveData.NextSlot = GameData.NextSlot.ToDictionary((KeyValuePair<Character, Slot> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Slot> kvp) => kvp.Value);
+		saveData.CurrentSlot = this.CurrentSlot.ToDictionary((KeyValuePair<Character, Slot> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Slot> kvp) => kvp.Value);
+		saveData.NextSlot = this.NextSlot.ToDictionary((KeyValuePair<Character, Slot> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Slot> kvp) => kvp.Value);
 		// A null destination becomes two empty strings, scene and name, because the save keeps
 		// only strings and not a destination reference.
-		saveData.NextMove = (from kvp in GameData.NextMove
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key)
-		select kvp).ToDictionary((KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> kvp) => new Tuple<long, string, string, int, float>(kvp.Value.Item1, (kvp.Value.Item2 != null) ? kvp.Value.Item2.Scene : string.Empty, (kvp.Value.Item2 != null) ? kvp.Value.Item2.Name : string.Empty, kvp.Value.Item3, kvp.Value.Item4));
-		saveData.RelationsScore = (from kvp in GameData.RelationsScore
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key)
-		select kvp).ToDictionary((KeyValuePair<Character, int> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
+		saveData.NextMove = (from kvp in this.NextMove
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key)
+		select kvp).ToDictionary((KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> kvp) => new Tuple<long, string, string, int, float>(kvp.Value.Item1, (kvp.Value.Item2 != null) ? kvp.Value.Item2.Scene : string.Empty, (kvp.Value.Item2 != null) ? kvp.Value.Item2.Name : string.Empty, kvp.Value.Item3, kvp.Value.Item4));
+		saveData.RelationsScore = (from kvp in this.RelationsScore
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key)
+		select kvp).ToDictionary((KeyValuePair<Character, int> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
 		// The filter is applied twice, to the outer character and to every inner character, so a
 		// removed character is left out on both sides of a relation score.
-		saveData.AllRelationsScore = (from kvp in GameData.AllRelationsScore
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key)
-		select kvp).ToDictionary((KeyValuePair<Character, Dictionary<Character, int>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Dictionary<Character, int>> kvp) => (from kvp2 in kvp.Value
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp2.Key)
-		select kvp2).ToDictionary((KeyValuePair<Character, int> kvp2) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp2.Key), (KeyValuePair<Character, int> kvp2) => kvp2.Value));
-		saveData.Schedules = this.Schedules.ToDictionary((KeyValuePair<Character, SimpleSchedule> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, SimpleSchedule> kvp) => kvp.Value);
-		saveData.ProfessionsDictionary = GameData.Professions.ToDictionary((KeyValuePair<Character, Profession> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Profession> kvp) => professionsList.IndexOf(kvp.Value));
-		saveData.NextDayProfessionsDictionary = GameData.NextDayProfessions.ToDictionary((KeyValuePair<Character, Profession> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Profession> kvp) => professionsList.IndexOf(kvp.Value));
-		saveData.NextDayProfessionChoicesDictionary = GameData.NextDayProfessionChoices.ToDictionary((KeyValuePair<Character, List<Profession>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Profession>> kvp) => (from value in kvp.Value
+		saveData.AllRelationsScore = (from kvp in this.AllRelationsScore
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key)
+		select kvp).ToDictionary((KeyValuePair<Character, Dictionary<Character, int>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Dictionary<Character, int>> kvp) => (from kvp2 in kvp.Value
+		where this.CurrentSimulation.AllCharacters.Contains(kvp2.Key)
+		select kvp2).ToDictionary((KeyValuePair<Character, int> kvp2) => this.CurrentSimulation.AllCharacters.IndexOf(kvp2.Key), (KeyValuePair<Character, int> kvp2) => kvp2.Value));
+		saveData.Schedules = this.Schedules.ToDictionary((KeyValuePair<Character, SimpleSchedule> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, SimpleSchedule> kvp) => kvp.Value);
+		saveData.ProfessionsDictionary = this.Professions.ToDictionary((KeyValuePair<Character, Profession> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Profession> kvp) => professionsList.IndexOf(kvp.Value));
+		saveData.NextDayProfessionsDictionary = this.NextDayProfessions.ToDictionary((KeyValuePair<Character, Profession> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Profession> kvp) => professionsList.IndexOf(kvp.Value));
+		saveData.NextDayProfessionChoicesDictionary = this.NextDayProfessionChoices.ToDictionary((KeyValuePair<Character, List<Profession>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Profession>> kvp) => (from value in kvp.Value
 		select professionsList.IndexOf(value)).ToArray<int>());
 		// ToList creates a new copy of professionsList each time an entry is converted. It returns
 		// the same indices as professionsList.IndexOf.
-		saveData.ProfessionData = this.ProfessionData.ToDictionary((KeyValuePair<Profession, ProfessionData> kvp) => professionsList.ToList<Profession>().IndexOf(kvp.Key), (KeyValuePair<Profession, ProfessionData> kvp) => new ProfessionDataSave(kvp.Value, GameData.CurrentSimulation.AllCharacters));
-		saveData.ExpeditionData = GameData.ExpeditionData.ToDictionary((KeyValuePair<Profession, Tuple<int, int>> kvp) => professionsList.ToList<Profession>().IndexOf(kvp.Key), (KeyValuePair<Profession, Tuple<int, int>> kvp) => kvp.Value);
-		saveData.Houses = GameData.Houses.ToArray<House>();
-		saveData.HousesDictionary = GameData.CharacterToHouses.ToDictionary((KeyValuePair<Character, House> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, House> kvp) => GameData.Houses.IndexOf(kvp.Value));
-		saveData.TempHousing = GameData.TempHousing.ToDictionary((KeyValuePair<Character, List<Tuple<House, long>>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Tuple<House, long>>> kvp) => (from kvp2 in kvp.Value
-		select new Tuple<int, long>(GameData.Houses.IndexOf(kvp2.Item1), kvp2.Item2)).ToList<Tuple<int, long>>());
+		saveData.ProfessionData = this.ProfessionData.ToDictionary((KeyValuePair<Profession, ProfessionData> kvp) => professionsList.ToList<Profession>().IndexOf(kvp.Key), (KeyValuePair<Profession, ProfessionData> kvp) => new ProfessionDataSave(kvp.Value, this.CurrentSimulation.AllCharacters));
+		saveData.ExpeditionData = this.ExpeditionData.ToDictionary((KeyValuePair<Profession, Tuple<int, int>> kvp) => professionsList.ToList<Profession>().IndexOf(kvp.Key), (KeyValuePair<Profession, Tuple<int, int>> kvp) => kvp.Value);
+		saveData.Houses = this.Houses.ToArray<House>();
+		saveData.HousesDictionary = this.CharacterToHouses.ToDictionary((KeyValuePair<Character, House> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, House> kvp) => this.Houses.IndexOf(kvp.Value));
+		saveData.TempHousing = this.TempHousing.ToDictionary((KeyValuePair<Character, List<Tuple<House, long>>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, List<Tuple<House, long>>> kvp) => (from kvp2 in kvp.Value
+		select new Tuple<int, long>(this.Houses.IndexOf(kvp2.Item1), kvp2.Item2)).ToList<Tuple<int, long>>());
 		// The entity id counter is saved so that entities created after a load don't reuse ids
 		// that are already in the save.
 		saveData.NextId = Entity.NextId;
-		saveData.FirstTalk = GameData.FirstTalk.ToDictionary((KeyValuePair<Character, bool> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, bool> kvp) => kvp.Value);
-		saveData.Talked = GameData.Talked.ToDictionary((KeyValuePair<Character, int> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
-		saveData.Insulted = GameData.Insulted.ToDictionary((KeyValuePair<Character, int> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
-		saveData.LastGifted = GameData.LastGifted.ToDictionary((KeyValuePair<Character, long> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, long> kvp) => kvp.Value);
-		saveData.GivenGoodGift = (from c in GameData.GivenGoodGift
-		select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
-		saveData.GivenBadGift = (from c in GameData.GivenBadGift
-		select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
-		saveData.Proposed = GameData.Proposed.ToDictionary((KeyValuePair<Character, int> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
-		saveData.AttemptedAdoption = GameData.AttemptedAdoption.ToDictionary((KeyValuePair<Character, int> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
+		saveData.FirstTalk = this.FirstTalk.ToDictionary((KeyValuePair<Character, bool> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, bool> kvp) => kvp.Value);
+		saveData.Talked = this.Talked.ToDictionary((KeyValuePair<Character, int> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
+		saveData.Insulted = this.Insulted.ToDictionary((KeyValuePair<Character, int> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
+		saveData.LastGifted = this.LastGifted.ToDictionary((KeyValuePair<Character, long> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, long> kvp) => kvp.Value);
+		saveData.GivenGoodGift = (from c in this.GivenGoodGift
+		select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
+		saveData.GivenBadGift = (from c in this.GivenBadGift
+		select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
+		saveData.Proposed = this.Proposed.ToDictionary((KeyValuePair<Character, int> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
+		saveData.AttemptedAdoption = this.AttemptedAdoption.ToDictionary((KeyValuePair<Character, int> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, int> kvp) => kvp.Value);
 		// The keys of funerals, dates and weddings are long values that are copied as they are.
 		// Only the characters are turned into indices.
-		saveData.Funerals = GameData.Funerals.ToDictionary((KeyValuePair<long, Character> kvp) => kvp.Key, (KeyValuePair<long, Character> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Value));
-		saveData.Dates = GameData.Dates.ToDictionary((KeyValuePair<long, Tuple<Character, int>> kvp) => kvp.Key, (KeyValuePair<long, Tuple<Character, int>> kvp) => new Tuple<int, int>(GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item1), kvp.Value.Item2));
-		saveData.Weddings = GameData.Weddings.ToDictionary((KeyValuePair<long, Tuple<Character, Character>> kvp) => kvp.Key, (KeyValuePair<long, Tuple<Character, Character>> kvp) => new Tuple<int, int>(GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item1), GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item2)));
-		saveData.Leaving = GameData.Leaving.ToDictionary((KeyValuePair<Character, long> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, long> kvp) => kvp.Value);
-		saveData.Diseases = (from disease in GameData.Diseases
-		select new DiseaseStateSave(disease, GameData.CurrentSimulation.AllCharacters)).ToList<DiseaseStateSave>();
+		saveData.Funerals = this.Funerals.ToDictionary((KeyValuePair<long, Character> kvp) => kvp.Key, (KeyValuePair<long, Character> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Value));
+		saveData.Dates = this.Dates.ToDictionary((KeyValuePair<long, Tuple<Character, int>> kvp) => kvp.Key, (KeyValuePair<long, Tuple<Character, int>> kvp) => new Tuple<int, int>(this.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item1), kvp.Value.Item2));
+		saveData.Weddings = this.Weddings.ToDictionary((KeyValuePair<long, Tuple<Character, Character>> kvp) => kvp.Key, (KeyValuePair<long, Tuple<Character, Character>> kvp) => new Tuple<int, int>(this.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item1), this.CurrentSimulation.AllCharacters.IndexOf(kvp.Value.Item2)));
+		saveData.Leaving = this.Leaving.ToDictionary((KeyValuePair<Character, long> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, long> kvp) => kvp.Value);
+		saveData.Diseases = (from disease in this.Diseases
+		select new DiseaseStateSave(disease, this.CurrentSimulation.AllCharacters)).ToList<DiseaseStateSave>();
 		// Contact tracing has no filter on either level. Removed characters come out as -1, and
 		// two of them in one map cause a duplicate-key exception.
-		saveData.ContactTracing = GameData.ContactTracing.ToDictionary((KeyValuePair<Character, Dictionary<Character, int>> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Dictionary<Character, int>> kvp) => kvp.Value.ToDictionary((KeyValuePair<Character, int> kvp2) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp2.Key), (KeyValuePair<Character, int> kvp2) => kvp2.Value));
-		saveData.PlayedCutscenes = GameData.PlayedCutscenes.ToList<string>();
-		saveData.NeedNewSingles = GameData.NeedNewSingles;
-		saveData.StumpHouseOpen = GameData.StumpHouseOpen;
+		saveData.ContactTracing = this.ContactTracing.ToDictionary((KeyValuePair<Character, Dictionary<Character, int>> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, Dictionary<Character, int>> kvp) => kvp.Value.ToDictionary((KeyValuePair<Character, int> kvp2) => this.CurrentSimulation.AllCharacters.IndexOf(kvp2.Key), (KeyValuePair<Character, int> kvp2) => kvp2.Value));
+		saveData.PlayedCutscenes = this.PlayedCutscenes.ToList<string>();
+		saveData.NeedNewSingles = this.NeedNewSingles;
+		saveData.StumpHouseOpen = this.StumpHouseOpen;
 		saveData.ScenesAlwaysAllowed = this.ScenesAlwaysAllowed.ToList<string>();
-		saveData.ShownDialogs = GameData.ShownDialogs.ToList<bool>();
-		saveData.SchedulerSave = this.Scheduler.CreateSave(GameData.CurrentSimulation.AllCharacters);
+		saveData.ShownDialogs = this.ShownDialogs.ToList<bool>();
+		saveData.SchedulerSave = this.Scheduler.CreateSave(this.CurrentSimulation.AllCharacters);
 		// Drops in the current scene exist as scene objects, so they are turned into ItemDropInfo
 		// here with the current scene and their last position. Drops in other scenes are already
 		// stored as info. Both kinds are saved in one list.
@@ -197,23 +188,23 @@ public partial class GameData : MonoBehaviour
 			Items = drop.Items,
 			DayCreated = drop.DayCreated,
 			Location = drop.LastPosition,
-			Scene = GameData._currentScene
+			Scene = this._currentScene
 		})).ToList<ItemDropInfoSave>();
-		saveData.SnowAmount = GameData.SnowAmount;
-		saveData.DialogsChosen = GameData.DialogsChosen;
+		saveData.SnowAmount = this.SnowAmount;
+		saveData.DialogsChosen = this.DialogsChosen;
 		saveData.HalloweenData = this.HalloweenData;
 		saveData.FishingData = new FishingDataSave
 		{
 			Accepted = this.FishingData.Accepted,
 			Credits = this.FishingData.Credits,
-			Director = ((this.FishingData.Director == null) ? -1 : GameData.CurrentSimulation.AllCharacters.IndexOf(this.FishingData.Director)),
+			Director = ((this.FishingData.Director == null) ? -1 : this.CurrentSimulation.AllCharacters.IndexOf(this.FishingData.Director)),
 			HideSignup = this.FishingData.HideSignup,
 			HideTokens = this.FishingData.HideTokens,
 			Participants = ((this.FishingData.Participants == null) ? null : (from c in this.FishingData.Participants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>()),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>()),
 			Teleported = this.FishingData.Teleported,
 			CutscenePlayed = this.FishingData.CutscenePlayed,
-			TopScorer = ((this.FishingData.TopScorer == null) ? -1 : GameData.CurrentSimulation.AllCharacters.IndexOf(this.FishingData.TopScorer)),
+			TopScorer = ((this.FishingData.TopScorer == null) ? -1 : this.CurrentSimulation.AllCharacters.IndexOf(this.FishingData.TopScorer)),
 			TopScore = this.FishingData.TopScore,
 			SoundStart = this.FishingData.SoundStart,
 			SoundTick = this.FishingData.SoundTick,
@@ -223,16 +214,16 @@ public partial class GameData : MonoBehaviour
 		{
 			Accepted = this.WinterGalaData.Accepted,
 			PastDue = this.WinterGalaData.PastDue,
-			Quest = GameData.Quests.IndexOf(this.WinterGalaData.Quest),
+			Quest = this.Quests.IndexOf(this.WinterGalaData.Quest),
 			Total = this.WinterGalaData.Total
 		});
 		saveData.CraftingContestData = ((this.CraftingContestData == null) ? null : new CraftingContestDataSave
 		{
 			Contestants = (from c in this.CraftingContestData.Contestants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
-			Host = GameData.CurrentSimulation.AllCharacters.IndexOf(this.CraftingContestData.Host),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			Host = this.CurrentSimulation.AllCharacters.IndexOf(this.CraftingContestData.Host),
 			Judges = (from c in this.CraftingContestData.Judges
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			JudgeDialogs = this.CraftingContestData.JudgeDialogs,
 			Accepted = this.CraftingContestData.Accepted,
 			Teleported = this.CraftingContestData.Teleported,
@@ -247,9 +238,9 @@ public partial class GameData : MonoBehaviour
 		});
 		saveData.LanternFestivalData = ((this.LanternFestivalData == null) ? null : new LanternFestivalDataSave
 		{
-			Host = GameData.CurrentSimulation.AllCharacters.IndexOf(this.LanternFestivalData.Host),
+			Host = this.CurrentSimulation.AllCharacters.IndexOf(this.LanternFestivalData.Host),
 			Participants = (from c in this.LanternFestivalData.Participants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			ReleaseTime = this.LanternFestivalData.ReleaseTime,
 			CutscenePlayed = this.LanternFestivalData.CutscenePlayed,
 			Accepted = this.LanternFestivalData.Accepted,
@@ -258,32 +249,32 @@ public partial class GameData : MonoBehaviour
 		});
 		saveData.FallFestivalData = ((this.FallFestivalData == null) ? null : new FallFestivalDataSave
 		{
-			GrangeJudge = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.GrangeJudge),
+			GrangeJudge = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.GrangeJudge),
 			GrangeAccepted = this.FallFestivalData.GrangeAccepted,
 			GrangeReward = this.FallFestivalData.GrangeReward,
 			GrangeContestants = (from c in this.FallFestivalData.GrangeContestants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
-			AnimalJudge = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.AnimalJudge),
-			AnimalChosen = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.AnimalChosen),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			AnimalJudge = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.AnimalJudge),
+			AnimalChosen = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.AnimalChosen),
 			AnimalResults = this.FallFestivalData.AnimalResults,
 			AnimalContestants = (from c in this.FallFestivalData.AnimalContestants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			Animals = (from c in this.FallFestivalData.Animals
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			ShowAnimals = this.FallFestivalData.ShowAnimals,
 			ReturnedAnimals = this.FallFestivalData.ReturnedAnimals,
-			WitchWorker = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.WitchWorker),
-			FoodWorker = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.FoodWorker),
-			FarmWorker = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.FarmWorker)
+			WitchWorker = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.WitchWorker),
+			FoodWorker = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.FoodWorker),
+			FarmWorker = this.CurrentSimulation.AllCharacters.IndexOf(this.FallFestivalData.FarmWorker)
 		});
 		saveData.BakeOffData = ((this.BakeOffData == null) ? null : new BakeOffDataSave
 		{
 			Judges = (from c in this.BakeOffData.Judges
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			Contestants = (from c in this.BakeOffData.Contestants
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			Viewers = (from c in this.BakeOffData.Viewers
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
+			select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>(),
 			JudgeItems = this.BakeOffData.JudgeItems,
 			TotalScore = this.BakeOffData.TotalScore,
 			Accepted = this.BakeOffData.Accepted,
@@ -303,7 +294,7 @@ public partial class GameData : MonoBehaviour
 				Items = drop.Items,
 				DayCreated = drop.DayCreated,
 				Location = drop.LastPosition,
-				Scene = GameData._currentScene
+				Scene = this._currentScene
 			})).ToList<ItemDropInfoSave>()),
 			SoundStart = this.BakeOffData.SoundStart,
 			SoundTick = this.BakeOffData.SoundTick,
@@ -321,7 +312,7 @@ public partial class GameData : MonoBehaviour
 				{
 					Amount = data2.Amount,
 					Characters = ((data2.Characters != null) ? (from c in data2.Characters
-					select (c == null) ? -1 : GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>() : new int[0])
+					select (c == null) ? -1 : this.CurrentSimulation.AllCharacters.IndexOf(c)).ToArray<int>() : new int[0])
 				}).ToArray<PillarRequirementSave>(),
 				CutscenePlayed = data.CutscenePlayed
 			}).ToArray<PillarDataSave>(),
@@ -334,77 +325,77 @@ public partial class GameData : MonoBehaviour
 		{
 			Duration = blessing.Duration,
 			Id = blessing.Id,
-			Character = ((blessing.Character == null) ? -1 : GameData.CurrentSimulation.AllCharacters.IndexOf(blessing.Character))
+			Character = ((blessing.Character == null) ? -1 : this.CurrentSimulation.AllCharacters.IndexOf(blessing.Character))
 		}).ToArray<BlessingDataSave>();
 		saveData.BloodMoonData = this.BloodMoonData;
 		saveData.WitchCovenData = this.WitchCovenData;
 		saveData.FollowGhostQuest = new FollowGhostQuestSave
 		{
 			CutscenePlayed = this.FollowGhostQuest.CutscenePlayed,
-			Ghost = GameData.CurrentSimulation.AllCharacters.IndexOf(this.FollowGhostQuest.Ghost),
-			Quest = GameData.Quests.IndexOf(this.FollowGhostQuest.Quest),
+			Ghost = this.CurrentSimulation.AllCharacters.IndexOf(this.FollowGhostQuest.Ghost),
+			Quest = this.Quests.IndexOf(this.FollowGhostQuest.Quest),
 			AlertShown = this.FollowGhostQuest.AlertShown
 		};
-		saveData.NeedScheduleCalculate = GameData.NeedScheduleCalculate;
-		saveData.AdoptNextBoat = GameData.AdoptNextBoat;
+		saveData.NeedScheduleCalculate = this.NeedScheduleCalculate;
+		saveData.AdoptNextBoat = this.AdoptNextBoat;
 		saveData.BirdSchedule = this.BirdController.BirdSchedule;
 		saveData.WildAnimalSchedule = this.WildAnimalController.Schedule;
 		saveData.WildAnimals = (from animal in this.WildAnimalController.Animals
-		select GameData.CurrentSimulation.AllCharacters.IndexOf(animal)).ToList<int>();
-		saveData.BabyNameOpen = GameData._babyNameOpen;
-		saveData.HouseScene = GameData.HouseScene;
-		saveData.HouseValues = GameData.HouseValues;
+		select this.CurrentSimulation.AllCharacters.IndexOf(animal)).ToList<int>();
+		saveData.BabyNameOpen = this._babyNameOpen;
+		saveData.HouseScene = this.HouseScene;
+		saveData.HouseValues = this.HouseValues;
 		// Building infos are stored as an array of (UId, info) pairs. Entity-keyed maps use the
 		// entity UId, not the character index.
-		saveData.BuildingInfos = (from kvp in GameData.BuildingInfos
+		saveData.BuildingInfos = (from kvp in this.BuildingInfos
 		select new Tuple<long, BuildingInfoSave>(kvp.Key.UId, new BuildingInfoSave
 		{
 			Name = kvp.Value.Name,
 			IsStringId = kvp.Value.IsStringId,
 			StringTable = kvp.Value.StringTable,
 			Animals = ((kvp.Value.Animals == null) ? null : (from animal in kvp.Value.Animals
-			select GameData.CurrentSimulation.AllCharacters.IndexOf(animal)).ToArray<int>())
+			select this.CurrentSimulation.AllCharacters.IndexOf(animal)).ToArray<int>())
 		})).ToArray<Tuple<long, BuildingInfoSave>>();
-		saveData.EntityDestinations = GameData.EntityDestinations.ToDictionary((KeyValuePair<Entity, List<UnityDestination>> kvp) => kvp.Key.UId, (KeyValuePair<Entity, List<UnityDestination>> kvp) => (from dest in kvp.Value
+		saveData.EntityDestinations = this.EntityDestinations.ToDictionary((KeyValuePair<Entity, List<UnityDestination>> kvp) => kvp.Key.UId, (KeyValuePair<Entity, List<UnityDestination>> kvp) => (from dest in kvp.Value
 		select new UnityDestinationSave(dest)).ToList<UnityDestinationSave>());
-		saveData.EntityScenes = GameData.EntityScenes.ToDictionary((KeyValuePair<Entity, GameData.EntitySceneInfo> kvp) => kvp.Key.UId, (KeyValuePair<Entity, GameData.EntitySceneInfo> kvp) => new EntitySceneInfoSave
+		saveData.EntityScenes = this.EntityScenes.ToDictionary((KeyValuePair<Entity, GameData.EntitySceneInfo> kvp) => kvp.Key.UId, (KeyValuePair<Entity, GameData.EntitySceneInfo> kvp) => new EntitySceneInfoSave
 		{
 			Destinations = (from dest in kvp.Value.Destinations
 			select new UnityDestinationSave(dest)).ToList<UnityDestinationSave>(),
 			Entities = kvp.Value.Entities.ToDictionary((KeyValuePair<long, Entity> kvp2) => kvp2.Key, (KeyValuePair<long, Entity> kvp2) => kvp2.Value.UId)
 		});
-		saveData.CattleState = this.CattleState.ToDictionary((KeyValuePair<Character, CattleState> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, CattleState> kvp) => kvp.Value);
-		saveData.DeathCakeGifted = (from c in GameData.DeathCakeGifted
-		select GameData.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
+		saveData.CattleState = this.CattleState.ToDictionary((KeyValuePair<Character, CattleState> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, CattleState> kvp) => kvp.Value);
+		saveData.DeathCakeGifted = (from c in this.DeathCakeGifted
+		select this.CurrentSimulation.AllCharacters.IndexOf(c)).ToList<int>();
 		// Entries whose gifted item is null are left out, because the item Id cannot be read from
 		// a null item.
-		saveData.ItemGifted = (from kvp in GameData.ItemGifted
-		where GameData.CurrentSimulation.AllCharacters.Contains(kvp.Key) && kvp.Value != null
-		select kvp).ToDictionary((KeyValuePair<Character, BaseItem> kvp) => GameData.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, BaseItem> kvp) => kvp.Value.Id);
-		saveData.PreviousLevels = GameData._previousLevels;
-		saveData.LastMarriage = GameData.LastMarriage;
-		saveData.FishingMode = GameData.FishingMode;
+		saveData.ItemGifted = (from kvp in this.ItemGifted
+		where this.CurrentSimulation.AllCharacters.Contains(kvp.Key) && kvp.Value != null
+		select kvp).ToDictionary((KeyValuePair<Character, BaseItem> kvp) => this.CurrentSimulation.AllCharacters.IndexOf(kvp.Key), (KeyValuePair<Character, BaseItem> kvp) => kvp.Value.Id);
+		saveData.PreviousLevels = this._previousLevels;
+		saveData.LastMarriage = this.LastMarriage;
+		saveData.FishingMode = this.FishingMode;
 		saveData.DiseasesMode = this.DiseasesMode;
 		saveData.AgingMode = this.AgingMode;
-		saveData.TaxesOff = GameData.TaxesOff;
-		saveData.PlayerAgingOff = GameData.PlayerAgingOff;
-		saveData.HungerOff = GameData.HungerOff;
-		saveData.EnergyOff = GameData.EnergyOff;
-		saveData.ToolDurabilityOff = GameData.ToolDurabilityOff;
-		saveData.ItemDecayOff = GameData.ItemDecayOff;
+		saveData.TaxesOff = this.TaxesOff;
+		saveData.PlayerAgingOff = this.PlayerAgingOff;
+		saveData.HungerOff = this.HungerOff;
+		saveData.EnergyOff = this.EnergyOff;
+		saveData.ToolDurabilityOff = this.ToolDurabilityOff;
+		saveData.ItemDecayOff = this.ItemDecayOff;
 		saveData.VisiblePregnancy = this.VisiblePregnancy;
-		saveData.BackerContent = GameData.BackerContent;
-		saveData.PetMenu = GameData.PetMenu;
-		saveData.SmallpoxVisible = GameData.SmallpoxVisible;
-		saveData.BabyDialogOpen = GameData._babyDialogOpen;
-		saveData.MoveInOpen = GameData._moveInOpen;
-		saveData.DeathOpen = GameData._deathOpen;
-		saveData.SkillUpOpen = GameData._skillUpOpen;
-		saveData.AchievementData = GameData._achievementData;
-		saveData.LastBaby = GameData._lastBaby;
+		saveData.BackerContent = this.BackerContent;
+		saveData.PetMenu = this.PetMenu;
+		saveData.SmallpoxVisible = this.SmallpoxVisible;
+		saveData.BabyDialogOpen = this._babyDialogOpen;
+		saveData.MoveInOpen = this._moveInOpen;
+		saveData.DeathOpen = this._deathOpen;
+		saveData.SkillUpOpen = this._skillUpOpen;
+		saveData.AchievementData = this._achievementData;
+		saveData.LastBaby = this._lastBaby;
 		// -1 stands for no disease to infect with.
-		saveData.InfectSomeoneWith = ((GameData._infectSomeoneWith == null) ? -1L : GameData._infectSomeoneWith.Id);
-		saveData.InfectName = GameData._infectName;
+		saveData.InfectSomeoneWith = ((this._infectSomeoneWith == null) ? -1L : this._infectSomeoneWith.Id);
+		saveData.InfectName = this._infectName;
 		// Format version of the save. The loader can read it to tell save formats apart.
 		saveData.Version = 10L;
 		SaveData saveData2 = saveData;
@@ -412,7 +403,7 @@ public partial class GameData : MonoBehaviour
 		// built, so the running game still counts the cutscene as played.
 		if (!string.IsNullOrEmpty(empty))
 		{
-			GameData.PlayedCutscenes.Add(GameData._currentScene);
+			this.PlayedCutscenes.Add(this._currentScene);
 		}
 		// Reserved items are added only to the saved copy of the player's inventory, at the
 		// player's character index. The live reserved inventory is not changed. If the player

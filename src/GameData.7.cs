@@ -4,13 +4,11 @@ using SocialSimulator.Data;
 using System;
 using System.Linq;
 using UnityEngine.SceneManagement;
-using Opsive.UltimateCharacterController.Save;
 using UnityEngine.Localization;
-using TNRD;
-using ModularPeopleBuilder;
-using Dranotra;
 using UnityEngine.Localization.Components;
 using Steamworks;
+using ScriptableObjects;
+using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
@@ -110,7 +108,7 @@ public partial class GameData : MonoBehaviour
                 AgeToElderly(c);
                 c.SetStat("Age", Character.OldAge);
             }
-            c.Gender = code[2] == 0 ? Gender.FEMALE : code[2] == 1 ? Gender.MALE : Gender.OTHER;
+            c.Gender = code[2] == 0 ? Gender.FEMALE : code[2] == 1 ? Gender.MALE : Gender.NB;
             c.Cosmetics[CosmeticSlots.HEAD] = code[4] == 0 ?
                 (isHoodie ? BaseItem.AllItemsById[12004] : BaseItem.AllItemsById[12001])
                 : isHoodie ? BaseItem.AllItemsById[12003] : BaseItem.AllItemsById[12002];

@@ -4,10 +4,8 @@ using SocialSimulator.Data;
 using System;
 using System.Linq;
 using UnityEngine.SceneManagement;
-using SocialSimulator.Math;
-using SocialSimulator.Scripting;
-using SocialSimulator.ScriptObjects;
 using UnityEngine.UI;
+using ScriptableObjects;
 
 public partial class GameData : MonoBehaviour
 {
@@ -443,7 +441,7 @@ public partial class GameData : MonoBehaviour
         // gave.
         foreach (var q in Quests)
         {
-            if (q.Status == QuestStatus.CURRENT && q.GameOverOnFailure)
+            if (q.Status == QuestStatus.ACTIVE && q.GameOverOnFailure)
             {
                 q.Status = QuestStatus.CANCELLED;
             }
@@ -580,7 +578,7 @@ public partial class GameData : MonoBehaviour
 
             foreach (var kvp in CharacterToHouses)
             {
-                if(kvp.Key.LivesOff || kvp.Key.Type != CharacterType.ADULT)
+                if(kvp.Key.LivesOff || kvp.Key.Type != AnimalType.HUMAN || !kvp.Key.IsAdult())
                 {
                     continue;
                 }

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 
 using SocialSimulator;
 using SocialSimulator.Data;
-using SocialSimulator.Data.Social;
 
 using System;
 using System.Collections.Generic;
@@ -19,48 +18,10 @@ using UnityEngine.UI;
 using TMPro;
 
 using KeyValuePair = System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.Dictionary<string, UnityDestination>>;
+using static SimpleSchedule;
 
-public class GameData : MonoBehaviour
+public partial class GameData : MonoBehaviour
 {
-    public static GameData Instance;
-    public Simulation CurrentSimulation;
-    public bool UnloadingScene;
-    public bool MenuOpen;
-    public TabbedMenu BuildingMenu;
-    public Character PlayerCharacter;
-    public GameObject Overlay;
-    public ConfigData ConfigData;
-    string _currentScene;
-    public UnityAtlas _atlas;
-    Dictionary<Character, string> _charactersPreviousScene;
-    Dictionary<Character, GameObject> _charactersPrefab;
-    Dictionary<Character, NavMeshAgent> _navAgents;
-    Dictionary<Character, WalkingScript> _walkingScripts;
-    List<Tuple<int, int, int, FlyingBird>> _birds;
-    public Dictionary<Character, SpeechBubble2> _speechBubbles;
-    public System.Random r;
-    public Dictionary<Character, string[]> Traits;
-    public Dictionary<Character, List<string>> Tags;
-    public Dictionary<Character, SimpleSchedule> Schedules;
-    public Dictionary<Character, House> CharacterToHouses;
-
-    public Dictionary<Character, Slot> CurrentSlot;
-
-    public Dictionary<Character, Slot> NextSlot;
-
-    public HashSet<UnityDestination> ReservedLocations;
-
-    [HideInInspector]
-    public FollowGhostQuest FollowGhostQuest;
-
-    public Scheduler Scheduler;
-
-    public BirdController BirdController;
-
-    public Character BeforeTalkedTo;
-
-    public Dictionary<Character, Tuple<long, UnityDestination, int, float>> NextMove;
-
     /// <summary>
     /// Closes the building menu and, if the overlay stays visible, follows up in dialogue. An open
     /// speech bubble is reused; otherwise the last character talked to gets a new bubble. Either

@@ -10,10 +10,11 @@ using UnityEngine.AI;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using StylizedWater2;
 using TMPro;
 using FMODUnity;
 using Object = UnityEngine.Object;
+using ScriptableObjects;
+using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
@@ -295,38 +296,38 @@ public partial class GameData : MonoBehaviour
     /// Default item for each cosmetic slot, resolved by item id when the class is first used. A
     /// slot left out here has no default.
     /// </summary>
-    public static Dictionary<Data.CosmeticSlots, BaseItem> DefaultClothing = new Dictionary<Data.CosmeticSlots, BaseItem>
+    public static Dictionary<CosmeticSlots, BaseItem> DefaultClothing = new Dictionary<CosmeticSlots, BaseItem>
     {
-        {Data.CosmeticSlots.Footwear, ItemList.GetItemById<BaseItem>(34)},
-        {Data.CosmeticSlots.Hat, ItemList.GetItemById<BaseItem>(28)},
-        {Data.CosmeticSlots.Legs, ItemList.GetItemById<BaseItem>(32)},
-        {Data.CosmeticSlots.Top, ItemList.GetItemById<BaseItem>(30)},
-        {Data.CosmeticSlots.Bottom, ItemList.GetItemById<BaseItem>(31)},
-        {Data.CosmeticSlots.Glasses, ItemList.GetItemById<BaseItem>(29)},
-        {Data.CosmeticSlots.Gloves, ItemList.GetItemById<BaseItem>(33)},
-        {Data.CosmeticSlots.Eyes, ItemList.GetItemById<BaseItem>(19)},
-        {Data.CosmeticSlots.Nose, ItemList.GetItemById<BaseItem>(20)},
-        {Data.CosmeticSlots.Cheeks, ItemList.GetItemById<BaseItem>(21)},
-        {Data.CosmeticSlots.Mouth, ItemList.GetItemById<BaseItem>(22)},
-        {Data.CosmeticSlots.Ears, ItemList.GetItemById<BaseItem>(23)},
-        {Data.CosmeticSlots.Hair, ItemList.GetItemById<BaseItem>(25)},
+        {CosmeticSlots.Footwear, ItemList.GetItemById<BaseItem>(34)},
+        {CosmeticSlots.Hat, ItemList.GetItemById<BaseItem>(28)},
+        {CosmeticSlots.Legs, ItemList.GetItemById<BaseItem>(32)},
+        {CosmeticSlots.Top, ItemList.GetItemById<BaseItem>(30)},
+        {CosmeticSlots.Bottom, ItemList.GetItemById<BaseItem>(31)},
+        {CosmeticSlots.Glasses, ItemList.GetItemById<BaseItem>(29)},
+        {CosmeticSlots.Gloves, ItemList.GetItemById<BaseItem>(33)},
+        {CosmeticSlots.Eyes, ItemList.GetItemById<BaseItem>(19)},
+        {CosmeticSlots.Nose, ItemList.GetItemById<BaseItem>(20)},
+        {CosmeticSlots.Cheeks, ItemList.GetItemById<BaseItem>(21)},
+        {CosmeticSlots.Mouth, ItemList.GetItemById<BaseItem>(22)},
+        {CosmeticSlots.Ears, ItemList.GetItemById<BaseItem>(23)},
+        {CosmeticSlots.Hair, ItemList.GetItemById<BaseItem>(25)},
 
-        {Data.CosmeticSlots.Face, ItemList.GetItemById<BaseItem>(85)},
-        {Data.CosmeticSlots.Strobe, ItemList.GetItemById<BaseItem>(86)},
-        {Data.CosmeticSlots.Feature, ItemList.GetItemById<BaseItem>(87)},
-        {Data.CosmeticSlots.Pattern, ItemList.GetItemById<BaseItem>(88)},
-        {Data.CosmeticSlots.Chest, ItemList.GetItemById<BaseItem>(89)},
-        {Data.CosmeticSlots.Belly, ItemList.GetItemById<BaseItem>(90)},
-        {Data.CosmeticSlots.LegLeft, ItemList.GetItemById<BaseItem>(91)},
-        {Data.CosmeticSlots.LegRight, ItemList.GetItemById<BaseItem>(92)},
-        {Data.CosmeticSlots.FootLeft, ItemList.GetItemById<BaseItem>(93)},
-        {Data.CosmeticSlots.FootRight, ItemList.GetItemById<BaseItem>(94)},
-        {Data.CosmeticSlots.TailBase, ItemList.GetItemById<BaseItem>(95)},
-        {Data.CosmeticSlots.TailTip, ItemList.GetItemById<BaseItem>(96)},
-        {Data.CosmeticSlots.FeatureMask, ItemList.GetItemById<BaseItem>(97)},
-        {Data.CosmeticSlots.Skirt, ItemList.GetItemById<BaseItem>(98)},
-        {Data.CosmeticSlots.Teeth, ItemList.GetItemById<BaseItem>(99)},
-        {Data.CosmeticSlots.Tongue, ItemList.GetItemById<BaseItem>(100)},
+        {CosmeticSlots.Face, ItemList.GetItemById<BaseItem>(85)},
+        {CosmeticSlots.Strobe, ItemList.GetItemById<BaseItem>(86)},
+        {CosmeticSlots.Feature, ItemList.GetItemById<BaseItem>(87)},
+        {CosmeticSlots.Pattern, ItemList.GetItemById<BaseItem>(88)},
+        {CosmeticSlots.Chest, ItemList.GetItemById<BaseItem>(89)},
+        {CosmeticSlots.Belly, ItemList.GetItemById<BaseItem>(90)},
+        {CosmeticSlots.LegLeft, ItemList.GetItemById<BaseItem>(91)},
+        {CosmeticSlots.LegRight, ItemList.GetItemById<BaseItem>(92)},
+        {CosmeticSlots.FootLeft, ItemList.GetItemById<BaseItem>(93)},
+        {CosmeticSlots.FootRight, ItemList.GetItemById<BaseItem>(94)},
+        {CosmeticSlots.TailBase, ItemList.GetItemById<BaseItem>(95)},
+        {CosmeticSlots.TailTip, ItemList.GetItemById<BaseItem>(96)},
+        {CosmeticSlots.FeatureMask, ItemList.GetItemById<BaseItem>(97)},
+        {CosmeticSlots.Skirt, ItemList.GetItemById<BaseItem>(98)},
+        {CosmeticSlots.Teeth, ItemList.GetItemById<BaseItem>(99)},
+        {CosmeticSlots.Tongue, ItemList.GetItemById<BaseItem>(100)},
 
     };
 
@@ -959,8 +960,8 @@ public partial class GameData : MonoBehaviour
 
     public static Dictionary<Gender, string> GenderString = new Dictionary<Gender, string>()
     {
-        { Gender.Male, "Male" },
-        { Gender.Female, "Female" },
+        { Gender.MALE, "Male" },
+        { Gender.FEMALE, "Female" },
     };
 
     SocialSimulator.Data.WeatherType _prevWeather;

@@ -5,6 +5,7 @@ using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
+using ScriptableObjects;
 
 /// <summary>
 /// Swings Pivots toward the entity's "Open" status, toggles NavMesh obstacles at half-open, plays

@@ -23,7 +23,7 @@ public class HideNoMail : MonoBehaviour
             for (int i = 0; i < GameData.Instance.Mail.Count; i++)
             {
                 Mail mail = GameData.Instance.Mail[i];
-                if (!mail.Read && (mail.Quest == null || mail.QuestStatus == STATUS.NOT_STARTED))
+                if (!mail.Read && (mail.Quest == null || mail.QuestStatus == MailQuestStatus.UNDECIDED))
                 {
                     no_mail = true;
                     break;

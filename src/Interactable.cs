@@ -261,7 +261,7 @@ public class Interactable : EventTrigger
                     for (int i = 0; i < baseTask.Item1.FinishingRewards.EntityRewards.Count; i++)
                     {
                         EntityReward reward = baseTask.Item1.FinishingRewards.EntityRewards[i];
-                        if (reward.Convert.Which == TaskRewardEntity_ConvertEntity.WhichOneof.Value)
+                        if (reward.Convert.Which == ValueSource.STATIC)
                         {
                             newEntityId = reward.Convert.Value;
                             break;

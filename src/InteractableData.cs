@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Humanizer;
-using UnityEngine.UIElements;
 using SocialSimulator.Data;
 
 public class InteractableData : MonoBehaviour

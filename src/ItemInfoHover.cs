@@ -5,6 +5,7 @@ using UnityEngine.InputSystem;
 using SocialSimulator.Data;
 using System.Linq;
 using TMPro;
+using static UserFriendlyItemTags;
 
 /// <summary>
 /// Tooltip for one item that follows the gamepad-selected item box or the mouse, mirrors itself at

@@ -214,7 +214,7 @@ public class ItemTab : MonoBehaviour
         var box = _itemsList.FirstOrDefault((kvp) => kvp.gameObject == UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
         if (box != null)
         {
-          GameData.Instance.ItemBoxClick(box.InventorySlot, false);
+          GameData.Instance.ItemBoxClick(box.InventorySlot, false, box.Entity);
         }
       }
     }

@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static StartingQuests;
 
 public class MailboxOverlay : MonoBehaviour
 {
@@ -258,8 +259,8 @@ public class MailboxOverlay : MonoBehaviour
             {
                 // Characters with no entry in Tags are skipped, and if none qualify the character
                 // stays null.
-                character = GameData.Instance.CurrentSimulation.Characters.OrderByDescending(c => c.GetStat("Age")).FirstOrDefault(c => c.Type == Character.CharacterType.VILLAGER
-                    && c != GameData.Instance.PlayerCharacter && GameData.Instance.Tags.ContainsKey(c) && !GameData.Instance.Tags[c].Contains(SocialSimulator.HealthState.Ghost.ToString()));
+                character = GameData.Instance.CurrentSimulation.Characters.OrderByDescending(c => c.GetStat("Age")).FirstOrDefault(c => c.Type == AnimalType.HUMAN
+                    && c != GameData.Instance.PlayerCharacter && GameData.Instance.Tags.ContainsKey(c) && !GameData.Instance.Tags[c].Contains("Ghost"));
             }
 
             Character chosenCharacter = character;
@@ -656,7 +657,7 @@ public class MailboxOverlay : MonoBehaviour
             int j = 0;
             for (int k = 0; k < tagsList.Length; k++)
             {
-                if (bq.Quest.QuestTags[k] == QuestTags.PLAYER)
+                if (bq.Quest.QuestTags[k] == QuestTags.PLAYER_NAME)
                 {
                     tagsList[k] = GameData.Instance.PlayerCharacter.FullName;
                 }
@@ -724,7 +725,7 @@ public class MailboxOverlay : MonoBehaviour
                     // Before the quest passes, only the needed amount is shown. After that, the
                     // display is held/needed, for example "3/5", or "3/???" for unlimited
                     // requirements.
-                    if (bq.Quest.Status != QuestStatus.PASSED)
+                    if (bq.Quest.Status != QuestStatus.ACTIVE)
                     {
                         Required[itemsFilled].SetEnabled(false);
                         Required[itemsFilled].QuantityText.text = bq.Quest.Requirements[k].Unlimited ? "???" : bq.Quest.Requirements[k].Amount.ToString();
@@ -758,7 +759,7 @@ public class MailboxOverlay : MonoBehaviour
                             // item count across all sets must fit within Required.Length.
                             Required[itemsFilled].gameObject.SetActive(true);
                             Required[itemsFilled].StaticItem = new StaticItem(bq.Quest.AlternateRequirements[i].Requirements[k].Item == null ? null : bq.Quest.AlternateRequirements[i].Requirements[k].Item.BaseItem);
-                            if (bq.Quest.Status != QuestStatus.PASSED)
+                            if (bq.Quest.Status != QuestStatus.ACTIVE)
                             {
                                 Required[itemsFilled].SetEnabled(false);
                                 Required[itemsFilled].QuantityText.text = bq.Quest.AlternateRequirements[i].Requirements[k].Unlimited ? "???" : bq.Quest.AlternateRequirements[i].Requirements[k].Amount.ToString();

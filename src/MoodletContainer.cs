@@ -4,6 +4,7 @@ using UnityEngine.InputSystem;
 using SocialSimulator;
 using SocialSimulator.Data;
 using System;
+using ScriptableObjects;
 
 /// <summary>
 /// Keeps one icon per active condition or player disease, rebuilt against game state every frame,

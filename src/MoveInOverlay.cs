@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using SocialSimulator.Data;
 using UnityEngine.EventSystems;
 using TMPro;
+using ScriptableObjects;
 
 /// <summary>
 /// Post-wedding dialog: left lists the player's house, right the spouse's house. Clicking an

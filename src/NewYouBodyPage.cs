@@ -211,17 +211,17 @@ public class NewYouBodyPage : NewYouPage
 
     public void InitWithGameData()
     {
-        // Dropdown options are ordered NEUTRAL, MALE, FEMALE; any other gender shows as option 2.
+        // Dropdown options are ordered NB, MALE, FEMALE; any other gender shows as option 2.
         // The listener below must use the same mapping.
         PronounsDropdown.value = GameData.Instance.NewYouCharacter.Gender switch {
-            Gender.NEUTRAL => 0,
+            Gender.NB => 0,
             Gender.MALE => 1,
             _ => 2,
         };
 
         PronounsDropdown.onValueChanged.AddListener((value) =>
         {
-            SetGender(value switch { 1 => Gender.MALE, 0 => Gender.NEUTRAL, _ => Gender.FEMALE });
+            SetGender(value switch { 1 => Gender.MALE, 0 => Gender.NB, _ => Gender.FEMALE });
             SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.SELECT);
         });
 

@@ -1,4 +1,3 @@
-using NavMeshExamples;
 using SocialSimulator.Data;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ScriptableObjects;
 
 /// <summary>
 /// Offering screen for one pillar: shows each requirement's progress, takes items for item goals

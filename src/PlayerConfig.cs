@@ -56,7 +56,7 @@ public class PlayerConfig
     public bool PetMenu = true;
     
     [JsonProperty]
-    [System.ComponentModel.DefaultValue(VisiblePregnancy.ON)]
+    [System.ComponentModel.DefaultValue(VisiblePregnancy.ALL)]
     public VisiblePregnancy VisiblePregnancy;
     
     /// <summary>

@@ -451,7 +451,7 @@ public class PlayerScript : MonoBehaviour
                                     for (int i = 0; i < task.FinishingRewards.EntityRewards.Count; i++)
                                     {
                                         EntityReward convert = task.FinishingRewards.EntityRewards[i];
-                                        if (convert.Convert.Which == ValueOrSourceWhich.Value)
+                                        if (convert.Convert.Which == ValueSource.STATIC)
                                         {
                                             EntityId = convert.Convert.Value;
                                             break;
@@ -2045,7 +2045,7 @@ public class PlayerScript : MonoBehaviour
                                 for (int p = 0; p < task.FinishingRewards.EntityRewards.Count; p++)
                                 {
                                     EntityReward convert = task.FinishingRewards.EntityRewards[p];
-                                    if (convert.Convert.Which == ValueOrSourceWhich.Value)
+                                    if (convert.Convert.Which == ValueSource.STATIC)
                                     {
                                         EntityId = convert.Convert.Value;
                                         break;
@@ -2162,7 +2162,7 @@ public class PlayerScript : MonoBehaviour
                                 {
                                     long currentState = _equippedItem.Status[cond.StatusName];
                                     long value;
-                                    if (cond.ValueOrSource.Which == ValueOrSourceWhich.Value)
+                                    if (cond.ValueOrSource.Which == ValueSource.STATIC)
                                     {
                                         value = cond.ValueOrSource.Value;
                                     }
@@ -2198,7 +2198,7 @@ public class PlayerScript : MonoBehaviour
                             else if (cond.Type == ConditionalType.SEASON)
                             {
                                 long value;
-                                if (cond.ValueOrSource.Which == ValueOrSourceWhich.Value)
+                                if (cond.ValueOrSource.Which == ValueSource.STATIC)
                                 {
                                     value = cond.ValueOrSource.Value;
                                 }
@@ -2222,7 +2222,7 @@ public class PlayerScript : MonoBehaviour
                             else if (cond.Type == ConditionalType.PERK)
                             {
                                 long value;
-                                if (cond.ValueOrSource.Which == ValueOrSourceWhich.Value)
+                                if (cond.ValueOrSource.Which == ValueSource.STATIC)
                                 {
                                     value = cond.ValueOrSource.Value;
                                 }
@@ -2243,7 +2243,7 @@ public class PlayerScript : MonoBehaviour
                             else if (cond.Type == ConditionalType.BLESSING)
                             {
                                 long value;
-                                if (cond.ValueOrSource.Which == ValueOrSourceWhich.Value)
+                                if (cond.ValueOrSource.Which == ValueSource.STATIC)
                                 {
                                     value = cond.ValueOrSource.Value;
                                 }

@@ -1,6 +1,5 @@
 using SocialSimulator.Data;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
 

@@ -3,6 +3,7 @@ using SocialSimulator.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ScriptableObjects;
 
 [Serializable]
 public class AmbientTrackInfo {

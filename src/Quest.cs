@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using ScriptableObjects;
+using static StartingInventory;
+using static StartingQuests;
 
 public class Quest
 {
@@ -473,7 +476,7 @@ public class Quest
 	{
 		for (int i = 0; i < GameData.Instance.Quests.Count; i++)
 		{
-			if (GameData.Instance.Quests[i].Status == QuestStatus.ACCEPTED && GameData.Instance.Quests[i].QuestGiver == c)
+			if (GameData.Instance.Quests[i].Status == QuestStatus.ACTIVE && GameData.Instance.Quests[i].QuestGiver == c)
 			{
 				return true;
 			}
@@ -1289,7 +1292,7 @@ public class Quest
 			Tags = tags,
 			Read = false,
 			Requirements = requirements,
-			Status = QuestStatus.ACCEPTED,
+			Status = QuestStatus.ACTIVE,
 			RewardCollected = rewardCollected,
 			Title = title,
 			Rewards = questRewards,

@@ -7,7 +7,7 @@ using UnityEngine;
 using SocialSimulator.Data;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityDestination = SocialSimulator.Data.Destination;
+using ScriptableObjects;
 
 /// <summary>
 /// Quest board and month calendar on one screen. The calendar is live only while no quest is open;
@@ -833,7 +833,7 @@ public class QuestBoard : MonoBehaviour
                 if (q.Quest.HideRewards)
                 {
                     Reward[itemIndex].gameObject.SetActive(true);
-                    Reward[itemIndex].StaticItem = new StaticItem(SocialSimulator.Data.BaseItem.AllItemsById[(long)Items.COIN]);
+                    Reward[itemIndex].StaticItem = new StaticItem(GameData.Coin.BaseItem);
                     Reward[itemIndex].QuantityText.text = string.Empty;
                     Reward[itemIndex].HoverInfo = false;
                     Reward[itemIndex].Update();
@@ -854,7 +854,7 @@ public class QuestBoard : MonoBehaviour
                 {
                     for (int i = 0; i < q.Quest.Rewards.Count && i < Reward.Length; i++)
                     {
-                        if(q.Quest.Rewards[i].Type == QuestRequirementType.ITEM)
+                        if(q.Quest.Rewards[i].Type == QuestRewardType.ITEM)
                         {
                             Reward[itemIndex].gameObject.SetActive(true);
                             Reward[itemIndex].StaticItem = new StaticItem(q.Quest.Rewards[i].Item != null ? q.Quest.Rewards[i].Item.BaseItem : null);

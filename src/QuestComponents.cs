@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
+using static StartingQuests;
 
 public class QuestRequirement
 {

@@ -264,7 +264,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
                 Required[i2].StaticItem = new StaticItem(q.Quest.Requirements[required].Item != null ? q.Quest.Requirements[required].Item.BaseItem : null, null);
                 // Before the quest is in progress only the target amount is shown; once in
                 // progress it reads "have/need", for example "3/5". Unlimited amounts show "???".
-                if (q.Quest.Status != QuestStatus.IN_PROGRESS)
+                if (q.Quest.Status != QuestStatus.ACTIVE)
                 {
                     Required[i2].SetEnabled(false);
                     Required[i2].QuantityText.text = q.Quest.Requirements[required].Unlimited ? "???" : q.Quest.Requirements[required].Amount.ToString();
@@ -303,7 +303,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
                         // and all alternates together must fit in the boxes.
                         Required[i2].gameObject.SetActive(true);
                         Required[i2].StaticItem = new StaticItem(alternate[r].Item != null ? alternate[r].Item.BaseItem : null, null);
-                        if (q.Quest.Status != QuestStatus.IN_PROGRESS)
+                        if (q.Quest.Status != QuestStatus.ACTIVE)
                         {
                             Required[i2].SetEnabled(false);
                             Required[i2].QuantityText.text = alternate[r].Unlimited ? "???" : alternate[r].Amount.ToString();

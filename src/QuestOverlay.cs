@@ -3,16 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
 using TMPro;
-using BaseArchitect.BuildingSignUI;
-using BaseArchitect.BuildingUI;
-using BaseArchitect.NameUI;
-using MenusAndKeys;
-using UI.Components.Dialog;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UIElements;
-using UserControls;
 using Button = UnityEngine.UI.Button;
 
 public class QuestOverlay : MonoBehaviour
@@ -481,7 +474,7 @@ public class QuestOverlay : MonoBehaviour
         {
             switch (q.QuestTags[i])
             {
-                case QuestTags.CHARACTER_ID:
+                case QuestTags.PLAYER_NAME:
                     tags[i] = GameData.Instance.PlayerCharacter.FullName;
                     break;
                 case QuestTags.CHARACTER_NAME:

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Localization.Settings;
-using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using TMPro;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using SocialSimulator.Data;
-using SocialSimulator.Simulation;
+using static SocialSimulator.Simulation;
+using ScriptableObjects;
+using static SimpleSchedule;
 
 /// <summary>
 /// Full save-game state; keys typed int are per-character indexes and long keys are entity or item

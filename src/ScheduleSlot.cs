@@ -1,6 +1,7 @@
 using System;
 using SocialSimulator.Data;
 using System.Collections.Generic;
+using ScriptableObjects;
 
 /// <summary>
 /// One block of a character's daily schedule. Slot is used by the profession-like types, and Chore
@@ -87,7 +88,7 @@ public class ScheduleSlot
     /// <summary>
     /// Retrieves the character's default house
     /// </summary>
-    public static House GetCharacterHouse(Character c, long day, bool early)
+    public static House GetCharacterHouse(Character c, long day, bool early = false)
     {
         if (!GameData.Instance.CharacterToHouses.ContainsKey(c))
         {

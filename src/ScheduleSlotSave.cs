@@ -1,6 +1,7 @@
 using System;
 using SocialSimulator.Data;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using ScriptableObjects;
 
 /// <summary>
 /// Serialized form of ScheduleSlot. Character holds an index into the character list instead of a

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using SocialSimulator.Data;
+using ScriptableObjects;
 
 /// <summary>
 /// Switches objects and emitters on or off when the time of day, season, weather, scene tags and

@@ -1,12 +1,10 @@
-using CustomSystems.MetroidvaniaSystem;
-using CustomSystems.Utilities;
 using Humanizer;
 using SocialSimulator.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TNRD;
 using UnityEngine;
+using ScriptableObjects;
 
 public partial class Scheduler
 {

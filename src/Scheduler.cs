@@ -4,10 +4,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using FMOD.Studio;
 using SocialSimulator.Data;
-using SocialSimulator.Simulation;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.UIElements;
+using ScriptableObjects;
 
 public partial class Scheduler
 {

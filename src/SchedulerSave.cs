@@ -2,7 +2,6 @@ using SocialSimulator.Data;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Windows;
 
 /// <summary>
 /// Needs access to a lot of hashing structures and such that make it infeasible to remain in Scheduler

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using SocialSimulator.Data;
+using ScriptableObjects;
 
 /// <summary>
 /// Per-shop settings for opening hours, scenes, visit spots, holiday and demo variants.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using ScriptableObjects;
 
 [Serializable]
 public class WitchInfo {

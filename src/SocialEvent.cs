@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SocialSimulator.Data;
 using UnityEngine;
-using UnityEngine.Windows;
 
 public class SocialEvent
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Windows;
 
 /// <summary>
 /// Saved form of SocialEvent, with each character stored as an int instead of a reference.

@@ -1,6 +1,7 @@
 using SocialSimulator.Data;
 using System;
 using UnityEngine;
+using ScriptableObjects;
 
 /// <summary>
 /// Tuning values for relationships, marriage, babies, funerals, weddings, jobs, social visits and

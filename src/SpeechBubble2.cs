@@ -6,6 +6,9 @@ using UnityEngine.UI;
 using SocialSimulator.Data;
 using TMPro;
 using UnityEngine.EventSystems;
+using ScriptableObjects;
+using static StartingInventory;
+using static StartingQuests;
 
 public class SpeechBubble2 : MonoBehaviour
 {
@@ -183,7 +186,7 @@ public class SpeechBubble2 : MonoBehaviour
 
                 // Outside cutscenes the finished text closes itself after TimeToCloseOnClose
                 // seconds of unscaled time. In a cutscene it waits for input.
-                if (GameData.Instance.CutsceneMode == CutsceneMode.OFF)
+                if (GameData.Instance.CutsceneMode == CutsceneMode.NONE)
                 {
                     _timeSinceClose += Time.unscaledDeltaTime;
                     if (_timeSinceClose > TimeToCloseOnClose)
@@ -566,7 +569,7 @@ public class SpeechBubble2 : MonoBehaviour
             {
                 foreach (Quest q in GameData.Instance.Quests)
                 {
-                    if (q.Status == QuestStatus.NOT_STARTED)
+                    if (q.Status == QuestStatus.ACTIVE)
                     {
                         foreach (QuestRequirement requirement in q.Requirements)
                         {
@@ -715,7 +718,7 @@ public class SpeechBubble2 : MonoBehaviour
         string customReaction = string.Empty;
         foreach(Quest q in GameData.Instance.Quests)
         {
-            if(q.Status == QuestStatus.NOT_STARTED)
+            if(q.Status == QuestStatus.ACTIVE)
             {
                 foreach(QuestRequirement requirement in q.Requirements)
                 {
@@ -882,7 +885,7 @@ public class SpeechBubble2 : MonoBehaviour
         string customReaction = string.Empty;
         foreach (Quest q in GameData.Instance.Quests)
         {
-            if (q.Status == QuestStatus.NOT_STARTED)
+            if (q.Status == QuestStatus.ACTIVE)
             {
                 foreach (QuestRequirement requirement in q.Requirements)
                 {
@@ -1482,7 +1485,7 @@ public class SpeechBubble2 : MonoBehaviour
 
             // Doctor services need a Journeyman-rank doctor. Diagnose appears only while the
             // player has a disease that is not yet known.
-            if (GameData.Instance.Professions.ContainsKey(Character) && GameData.Instance.Professions[Character].ProfessionName == "Doctor" && GameData.Instance.ProfessionData[GameData.Instance.Professions[Character]].CharacterData[Character].Ranking == ProfessionRanking.JOURNEYMAN)
+            if (GameData.Instance.Professions.ContainsKey(Character) && GameData.Instance.Professions[Character].ProfessionName == "Doctor" && GameData.Instance.ProfessionData[GameData.Instance.Professions[Character]].CharacterData[Character].Ranking == ProfessionRanking.WORKER)
             {
                 bool playerDiseased = false;
                 foreach (DiseaseState state in GameData.Instance.Diseases)
@@ -1764,7 +1767,7 @@ public class SpeechBubble2 : MonoBehaviour
                             talkTo = r.Characters[0];
                         }
                     }
-                    if (q.Status == QuestStatus.NOT_STARTED && talkTo == this.Character)
+                    if (q.Status == QuestStatus.ACTIVE && talkTo == this.Character)
                     {
                         if (q.AlternateRequirements != null)
                         {
@@ -1775,7 +1778,7 @@ public class SpeechBubble2 : MonoBehaviour
                             }
                             if (q.AlternateRequirements != null)
                             {
-                                foreach (ProceduralQuestRequirementInfo alternateRequirement in q.AlternateRequirements)
+                                foreach (QuestRequirements alternateRequirement in q.AlternateRequirements)
                                 {
                                     string alternateText = GameData.GetLocalizedQuestString(alternateRequirement.TurnInText);
                                     if (string.IsNullOrWhiteSpace(alternateText))

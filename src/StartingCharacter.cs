@@ -1,6 +1,7 @@
 using SocialSimulator.Data;
 using System;
 using UnityEngine;
+using ScriptableObjects;
 
 /// <summary>
 /// A premade villager; parents, spouse, children and siblings point at other StartingCharacter

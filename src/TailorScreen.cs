@@ -8,6 +8,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = FMOD.Debug;
+using ScriptableObjects;
+using static StartingInventory;
 
 /// <summary>
 /// Dressing screen. Edits go straight to the character's Cosmetics and CosmeticInks, so they show

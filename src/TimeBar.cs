@@ -1,6 +1,3 @@
-using FarmBuilder.ConveyorBelt;
-using FarmBuilder.Data;
-using FarmBuilder.SO;
 using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;

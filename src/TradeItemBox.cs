@@ -1,4 +1,3 @@
-using FarmBuilder.SO;
 using SocialSimulator.Data;
 using System;
 using TMPro;
@@ -109,7 +108,7 @@ public class TradeItemBox : AbstractItemBox
     {
         // Clicks do nothing unless the box is enabled and in the Plain state; a set OnClickAction
         // takes over all buttons, otherwise only a left click goes on to OnClick.
-        if (_enabled && State == TradeItemBoxState.Plain)
+        if (_enabled && State == TradeItemBoxState.NORMAL)
         {
             if (OnClickAction != null)
             {
@@ -125,7 +124,7 @@ public class TradeItemBox : AbstractItemBox
 
     public override void OnClick()
     {
-        if (_enabled && State == TradeItemBoxState.Plain)
+        if (_enabled && State == TradeItemBoxState.NORMAL)
         {
             if (OnClickAction != null)
             {
@@ -234,7 +233,7 @@ public class TradeItemBox : AbstractItemBox
             // Button colours are applied on the first frame and then only when State changes.
             if (!_once || _oldState != State)
             {
-                if (State == TradeItemBoxState.Plain)
+                if (State == TradeItemBoxState.NORMAL)
                 {
                     ThisButton.colors = NormalColors;
                 }

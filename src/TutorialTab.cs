@@ -67,7 +67,7 @@ public class TutorialTab : MonoBehaviour
     /// </summary>
     private void PressTutorial(int index)
     {
-        SoundEffectManager.Instance.PlayFreeSound(SocialSimulator.Data.FreeSoundEffect.SELECT);
+        SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.SELECT);
         for (int i = 0; i < Sections.Length; i++)
         {
             if (i == index) continue;

@@ -1,8 +1,6 @@
 using System;
-using Locations;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
-using SocialSimulator.SceneTags;
 using UnityEngine;
 
 [Serializable]

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Locations;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 
 /// <summary>
 /// Where a character is and, while Traveling, how far along its route it has got.

@@ -1,6 +1,3 @@
-using FarmBuilder.ConveyorBelt;
-using FarmBuilder.SO;
-using FarmBuilder.UI;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

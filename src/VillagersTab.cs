@@ -187,7 +187,7 @@ public class VillagersTab : MonoBehaviour
 
         foreach (Character character in GameData.Instance.CurrentSimulation.Characters)
         {
-            if (character.Type != CharType.NPC || character.IsBaby() || GameData.Instance.FollowGhostQuest.Ghost == character) continue;
+            if (character.Type != AnimalType.HUMAN || character.IsBaby() || GameData.Instance.FollowGhostQuest.Ghost == character) continue;
             if (GameData.Instance.CurrentSimulation.LimboBills.Contains(character) ||
                 GameData.Instance.CurrentSimulation.PirateBills.Contains(character)) continue;
             if (character == GameData.Instance.PlayerCharacter) continue;
@@ -232,7 +232,7 @@ public class VillagersTab : MonoBehaviour
         
         foreach (Character character in GameData.Instance.CurrentSimulation.Characters)
         {
-            if (character.Type != CharType.NPC || character.IsBaby() || GameData.Instance.FollowGhostQuest.Ghost == character) continue;
+            if (character.Type != AnimalType.HUMAN || character.IsBaby() || GameData.Instance.FollowGhostQuest.Ghost == character) continue;
             if (GameData.Instance.CurrentSimulation.LimboBills.Contains(character) ||
                 GameData.Instance.CurrentSimulation.PirateBills.Contains(character)) continue;
             if (character == GameData.Instance.PlayerCharacter) continue;

@@ -33,7 +33,7 @@ public class WalkIntoDoor : MonoBehaviour
             if (relativePos.x < 0.5 && relativePos.x > -0.5 &&
                 relativePos.y < 0.5 && relativePos.y > -0.5 &&
                 relativePos.z < 0.5 && relativePos.z > -0.5 &&
-                GameData.Instance.CutsceneMode != SocialSimulator.Data.CutsceneMode.PLACEMENT)
+                GameData.Instance.CutsceneMode != CutsceneMode.PLACEMENT)
             {
                 if (!_inBox)
                 {

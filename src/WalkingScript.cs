@@ -693,7 +693,7 @@ public class WalkingScript : MonoBehaviour
 
                 // An idle or talking NPC turns toward the player outside cutscenes. This uses the
                 // same 0.1 dead zone as the ghost.
-                if (Character.Type == CharacterType.NPC && GameData.Instance.CutsceneMode == CutsceneMode.NONE && (task == 0 || task == 5))
+                if (Character.Type == AnimalType.HUMAN && GameData.Instance.CutsceneMode == CutsceneMode.NONE && (task == 0 || task == 5))
                 {
                     var p = GameData.Instance.PlayerScript();
                     if (p)
@@ -1620,7 +1620,7 @@ public class WalkingScript : MonoBehaviour
                 }
             }
 
-            if (Character.Type == CharacterType.NPC)
+            if (Character.Type == AnimalType.HUMAN)
             {
                 eyeState = cAnim.EyeState;
                 mouthState = cAnim.MouthState;
@@ -1710,7 +1710,7 @@ public class WalkingScript : MonoBehaviour
                     idleType == -1 ? (_idleOverride != -1 ? _idleOverride : IdleType) : idleType);
                 animator.SetFloat("TalkIndexF", TalkType);
                 animator.SetBool("Talking", Talking);
-                if (Character != null && Character.Type == CharacterType.NPC)
+                if (Character != null && Character.Type == AnimalType.HUMAN)
                 {
                     animator.SetInteger("EyeState", eyeState);
                     animator.SetInteger("MouthState", mouthState);
@@ -2065,7 +2065,7 @@ public class WalkingScript : MonoBehaviour
         }
 
 
-        if (Character != null && Character.Type == CharacterType.NPC && GameData.Instance)
+        if (Character != null && Character.Type == AnimalType.HUMAN && GameData.Instance)
         {
             if (GameData.Instance.CutsceneMode == CutsceneMode.NONE
                 || GameData.Instance.CutsceneMode == CutsceneMode.FISHING)
@@ -2093,7 +2093,7 @@ public class WalkingScript : MonoBehaviour
 
         // Blinking is skipped on frames where a face state was set.
         _timeUntilBlink -= Time.unscaledDeltaTime;
-        if (Character != null && Character.Type == CharacterType.NPC && _timeUntilBlink < 0)
+        if (Character != null && Character.Type == AnimalType.HUMAN && _timeUntilBlink < 0)
         {
             SetBlinkTime();
             foreach (var animator in _animators)

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Jobs;
 
 /// <summary>
 /// Pairs one box with the facing it reports while the player stands inside it.
@@ -58,7 +57,7 @@ public class WaterSpot : MonoBehaviour
                 if (relativePos.x < 0.5 && relativePos.x > -0.5 &&
                     relativePos.y < 0.5 && relativePos.y > -0.5 &&
                     relativePos.z < 0.5 && relativePos.z > -0.5 &&
-                    GameData.Instance.CutsceneMode != SocialSimulator.Data.CutsceneMode.PLACEMENT)
+                    GameData.Instance.CutsceneMode != CutsceneMode.PLACEMENT)
                 {
                     playerIn = true;
                     var newFacing = Colliders[i].Facing;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.Rendering;
-using UnityEngine.Scripting;
 
 /// <summary>
 /// Holds the lighting, sky, fog and effect settings for one WeatherType. Its Start and Update do no

@@ -1358,7 +1358,7 @@ namespace SocialSimulator
                                         {
                                             Character baby = new Character(GameData.GetLocalizedAnimalString(animalPrefab.Name)
                                                     , "Bill"
-                                                    , r.Next(2) == 0 ? Gender.Female : Gender.Male
+                                                    , r.Next(2) == 0 ? Gender.FEMALE : Gender.MALE
                                                     , new BlankArtificialIntellegence()){
                                                     FirstNameToken = animalPrefab.Name,
                                                     FirstNameTable = StringTableId.ANIMAL_STRINGS, 

@@ -1,4 +1,3 @@
-using SocialSimulator.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using System;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using SocialSimulator_Pathfinding;
-using SocialSimulatorAlpha.Client_Scripts.Tasks;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 using System;
 using System.Text;
@@ -719,7 +716,7 @@ namespace SocialSimulator.Data {
 						for(int b = 0; b < condition.BaseCondition.StatDeltas.Count; ++b) {
 							Tuple<string, StatDelta> currentBaseCondition = condition.BaseCondition.StatDeltas[b];
 							long amount;
-							if (currentBaseCondition.Item2.Source.Which == ValueOrSourceType.VALUE) {
+							if (currentBaseCondition.Item2.Source.Which == ValueSource.STATIC) {
 								amount = currentBaseCondition.Item2.Source.Value;
 							}
 							else if(currentBaseCondition.Item2.Source.SourceKey == "106") {
@@ -770,11 +767,11 @@ namespace SocialSimulator.Data {
 				if (_currentTask != null && _currentTask.BaseTask.Delta != null) {
 					for(int a = 0; a < _currentTask.BaseTask.Delta.Count; ++a) {
 						KeyValuePair<string, StatDelta> currentStat = _currentTask.BaseTask.Delta[a];
-						// A delta with a requirement of any type other than WORLD_TIME is left
+						// A delta with a requirement of any type other than TIME is left
 						// out. A delta with no requirement always applies.
 						if (_currentTask.BaseTask.DeltaRequirements != null && _currentTask.BaseTask.DeltaRequirements.Count > a && _currentTask.BaseTask.DeltaRequirements[a] != null) {
 							DeltaRequirement deltaRequirement = _currentTask.BaseTask.DeltaRequirements[a];
-							if(deltaRequirement.RequirementType != DeltaRequirementType.WORLD_TIME) {
+							if(deltaRequirement.RequirementType != RequirementType.TIME) {
 								continue;
 							}
 							// Here an ordinary window includes both ends. A wrapping window is
@@ -796,7 +793,7 @@ namespace SocialSimulator.Data {
 						}
 						// A source-based delta reads its amount from a value on the target item's
 						// base item.
-						long amount = (currentStat.Value.Source.Which == ValueOrSourceType.VALUE ? currentStat.Value.Source.Value : long.Parse(_currentTask.Targets[currentStat.Value.Target].BaseItem.Values[currentStat.Value.Source.SourceKey]));
+						long amount = (currentStat.Value.Source.Which == ValueSource.STATIC ? currentStat.Value.Source.Value : long.Parse(_currentTask.Targets[currentStat.Value.Target].BaseItem.Values[currentStat.Value.Source.SourceKey]));
 						bool statDeltasContainsCurrent = false;
 						for (int c = 0; c < _statDeltas.Count; ++c) {
 							if (_statDeltas[c].Item1 == currentStat.Key) {
@@ -849,7 +846,7 @@ namespace SocialSimulator.Data {
 						if(deltaRequirement == null) {
 							continue;
 						}
-						if(deltaRequirement.RequirementType != DeltaRequirementType.WORLD_TIME) {
+						if(deltaRequirement.RequirementType != RequirementType.TIME) {
 							continue;
 						}
 
@@ -1117,7 +1114,7 @@ namespace SocialSimulator.Data {
 							// NextUpdate changes the target items as well as reading them. Update
 							// seeds them the same way.
 							if (!item.Status.ContainsKey(itemDelta.Property)) {
-								if (itemDelta.DefaultValue.Which == ValueOrSourceType.VALUE) {
+								if (itemDelta.DefaultValue.Which == ValueSource.STATIC) {
 									item.Status[itemDelta.Property] = itemDelta.DefaultValue.Value;
 								}
 								else {
@@ -1125,7 +1122,7 @@ namespace SocialSimulator.Data {
 								}
 							}
 
-							long delta = (itemDelta.Source == ValueOrSourceType.VALUE ? itemDelta.Modifier : int.Parse(item.BaseItem.Values[itemDelta.ValueKey]));
+							long delta = (itemDelta.Source == ValueSource.STATIC ? itemDelta.Modifier : int.Parse(item.BaseItem.Values[itemDelta.ValueKey]));
 							if (itemDeltas.ContainsKey(itemDelta.Target)) {
 								if (itemDeltas[itemDelta.Target].ContainsKey(itemDelta.Property)) {
 									// Each target property may be driven by only one item delta
@@ -1274,14 +1271,14 @@ namespace SocialSimulator.Data {
 					foreach (ItemDelta itemDelta in _currentTask.BaseTask.ItemDeltas) {
 						Item item = _currentTask.Targets[itemDelta.Target];
 						if (!item.Status.ContainsKey(itemDelta.Property)) {
-							if (itemDelta.DefaultValue.Which == ValueOrSourceType.VALUE) {
+							if (itemDelta.DefaultValue.Which == ValueSource.STATIC) {
 								item.Status[itemDelta.Property] = itemDelta.DefaultValue.Value;
 							}
 							else {
 								item.Status[itemDelta.Property] = int.Parse(item.BaseItem.Values[itemDelta.DefaultValue.SourceKey]);
 							}
 						}
-						item.Status[itemDelta.Property] += (itemDelta.Source == ValueOrSourceType.VALUE ? itemDelta.Modifier : int.Parse(item.BaseItem.Values[itemDelta.ValueKey])) * interval;
+						item.Status[itemDelta.Property] += (itemDelta.Source == ValueSource.STATIC ? itemDelta.Modifier : int.Parse(item.BaseItem.Values[itemDelta.ValueKey])) * interval;
 					}
 				}
 
@@ -1336,7 +1333,7 @@ namespace SocialSimulator.Data {
 					bool send = true;
 					if (_currentTask.BaseTask.FinishingRewards.Requirement != null) {
 						foreach (DeltaRequirement deltaRequirement in _currentTask.BaseTask.FinishingRewards.Requirement) {
-							if (deltaRequirement.RequirementType == DeltaRequirementType.WORLD_TIME) {
+							if (deltaRequirement.RequirementType == RequirementType.TIME) {
 								if (deltaRequirement.Floor < deltaRequirement.Ceiling) {
 									if (!(next.GetTimeOfDay() >= deltaRequirement.Floor && next.GetTimeOfDay() <= deltaRequirement.Ceiling)) {
 										send = false;
@@ -1349,7 +1346,7 @@ namespace SocialSimulator.Data {
 									}
 								}
 							} else {
-								// Any finishing requirement type other than WORLD_TIME blocks all
+								// Any finishing requirement type other than TIME blocks all
 								// finishing rewards.
 								send = false;
 								break;
@@ -1377,7 +1374,7 @@ namespace SocialSimulator.Data {
 												if (status.ContainsKey(statusName)) {
 													long statusValue = status[statusName];
 													long valueOrSourceAsLong;
-													if(conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+													if(conditional.ValueOrSource.Which == ValueSource.STATIC) {
 														valueOrSourceAsLong = conditional.ValueOrSource.Value;
 													}
 													else {
@@ -1397,7 +1394,7 @@ namespace SocialSimulator.Data {
 												if (_currentTask.Targets[itemReward.Target].Status.ContainsKey(conditional.StatusName)) {
 													long statusValue = _currentTask.Targets[itemReward.Target].Status[conditional.StatusName];
 													long valueOrSourceAsLong;
-													if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+													if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 														valueOrSourceAsLong = conditional.ValueOrSource.Value;
 													} else {
 														valueOrSourceAsLong = long.Parse(_currentTask.TargetEntity.EntityState.Base.Values[conditional.ValueOrSource.SourceKey]);
@@ -1413,7 +1410,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -1430,7 +1427,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if (conditional.Type == ConditionalType.PERK) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -1442,7 +1439,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.PERK_RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -1464,7 +1461,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if (conditional.Type == ConditionalType.BLESSING) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -1476,7 +1473,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.BLESSING_RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -1505,7 +1502,7 @@ namespace SocialSimulator.Data {
 								long quantity;
 								{
 									ValueOrSource vos = itemReward.Quantity;
-									if(vos.Which == ValueOrSourceType.VALUE) {
+									if(vos.Which == ValueSource.STATIC) {
 										quantity = (int) vos.Value;
 									}
 									else {
@@ -1607,7 +1604,7 @@ namespace SocialSimulator.Data {
 										currentItemInfo = new StaticItem(_currentTask.Targets[itemReward.Target].BaseItem, _currentTask.Targets[itemReward.Target].Status);
 										WorkedInventory.Remove(_currentTask.Targets[itemReward.Target]);
 										if(_currentTask.BaseTask.Tags.Contains("CanBreak") && this == GameData.Instance.PlayerCharacter) {
-											Audio.SoundEffectManager.Instance.PlayFreeSound(Audio.FreeSoundEffect.ITEM_BREAK);
+											SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.ITEM_BREAK);
 										}
 									}
 									else {
@@ -1886,7 +1883,7 @@ namespace SocialSimulator.Data {
 						if (_currentTask.BaseTask.FinishingRewards.StatRewards != null) {
 							foreach (StatReward statReward in _currentTask.BaseTask.FinishingRewards.StatRewards) {
 								long quantity = 0;
-								if (statReward.Quantity.Which == ValueOrSourceType.VALUE) {
+								if (statReward.Quantity.Which == ValueSource.STATIC) {
 									quantity = statReward.Quantity.Value;
 								} else {
 									// "EntityUId" stores the target entity's UId as the stat
@@ -1924,7 +1921,7 @@ namespace SocialSimulator.Data {
 						if (_currentTask.BaseTask.FinishingRewards.ConditionRewards != null) {
 							foreach (ConditionReward conditionReward in _currentTask.BaseTask.FinishingRewards.ConditionRewards) {
 								long id = -1;
-								if (conditionReward.Id.Which == ValueOrSourceType.VALUE) {
+								if (conditionReward.Id.Which == ValueSource.STATIC) {
 									id = conditionReward.Id.Value;
 								} else {
 									if (_currentTask.Targets.ContainsKey(1) && _currentTask.Targets[1].BaseItem.Values.ContainsKey(conditionReward.Id.SourceKey)) {
@@ -1938,7 +1935,7 @@ namespace SocialSimulator.Data {
 									long conditionTime = condition.Duration;
 									// A fixed duration of -1 means "use the source key or the
 									// condition's own duration".
-									if (conditionReward.Duration.Which == ValueOrSourceType.VALUE && conditionReward.Duration.Value != -1) {
+									if (conditionReward.Duration.Which == ValueSource.STATIC && conditionReward.Duration.Value != -1) {
 										conditionTime = conditionReward.Duration.Value;
 									} else {
 										if (_currentTask.Targets.ContainsKey(1) && _currentTask.Targets[1].BaseItem.Values.ContainsKey(conditionReward.Duration.SourceKey)) {
@@ -1982,7 +1979,7 @@ namespace SocialSimulator.Data {
 										if (conditional.Type == ConditionalType.STATUS) {
 											if (_currentTask.TargetEntity.EntityState.Status.ContainsKey(conditional.StatusName)) {
 												long valueOrSourceAsLong;
-												if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+												if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 													valueOrSourceAsLong = conditional.ValueOrSource.Value;
 												}
 												else {
@@ -1999,7 +1996,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -2013,7 +2010,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if (conditional.Type == ConditionalType.PERK) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -2025,7 +2022,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.PERK_RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -2043,7 +2040,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if (conditional.Type == ConditionalType.BLESSING) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -2055,7 +2052,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(conditional.Type == ConditionalType.BLESSING_RANDOM) {
 											long valueOrSourceAsLong;
-											if (conditional.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (conditional.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = conditional.ValueOrSource.Value;
 											}
 											else {
@@ -2085,7 +2082,7 @@ namespace SocialSimulator.Data {
 
 								long convert = 0;
 								if (entityReward.Convert != null) {
-									if (entityReward.Convert.Which == ValueOrSourceType.VALUE) {
+									if (entityReward.Convert.Which == ValueSource.STATIC) {
 										convert = entityReward.Convert.Value;
 									}
 									else {
@@ -2587,7 +2584,7 @@ namespace SocialSimulator.Data {
 						if (_currentTask.BaseTask.FinishingRewards.RecipeRewards != null) {
 							foreach (RecipeReward recipeReward in _currentTask.BaseTask.FinishingRewards.RecipeRewards) {
 								long id = 0;
-								if (recipeReward.Id.Which == ValueOrSourceType.VALUE) {
+								if (recipeReward.Id.Which == ValueSource.STATIC) {
 									id = recipeReward.Id.Value;
 								} else {
 									id = long.Parse(_currentTask.Targets[1].BaseItem.Values[recipeReward.Id.SourceKey]);
@@ -2603,7 +2600,7 @@ namespace SocialSimulator.Data {
 						if (_currentTask.BaseTask.FinishingRewards.BlueprintRewards != null) {
 							foreach (BlueprintReward blueprintReward in _currentTask.BaseTask.FinishingRewards.BlueprintRewards) {
 								long id = 0;
-								if (blueprintReward.Id.Which == ValueOrSourceType.VALUE) {
+								if (blueprintReward.Id.Which == ValueSource.STATIC) {
 									id = blueprintReward.Id.Value;
 								} else {
 									id = long.Parse(_currentTask.Targets[1].BaseItem.Values[blueprintReward.Id.SourceKey]);
@@ -2616,7 +2613,7 @@ namespace SocialSimulator.Data {
 							}
 						}
 						if (newRecipes) {
-							Audio.SoundEffectManager.Instance.PlayFreeSound(Audio.FreeSoundEffect.RECIPE_LEARNED);
+							SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.RECIPE_LEARNED);
 						}
 					}
 				}
@@ -2746,7 +2743,7 @@ namespace SocialSimulator.Data {
 											if (relevantInventoryItems[a].Key.Status.ContainsKey(designatedRequirement.StatusName)) {
 												long statusValue = relevantInventoryItems[a].Key.Status[designatedRequirement.StatusName];
 												long valueOrSourceAsLong;
-												if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+												if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 													valueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 												}
 												else if(designatedRequirement.ValueOrSource.SourceKey.StartsWith("BaseStatMinusOne:")) {
@@ -2768,7 +2765,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(designatedRequirement.Type == ConditionalType.SEASON) {
 											long valueOrSourceAsLong;
-											if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 											}
 											else {
@@ -2786,7 +2783,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(designatedRequirement.Type == ConditionalType.PERK) {
 											long valueOrSourceAsLong;
-											if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 											}
 											else {
@@ -2798,7 +2795,7 @@ namespace SocialSimulator.Data {
 											}
 										} else if(designatedRequirement.Type == ConditionalType.BLESSING) {
 											long valueOrSourceAsLong;
-											if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 												valueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 											}
 											else {
@@ -3028,7 +3025,7 @@ namespace SocialSimulator.Data {
 										if (retVal[itemRequirement.Target][a].Status.ContainsKey(designatedRequirement.StatusName)) {
 											long statusValue = retVal[itemRequirement.Target][a].Status[designatedRequirement.StatusName];
 											long ValueOrSourceAsLong;
-											if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+											if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 												ValueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 											}
 											else if(designatedRequirement.ValueOrSource.SourceKey.StartsWith("BaseStatMinusOne:")) {
@@ -3056,7 +3053,7 @@ namespace SocialSimulator.Data {
 										}
 									} else if(designatedRequirement.Type == ConditionalType.SEASON) {
 										long ValueOrSourceAsLong;
-										if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+										if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 											ValueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 										}
 										else {
@@ -3071,7 +3068,7 @@ namespace SocialSimulator.Data {
 										}
 									} else if(designatedRequirement.Type == ConditionalType.PERK) {
 										long ValueOrSourceAsLong;
-										if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+										if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 											ValueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 										}
 										else {
@@ -3084,7 +3081,7 @@ namespace SocialSimulator.Data {
 										}
 									} else if(designatedRequirement.Type == ConditionalType.BLESSING) {
 										long ValueOrSourceAsLong;
-										if (designatedRequirement.ValueOrSource.Which == ValueOrSourceType.VALUE) {
+										if (designatedRequirement.ValueOrSource.Which == ValueSource.STATIC) {
 											ValueOrSourceAsLong = designatedRequirement.ValueOrSource.Value;
 										}
 										else {
@@ -3237,7 +3234,7 @@ namespace SocialSimulator.Data {
 								newInventory[rottenItem] += entry.Value;
 							}
 							if(!rotFound && this == GameData.Instance.PlayerCharacter) {
-								Audio.SoundEffectManager.Instance.PlayFreeSound(Audio.FreeSoundEffect.ITEM_ROT);
+								SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.ITEM_ROT);
 								rotFound = true;
 							}
 						}

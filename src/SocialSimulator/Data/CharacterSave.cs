@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SocialSimulator.Data;
-using SocialSimulator.DependencyFactories;
 using UnityEngine;
 
 namespace SocialSimulator.Data

@@ -1,4 +1,3 @@
-using SocialSimulator.DependencyFactories;
 
 namespace SocialSimulator.Data
 {

@@ -87,15 +87,15 @@ namespace SocialSimulator.Data
             if (status == null)
             {
                 if (baseItem.BaseStats == null || baseItem.BaseStats.Count == 0)
-                    Status = new Dictionary<string, long>();
+                    Status = new IReadOnlyDictionary<string, long>();
                 else
-                    Status = new Dictionary<string, long>(baseItem.BaseStats);
+                    Status = new IReadOnlyDictionary<string, long>(baseItem.BaseStats);
             }
             else
             {
                 // Copying the argument keeps a caller's later edits to its dictionary from
                 // altering this key.
-                Status = new Dictionary<string, long>(status);
+                Status = new IReadOnlyDictionary<string, long>(status);
             }
         }
 

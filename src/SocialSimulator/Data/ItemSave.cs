@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SocialSimulator.DependencyFactories;
 
 namespace SocialSimulator.Data
 {

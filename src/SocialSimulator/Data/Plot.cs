@@ -1,4 +1,3 @@
-using SocialSimulator.Utility;
 using System.Linq;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using SocialSimulator.Utility;
 
 namespace SocialSimulator.Data
 {

@@ -1,4 +1,3 @@
-using SocialSimulator.Utility;
 using System;
 
 namespace SocialSimulator.Data

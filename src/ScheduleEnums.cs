@@ -1,0 +1,30 @@
+/// <summary>
+/// What a character does in a slot of the day's schedule. The names show in messages.
+/// </summary>
+public enum ScheduleSlotType
+{
+    CHORES,
+    FOOD,
+    SLEEP,
+    BABY,
+    PROFESSION,
+    HOBBY,
+    SOCIAL,
+    VISIT_STORE,
+    FUNERAL,
+    WEDDING,
+    HOME,
+    WANDER_FOOD,
+}
+
+/// <summary>
+/// How a schedule slot names its place: one location, every location of a group, one member of a
+/// group, or wandering.
+/// </summary>
+public enum SlotType
+{
+    LOCATION,
+    LOCATION_GROUP,
+    LOCATION_GROUP_SINGLE,
+    WANDER,
+}
