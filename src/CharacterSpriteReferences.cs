@@ -443,9 +443,9 @@ public class CharacterSpriteReferences : MonoBehaviour
                         }
                     }
 
-                    // RAINBOW ink never gets a static dye prefix, so those items keep only their
+                    // An undyed slot (NONE) never gets a static dye prefix, so those items keep only their
                     // plain "Cosmetic" entries.
-                    if (newInks.ContainsKey(cosmetic) && newInks[cosmetic] != InkType.RAINBOW)
+                    if (newInks.ContainsKey(cosmetic) && newInks[cosmetic] != InkType.NONE)
                     {
                         string inkCosmeticPrefix = string.Empty;
                         if (GameData.InkToItem != null)

@@ -947,7 +947,7 @@ public class CookingScreen2 : MonoBehaviour, ICancelHandler
                 // Resets the kitchen's "SoundPlayed" flag along with clearing slot 0.
                 statuses["SoundPlayed"] = 0;
                 _kitchen.SetStatus(statuses);
-                _kitchen.UpdateInventory(0, null);
+                _kitchen.UpdateInventory(0, (List<Tuple<StaticItem, int>>)null);
                 if (!old.Equals(_kitchen.EntityState))
                     GameData.Instance.CurrentSimulation.SetSingleEntityState(old, _kitchen);
             }

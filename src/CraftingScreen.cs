@@ -370,7 +370,7 @@ public class CraftingScreen : MonoBehaviour, ICancelHandler
                     {
                         tag = tag.Substring("Entity:".Length);
                         
-                        var itemEntity = BaseEntity.AllEntities[long.Parse(item.Values["EntityId"])];
+                        var itemEntity = BaseEntity.BaseEntityById[long.Parse(item.Values["EntityId"])];
                         if(itemEntity.Tags.Contains(tag))
                         {
                             return false;
@@ -391,7 +391,7 @@ public class CraftingScreen : MonoBehaviour, ICancelHandler
                     {
                         tag = tag.Substring("Entity:".Length);
                         
-                        var itemEntity = BaseEntity.AllEntities[long.Parse(item.Values["EntityId"])];
+                        var itemEntity = BaseEntity.BaseEntityById[long.Parse(item.Values["EntityId"])];
                         if(!itemEntity.Tags.Contains(tag))
                         {
                             return false;

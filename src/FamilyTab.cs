@@ -855,7 +855,7 @@ public class FamilyTab : MonoBehaviour
 				}
 				if (val < val2)
 				{
-					Hours.text = TimeDisplay.Format(val, showSeconds: false) + " — " + TimeDisplay.Format(val2, showSeconds: false);
+					Hours.text = TimeDisplay.Format(val, false) + " — " + TimeDisplay.Format(val2, false);
 				}
 				else
 				{
@@ -1002,7 +1002,7 @@ public class FamilyTab : MonoBehaviour
 			AgeBar.gameObject.SetActive(value: false);
 			// The bars are read from the crib entity rather than from the baby's own stats. With
 			// no crib found, both bars show full and happy.
-			Entity entity = GameData.Instance.FindCrib(crying: false);
+			Entity entity = GameData.Instance.FindCrib(false);
 			if (entity == null)
 			{
 				HungerBar.Fill.localScale = Vector3.one;
@@ -1301,7 +1301,7 @@ public class FamilyTab : MonoBehaviour
 		{
 			msg = GameData.GetLocalizedUIString("Family - Kick Out - Relative");
 		}
-		GameData.Instance.OpenYesNoDialog(string.Format(msg, DetailCharacter.DisplayFirstName), KickOutDialogCallback, auto: true);
+		GameData.Instance.OpenYesNoDialog(string.Format(msg, DetailCharacter.DisplayFirstName), KickOutDialogCallback, canClickYes: true);
 	}
 
 	private void KickOutDialogCallback(bool yes, bool cancel)

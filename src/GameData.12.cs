@@ -126,7 +126,7 @@ public partial class GameData : MonoBehaviour {
                         PlayerCharacter.AddSkill(caughtItem.Values["TrainSkill"], long.Parse(caughtItem.Values["TrainExp"]));
                     }
                     else {
-                        CreateDrop(new StaticItem(caughtItem, null));
+                        CreateDrop(new StaticItem(caughtItem, null), 1);
                     }
                     _catching = false;
                     // The lure is used up only after a catch has been delivered.

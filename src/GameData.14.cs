@@ -987,7 +987,7 @@ public partial class GameData : MonoBehaviour
 					SocialSimulator.Data.EntityState cachedUnlockProvjobState = unlockProvjob.EntityState;
 					foreach (KeyValuePair<int, IReadOnlyList<Tuple<SocialSimulator.Data.StaticItem, int>>> kvp in provisionJobsBoard.EntityState.Inventory) 
 					{
-						provisionJobsBoard.UpdateInventory(kvp.Key, null);
+						provisionJobsBoard.UpdateInventory(kvp.Key, (List<Tuple<StaticItem, int>>)null);
 						unlockProvjob.UpdateInventory(kvp.Key, kvp.Value.ToList());
 					}
 

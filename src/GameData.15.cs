@@ -441,7 +441,7 @@ public partial class GameData : MonoBehaviour
                 {
                     PlayerCharacter.CancelTask();
                 }
-                StartCoroutine(Sleep(tillNextDay + 1));
+                StartCoroutine(Sleep(tillNextDay + 1, 0));
                 return;
             }
 

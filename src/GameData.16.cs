@@ -107,7 +107,7 @@ public partial class GameData : MonoBehaviour
                     int day = CurrentSimulation.CurrentTime.GetDay()+j;
                     FLAGGED_DAY_OF_WEEK weekDay = FarmTime.DaysOfWeek[day%7];
 
-                    if (string.IsNullOrEmpty(IsHoliday(day%FarmTime.DaysPerYear)))
+                    if (string.IsNullOrEmpty(IsHoliday(day%FarmTime.DAYS_IN_YEAR)))
                     {
                         bool shopOpen = false;
                         
@@ -245,7 +245,7 @@ public partial class GameData : MonoBehaviour
         if (!Traits.ContainsKey(rickett.Key))
             Traits[rickett.Key] = new string[0];
 
-        long today = (long) (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay);
+        long today = (long) (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY);
         DiseaseInfoFragment boatDisease = null;
         // A boat can bring a disease only on its arrival day, only when diseases are enabled, and
         // only after the BoatChance roll succeeds.
@@ -355,6 +355,9 @@ public partial class GameData : MonoBehaviour
                     }
                 }
 
+                // Only a boat that had no captain gets its first one; a retired captain's
+                // replacement is not the first.
+                bool firstCaptain = newCaptain == null;
                 // Elderly crew are retired and replaced, so a captain never stays on into old age.
                 if (newCaptain != null && newCaptain.IsElder())
                 {
@@ -364,7 +367,7 @@ public partial class GameData : MonoBehaviour
 
                 if (newCaptain == null)
                 {
-                    newCaptain = CreateCaptain(temp);
+                    newCaptain = CreateCaptain(temp, firstCaptain);
                 }
                 newPirates.Add(newCaptain);
 
@@ -522,7 +525,7 @@ public partial class GameData : MonoBehaviour
         // Inoculation runs on the first day and on the first day of each season. CurrentTime
         // modulo a season, divided by a day, gives the day within the season, and 0 means the
         // first day.
-        if (firstDay || CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DaysPerSeason * FarmTime.SecondsPerDay) / FarmTime.SecondsPerDay == 0)
+        if (firstDay || CurrentSimulation.CurrentTime.CurrentTime % FarmTime.TICKS_IN_MONTH / FarmTime.TICKS_IN_DAY == 0)
         {
             foreach (House house in Houses)
             {
@@ -838,7 +841,7 @@ public partial class GameData : MonoBehaviour
 
         // True during the first week after the game starts, offset by StartDifference. During this
         // window the mayor is protected from infection and from old age.
-        bool atStart = CurrentSimulation.CurrentTime.CurrentTime-FarmTime.InitialTime.CurrentTime-StartDifference < FarmTime.SecondsPerDay*FarmTime.DaysPerWeek;
+        bool atStart = CurrentSimulation.CurrentTime.CurrentTime-FarmTime.InitialTime.CurrentTime-StartDifference < FarmTime.TICKS_IN_DAY*FarmTime.DAYS_IN_WEEK;
 
         // The list starts with everyone already sick and grows as new infections happen, so nobody
         // catches two diseases on the same day.
@@ -972,7 +975,7 @@ public partial class GameData : MonoBehaviour
                         if (disease.Duration > disease.Disease.FirstCureDay)
                         {
                             long trainingDays = disease.LastHealth-maxStamina;
-                            bool cure = r.NextDouble() < Mathf.Lerp(1, 0, trainingDays/FarmTime.SecondsPerDay/300f) * disease.Disease.CureChance;
+                            bool cure = r.NextDouble() < Mathf.Lerp(1, 0, trainingDays/FarmTime.TICKS_IN_DAY/300f) * disease.Disease.CureChance;
                             // Once the NPC duration has passed without a cure, the disease turns
                             // fatal if it is deadly, otherwise it ends.
                             if (!cure && disease.Duration > disease.Disease.NPCDuration)
@@ -1492,7 +1495,7 @@ public partial class GameData : MonoBehaviour
                 {
                     // The current day index, used to check whether the spouse slept in the player
                     // house last night.
-                    long newDayTotal = (long) (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay);
+                    long newDayTotal = (long) (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY);
                     if (character == PlayerCharacter)
                     {
                         if (character.HasStat("Pregnant"))
@@ -1538,7 +1541,7 @@ public partial class GameData : MonoBehaviour
                                 {
                                     // A young child in the house blocks a new baby until
                                     // DaysAfterKidForBaby days after reaching kid age.
-                                    if (CharacterToHouses.ContainsKey(character1) && CharacterToHouses[character1] == PlayerHouse && character1.GetStat("Age") < Character.KidAge + ConfigData.SocialParameters.DaysAfterKidForBaby * (long) FarmTime.SecondsPerDay)
+                                    if (CharacterToHouses.ContainsKey(character1) && CharacterToHouses[character1] == PlayerHouse && character1.GetStat("Age") < Character.KidAge + ConfigData.SocialParameters.DaysAfterKidForBaby * (long) FarmTime.TICKS_IN_DAY)
                                     {
                                         hasBaby = true;
                                         break;
@@ -1658,23 +1661,23 @@ public partial class GameData : MonoBehaviour
             if (AgingMode != global::AgingMode.OFF && pregnatifer.Type == AnimalType.HUMAN &&
                 pregnatifer!=PlayerCharacter && !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
             {
-                pregnatifer.ChangeStat("Age", FarmTime.SecondsPerDay);
+                pregnatifer.ChangeStat("Age", FarmTime.TICKS_IN_DAY);
             }
             else if (pregnatifer.IsBaby() && pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
             {
-                pregnatifer.ChangeStat("Age", (long) FarmTime.SecondsPerDay);
+                pregnatifer.ChangeStat("Age", (long) FarmTime.TICKS_IN_DAY);
             }
 
             // Each stage is triggered a day early (threshold minus one day), so the transition
             // happens on the day the age is crossed. The else-if chain moves a character at most
             // one stage per day.
             if (pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && pregnatifer.IsBaby() &&
-                pregnatifer.GetStat("Age") > Character.KidAge - FarmTime.SecondsPerDay)
+                pregnatifer.GetStat("Age") > Character.KidAge - FarmTime.TICKS_IN_DAY)
             {
                 AgeToChild(pregnatifer);
             }
             else if (pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && pregnatifer.IsKid() &&
-                     pregnatifer.GetStat("Age") > Character.AdultAge - FarmTime.SecondsPerDay)
+                     pregnatifer.GetStat("Age") > Character.AdultAge - FarmTime.TICKS_IN_DAY)
             {
                 AgeToAdult(pregnatifer);
                 // Change profession
@@ -1709,7 +1712,7 @@ public partial class GameData : MonoBehaviour
                 }
             }
             else if (pregnatifer.Type == AnimalType.HUMAN && !Tags[pregnatifer].Contains("Elderly") &&
-                pregnatifer.GetStat("Age") > Character.OldAge - FarmTime.SecondsPerDay)
+                pregnatifer.GetStat("Age") > Character.OldAge - FarmTime.TICKS_IN_DAY)
             {
                 AgeToElderly(pregnatifer);
                 
@@ -1725,7 +1728,7 @@ public partial class GameData : MonoBehaviour
                 }
             }
             else if (pregnatifer.Type == AnimalType.HUMAN &&
-                     pregnatifer.GetStat("Age") > Character.DeathRangeMax - FarmTime.SecondsPerDay &&
+                     pregnatifer.GetStat("Age") > Character.DeathRangeMax - FarmTime.TICKS_IN_DAY &&
                      !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
             {
                 //KILL THEM
@@ -1747,11 +1750,11 @@ public partial class GameData : MonoBehaviour
                 }
             }
             else if (AgingMode != global::AgingMode.OFF && pregnatifer.Type == AnimalType.HUMAN &&
-                     pregnatifer.GetStat("Age") > Character.DeathRangeMin - FarmTime.SecondsPerDay &&
+                     pregnatifer.GetStat("Age") > Character.DeathRangeMin - FarmTime.TICKS_IN_DAY &&
                      !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
             {
                 //Give them a chance
-                double chance = 1.0 / ((Character.DeathRangeMax - pregnatifer.GetStat("Age")) / FarmTime.SecondsPerDay);
+                double chance = 1.0 / ((Character.DeathRangeMax - pregnatifer.GetStat("Age")) / FarmTime.TICKS_IN_DAY);
                 if (r.NextDouble() < chance)
                 {
                     if (pregnatifer == PlayerCharacter)
@@ -1833,7 +1836,7 @@ public partial class GameData : MonoBehaviour
                         bool hasBaby = false;
                         foreach (Character character1 in CurrentSimulation.Characters)
                         {
-                            if (CharacterToHouses.ContainsKey(character1) && CharacterToHouses[character1] == house && character1.GetStat("Age") < Character.KidAge + ConfigData.SocialParameters.DaysAfterKidForBaby * (long) FarmTime.SecondsPerDay)
+                            if (CharacterToHouses.ContainsKey(character1) && CharacterToHouses[character1] == house && character1.GetStat("Age") < Character.KidAge + ConfigData.SocialParameters.DaysAfterKidForBaby * (long) FarmTime.TICKS_IN_DAY)
                             {
                                 hasBaby = true;
                                 break;
@@ -1977,8 +1980,8 @@ public partial class GameData : MonoBehaviour
             {
                 // The funeral goes on the first free day from tomorrow that has no other funeral,
                 // no wedding and no holiday.
-                long funeralDay = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay + 1;
-                while (Funerals.ContainsKey(funeralDay) || Weddings.ContainsKey(funeralDay) || !string.IsNullOrEmpty(IsHoliday(funeralDay % FarmTime.DaysPerYear)))
+                long funeralDay = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY + 1;
+                while (Funerals.ContainsKey(funeralDay) || Weddings.ContainsKey(funeralDay) || !string.IsNullOrEmpty(IsHoliday(funeralDay % FarmTime.DAYS_IN_YEAR)))
                 {
                     funeralDay++;
                 }
@@ -2123,7 +2126,7 @@ public partial class GameData : MonoBehaviour
         foreach (Character character in CurrentSimulation.Characters)
         {
             if (!character.IsBaby() && !character.IsKid() && character != PlayerCharacter && character.Type == AnimalType.HUMAN && !character.LivesOff && !Married(character) && !Leaving.ContainsKey(character) &&
-                character.GetStat("Age", 0) >= Character.AdultAge + (long) FarmTime.SecondsPerDay * ConfigData.SocialParameters.MarriageChanceStartsAfterNumDays * agingScale &&
+                character.GetStat("Age", 0) >= Character.AdultAge + (long) FarmTime.TICKS_IN_DAY * ConfigData.SocialParameters.MarriageChanceStartsAfterNumDays * agingScale &&
                 Professions.ContainsKey(character) && Professions[character].name != "Witch")
             {
                 if (Tags.ContainsKey(character) && Tags[character].Contains("Rickett"))
@@ -2255,12 +2258,12 @@ public partial class GameData : MonoBehaviour
                 // The accepter moves in at once. Their old house is recorded in temporary housing
                 // for today and for every day the wedding is delayed.
                 House oldHouse = CharacterToHouses[accepter];
-                TempHousing[accepter].Add(new Tuple<House, long>(oldHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay));
+                TempHousing[accepter].Add(new Tuple<House, long>(oldHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY));
                 CharacterToHouses[accepter] = CharacterToHouses[proposer];
-                long weddingDay = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay + 1;
+                long weddingDay = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY + 1;
                 // The wedding is placed on the first free day from tomorrow that has no wedding,
                 // no funeral and no holiday.
-                while (Weddings.ContainsKey(weddingDay) || Funerals.ContainsKey(weddingDay) || !string.IsNullOrEmpty(IsHoliday(weddingDay % FarmTime.DaysPerYear)))
+                while (Weddings.ContainsKey(weddingDay) || Funerals.ContainsKey(weddingDay) || !string.IsNullOrEmpty(IsHoliday(weddingDay % FarmTime.DAYS_IN_YEAR)))
                 {
                     TempHousing[accepter].Add(new Tuple<House, long>(oldHouse, weddingDay));
                     weddingDay++;
@@ -2437,7 +2440,7 @@ public partial class GameData : MonoBehaviour
                 FishingData.TopScore = -1;
             }
         }
-        else if (HalloweenData != null && IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DaysPerYear * FarmTime.SecondsPerDay)) / FarmTime.SecondsPerDay-1) == "Halloween")
+        else if (HalloweenData != null && IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DAYS_IN_YEAR * FarmTime.TICKS_IN_DAY)) / FarmTime.TICKS_IN_DAY-1) == "Halloween")
         {
             Character halloweenDirector = CurrentSimulation.Characters.FirstOrDefault(c => Professions.ContainsKey(c) && Professions[c].name == "Mayor");
             if (halloweenDirector == null)
@@ -2490,7 +2493,7 @@ public partial class GameData : MonoBehaviour
                 WinterGalaData.Quest.QuestGiver = director;
             }
         }
-        else if (IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DaysPerYear * FarmTime.SecondsPerDay)) / FarmTime.SecondsPerDay+1) == "Winter1")
+        else if (IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DAYS_IN_YEAR * FarmTime.TICKS_IN_DAY)) / FarmTime.TICKS_IN_DAY+1) == "Winter1")
         {
             WinterGalaData = new WinterGalaData();
             Mail.Add(new Mail
@@ -2500,7 +2503,7 @@ public partial class GameData : MonoBehaviour
                 StringTable = StringTableId.UI_STRINGS
             });
         }
-        else if (WinterGalaData != null && WinterGalaData.Accepted && IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DaysPerYear * FarmTime.SecondsPerDay)) / FarmTime.SecondsPerDay-1) == "Winter1")
+        else if (WinterGalaData != null && WinterGalaData.Accepted && IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DAYS_IN_YEAR * FarmTime.TICKS_IN_DAY)) / FarmTime.TICKS_IN_DAY-1) == "Winter1")
         {
             Character director = CurrentSimulation.Characters.FirstOrDefault(c => Professions.ContainsKey(c) && Professions[c].name == "Mayor");
             if (director == null)
@@ -2927,7 +2930,7 @@ public partial class GameData : MonoBehaviour
                 for (int i = 0; i < LanternFestivalData.ReleaseTime.Length; i++)
                 {
                     // Lanterns are released at 21:00 plus up to 900 seconds of random delay.
-                    LanternFestivalData.ReleaseTime[i] = 21 * (FarmTime.SecondsPerDay / FarmTime.HoursPerDay) + r.Next(900);
+                    LanternFestivalData.ReleaseTime[i] = 21 * (FarmTime.TICKS_IN_DAY / FarmTime.HOURS_IN_DAY) + r.Next(900);
                 }
             }
         }
@@ -3042,7 +3045,7 @@ public partial class GameData : MonoBehaviour
                         // Existing storage contents are emptied slot by slot before restocking.
                         foreach (KeyValuePair<int, IReadOnlyList<Tuple<StaticItem, int>>> kvp in state.Inventory)
                         {
-                            entity.UpdateInventory(kvp.Key, null);
+                            entity.UpdateInventory(kvp.Key, (List<Tuple<StaticItem, int>>)null);
                         }
                     
                         int ind = 0;
@@ -3201,7 +3204,7 @@ public partial class GameData : MonoBehaviour
                     EntityState oldState = entity.EntityState;
                     for (int i = 0; i < 9; i++)
                     {
-                        entity.UpdateInventory(0, null);
+                        entity.UpdateInventory(i, (List<Tuple<StaticItem, int>>)null);
                     }
 
                     if (!oldState.Equals(entity.EntityState))
@@ -3220,16 +3223,16 @@ public partial class GameData : MonoBehaviour
             }
         }
 
-        if (PlayedCutscenes.Contains("Section_08_Limbo") && BloodMoonData.Next < (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay))
+        if (PlayedCutscenes.Contains("Section_08_Limbo") && BloodMoonData.Next < (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY))
         {
             List<long> noBoat = new List<long>();
             // The next blood moon goes on a day that, together with the day after it, has no
             // holiday and no boat.
             for (int i = ConfigData.BloodMoonInfo.MinBetween; i < ConfigData.BloodMoonInfo.MaxBetween; i++)
             {
-                long day1 = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay+i;
-                long day2 = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay+i+1;
-                if (string.IsNullOrEmpty(IsHoliday(day1 % FarmTime.DaysPerYear)) && string.IsNullOrEmpty(IsHoliday(day2 % FarmTime.DaysPerYear)) && GetCurrentBoat(day1) == null && GetCurrentBoat(day2) == null)
+                long day1 = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY+i;
+                long day2 = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY+i+1;
+                if (string.IsNullOrEmpty(IsHoliday(day1 % FarmTime.DAYS_IN_YEAR)) && string.IsNullOrEmpty(IsHoliday(day2 % FarmTime.DAYS_IN_YEAR)) && GetCurrentBoat(day1) == null && GetCurrentBoat(day2) == null)
                 {
                     noBoat.Add(day1);
                 }
@@ -3269,7 +3272,7 @@ public partial class GameData : MonoBehaviour
             BloodMoonData.Yesterday = false;
         }
 
-        if (BloodMoonData.Next == (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay))
+        if (BloodMoonData.Next == (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY))
         {
             Character captain = CreateFromStartingCharacter(ConfigData.BloodMoonInfo.Captain);
             CurrentSimulation.GhostBills.Add(captain);
@@ -3383,7 +3386,7 @@ public partial class GameData : MonoBehaviour
                     {
                         Quest = quest.Item1,
                         CannotReject = false,
-                        QuestLength = FarmTime.SecondsPerDay,
+                        QuestLength = FarmTime.TICKS_IN_DAY,
                         DaysLeft = 3,
                         LocationGroup = quest.Item2
                     });
@@ -3440,11 +3443,11 @@ public partial class GameData : MonoBehaviour
                 if (witch.Key != null && RelationsScore.ContainsKey(witch.Key) &&
                     RelationsScore[witch.Key] >= ConfigData.Witches.MinRelationship)
                 {
-                    WitchCovenData.Next = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay;
+                    WitchCovenData.Next = CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY;
                 }
             }
 
-            if (WitchCovenData.Next == (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay))
+            if (WitchCovenData.Next == (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY))
             {
                 WitchCovenData.Yesterday = WitchCovenData.Today;
                 WitchCovenData.Today = true;
@@ -3498,7 +3501,7 @@ public partial class GameData : MonoBehaviour
                 CurrentSimulation.Weather = WeatherType.RAIN;
             }
 
-            string nextHoliday = (IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DaysPerYear * FarmTime.SecondsPerDay)) / FarmTime.SecondsPerDay+1));
+            string nextHoliday = (IsHoliday((CurrentSimulation.CurrentTime.CurrentTime % (FarmTime.DAYS_IN_YEAR * FarmTime.TICKS_IN_DAY)) / FarmTime.TICKS_IN_DAY+1));
             if (nextHoliday == "Halloween")
             {
                 Mail.Add(new Mail
@@ -3559,14 +3562,14 @@ public partial class GameData : MonoBehaviour
         // from the village and from their job.
         foreach (KeyValuePair<Character,long> friend in Leaving)
         {
-            if (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay == friend.Value)
+            if (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY == friend.Value)
             {
                 if (!TempHousing.ContainsKey(friend.Key))
                     TempHousing[friend.Key] = new List<Tuple<House, long>>();
                 TempHousing[friend.Key].Add(new Tuple<House, long>(CharacterToHouses[friend.Key], friend.Value-1));
                 CharacterToHouses[friend.Key] = BoatHouse;
             }
-            else if (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay > friend.Value)
+            else if (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY > friend.Value)
             {
                 CurrentSimulation.Characters.Remove(friend.Key);
                 CharacterToHouses.Remove(friend.Key);
@@ -3789,9 +3792,9 @@ public partial class GameData : MonoBehaviour
                 // TaxWeeklyIncrease each week, up to TaxMax, and is due by the end of the next
                 // week.
                 int week = (int) ((CurrentSimulation.CurrentTime.CurrentTime -
-                                                                FarmTime.InitialTime.CurrentTime+FarmTime.InitialTime.CurrentTime%(FarmTime.DaysPerWeek*FarmTime.SecondsPerDay))/(FarmTime.DaysPerWeek*FarmTime.SecondsPerDay));
+                                                                FarmTime.InitialTime.CurrentTime+FarmTime.InitialTime.CurrentTime%(FarmTime.DAYS_IN_WEEK*FarmTime.TICKS_IN_DAY))/(FarmTime.DAYS_IN_WEEK*FarmTime.TICKS_IN_DAY));
                 taxQuest.Requirements[0].Amount = Math.Min(ConfigData.SocialParameters.TaxBase + ConfigData.SocialParameters.TaxWeeklyIncrease*week,ConfigData.SocialParameters.TaxMax);
-                taxQuest.TimeUntilExpires = ((week+1)*FarmTime.DaysPerWeek)*FarmTime.SecondsPerDay;
+                taxQuest.TimeUntilExpires = ((week+1)*FarmTime.DAYS_IN_WEEK)*FarmTime.TICKS_IN_DAY;
             }
         }
         
@@ -4281,7 +4284,7 @@ public partial class GameData : MonoBehaviour
                             {
                                 Slots = new Slot[0]
                             };
-                            TempHousing[newWorker] = new List<Tuple<House, long>>() {new Tuple<House, long>(BoatHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay-1)};
+                            TempHousing[newWorker] = new List<Tuple<House, long>>() {new Tuple<House, long>(BoatHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY-1)};
                             if (DEVELOPER_MODE)
                             {
                                 Mail.Add(new Mail
@@ -4488,7 +4491,7 @@ public partial class GameData : MonoBehaviour
             {
                 Slots = new Slot[0]
             };
-            TempHousing[newWorker] = new List<Tuple<House, long>>() {new Tuple<House, long>(BoatHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.SecondsPerDay-1)};
+            TempHousing[newWorker] = new List<Tuple<House, long>>() {new Tuple<House, long>(BoatHouse, CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY-1)};
             if (DEVELOPER_MODE)
             {
                 Mail.Add(new Mail

@@ -342,7 +342,7 @@ public partial class GameData : MonoBehaviour
         // animals of house type 2 rather than a building list.
         if (entity.EntityState.Base.Values.ContainsKey("HouseScene"))
         {
-            list = CurrentSimulation.Characters.Where(c => c.Type != AnimalType.null_animal && c.Owner == PlayerCharacter && AnimalTypeToInfo[c.Type].HouseType == 2).ToList(); 
+            list = CurrentSimulation.Characters.Where(c => c.Type != AnimalType.HUMAN && c.Owner == PlayerCharacter && AnimalTypeToInfo[c.Type].HouseType == 2).ToList(); 
         }
 
         if (list == null)

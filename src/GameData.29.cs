@@ -946,7 +946,7 @@ public partial class GameData : MonoBehaviour
     /// Professions are tried in the given order, and the first that yields an available candidate
     /// wins. A missing profession gives null data and is skipped.
     /// </summary>
-    public Character HighestSeniority(string[] professions, List<Character> bedridden)
+    public Character HighestSeniority(string[] professions, List<Character> bedridden = null)
     {
         foreach (string profession in professions)
         {

@@ -468,7 +468,7 @@ public partial class GameData : MonoBehaviour
         // Both characters must have a house, and it must be a different one. Only humanoids can be
         // proposed to, though only the first character's type is checked.
         if (CharacterToHouses.ContainsKey(character) && CharacterToHouses.ContainsKey(character2) &&
-            CharacterToHouses[character] != CharacterToHouses[character2] && character.Type == SocialSimulator.Data.AnimalType.HUMANOID)
+            CharacterToHouses[character] != CharacterToHouses[character2] && character.Type == SocialSimulator.Data.AnimalType.HUMAN)
         {
             if (!Professions.ContainsKey(character) || Professions[character].name != "Witch")
             {

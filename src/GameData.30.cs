@@ -137,7 +137,7 @@ public partial class GameData : MonoBehaviour
 	/// Otherwise it takes the first unoccupied house, skipping "Boat" and "House of Spells". As a
 	/// last resort a random tavern room is turned into a new house, so Houses can grow.
 	/// </summary>
-	public void FindHouse(Character adult, Profession profession)
+	public void FindHouse(Character adult, Profession profession = null)
 	{
 		bool canRaid = false;
 		if (profession != null && profession.House != null)

@@ -543,11 +543,11 @@ public partial class GameData : MonoBehaviour
 			if (this.PlayerCharacter.Inventory.ContainsKey(staticItem))
 			{
 				Character playerCharacter = this.PlayerCharacter;
-				long num2 = playerCharacter.Inventory[staticItem];
-				playerCharacter.Inventory[staticItem] = num2 + (long)num;
+				int num2 = playerCharacter.Inventory[staticItem];
+				playerCharacter.Inventory[staticItem] = num2 + num;
 				return;
 			}
-			this.PlayerCharacter.Inventory[staticItem] = (long)num;
+			this.PlayerCharacter.Inventory[staticItem] = num;
 		}
 	}
 

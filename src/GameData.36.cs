@@ -258,12 +258,15 @@ public partial class GameData : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// Called from the main menu's button during a skippable cutscene: the menu closes and the
+    /// Called from the main menu's button during a skippable cutscene: the menu closes and a dialog
     /// cutscene's line moves past its last piece, so the cutscene ends on its next step.
     /// </summary>
     public void SkipCutscene()
     {
         CloseMenu(false);
-        CurrentCutscene.Line = CurrentCutscene.DialogCutscene.Pieces.Count;
+        if (CutsceneMode == CutsceneMode.TOTAL)
+        {
+            CurrentCutscene.Line = CurrentCutscene.DialogCutscene.Pieces.Count;
+        }
     }
 }

@@ -179,7 +179,7 @@ public partial class GameData : MonoBehaviour
                                         items = new (StaticItem, int)[3];
                                         for (int itemIndex = 0; itemIndex < amount; itemIndex++)
                                         {
-                                            int quality = ConfigData.SkillLevels.GenerateQuality();
+                                            int quality = ConfigData.SkillLevels.GenerateQuality(0);
                                             // NotGold turns a quality of 2 into 1.
                                             if (updatedList.Infos[k].NotGold && quality == 2)
                                             {

@@ -330,6 +330,85 @@ public partial class GameData : MonoBehaviour
         return baby;
     }
 
+    /// <summary>
+    /// Makes a newborn of parent and partner, who may be null. Without a partner, a born baby's
+    /// other parent is the one named by parent's "PregnantPartner" stat. The baby gets a random
+    /// first name for its gender, parent's surname, the baby AGE cosmetic and Parent/Child links
+    /// with both parents. A born baby takes its skin and nose from one of its parents; an adopted
+    /// one gets random ones, as a new adult does. The caller gives it a house and adds it to the
+    /// simulation's lists.
+    /// </summary>
+    public Character CreateBaby(Character parent, Character partner = null, bool adopted = false)
+    {
+        if (partner == null && !adopted && parent.HasStat("PregnantPartner"))
+        {
+            int partnerIndex = (int)parent.GetStat("PregnantPartner");
+            if (partnerIndex >= 0 && partnerIndex < CurrentSimulation.AllCharacters.Count)
+            {
+                partner = CurrentSimulation.AllCharacters[partnerIndex];
+            }
+        }
+        Gender gender = r.Next(2) == 1 ? Gender.FEMALE : Gender.MALE;
+        string firstName = gender == Gender.FEMALE ? Names.GetFemaleName(Instance.r) : Names.GetMaleName(Instance.r);
+        StringTableId table = gender == Gender.FEMALE ? StringTableId.FEMALE_NAMES : StringTableId.MALE_NAMES;
+        Character c = new Character(
+            GetLocalizedString(firstName, table),
+            parent.Surname,
+            gender,
+            new BlankArtificialIntellegence()
+        );
+        c.FirstNameToken = firstName;
+        c.FirstNameTable = table;
+        c.LastNameToken = parent.LastNameToken;
+        c.LastNameTable = parent.LastNameTable;
+        c.UpdateFullName();
+
+        List<Character> parents = new List<Character> { parent };
+        if (partner != null)
+        {
+            parents.Add(partner);
+        }
+        Family[c] = new List<Tuple<Character, string>>();
+        foreach (Character p in parents)
+        {
+            Family[c].Add(new Tuple<Character, string>(p, "Parent"));
+            if (!Family.ContainsKey(p))
+                Family[p] = new List<Tuple<Character, string>>();
+            Family[p].Add(new Tuple<Character, string>(c, "Child"));
+        }
+
+        CosmeticSlots[] toFill = new CosmeticSlots[]{ CosmeticSlots.SKIN, CosmeticSlots.NOSE };
+        foreach (var slot in toFill) {
+            List<BaseItem> items = new List<BaseItem>();
+            if (!adopted) {
+                foreach (Character p in parents) {
+                    if (p.Cosmetics.ContainsKey(slot)) {
+                        items.Add(p.Cosmetics[slot]);
+                    }
+                }
+            }
+            if (items.Count == 0) {
+                foreach (BaseItem item in BaseItem.AllItemsById.Values) {
+                    if (item.Tags.Contains(BaseItem.CosmeticNames[slot]) && !item.Tags.Contains("Unique")) {
+                        items.Add(item);
+                    }
+                }
+            }
+            if (items.Count > 0) {
+                c.Cosmetics[slot] = items[r.Next(items.Count)];
+            }
+        }
+        c.CosmeticInks[CosmeticSlots.HAIR] = ConfigData.SocialParameters.HairColors[r.Next(ConfigData.SocialParameters.HairColors.Length)];
+        c.Cosmetics[CosmeticSlots.AGE] = BaseItem.AllItemsById[Character.BabyItemId];
+
+        Tags[c] = new List<string> { "Baby" };
+        Traits[c] = new string[0];
+        c.AddCondition(Condition.NoNeeds);
+        c.SetStat("Age", 0);
+        c.SetStat("Born", CurrentSimulation.CurrentTime.CurrentTime);
+        return c;
+    }
+
     public void OpenBabyDialog()
     {
         if (!MenuOpen)

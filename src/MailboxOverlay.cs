@@ -281,10 +281,10 @@ public class MailboxOverlay : MonoBehaviour
             }
             else
             {
-                // Next day: the rest of today (SecondsPerDay - time of day) plus QuestEndTime into
-                // tomorrow. For example, with SecondsPerDay 100, time of day 30 and end time 50,
+                // Next day: the rest of today (TICKS_IN_DAY - time of day) plus QuestEndTime into
+                // tomorrow. For example, with TICKS_IN_DAY 100, time of day 30 and end time 50,
                 // that is 70 + 50 = 120 seconds ahead, before the elapsed offset is added.
-                quest.TimeUntilExpires = SocialSimulator.Data.FarmTime.SecondsPerDay - GameData.Instance.CurrentSimulation.CurrentTime.GetTimeOfDay() + GameData.Instance.ConfigData.WinterGalaInfo.QuestEndTime + GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime;
+                quest.TimeUntilExpires = SocialSimulator.Data.FarmTime.TICKS_IN_DAY - GameData.Instance.CurrentSimulation.CurrentTime.GetTimeOfDay() + GameData.Instance.ConfigData.WinterGalaInfo.QuestEndTime + GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime;
             }
 
             // Disabled here so the gala cannot be accepted twice. ShowMailDetails applies the same
@@ -903,7 +903,7 @@ public class MailboxOverlay : MonoBehaviour
 
                 // QuestLength is in seconds and is shown in whole days, rounded down. For example,
                 // 2.5 days of seconds shows 2.
-                long minutes = bq.QuestLength / SocialSimulator.Data.FarmTime.SecondsPerDay;
+                long minutes = bq.QuestLength / SocialSimulator.Data.FarmTime.TICKS_IN_DAY;
                 dir.SupressPluralize = minutes == 1;
                 CompleteTime.text = string.Format(dir, GameData.GetLocalizedUIString("Quest - Time to Complete"), minutes, GameData.GetLocalizedCommonToken("Day"));
                 CompleteTime.transform.parent.gameObject.SetActive(true);
@@ -1127,11 +1127,11 @@ public class MailboxOverlay : MonoBehaviour
             QuestDetails.SetActive(true);
             RickettMailTitle.text = GameData.GetLocalizedMail(mail.Title);
             // The date is split with integer division. The quotient of Date / 7257600 gives the
-            // year, and (Date % 1814400) / SecondsPerDay + 1 gives a 1-based day. For example,
+            // year, and (Date % 1814400) / TICKS_IN_DAY + 1 gives a 1-based day. For example,
             // Date % 1814400 equal to 0 gives day 1.
             string seasons = SeasonYearDisplay.GetLocalizedMonth((mail.Date % 7257600L) / 1814400L);
             long year = mail.Date / 7257600L;
-            long days = (mail.Date % 1814400L) / FarmTime.SecondsPerDay + 1;
+            long days = (mail.Date % 1814400L) / FarmTime.TICKS_IN_DAY + 1;
             RickettMailDate.text = string.Format("{0} {1} - {2}", seasons, days, year);
             RickettGift.gameObject.SetActive(true);
             // A Rickett letter carries exactly one gift in Items[0].
@@ -1156,7 +1156,7 @@ public class MailboxOverlay : MonoBehaviour
             QuestTitle.text = GameData.GetLocalizedMail(mail.Title);
             string seasons = SeasonYearDisplay.GetLocalizedMonth((mail.Date % 7257600L) / 1814400L);
             long year = mail.Date / 7257600L;
-            long days = (mail.Date % 1814400L) / FarmTime.SecondsPerDay + 1;
+            long days = (mail.Date % 1814400L) / FarmTime.TICKS_IN_DAY + 1;
             QuestDate.text = string.Format("{0} {1} - {2}", seasons, days, year);
             // The message text takes the player's full name as {0} and the sender's full name as
             // {1}, and needs a non-null Sender.

@@ -345,7 +345,7 @@ public class MusicManager : MonoBehaviour
 								}
 
 								// Game day index is total seconds divided by seconds per day.
-								if (song.PlayOncePerDay && lastDay[k] == GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.SECONDS_PER_DAY)
+								if (song.PlayOncePerDay && lastDay[k] == GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY)
 								{
 									playSong = false;
 								}
@@ -539,7 +539,7 @@ public class MusicManager : MonoBehaviour
 							{
 								// Records the day against the song chosen this frame, index i,
 								// rather than the ending pair's own index.
-								if (i != -1) lastDay[i] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.SECONDS_PER_DAY;
+								if (i != -1) lastDay[i] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY;
 							}
 
 							toRemoveRemove.Add(pair.Key);
@@ -563,7 +563,7 @@ public class MusicManager : MonoBehaviour
 					{
 						if (!pair.Value.StoppedManually && pair.Key.PlayOncePerDay && GameData.Instance && GameData.Instance.CurrentSimulation != null)
 						{
-							if (i != -1) lastDay[i] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.SECONDS_PER_DAY;
+							if (i != -1) lastDay[i] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY;
 						}
 						else if (pair.Value.StoppedManually)
 						{

@@ -2156,7 +2156,7 @@ public class PlayerScript : MonoBehaviour
                     {
                         foreach (Conditional cond in req.Requirements)
                         {
-                            if (cond.Type == ConditionalType.STAT)
+                            if (cond.Type == ConditionalType.STATUS)
                             {
                                 if (_equippedItem.Status.ContainsKey(cond.StatusName))
                                 {

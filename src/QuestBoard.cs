@@ -480,7 +480,7 @@ public class QuestBoard : MonoBehaviour
             var entity = new Entity(BaseEntity.BaseEntityById[(long)Entities.WOLF], 0, null, null, null)
             {
                 Destination = destination,
-                EntityState = new EntityState(BaseEntity.BaseEntityById[(long)Entities.WOLF], new Dictionary<string, long>() { { "CollectItem", _currentQuest.Quest.Requirements[0].Item.BaseItem.Id } }, null, GameData.Instance.PlayerCharacter, null),
+                EntityState = new EntityState(BaseEntity.BaseEntityById[(long)Entities.WOLF], new Dictionary<string, long>() { { "CollectItem", _currentQuest.Quest.Requirements[0].Item.BaseItem.Id } }, null, GameData.Instance.PlayerCharacter),
                 NeedsLocation = true
             };
             sim.AddEntity(entity);

@@ -117,7 +117,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
             var ent = new Entity(BaseEntity.BaseEntityById[8010L], 0L)
             {
                 Destination = loc,
-                EntityState = new EntityState(BaseEntity.BaseEntityById[8010L], new Dictionary<string, long> { { "CollectItem", _currentQuest.Quest.Requirements[0].Item.BaseItem.Id } }, null, GameData.Instance.PlayerCharacter, null),
+                EntityState = new EntityState(BaseEntity.BaseEntityById[8010L], new Dictionary<string, long> { { "CollectItem", _currentQuest.Quest.Requirements[0].Item.BaseItem.Id } }, null, GameData.Instance.PlayerCharacter),
                 NeedsLocation = true,
             };
             simulation.AddEntity(ent);

@@ -13,8 +13,9 @@ public enum ScheduleSlotType
     VISIT_STORE,
     FUNERAL,
     WEDDING,
-    HOME,
     WANDER_FOOD,
+    // The bed, as GameData.ScheduledSlotToSlot names it.
+    HOME = SLEEP,
 }
 
 /// <summary>

@@ -207,17 +207,17 @@ public class ScheduleSlot
             case ScheduleSlotType.BABY:
                 {
                     var home = GetCharacterHouse();
-                    // A baby in the player's house uses a crib that is not sick if one exists, and
+                    // A baby in the player's house uses the crib if one exists, and
                     // the bed otherwise. Other houses use their baby location.
                     if (home == GameData.Instance.PlayerHouse)
                     {
-                        if(GameData.Instance.FindCrib(evenIfSick: false) == null)
+                        if(GameData.Instance.FindCrib(false) == null)
                         {
                             DestinationsCache = new Tuple<UnityDestination[], LocationGroup>(new UnityDestination[] { GameData.Instance._atlas.DestinationsBySceneAndName[home.BedScene][home.BedLocation] }, null);
                         }
                         else
                         {
-                            DestinationsCache = new Tuple<UnityDestination[], LocationGroup>(new UnityDestination[] { GameData.Instance.FindCrib(evenIfSick: false).Destination }, null);
+                            DestinationsCache = new Tuple<UnityDestination[], LocationGroup>(new UnityDestination[] { GameData.Instance.FindCrib(false).Destination }, null);
                         }
                     }
                     else

@@ -373,7 +373,7 @@ public class Shop : MonoBehaviour
 
         // People get the animated sprite. Mermaids hide it and show one of two portraits, picked
         // by the Variation stat: 1 picks the first portrait, any other value the second.
-        if (GameData.Instance.CurrentShop.Seller.Type == AnimalType.PERSON)
+        if (GameData.Instance.CurrentShop.Seller.Type == AnimalType.HUMAN)
         {
             ShopSprite.gameObject.SetActive(true);
             ShopSprite.Start();

@@ -172,7 +172,7 @@ public class SoundEffectManager : MonoBehaviour
     /// <param name="lastTask"></param>
     /// <param name="entityStateStrict">entityState for people that artists may check - we dont want sound pitch moved</param>
     /// <param name="suppressRelease">do not release the sound even if the sound is not looping (caller will release)</param>
-    public Tuple<LocationSoundEffectInfo, EventInstance> PlayLocationSound(LocationSoundEffect effect, GameObject soundLocationObject, UnityLocation location, bool isPlayer = false, EntityState entityState = null, List<string> tags = null, CurrentTask lastTask = null, EntityState entityStateStrict = null, bool suppressRelease = false)
+    public Tuple<LocationSoundEffectInfo, EventInstance> PlayLocationSound(LocationSoundEffect effect, GameObject soundLocationObject, UnityLocation location = null, bool isPlayer = false, EntityState entityState = null, List<string> tags = null, CurrentTask lastTask = null, EntityState entityStateStrict = null, bool suppressRelease = false)
     {
         if (Mute)
         {

@@ -397,7 +397,7 @@ public class SpeechBubble2 : MonoBehaviour
                         // Candidates are single, non-leaving adult characters with a non-Witch
                         // profession, living on the map, excluding the player and anyone tagged
                         // Rickett.
-                        if (!c.IsBaby() && !c.IsKid() && c != GameData.Instance.PlayerCharacter && c.Type == AnimalType.CHARACTER && !c.LivesOff &&
+                        if (!c.IsBaby() && !c.IsKid() && c != GameData.Instance.PlayerCharacter && c.Type == AnimalType.HUMAN && !c.LivesOff &&
                             !GameData.Instance.Married(c) && !GameData.Instance.Leaving.ContainsKey(c) && GameData.Instance.Professions.ContainsKey(c) && GameData.Instance.Professions[c].name != "Witch")
                         {
                             if (!GameData.Instance.Tags.ContainsKey(c) || !GameData.Instance.Tags[c].Contains("Rickett"))
@@ -1394,7 +1394,7 @@ public class SpeechBubble2 : MonoBehaviour
 
             if (GameData.Instance.BakeOffData == null || !GameData.Instance.BakeOffData.Running)
             {
-                if (!Character.LivesOff && Character.Type == AnimalType.CHARACTER)
+                if (!Character.LivesOff && Character.Type == AnimalType.HUMAN)
                 {
                     // A gift is allowed when 3 or more days have passed since the last one. For
                     // example, day 10 after a gift on day 7 is allowed.

@@ -272,7 +272,7 @@ public class TailorScreen : MonoBehaviour
                 slotData.ItemBox.BaseItem = null;
             }
 
-            if (_character.CosmeticInks.ContainsKey(slotData.Slot) && _character.CosmeticInks[slotData.Slot] != InkType.UNSPECIFIED)
+            if (_character.CosmeticInks.ContainsKey(slotData.Slot) && _character.CosmeticInks[slotData.Slot] != InkType.NONE)
             {
                 slotData.ItemBox.Ink = GameData.InkToItem[_character.CosmeticInks[slotData.Slot]];
             }
@@ -452,7 +452,7 @@ public class TailorScreen : MonoBehaviour
                             if (cosmeticKvp.Value == kvp.Value)
                             {
 
-                                if (_originalInks.ContainsKey(cosmeticKvp.Key) && _originalInks[cosmeticKvp.Key] != InkType.UNSPECIFIED)
+                                if (_originalInks.ContainsKey(cosmeticKvp.Key) && _originalInks[cosmeticKvp.Key] != InkType.NONE)
                                 {
                                     StaticItem add = new StaticItem(cosmeticKvp.Value, new Dictionary<String, long>() { { "Dye", GameData.InkToItem[_originalInks[cosmeticKvp.Key]].Id } });
                                     if (!addItems.Contains(add))
@@ -580,7 +580,7 @@ public class TailorScreen : MonoBehaviour
         {
             var item = _character.Cosmetics[data.Slot];
             Dictionary<string, long> status = null;
-            if (_character.CosmeticInks.ContainsKey(data.Slot) && _character.CosmeticInks[data.Slot] != InkType.UNSPECIFIED)
+            if (_character.CosmeticInks.ContainsKey(data.Slot) && _character.CosmeticInks[data.Slot] != InkType.NONE)
             {
                 status = new Dictionary<string, long>();
                 status["Dye"] = GameData.InkToItem[_character.CosmeticInks[data.Slot]].Id;
@@ -824,7 +824,7 @@ public class TailorScreen : MonoBehaviour
                 // that case a dye is consumed, not a garment.
                 if (_originalCosmetics.ContainsKey(slot) && _originalCosmetics[slot] == _character.Cosmetics[slot])
                 {
-                    if (_character.CosmeticInks.ContainsKey(slot) && _character.CosmeticInks[slot] != InkType.UNSPECIFIED && (!_originalInks.ContainsKey(slot) || _originalInks[slot] != _character.CosmeticInks[slot]))
+                    if (_character.CosmeticInks.ContainsKey(slot) && _character.CosmeticInks[slot] != InkType.NONE && (!_originalInks.ContainsKey(slot) || _originalInks[slot] != _character.CosmeticInks[slot]))
                     {
                         BaseItem baseItem = _character.Cosmetics[slot];
                         // The dye branch always reads the CLOTHES slot and its ink, whatever slot
@@ -834,7 +834,7 @@ public class TailorScreen : MonoBehaviour
                         // A dye is charged only when the chosen ink is set, differs from the
                         // garment's default ink, and has not been unlocked for this base item in
                         // DyesUnlocked.
-                        if (_character.CosmeticInks.ContainsKey(CosmeticSlots.CLOTHES) && _character.CosmeticInks[CosmeticSlots.CLOTHES] != InkType.UNSPECIFIED && GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]] != defaultInk && (!GameData.Instance.DyesUnlocked.ContainsKey(baseItem.Id) || !GameData.Instance.DyesUnlocked[baseItem.Id][GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]]]))
+                        if (_character.CosmeticInks.ContainsKey(CosmeticSlots.CLOTHES) && _character.CosmeticInks[CosmeticSlots.CLOTHES] != InkType.NONE && GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]] != defaultInk && (!GameData.Instance.DyesUnlocked.ContainsKey(baseItem.Id) || !GameData.Instance.DyesUnlocked[baseItem.Id][GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]]]))
                         {
                             //decrement ink as if you bought it
                             if (_inkCost == 0)
@@ -919,7 +919,7 @@ public class TailorScreen : MonoBehaviour
                                 // Same dye test as above, but the unlock check uses the newly
                                 // chosen garment's id, not the base item in the slot.
                                 int defaultInk = GameData.DefaultClothesInk(_character.Cosmetics[CosmeticSlots.CLOTHES]);
-                                if (_character.CosmeticInks.ContainsKey(CosmeticSlots.CLOTHES) && _character.CosmeticInks[CosmeticSlots.CLOTHES] != InkType.UNSPECIFIED && GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]] != defaultInk && (!GameData.Instance.DyesUnlocked.ContainsKey(key.BaseItem.Id) || !GameData.Instance.DyesUnlocked[key.BaseItem.Id][GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]]]))
+                                if (_character.CosmeticInks.ContainsKey(CosmeticSlots.CLOTHES) && _character.CosmeticInks[CosmeticSlots.CLOTHES] != InkType.NONE && GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]] != defaultInk && (!GameData.Instance.DyesUnlocked.ContainsKey(key.BaseItem.Id) || !GameData.Instance.DyesUnlocked[key.BaseItem.Id][GameData.InkToIndex[_character.CosmeticInks[CosmeticSlots.CLOTHES]]]))
                                 {
                                     //decrement ink as if you bought it
                                     if (_inkCost == 0)
@@ -978,7 +978,7 @@ public class TailorScreen : MonoBehaviour
                             if (_originalCosmetics.ContainsKey(slot))
                             {
                                 Dictionary<string, long> status = null;
-                                if (slot == CosmeticSlots.CLOTHES && _originalInks.ContainsKey(slot) && _originalInks[slot] != InkType.UNSPECIFIED)
+                                if (slot == CosmeticSlots.CLOTHES && _originalInks.ContainsKey(slot) && _originalInks[slot] != InkType.NONE)
                                 {
                                     status = new Dictionary<string, long>();
                                     status["Dye"] = GameData.InkToItem[_originalInks[slot]].Id;
@@ -1017,7 +1017,7 @@ public class TailorScreen : MonoBehaviour
                             }
 
                             Dictionary<String, long> status = null;
-                            if (slot == CosmeticSlots.CLOTHES && _originalInks.ContainsKey(slot) && _originalInks[slot] != InkType.UNSPECIFIED)
+                            if (slot == CosmeticSlots.CLOTHES && _originalInks.ContainsKey(slot) && _originalInks[slot] != InkType.NONE)
                             {
                                 status = new Dictionary<String, long>();
                                 status["Dye"] = GameData.InkToItem[_originalInks[slot]].Id;

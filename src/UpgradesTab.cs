@@ -812,7 +812,7 @@ public class UpgradesTab : MonoBehaviour
 							EntityState inventoryState = sceneEntry.Value.EntityState;
 							foreach (KeyValuePair<int, IReadOnlyList<Tuple<StaticItem, int>>> slot in inventoryState.Inventory)
 							{
-								sceneEntry.Value.UpdateInventory(slot.Key, null);
+								sceneEntry.Value.UpdateInventory(slot.Key, (List<Tuple<StaticItem, int>>)null);
 							}
 							foreach (KeyValuePair<int, IReadOnlyList<Tuple<StaticItem, int>>> oldSlot in oldInventory)
 							{
@@ -823,8 +823,8 @@ public class UpgradesTab : MonoBehaviour
 						}
 					}
 				}, true);
-				// The building menu stays open with its plot kept while the player chooses a spot.
-				GameData.Instance.CloseBuildingMenu(removePlot: false, closeWindow: false);
+				// The building menu closes and the overlay stays hidden while the player chooses a spot.
+				GameData.Instance.CloseBuildingMenu(false, false);
 			});
 			bool showsOccupants = false;
 			// Occupants show as "alive count / HouseSpots" for any house type except 2. Null
@@ -1091,7 +1091,7 @@ public class UpgradesTab : MonoBehaviour
 								}
 							}
 						}, false);
-						GameData.Instance.CloseBuildingMenu(removePlot: false, closeWindow: false);
+						GameData.Instance.CloseBuildingMenu(false, false);
 					}
 					else
 					{

@@ -2318,7 +2318,7 @@ public class WalkingScript : MonoBehaviour
             // Vomit counts when it is above 9/10 of the stat's maximum and rising. For example,
             // with a maximum of 100, that means above 90.
             if (!setDefault && c.GetStat("Vomit") > SocialSimulator.Data.Character.GetStatRange("Vomit").Item3 / 10 * 9
-                            && c.GetStatDelta("Vomit") > 0)
+                            && c.GetStatDelta("Vomit", 0) > 0)
             {
                 defaultFaceState = 8;
                 setDefault = true;

@@ -254,7 +254,7 @@ namespace SocialSimulator
                         // Only fixed positive rewards count. Rewards without an Id, such as
                         // ingredient consumption, and sourced or negative quantities are skipped.
                         // An Id missing from AllItemsById throws.
-                        if (FinishingReward.Id != 0 && BaseItem.AllItemsById[FinishingReward.Id] == baseItem && FinishingReward.Quantity.Which == ValueOrSource.Type.Value && FinishingReward.Quantity.Value > 0)
+                        if (FinishingReward.Id != 0 && BaseItem.AllItemsById[FinishingReward.Id] == baseItem && FinishingReward.Quantity.Which == ValueSource.STATIC && FinishingReward.Quantity.Value > 0)
                         {
                             tasksThatMake.Add(bt);
                         }
@@ -271,7 +271,7 @@ namespace SocialSimulator
             {
                 if (bt.FinishingRewards != null && bt.FinishingRewards.ItemRewards != null) foreach (ItemReward FinishingReward in bt.FinishingRewards.ItemRewards)
                     {
-                        if (FinishingReward.Id != 0 && BaseItem.AllItemsById[FinishingReward.Id] == baseItem && FinishingReward.Quantity.Which == ValueOrSource.Type.Value && FinishingReward.Quantity.Value > 0)
+                        if (FinishingReward.Id != 0 && BaseItem.AllItemsById[FinishingReward.Id] == baseItem && FinishingReward.Quantity.Which == ValueSource.STATIC && FinishingReward.Quantity.Value > 0)
                         {
                             // A task with several positive rewards of the same item appears once
                             // per reward.

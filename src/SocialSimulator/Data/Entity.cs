@@ -161,7 +161,7 @@ namespace SocialSimulator.Data
                     var sum = 0L;
                     foreach (var value in delta.Value)
                     {
-                        if (value.Which == ValueOrSource.WhichValue.Value)
+                        if (value.Which == ValueSource.STATIC)
                         {
                             sum += value.Value;
                         }

@@ -16,5 +16,17 @@ namespace SocialSimulator.Data
         YELLOW,
         WHITE,
         GREY,
+        // Patterns named by GameData.InkToItem.
+        Bunnies,
+        Clovers,
+        Eggs,
+        Hearts,
+        PurpleFlowers,
+        Carrots,
+        Pumpkins,
+        BloodyBunnies,
+        Bones,
+        Ghosts,
+        GreenClovers,
     }
 }

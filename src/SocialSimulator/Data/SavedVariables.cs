@@ -505,8 +505,8 @@ namespace SocialSimulator.Data
 
         /// <summary>
         /// There are four overloads so callers can pass either mutable or read-only dictionaries
-        /// for status and inventory. Mutable ones are wrapped in a ReadOnlyDictionary, which is a
-        /// view over the caller's dictionary, not a copy.
+        /// for status and inventory. Mutable ones are copied into an IReadOnlyDictionary, so later
+        /// edits to the caller's dictionary don't show through.
         /// </summary>
         public EntityState(BaseEntity baseEntity, IReadOnlyDictionary<string, long> dictionary1, IReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>> dictionary2, Character owner, Plot plot)
         {
@@ -523,7 +523,7 @@ namespace SocialSimulator.Data
             Status = dictionary1;
             // A null inventory stays null. Save, GetHashCode and Equals treat null as "no
             // inventory".
-            Inventory = dictionary2 == null ? null : new ReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>>(dictionary2);
+            Inventory = dictionary2 == null ? null : new IReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>>(dictionary2);
             Owner = owner;
             Plot = plot;
         }
@@ -531,17 +531,17 @@ namespace SocialSimulator.Data
         public EntityState(BaseEntity baseEntity, Dictionary<string, long> status, IReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>> inventory, Character owner, Plot plot)
         {
             Base = baseEntity;
-            Status = new ReadOnlyDictionary<string, long>(status);
+            Status = new IReadOnlyDictionary<string, long>(status);
             Inventory = inventory;
             Owner = owner;
             Plot = plot;
         }
 
-        public EntityState(BaseEntity baseEntity, Dictionary<string, long> dictionary1, Dictionary<int, IReadOnlyList<Tuple<StaticItem, int>>> dictionary2, Character owner, Plot plot)
+        public EntityState(BaseEntity baseEntity, Dictionary<string, long> dictionary1, Dictionary<int, IReadOnlyList<Tuple<StaticItem, int>>> dictionary2 = null, Character owner = null, Plot plot = null)
         {
             Base = baseEntity;
-            Status = new ReadOnlyDictionary<string, long>(dictionary1);
-            Inventory = dictionary2 == null ? null : new ReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>>(dictionary2);
+            Status = new IReadOnlyDictionary<string, long>(dictionary1);
+            Inventory = dictionary2 == null ? null : new IReadOnlyDictionary<int, IReadOnlyList<Tuple<StaticItem, int>>>(dictionary2);
             Owner = owner;
             Plot = plot;
         }
