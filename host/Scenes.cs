@@ -1,9 +1,14 @@
 // What the host places in each scene: the game's own components the code needs from that scene,
 // with the fields it reads, as Unity would load them from the build's scene files.
+using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     // The build's first scene: Preroll with its splash screens (blank placeholder images).
     public static Preroll CreatePreroll(int screens)
@@ -35,5 +40,160 @@ public static class Scenes
         preroll.Infos = infos;
         root.SetActive(true);
         return preroll;
+    }
+
+    // Registers what the start chain's scenes hold: "Persistant", "MainMenu", "Game" and the
+    // game's first section.
+    public static void RegisterStartChain()
+    {
+        SceneManager.SceneBuilders["Persistant"] = scene => BuildPersistant();
+        SceneManager.SceneBuilders["MainMenu"] = scene => BuildMainMenu();
+        SceneManager.SceneBuilders["Game"] = scene => BuildGame();
+        SceneManager.SceneBuilders[FirstSection] = scene => BuildSection();
+    }
+
+    // The scene that stays loaded: scene manager, fade, input, menus, sound and string tables.
+    public static void BuildPersistant()
+    {
+        // The fade starts before the scene manager, which uses it in its own Start.
+        SceneObjects.Make<GameFade>("GameFade", null, fade =>
+        {
+            fade.FadeOverlay = SceneObjects.Make<Image>("FadeOverlay", fade.transform);
+            fade.FadeTime = 1f;
+        });
+        SceneObjects.Make<FarmSceneManager>("FarmSceneManager", null, manager =>
+        {
+            manager.NewGameSave = Addressables.LoadAssetAsync<TextAsset>("Assets/Saves/NewGame.json").WaitForCompletion();
+            manager.DemoGameSave = manager.NewGameSave;
+            // SingletonNewGame unloads scenes until the top one is SceneNames[1].
+            manager.SceneNames = new[] { "Preroll", "Persistant", "MainMenu", "Game" };
+            manager.ChineseFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            manager.KoreanFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            manager.JapaneseFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            manager.BackupFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        });
+        GameObject input = new GameObject("GameInputManager");
+        input.SetActive(false);
+        PlayerInput playerInput = SceneObjects.Add<PlayerInput>(input);
+        SceneObjects.Add<GameInputManager>(input, manager => manager.PlayerInput = playerInput);
+        input.SetActive(true);
+        SceneObjects.Make<MenuManager>("MenuManager");
+        SceneObjects.Make<SoundEffectManager>("SoundEffectManager", null, sound =>
+        {
+            sound.LocationSoundEffectInfos = SceneObjects.Asset<LocationSoundEffectInfos>("Assets/Sound/LocationSoundEffectInfos.json");
+            sound.FreeSoundEffectInfos = SceneObjects.Asset<FreeSoundEffectInfos>("Assets/Sound/FreeSoundEffectInfos.json");
+            sound.Listener = new GameObject("Listener").transform;
+            sound.Listener.SetParent(sound.transform);
+        });
+        SceneObjects.Make<MusicManager>("MusicManager");
+        SceneObjects.Make<AmbientManager>("AmbientManager");
+        SceneObjects.Make<StringTables>("StringTables", null, tables =>
+        {
+            foreach (System.Reflection.FieldInfo field in typeof(StringTables).GetFields())
+            {
+                if (field.FieldType == typeof(LocalizedStringTable))
+                {
+                    field.SetValue(tables, new LocalizedStringTable(field.Name));
+                }
+            }
+        });
+    }
+
+    // The title screen: the main menu with its buttons and save lists.
+    public static MainMenu BuildMainMenu()
+    {
+        return BuildMenu(null, true);
+    }
+
+    // The main menu as both the title screen and the game's pause menu hold it. Each button's
+    // onClick calls the menu's handler, as the scene wires it.
+    public static MainMenu BuildMenu(Transform parent, bool active)
+    {
+        GameObject root = new GameObject("MainMenu");
+        root.SetActive(false);
+        if (parent != null)
+        {
+            root.transform.SetParent(parent);
+        }
+        MainMenu menu = SceneObjects.Add<MainMenu>(root);
+        menu.SelectableMenu = SceneObjects.Add<SelectableMenu>(root);
+        menu.ButtonListParent = new GameObject("Buttons").transform;
+        menu.ButtonListParent.SetParent(root.transform);
+        menu.ContinueButton = MakeButton("Continue", menu.ButtonListParent, menu.ActualContinueClick);
+        MakeButton("New Game", menu.ButtonListParent, menu.ContinueClick);
+        menu.SaveButton = MakeButton("Save", menu.ButtonListParent, menu.SaveClick);
+        MakeButton("Load", menu.ButtonListParent, menu.LoadClick);
+        menu.QuitButton = MakeButton("Quit", menu.ButtonListParent, menu.OnQuitClick);
+        menu.SaveSavesList = MakeSavesList("SaveWindow", root.transform, menu, true);
+        menu.SaveWindow = menu.SaveSavesList.transform.parent.gameObject;
+        menu.LoadSaveList = MakeSavesList("LoadWindow", root.transform, menu, false);
+        menu.LoadWindow = menu.LoadSaveList.transform.parent.gameObject;
+        root.SetActive(active);
+        return menu;
+    }
+
+    // Presses a button as the player's click does: its onClick runs the listeners the scene wired.
+    public static void Press(Transform parent, string name)
+    {
+        foreach (Transform child in parent)
+        {
+            if (child.gameObject.name == name)
+            {
+                child.GetComponent<Button>().onClick.Invoke();
+                return;
+            }
+        }
+        throw new System.InvalidOperationException("No button " + name + " in " + parent.gameObject.name);
+    }
+
+    public static Button MakeButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+    {
+        return SceneObjects.Make<Button>(name, parent, button =>
+        {
+            SceneObjects.Make<TextMeshProUGUI>("Text", button.transform, text => text.text = name);
+            button.onClick.AddListener(onClick);
+        });
+    }
+
+    // A save or load window: the list of saves (rows made from ItemPrefab), the name field of the
+    // save window, and its Save (or Load) and Delete buttons.
+    private static SavesList MakeSavesList(string name, Transform parent, MainMenu menu, bool save)
+    {
+        GameObject window = new GameObject(name);
+        window.SetActive(false);
+        window.transform.SetParent(parent);
+        GameObject content = new GameObject("Content");
+        content.SetActive(false);
+        content.transform.SetParent(window.transform);
+        content.AddComponent<RectTransform>();
+        SavesList list = SceneObjects.Add<SavesList>(content);
+        list.MainMenu = menu;
+        list.IsSaveGameMenu = save;
+        list.SelectableMenu = SceneObjects.Add<SelectableMenu>(content);
+        list.ScrollRect = SceneObjects.Make<ScrollRect>("Scroll", window.transform);
+        list.SaveButton = MakeButton(save ? "Save" : "Load", window.transform, save ? list.OnSaveClicked : list.OnLoadClicked);
+        list.DeleteButton = MakeButton("Delete", window.transform, list.OnDeleteClicked);
+        if (save)
+        {
+            list.NewSaveName = SceneObjects.Make<TMP_InputField2>("SaveName", window.transform);
+        }
+        list.ItemPrefab = MakeSaveRowPrefab();
+        content.SetActive(true);
+        return list;
+    }
+
+    // One row of a saves list: a selectable backplate with the save's name.
+    private static GameObject MakeSaveRowPrefab()
+    {
+        GameObject row = new GameObject("SaveSelect");
+        row.SetActive(false);
+        row.AddComponent<RectTransform>();
+        SceneObjects.Add<Image>(row);
+        SceneObjects.Add<Selectable>(row);
+        SaveSelect select = SceneObjects.Add<SaveSelect>(row);
+        select.Text = SceneObjects.Make<TextMeshProUGUI>("Text", row.transform);
+        EngineLoop.MakeAsset(row);
+        row.SetActive(true);
+        return row;
     }
 }

@@ -292,6 +292,9 @@ public partial class GameData : MonoBehaviour
 
     public FamilyTreeOverlay FamilyTreeOverlay;
 
+    // The static item tables below index BaseItem.AllItemsById, so the base data is read first.
+    static readonly bool _baseDataRead = LoadBaseData();
+
     /// <summary>
     /// Default item for each cosmetic slot, resolved by item id when the class is first used. A
     /// slot left out here has no default.

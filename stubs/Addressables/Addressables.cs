@@ -30,7 +30,7 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
-            string name = key as string;
+            string name = key is AssetReference reference ? (string)reference.RuntimeKey : key as string;
             return new AsyncOperationHandle<TObject>(new Operation<TObject>
             {
                 debugName = "Load " + name,

@@ -3307,6 +3307,7 @@ namespace SocialSimulator.Data {
 				BaseTask = BaseTask.AllTasksById[savedCharacter.CurrentTask.BaseTaskId],
 				Status = (savedCharacter.CurrentTask.Status == null ? null : savedCharacter.CurrentTask.Status.ToDictionary(kvp => kvp.Key, kvp => kvp.Value)),
 				Targets = (savedCharacter.CurrentTask.Targets == null ? null : savedCharacter.CurrentTask.Targets.ToDictionary(kvp => kvp.Key, kvp => _workedInventory[kvp.Value])),
+				Destination = FindDestination(atlas, savedCharacter.CurrentTask.Destination),
 			});
 			if (savedCharacter.ProgrammedActions != null) {
 				ProgrammableArtificialIntelligence ai = new ProgrammableArtificialIntelligence();
@@ -3337,6 +3338,31 @@ namespace SocialSimulator.Data {
 			Type = savedCharacter.Type;
 			LivesOff = savedCharacter.LivesOff;
 			BackerCharacter = savedCharacter.BackerCharacter;
+			// The inverse of the location written by ConvertToCharacterSave: destinations are
+			// found in the atlas by scene and name.
+			UnityLocationSave location = savedCharacter.Location;
+			_location = (location == null ? null : new UnityLocation {
+				Scene = location.Scene,
+				LastKnownLocation = location.LastKnownLocation,
+				First = FindDestination(atlas, location.First),
+				Second = FindDestination(atlas, location.Second),
+				DistanceFromFirst = location.DistanceFromFirst,
+				Traveling = location.Traveling,
+				PathIndex = location.PathIndex,
+				TravelingTo = (location.TravelingTo == null ? null : location.TravelingTo.Select(destination => FindDestination(atlas, destination)).ToList()),
+				Distances = location.Distances,
+				DistanceToNextPoint = location.DistanceToNextPoint,
+			});
+		}
+
+		/// <summary>
+		/// A saved (scene, name) destination, or null when it is not saved or not in the atlas.
+		/// </summary>
+		static UnityDestination FindDestination(UnityAtlas atlas, Tuple<string, string> saved) {
+			if (saved == null || !atlas.DestinationsBySceneAndName.ContainsKey(saved.Item1) || !atlas.DestinationsBySceneAndName[saved.Item1].ContainsKey(saved.Item2)) {
+				return null;
+			}
+			return atlas.DestinationsBySceneAndName[saved.Item1][saved.Item2];
 		}
 
 		/// <summary>

@@ -11,8 +11,19 @@ namespace UnityEngine
 
         public string name
         {
-            get { return objectName; }
-            set { objectName = value ?? ""; }
+            // A component's name is its GameObject's.
+            get { return this is Component c && c.owner != null ? c.owner.name : objectName; }
+            set
+            {
+                if (this is Component c && c.owner != null)
+                {
+                    c.owner.name = value;
+                }
+                else
+                {
+                    objectName = value ?? "";
+                }
+            }
         }
 
         public override string ToString()

@@ -1,0 +1,237 @@
+// The "Game" scene as the host places it: the Game, GameData and ConfigData components on one
+// object (with the scene's spawn tables), the player and the game's screens; and the first
+// section scene the game loads, with the camera.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.AI;
+
+public static partial class Scenes
+{
+    // The section a new game starts in (Game.InitialSceneName).
+    public const string FirstSection = "Section_00";
+
+    public static GameData BuildGame()
+    {
+        JObject scene = JObject.Parse(Addressables.LoadAssetAsync<TextAsset>("Assets/Scenes/Game.json").WaitForCompletion().text);
+
+        GameObject ui = new GameObject("UI");
+        GameObject root = new GameObject("Game");
+        root.SetActive(false);
+        SceneObjects.Add<Game>(root, g => g.InitialSceneName = FirstSection);
+        ConfigData config = SceneObjects.Add<ConfigData>(root, c => FillConfig(c, (JObject)scene["ConfigData"]));
+        SpawnData spawnData = SceneObjects.Add<SpawnData>(root);
+        SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root);
+        SceneObjects.Add<AllSceneEntities>(root);
+        GameData data = SceneObjects.Add<GameData>(root, d =>
+        {
+            d.ConfigData = config;
+            d.SpawnData = spawnData;
+            d.SpawnIds = spawnIds;
+            d.MainMenu = BuildMenu(ui.transform, false);
+            d.NPCPrefab = Prefab(BuildCharacterRig("NPC"));
+            d.InteractablePrefab = Prefab(InteractableObject("Interactable"));
+            d.InteractablePrefabWithCrop = Prefab(InteractableObject("InteractableWithCrop"));
+            FillReferences(d, ui.transform, true);
+        });
+
+        BuildPlayer();
+        root.SetActive(true);
+        return data;
+    }
+
+    // A prefab made from an inactive object: outside the scene, active when instantiated.
+    private static GameObject Prefab(GameObject gameObject)
+    {
+        EngineLoop.MakeAsset(gameObject);
+        gameObject.SetActive(true);
+        return gameObject;
+    }
+
+    // What the game spawns for each world entity: the clickable object with its entity data.
+    private static GameObject InteractableObject(string name)
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        SceneObjects.Add<InteractableData>(gameObject);
+        SceneObjects.Add<Interactable>(gameObject);
+        return gameObject;
+    }
+
+    // The player's object, found by name ("Player") and by its PlayerScript: a character rig
+    // that the player controls.
+    private static void BuildPlayer()
+    {
+        GameObject player = BuildCharacterRig("Player");
+        SceneObjects.Add<PlayerScript>(player, p =>
+        {
+            p._playerTrans = player.transform;
+            p.FrontWalk = player.GetComponent<WalkingScript>().FrontWalk;
+            p.BackWalk = player.GetComponent<WalkingScript>().BackWalk;
+        });
+        player.SetActive(true);
+    }
+
+    // A character as the game's character prefab holds it (inactive until placed): a nav agent
+    // and walking script on the root, front and back walk views with their scales, and the sprite
+    // references with one blank renderer or anchor per body part.
+    public static GameObject BuildCharacterRig(string name)
+    {
+        GameObject root = new GameObject(name);
+        root.SetActive(false);
+        NavMeshAgent agent = SceneObjects.Add<NavMeshAgent>(root);
+        WalkingScript walking = SceneObjects.Add<WalkingScript>(root);
+        walking._playerTrans = root.transform;
+        walking._agent = agent;
+        walking.FrontWalk = new GameObject("FrontWalk");
+        walking.FrontWalk.transform.SetParent(root.transform);
+        walking.BackWalk = new GameObject("BackWalk");
+        walking.BackWalk.transform.SetParent(root.transform);
+        walking.BackWalk.SetActive(false);
+        walking.FrontCharacterScale = SceneObjects.Add<CharacterScale>(walking.FrontWalk, scale => scale.WalkingScript = walking);
+        walking.BackCharacterScale = SceneObjects.Add<CharacterScale>(walking.BackWalk, scale => scale.WalkingScript = walking);
+        walking.SpriteReferences = SceneObjects.Add<CharacterSpriteReferences>(root, sprites =>
+        {
+            sprites.FrontCharacterScale = walking.FrontCharacterScale;
+            sprites.BackCharacterScale = walking.BackCharacterScale;
+            FillReferences(sprites, root.transform, false);
+        });
+        return root;
+    }
+
+    private static Component AddComponent(GameObject gameObject, Type type)
+    {
+        return (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(gameObject, null);
+    }
+
+    // The section scene: the ground the player and the villagers stand on (nothing interactable)
+    // and the camera that follows the player.
+    public static void BuildSection()
+    {
+        Transform player = UnityEngine.Object.FindObjectOfType<PlayerScript>().transform;
+        SceneObjects.Make<Camera>("Main Camera", null, camera => SceneObjects.Add<CameraMagnet>(camera.gameObject, magnet => magnet.MagnetLocation = player));
+    }
+
+    // ConfigData holds the designer assets: those the scene file names are loaded from data,
+    // every other one is an empty asset of its type.
+    private static void FillConfig(ConfigData config, JObject assets)
+    {
+        foreach (FieldInfo field in typeof(ConfigData).GetFields())
+        {
+            JToken key = assets[field.Name];
+            Type type = field.FieldType;
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(AssetReferenceT<>))
+            {
+                field.SetValue(config, Activator.CreateInstance(type, (string)key));
+            }
+            else if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                field.SetValue(config, LoadAsset(type, (string)key));
+            }
+            else if (type.IsArray && typeof(ScriptableObject).IsAssignableFrom(type.GetElementType()))
+            {
+                List<string> keys = key == null ? new List<string>() : key.ToObject<List<string>>();
+                Array array = Array.CreateInstance(type.GetElementType(), keys.Count);
+                for (int i = 0; i < keys.Count; i++)
+                {
+                    array.SetValue(LoadAsset(type.GetElementType(), keys[i]), i);
+                }
+                field.SetValue(config, array);
+            }
+            else if (key != null)
+            {
+                field.SetValue(config, key.ToObject(type));
+            }
+        }
+        LinkAssets(config);
+    }
+
+    // An asset that names another one ({"name": "Farmhand"} where a Profession is asked for)
+    // refers to that asset, as Unity's asset references do: the named ConfigData asset replaces
+    // the inline copy.
+    private static void LinkAssets(ConfigData config)
+    {
+        List<ScriptableObject> assets = new List<ScriptableObject>();
+        foreach (FieldInfo field in typeof(ConfigData).GetFields())
+        {
+            object value = field.GetValue(config);
+            if (value is ScriptableObject asset)
+            {
+                assets.Add(asset);
+            }
+            else if (value is ScriptableObject[] array)
+            {
+                assets.AddRange(array);
+            }
+        }
+        foreach (ScriptableObject asset in assets)
+        {
+            foreach (FieldInfo field in asset.GetType().GetFields())
+            {
+                if (field.GetValue(asset) is ScriptableObject inline && inline.name.Length > 0)
+                {
+                    ScriptableObject named = assets.Find(a => a.GetType() == inline.GetType() && a.name == inline.name);
+                    if (named != null)
+                    {
+                        field.SetValue(asset, named);
+                    }
+                }
+            }
+        }
+    }
+
+    private static ScriptableObject LoadAsset(Type type, string key)
+    {
+        if (key != null)
+        {
+            return (ScriptableObject)typeof(SceneObjects).GetMethod(nameof(SceneObjects.Asset)).MakeGenericMethod(type).Invoke(null, new object[] { key });
+        }
+        ScriptableObject asset = ScriptableObject.CreateInstance(type);
+        SceneObjects.FillDefaults(asset);
+        return asset;
+    }
+
+    // A component's unset references to Unity objects, as its scene or prefab holds them: each is
+    // a child object named after the field, with the asked component, or a blank asset. Objects
+    // holding the game's behaviours (screens, dialogs) and plain objects (overlays, lights) start
+    // inactive, as the game opens them by activating them; renderers, cameras and anchors are
+    // active. The game's behaviours are made only if behaviours is true.
+    private static void FillReferences(Component component, Transform parent, bool behaviours)
+    {
+        foreach (FieldInfo field in component.GetType().GetFields())
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract)
+            {
+                continue;
+            }
+            bool behaviour = typeof(MonoBehaviour).IsAssignableFrom(type);
+            if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && (behaviours || !behaviour)))
+            {
+                GameObject child = new GameObject(field.Name);
+                child.transform.SetParent(parent);
+                child.SetActive(type != typeof(GameObject) && !behaviour);
+                if (type == typeof(GameObject))
+                {
+                    field.SetValue(component, child);
+                }
+                else
+                {
+                    Component added = type == typeof(Transform) ? child.transform : AddComponent(child, type);
+                    SceneObjects.FillDefaults(added);
+                    field.SetValue(component, added);
+                }
+            }
+            else if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                SceneObjects.FillDefaults(asset);
+                field.SetValue(component, asset);
+            }
+        }
+    }
+}
