@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+// A new game started the way the player starts one (Preroll, main menu, New Game), in a fresh
+// player-data folder, with the frames run by the host's clock.
+public sealed class GameRun : IDisposable
+{
+    public readonly List<Exception> Thrown = new List<Exception>();
+    private readonly string playerData;
+
+    private GameRun()
+    {
+        EngineLoop.Reset();
+        playerData = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = playerData;
+        EngineLoop.ExceptionThrown += OnException;
+    }
+
+    public GameData Game
+    {
+        get { return GameData.Instance; }
+    }
+
+    public MainMenu Menu { get; private set; }
+
+    public static GameRun NewGame()
+    {
+        GameRun run = new GameRun();
+        Scenes.RegisterStartChain();
+        Scenes.CreatePreroll(1);
+        run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded && MenuManager.Instance != null, 1000);
+        run.Menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+        Scenes.Press(run.Menu.ButtonListParent, "New Game");
+        run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
+        return run;
+    }
+
+    public void RunUntil(Func<bool> done, int maxFrames)
+    {
+        for (int frame = 0; frame < maxFrames && !done(); frame++)
+        {
+            EngineLoop.RunFrame(Program.FrameTime);
+        }
+    }
+
+    public void RunFrames(int frames)
+    {
+        RunUntil(() => false, frames);
+    }
+
+    private void OnException(Exception e)
+    {
+        Thrown.Add(e);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.ExceptionThrown -= OnException;
+        if (Directory.Exists(playerData))
+        {
+            Directory.Delete(playerData, true);
+        }
+    }
+}
