@@ -2531,7 +2531,7 @@ public class PlayerScript : MonoBehaviour
         return false;
     }
     /// <summary>
-    /// Non-right clicks on characters. The ghost being followed is walked to. Cats and mermaids are
+    /// Non-right clicks on characters. The ghost being followed is walked to. People and mermaids are
     /// talked to.
     /// </summary>
     public bool OnNPCClick(WalkingScript walkingScript, PointerEventData pData)
@@ -2544,7 +2544,7 @@ public class PlayerScript : MonoBehaviour
                 GotoPoint(walkingScript.transform.position, null, null);
                 return true;
             }
-            if (character.Type == AnimalType.CAT || character.Type == AnimalType.MERMAID)
+            if (character.Type == AnimalType.HUMAN || character.Type == AnimalType.MERMAID)
             {
                 // Only priority 2 or higher can be interrupted to talk. A lower-priority task
                 // keeps running and the talk is dropped.

@@ -16,10 +16,11 @@ public enum PlayerSocialInteractionType
 }
 
 /// <summary>
-/// The kind of a speech bubble: one that the player talks through, or a dialog line.
+/// The kind of a speech bubble. The bubble the player talks through is opened as TALK and its
+/// choices are built for Dialog: both names are that one kind.
 /// </summary>
 public enum SpeechBubbleType
 {
     TALK,
-    Dialog,
+    Dialog = TALK,
 }
