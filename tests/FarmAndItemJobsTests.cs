@@ -1,0 +1,532 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs B (moving around and managing items) and C (farm work and making things), played on a new
+// game as the player reaches them: keys through the game's input actions, world objects through
+// the player's click (the player walks there first), screens through their buttons and boxes.
+// The host builds the game's screens bare (their own references unset), so a test fills in the
+// parts of a screen's prefab that its job touches.
+[Collection("Engine")]
+public class FarmAndItemJobsTests
+{
+    private const long Wheat = 9201;
+    private const long Bread = 9204;
+
+    // Test-only base data (entity kinds and tasks, ids 9800xx), removed again after each test.
+    private readonly List<long> addedEntities = new List<long>();
+    private readonly List<long> addedTasks = new List<long>();
+
+    // The engine clock starts again at zero for each test's game, while the time of the last
+    // speech bubble is a static kept from an earlier test's game; left as it is, it would read as
+    // a bubble just closed and the player's clicks would be ignored.
+    private static GameRun NewGame()
+    {
+        SpeechBubble2.LastUpdate = float.NegativeInfinity;
+        return GameRun.NewGame();
+    }
+
+    private static void Press(string action)
+    {
+        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
+    }
+
+    private static int Count(GameData game, long itemId)
+    {
+        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
+    }
+
+    private static int SlotCount(List<Tuple<StaticItem, int>> slot)
+    {
+        return slot.Sum(stack => stack.Item2);
+    }
+
+    private static void Give(GameRun run, long itemId, int count)
+    {
+        run.Game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
+        // The bag's boxes follow the inventory once the day's schedule is ready.
+        run.RunUntil(() => run.Game.InventorySlots.Any(slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId)), 200);
+    }
+
+    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
+    // component's unset references filled with child objects (containers active, the game's own
+    // behaviours inactive until the screen opens them).
+    private static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.SetParent(parent);
+        gameObject.AddComponent<RectTransform>();
+        T component = gameObject.AddComponent<T>();
+        SceneObjects.FillDefaults(component);
+        Fill(component);
+        return component;
+    }
+
+    private static void Fill(Component component)
+    {
+        if (!(component.transform is RectTransform))
+        {
+            component.gameObject.AddComponent<RectTransform>();
+        }
+        foreach (FieldInfo field in component.GetType().GetFields())
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                continue;
+            }
+            GameObject child = new GameObject(field.Name);
+            child.SetActive(false);
+            child.transform.SetParent(component.transform);
+            child.AddComponent<RectTransform>();
+            if (type == typeof(GameObject))
+            {
+                field.SetValue(component, child);
+            }
+            else if (type != typeof(Transform) && type != typeof(RectTransform))
+            {
+                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
+                SceneObjects.FillDefaults(added);
+                field.SetValue(component, added);
+            }
+            else
+            {
+                field.SetValue(component, child.transform);
+            }
+            child.SetActive(type.Assembly != typeof(GameData).Assembly);
+        }
+    }
+
+    private static GameObject Prefab<T>(Action<T> setup = null) where T : Component
+    {
+        T component = Ui<T>(typeof(T).Name, null);
+        setup?.Invoke(component);
+        EngineLoop.MakeAsset(component.gameObject);
+        component.gameObject.SetActive(true);
+        return component.gameObject;
+    }
+
+    // A world entity of a kind the base data does not hold (test ids 9800xx), with its clickable
+    // object a few steps from the player.
+    private Interactable Place(GameRun run, BaseEntity baseEntity, long clickId, out Entity entity)
+    {
+        BaseEntity.BaseEntityById[baseEntity.Id] = baseEntity;
+        addedEntities.Add(baseEntity.Id);
+        entity = new Entity(baseEntity);
+        run.Game.CurrentSimulation.AddEntity(entity);
+        GameObject gameObject = new GameObject(baseEntity.Name);
+        gameObject.SetActive(false);
+        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
+        InteractableData data = gameObject.AddComponent<InteractableData>();
+        data.Entity = entity;
+        data.BaseId = clickId;
+        Interactable interactable = gameObject.AddComponent<Interactable>();
+        interactable.Data = data;
+        gameObject.SetActive(true);
+        return interactable;
+    }
+
+    private static BaseEntity NewBaseEntity(long id, string name, params string[] tags)
+    {
+        return new BaseEntity
+        {
+            Id = id,
+            Name = name,
+            HasInventory = true,
+            Tags = tags.ToList(),
+            Values = new Dictionary<string, string>(),
+            ValuesLong = new Dictionary<string, long>(),
+            DefaultStatus = new Dictionary<string, long>(),
+            StatusRange = new Dictionary<string, Tuple<long, long>>(),
+            Deltas = new Dictionary<string, List<ValueOrSource>>(),
+            ConditionalChanges = new List<KeyValuePair<List<Conditional>, EntityChange>>(),
+            DefaultTaskId = new List<EntityTaskRequirement>(),
+            ChildEntities = new List<Tuple<long, List<Tuple<string, long>>>>()
+        };
+    }
+
+    private static PlayerScript Player()
+    {
+        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
+    }
+
+    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    private static void Click(GameRun run, Interactable interactable, Func<bool> opened)
+    {
+        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(opened());
+        run.RunFrames(1);
+    }
+
+    private void RemoveTestData()
+    {
+        foreach (long id in addedEntities)
+        {
+            BaseEntity.BaseEntityById.Remove(id);
+        }
+        foreach (long id in addedTasks)
+        {
+            BaseTask.PossibleTasks.Remove(BaseTask.AllTasksById[id]);
+            BaseTask.AllTasksById.Remove(id);
+        }
+    }
+
+    [Fact]
+    public void TheInventoryKeyOpensTheBagWhereAStackIsSplitAndMovedAndANumberKeyEquipsIt()
+    {
+        using (GameRun run = NewGame())
+        {
+            GameData game = run.Game;
+            TabbedMenu menu = game.TabbedMenu;
+            Fill(menu);
+            // The game's tabbed menu is the top one: it has no parent menu.
+            menu.Parent = null;
+            menu.Tabs = new[] { new GameObject("ItemTab") };
+            menu.Tabs[0].transform.SetParent(menu.transform);
+            menu.TabButtons = new[] { Ui<Button>("ItemsTabButton", menu.transform) };
+            menu.TabButtons[0].gameObject.AddComponent<Image>();
+            menu.ColorBlocks = new ColorBlock[2];
+            ItemBox[] boxes = Enumerable.Range(0, game.InventorySlots.Length).Select(i => Ui<ItemBox>("Slot" + i, menu.Tabs[0].transform)).ToArray();
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                boxes[i].InventorySlot = i;
+            }
+            Give(run, Wheat, 5);
+            Assert.Equal(5, SlotCount(game.InventorySlots[0]));
+
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+
+            // A right click takes the larger half of the stack; a left click on an empty box puts
+            // it down there. The bag still counts all five.
+            boxes[0].OnPointerClick(false);
+            Assert.Equal(3, SlotCount(game.CarriedItems));
+            boxes[1].OnPointerClick(true);
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(2, SlotCount(game.InventorySlots[0]));
+            Assert.Equal(3, SlotCount(game.InventorySlots[1]));
+            Assert.Equal(5, Count(game, Wheat));
+
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.False(menu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+
+            // Key 2 picks the second hotbar box.
+            Press("Alpha2");
+            run.RunFrames(1);
+            Assert.Equal(1, game.EquippedItem);
+            Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void ClickingAChestOpensItWhereBoxesMoveStacksInAndOut()
+    {
+        try
+        {
+            using (GameRun run = NewGame())
+            {
+                GameData game = run.Game;
+                // The new-game save holds 3 bag boxes though its 3 lock rows stand for 30; the
+                // chest screen's layout needs at least a row's worth.
+                game.InventorySlots = Enumerable.Range(0, 30).Select(i => new List<Tuple<StaticItem, int>>()).ToArray();
+                game.DisplayInventorySlots = game.InventorySlots.ToArray();
+                BaseEntity chestBase = NewBaseEntity(980001, "Test Chest", "Chest");
+                chestBase.Values["ChestSize"] = "4";
+                Interactable interactable = Place(run, chestBase, chestBase.Id, out Entity chest);
+                ChestScreen screen = game.ChestScreen;
+                Fill(screen);
+                screen.ItemButtonPrefab = Prefab<ItemBox>();
+                Give(run, Wheat, 5);
+
+                Click(run, interactable, () => screen.gameObject.activeSelf);
+                Assert.True(game.MenuOpen);
+                Assert.Equal(0f, Time.timeScale);
+                ItemBox bagBox = screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+                ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+
+                // A left click moves the whole stack into the chest, a right click one item back.
+                bagBox.OnPointerClick(true);
+                Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
+                Assert.Equal(0, Count(game, Wheat));
+                Assert.Empty(game.InventorySlots[0]);
+                chestBox.OnPointerClick(false);
+                Assert.Equal(4, SlotCount(chest.EntityState.Inventory[0].ToList()));
+                Assert.Equal(1, Count(game, Wheat));
+
+                screen.TakeAllButton.onClick.Invoke();
+                Assert.Equal(5, Count(game, Wheat));
+                Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
+                Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
+
+                // Cancel (Esc or the pad's back button) closes the chest and lets time run again.
+                screen.OnCancel(null);
+                Assert.False(screen.gameObject.activeSelf);
+                Assert.False(game.MenuOpen);
+                Assert.Equal(1f, Time.timeScale);
+                run.RunFrames(1);
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    [Fact]
+    public void SleepingInBedUntilDawnPassesTheNightAndRestoresEnergy()
+    {
+        using (GameRun run = NewGame())
+        {
+            GameData game = run.Game;
+            Character player = game.PlayerCharacter;
+            SleepOverlay overlay = game.SleepOverlay;
+            Fill(overlay);
+            // The overlay's slider counts half hours, up to a day.
+            overlay.Slider.maxValue = 48;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600, 4000);
+            int day = game.CurrentSimulation.CurrentTime.GetTotalDay();
+            long tiredEnergy = player.GetStat("Energy");
+
+            // The bed's task opens the overlay; Dawn sets the slider to 06:00 (16 half hours).
+            game.OpenSleepOverlay();
+            run.RunFrames(1);
+            Assert.True(game.MenuOpen);
+            overlay.DawnButton.onClick.Invoke();
+            Assert.Equal(16f, overlay.Slider.value);
+            overlay.SleepButton.onClick.Invoke();
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.Same(BaseTask.Sleep, player.CurrentTask.BaseTask);
+            Assert.Equal(8 * 3600, player.TaskTime);
+
+            // Midnight is passed by GameData.Sleep (time stopped behind a fade); the player then
+            // sleeps on until dawn.
+            run.RunUntil(() => player.CurrentTask == null || player.CurrentTask.BaseTask != BaseTask.Sleep, 3000);
+            Assert.Equal(day + 1, game.CurrentSimulation.CurrentTime.GetTotalDay());
+            Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), 6 * 3600, 6 * 3600 + 60);
+            Assert.True(player.GetStat("Energy") > tiredEnergy);
+            Assert.False(game.Sleeping);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // A kitchen as the base data would hold one: cooking counts CookTime down each second and,
+    // when it runs out, puts the Result in slot 0.
+    private static BaseEntity CookingPot()
+    {
+        BaseEntity pot = NewBaseEntity(980002, "Test Pot", "Kitchen");
+        pot.DefaultStatus = new Dictionary<string, long> { ["Cooking"] = 0, ["CookTime"] = 0, ["TotalCookTime"] = 0, ["Result"] = 0, ["Recipe"] = 0 };
+        pot.Deltas["CookTime"] = new List<ValueOrSource> { new ValueOrSource(-1) };
+        pot.StatusRange["CookTime"] = new Tuple<long, long>(0, 86400);
+        pot.ConditionalChanges.Add(new KeyValuePair<List<Conditional>, EntityChange>(
+            new List<Conditional>
+            {
+                new Conditional { Type = ConditionalType.STATUS, StatusName = "Cooking", LessThanOrEqual = false, ValueOrSource = new ValueOrSource(0) },
+                new Conditional { Type = ConditionalType.STATUS, StatusName = "CookTime", LessThanOrEqual = true, ValueOrSource = new ValueOrSource(0) }
+            },
+            new EntityChange
+            {
+                StatusChange = new Dictionary<string, Tuple<ChangeType, ValueOrSource>> { ["Cooking"] = new Tuple<ChangeType, ValueOrSource>(ChangeType.SET, new ValueOrSource(0)) },
+                InventoryChange = new List<KeyValuePair<int, ValueOrSource>> { new KeyValuePair<int, ValueOrSource>(0, new ValueOrSource("Result")) }
+            }));
+        return pot;
+    }
+
+    [Fact]
+    public void CookingAKnownRecipeAtThePotUsesTheIngredientsAndGivesTheDishWhenDone()
+    {
+        try
+        {
+            using (GameRun run = NewGame())
+            {
+                GameData game = run.Game;
+                // Cooking pots are clicked by id 20.
+                Interactable interactable = Place(run, CookingPot(), 20, out Entity pot);
+                CookingScreen2 screen = game.CookingScreen;
+                Fill(screen);
+                screen.OptionLabels = new[] { "All" };
+                screen.OptionTags = new[] { string.Empty };
+                screen.CurrentIngredients = Enumerable.Range(0, 5).Select(i => Ui<IngredientBox>("Ingredient" + i, screen.transform)).ToArray();
+                screen.ResultBox = Ui<ResultBox>("Result", screen.transform);
+                foreach (AbstractItemBox box in screen.CurrentIngredients.Cast<AbstractItemBox>().Append(screen.ResultBox))
+                {
+                    box.gameObject.SetActive(true);
+                }
+                screen.ResultBox.ParentPopup = screen;
+                screen.RecipeItemPrefab = Prefab<RecipeListItem>(item => item.Colors = new ColorBlock[2]);
+                screen.RecipeItemSeperatorPrefab = Prefab<RectTransform>();
+                // Bread (recipe 9301): two wheat.
+                game.CurrentSimulation.KnownRecipes.Add(9301);
+                Give(run, Wheat, 5);
+
+                Click(run, interactable, () => screen.gameObject.activeSelf);
+                RecipeListItem bread = screen.FirstColumn.GetComponentsInChildren<RecipeListItem>().Single(item => item.ThisRecipe.Id == 9301);
+                Assert.True(bread.ItemEnabled);
+                bread.OnClick();
+                Assert.Equal(Bread, screen.ResultBox.BaseItem.Id);
+                Assert.True(screen.CookButton.interactable);
+                screen.CookButton.onClick.Invoke();
+                Assert.Equal(3, Count(game, Wheat));
+                Assert.Equal(1, pot.EntityState.Status["Cooking"]);
+                Assert.Equal(Bread, pot.EntityState.Status["Result"]);
+                Assert.Equal(7200, pot.EntityState.Status["CookTime"]);
+                screen.CloseButton.onClick.Invoke();
+                Assert.False(screen.gameObject.activeSelf);
+                Assert.False(game.MenuOpen);
+
+                // Two hours of game time later the bread waits in the pot.
+                run.RunUntil(() => pot.EntityState.Inventory.ContainsKey(0) || run.Thrown.Count > 0, 1000);
+                Assert.Equal(0, pot.EntityState.Status["Cooking"]);
+                Click(run, interactable, () => screen.gameObject.activeSelf);
+                Assert.True(screen.ResultBox.Made);
+                screen.ResultBox.OnClick();
+                Assert.Equal(1, Count(game, Bread));
+                Assert.False(pot.EntityState.Inventory.ContainsKey(0));
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    [Fact]
+    public void ClickingTheGroundWalksThePlayerThere()
+    {
+        using (GameRun run = NewGame())
+        {
+            PlayerScript player = Player();
+            Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
+            PointerEventData click = new PointerEventData(EventSystem.current)
+            {
+                button = PointerEventData.InputButton.Left,
+                pointerCurrentRaycast = new RaycastResult { worldPosition = target }
+            };
+
+            player.OnGroundClick(click);
+            run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
+            Assert.InRange(Vector3.Distance(player.transform.position, target), 0f, 0.5f);
+
+            // A right click on the ground does nothing.
+            Vector3 stood = player.transform.position;
+            click.button = PointerEventData.InputButton.Right;
+            click.pointerCurrentRaycast = new RaycastResult { worldPosition = stood + new Vector3(-6f, 0f, 0f) };
+            player.OnGroundClick(click);
+            run.RunFrames(20);
+            Assert.Equal(stood, player.transform.position);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void ClickingABushPicksItAndTheBerriesGoToTheBag()
+    {
+        try
+        {
+            using (GameRun run = NewGame())
+            {
+                GameData game = run.Game;
+                // A bush and its picking task in the base data's own form.
+                BaseEntity bush = JsonConvert.DeserializeObject<BaseEntity>(@"{""Id"": 980003, ""Name"": ""Test Bush"", ""Tags"": [""Bush""], ""DefaultTaskId"": [], ""DefaultStatus"": {}, ""StatusRange"": {}, ""Deltas"": {}, ""ConditionalChanges"": [], ""Values"": {}, ""ChildEntities"": []}");
+                BaseTask pick = JsonConvert.DeserializeObject<BaseTask>(@"{""Id"": 980101, ""Name"": ""Pick Berries"", ""Priority"": 2, ""Length"": 600, ""Tags"": [""Gather""], ""Requirements"": {""EntityRequirement"": {""EntityType"": 980003}},
+                    ""Delta"": [], ""DeltaRequirements"": [], ""ItemDeltas"": [], ""EndingConditions"": [], ""FinishingRewards"": {""ItemRewards"": [{""Id"": 9201, ""Quantity"": {""Which"": ""STATIC"", ""Value"": 3}, ""Target"": 0}]}}");
+                BaseTask.AllTasksById[pick.Id] = pick;
+                BaseTask.PossibleTasks.Add(pick);
+                addedTasks.Add(pick.Id);
+                Interactable interactable = Place(run, bush, bush.Id, out Entity entity);
+                // The HUD's "item gained" list, which the game keeps open over play.
+                ItemDropOverlay gained = game.ItemDropOverlay;
+                Fill(gained);
+                gained.ItemPrefab = Prefab<ItemDropBox>();
+                gained.Max = 4;
+                gained.PopupLife = 3f;
+                gained.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
+                gained.FishingDayUI.ToActivate.SetActive(false);
+                gained.gameObject.SetActive(true);
+                run.RunFrames(1);
+
+                Click(run, interactable, () => game.PlayerCharacter.CurrentTask != null);
+                Assert.Same(pick, game.PlayerCharacter.CurrentTask.BaseTask);
+                Assert.Same(entity, game.PlayerCharacter.CurrentTask.TargetEntity);
+
+                // Ten minutes of game time later the task is done and pays out.
+                run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
+                run.RunFrames(1);
+                Assert.Equal(3, Count(game, Wheat));
+                Assert.Equal(3, SlotCount(game.InventorySlots[0]));
+                Assert.Single(gained.GetComponentsInChildren<ItemDropBox>());
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    [Fact]
+    public void TheEmoteWheelSetsTheFaceChosenWithTheStick()
+    {
+        using (GameRun run = NewGame())
+        {
+            GameData game = run.Game;
+            // The wheel's prefab: a root ring leading to the face, walk and task rings; the face
+            // ring holds "none" and three faces.
+            RadialMenu wheel = game.RadialMenu;
+            Fill(wheel);
+            int[][] pieceIds = { new[] { 0, 1, 2 }, new[] { 0, 3, 5, 7 }, new[] { 0, 2 }, new[] { 9107 } };
+            wheel.Infos = pieceIds.Select((ids, ring) => new RadialMenuInfo
+            {
+                Name = "Ring" + ring,
+                Menu = Ui<RectTransform>("Ring" + ring, wheel.transform).gameObject,
+                Pieces = ids.Select(id => new RadialMenuPiece { Id = id }).ToArray()
+            }).ToArray();
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
+            InputAction stick = GameInputManager.Instance.PlayerInput.actions["MovementStick"];
+
+            Press("OpenEmoteWheel");
+            run.RunFrames(1);
+            Assert.True(wheel.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            Assert.Equal(0, wheel.CurrentMenu);
+
+            // Up picks the first piece of the root ring: the faces.
+            stick.Trigger(Vector2.up);
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(1);
+            Assert.Equal(1, wheel.CurrentMenu);
+            Assert.True(wheel.Infos[1].Menu.activeSelf);
+
+            // Right is the second piece clockwise: face 3.
+            stick.Trigger(new Vector2(1f, 0f));
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(1);
+            Assert.Equal(3, game.PlayerCharacter.GetStat("FaceState"));
+            Assert.False(wheel.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            stick.Trigger(Vector2.zero);
+            Assert.Empty(run.Thrown);
+        }
+    }
+}
