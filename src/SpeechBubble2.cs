@@ -228,7 +228,7 @@ public class SpeechBubble2 : MonoBehaviour
     {
         SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.SELECT);
         int CoinAmount = (GameData.Instance.PlayerCharacter.Inventory.ContainsKey(GameData.Coin) ? GameData.Instance.PlayerCharacter.Inventory[GameData.Coin] : 0);
-        GameData.Instance.PlayerCharacter.Inventory[GameData.Coin] = CoinAmount - 10;
+        GameData.Instance.PlayerCharacter.Inventory[GameData.Coin] = CoinAmount - 25;
         GameData.Instance.SpinWheel();
     }
 

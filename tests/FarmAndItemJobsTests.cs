@@ -25,14 +25,6 @@ public class FarmAndItemJobsTests
     private readonly List<long> addedEntities = new List<long>();
     private readonly List<long> addedTasks = new List<long>();
 
-    // The engine clock starts again at zero for each test's game, while the time of the last
-    // speech bubble is a static kept from an earlier test's game; left as it is, it would read as
-    // a bubble just closed and the player's clicks would be ignored.
-    private static GameRun NewGame()
-    {
-        SpeechBubble2.LastUpdate = float.NegativeInfinity;
-        return GameRun.NewGame();
-    }
 
     private static void Press(string action)
     {
@@ -185,7 +177,7 @@ public class FarmAndItemJobsTests
     [Fact]
     public void TheInventoryKeyOpensTheBagWhereAStackIsSplitAndMovedAndANumberKeyEquipsIt()
     {
-        using (GameRun run = NewGame())
+        using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
             TabbedMenu menu = game.TabbedMenu;
@@ -239,13 +231,9 @@ public class FarmAndItemJobsTests
     {
         try
         {
-            using (GameRun run = NewGame())
+            using (GameRun run = GameRun.NewGame())
             {
                 GameData game = run.Game;
-                // The new-game save holds 3 bag boxes though its 3 lock rows stand for 30; the
-                // chest screen's layout needs at least a row's worth.
-                game.InventorySlots = Enumerable.Range(0, 30).Select(i => new List<Tuple<StaticItem, int>>()).ToArray();
-                game.DisplayInventorySlots = game.InventorySlots.ToArray();
                 BaseEntity chestBase = NewBaseEntity(980001, "Test Chest", "Chest");
                 chestBase.Values["ChestSize"] = "4";
                 Interactable interactable = Place(run, chestBase, chestBase.Id, out Entity chest);
@@ -292,7 +280,7 @@ public class FarmAndItemJobsTests
     [Fact]
     public void SleepingInBedUntilDawnPassesTheNightAndRestoresEnergy()
     {
-        using (GameRun run = NewGame())
+        using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
             Character player = game.PlayerCharacter;
@@ -354,7 +342,7 @@ public class FarmAndItemJobsTests
     {
         try
         {
-            using (GameRun run = NewGame())
+            using (GameRun run = GameRun.NewGame())
             {
                 GameData game = run.Game;
                 // Cooking pots are clicked by id 20.
@@ -411,7 +399,7 @@ public class FarmAndItemJobsTests
     [Fact]
     public void ClickingTheGroundWalksThePlayerThere()
     {
-        using (GameRun run = NewGame())
+        using (GameRun run = GameRun.NewGame())
         {
             PlayerScript player = Player();
             Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
@@ -441,7 +429,7 @@ public class FarmAndItemJobsTests
     {
         try
         {
-            using (GameRun run = NewGame())
+            using (GameRun run = GameRun.NewGame())
             {
                 GameData game = run.Game;
                 // A bush and its picking task in the base data's own form.
@@ -485,7 +473,7 @@ public class FarmAndItemJobsTests
     [Fact]
     public void TheEmoteWheelSetsTheFaceChosenWithTheStick()
     {
-        using (GameRun run = NewGame())
+        using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
             // The wheel's prefab: a root ring leading to the face, walk and task rings; the face

@@ -14,6 +14,10 @@ public sealed class GameRun : IDisposable
     private GameRun()
     {
         EngineLoop.Reset();
+        // The engine clock starts again at zero for each game, while the time of the last speech
+        // bubble is a static kept from an earlier game: left as it is, it would read as a bubble
+        // just closed and the player's clicks would be ignored.
+        SpeechBubble2.LastUpdate = float.NegativeInfinity;
         playerData = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
         Application.persistentDataPath = playerData;
         EngineLoop.ExceptionThrown += OnException;

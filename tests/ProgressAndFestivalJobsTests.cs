@@ -1,0 +1,494 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using TMPro;
+using ScriptableObjects;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static StartingQuests;
+
+// Group F (quests and mail, skills and perks, town projects) and group G (festivals), each driven
+// on a running game through the game's own entry points.
+[Collection("Engine")]
+public class ProgressAndFestivalJobsTests
+{
+    private const long Bread = 9204;
+    private const long Nails = 9202;
+
+    // Test-only world objects (ids 9800xx), removed again after each test.
+    private readonly List<long> addedEntities = new List<long>();
+
+
+    private static T Asset<T>(Action<T> setup) where T : ScriptableObject
+    {
+        T asset = ScriptableObject.CreateInstance<T>();
+        setup(asset);
+        SceneObjects.FillDefaults(asset);
+        return asset;
+    }
+
+    // A quest, as the designers write one, that is done on reaching the player's first section.
+    private static QuestInfo ArrivalQuest(long id, params QuestRewardInfo[] rewards)
+    {
+        QuestInfo info = new QuestInfo
+        {
+            Id = id,
+            Title = "Quest " + id,
+            Character = Asset<StartingCharacter>(c => c.FirstName = "Ben"),
+            AutoComplete = true,
+            Requirements = new[] { new QuestRequirementInfo { Type = QuestRequirementType.PLACE, Scene = Scenes.FirstSection, Amount = 1 } },
+            Rewards = rewards
+        };
+        SceneObjects.FillDefaults(info);
+        return info;
+    }
+
+    // A screen's parts as its prefab holds them (the host builds the game's screens bare): its
+    // unset references filled the way the host fills a scene component's references.
+    private static void Fill(Component component)
+    {
+        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
+    }
+
+    // The HUD's "item gained" list, which the game keeps open over play.
+    private static void ShowItemDrops(GameData game)
+    {
+        ItemDropOverlay drops = game.ItemDropOverlay;
+        Fill(drops);
+        GameObject row = new GameObject("ItemDropRow");
+        row.SetActive(false);
+        row.AddComponent<RectTransform>();
+        Fill(SceneObjects.Add<ItemDropBox>(row));
+        EngineLoop.MakeAsset(row);
+        row.SetActive(true);
+        drops.ItemPrefab = row;
+        drops.Max = 4;
+        drops.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
+        drops.FishingDayUI.ToActivate.SetActive(false);
+        drops.gameObject.SetActive(true);
+    }
+
+    private static int Count(GameData game, long itemId)
+    {
+        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
+    }
+
+    private static void Give(GameData game, long itemId, int count)
+    {
+        game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
+    }
+
+    private static PlayerScript Player()
+    {
+        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
+    }
+
+    // A world object of a kind the base data does not hold, a few steps from the player, that the
+    // player's click treats as clickId (the altar, the bridge, the fishing board).
+    private Interactable Place(GameRun run, long baseId, string name, long clickId)
+    {
+        BaseEntity baseEntity = JsonConvert.DeserializeObject<BaseEntity>("{\"Id\": " + baseId + ", \"Name\": \"" + name + "\", \"Tags\": [], \"DefaultTaskId\": [], \"DefaultStatus\": {}, \"StatusRange\": {}, \"Deltas\": {}, \"ConditionalChanges\": [], \"Values\": {}, \"ChildEntities\": []}");
+        BaseEntity.BaseEntityById[baseId] = baseEntity;
+        addedEntities.Add(baseId);
+        Entity entity = new Entity(baseEntity);
+        run.Game.CurrentSimulation.AddEntity(entity);
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
+        InteractableData data = gameObject.AddComponent<InteractableData>();
+        data.Entity = entity;
+        data.BaseId = clickId;
+        Interactable interactable = gameObject.AddComponent<Interactable>();
+        interactable.Data = data;
+        gameObject.SetActive(true);
+        run.RunFrames(1);
+        return interactable;
+    }
+
+    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    private static void Click(GameRun run, Interactable interactable, Func<bool> opened)
+    {
+        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(opened());
+        run.RunFrames(1);
+    }
+
+    private void RemoveTestData()
+    {
+        foreach (long id in addedEntities)
+        {
+            BaseEntity.BaseEntityById.Remove(id);
+        }
+    }
+
+    private static void RunToNextDay(GameRun run)
+    {
+        int day = run.Game.CurrentSimulation.CurrentTime.GetTotalDay();
+        run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > day || run.Thrown.Count > 0, 6000);
+    }
+
+    [Fact]
+    public void AQuestOfferedByMailArrivesNextMorningAndOnceAcceptedIsDoneOnArrivalAndPaysItsReward()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            ShowItemDrops(game);
+            QuestInfo errand = ArrivalQuest(980001, new QuestRewardInfo { Type = QuestRewardType.ITEM, ItemId = Bread, Amount = 2 });
+            game.ConfigData.UniqueQuests = Asset<StartingQuests>(q => q.Quests = new[] { errand });
+            game.ConfigData.ProceduralQuests = Asset<ProceduralQuests>(p =>
+            {
+                p.MinMailQuests = p.MaxMailQuests = 1;
+                p.Quests = new[] { new ProceduralQuestInfo { Type = ProceduralQuestType.UNIQUE, Id = errand.Id, CanMail = true, Weight = 1 } };
+            });
+
+            RunToNextDay(run);
+            Mail letter = Assert.Single(game.Mail);
+            Assert.Equal("Quest 980001", letter.Quest.Quest.Title);
+            Assert.Equal("Ben", letter.Quest.Quest.QuestGiver.GivenName);
+
+            // Accepting it, as the mailbox's Accept button does, puts it among the player's quests.
+            Quest.AddQuest(letter.Quest.Quest);
+            run.RunUntil(() => letter.Quest.Quest.Status != QuestStatus.ACTIVE, 200);
+
+            Assert.Empty(run.Thrown);
+            Assert.Equal(QuestStatus.COMPLETED, letter.Quest.Quest.Status);
+            Assert.Equal(2, Count(game, Bread));
+            Assert.Equal(Bread, Assert.Single(game.ItemDropOverlay.GetComponentsInChildren<ItemDropBox>()).StaticItem.BaseItem.Id);
+        }
+    }
+
+    [Fact]
+    public void AQuestWhoseDeadlinePassesFailsAndATaxQuestEndsTheGameWhileAQuestWithoutDeadlineStaysOpen()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            QuestRequirementInfo bread = new QuestRequirementInfo { Type = QuestRequirementType.ITEM, ItemId = Bread, Amount = 1 };
+            QuestInfo taxes = ArrivalQuest(980002);
+            taxes.Requirements = new[] { bread };
+            taxes.TimeUntilExpires = 600;
+            taxes.GameOverOnFailure = true;
+            QuestInfo open = ArrivalQuest(980003);
+            open.Requirements = new[] { bread };
+            Quest due = Quest.AddQuest(taxes);
+            Quest lasting = Quest.AddQuest(open);
+
+            // Ten game minutes later.
+            run.RunUntil(() => due.Status != QuestStatus.ACTIVE || run.Thrown.Count > 0, 200);
+
+            Assert.Empty(run.Thrown);
+            Assert.Equal(QuestStatus.FAILED, due.Status);
+            Assert.True(game.GameOver);
+            Assert.Equal(QuestStatus.ACTIVE, lasting.Status);
+        }
+    }
+
+    [Fact]
+    public void SkillExperienceReachingLevelFiveOpensTheSkillUpDialogNextMorningAndThePickedPerkIsKept()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            game.ConfigData.SkillLevels = Asset<SkillLevels>(levels => levels.All = new[]
+            {
+                new SkillLevels.SkillInfo
+                {
+                    Name = "Fishing",
+                    DisplayName = "Fishing",
+                    ExperienceToLevel = new[] { 10, 20, 30, 40, 50, 60 },
+                    Perks = new[]
+                    {
+                        new SkillLevels.SkillPerkInfo { Name = "Bigger Catch", Multiplier = 1.5f },
+                        new SkillLevels.SkillPerkInfo { Name = "Quick Reel", Multiplier = 2f }
+                    }
+                }
+            });
+            SkillUpDialog dialog = game.SkillUpDialog;
+            Fill(dialog);
+            dialog.Perks = new[] { PerkChoice(dialog, "Perk1"), PerkChoice(dialog, "Perk2") };
+            // Experience from a finished quest (every action's experience goes through AddSkill).
+            Quest lesson = Quest.AddQuest(ArrivalQuest(980004, new QuestRewardInfo { Type = QuestRewardType.EXP, TrainSkill = "Fishing", Amount = 55 }));
+            run.RunUntil(() => lesson.Status != QuestStatus.ACTIVE || run.Thrown.Count > 0, 200);
+            Assert.Equal(55, game.PlayerCharacter.GetSkill("Fishing"));
+            Assert.False(dialog.gameObject.activeSelf);
+
+            RunToNextDay(run);
+            run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 200);
+            Assert.True(dialog.gameObject.activeSelf);
+            Assert.True(dialog.SkillChoiceDialog.activeSelf);
+            run.RunFrames(1);
+            dialog.Perks[0].Button.onClick.Invoke();
+            run.RunFrames(2);
+
+            Assert.Empty(run.Thrown);
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.True(game.HasPerk(1));
+            Assert.False(game.HasPerk(2));
+            Assert.Equal(1.5f, game.GetMultiplier(1));
+            Assert.Equal(1f, game.GetMultiplier(2));
+        }
+    }
+
+    [Fact]
+    public void TheCalendarShowsTheMonthsHolidaysAndMarketDays()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Sprite fishing = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            Sprite market = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            game.ConfigData.Holidays = Asset<Holidays>(holidays =>
+            {
+                holidays.All = new[] { new Holiday { Name = "FishingDay", DayOfYear = 4, Icon = fishing } };
+                holidays.MarketDayIcon = market;
+            });
+            // The calendar page: three weeks of day boxes, each with its date and its icon holder.
+            QuestBoard calendar = game.CalenderOverlay;
+            Fill(calendar);
+            calendar.IsCalenderOverlay = true;
+            calendar.QuestDetails = null;
+            calendar.BulletinIcon = Prefab<Image>().GetComponent<Image>();
+            Transform[] icons = Enumerable.Range(0, 21).Select(i =>
+            {
+                Button day = Scenes.MakeButton("DayBox" + i, calendar.transform, () => { });
+                GameObject holder = new GameObject("Icons");
+                holder.transform.SetParent(day.transform);
+                return holder.transform;
+            }).ToArray();
+
+            // The Calendar button of the family page.
+            game.OpenCalendarOverlay();
+
+            Assert.Empty(run.Thrown);
+            Assert.True(calendar.gameObject.activeSelf);
+            Assert.Same(fishing, icons[4].GetChild(0).GetComponent<Image>().sprite);
+            Assert.Same(market, icons[6].GetChild(0).GetComponent<Image>().sprite);
+            Assert.Same(market, icons[13].GetChild(0).GetComponent<Image>().sprite);
+            Assert.Empty(icons[5].Cast<Transform>());
+            Assert.Equal(new[] { 4, 6, 13, 20 }, calendar.CalendarHovers.Select(hover => hover.Item2));
+        }
+    }
+
+    [Fact]
+    public void OfferingsAtTheAltarAndAFinishedQuestCompleteAPillarWhichPaysItsManaOnlyOnce()
+    {
+        try
+        {
+            using (GameRun run = GameRun.NewGame())
+            {
+                GameData game = run.Game;
+                Interactable altar = Place(run, 980201, "Altar", 37);
+                game.ConfigData.PillarInfos = Asset<PillarInfos>(pillars =>
+                {
+                    pillars.ManaReward = 5;
+                    pillars.All = new[]
+                    {
+                        new PillarInfo
+                        {
+                            EntityId = altar.Data.Entity.UId,
+                            Title = "Pillar of Plenty",
+                            Requirements = new[]
+                            {
+                                new PillarRequirement { Type = PillarRequirementType.ITEM, IsId = true, Id = Bread, Total = 3, Description = "Bread {0}/{1}" },
+                                new PillarRequirement { Type = PillarRequirementType.QUESTS, Total = 1, Description = "Quests {0}/{1}" }
+                            }
+                        }
+                    };
+                });
+                // As the game's start does for a save made before the pillar was added.
+                game.ValidatePillars();
+                PillarScreen screen = game.PillarScreen;
+                Fill(screen);
+                screen.PillarPanel = Prefab<PillarPanel>().GetComponent<PillarPanel>();
+                Fill(game.ItemChooser);
+                Give(game, Bread, 5);
+
+                Quest errand = Quest.AddQuest(ArrivalQuest(980005));
+                run.RunUntil(() => errand.Status != QuestStatus.ACTIVE || run.Thrown.Count > 0, 200);
+                Assert.Equal(1, game.PillarsData.All[0].Requirements[1].Amount);
+
+                Click(run, altar, () => screen.gameObject.activeSelf);
+                PillarPanel breadPanel = screen.PanelParent.GetChild(0).GetComponent<PillarPanel>();
+                Assert.Equal("Bread 0/3", breadPanel.Text.text);
+                breadPanel.Button.onClick.Invoke();
+                Assert.True(game.ItemChooser.gameObject.activeSelf);
+                game.ItemChooser.OnItemClicked(new StaticItem(BaseItem.AllItemsById[Bread]), null);
+
+                Assert.Equal(2, Count(game, Bread));
+                Assert.Equal(3, game.PillarsData.All[0].Requirements[0].Amount);
+                Assert.True(game.PillarsData.All[0].Finished);
+                Assert.Equal(5, Count(game, GameData.Mana.BaseItem.Id));
+                Assert.False(breadPanel.Button.gameObject.activeSelf);
+
+                // Closing and opening the altar again pays nothing more.
+                screen.CloseButton.onClick.Invoke();
+                run.RunFrames(1);
+                Assert.False(screen.gameObject.activeSelf);
+                Click(run, altar, () => screen.gameObject.activeSelf);
+                Assert.Equal(5, Count(game, GameData.Mana.BaseItem.Id));
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    [Fact]
+    public void TheBrokenBridgeIsRepairedWithTheConfiguredMaterialsOnceThePlayerSaysYes()
+    {
+        try
+        {
+            using (GameRun run = GameRun.NewGame())
+            {
+                GameData game = run.Game;
+                game.ConfigData.BridgeFix = Asset<StartingInventory>(fix => fix.Items = new[] { new StartingInventory.InventoryInfo { Item = Nails, Amount = 3 } });
+                Fill(game.YesNoDialog);
+                Give(game, Nails, 5);
+                Interactable bridge = Place(run, 980202, "Broken Bridge", 8);
+
+                Click(run, bridge, () => game.YesNoDialog.gameObject.activeSelf);
+                Assert.Contains("Nails 5/3", game.YesNoDialog.DialogText.text);
+                Assert.True(game.YesNoDialog.YesButton.interactable);
+                game.YesNoDialog.YesButton.onClick.Invoke();
+                run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 300);
+
+                Assert.Empty(run.Thrown);
+                Assert.False(game.YesNoDialog.gameObject.activeSelf);
+                Assert.Equal(1, bridge.Data.Entity.EntityState.Status["Constructed"]);
+                Assert.Equal(2, Count(game, Nails));
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    [Fact]
+    public void AChosenBlessingAppliesItsMultiplierAndCountsDownItsTwentyOneDaysUntilItEnds()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            game.ConfigData.Blessings = Asset<Blessings>(blessings => blessings.Infos = new[]
+            {
+                new Blessing { Id = 1, Name = "Love", Multiplier = 2f },
+                new Blessing { Id = 2, Name = "Harvest", Multiplier = 1.5f },
+                new Blessing { Id = 3, Name = "Luck", Multiplier = 3f }
+            });
+            BlessingDialog dialog = game.BlessingDialog;
+            Fill(dialog);
+            dialog.Cards = Enumerable.Range(0, 3).Select(i => new BlessingCard
+            {
+                Button = Scenes.MakeButton("Card" + i, dialog.transform, () => { }),
+                Text = SceneObjects.Make<TextMeshProUGUI>("Card" + i + "Text", dialog.transform),
+                Image = SceneObjects.Make<Image>("Card" + i + "Image", dialog.transform),
+                PortraitGO = new GameObject("Card" + i + "Portrait")
+            }).ToArray();
+
+            // The altar's offer of three blessings (its opener is not in the source).
+            dialog.Initialize();
+            run.RunFrames(1);
+            dialog.Cards[1].Button.onClick.Invoke();
+
+            Assert.Equal(2, dialog.Chosen);
+            BlessingData harvest = game.GetBlessing(2);
+            Assert.Equal(21, harvest.Duration);
+            Assert.Null(harvest.Character);
+            Assert.Equal(1.5f, game.GetBlessingMultiplier(2));
+            Assert.Equal(1f, game.GetBlessingMultiplier(1));
+
+            RunToNextDay(run);
+            Assert.Empty(run.Thrown);
+            Assert.Equal(20, harvest.Duration);
+            Assert.True(game.HasBlessing(2));
+
+            // On its last day it is gone the next morning.
+            harvest.Duration = 1;
+            RunToNextDay(run);
+            Assert.False(game.HasBlessing(2));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void FishingDayIsAnnouncedByMailTheDayBeforeAndOnTheDayThePlayerSignsUpAtTheBoardFromEightOnly()
+    {
+        try
+        {
+            using (GameRun run = GameRun.NewGame())
+            {
+                GameData game = run.Game;
+                // The year's calendar with Fishing Day two days after the game starts.
+                long festival = game.CurrentSimulation.CurrentTime.GetDayOfYear() + 2;
+                game.ConfigData.Holidays = Asset<Holidays>(holidays => holidays.All = new[] { new Holiday { Name = "FishingDay", DayOfYear = (int)festival } });
+                Fill(game.YesNoDialog);
+                Fill(game.AlertDialog);
+                Interactable board = Place(run, 980203, "Fishing Board", 31);
+
+                RunToNextDay(run);
+                Mail invitation = Assert.Single(game.Mail);
+                Assert.Equal(MailType.FISHING, invitation.MailType);
+
+                RunToNextDay(run);
+                Assert.Equal("FishingDay", game.IsHoliday());
+                Assert.NotNull(game.FishingData.Director);
+                Assert.NotSame(game.PlayerCharacter, game.FishingData.Director);
+
+                // Before eight the board only says that sign-up has not opened.
+                Click(run, board, () => game.AlertDialog.gameObject.activeSelf);
+                game.AlertDialog.YesButton.onClick.Invoke();
+                Assert.False(game.AlertDialog.gameObject.activeSelf);
+                Assert.False(game.FishingData.Accepted);
+
+                run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetHour() >= 8 || run.Thrown.Count > 0, 3000);
+                Click(run, board, () => game.YesNoDialog.gameObject.activeSelf);
+                game.YesNoDialog.YesButton.onClick.Invoke();
+
+                Assert.Empty(run.Thrown);
+                Assert.True(game.FishingData.Accepted);
+                Assert.Equal(0L, game.FishingData.Credits);
+                Assert.False(game.MenuOpen);
+            }
+        }
+        finally
+        {
+            RemoveTestData();
+        }
+    }
+
+    private static SkillPerkUI PerkChoice(SkillUpDialog dialog, string name)
+    {
+        return new SkillPerkUI
+        {
+            Image = SceneObjects.Make<Image>(name + "Image", dialog.transform),
+            Text = SceneObjects.Make<TextMeshProUGUI>(name + "Text", dialog.transform),
+            Button = Scenes.MakeButton(name, dialog.transform, () => { })
+        };
+    }
+
+    private static Dictionary<FreeSoundEffect, FreeSoundEffectInfo> SoundTable()
+    {
+        return (Dictionary<FreeSoundEffect, FreeSoundEffectInfo>)typeof(SoundEffectManager).GetField("FreeSoundEffectsInfosBy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundEffectManager.Instance);
+    }
+
+    private static GameObject Prefab<T>() where T : Component
+    {
+        GameObject gameObject = new GameObject(typeof(T).Name);
+        gameObject.SetActive(false);
+        gameObject.AddComponent<RectTransform>();
+        Fill(SceneObjects.Add<T>(gameObject));
+        EngineLoop.MakeAsset(gameObject);
+        gameObject.SetActive(true);
+        return gameObject;
+    }
+}
