@@ -1019,7 +1019,7 @@ public class SpeechBubble2 : MonoBehaviour
         List<Character> possibleChars = new List<Character>();
         foreach (KeyValuePair<Character, House> house in GameData.Instance.CharacterToHouses)
         {
-            if (house.Value == GameData.Instance.PlayerHouse && house.Key.GetStat($"Immune{GameData.Instance.ConfigData.DiseaseInfo.InnoculateId}") == 0)
+            if (house.Value == GameData.Instance.PlayerHouse && house.Key.GetStat($"Immune{GameData.Instance.ConfigData.DiseaseInfo.InnoculateId}", 0) == 0)
             {
                 possibleChars.Add(house.Key);
             }
@@ -1520,7 +1520,7 @@ public class SpeechBubble2 : MonoBehaviour
                 List<Character> possibleChars = new List<Character>();
                 foreach (KeyValuePair<Character, House> house in GameData.Instance.CharacterToHouses)
                 {
-                    if (house.Value == GameData.Instance.PlayerHouse && house.Key.GetStat($"Immune{GameData.Instance.ConfigData.DiseaseInfo.InnoculateId}") == 0)
+                    if (house.Value == GameData.Instance.PlayerHouse && house.Key.GetStat($"Immune{GameData.Instance.ConfigData.DiseaseInfo.InnoculateId}", 0) == 0)
                     {
                         possibleChars.Add(house.Key);
                     }

@@ -1,0 +1,465 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Jobs C1 (farming), C3 (fishing) and C6 (animals), played on a new game as the player reaches
+// them. The base data holds the farm tile (entity 6000), its plot, the tools, seeds, rod, fish and
+// the farm, fishing and animal tasks; a test places in the section what the farm, the pond or
+// the barn scene would hold (the plot spawner, the water spot, the animal).
+[Collection("Engine")]
+public class FarmingJobsTests
+{
+    private const long Hoe = 9210;
+    private const long TurnipSeeds = 9212;
+    private const long Turnip = 9213;
+    private const long WateringCan = 2501;
+    private const long FishingRod = 9214;
+    private const long WormLure = 9215;
+    private const long Trout = 9203;
+    private const long PondWater = 9008;
+    private const long Milk = 3507;
+    private const long MilkPail = 9217;
+    private const long Beef = 9218;
+
+    private static void Press(string action)
+    {
+        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
+    }
+
+    private static int Count(GameData game, long itemId)
+    {
+        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
+    }
+
+    private static void Give(GameRun run, long itemId, int count)
+    {
+        run.Game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
+        run.RunUntil(() => run.Game.InventorySlots.Any(slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId)), 200);
+    }
+
+    // The stats a water spot writes (0 away from water) and the equipped lure (0 for none). The
+    // new-game save does not hold them yet; the held-item view reads the first two whenever the
+    // can or the rod is in hand, and fishing reads the lure.
+    private static void WaterStats(GameData game)
+    {
+        game.PlayerCharacter.SetStat("Water", 0);
+        game.PlayerCharacter.SetStat("Fish", 0);
+        game.PlayerCharacter.SetStat("Lure", 0);
+    }
+
+    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
+    // component's unset references filled with child objects (containers active, the game's own
+    // behaviours inactive until the screen opens them).
+    private static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.SetParent(parent);
+        gameObject.AddComponent<RectTransform>();
+        T component = gameObject.AddComponent<T>();
+        SceneObjects.FillDefaults(component);
+        Fill(component);
+        return component;
+    }
+
+    private static void Fill(Component component)
+    {
+        if (!(component.transform is RectTransform))
+        {
+            component.gameObject.AddComponent<RectTransform>();
+        }
+        foreach (FieldInfo field in component.GetType().GetFields())
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                continue;
+            }
+            GameObject child = new GameObject(field.Name);
+            child.SetActive(false);
+            child.transform.SetParent(component.transform);
+            child.AddComponent<RectTransform>();
+            if (type == typeof(GameObject))
+            {
+                field.SetValue(component, child);
+            }
+            else if (type != typeof(Transform) && type != typeof(RectTransform))
+            {
+                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
+                SceneObjects.FillDefaults(added);
+                field.SetValue(component, added);
+            }
+            else
+            {
+                field.SetValue(component, child.transform);
+            }
+            child.SetActive(type.Assembly != typeof(GameData).Assembly);
+        }
+    }
+
+    private static GameObject Prefab<T>(Action<T> setup = null) where T : Component
+    {
+        T component = Ui<T>(typeof(T).Name, null);
+        setup?.Invoke(component);
+        EngineLoop.MakeAsset(component.gameObject);
+        component.gameObject.SetActive(true);
+        return component.gameObject;
+    }
+
+    // The HUD's "item gained" list, which the game keeps open over play.
+    private static void GainedList(GameRun run)
+    {
+        ItemDropOverlay gained = run.Game.ItemDropOverlay;
+        Fill(gained);
+        gained.ItemPrefab = Prefab<ItemDropBox>();
+        gained.Max = 4;
+        gained.PopupLife = 3f;
+        gained.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
+        gained.FishingDayUI.ToActivate.SetActive(false);
+        gained.gameObject.SetActive(true);
+        run.RunFrames(1);
+    }
+
+    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    private static void Click(GameRun run, Interactable interactable, Func<bool> started)
+    {
+        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        run.RunUntil(() => started() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(started());
+    }
+
+    // What the game spawns for a drop (the fish landing on the bank): it is launched, then pulled
+    // to the player and collected.
+    private static GameObject DropPrefab()
+    {
+        GameObject gameObject = new GameObject("ItemDrop");
+        gameObject.SetActive(false);
+        ItemDrop drop = gameObject.AddComponent<ItemDrop>();
+        drop.Rigidbody = gameObject.AddComponent<Rigidbody>();
+        drop.Sphere = gameObject.AddComponent<SphereCollider>();
+        GameObject sprite = new GameObject("Sprite");
+        sprite.transform.SetParent(gameObject.transform);
+        drop.SpriteRenderer = sprite.AddComponent<SpriteRenderer>();
+        drop.TimeUntilMagnet = 0.5f;
+        drop.TimeUntilCollect = 0.2f;
+        drop.MaxCollectTime = 1f;
+        drop.CollectionRadius = 0.5f;
+        EngineLoop.MakeAsset(gameObject);
+        gameObject.SetActive(true);
+        return gameObject;
+    }
+
+    private static PlayerScript Player()
+    {
+        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
+    }
+
+    // The player picks a hotbar box by its number key, then confirms on the tile in front of
+    // them with the pad; the task runs until it is done.
+    private static void Work(GameRun run, string key, Func<bool> done)
+    {
+        Press(key);
+        run.RunFrames(1);
+        Assert.True(Player().OnFarmClick());
+        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+        Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
+        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
+        Assert.Empty(run.Thrown);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void ATilledPlantedAndWateredFarmTileGrowsATurnipThatIsHarvestedIntoTheBag()
+    {
+        string farmName = null;
+        try
+        {
+            using (GameRun run = GameRun.NewGame())
+            {
+                GameData game = run.Game;
+                BasePlot farm = BasePlot.BasePlotsById.Values.Single(plot => plot.DefaultEntity == 6000);
+                farmName = farm.Name;
+                // The farm scene's plot spawner, here around the spot where the player stands:
+                // cells two units wide, the player aiming at the first one.
+                game.PlotOffset = 2f;
+                Vector3 corner = Player().transform.position - new Vector3(1f, 0f, 1f);
+                game.SpawnIds.Infos = new[] { new SpawnerInfo { Name = farm.Name, Scene = Scenes.FirstSection, Position = corner, FirstSpawnId = farm.FirstId } };
+                GameData.SpawnZoneLocations[farm.Name] = new SceneAndPosition { Scene = Scenes.FirstSection, Position = new SerializableVector3(corner) };
+                GameObject spawner = new GameObject(farm.Name);
+                spawner.AddComponent<PlotSpawner>();
+                spawner.transform.position = corner;
+                game.CurrentSimulation.InitializePlots(game.PlayerCharacter);
+                game.UpdateEntities();
+                Entity tile = game.CurrentSimulation.Plots.Single().Entities[0][0];
+                Assert.True(game.EntityToInteractable.ContainsKey(tile));
+                WaterStats(game);
+                GainedList(run);
+                Give(run, Hoe, 1);
+                Give(run, TurnipSeeds, 3);
+                Give(run, WateringCan, 1);
+                GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+                run.RunUntil(() => GameInputManager.GamepadActive, 100);
+
+                Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
+                Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);
+                Assert.Equal(2, Count(game, TurnipSeeds));
+                // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
+                run.RunFrames(45);
+                Assert.Equal(0, tile.EntityState.Status["Growth"]);
+                Assert.Equal(0, tile.EntityState.Status["Ripe"]);
+                Work(run, "Alpha3", () => tile.EntityState.Status["Water"] > 0);
+                Assert.Equal(1, Count(game, Hoe));
+                Assert.Equal(1, Count(game, WateringCan));
+
+                // Ten minutes of wet soil ripen the turnip. The can's key again empties the hands,
+                // and the tile is harvested.
+                run.RunUntil(() => tile.EntityState.Status["Ripe"] == 1 || run.Thrown.Count > 0, 200);
+                Assert.Equal(1, tile.EntityState.Status["Ripe"]);
+                Work(run, "Alpha3", () => Count(game, Turnip) == 1);
+                Assert.Null(game.GetEquippedItem());
+                Assert.Equal(0, tile.EntityState.Status["Produce"]);
+                Assert.Equal(1, tile.EntityState.Status["Hoed"]);
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            if (farmName != null)
+            {
+                GameData.SpawnZoneLocations.Remove(farmName);
+            }
+        }
+    }
+
+    // A pond as the lake scene holds one: the water (a fishing spot the player may use) a step
+    // from the bank, and the bank's water spot box, where the player stands, with its catch.
+    private static Interactable Pond(GameRun run, out WaterSpot spot)
+    {
+        Vector3 bank = Player().transform.position;
+        Entity water = new Entity(BaseEntity.BaseEntityById[PondWater]);
+        run.Game.CurrentSimulation.AddEntity(water);
+        GameObject waterObject = new GameObject("Pond");
+        waterObject.SetActive(false);
+        waterObject.transform.position = bank + new Vector3(2f, 0f, 0f);
+        InteractableData data = waterObject.AddComponent<InteractableData>();
+        data.Entity = water;
+        data.BaseId = water.EntityState.Base.Id;
+        Interactable interactable = waterObject.AddComponent<Interactable>();
+        interactable.Data = data;
+        waterObject.SetActive(true);
+
+        GameObject spotObject = new GameObject("WaterSpot");
+        spotObject.SetActive(false);
+        GameObject box = new GameObject("Bank");
+        box.transform.SetParent(spotObject.transform);
+        box.transform.position = bank;
+        box.transform.localScale = new Vector3(8f, 8f, 8f);
+        spot = spotObject.AddComponent<WaterSpot>();
+        spot.Colliders = new[] { new WaterSpotColliderInfo { Collider = box.AddComponent<BoxCollider>(), Facing = Facing.RIGHT } };
+        spot.FishingSpotInfo = ScriptableObject.CreateInstance<FishingSpotInfo>();
+        spot.FishingSpotInfo.Pieces = new[] { new FishingInfo { Name = "Pond", Weight = 1, Pieces = new[] { new FishingInfoPiece { Id = Trout, Weight = 1 } } } };
+        spotObject.SetActive(true);
+        return interactable;
+    }
+
+    [Fact]
+    public void CastingAtThePondAndAnsweringTheBiteLandsAFishAndWearsTheLure()
+    {
+        Dictionary<string, UnityEngine.AddressableAssets.AssetReferenceT<Sprite>> spritePaths = SpriteReferences.AllSpritePaths;
+        try
+        {
+            using (GameRun run = GameRun.NewGame())
+            {
+                GameData game = run.Game;
+                // The game's sprite table, running in the game scene: the rod in hand shows its
+                // image.
+                game.SpriteReferences.gameObject.SetActive(true);
+                WaterStats(game);
+                GainedList(run);
+                game.DropPrefab = DropPrefab();
+                // The fishing screen's bite alert, and the collection book's fish page (its third
+                // category), which counts the catch.
+                Fill(game.FishingOverlay);
+                game.CollectionOverlay.CategoryInfo = new[] { new CategoryInfo(), new CategoryInfo(), new CategoryInfo { Tags = new[] { "Fish" } } };
+                // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
+                // reeling game.
+                game.FishingMode = 2;
+                Interactable pond = Pond(run, out WaterSpot spot);
+                Give(run, FishingRod, 1);
+                Give(run, WormLure, 1);
+                // The family tab's lure picker equips the lure (its durability 30 moves to the player).
+                game.EquipLure(game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == WormLure));
+                Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
+                Assert.Equal(0, Count(game, WormLure));
+                run.RunFrames(1);
+                Assert.Same(spot, game.PlayerWaterSpot);
+
+                Press("Alpha1");
+                run.RunFrames(1);
+                Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
+                Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+                Assert.Equal(0, Count(game, FishingRod));
+
+                // A bite comes within twelve minutes; the alert leaves two seconds to react. A bite
+                // let pass is lost, and the line waits for the next one.
+                run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
+                Assert.True(game.IsFishingSuprised());
+                run.RunUntil(() => !game.IsFishingSuprised(), 20);
+                Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+                run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
+                Assert.True(game.IsFishingSuprised());
+                Press("ItemInteract");
+                run.RunFrames(1);
+                Assert.Equal(504, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+
+                // Reeling in takes ten minutes; then the trout lands by the player and is picked up.
+                run.RunUntil(() => Count(game, Trout) > 0 || run.Thrown.Count > 0, 200);
+                Assert.Equal(1, Count(game, Trout));
+                Assert.Equal(1, Count(game, FishingRod));
+                Assert.Null(game.PlayerCharacter.CurrentTask);
+                Assert.Equal(20, game.PlayerCharacter.GetStat("LureDurability"));
+                Assert.Empty(run.Thrown);
+            }
+        }
+        finally
+        {
+            SpriteReferences.AllSpritePaths = spritePaths;
+        }
+    }
+
+    // An adult cow of the player's, as the animal shop hands one over, in the field a few steps
+    // away; its prefab's pet and milking spots are beside it.
+    private static WalkingScript Cow(GameRun run, out Character cow)
+    {
+        GameData game = run.Game;
+        AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
+        cow = new Character(info.Name, "Bill", Gender.FEMALE, new BlankArtificialIntellegence());
+        cow.FirstNameToken = info.Name;
+        cow.FirstNameTable = StringTableId.ANIMAL_STRINGS;
+        cow.Type = AnimalType.COW;
+        cow.AddCondition(new CurrentCondition { BaseCondition = Condition.NoNeeds });
+        cow.SetStat("Age", info.AdultAge * 86400);
+        cow.SetStat("DeathAge", info.OldestAge);
+        cow.Owner = game.PlayerCharacter;
+        Vector3 field = Player().transform.position + new Vector3(4f, 0f, 0f);
+        cow.Location = new UnityLocation { Scene = Scenes.FirstSection, First = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection].Values.First(), LastKnownLocation = new SerializableVector3(field) };
+        game.CurrentSimulation.AllCharacters.Add(cow);
+        game.CurrentSimulation.Characters.Add(cow);
+
+        GameObject rig = Scenes.BuildCharacterRig(cow.FullName);
+        rig.transform.position = field;
+        PetPositions spots = rig.AddComponent<PetPositions>();
+        spots.Offsets = new[] { new Vector3(-1f, 0f, 0f) };
+        spots.Facings = new[] { Facing.LEFT };
+        spots.PlayerFacings = new[] { Facing.RIGHT };
+        spots.GatherOffsets = new[] { new Vector3(0f, 0f, -1f) };
+        spots.GatherFacings = new[] { Facing.LEFT };
+        spots.GatherPlayerFacings = new[] { Facing.RIGHT };
+        WalkingScript walking = rig.GetComponent<WalkingScript>();
+        walking.Character = cow;
+        walking.PetPositions = spots;
+        rig.SetActive(true);
+        return walking;
+    }
+
+    private static void ClickAnimal(WalkingScript animal)
+    {
+        Player().OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
+    [Fact]
+    public void ClickingTheCowPetsItMilksItWithThePailAndAgainOpensItsPanelWhereItIsRenamed()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            GainedList(run);
+            WalkingScript animal = Cow(run, out Character cow);
+            run.RunFrames(1);
+
+            // With empty hands the player walks to the pet spot and pets the cow: a day's love.
+            ClickAnimal(animal);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+            Assert.Empty(run.Thrown);
+            Assert.Equal(7001, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            Assert.Equal(7002, cow.CurrentTask.BaseTask.Id);
+            Assert.Equal(game.ConfigData.AnimalPrefabs.LovePerPet, cow.GetStat("Love"));
+            Assert.Equal(game.CurrentSimulation.CurrentTime.GetTotalDay(), cow.GetStat("LastPet"));
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+
+            // A day's production has filled the cow (Product 1000); the milk pail in hand
+            // collects it.
+            cow.SetStat("Product", 1000);
+            Give(run, MilkPail, 1);
+            Press("Alpha1");
+            run.RunFrames(1);
+            ClickAnimal(animal);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+            Assert.Equal(7004, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            Assert.Equal(1, Count(game, Milk));
+            Assert.Equal(0, cow.GetStat("Product"));
+
+            // Within the pet cooldown a click opens the cow's panel (it shows the love star, from
+            // the quality star art); typing a name renames it.
+            AnimalOverlay panel = game.AnimalOverlay;
+            Fill(panel);
+            game.ConfigData.QualityStarSprites.All = new Sprite[3];
+            ClickAnimal(animal);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            panel.NameInput.text = "Daisy";
+            Assert.Equal("Daisy", cow.DisplayFirstName);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void TheButcherTakesTheCowForItsFeeAndGivesItsMeat()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            GainedList(run);
+            WalkingScript animal = Cow(run, out Character cow);
+            AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
+            Give(run, GameData.Coin.BaseItem.Id, 100);
+            int coins = Count(game, GameData.Coin.BaseItem.Id);
+            // The butcher screen's prefab: one panel per animal, with a box per product, the
+            // animal's picture (blank art) on it; and the yes/no dialog it asks through.
+            ButcherScreen screen = game.ButcherMenu;
+            Fill(screen);
+            screen.AnimalPanel = Prefab<AnimalPanel>(panel => panel.ItemPanels = new[] { Ui<ItemPanel>("Product", panel.transform) });
+            info.ImagePrefab = Prefab<RectTransform>();
+            Fill(game.YesNoDialog);
+
+            // The butcher's "Butcher" talk option opens the screen, listing the adult cow.
+            game.OpenButcherMenu();
+            run.RunFrames(1);
+            Assert.True(game.MenuOpen);
+            AnimalPanel cowPanel = Assert.Single(screen.Panels);
+            Assert.Same(cow, cowPanel.Animal);
+            Assert.True(cowPanel.ButcherButton.interactable);
+            Assert.Equal("x3", cowPanel.ItemPanels[0].AmountText.text);
+
+            // The butcher asks first; the player says yes.
+            cowPanel.ButcherButton.onClick.Invoke();
+            run.RunFrames(1);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            game.YesNoDialog.YesButton.onClick.Invoke();
+            Assert.Equal(coins - info.ButcherCost, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Equal(3, Count(game, Beef));
+            Assert.DoesNotContain(cow, game.CurrentSimulation.Characters);
+            Assert.Null(cow.Owner);
+            Assert.False(screen.gameObject.activeSelf);
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+        }
+    }
+}
