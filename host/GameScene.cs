@@ -25,18 +25,21 @@ public static partial class Scenes
         SceneObjects.Add<Game>(root, g => g.InitialSceneName = FirstSection);
         ConfigData config = SceneObjects.Add<ConfigData>(root, c => FillConfig(c, (JObject)scene["ConfigData"]));
         SpawnData spawnData = SceneObjects.Add<SpawnData>(root);
-        SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root);
+        SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root, ids => ids.Infos = scene["SpawnIds"].ToObject<SpawnerInfo[]>());
         SceneObjects.Add<AllSceneEntities>(root);
         GameData data = SceneObjects.Add<GameData>(root, d =>
         {
             d.ConfigData = config;
             d.SpawnData = spawnData;
             d.SpawnIds = spawnIds;
+            d.PlotOffset = (float)scene["PlotOffset"];
             d.MainMenu = BuildMenu(ui.transform, false);
             d.NPCPrefab = Prefab(BuildCharacterRig("NPC"));
             d.InteractablePrefab = Prefab(InteractableObject("Interactable"));
             d.InteractablePrefabWithCrop = Prefab(InteractableObject("InteractableWithCrop"));
             FillReferences(d, ui.transform, true);
+            // The sprite table is scene data that starts with the scene, not a screen.
+            d.SpriteReferences.gameObject.SetActive(true);
         });
 
         BuildPlayer();
@@ -108,11 +111,19 @@ public static partial class Scenes
         return (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(gameObject, null);
     }
 
-    // The section scene: the ground the player and the villagers stand on (nothing interactable)
-    // and the camera that follows the player.
+    // The section scene: the ground the player and the villagers stand on, the spawners of the
+    // plots that lie in it (the game places each plot's tiles from its spawner) and the camera
+    // that follows the player.
     public static void BuildSection()
     {
         Transform player = UnityEngine.Object.FindObjectOfType<PlayerScript>().transform;
+        foreach (SpawnerInfo info in GameData.Instance.SpawnIds.Infos)
+        {
+            if (info.Scene == FirstSection)
+            {
+                SceneObjects.Make<PlotSpawner>(info.Name, null, spawner => spawner.transform.position = info.Position);
+            }
+        }
         SceneObjects.Make<Camera>("Main Camera", null, camera => SceneObjects.Add<CameraMagnet>(camera.gameObject, magnet => magnet.MagnetLocation = player));
     }
 

@@ -84,6 +84,8 @@ public partial class GameData : MonoBehaviour
 
         if (isNew)
         {
+            // The player's farm plots are laid out once, when the game begins.
+            CurrentSimulation.InitializePlots(PlayerCharacter);
             ClearDay(true);
         }
         else

@@ -45,12 +45,6 @@ public class FarmingJobsTests
     // The stats a water spot writes (0 away from water) and the equipped lure (0 for none). The
     // new-game save does not hold them yet; the held-item view reads the first two whenever the
     // can or the rod is in hand, and fishing reads the lure.
-    private static void WaterStats(GameData game)
-    {
-        game.PlayerCharacter.SetStat("Water", 0);
-        game.PlayerCharacter.SetStat("Fish", 0);
-        game.PlayerCharacter.SetStat("Lure", 0);
-    }
 
     // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
     // component's unset references filled with child objects (containers active, the game's own
@@ -177,63 +171,40 @@ public class FarmingJobsTests
     [Fact]
     public void ATilledPlantedAndWateredFarmTileGrowsATurnipThatIsHarvestedIntoTheBag()
     {
-        string farmName = null;
-        try
+        using (GameRun run = GameRun.NewGame())
         {
-            using (GameRun run = GameRun.NewGame())
-            {
-                GameData game = run.Game;
-                BasePlot farm = BasePlot.BasePlotsById.Values.Single(plot => plot.DefaultEntity == 6000);
-                farmName = farm.Name;
-                // The farm scene's plot spawner, here around the spot where the player stands:
-                // cells two units wide, the player aiming at the first one.
-                game.PlotOffset = 2f;
-                Vector3 corner = Player().transform.position - new Vector3(1f, 0f, 1f);
-                game.SpawnIds.Infos = new[] { new SpawnerInfo { Name = farm.Name, Scene = Scenes.FirstSection, Position = corner, FirstSpawnId = farm.FirstId } };
-                GameData.SpawnZoneLocations[farm.Name] = new SceneAndPosition { Scene = Scenes.FirstSection, Position = new SerializableVector3(corner) };
-                GameObject spawner = new GameObject(farm.Name);
-                spawner.AddComponent<PlotSpawner>();
-                spawner.transform.position = corner;
-                game.CurrentSimulation.InitializePlots(game.PlayerCharacter);
-                game.UpdateEntities();
-                Entity tile = game.CurrentSimulation.Plots.Single().Entities[0][0];
-                Assert.True(game.EntityToInteractable.ContainsKey(tile));
-                WaterStats(game);
-                GainedList(run);
-                Give(run, Hoe, 1);
-                Give(run, TurnipSeeds, 3);
-                Give(run, WateringCan, 1);
-                GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-                run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            GameData game = run.Game;
+            // The new game's farm plot, laid out in the first section around the spot where the
+            // player starts: cells two units wide, the player aiming at the first one.
+            Entity tile = game.CurrentSimulation.Plots.Single().Entities[0][0];
+            Assert.True(game.EntityToInteractable.ContainsKey(tile));
+            GainedList(run);
+            Give(run, Hoe, 1);
+            Give(run, TurnipSeeds, 3);
+            Give(run, WateringCan, 1);
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive, 100);
 
-                Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
-                Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);
-                Assert.Equal(2, Count(game, TurnipSeeds));
-                // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
-                run.RunFrames(45);
-                Assert.Equal(0, tile.EntityState.Status["Growth"]);
-                Assert.Equal(0, tile.EntityState.Status["Ripe"]);
-                Work(run, "Alpha3", () => tile.EntityState.Status["Water"] > 0);
-                Assert.Equal(1, Count(game, Hoe));
-                Assert.Equal(1, Count(game, WateringCan));
+            Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
+            Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);
+            Assert.Equal(2, Count(game, TurnipSeeds));
+            // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
+            run.RunFrames(45);
+            Assert.Equal(0, tile.EntityState.Status["Growth"]);
+            Assert.Equal(0, tile.EntityState.Status["Ripe"]);
+            Work(run, "Alpha3", () => tile.EntityState.Status["Water"] > 0);
+            Assert.Equal(1, Count(game, Hoe));
+            Assert.Equal(1, Count(game, WateringCan));
 
-                // Ten minutes of wet soil ripen the turnip. The can's key again empties the hands,
-                // and the tile is harvested.
-                run.RunUntil(() => tile.EntityState.Status["Ripe"] == 1 || run.Thrown.Count > 0, 200);
-                Assert.Equal(1, tile.EntityState.Status["Ripe"]);
-                Work(run, "Alpha3", () => Count(game, Turnip) == 1);
-                Assert.Null(game.GetEquippedItem());
-                Assert.Equal(0, tile.EntityState.Status["Produce"]);
-                Assert.Equal(1, tile.EntityState.Status["Hoed"]);
-                Assert.Empty(run.Thrown);
-            }
-        }
-        finally
-        {
-            if (farmName != null)
-            {
-                GameData.SpawnZoneLocations.Remove(farmName);
-            }
+            // Ten minutes of wet soil ripen the turnip. The can's key again empties the hands,
+            // and the tile is harvested.
+            run.RunUntil(() => tile.EntityState.Status["Ripe"] == 1 || run.Thrown.Count > 0, 200);
+            Assert.Equal(1, tile.EntityState.Status["Ripe"]);
+            Work(run, "Alpha3", () => Count(game, Turnip) == 1);
+            Assert.Null(game.GetEquippedItem());
+            Assert.Equal(0, tile.EntityState.Status["Produce"]);
+            Assert.Equal(1, tile.EntityState.Status["Hoed"]);
+            Assert.Empty(run.Thrown);
         }
     }
 
@@ -271,65 +242,53 @@ public class FarmingJobsTests
     [Fact]
     public void CastingAtThePondAndAnsweringTheBiteLandsAFishAndWearsTheLure()
     {
-        Dictionary<string, UnityEngine.AddressableAssets.AssetReferenceT<Sprite>> spritePaths = SpriteReferences.AllSpritePaths;
-        try
+        using (GameRun run = GameRun.NewGame())
         {
-            using (GameRun run = GameRun.NewGame())
-            {
-                GameData game = run.Game;
-                // The game's sprite table, running in the game scene: the rod in hand shows its
-                // image.
-                game.SpriteReferences.gameObject.SetActive(true);
-                WaterStats(game);
-                GainedList(run);
-                game.DropPrefab = DropPrefab();
-                // The fishing screen's bite alert, and the collection book's fish page (its third
-                // category), which counts the catch.
-                Fill(game.FishingOverlay);
-                game.CollectionOverlay.CategoryInfo = new[] { new CategoryInfo(), new CategoryInfo(), new CategoryInfo { Tags = new[] { "Fish" } } };
-                // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
-                // reeling game.
-                game.FishingMode = 2;
-                Interactable pond = Pond(run, out WaterSpot spot);
-                Give(run, FishingRod, 1);
-                Give(run, WormLure, 1);
-                // The family tab's lure picker equips the lure (its durability 30 moves to the player).
-                game.EquipLure(game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == WormLure));
-                Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
-                Assert.Equal(0, Count(game, WormLure));
-                run.RunFrames(1);
-                Assert.Same(spot, game.PlayerWaterSpot);
+            GameData game = run.Game;
+            GainedList(run);
+            game.DropPrefab = DropPrefab();
+            // The fishing screen's bite alert, and the collection book's fish page (its third
+            // category), which counts the catch.
+            Fill(game.FishingOverlay);
+            game.CollectionOverlay.CategoryInfo = new[] { new CategoryInfo(), new CategoryInfo(), new CategoryInfo { Tags = new[] { "Fish" } } };
+            // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
+            // reeling game.
+            game.FishingMode = 2;
+            Interactable pond = Pond(run, out WaterSpot spot);
+            Give(run, FishingRod, 1);
+            Give(run, WormLure, 1);
+            // The family tab's lure picker equips the lure (its durability 30 moves to the player).
+            game.EquipLure(game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == WormLure));
+            Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
+            Assert.Equal(0, Count(game, WormLure));
+            run.RunFrames(1);
+            Assert.Same(spot, game.PlayerWaterSpot);
 
-                Press("Alpha1");
-                run.RunFrames(1);
-                Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
-                Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
-                Assert.Equal(0, Count(game, FishingRod));
+            Press("Alpha1");
+            run.RunFrames(1);
+            Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
+            Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            Assert.Equal(0, Count(game, FishingRod));
 
-                // A bite comes within twelve minutes; the alert leaves two seconds to react. A bite
-                // let pass is lost, and the line waits for the next one.
-                run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
-                Assert.True(game.IsFishingSuprised());
-                run.RunUntil(() => !game.IsFishingSuprised(), 20);
-                Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
-                run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
-                Assert.True(game.IsFishingSuprised());
-                Press("ItemInteract");
-                run.RunFrames(1);
-                Assert.Equal(504, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            // A bite comes within twelve minutes; the alert leaves two seconds to react. A bite
+            // let pass is lost, and the line waits for the next one.
+            run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
+            Assert.True(game.IsFishingSuprised());
+            run.RunUntil(() => !game.IsFishingSuprised(), 20);
+            Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
+            Assert.True(game.IsFishingSuprised());
+            Press("ItemInteract");
+            run.RunFrames(1);
+            Assert.Equal(504, game.PlayerCharacter.CurrentTask.BaseTask.Id);
 
-                // Reeling in takes ten minutes; then the trout lands by the player and is picked up.
-                run.RunUntil(() => Count(game, Trout) > 0 || run.Thrown.Count > 0, 200);
-                Assert.Equal(1, Count(game, Trout));
-                Assert.Equal(1, Count(game, FishingRod));
-                Assert.Null(game.PlayerCharacter.CurrentTask);
-                Assert.Equal(20, game.PlayerCharacter.GetStat("LureDurability"));
-                Assert.Empty(run.Thrown);
-            }
-        }
-        finally
-        {
-            SpriteReferences.AllSpritePaths = spritePaths;
+            // Reeling in takes ten minutes; then the trout lands by the player and is picked up.
+            run.RunUntil(() => Count(game, Trout) > 0 || run.Thrown.Count > 0, 200);
+            Assert.Equal(1, Count(game, Trout));
+            Assert.Equal(1, Count(game, FishingRod));
+            Assert.Null(game.PlayerCharacter.CurrentTask);
+            Assert.Equal(20, game.PlayerCharacter.GetStat("LureDurability"));
+            Assert.Empty(run.Thrown);
         }
     }
 
