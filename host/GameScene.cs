@@ -1,14 +1,16 @@
 // The "Game" scene as the host places it: the Game, GameData and ConfigData components on one
-// object (with the scene's spawn tables), the player and the game's screens; and the first
-// section scene the game loads, with the camera.
+// object (with the scene's spawn tables), the player and the game's screens; and the section
+// scenes the game loads, with the camera.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.AI;
+using UnityEngine.SceneManagement;
 
 public static partial class Scenes
 {
@@ -38,9 +40,18 @@ public static partial class Scenes
             d.InteractablePrefab = Prefab(InteractableObject("Interactable"));
             d.InteractablePrefabWithCrop = Prefab(InteractableObject("InteractableWithCrop"));
             FillReferences(d, ui.transform, true);
+            // The letterbox bars that a section change resets.
+            FillReferences(d.Letterbox, d.Letterbox.transform, true);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });
+
+        // Each section that the scene infos name is a scene the game can load.
+        foreach (SceneInfo info in config.SceneInfos.All)
+        {
+            string section = info.Scene;
+            SceneManager.SceneBuilders[section] = s => BuildSection(section);
+        }
 
         BuildPlayer();
         root.SetActive(true);
@@ -111,15 +122,15 @@ public static partial class Scenes
         return (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(gameObject, null);
     }
 
-    // The section scene: the ground the player and the villagers stand on, the spawners of the
-    // plots that lie in it (the game places each plot's tiles from its spawner) and the camera
-    // that follows the player.
-    public static void BuildSection()
+    // A section scene: the spawners of the plots that lie in it (the game places each plot's
+    // tiles from its spawner) and the camera that follows the player. The places the player
+    // arrives at are the section's destinations in the game's atlas.
+    public static void BuildSection(string section)
     {
         Transform player = UnityEngine.Object.FindObjectOfType<PlayerScript>().transform;
         foreach (SpawnerInfo info in GameData.Instance.SpawnIds.Infos)
         {
-            if (info.Scene == FirstSection)
+            if (info.Scene == section)
             {
                 SceneObjects.Make<PlotSpawner>(info.Name, null, spawner => spawner.transform.position = info.Position);
             }
@@ -226,6 +237,11 @@ public static partial class Scenes
                 GameObject child = new GameObject(field.Name);
                 child.transform.SetParent(parent);
                 child.SetActive(type != typeof(GameObject) && !behaviour);
+                // A canvas is laid out by a RectTransform.
+                if (type == typeof(Canvas))
+                {
+                    child.AddComponent<RectTransform>();
+                }
                 if (type == typeof(GameObject))
                 {
                     field.SetValue(component, child);

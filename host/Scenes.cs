@@ -42,14 +42,13 @@ public static partial class Scenes
         return preroll;
     }
 
-    // Registers what the start chain's scenes hold: "Persistant", "MainMenu", "Game" and the
-    // game's first section.
+    // Registers what the start chain's scenes hold: "Persistant", "MainMenu" and "Game" (which
+    // registers the game's sections).
     public static void RegisterStartChain()
     {
         SceneManager.SceneBuilders["Persistant"] = scene => BuildPersistant();
         SceneManager.SceneBuilders["MainMenu"] = scene => BuildMainMenu();
         SceneManager.SceneBuilders["Game"] = scene => BuildGame();
-        SceneManager.SceneBuilders[FirstSection] = scene => BuildSection();
     }
 
     // The scene that stays loaded: scene manager, fade, input, menus, sound and string tables.
