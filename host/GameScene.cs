@@ -1,12 +1,13 @@
 // The "Game" scene as the host places it: the Game, GameData and ConfigData components on one
-// object (with the scene's spawn tables), the player and the game's screens; and the section
-// scenes the game loads, with the camera.
+// object (with the scene's spawn tables), the player, the game's screens, the speech bubble
+// prefab and the HUD's item-gained list; and the section scenes the game loads, with the camera.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
+using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.AI;
@@ -39,9 +40,13 @@ public static partial class Scenes
             d.NPCPrefab = Prefab(BuildCharacterRig("NPC"));
             d.InteractablePrefab = Prefab(InteractableObject("Interactable"));
             d.InteractablePrefabWithCrop = Prefab(InteractableObject("InteractableWithCrop"));
+            d.SpeechBubblePrefab = Prefab(SpeechBubbleObject());
+            // How near the player walks to a villager before their speech bubble opens.
+            d.SpeechStartMaxDistance = 2f;
             FillReferences(d, ui.transform, true);
             // The letterbox bars that a section change resets.
             FillReferences(d.Letterbox, d.Letterbox.transform, true);
+            ShowItemDrops(d.ItemDropOverlay);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });
@@ -74,6 +79,51 @@ public static partial class Scenes
         SceneObjects.Add<InteractableData>(gameObject);
         SceneObjects.Add<Interactable>(gameObject);
         return gameObject;
+    }
+
+    // The speech bubble the game opens over a villager the player talks to: name and text, the
+    // list its choice buttons go in (made from the button prefabs), the Close and Continue
+    // buttons, and the menu that selects among them.
+    private static GameObject SpeechBubbleObject()
+    {
+        GameObject root = new GameObject("SpeechBubble");
+        root.SetActive(false);
+        SceneObjects.Add<SpeechBubble2>(root, bubble =>
+        {
+            bubble.NameText = SceneObjects.Make<TextMeshProUGUI>("Name", root.transform);
+            bubble.DialogText = SceneObjects.Make<TextMeshProUGUI>("Text", root.transform);
+            bubble.ButtonList = SceneObjects.Make<RectTransform>("Buttons", root.transform);
+            bubble.ButtonBackplate = new GameObject("ButtonBackplate");
+            bubble.ButtonBackplate.transform.SetParent(root.transform);
+            bubble.CloseButton = MakeButton("Close", bubble.ButtonList, () => { });
+            bubble.DialogContinueButton = MakeButton("Continue", root.transform, () => { });
+            bubble.DialogButton = Prefab(MakeButton("DialogButton", null, () => { }).gameObject);
+            bubble.EventButton = Prefab(MakeButton("EventButton", null, () => { }).gameObject);
+            bubble.TreatButton = Prefab(MakeButton("TreatButton", null, () => { }).gameObject);
+            bubble.Menu = SceneObjects.Make<SelectableMenu>("Menu", root.transform);
+            bubble.DialogSelectable = MakeButton("DialogArea", root.transform, () => { });
+            bubble.Triangle = SceneObjects.Make<RectTransform>("Triangle", root.transform);
+            bubble.Backplate = SceneObjects.Make<RectTransform>("Backplate", root.transform);
+        });
+        return root;
+    }
+
+    // The HUD's "item gained" list, which the game keeps open over play: a row (made from the
+    // row prefab) for each item gained, at most four, each shown for three seconds. The list
+    // moves aside while the fishing day's panel is shown.
+    private static void ShowItemDrops(ItemDropOverlay drops)
+    {
+        FillReferences(drops, drops.transform, true);
+        GameObject row = new GameObject("ItemDropRow");
+        row.SetActive(false);
+        row.AddComponent<RectTransform>();
+        FillReferences(SceneObjects.Add<ItemDropBox>(row), row.transform, true);
+        drops.ItemPrefab = Prefab(row);
+        drops.Max = 4;
+        drops.PopupLife = 3f;
+        drops.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
+        drops.FishingDayUI.ToActivate.SetActive(false);
+        drops.gameObject.SetActive(true);
     }
 
     // The player's object, found by name ("Player") and by its PlayerScript: a character rig
@@ -222,7 +272,7 @@ public static partial class Scenes
     // holding the game's behaviours (screens, dialogs) and plain objects (overlays, lights) start
     // inactive, as the game opens them by activating them; renderers, cameras and anchors are
     // active. The game's behaviours are made only if behaviours is true.
-    private static void FillReferences(Component component, Transform parent, bool behaviours)
+    public static void FillReferences(Component component, Transform parent, bool behaviours)
     {
         foreach (FieldInfo field in component.GetType().GetFields())
         {

@@ -1,13 +1,12 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using ScriptableObjects;
 using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static JobSteps;
 using static StartingQuests;
 
 // The quest board, the mailbox (group F1) and the family tab of the pause menu (group E5), each
@@ -41,7 +40,6 @@ public class BoardsAndFamilyTabJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            PlaceDialogueObjects(game);
             QuestBoard board = PlaceQuestBoard(game);
             // As the night posts it on the board.
             Quest errand = Quest.AddBoardQuest(Errand(980301), Villager("Ben Marsh"));
@@ -68,7 +66,7 @@ public class BoardsAndFamilyTabJobsTests
 
             // The player brings the bread to Ben.
             SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Choice(bubble, "Dialog - Turn in Quest").onClick.Invoke();
+            Press(Choice(bubble, "Dialog - Turn in Quest"));
 
             Assert.Empty(run.Thrown);
             Assert.Equal(QuestStatus.COMPLETED, errand.Status);
@@ -137,8 +135,7 @@ public class BoardsAndFamilyTabJobsTests
             tab.Parent.CloseButtons[0].onClick.Invoke();
             Assert.False(game.MenuOpen);
 
-            long today = game.CurrentSimulation.CurrentTime.GetTotalDay();
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
+            RunToNextDay(run);
 
             Assert.Empty(run.Thrown);
             Assert.Same(farmhand, game.Professions[pip]);
@@ -258,109 +255,5 @@ public class BoardsAndFamilyTabJobsTests
         TradeItemBox box = SceneObjects.Add<TradeItemBox>(slot, Fill);
         slot.SetActive(true);
         return box;
-    }
-
-    // A portrait draws the character with a flat sprite rig laid out on a RectTransform.
-    private static void FillPortrait(VillagerPortrait portrait)
-    {
-        GameObject sprite = new GameObject("Sprite");
-        sprite.SetActive(false);
-        sprite.AddComponent<RectTransform>();
-        sprite.transform.SetParent(portrait.transform);
-        portrait.Sprite = SceneObjects.Add<CharacterSpriteReferencesFlat>(sprite, Fill);
-        sprite.SetActive(true);
-        Fill(portrait);
-    }
-
-    private static void Fill(Component component)
-    {
-        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
-    }
-
-    // The speech bubble the player's click on a villager opens, the HUD's "item gained" list, and
-    // the talk distance: the Game scene's objects that talking and rewards use.
-    private static void PlaceDialogueObjects(GameData game)
-    {
-        game.SpeechStartMaxDistance = 2f;
-        GameObject canvas = new GameObject("UICanvas");
-        canvas.AddComponent<RectTransform>();
-        game.UICanvas = canvas.AddComponent<Canvas>();
-        GameObject root = new GameObject("SpeechBubble");
-        root.SetActive(false);
-        SceneObjects.Add<SpeechBubble2>(root, bubble =>
-        {
-            bubble.NameText = SceneObjects.Make<TextMeshProUGUI>("Name", root.transform);
-            bubble.DialogText = SceneObjects.Make<TextMeshProUGUI>("Text", root.transform);
-            bubble.ButtonList = SceneObjects.Make<RectTransform>("Buttons", root.transform);
-            bubble.ButtonBackplate = new GameObject("ButtonBackplate");
-            bubble.ButtonBackplate.transform.SetParent(root.transform);
-            bubble.CloseButton = Scenes.MakeButton("Close", bubble.ButtonList, () => { });
-            bubble.DialogContinueButton = Scenes.MakeButton("Continue", root.transform, () => { });
-            bubble.DialogButton = ButtonPrefab("DialogButton");
-            bubble.EventButton = ButtonPrefab("EventButton");
-            bubble.TreatButton = ButtonPrefab("TreatButton");
-            bubble.Menu = SceneObjects.Make<SelectableMenu>("Menu", root.transform);
-            bubble.DialogSelectable = Scenes.MakeButton("DialogArea", root.transform, () => { });
-            bubble.Triangle = SceneObjects.Make<RectTransform>("Triangle", root.transform);
-            bubble.Backplate = SceneObjects.Make<RectTransform>("Backplate", root.transform);
-        });
-        EngineLoop.MakeAsset(root);
-        root.SetActive(true);
-        game.SpeechBubblePrefab = root;
-
-        ItemDropOverlay drops = game.ItemDropOverlay;
-        Fill(drops);
-        GameObject dropRow = new GameObject("ItemDropRow");
-        dropRow.SetActive(false);
-        dropRow.AddComponent<RectTransform>();
-        Fill(SceneObjects.Add<ItemDropBox>(dropRow));
-        EngineLoop.MakeAsset(dropRow);
-        dropRow.SetActive(true);
-        drops.ItemPrefab = dropRow;
-        drops.Max = 4;
-        drops.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
-        drops.gameObject.SetActive(true);
-    }
-
-    private static GameObject ButtonPrefab(string name)
-    {
-        GameObject button = Scenes.MakeButton(name, null, () => { }).gameObject;
-        EngineLoop.MakeAsset(button);
-        return button;
-    }
-
-    // The player clicks the villager, walks up and the speech bubble opens with its choices.
-    private static SpeechBubble2 TalkTo(GameRun run, string name)
-    {
-        WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
-        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnNPCClick(villager, new PointerEventData(EventSystem.current));
-        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
-        run.RunFrames(1);
-        SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
-        Assert.NotNull(bubble);
-        return bubble;
-    }
-
-    private static Button Choice(SpeechBubble2 bubble, string label)
-    {
-        Button button = bubble.ButtonList.Cast<Transform>().Select(child => child.GetComponent<Button>())
-            .FirstOrDefault(b => b.gameObject.activeSelf && b.GetComponentInChildren<TextMeshProUGUI>().text == label);
-        Assert.True(button != null && button.interactable, label + " is not offered");
-        return button;
-    }
-
-    private static Character Villager(string name)
-    {
-        return GameObject.Find(name).GetComponent<WalkingScript>().Character;
-    }
-
-    private static int Count(GameData game, long itemId)
-    {
-        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
-    }
-
-    private static void Give(GameData game, long itemId, int count)
-    {
-        game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using SocialSimulator;
 using SocialSimulator.Data;
-using UnityEngine;
 using Xunit;
 
 // A character's day as the simulation runs it: Update picks a task from the character's mind, runs
@@ -24,15 +23,7 @@ public class CharacterTests : IDisposable
 
     public CharacterTests()
     {
-        EngineLoop.Reset();
-        GameObject holder = new GameObject("Game");
-        holder.SetActive(false);
-        GameData.Instance = holder.AddComponent<GameData>();
-        GameData.Instance.CurrentSimulation = simulation;
-        if (StringTables.AllStringTables == null)
-        {
-            StringTables.AllStringTables = new LoadedStringTables();
-        }
+        JobSteps.PlaceGameData(simulation);
         if (BaseItem.AllItemsById == null)
         {
             BaseItem.AllItemsById = new Dictionary<long, BaseItem>();

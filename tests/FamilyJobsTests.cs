@@ -6,9 +6,9 @@ using ScriptableObjects;
 using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static JobSteps;
 
 // Family life and the village's services as the player reaches them in a new game: the player
 // clicks a villager, walks up, and presses the speech bubble's choices (Date, Propose, Adopt,
@@ -77,107 +77,18 @@ public class FamilyJobsTests
         }
     }
 
-    // The objects of the Game scene that the dialogue and its screens use and the host does not
-    // place yet: the speech bubble prefab, the UI canvas, the talk distance, and the screens' own
-    // parts (filled as the host fills a scene component's references).
+    // The parts of the screens that the dialogue opens (the item chooser, the date planner, the
+    // repair screen) as their prefabs hold them; the host builds the screens bare.
     private static void PlaceDialogueObjects(GameData game)
     {
-        game.SpeechStartMaxDistance = 2f;
-        GameObject canvas = new GameObject("UICanvas");
-        canvas.AddComponent<RectTransform>();
-        game.UICanvas = canvas.AddComponent<Canvas>();
-        game.SpeechBubblePrefab = BubblePrefab();
         Fill(game.ItemChooser);
         Fill(game.DateOverlay);
         Fill(game.RepairMenu);
         Fill(game.RepairMenu.ItemBox);
-        ShowItemDrops(game);
     }
 
-    // The HUD's "item gained" list, which the game keeps open over play.
-    private static void ShowItemDrops(GameData game)
-    {
-        ItemDropOverlay drops = game.ItemDropOverlay;
-        Fill(drops);
-        GameObject row = new GameObject("ItemDropRow");
-        row.SetActive(false);
-        row.AddComponent<RectTransform>();
-        Fill(SceneObjects.Add<ItemDropBox>(row));
-        EngineLoop.MakeAsset(row);
-        row.SetActive(true);
-        drops.ItemPrefab = row;
-        drops.Max = 4;
-        drops.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
-        drops.FishingDayUI.ToActivate.SetActive(false);
-        drops.gameObject.SetActive(true);
-    }
-
-    private static void Fill(Component component)
-    {
-        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
-    }
-
-    private static GameObject BubblePrefab()
-    {
-        GameObject root = new GameObject("SpeechBubble");
-        root.SetActive(false);
-        SceneObjects.Add<SpeechBubble2>(root, bubble =>
-        {
-            bubble.NameText = SceneObjects.Make<TextMeshProUGUI>("Name", root.transform);
-            bubble.DialogText = SceneObjects.Make<TextMeshProUGUI>("Text", root.transform);
-            bubble.ButtonList = SceneObjects.Make<RectTransform>("Buttons", root.transform);
-            bubble.ButtonBackplate = new GameObject("ButtonBackplate");
-            bubble.ButtonBackplate.transform.SetParent(root.transform);
-            bubble.CloseButton = Scenes.MakeButton("Close", bubble.ButtonList, () => { });
-            bubble.DialogContinueButton = Scenes.MakeButton("Continue", root.transform, () => { });
-            bubble.DialogButton = ButtonPrefab("DialogButton");
-            bubble.EventButton = ButtonPrefab("EventButton");
-            bubble.TreatButton = ButtonPrefab("TreatButton");
-            bubble.Menu = SceneObjects.Make<SelectableMenu>("Menu", root.transform);
-            bubble.DialogSelectable = Scenes.MakeButton("DialogArea", root.transform, () => { });
-            bubble.Triangle = SceneObjects.Make<RectTransform>("Triangle", root.transform);
-            bubble.Backplate = SceneObjects.Make<RectTransform>("Backplate", root.transform);
-        });
-        EngineLoop.MakeAsset(root);
-        root.SetActive(true);
-        return root;
-    }
-
-    private static GameObject ButtonPrefab(string name)
-    {
-        GameObject button = Scenes.MakeButton(name, null, () => { }).gameObject;
-        EngineLoop.MakeAsset(button);
-        return button;
-    }
-
-    private static Character Villager(string name)
-    {
-        return GameObject.Find(name).GetComponent<WalkingScript>().Character;
-    }
-
-    // The player clicks the villager, walks up and the speech bubble opens with its choices.
-    private static SpeechBubble2 TalkTo(GameRun run, string name)
-    {
-        WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
-        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnNPCClick(villager, new PointerEventData(EventSystem.current));
-        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
-        run.RunFrames(1);
-        SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
-        Assert.NotNull(bubble);
-        Assert.Same(villager.Character, bubble.Character);
-        return bubble;
-    }
-
-    private static Button Choice(SpeechBubble2 bubble, string label)
-    {
-        Button button = FindChoice(bubble, label);
-        if (button == null)
-        {
-            throw new InvalidOperationException("No choice " + label);
-        }
-        return button;
-    }
-
+    // The shown choice whose label starts with this text, or null: a test asks it that a choice
+    // is gone from the bubble.
     private static Button FindChoice(SpeechBubble2 bubble, string label)
     {
         foreach (Transform child in bubble.ButtonList)
@@ -190,28 +101,11 @@ public class FamilyJobsTests
         return null;
     }
 
-    private static void Press(Button button)
-    {
-        Assert.True(button.interactable, button.gameObject.name + " is greyed out");
-        button.onClick.Invoke();
-    }
-
     private static void Close(GameRun run, SpeechBubble2 bubble)
     {
         Press(bubble.CloseButton);
         Press(bubble.DialogContinueButton);
         run.RunFrames(1);
-    }
-
-    private static void RunToNextDay(GameRun run, GameData game)
-    {
-        long today = game.CurrentSimulation.CurrentTime.GetTotalDay();
-        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
-    }
-
-    private static int Count(Dictionary<StaticItem, int> inventory, BaseItem item)
-    {
-        return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
     }
 
     private static int Coins(GameData game)
@@ -290,7 +184,7 @@ public class FamilyJobsTests
             PlaceMoveInDialog(game.MoveInDialog);
             long weddingDay = game.CurrentSimulation.CurrentTime.GetTotalDay() + 1;
             game.Weddings[weddingDay] = new Tuple<Character, Character>(game.PlayerCharacter, ben);
-            RunToNextDay(run, game);
+            RunToNextDay(run);
             run.RunUntil(() => game.MoveInDialog.gameObject.activeSelf || run.Thrown.Count > 0, 100);
             run.RunFrames(1);
 
@@ -328,18 +222,6 @@ public class FamilyJobsTests
             Button = button,
             Selectable = button
         };
-    }
-
-    // A portrait draws the character with a flat sprite rig laid out on a RectTransform.
-    private static void FillPortrait(VillagerPortrait portrait)
-    {
-        GameObject sprite = new GameObject("Sprite");
-        sprite.SetActive(false);
-        sprite.AddComponent<RectTransform>();
-        sprite.transform.SetParent(portrait.transform);
-        portrait.Sprite = SceneObjects.Add<CharacterSpriteReferencesFlat>(sprite, Fill);
-        sprite.SetActive(true);
-        Fill(portrait);
     }
 
     [Fact]
@@ -383,7 +265,7 @@ public class FamilyJobsTests
             game.ConfigData.SocialParameters.HairColors = new[] { InkType.NONE };
             Fill(game.BirthDialog);
             player.SetStat("Pregnant", 1);
-            RunToNextDay(run, game);
+            RunToNextDay(run);
             run.RunUntil(() => game.BirthDialog.gameObject.activeSelf || run.Thrown.Count > 0, 3000);
             run.RunFrames(1);
 
@@ -424,7 +306,7 @@ public class FamilyJobsTests
             Assert.Same(blacksmith, game.NextDayProfessions[pip]);
             Assert.Null(FindChoice(bubble, "Dialog - Apprentice"));
             Close(run, bubble);
-            RunToNextDay(run, game);
+            RunToNextDay(run);
 
             Assert.Same(blacksmith, game.Professions[pip]);
             Assert.Equal(ProfessionRanking.APPRENTICE, game.ProfessionData[blacksmith].CharacterData[pip].Ranking);
@@ -446,7 +328,7 @@ public class FamilyJobsTests
             social.SalaryMultiplierHigh = 1.5f;
             social.SalaryMultiplierMiddle = 1.5f;
             social.SalaryMultiplierLow = 1.5f;
-            RunToNextDay(run, game);
+            RunToNextDay(run);
             Assert.Equal(30, hazel.GetStat("Salary"));
 
             SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
@@ -527,7 +409,7 @@ public class FamilyJobsTests
             Assert.False(Choice(bubble, "Dialog - Repair").interactable);
 
             Close(run, bubble);
-            RunToNextDay(run, game);
+            RunToNextDay(run);
             Mail letter = game.Mail.Single(mail => mail.MailType == MailType.REPAIR);
             Assert.Equal(Villager("Cora Flint"), letter.Sender);
             Assert.Same(Hoe, letter.Items.Single().Item1.BaseItem);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -9,6 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static JobSteps;
 
 // Jobs B (moving around and managing items) and C (farm work and making things), played on a new
 // game as the player reaches them: keys through the game's input actions, world objects through
@@ -25,106 +25,17 @@ public class FarmAndItemJobsTests
     private readonly List<long> addedEntities = new List<long>();
     private readonly List<long> addedTasks = new List<long>();
 
-
-    private static void Press(string action)
-    {
-        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
-    }
-
-    private static int Count(GameData game, long itemId)
-    {
-        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
-    }
-
     private static int SlotCount(List<Tuple<StaticItem, int>> slot)
     {
         return slot.Sum(stack => stack.Item2);
     }
 
-    private static void Give(GameRun run, long itemId, int count)
-    {
-        run.Game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
-        // The bag's boxes follow the inventory once the day's schedule is ready.
-        run.RunUntil(() => run.Game.InventorySlots.Any(slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId)), 200);
-    }
-
-    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
-    // component's unset references filled with child objects (containers active, the game's own
-    // behaviours inactive until the screen opens them).
-    private static T Ui<T>(string name, Transform parent) where T : Component
-    {
-        GameObject gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.SetParent(parent);
-        gameObject.AddComponent<RectTransform>();
-        T component = gameObject.AddComponent<T>();
-        SceneObjects.FillDefaults(component);
-        Fill(component);
-        return component;
-    }
-
-    private static void Fill(Component component)
-    {
-        if (!(component.transform is RectTransform))
-        {
-            component.gameObject.AddComponent<RectTransform>();
-        }
-        foreach (FieldInfo field in component.GetType().GetFields())
-        {
-            Type type = field.FieldType;
-            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
-            {
-                continue;
-            }
-            GameObject child = new GameObject(field.Name);
-            child.SetActive(false);
-            child.transform.SetParent(component.transform);
-            child.AddComponent<RectTransform>();
-            if (type == typeof(GameObject))
-            {
-                field.SetValue(component, child);
-            }
-            else if (type != typeof(Transform) && type != typeof(RectTransform))
-            {
-                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
-                SceneObjects.FillDefaults(added);
-                field.SetValue(component, added);
-            }
-            else
-            {
-                field.SetValue(component, child.transform);
-            }
-            child.SetActive(type.Assembly != typeof(GameData).Assembly);
-        }
-    }
-
-    private static GameObject Prefab<T>(Action<T> setup = null) where T : Component
-    {
-        T component = Ui<T>(typeof(T).Name, null);
-        setup?.Invoke(component);
-        EngineLoop.MakeAsset(component.gameObject);
-        component.gameObject.SetActive(true);
-        return component.gameObject;
-    }
-
     // A world entity of a kind the base data does not hold (test ids 9800xx), with its clickable
-    // object a few steps from the player.
+    // object a few steps from the player; its kind is removed again after the test.
     private Interactable Place(GameRun run, BaseEntity baseEntity, long clickId, out Entity entity)
     {
-        BaseEntity.BaseEntityById[baseEntity.Id] = baseEntity;
         addedEntities.Add(baseEntity.Id);
-        entity = new Entity(baseEntity);
-        run.Game.CurrentSimulation.AddEntity(entity);
-        GameObject gameObject = new GameObject(baseEntity.Name);
-        gameObject.SetActive(false);
-        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
-        InteractableData data = gameObject.AddComponent<InteractableData>();
-        data.Entity = entity;
-        data.BaseId = clickId;
-        Interactable interactable = gameObject.AddComponent<Interactable>();
-        interactable.Data = data;
-        gameObject.SetActive(true);
-        return interactable;
+        return JobSteps.Place(run, baseEntity, clickId, out entity);
     }
 
     private static BaseEntity NewBaseEntity(long id, string name, params string[] tags)
@@ -144,21 +55,6 @@ public class FarmAndItemJobsTests
             DefaultTaskId = new List<EntityTaskRequirement>(),
             ChildEntities = new List<Tuple<long, List<Tuple<string, long>>>>()
         };
-    }
-
-    private static PlayerScript Player()
-    {
-        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
-    }
-
-    // The player clicks the object: walks to it, and on arrival the object's action runs.
-    private static void Click(GameRun run, Interactable interactable, Func<bool> opened)
-    {
-        Player().OnInteractableClick(interactable, (HoverPlotData)null);
-        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
-        Assert.Empty(run.Thrown);
-        Assert.True(opened());
-        run.RunFrames(1);
     }
 
     private void RemoveTestData()
@@ -181,7 +77,7 @@ public class FarmAndItemJobsTests
         {
             GameData game = run.Game;
             TabbedMenu menu = game.TabbedMenu;
-            Fill(menu);
+            FillUi(menu);
             // The game's tabbed menu is the top one: it has no parent menu.
             menu.Parent = null;
             menu.Tabs = new[] { new GameObject("ItemTab") };
@@ -238,7 +134,7 @@ public class FarmAndItemJobsTests
                 chestBase.Values["ChestSize"] = "4";
                 Interactable interactable = Place(run, chestBase, chestBase.Id, out Entity chest);
                 ChestScreen screen = game.ChestScreen;
-                Fill(screen);
+                FillUi(screen);
                 screen.ItemButtonPrefab = Prefab<ItemBox>();
                 Give(run, Wheat, 5);
 
@@ -285,7 +181,7 @@ public class FarmAndItemJobsTests
             GameData game = run.Game;
             Character player = game.PlayerCharacter;
             SleepOverlay overlay = game.SleepOverlay;
-            Fill(overlay);
+            FillUi(overlay);
             // The overlay's slider counts half hours, up to a day.
             overlay.Slider.maxValue = 48;
             run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600, 4000);
@@ -348,7 +244,7 @@ public class FarmAndItemJobsTests
                 // Cooking pots are clicked by id 20.
                 Interactable interactable = Place(run, CookingPot(), 20, out Entity pot);
                 CookingScreen2 screen = game.CookingScreen;
-                Fill(screen);
+                FillUi(screen);
                 screen.OptionLabels = new[] { "All" };
                 screen.OptionTags = new[] { string.Empty };
                 screen.CurrentIngredients = Enumerable.Range(0, 5).Select(i => Ui<IngredientBox>("Ingredient" + i, screen.transform)).ToArray();
@@ -442,13 +338,6 @@ public class FarmAndItemJobsTests
                 Interactable interactable = Place(run, bush, bush.Id, out Entity entity);
                 // The HUD's "item gained" list, which the game keeps open over play.
                 ItemDropOverlay gained = game.ItemDropOverlay;
-                Fill(gained);
-                gained.ItemPrefab = Prefab<ItemDropBox>();
-                gained.Max = 4;
-                gained.PopupLife = 3f;
-                gained.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
-                gained.FishingDayUI.ToActivate.SetActive(false);
-                gained.gameObject.SetActive(true);
                 run.RunFrames(1);
 
                 Click(run, interactable, () => game.PlayerCharacter.CurrentTask != null);
@@ -479,7 +368,7 @@ public class FarmAndItemJobsTests
             // The wheel's prefab: a root ring leading to the face, walk and task rings; the face
             // ring holds "none" and three faces.
             RadialMenu wheel = game.RadialMenu;
-            Fill(wheel);
+            FillUi(wheel);
             int[][] pieceIds = { new[] { 0, 1, 2 }, new[] { 0, 3, 5, 7 }, new[] { 0, 2 }, new[] { 9107 } };
             wheel.Infos = pieceIds.Select((ids, ring) => new RadialMenuInfo
             {

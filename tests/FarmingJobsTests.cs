@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static JobSteps;
 
 // Jobs C1 (farming), C3 (fishing) and C6 (animals), played on a new game as the player reaches
 // them. The base data holds the farm tile (entity 6000), its plot, the tools, seeds, rod, fish and
-// the farm, fishing and animal tasks; a test places in the section what the farm, the pond or
-// the barn scene would hold (the plot spawner, the water spot, the animal).
+// the farm, fishing and animal tasks; a test places in the section what the pond or the barn
+// scene would hold (the water spot, the animal).
 [Collection("Engine")]
 public class FarmingJobsTests
 {
@@ -26,100 +26,8 @@ public class FarmingJobsTests
     private const long MilkPail = 9217;
     private const long Beef = 9218;
 
-    private static void Press(string action)
-    {
-        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
-    }
-
-    private static int Count(GameData game, long itemId)
-    {
-        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
-    }
-
-    private static void Give(GameRun run, long itemId, int count)
-    {
-        run.Game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
-        run.RunUntil(() => run.Game.InventorySlots.Any(slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId)), 200);
-    }
-
-    // The stats a water spot writes (0 away from water) and the equipped lure (0 for none). The
-    // new-game save does not hold them yet; the held-item view reads the first two whenever the
-    // can or the rod is in hand, and fishing reads the lure.
-
-    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
-    // component's unset references filled with child objects (containers active, the game's own
-    // behaviours inactive until the screen opens them).
-    private static T Ui<T>(string name, Transform parent) where T : Component
-    {
-        GameObject gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.SetParent(parent);
-        gameObject.AddComponent<RectTransform>();
-        T component = gameObject.AddComponent<T>();
-        SceneObjects.FillDefaults(component);
-        Fill(component);
-        return component;
-    }
-
-    private static void Fill(Component component)
-    {
-        if (!(component.transform is RectTransform))
-        {
-            component.gameObject.AddComponent<RectTransform>();
-        }
-        foreach (FieldInfo field in component.GetType().GetFields())
-        {
-            Type type = field.FieldType;
-            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
-            {
-                continue;
-            }
-            GameObject child = new GameObject(field.Name);
-            child.SetActive(false);
-            child.transform.SetParent(component.transform);
-            child.AddComponent<RectTransform>();
-            if (type == typeof(GameObject))
-            {
-                field.SetValue(component, child);
-            }
-            else if (type != typeof(Transform) && type != typeof(RectTransform))
-            {
-                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
-                SceneObjects.FillDefaults(added);
-                field.SetValue(component, added);
-            }
-            else
-            {
-                field.SetValue(component, child.transform);
-            }
-            child.SetActive(type.Assembly != typeof(GameData).Assembly);
-        }
-    }
-
-    private static GameObject Prefab<T>(Action<T> setup = null) where T : Component
-    {
-        T component = Ui<T>(typeof(T).Name, null);
-        setup?.Invoke(component);
-        EngineLoop.MakeAsset(component.gameObject);
-        component.gameObject.SetActive(true);
-        return component.gameObject;
-    }
-
-    // The HUD's "item gained" list, which the game keeps open over play.
-    private static void GainedList(GameRun run)
-    {
-        ItemDropOverlay gained = run.Game.ItemDropOverlay;
-        Fill(gained);
-        gained.ItemPrefab = Prefab<ItemDropBox>();
-        gained.Max = 4;
-        gained.PopupLife = 3f;
-        gained.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
-        gained.FishingDayUI.ToActivate.SetActive(false);
-        gained.gameObject.SetActive(true);
-        run.RunFrames(1);
-    }
-
-    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    // The player clicks the object: walks to it, and on arrival the object's action runs. Unlike
+    // JobSteps.Click, no frame runs after the action has started.
     private static void Click(GameRun run, Interactable interactable, Func<bool> started)
     {
         Player().OnInteractableClick(interactable, (HoverPlotData)null);
@@ -149,11 +57,6 @@ public class FarmingJobsTests
         return gameObject;
     }
 
-    private static PlayerScript Player()
-    {
-        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
-    }
-
     // The player picks a hotbar box by its number key, then confirms on the tile in front of
     // them with the pad; the task runs until it is done.
     private static void Work(GameRun run, string key, Func<bool> done)
@@ -178,7 +81,6 @@ public class FarmingJobsTests
             // player starts: cells two units wide, the player aiming at the first one.
             Entity tile = game.CurrentSimulation.Plots.Single().Entities[0][0];
             Assert.True(game.EntityToInteractable.ContainsKey(tile));
-            GainedList(run);
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
@@ -245,11 +147,10 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            GainedList(run);
             game.DropPrefab = DropPrefab();
             // The fishing screen's bite alert, and the collection book's fish page (its third
             // category), which counts the catch.
-            Fill(game.FishingOverlay);
+            FillUi(game.FishingOverlay);
             game.CollectionOverlay.CategoryInfo = new[] { new CategoryInfo(), new CategoryInfo(), new CategoryInfo { Tags = new[] { "Fish" } } };
             // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
             // reeling game.
@@ -338,7 +239,6 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            GainedList(run);
             WalkingScript animal = Cow(run, out Character cow);
             run.RunFrames(1);
 
@@ -368,7 +268,7 @@ public class FarmingJobsTests
             // Within the pet cooldown a click opens the cow's panel (it shows the love star, from
             // the quality star art); typing a name renames it.
             AnimalOverlay panel = game.AnimalOverlay;
-            Fill(panel);
+            FillUi(panel);
             game.ConfigData.QualityStarSprites.All = new Sprite[3];
             ClickAnimal(animal);
             Assert.True(panel.gameObject.activeSelf);
@@ -385,7 +285,6 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            GainedList(run);
             WalkingScript animal = Cow(run, out Character cow);
             AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
             Give(run, GameData.Coin.BaseItem.Id, 100);
@@ -393,10 +292,10 @@ public class FarmingJobsTests
             // The butcher screen's prefab: one panel per animal, with a box per product, the
             // animal's picture (blank art) on it; and the yes/no dialog it asks through.
             ButcherScreen screen = game.ButcherMenu;
-            Fill(screen);
+            FillUi(screen);
             screen.AnimalPanel = Prefab<AnimalPanel>(panel => panel.ItemPanels = new[] { Ui<ItemPanel>("Product", panel.transform) });
             info.ImagePrefab = Prefab<RectTransform>();
-            Fill(game.YesNoDialog);
+            FillUi(game.YesNoDialog);
 
             // The butcher's "Butcher" talk option opens the screen, listing the adult cow.
             game.OpenButcherMenu();

@@ -9,6 +9,7 @@ using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static JobSteps;
 using static StartingQuests;
 
 // Group F (quests and mail, skills and perks, town projects) and group G (festivals), each driven
@@ -47,76 +48,15 @@ public class ProgressAndFestivalJobsTests
         return info;
     }
 
-    // A screen's parts as its prefab holds them (the host builds the game's screens bare): its
-    // unset references filled the way the host fills a scene component's references.
-    private static void Fill(Component component)
-    {
-        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
-    }
-
-    // The HUD's "item gained" list, which the game keeps open over play.
-    private static void ShowItemDrops(GameData game)
-    {
-        ItemDropOverlay drops = game.ItemDropOverlay;
-        Fill(drops);
-        GameObject row = new GameObject("ItemDropRow");
-        row.SetActive(false);
-        row.AddComponent<RectTransform>();
-        Fill(SceneObjects.Add<ItemDropBox>(row));
-        EngineLoop.MakeAsset(row);
-        row.SetActive(true);
-        drops.ItemPrefab = row;
-        drops.Max = 4;
-        drops.FishingDayUI.ToActivate = new GameObject("FishingDayPanel");
-        drops.FishingDayUI.ToActivate.SetActive(false);
-        drops.gameObject.SetActive(true);
-    }
-
-    private static int Count(GameData game, long itemId)
-    {
-        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
-    }
-
-    private static void Give(GameData game, long itemId, int count)
-    {
-        game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
-    }
-
-    private static PlayerScript Player()
-    {
-        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
-    }
-
     // A world object of a kind the base data does not hold, a few steps from the player, that the
     // player's click treats as clickId (the altar, the bridge, the fishing board).
     private Interactable Place(GameRun run, long baseId, string name, long clickId)
     {
         BaseEntity baseEntity = JsonConvert.DeserializeObject<BaseEntity>("{\"Id\": " + baseId + ", \"Name\": \"" + name + "\", \"Tags\": [], \"DefaultTaskId\": [], \"DefaultStatus\": {}, \"StatusRange\": {}, \"Deltas\": {}, \"ConditionalChanges\": [], \"Values\": {}, \"ChildEntities\": []}");
-        BaseEntity.BaseEntityById[baseId] = baseEntity;
         addedEntities.Add(baseId);
-        Entity entity = new Entity(baseEntity);
-        run.Game.CurrentSimulation.AddEntity(entity);
-        GameObject gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
-        InteractableData data = gameObject.AddComponent<InteractableData>();
-        data.Entity = entity;
-        data.BaseId = clickId;
-        Interactable interactable = gameObject.AddComponent<Interactable>();
-        interactable.Data = data;
-        gameObject.SetActive(true);
+        Interactable interactable = JobSteps.Place(run, baseEntity, clickId, out _);
         run.RunFrames(1);
         return interactable;
-    }
-
-    // The player clicks the object: walks to it, and on arrival the object's action runs.
-    private static void Click(GameRun run, Interactable interactable, Func<bool> opened)
-    {
-        Player().OnInteractableClick(interactable, (HoverPlotData)null);
-        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
-        Assert.Empty(run.Thrown);
-        Assert.True(opened());
-        run.RunFrames(1);
     }
 
     private void RemoveTestData()
@@ -127,19 +67,12 @@ public class ProgressAndFestivalJobsTests
         }
     }
 
-    private static void RunToNextDay(GameRun run)
-    {
-        int day = run.Game.CurrentSimulation.CurrentTime.GetTotalDay();
-        run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > day || run.Thrown.Count > 0, 6000);
-    }
-
     [Fact]
     public void AQuestOfferedByMailArrivesNextMorningAndOnceAcceptedIsDoneOnArrivalAndPaysItsReward()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            ShowItemDrops(game);
             QuestInfo errand = ArrivalQuest(980001, new QuestRewardInfo { Type = QuestRewardType.ITEM, ItemId = Bread, Amount = 2 });
             game.ConfigData.UniqueQuests = Asset<StartingQuests>(q => q.Quests = new[] { errand });
             game.ConfigData.ProceduralQuests = Asset<ProceduralQuests>(p =>
@@ -481,6 +414,8 @@ public class ProgressAndFestivalJobsTests
         return (Dictionary<FreeSoundEffect, FreeSoundEffectInfo>)typeof(SoundEffectManager).GetField("FreeSoundEffectsInfosBy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundEffectManager.Instance);
     }
 
+    // A screen part's prefab with its references filled as a scene component's are (Fill), not
+    // as JobSteps.Prefab fills a UI object's.
     private static GameObject Prefab<T>() where T : Component
     {
         GameObject gameObject = new GameObject(typeof(T).Name);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using SocialSimulator;
 using SocialSimulator.Data;
-using UnityEngine;
 using Xunit;
 
 // Saves are written and read with a default JsonSerializer (GameData.SaveGame / GameData.Load), so
@@ -14,15 +13,7 @@ public class SimulationSaveTests : IDisposable
 {
     public SimulationSaveTests()
     {
-        EngineLoop.Reset();
-        GameObject holder = new GameObject("Game");
-        holder.SetActive(false);
-        GameData.Instance = holder.AddComponent<GameData>();
-        GameData.Instance.CurrentSimulation = new Simulation();
-        if (StringTables.AllStringTables == null)
-        {
-            StringTables.AllStringTables = new LoadedStringTables();
-        }
+        JobSteps.PlaceGameData(new Simulation());
     }
 
     public void Dispose()

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ScriptableObjects;
 using SocialSimulator.Data;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static JobSteps;
 
 // Trade and social life as the player reaches them in a new game: the player clicks a villager,
 // walks up to them, and presses the speech bubble's buttons (Talk, Gift, Insult, Trade); the item
@@ -69,16 +68,10 @@ public class TradeAndSocialJobsTests
         }
     }
 
-    // The objects of the Game scene that the dialogue and the shop use and the host does not place
-    // yet: the speech bubble prefab, the UI canvas, the talk distance, and the shop's and the item
-    // chooser's own parts (filled as the host fills a scene component's references).
+    // The parts of the screens that the dialogue opens (the item chooser and the shop, with its
+    // item boxes and buttons) as their prefabs hold them; the host builds the screens bare.
     private static void PlaceDialogueObjects(GameData game)
     {
-        game.SpeechStartMaxDistance = 2f;
-        GameObject canvas = new GameObject("UICanvas");
-        canvas.AddComponent<RectTransform>();
-        game.UICanvas = canvas.AddComponent<Canvas>();
-        game.SpeechBubblePrefab = BubblePrefab();
         Fill(game.ItemChooser);
 
         Shop shop = game.ShopOverlay;
@@ -96,80 +89,6 @@ public class TradeAndSocialJobsTests
         shop.ItemButtonPrefab = box;
     }
 
-    private static void Fill(Component component)
-    {
-        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
-    }
-
-    private static GameObject BubblePrefab()
-    {
-        GameObject root = new GameObject("SpeechBubble");
-        root.SetActive(false);
-        SceneObjects.Add<SpeechBubble2>(root, bubble =>
-        {
-            bubble.NameText = SceneObjects.Make<TextMeshProUGUI>("Name", root.transform);
-            bubble.DialogText = SceneObjects.Make<TextMeshProUGUI>("Text", root.transform);
-            bubble.ButtonList = SceneObjects.Make<RectTransform>("Buttons", root.transform);
-            bubble.ButtonBackplate = new GameObject("ButtonBackplate");
-            bubble.ButtonBackplate.transform.SetParent(root.transform);
-            bubble.CloseButton = Scenes.MakeButton("Close", bubble.ButtonList, () => { });
-            bubble.DialogContinueButton = Scenes.MakeButton("Continue", root.transform, () => { });
-            bubble.DialogButton = ButtonPrefab("DialogButton");
-            bubble.EventButton = ButtonPrefab("EventButton");
-            bubble.TreatButton = ButtonPrefab("TreatButton");
-            bubble.Menu = SceneObjects.Make<SelectableMenu>("Menu", root.transform);
-            bubble.DialogSelectable = Scenes.MakeButton("DialogArea", root.transform, () => { });
-            bubble.Triangle = SceneObjects.Make<RectTransform>("Triangle", root.transform);
-            bubble.Backplate = SceneObjects.Make<RectTransform>("Backplate", root.transform);
-        });
-        EngineLoop.MakeAsset(root);
-        root.SetActive(true);
-        return root;
-    }
-
-    private static GameObject ButtonPrefab(string name)
-    {
-        GameObject button = Scenes.MakeButton(name, null, () => { }).gameObject;
-        EngineLoop.MakeAsset(button);
-        return button;
-    }
-
-    private static Character Villager(string name)
-    {
-        return GameObject.Find(name).GetComponent<WalkingScript>().Character;
-    }
-
-    // The player clicks the villager, walks up and the speech bubble opens with its choices.
-    private static SpeechBubble2 TalkTo(GameRun run, string name)
-    {
-        WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
-        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnNPCClick(villager, new PointerEventData(EventSystem.current));
-        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 2000);
-        run.RunFrames(1);
-        SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
-        Assert.NotNull(bubble);
-        Assert.Same(villager.Character, bubble.Character);
-        return bubble;
-    }
-
-    private static Button Choice(SpeechBubble2 bubble, string label)
-    {
-        foreach (Transform child in bubble.ButtonList)
-        {
-            if (child.GetComponentInChildren<TextMeshProUGUI>().text == label)
-            {
-                return child.GetComponent<Button>();
-            }
-        }
-        throw new InvalidOperationException("No choice " + label);
-    }
-
-    private static void Press(Button button)
-    {
-        Assert.True(button.interactable, button.gameObject.name + " is greyed out");
-        button.onClick.Invoke();
-    }
-
     // The player picks the item in the item chooser that the Gift choice opened.
     private static void Pick(GameData game, BaseItem item)
     {
@@ -180,11 +99,6 @@ public class TradeAndSocialJobsTests
     {
         TradeItemBox box = grid.Cast<Transform>().Select(t => t.GetComponent<TradeItemBox>()).First(b => b.StaticItem.BaseItem == item);
         box.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-    }
-
-    private static int Count(Dictionary<StaticItem, int> inventory, BaseItem item)
-    {
-        return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
     }
 
     [Fact]
@@ -348,8 +262,7 @@ public class TradeAndSocialJobsTests
             Press(bubble.CloseButton);
             Press(bubble.DialogContinueButton);
 
-            long today = game.CurrentSimulation.CurrentTime.GetTotalDay();
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
+            RunToNextDay(run);
 
             Assert.True(ben.LivesOff);
             Assert.Contains("Ghost", game.Tags[ben]);
@@ -371,8 +284,7 @@ public class TradeAndSocialJobsTests
             ada.SetStat("Age", Character.DeathRangeMax);
             long coraAge = cora.GetStat("Age");
 
-            long today = game.CurrentSimulation.CurrentTime.GetTotalDay();
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
+            RunToNextDay(run);
 
             Assert.Equal(coraAge + FarmTime.TICKS_IN_DAY, cora.GetStat("Age"));
             Assert.False(cora.LivesOff);

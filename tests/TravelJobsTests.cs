@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static JobSteps;
 
 // Jobs B1 (travel between areas) and B2 (fast travel), played on a new game: the player clicks a
 // door or walks into one, and the game fades out, unloads the section it leaves and loads the
@@ -18,32 +18,11 @@ public class TravelJobsTests
     private const long CaveDoor = 223;
     private static readonly BaseItem Lantern = new BaseItem { Id = 980301, Name = "Test Lantern", Tags = new List<string> { "Light" }, Values = new Dictionary<string, string>(), BaseStats = new Dictionary<string, long>() };
 
-    private static PlayerScript Player()
-    {
-        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
-    }
-
-    private static void Fill(Component component)
-    {
-        typeof(Scenes).GetMethod("FillReferences", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, component.transform, true });
-    }
-
     // A door of the section the player is in (test entity kind 980301), a few steps away.
     private static Interactable PlaceDoor(GameRun run, long clickId)
     {
         BaseEntity baseEntity = JsonConvert.DeserializeObject<BaseEntity>("{\"Id\": 980301, \"Name\": \"Door\", \"Tags\": [], \"DefaultTaskId\": [], \"DefaultStatus\": {}, \"StatusRange\": {}, \"Deltas\": {}, \"ConditionalChanges\": [], \"Values\": {}, \"ChildEntities\": []}");
-        BaseEntity.BaseEntityById[baseEntity.Id] = baseEntity;
-        Entity entity = new Entity(baseEntity);
-        run.Game.CurrentSimulation.AddEntity(entity);
-        GameObject gameObject = new GameObject("Door");
-        gameObject.SetActive(false);
-        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
-        InteractableData data = gameObject.AddComponent<InteractableData>();
-        data.Entity = entity;
-        data.BaseId = clickId;
-        Interactable interactable = gameObject.AddComponent<Interactable>();
-        interactable.Data = data;
-        gameObject.SetActive(true);
+        Interactable interactable = Place(run, baseEntity, clickId, out _);
         run.RunFrames(1);
         return interactable;
     }

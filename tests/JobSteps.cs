@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SocialSimulator;
+using SocialSimulator.Data;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The steps the job tests take on a running game as the player takes them (clicking objects and
+// villagers, pressing buttons and keys, waiting for the night), what they give and count, the
+// parts of a screen's prefab that the host builds bare, and the bare GameData that the character
+// tests run on.
+public static class JobSteps
+{
+    // A GameData with no game around it, holding the simulation, for tests that run characters
+    // on their own: the engine starts afresh, the GameData's object stays inactive (none of its
+    // scene work runs), and the string tables are empty (a missing string is shown as its id).
+    public static void PlaceGameData(Simulation simulation)
+    {
+        EngineLoop.Reset();
+        GameObject holder = new GameObject("Game");
+        holder.SetActive(false);
+        GameData.Instance = holder.AddComponent<GameData>();
+        GameData.Instance.CurrentSimulation = simulation;
+        if (StringTables.AllStringTables == null)
+        {
+            StringTables.AllStringTables = new LoadedStringTables();
+        }
+    }
+
+    public static PlayerScript Player()
+    {
+        return UnityEngine.Object.FindObjectOfType<PlayerScript>();
+    }
+
+    public static Character Villager(string name)
+    {
+        return GameObject.Find(name).GetComponent<WalkingScript>().Character;
+    }
+
+    // A world entity of a kind the base data does not hold, with its clickable object a few steps
+    // from the player, that the player's click treats as clickId.
+    public static Interactable Place(GameRun run, BaseEntity baseEntity, long clickId, out Entity entity)
+    {
+        BaseEntity.BaseEntityById[baseEntity.Id] = baseEntity;
+        entity = new Entity(baseEntity);
+        run.Game.CurrentSimulation.AddEntity(entity);
+        GameObject gameObject = new GameObject(baseEntity.Name);
+        gameObject.SetActive(false);
+        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
+        InteractableData data = gameObject.AddComponent<InteractableData>();
+        data.Entity = entity;
+        data.BaseId = clickId;
+        Interactable interactable = gameObject.AddComponent<Interactable>();
+        interactable.Data = data;
+        gameObject.SetActive(true);
+        return interactable;
+    }
+
+    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    public static void Click(GameRun run, Interactable interactable, Func<bool> opened)
+    {
+        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(opened());
+        run.RunFrames(1);
+    }
+
+    // The player clicks the villager, walks up and the speech bubble opens with its choices.
+    public static SpeechBubble2 TalkTo(GameRun run, string name)
+    {
+        WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
+        Player().OnNPCClick(villager, new PointerEventData(EventSystem.current));
+        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
+        run.RunFrames(1);
+        SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+        Assert.NotNull(bubble);
+        Assert.Same(villager.Character, bubble.Character);
+        return bubble;
+    }
+
+    // The choice the speech bubble shows with this label.
+    public static Button Choice(SpeechBubble2 bubble, string label)
+    {
+        foreach (Transform child in bubble.ButtonList)
+        {
+            if (child.gameObject.activeSelf && child.GetComponentInChildren<TextMeshProUGUI>().text == label)
+            {
+                return child.GetComponent<Button>();
+            }
+        }
+        throw new InvalidOperationException("No choice " + label);
+    }
+
+    public static void Press(Button button)
+    {
+        Assert.True(button.interactable, button.gameObject.name + " is greyed out");
+        button.onClick.Invoke();
+    }
+
+    // A key or pad press, through the game's input action of that name.
+    public static void Press(string action)
+    {
+        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
+    }
+
+    public static void RunToNextDay(GameRun run)
+    {
+        long today = run.Game.CurrentSimulation.CurrentTime.GetTotalDay();
+        run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
+    }
+
+    public static void Give(GameData game, long itemId, int count)
+    {
+        game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));
+    }
+
+    // As above, then waits until the bag's boxes show the item: they follow the inventory once
+    // the day's schedule is ready.
+    public static void Give(GameRun run, long itemId, int count)
+    {
+        Give(run.Game, itemId, count);
+        run.RunUntil(() => run.Game.InventorySlots.Any(slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId)), 200);
+    }
+
+    public static int Count(GameData game, long itemId)
+    {
+        return game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Id == itemId).Sum(kvp => kvp.Value);
+    }
+
+    public static int Count(Dictionary<StaticItem, int> inventory, BaseItem item)
+    {
+        return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
+    }
+
+    // A screen's parts as its prefab holds them: its unset references filled the way the host
+    // fills a scene component's references.
+    public static void Fill(Component component)
+    {
+        Scenes.FillReferences(component, component.transform, true);
+    }
+
+    // A portrait draws the character with a flat sprite rig laid out on a RectTransform.
+    public static void FillPortrait(VillagerPortrait portrait)
+    {
+        GameObject sprite = new GameObject("Sprite");
+        sprite.SetActive(false);
+        sprite.AddComponent<RectTransform>();
+        sprite.transform.SetParent(portrait.transform);
+        portrait.Sprite = SceneObjects.Add<CharacterSpriteReferencesFlat>(sprite, Fill);
+        sprite.SetActive(true);
+        Fill(portrait);
+    }
+
+    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
+    // component's unset references filled with child objects (containers active, the game's own
+    // behaviours inactive until the screen opens them).
+    public static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.SetParent(parent);
+        gameObject.AddComponent<RectTransform>();
+        T component = gameObject.AddComponent<T>();
+        SceneObjects.FillDefaults(component);
+        FillUi(component);
+        return component;
+    }
+
+    // A UI component's unset references filled as Ui does: each a child object laid out by a
+    // RectTransform.
+    public static void FillUi(Component component)
+    {
+        if (!(component.transform is RectTransform))
+        {
+            component.gameObject.AddComponent<RectTransform>();
+        }
+        foreach (FieldInfo field in component.GetType().GetFields())
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                continue;
+            }
+            GameObject child = new GameObject(field.Name);
+            child.SetActive(false);
+            child.transform.SetParent(component.transform);
+            child.AddComponent<RectTransform>();
+            if (type == typeof(GameObject))
+            {
+                field.SetValue(component, child);
+            }
+            else if (type != typeof(Transform) && type != typeof(RectTransform))
+            {
+                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
+                SceneObjects.FillDefaults(added);
+                field.SetValue(component, added);
+            }
+            else
+            {
+                field.SetValue(component, child.transform);
+            }
+            child.SetActive(type.Assembly != typeof(GameData).Assembly);
+        }
+    }
+
+    // A UI prefab (see Ui), outside the scene and active when instantiated.
+    public static GameObject Prefab<T>(Action<T> setup = null) where T : Component
+    {
+        T component = Ui<T>(typeof(T).Name, null);
+        setup?.Invoke(component);
+        EngineLoop.MakeAsset(component.gameObject);
+        component.gameObject.SetActive(true);
+        return component.gameObject;
+    }
+}
