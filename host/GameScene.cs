@@ -47,6 +47,7 @@ public static partial class Scenes
             // The letterbox bars that a section change resets.
             FillReferences(d.Letterbox, d.Letterbox.transform, true);
             ShowItemDrops(d.ItemDropOverlay);
+            BuildScreens(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });
@@ -287,8 +288,8 @@ public static partial class Scenes
                 GameObject child = new GameObject(field.Name);
                 child.transform.SetParent(parent);
                 child.SetActive(type != typeof(GameObject) && !behaviour);
-                // A canvas is laid out by a RectTransform.
-                if (type == typeof(Canvas))
+                // A canvas and the game's screens are laid out by a RectTransform.
+                if (type == typeof(Canvas) || behaviour)
                 {
                     child.AddComponent<RectTransform>();
                 }

@@ -132,11 +132,11 @@ public class TravelJobsTests
         {
             new MapInfo { Name = "Pond", FastTravel = true, Scene = Scenes.FirstSection, Location = "Pond", Rect = area, Image = SceneObjects.Make<UnityEngine.UI.Image>("PondImage", area), Polygon = new[] { new Vector2(-10, -10), new Vector2(-10, 10), new Vector2(10, 10), new Vector2(10, -10) } }
         };
-        map.gameObject.SetActive(true);
+        game.OpenTabbedMenu(4);
         run.RunFrames(1);
         map.ThisButton.onClick.Invoke();
         run.RunFrames(1);
-        map.gameObject.SetActive(false);
+        game.CloseTabbedMenu();
     }
 
     [Fact]

@@ -1,6 +1,9 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent listener lists (runtime listeners only).
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent listener lists: the
+// runtime listeners, and the calls a scene or prefab wires (persistent calls, which a copy keeps,
+// pointed at the copy's objects).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,10 +15,40 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
+        protected readonly List<KeyValuePair<Object, MethodInfo>> persistentCalls = new List<KeyValuePair<Object, MethodInfo>>();
 
         public void RemoveAllListeners()
         {
             listeners.Clear();
+        }
+
+        // Not Unity's API: the host wires a call as the scene or prefab file holds it.
+        public void AddPersistentListener(Object target, MethodInfo method)
+        {
+            persistentCalls.Add(new KeyValuePair<Object, MethodInfo>(target, method));
+        }
+
+        // A scene's wiring stands only where the game's code adds no listener of its own: the
+        // host wires buttons by their handlers' names, and a prefab never wires a button twice.
+        protected void InvokePersistent(object[] args)
+        {
+            if (listeners.Count == 0)
+            {
+                foreach (KeyValuePair<Object, MethodInfo> call in persistentCalls.ToArray())
+                {
+                    call.Value.Invoke(call.Key, args);
+                }
+            }
+        }
+
+        internal UnityEventBase CopyFor(Func<Object, Object> map)
+        {
+            UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            foreach (KeyValuePair<Object, MethodInfo> call in persistentCalls)
+            {
+                copy.persistentCalls.Add(new KeyValuePair<Object, MethodInfo>(map(call.Key), call.Value));
+            }
+            return copy;
         }
     }
 
@@ -33,6 +66,7 @@ namespace UnityEngine.Events
             {
                 ((UnityAction)call)();
             }
+            InvokePersistent(null);
         }
     }
 

@@ -1,0 +1,82 @@
+// The screens that many jobs share, as their prefabs hold them: the game's tabbed menu with its six
+// pages (items, family, quests, villagers, the map, tutorial), the bag's boxes and the hotbar, and
+// the item choosers' grids.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // Rows of the bag (the first is the hotbar's) and boxes in a row.
+    private const int BagRows = 5;
+    private const int BagColumns = 10;
+
+    private static void BuildTabbedMenu(TabbedMenu menu)
+    {
+        switch (menu.gameObject.name)
+        {
+            case "TabbedMenu":
+                // The game's menu is the top one: it has no parent menu.
+                menu.Parent = null;
+                menu.Tabs = new[]
+                {
+                    Page(View<ItemTab>("ItemsPage", menu.transform)),
+                    Page(View<FamilyTab>("FamilyPage", menu.transform)),
+                    Page(View<QuestOverlay>("QuestsPage", menu.transform)),
+                    Page(View<VillagersTab>("VillagersPage", menu.transform)),
+                    Page(sceneScreensByName["Map"]),
+                    Page(View<TutorialTab>("TutorialPage", menu.transform)),
+                };
+                ((ContentZoom)sceneScreensByName["Map"]).Parent = menu;
+                sceneScreensByName["Map"].transform.SetParent(menu.transform);
+                Whole(menu.Tabs[0].AddComponent<PlayerTab>());
+                break;
+        }
+        menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
+        menu.CloseButtons = new[] { View<Button>("Close", menu.transform) };
+        menu.ColorBlocks = new ColorBlock[2];
+    }
+
+    // A tab's page: shown when its tab is opened.
+    private static GameObject Page(Component page)
+    {
+        page.gameObject.SetActive(false);
+        return page.gameObject;
+    }
+
+    // The bag: its rows of boxes, one for each inventory slot, each row with its lock.
+    private static void BuildItemTab(ItemTab tab)
+    {
+        tab.Rows.ButtonsX = BagColumns;
+        tab.Rows.ButtonsY = BagRows;
+        tab.Rows.Rows = Enumerable.Range(0, BagRows).Select(row => BagRow(row, tab.Rows.transform)).ToArray();
+        tab.LockButtons = Views<Button>("Lock", tab.transform, BagRows);
+        tab.LockImages = tab.LockButtons.Select(button => button.image).ToArray();
+    }
+
+    private static RectTransform BagRow(int row, Transform parent)
+    {
+        RectTransform rowTransform = View<RectTransform>("Row" + row, parent);
+        for (int column = 0; column < BagColumns; column++)
+        {
+            View<ItemBox>("Slot" + (row * BagColumns + column), rowTransform).InventorySlot = row * BagColumns + column;
+        }
+        rowTransform.gameObject.SetActive(true);
+        return rowTransform;
+    }
+
+    // The item chooser's grid: a box for each slot of the bag.
+    private static void BuildItemChooserPopup(ItemChooserPopup popup)
+    {
+        popup.Boxes = Views<ItemChooserBox>("Box", popup.transform, BagRows * BagColumns);
+    }
+
+    // The scrolling chooser: its first row of nine boxes, which it copies for more rows.
+    private static void BuildScrollItemChooserPopup(ScrollItemChooserPopup popup)
+    {
+        popup.Items.SetActive(true);
+        popup.Row.transform.SetParent(popup.Items.transform);
+        popup.Row.SetActive(true);
+        popup.Boxes = Views<ItemChooserBox>("Box", popup.Row.transform, 9);
+    }
+}
