@@ -61,6 +61,14 @@ public static class JobSteps
         return interactable;
     }
 
+    // The world object of this kind that the game spawned in the player's section.
+    public static Interactable WorldObject(long baseId)
+    {
+        Interactable found = UnityEngine.Object.FindObjectsOfType<Interactable>().FirstOrDefault(i => i.Data != null && i.Data.BaseId == baseId);
+        Assert.True(found != null, "No world object " + baseId);
+        return found;
+    }
+
     // The player clicks the object: walks to it, and on arrival the object's action runs.
     public static void Click(GameRun run, Interactable interactable, Func<bool> opened)
     {
