@@ -1,0 +1,33 @@
+using SocialSimulator.Data;
+using Xunit;
+
+// A villager of the new game growing old: the days before are counted by the game's own day's end
+// (ClearDay), the last one passes on the clock.
+[Collection("Engine")]
+public class AgeingTests
+{
+    [Fact]
+    public void AVillagerReachingOldAgeTurnsElderlyWithTheElderlyHeadAndGreyHair()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character ada = JobSteps.Villager("Ada Barley");
+            Assert.Equal(12001, ada.Cosmetics[CosmeticSlots.HEAD].Id);
+            while (ada.GetStat("Age") < Character.OldAge - FarmTime.TICKS_IN_DAY)
+            {
+                game.ClearDay();
+            }
+            Assert.DoesNotContain("Elderly", game.Tags[ada]);
+
+            JobSteps.RunToNextDay(run);
+            run.RunFrames(10);
+
+            Assert.Empty(run.Thrown);
+            Assert.Contains("Elderly", game.Tags[ada]);
+            Assert.Equal(12004, ada.Cosmetics[CosmeticSlots.HEAD].Id);
+            Assert.Equal(InkType.GREY, ada.CosmeticInks[CosmeticSlots.HAIR]);
+            Assert.Equal(4, ada.GetStat("WalkType"));
+        }
+    }
+}
