@@ -147,6 +147,7 @@ public partial class GameData : MonoBehaviour
                 Run(ticks);
             }
         }
+        UpdateCutscene();
 
         UpdateQuests(true);
         UpdateFishing();
