@@ -15,9 +15,9 @@ public static partial class Scenes
             // The cave's cutscene, played the first time the player comes in; the game also asks
             // for it by name once the player is a friend of the villager tagged "Rickett".
             Cutscene("OldMan", false,
-                Line("Player", "OLD_MAN_1"),
-                Animate("Player", new CutsceneAnimation { Animation = -1, WalkType = -1, FaceState = 3 }),
-                Line("Player", "OLD_MAN_2"));
+                Line("Abel", "OLD_MAN_1"),
+                Animate("Abel", new CutsceneAnimation { Animation = -1, WalkType = -1, FaceState = 3 }),
+                Line("Abel", "OLD_MAN_2"));
         }
     }
 

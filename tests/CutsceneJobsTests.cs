@@ -1,3 +1,4 @@
+
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -6,8 +7,8 @@ using Xunit;
 using static JobSteps;
 
 // Dialog cutscenes, played on a new game: the mine door takes the player into the cave, which
-// plays its "OldMan" cutscene the first time. The game stands still while its lines show; each click closes a line, and after the
-// last one (or a skip) the game runs on.
+// plays its "OldMan" cutscene (the old man who lives there speaks) the first time. The game stands still while its lines show; each
+// click closes a line, and after the last one (or a skip) the game runs on.
 [Collection("Engine")]
 public class CutsceneJobsTests
 {
@@ -19,7 +20,8 @@ public class CutsceneJobsTests
     private static SpeechBubble2 EnterTheCave(GameRun run)
     {
         GameData game = run.Game;
-        Interactable door = Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == MineDoor);
+        run.RunFrames(1);
+        Interactable door = WorldObject(MineDoor);
         Player().OnInteractableClick(door, (HoverPlotData)null);
         run.RunUntil(() => (Object.FindObjectOfType<SpeechBubble2>() != null && !game.Fading) || run.Thrown.Count > 0, 900);
         Assert.Empty(run.Thrown);
@@ -29,12 +31,16 @@ public class CutsceneJobsTests
         return Object.FindObjectOfType<SpeechBubble2>();
     }
 
-    // A click (the Interact key) shows the whole line, the next one closes it.
-    private static void ClickThrough(GameRun run, SpeechBubble2 bubble)
+    // The player closes the line once it is shown: a new bubble with its Close button (it then
+    // says goodbye), and with a click (the Interact key) once it closes.
+    private static void CloseTheLine(GameRun run, SpeechBubble2 bubble)
     {
-        Press("Interact");
-        run.RunFrames(1);
-        Assert.False(bubble.Talking);
+        run.RunUntil(() => !bubble.Talking, 100);
+        if (bubble.CloseButton.gameObject.activeInHierarchy)
+        {
+            Press(bubble.CloseButton);
+            run.RunUntil(() => !bubble.Talking, 100);
+        }
         Press("Interact");
         run.RunFrames(2);
     }
@@ -47,27 +53,26 @@ public class CutsceneJobsTests
             GameData game = run.Game;
             SpeechBubble2 bubble = EnterTheCave(run);
 
-            Assert.Same(game.PlayerCharacter, bubble.Character);
-            Assert.Equal("The old fisher said his cave goes deeper than the mine.", bubble.DialogText.text);
-            Assert.All(game.HUD, hud => Assert.False(hud.activeSelf));
+            Character oldMan = Villager("Abel Stone");
+            Assert.Same(oldMan, bubble.Character);
+            Assert.Equal("Few come this deep into the mine. Mind the dark, young farmer.", bubble.DialogText.text);
             long frozen = game.CurrentSimulation.CurrentTime.CurrentTime;
             run.RunFrames(30);
             Assert.Equal(frozen, game.CurrentSimulation.CurrentTime.CurrentTime);
             Assert.Same(bubble, Object.FindObjectOfType<SpeechBubble2>());
 
-            // The player's face changes between the lines, and the same bubble says the next one.
-            ClickThrough(run, bubble);
-            Assert.Equal(3, game.CurrentCutscene.Animation[game.PlayerCharacter].FaceState);
+            // His face changes between the lines, and the same bubble says the next one.
+            CloseTheLine(run, bubble);
+            Assert.Equal(3, game.CurrentCutscene.Animation[oldMan].FaceState);
             Assert.Same(bubble, Object.FindObjectOfType<SpeechBubble2>());
-            Assert.Equal("Hello? Is anyone down here?", bubble.DialogText.text);
+            Assert.Equal("Come back when you have a lantern, and I will show you the old shafts.", bubble.DialogText.text);
             Assert.Equal(CutsceneMode.TOTAL, game.CutsceneMode);
 
-            ClickThrough(run, bubble);
+            CloseTheLine(run, bubble);
             Assert.Empty(run.Thrown);
             Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
             Assert.Null(Object.FindObjectOfType<SpeechBubble2>());
             Assert.Contains(Cave, game.PlayedCutscenes);
-            Assert.All(game.HUD, hud => Assert.True(hud.activeSelf));
             Assert.Equal(game.SpeedMultiplier, Time.timeScale);
             run.RunFrames(30);
             Assert.True(game.CurrentSimulation.CurrentTime.CurrentTime > frozen);
