@@ -30,6 +30,8 @@ public static partial class Scenes
         SpawnData spawnData = SceneObjects.Add<SpawnData>(root);
         SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root, ids => ids.Infos = scene["SpawnIds"].ToObject<SpawnerInfo[]>());
         SceneObjects.Add<AllSceneEntities>(root);
+        // Runs each world object's update (its setup once the scene has loaded).
+        SceneObjects.Add<InteractableUpdater>(root);
         GameData data = SceneObjects.Add<GameData>(root, d =>
         {
             d.ConfigData = config;

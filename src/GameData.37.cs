@@ -86,6 +86,9 @@ public partial class GameData : MonoBehaviour
         {
             // The player's farm plots are laid out once, when the game begins.
             CurrentSimulation.InitializePlots(PlayerCharacter);
+            // The recipes and blueprints the player knows from the start.
+            CurrentSimulation.KnownRecipes.AddRange(ConfigData.StartingRecipes.Recipes);
+            CurrentSimulation.KnownBlueprints.AddRange(ConfigData.StartingBlueprints.Blueprints);
             ClearDay(true);
         }
         else

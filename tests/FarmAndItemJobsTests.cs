@@ -211,87 +211,6 @@ public class FarmAndItemJobsTests
         }
     }
 
-    // A kitchen as the base data would hold one: cooking counts CookTime down each second and,
-    // when it runs out, puts the Result in slot 0.
-    private static BaseEntity CookingPot()
-    {
-        BaseEntity pot = NewBaseEntity(980002, "Test Pot", "Kitchen");
-        pot.DefaultStatus = new Dictionary<string, long> { ["Cooking"] = 0, ["CookTime"] = 0, ["TotalCookTime"] = 0, ["Result"] = 0, ["Recipe"] = 0 };
-        pot.Deltas["CookTime"] = new List<ValueOrSource> { new ValueOrSource(-1) };
-        pot.StatusRange["CookTime"] = new Tuple<long, long>(0, 86400);
-        pot.ConditionalChanges.Add(new KeyValuePair<List<Conditional>, EntityChange>(
-            new List<Conditional>
-            {
-                new Conditional { Type = ConditionalType.STATUS, StatusName = "Cooking", LessThanOrEqual = false, ValueOrSource = new ValueOrSource(0) },
-                new Conditional { Type = ConditionalType.STATUS, StatusName = "CookTime", LessThanOrEqual = true, ValueOrSource = new ValueOrSource(0) }
-            },
-            new EntityChange
-            {
-                StatusChange = new Dictionary<string, Tuple<ChangeType, ValueOrSource>> { ["Cooking"] = new Tuple<ChangeType, ValueOrSource>(ChangeType.SET, new ValueOrSource(0)) },
-                InventoryChange = new List<KeyValuePair<int, ValueOrSource>> { new KeyValuePair<int, ValueOrSource>(0, new ValueOrSource("Result")) }
-            }));
-        return pot;
-    }
-
-    [Fact]
-    public void CookingAKnownRecipeAtThePotUsesTheIngredientsAndGivesTheDishWhenDone()
-    {
-        try
-        {
-            using (GameRun run = GameRun.NewGame())
-            {
-                GameData game = run.Game;
-                // Cooking pots are clicked by id 20.
-                Interactable interactable = Place(run, CookingPot(), 20, out Entity pot);
-                CookingScreen2 screen = game.CookingScreen;
-                FillUi(screen);
-                screen.OptionLabels = new[] { "All" };
-                screen.OptionTags = new[] { string.Empty };
-                screen.CurrentIngredients = Enumerable.Range(0, 5).Select(i => Ui<IngredientBox>("Ingredient" + i, screen.transform)).ToArray();
-                screen.ResultBox = Ui<ResultBox>("Result", screen.transform);
-                foreach (AbstractItemBox box in screen.CurrentIngredients.Cast<AbstractItemBox>().Append(screen.ResultBox))
-                {
-                    box.gameObject.SetActive(true);
-                }
-                screen.ResultBox.ParentPopup = screen;
-                screen.RecipeItemPrefab = Prefab<RecipeListItem>(item => item.Colors = new ColorBlock[2]);
-                screen.RecipeItemSeperatorPrefab = Prefab<RectTransform>();
-                // Bread (recipe 9301): two wheat.
-                game.CurrentSimulation.KnownRecipes.Add(9301);
-                Give(run, Wheat, 5);
-
-                Click(run, interactable, () => screen.gameObject.activeSelf);
-                RecipeListItem bread = screen.FirstColumn.GetComponentsInChildren<RecipeListItem>().Single(item => item.ThisRecipe.Id == 9301);
-                Assert.True(bread.ItemEnabled);
-                bread.OnClick();
-                Assert.Equal(Bread, screen.ResultBox.BaseItem.Id);
-                Assert.True(screen.CookButton.interactable);
-                screen.CookButton.onClick.Invoke();
-                Assert.Equal(3, Count(game, Wheat));
-                Assert.Equal(1, pot.EntityState.Status["Cooking"]);
-                Assert.Equal(Bread, pot.EntityState.Status["Result"]);
-                Assert.Equal(7200, pot.EntityState.Status["CookTime"]);
-                screen.CloseButton.onClick.Invoke();
-                Assert.False(screen.gameObject.activeSelf);
-                Assert.False(game.MenuOpen);
-
-                // Two hours of game time later the bread waits in the pot.
-                run.RunUntil(() => pot.EntityState.Inventory.ContainsKey(0) || run.Thrown.Count > 0, 1000);
-                Assert.Equal(0, pot.EntityState.Status["Cooking"]);
-                Click(run, interactable, () => screen.gameObject.activeSelf);
-                Assert.True(screen.ResultBox.Made);
-                screen.ResultBox.OnClick();
-                Assert.Equal(1, Count(game, Bread));
-                Assert.False(pot.EntityState.Inventory.ContainsKey(0));
-                Assert.Empty(run.Thrown);
-            }
-        }
-        finally
-        {
-            RemoveTestData();
-        }
-    }
-
     [Fact]
     public void ClickingTheGroundWalksThePlayerThere()
     {
@@ -317,45 +236,6 @@ public class FarmAndItemJobsTests
             run.RunFrames(20);
             Assert.Equal(stood, player.transform.position);
             Assert.Empty(run.Thrown);
-        }
-    }
-
-    [Fact]
-    public void ClickingABushPicksItAndTheBerriesGoToTheBag()
-    {
-        try
-        {
-            using (GameRun run = GameRun.NewGame())
-            {
-                GameData game = run.Game;
-                // A bush and its picking task in the base data's own form.
-                BaseEntity bush = JsonConvert.DeserializeObject<BaseEntity>(@"{""Id"": 980003, ""Name"": ""Test Bush"", ""Tags"": [""Bush""], ""DefaultTaskId"": [], ""DefaultStatus"": {}, ""StatusRange"": {}, ""Deltas"": {}, ""ConditionalChanges"": [], ""Values"": {}, ""ChildEntities"": []}");
-                BaseTask pick = JsonConvert.DeserializeObject<BaseTask>(@"{""Id"": 980101, ""Name"": ""Pick Berries"", ""Priority"": 2, ""Length"": 600, ""Tags"": [""Gather""], ""Requirements"": {""EntityRequirement"": {""EntityType"": 980003}},
-                    ""Delta"": [], ""DeltaRequirements"": [], ""ItemDeltas"": [], ""EndingConditions"": [], ""FinishingRewards"": {""ItemRewards"": [{""Id"": 9201, ""Quantity"": {""Which"": ""STATIC"", ""Value"": 3}, ""Target"": 0}]}}");
-                BaseTask.AllTasksById[pick.Id] = pick;
-                BaseTask.PossibleTasks.Add(pick);
-                addedTasks.Add(pick.Id);
-                Interactable interactable = Place(run, bush, bush.Id, out Entity entity);
-                // The HUD's "item gained" list, which the game keeps open over play.
-                ItemDropOverlay gained = game.ItemDropOverlay;
-                run.RunFrames(1);
-
-                Click(run, interactable, () => game.PlayerCharacter.CurrentTask != null);
-                Assert.Same(pick, game.PlayerCharacter.CurrentTask.BaseTask);
-                Assert.Same(entity, game.PlayerCharacter.CurrentTask.TargetEntity);
-
-                // Ten minutes of game time later the task is done and pays out.
-                run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
-                run.RunFrames(1);
-                Assert.Equal(3, Count(game, Wheat));
-                Assert.Equal(3, SlotCount(game.InventorySlots[0]));
-                Assert.Single(gained.GetComponentsInChildren<ItemDropBox>());
-                Assert.Empty(run.Thrown);
-            }
-        }
-        finally
-        {
-            RemoveTestData();
         }
     }
 

@@ -58,6 +58,9 @@ public static class JobSteps
         Interactable interactable = gameObject.AddComponent<Interactable>();
         interactable.Data = data;
         gameObject.SetActive(true);
+        // Left out of the scene's interactable updates, which would set its click id back to its
+        // entity's kind.
+        InteractableUpdater.Unregister(data);
         return interactable;
     }
 

@@ -1,0 +1,19 @@
+// The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
+// screen with its ingredient boxes and recipe rows.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // The cooking screen: one recipe list ("All"), five ingredient boxes, the result box, and the
+    // recipe row and column separator prefabs.
+    private static void BuildCookingScreen2(CookingScreen2 screen)
+    {
+        screen.OptionLabels = new[] { "All" };
+        screen.OptionTags = new[] { string.Empty };
+        screen.CurrentIngredients = Views<IngredientBox>("Ingredient", screen.transform, 5);
+        screen.RecipeItemPrefab = PrefabView<RecipeListItem>("RecipeItem", item => item.Colors = new ColorBlock[2]).gameObject;
+        screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
+    }
+}
