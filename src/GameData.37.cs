@@ -151,6 +151,7 @@ public partial class GameData : MonoBehaviour
             }
         }
         UpdateCutscene();
+        UpdateNextMoves();
 
         UpdateQuests(true);
         UpdateFishing();

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using SocialSimulator;
 using SocialSimulator.Data;
+using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
@@ -145,5 +146,112 @@ public partial class GameData : MonoBehaviour
 
         CutsceneMode = CutsceneMode.NONE;
         Time.timeScale = SpeedMultiplier;
+    }
+
+    /// <summary>
+    /// Starts each character's queued move once its time has come, in plain play. A move with a
+    /// destination starts the walk there, as SetNPCsToScheduledAreas starts one that is due at
+    /// once (a speed of 0 walks at the base speed); one without ends the slot where the character
+    /// is. Either way the place left is free again, the next slot becomes the current one and the
+    /// move after it is queued.
+    /// </summary>
+    void UpdateNextMoves()
+    {
+        if (Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE)
+        {
+            return;
+        }
+        long now = CurrentSimulation.CurrentTime.CurrentTime;
+        foreach (KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> move in NextMove.Where(kvp => kvp.Value.Item1 <= now).ToList())
+        {
+            Character character = move.Key;
+            UnityDestination destination = move.Value.Item2;
+            NextMove.Remove(character);
+            long begins = now;
+            if (character.Location != null && character.Location.First != null)
+            {
+                ReservedLocations.Remove(character.Location.First);
+            }
+            if (destination != null && character.Location != null)
+            {
+                begins += Math.Max(1, (long)(_atlas.Distance(character.Location, destination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick));
+                character.SetStat("WalkTypeOverride", move.Value.Item3);
+                character.CurrentTask = new CurrentTask()
+                {
+                    BaseTask = BaseTask.Move,
+                    Destination = destination,
+                    Status = new Dictionary<string, string>(),
+                    TargetEntity = null,
+                    Targets = new Dictionary<int, Item>()
+                };
+                character.CharacterSpeed = move.Value.Item4 > 0 ? move.Value.Item4 : Character.BaseMoveSpeedPerTick;
+                _atlas.StartTravel(character.Location, destination, character.Allowances);
+            }
+
+            Slot slot = NextSlot.ContainsKey(character) ? NextSlot[character] : null;
+            NextSlot.Remove(character);
+            if (slot == null)
+            {
+                CurrentSlot.Remove(character);
+                continue;
+            }
+            CurrentSlot[character] = slot;
+            QueueNextMove(character, destination, begins);
+        }
+    }
+
+    /// <summary>
+    /// Queues the move out of the slot that begins at the given time, from the place given (the
+    /// character's own when null), as SetNPCsToScheduledAreas queues one: the slot after it from
+    /// the schedule as it stands at that time, the walk timed to arrive as that slot starts, and
+    /// the place it goes to reserved. With no slot after it, the queued entry only marks when the
+    /// slot ends.
+    /// </summary>
+    void QueueNextMove(Character character, UnityDestination from, long begins)
+    {
+        FarmTime now = CurrentSimulation.CurrentTime;
+        CurrentSimulation.CurrentTime = new FarmTime(begins);
+        Tuple<Slot, Slot, long> slots = FindPreviousAndNextSlot(character);
+        CurrentSimulation.CurrentTime = now;
+
+        Slot nextSlot = slots.Item2;
+        NextSlot[character] = nextSlot;
+        UnityDestination moveDestination = null;
+        if (nextSlot != null && nextSlot.Type == SlotType.LOCATION)
+        {
+            moveDestination = _atlas.DestinationsBySceneAndName[nextSlot.Scene][nextSlot.Location];
+        }
+        else if (nextSlot != null && nextSlot.Type == SlotType.LOCATION_GROUP)
+        {
+            var group = ConfigData.LocationGroups.Groups.First(g => g.Name == nextSlot.Group);
+            List<UnityDestination> destinations = new List<UnityDestination>();
+            for (int i = 0; i < group.Scenes.Length; i++)
+            {
+                var destination = _atlas.DestinationsBySceneAndName[group.Scenes[i]][group.Locations[i]];
+                if (!ReservedLocations.Contains(destination))
+                    destinations.Add(destination);
+            }
+            // As in SetNPCsToScheduledAreas, a group with every spot reserved is shared.
+            if (destinations.Count > 0)
+            {
+                moveDestination = destinations[r.Next(destinations.Count)];
+            }
+            else
+            {
+                int rIndex = r.Next(group.Scenes.Length);
+                moveDestination = _atlas.DestinationsBySceneAndName[group.Scenes[rIndex]][group.Locations[rIndex]];
+            }
+        }
+
+        if (moveDestination == null)
+        {
+            NextMove[character] = new Tuple<long, UnityDestination, int, float>(begins + slots.Item3, null, -1, 0);
+            return;
+        }
+        long travelTime = from == null
+            ? (long)(_atlas.Distance(character.Location, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick)
+            : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
+        NextMove[character] = new Tuple<long, UnityDestination, int, float>(begins + slots.Item3 - Math.Max(1, travelTime), moveDestination, nextSlot.WalkOverride, 0);
+        ReservedLocations.Add(moveDestination);
     }
 }

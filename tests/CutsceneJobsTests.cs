@@ -8,7 +8,8 @@ using static JobSteps;
 
 // Dialog cutscenes, played on a new game: the mine door takes the player into the cave, which
 // plays its "OldMan" cutscene (the old man who lives there speaks) the first time. The game stands still while its lines show; each
-// click closes a line, and after the last one (or a skip) the game runs on.
+// click closes a line, and after the last one (or a skip) the game runs on. And a villager's queued
+// move (GameData.NextMove) starts when its time comes.
 [Collection("Engine")]
 public class CutsceneJobsTests
 {
@@ -98,6 +99,38 @@ public class CutsceneJobsTests
             Assert.Contains(Cave, game.PlayedCutscenes);
             run.RunFrames(30);
             Assert.True(game.CurrentSimulation.CurrentTime.CurrentTime > frozen);
+        }
+    }
+
+    // The new game holds Pip Wren's next move (from his bed to the inn's table, for his breakfast
+    // at 08:33): when its time comes he walks there, the table's slot is his current one and the
+    // move after it is queued.
+    [Fact]
+    public void AVillagerWalksToTheirNextScheduledPlaceWhenItsTimeComes()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character pip = Villager("Pip Wren");
+            UnityDestination table = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Inn_Table"];
+            long due = game.NextMove[pip].Item1;
+            Assert.Same(table, game.NextMove[pip].Item2);
+            Assert.True(due > game.CurrentSimulation.CurrentTime.CurrentTime);
+
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime >= due || run.Thrown.Count > 0, 2000);
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+            Assert.Same(BaseTask.Move, pip.CurrentTask.BaseTask);
+            Assert.Same(table, pip.CurrentTask.Destination);
+            Assert.Equal("Inn_Table", game.CurrentSlot[pip].Location);
+            Assert.True(game.NextMove[pip].Item1 > due);
+            Assert.Contains(game.NextMove[pip].Item2, game.ReservedLocations);
+
+            run.RunUntil(() => (pip.Location.First == table && !pip.Location.Traveling) || run.Thrown.Count > 0, 300);
+            Assert.Empty(run.Thrown);
+            Assert.Same(table, pip.Location.First);
+            Vector3 at = GameObject.Find("Pip Wren").transform.position;
+            Assert.True(new Vector2(at.x - table.Position.x, at.z - table.Position.z).magnitude < 1f, "Pip at " + at);
         }
     }
 }
