@@ -31,12 +31,13 @@ public partial class GameData : MonoBehaviour
         while (CurrentCutscene.Line < pieces.Count)
         {
             DialogCutscenePiece piece = pieces[CurrentCutscene.Line];
-            Character character = GetCutsceneCharacter(piece.Character);
+            // A role is resolved once for its piece, as some roles count an event when resolved.
             if (piece.Type == DialogCutscenePieceType.SPEECH)
             {
                 if (CurrentCutscene.SpeechBubble != CurrentCutscene.Line)
                 {
                     CurrentCutscene.SpeechBubble = CurrentCutscene.Line;
+                    Character character = GetCutsceneCharacter(piece.Character);
                     string text = GetLocalizedString(piece.Dialog, StringTableId.CUTSCENE_DIALOGS);
                     foreach (KeyValuePair<string, string> replace in CurrentCutscene.ReplaceStrings)
                     {
@@ -54,15 +55,20 @@ public partial class GameData : MonoBehaviour
                     }
                     CurrentCutscene.ReuseBubble = null;
                 }
-                if (character != null && _speechBubbles.ContainsKey(character))
+                // The line holds while its bubble shows (AddSpeechBubble keeps only the newest).
+                if (_speechBubbles.Count > 0)
                 {
                     CurrentCutscene.Time += Time.unscaledDeltaTime;
                     return;
                 }
             }
-            else if (piece.Type == DialogCutscenePieceType.ANIMATE && character != null)
+            else if (piece.Type == DialogCutscenePieceType.ANIMATE)
             {
-                CurrentCutscene.Animation[character] = piece.AnimationType;
+                Character character = GetCutsceneCharacter(piece.Character);
+                if (character != null)
+                {
+                    CurrentCutscene.Animation[character] = piece.AnimationType;
+                }
             }
             CurrentCutscene.Line++;
             CurrentCutscene.Time = 0;
