@@ -768,6 +768,7 @@ public partial class GameData : MonoBehaviour
             Instance.LoadScene("Section_04_ForestField", "02_Contestant_Counter_01", null, () =>
             {
                 BakeOffData.Running = true;
+                BakeOffData.Teleported = true;
                 // Fresh zeroed array, so the match loop below compares against 0 rather than
                 // earlier judge items.
                 BakeOffData.JudgeItems = new long[3];

@@ -156,6 +156,7 @@ public partial class GameData : MonoBehaviour
         UpdateQuests(true);
         UpdateFishing();
         UpdateLantern();
+        UpdateFestivals();
         UpdateItemChange();
         UpdatePlayerInventory();
         OpenFlaggedDialogs();

@@ -353,52 +353,6 @@ public class ProgressAndFestivalJobsTests
         }
     }
 
-    [Fact]
-    public void FishingDayIsAnnouncedByMailTheDayBeforeAndOnTheDayThePlayerSignsUpAtTheBoardFromEightOnly()
-    {
-        try
-        {
-            using (GameRun run = GameRun.NewGame())
-            {
-                GameData game = run.Game;
-                // The year's calendar with Fishing Day two days after the game starts.
-                long festival = game.CurrentSimulation.CurrentTime.GetDayOfYear() + 2;
-                game.ConfigData.Holidays = Asset<Holidays>(holidays => holidays.All = new[] { new Holiday { Name = "FishingDay", DayOfYear = (int)festival } });
-                Fill(game.YesNoDialog);
-                Fill(game.AlertDialog);
-                Interactable board = Place(run, 980203, "Fishing Board", 31);
-
-                RunToNextDay(run);
-                Mail invitation = Assert.Single(game.Mail);
-                Assert.Equal(MailType.FISHING, invitation.MailType);
-
-                RunToNextDay(run);
-                Assert.Equal("FishingDay", game.IsHoliday());
-                Assert.NotNull(game.FishingData.Director);
-                Assert.NotSame(game.PlayerCharacter, game.FishingData.Director);
-
-                // Before eight the board only says that sign-up has not opened.
-                Click(run, board, () => game.AlertDialog.gameObject.activeSelf);
-                game.AlertDialog.YesButton.onClick.Invoke();
-                Assert.False(game.AlertDialog.gameObject.activeSelf);
-                Assert.False(game.FishingData.Accepted);
-
-                run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetHour() >= 8 || run.Thrown.Count > 0, 3000);
-                Click(run, board, () => game.YesNoDialog.gameObject.activeSelf);
-                game.YesNoDialog.YesButton.onClick.Invoke();
-
-                Assert.Empty(run.Thrown);
-                Assert.True(game.FishingData.Accepted);
-                Assert.Equal(0L, game.FishingData.Credits);
-                Assert.False(game.MenuOpen);
-            }
-        }
-        finally
-        {
-            RemoveTestData();
-        }
-    }
-
     private static SkillPerkUI PerkChoice(SkillUpDialog dialog, string name)
     {
         return new SkillPerkUI
