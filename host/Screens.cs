@@ -119,6 +119,12 @@ public static partial class Scenes
                 return null;
             }
         }
+        // A world object's behaviours (a character walking, an entity's object) are never part of
+        // a screen: a screen refers to them only once the game hands them over.
+        if (type == typeof(WalkingScript) || type == typeof(InteractableData) || type == typeof(Interactable))
+        {
+            return null;
+        }
         if (IsGameView(type))
         {
             for (int i = viewPath.Count - 1; i >= 0; i--)
