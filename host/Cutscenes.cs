@@ -10,6 +10,7 @@ public static partial class Scenes
     // The cutscenes of the section being built.
     public static void BuildCutscenes(string section)
     {
+        BuildFestivalCutscenes(section);
         if (section == "Section_04_Cave_Interior_Center")
         {
             // The cave's cutscene, played the first time the player comes in; the game also asks

@@ -24,6 +24,17 @@ public class FestivalJobsTests
         Assert.Empty(run.Thrown);
     }
 
+    // Holding the skip key ends the cutscene.
+    private static void SkipCutscene(GameRun run)
+    {
+        GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(1f);
+        run.RunFrames(2);
+        GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(0f);
+        run.RunFrames(1);
+        Assert.Empty(run.Thrown);
+        Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
+    }
+
     [Fact]
     public void FishingDayIsAnnouncedByMailTheDayBeforeAndThePlayerWhoSignsUpAtTheBoardFromEightIsTakenToThePartyAtFour()
     {
@@ -58,6 +69,12 @@ public class FestivalJobsTests
             Assert.Empty(run.Thrown);
             Assert.True(game.FishingData.Teleported);
             Assert.True(Vector3.Distance(Player().transform.position, new Vector3(-16, 0, -36)) < 2f, "The player is at " + Player().transform.position);
+
+            // There the director closes the day; the player skips the rest.
+            Assert.Equal(CutsceneMode.TOTAL, game.CutsceneMode);
+            Assert.Equal("FishingDayEnd", game.CurrentCutscene.DialogCutscene.name);
+            SkipCutscene(run);
+            Assert.True(game.FishingData.CutscenePlayed);
 
             // The board's rewards are bought with the credits; with none, none can be taken.
             board = WorldObject(31);
