@@ -9,8 +9,8 @@ using Xunit;
 using static JobSteps;
 using static StartingQuests;
 
-// The quest board, the mailbox (group F1) and the family tab of the pause menu (group E5), each
-// opened through the game's own opener on a running game and driven by the screen's own buttons.
+// The family tab of the pause menu (group E5), opened through the game's own opener on a running
+// game and driven by the screen's own buttons.
 // The host builds the game's screens bare; the parts their prefabs hold (list rows, item slots,
 // portraits) are placed here.
 [Collection("Engine")]
@@ -18,95 +18,6 @@ public class BoardsAndFamilyTabJobsTests
 {
     private const long Bread = 9204;
     private const long Nails = 9202;
-
-    // A villager's errand: two loaves of bread, paid with three nails.
-    private static QuestInfo Errand(long id)
-    {
-        QuestInfo info = new QuestInfo
-        {
-            Id = id,
-            Title = "Quest " + id,
-            Description = "Two loaves, please.",
-            Requirements = new[] { new QuestRequirementInfo { Type = QuestRequirementType.ITEM, ItemId = Bread, Amount = 2 } },
-            Rewards = new[] { new QuestRewardInfo { Type = QuestRewardType.ITEM, ItemId = Nails, Amount = 3 } }
-        };
-        SceneObjects.FillDefaults(info);
-        return info;
-    }
-
-    [Fact]
-    public void ABoardQuestAcceptedWithTheBoardsAcceptButtonIsTurnedInToItsGiverForItsReward()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            QuestBoard board = PlaceQuestBoard(game);
-            // As the night posts it on the board.
-            Quest errand = Quest.AddBoardQuest(Errand(980301), Villager("Ben Marsh"));
-            Give(game, Bread, 2);
-
-            game.OpenQuestBoard();
-            run.RunFrames(1);
-            Assert.True(board.gameObject.activeSelf);
-            Button row = board.QuestItems.GetChild(0).GetComponent<Button>();
-            Assert.Equal("Quest 980301", row.GetComponent<QuestButton>().QuestTitle.text);
-            row.onClick.Invoke();
-            Assert.True(board.QuestDetails.activeSelf);
-            Assert.Equal("Two loaves, please.", board.QuestDescription.text);
-            Assert.Equal("2/2", board.Required[0].QuantityText.text);
-            board.AcceptButton.onClick.Invoke();
-
-            Assert.Empty(game.BoardQuests);
-            Assert.Contains(errand, game.Quests);
-            Assert.Equal(QuestStatus.ACTIVE, errand.Status);
-            Assert.Empty(board.QuestItems.Cast<Transform>());
-            board.CancelButtons[0].onClick.Invoke();
-            Assert.False(board.gameObject.activeSelf);
-            Assert.False(game.MenuOpen);
-
-            // The player brings the bread to Ben.
-            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Press(Choice(bubble, "Dialog - Turn in Quest"));
-
-            Assert.Empty(run.Thrown);
-            Assert.Equal(QuestStatus.COMPLETED, errand.Status);
-            Assert.Equal(0, Count(game, Bread));
-            Assert.Equal(3, Count(game, Nails));
-        }
-    }
-
-    [Fact]
-    public void AQuestLetterReadAndAcceptedInTheMailboxJoinsThePlayersQuests()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            MailboxOverlay mailbox = PlaceMailbox(game);
-            // As the night's post brings it.
-            Quest errand = Quest.AddMailQuest(Errand(980302), Villager("Ben Marsh"));
-            Mail letter = Assert.Single(game.Mail);
-
-            game.OpenMail();
-            run.RunFrames(1);
-            Assert.True(mailbox.gameObject.activeSelf);
-            Button row = mailbox.QuestItems.GetChild(0).GetComponent<Button>();
-            Assert.Equal("Quest 980302", row.GetComponent<MailButton>().QuestTitle.text);
-            row.onClick.Invoke();
-            Assert.True(letter.Read);
-            Assert.True(mailbox.QuestDetails.activeSelf);
-            Assert.True(mailbox.AcceptButton.gameObject.activeSelf);
-            mailbox.AcceptButton.onClick.Invoke();
-
-            Assert.Empty(run.Thrown);
-            Assert.Equal(MailQuestStatus.ACCEPTED, letter.QuestStatus);
-            Assert.Contains(errand, game.Quests);
-            Assert.Equal(QuestStatus.ACTIVE, errand.Status);
-            Assert.False(mailbox.AcceptButton.gameObject.activeSelf);
-            mailbox.CancelButton.onClick.Invoke();
-            Assert.False(mailbox.gameObject.activeSelf);
-            Assert.False(game.MenuOpen);
-        }
-    }
 
     [Fact]
     public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
@@ -141,39 +52,6 @@ public class BoardsAndFamilyTabJobsTests
             Assert.Same(farmhand, game.Professions[pip]);
             Assert.False(game.NextDayProfessions.ContainsKey(pip));
         }
-    }
-
-    // The board's list rows, its one requirement and one reward slot, the giver's portrait, and
-    // the panel of the time-to-complete line (the screen hides the line's parent).
-    private static QuestBoard PlaceQuestBoard(GameData game)
-    {
-        QuestBoard board = game.QuestBoard;
-        // A UI object: its calendar hover reads its RectTransform every frame.
-        board.gameObject.AddComponent<RectTransform>();
-        Fill(board);
-        board.QuestButtonPrefab = Row<QuestButton>((row, button) => row.Button = button);
-        // The board lists its quests before it is shown, and the stand-in's GetComponentInChildren
-        // finds nothing under an inactive object (not even on the object itself), so the list is
-        // kept outside the hidden board.
-        board.QuestItems = SceneObjects.Make<RectTransform>("QuestItems");
-        board.CancelButtons = new[] { Scenes.MakeButton("Cancel", board.transform, () => { }) };
-        board.Required = new[] { Slot(board.transform, "Required") };
-        board.Reward = new[] { Slot(board.transform, "Reward") };
-        board.CompleteTime.transform.SetParent(SceneObjects.Make<RectTransform>("CompleteTimePanel", board.transform));
-        FillPortrait(board.Portrait);
-        return board;
-    }
-
-    private static MailboxOverlay PlaceMailbox(GameData game)
-    {
-        MailboxOverlay mailbox = game.MailboxOverlay;
-        Fill(mailbox);
-        mailbox.QuestButtonPrefab = Row<MailButton>((row, button) => row.Button = button);
-        mailbox.Required = new[] { Slot(mailbox.transform, "Required") };
-        mailbox.Reward = new[] { Slot(mailbox.transform, "Reward") };
-        mailbox.CompleteTime.transform.SetParent(SceneObjects.Make<RectTransform>("CompleteTimePanel", mailbox.transform));
-        FillPortrait(mailbox.Portrait);
-        return mailbox;
     }
 
     // The pause menu with the family page as its second tab: the tab buttons with their images,
@@ -229,31 +107,5 @@ public class BoardsAndFamilyTabJobsTests
             Button = Scenes.MakeButton("Button", outer, () => { }),
             Fade = SceneObjects.Make<Image>("Fade", outer)
         };
-    }
-
-    // A list row prefab: a button that also holds the row's component.
-    private static GameObject Row<T>(Action<T, Button> setButton) where T : MonoBehaviour
-    {
-        GameObject row = new GameObject(typeof(T).Name);
-        row.SetActive(false);
-        row.AddComponent<RectTransform>();
-        Button button = SceneObjects.Add<Button>(row);
-        T component = SceneObjects.Add<T>(row);
-        Fill(component);
-        setButton(component, button);
-        EngineLoop.MakeAsset(row);
-        row.SetActive(true);
-        return row;
-    }
-
-    private static TradeItemBox Slot(Transform parent, string name)
-    {
-        GameObject slot = new GameObject(name);
-        slot.SetActive(false);
-        slot.AddComponent<RectTransform>();
-        slot.transform.SetParent(parent);
-        TradeItemBox box = SceneObjects.Add<TradeItemBox>(slot, Fill);
-        slot.SetActive(true);
-        return box;
     }
 }

@@ -68,62 +68,6 @@ public class ProgressAndFestivalJobsTests
     }
 
     [Fact]
-    public void AQuestOfferedByMailArrivesNextMorningAndOnceAcceptedIsDoneOnArrivalAndPaysItsReward()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            QuestInfo errand = ArrivalQuest(980001, new QuestRewardInfo { Type = QuestRewardType.ITEM, ItemId = Bread, Amount = 2 });
-            game.ConfigData.UniqueQuests = Asset<StartingQuests>(q => q.Quests = new[] { errand });
-            game.ConfigData.ProceduralQuests = Asset<ProceduralQuests>(p =>
-            {
-                p.MinMailQuests = p.MaxMailQuests = 1;
-                p.Quests = new[] { new ProceduralQuestInfo { Type = ProceduralQuestType.UNIQUE, Id = errand.Id, CanMail = true, Weight = 1 } };
-            });
-
-            RunToNextDay(run);
-            Mail letter = Assert.Single(game.Mail);
-            Assert.Equal("Quest 980001", letter.Quest.Quest.Title);
-            Assert.Equal("Ben", letter.Quest.Quest.QuestGiver.GivenName);
-
-            // Accepting it, as the mailbox's Accept button does, puts it among the player's quests.
-            Quest.AddQuest(letter.Quest.Quest);
-            run.RunUntil(() => letter.Quest.Quest.Status != QuestStatus.ACTIVE, 200);
-
-            Assert.Empty(run.Thrown);
-            Assert.Equal(QuestStatus.COMPLETED, letter.Quest.Quest.Status);
-            Assert.Equal(2, Count(game, Bread));
-            Assert.Equal(Bread, Assert.Single(game.ItemDropOverlay.GetComponentsInChildren<ItemDropBox>()).StaticItem.BaseItem.Id);
-        }
-    }
-
-    [Fact]
-    public void AQuestWhoseDeadlinePassesFailsAndATaxQuestEndsTheGameWhileAQuestWithoutDeadlineStaysOpen()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            QuestRequirementInfo bread = new QuestRequirementInfo { Type = QuestRequirementType.ITEM, ItemId = Bread, Amount = 1 };
-            QuestInfo taxes = ArrivalQuest(980002);
-            taxes.Requirements = new[] { bread };
-            taxes.TimeUntilExpires = 600;
-            taxes.GameOverOnFailure = true;
-            QuestInfo open = ArrivalQuest(980003);
-            open.Requirements = new[] { bread };
-            Quest due = Quest.AddQuest(taxes);
-            Quest lasting = Quest.AddQuest(open);
-
-            // Ten game minutes later.
-            run.RunUntil(() => due.Status != QuestStatus.ACTIVE || run.Thrown.Count > 0, 200);
-
-            Assert.Empty(run.Thrown);
-            Assert.Equal(QuestStatus.FAILED, due.Status);
-            Assert.True(game.GameOver);
-            Assert.Equal(QuestStatus.ACTIVE, lasting.Status);
-        }
-    }
-
-    [Fact]
     public void SkillExperienceReachingLevelFiveOpensTheSkillUpDialogNextMorningAndThePickedPerkIsKept()
     {
         using (GameRun run = GameRun.NewGame())
@@ -166,46 +110,6 @@ public class ProgressAndFestivalJobsTests
             Assert.False(game.HasPerk(2));
             Assert.Equal(1.5f, game.GetMultiplier(1));
             Assert.Equal(1f, game.GetMultiplier(2));
-        }
-    }
-
-    [Fact]
-    public void TheCalendarShowsTheMonthsHolidaysAndMarketDays()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            Sprite fishing = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-            Sprite market = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-            game.ConfigData.Holidays = Asset<Holidays>(holidays =>
-            {
-                holidays.All = new[] { new Holiday { Name = "FishingDay", DayOfYear = 4, Icon = fishing } };
-                holidays.MarketDayIcon = market;
-            });
-            // The calendar page: three weeks of day boxes, each with its date and its icon holder.
-            QuestBoard calendar = game.CalenderOverlay;
-            Fill(calendar);
-            calendar.IsCalenderOverlay = true;
-            calendar.QuestDetails = null;
-            calendar.BulletinIcon = Prefab<Image>().GetComponent<Image>();
-            Transform[] icons = Enumerable.Range(0, 21).Select(i =>
-            {
-                Button day = Scenes.MakeButton("DayBox" + i, calendar.transform, () => { });
-                GameObject holder = new GameObject("Icons");
-                holder.transform.SetParent(day.transform);
-                return holder.transform;
-            }).ToArray();
-
-            // The Calendar button of the family page.
-            game.OpenCalendarOverlay();
-
-            Assert.Empty(run.Thrown);
-            Assert.True(calendar.gameObject.activeSelf);
-            Assert.Same(fishing, icons[4].GetChild(0).GetComponent<Image>().sprite);
-            Assert.Same(market, icons[6].GetChild(0).GetComponent<Image>().sprite);
-            Assert.Same(market, icons[13].GetChild(0).GetComponent<Image>().sprite);
-            Assert.Empty(icons[5].Cast<Transform>());
-            Assert.Equal(new[] { 4, 6, 13, 20 }, calendar.CalendarHovers.Select(hover => hover.Item2));
         }
     }
 

@@ -129,12 +129,10 @@ namespace UnityEngine
             activeFlag = value;
         }
 
+        // The object it is called on is always searched, active or not; its children only while
+        // active (or when includeInactive).
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return default(T);
-            }
             T own = GetComponent<T>();
             if (own != null)
             {
@@ -142,6 +140,10 @@ namespace UnityEngine
             }
             foreach (Transform child in transformComponent.children)
             {
+                if (!includeInactive && !child.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
                 T found = child.gameObject.GetComponentInChildren<T>(includeInactive);
                 if (found != null)
                 {

@@ -1,0 +1,85 @@
+// The screens of quests and mail, skills, the collection book and the town projects, as their
+// prefabs hold them: list rows, item slots, the calendar's day boxes and the panels the code hides.
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // Item slots of a quest's requirements and of its rewards.
+    private const int QuestSlots = 3;
+    // The calendar's month: three weeks of seven days.
+    private const int CalendarDays = 21;
+
+    // The quest board and the month calendar (the calendar overlay is a board without quests).
+    private static void BuildQuestBoard(QuestBoard board)
+    {
+        board.CancelButtons = new[] { View<Button>("Cancel", board.transform) };
+        board.QuestButtonPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
+        board.Required = Views<TradeItemBox>("Required", board.transform, QuestSlots);
+        board.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", board.transform, QuestSlots);
+        board.Reward = Views<TradeItemBox>("Reward", board.transform, QuestSlots);
+        board.RewardOr = Views<TextMeshProUGUI>("RewardOr", board.transform, QuestSlots);
+        QuestParts(board.CompleteTime, board.QuestRequiresText);
+        RectTransform month = View<RectTransform>("Month", board.transform);
+        for (int day = 0; day < CalendarDays; day++)
+        {
+            Button box = View<Button>("DayBox" + day, month);
+            View<RectTransform>("Icons", box.transform);
+        }
+        if (board.gameObject.name == "CalenderOverlay")
+        {
+            board.IsCalenderOverlay = true;
+            Object.DestroyImmediate(board.QuestDetails);
+            board.QuestDetails = null;
+        }
+    }
+
+    private static void BuildMailboxOverlay(MailboxOverlay mailbox)
+    {
+        mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
+        mailbox.Required = Views<TradeItemBox>("Required", mailbox.transform, QuestSlots);
+        mailbox.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", mailbox.transform, QuestSlots);
+        mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.transform, QuestSlots);
+        mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.transform, QuestSlots);
+        QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
+    }
+
+    // The quest log, the tabbed menu's quests page.
+    private static void BuildQuestOverlay(QuestOverlay log)
+    {
+        log.QuestListPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
+        log.Required = Views<TradeItemBox>("Required", log.transform, QuestSlots);
+        log.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", log.transform, QuestSlots);
+        log.Reward = Views<TradeItemBox>("Reward", log.transform, QuestSlots);
+        log.RewardOr = Views<TextMeshProUGUI>("RewardOr", log.transform, QuestSlots);
+        View<TextMeshProUGUI>("Text", log.QuestRequiresText.transform);
+    }
+
+    // The time-to-complete line sits in a panel that the screen hides; a requirement's line of
+    // text is a copy of a row holding its text.
+    private static void QuestParts(TextMeshProUGUI completeTime, GameObject requiresText)
+    {
+        completeTime.transform.SetParent(View<RectTransform>("CompleteTimePanel", completeTime.transform.parent));
+        View<TextMeshProUGUI>("Text", requiresText.transform);
+    }
+
+    // A list row prefab: a button that also holds the row's view.
+    private static GameObject ListRow<T>(string name, System.Action<T> setup) where T : Component
+    {
+        GameObject row = new GameObject(name);
+        row.SetActive(false);
+        row.AddComponent<RectTransform>();
+        SceneObjects.Add<Image>(row);
+        Button button = SceneObjects.Add<Button>(row);
+        button.image = row.GetComponent<Image>();
+        T view = (T)AddComponent(row, typeof(T));
+        SceneObjects.FillDefaults(view);
+        setup(view);
+        Whole(view);
+        EngineLoop.MakeAsset(row);
+        row.SetActive(true);
+        return row;
+    }
+}
