@@ -1,5 +1,5 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows.
+// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,5 +15,20 @@ public static partial class Scenes
         screen.CurrentIngredients = Views<IngredientBox>("Ingredient", screen.transform, 5);
         screen.RecipeItemPrefab = PrefabView<RecipeListItem>("RecipeItem", item => item.Colors = new ColorBlock[2]).gameObject;
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
+    }
+
+    // The trade screen: its Trade and Cancel buttons, and the item box prefab its four lists
+    // (sellable, selling, buyable, buying) are made of.
+    private static void BuildShop(Shop shop)
+    {
+        shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
+        shop.CancelButtons = new[] { View<Button>("CancelButton", shop.transform).gameObject };
+        shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox").gameObject;
+    }
+
+    // The blacksmith's repair screen: its close button.
+    private static void BuildRepairScreen(RepairScreen screen)
+    {
+        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 }

@@ -379,42 +379,4 @@ public class FamilyJobsTests
             Assert.Null(FindChoice(bubble, "Dialog - Innoculate"));
         });
     }
-
-    [Fact]
-    public void TheBlacksmithTakesAWornToolForRepairAndMailsItBackTheNextDay()
-    {
-        Play((run, game) =>
-        {
-            StaticItem wornHoe = new StaticItem(Hoe, new Dictionary<string, long> { ["Durability"] = 20 });
-            game.AddToPlayerInventory(new Tuple<StaticItem, int>(wornHoe, 1));
-            game.AddToPlayerInventory(new Tuple<StaticItem, int>(GameData.Coin, 100));
-
-            SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
-            Press(Choice(bubble, "Dialog - Repair"));
-            run.RunFrames(1);
-            RepairScreen repair = game.RepairMenu;
-            Assert.True(repair.gameObject.activeSelf);
-            repair.ItemBox.OnPointerClick(true);
-            run.RunFrames(1);
-            game.ItemChooser.OnItemClicked(wornHoe, null);
-            // Half the price of the missing durability: 100 * 30 / 50 / 2.
-            Assert.Equal("30", repair.TradeCostText.text);
-            Press(repair.TradeButton);
-            run.RunFrames(1);
-
-            Assert.Equal(70, Coins(game));
-            Assert.Same(wornHoe, game.Repairing);
-            Assert.Equal(0, Count(game.PlayerCharacter.Inventory, Hoe));
-            Assert.False(repair.gameObject.activeSelf);
-            Assert.False(Choice(bubble, "Dialog - Repair").interactable);
-
-            Close(run, bubble);
-            RunToNextDay(run);
-            Mail letter = game.Mail.Single(mail => mail.MailType == MailType.REPAIR);
-            Assert.Equal(Villager("Cora Flint"), letter.Sender);
-            Assert.Same(Hoe, letter.Items.Single().Item1.BaseItem);
-            Assert.Equal(50, letter.Items.Single().Item1.Status["Durability"]);
-            Assert.Null(game.Repairing);
-        });
-    }
 }

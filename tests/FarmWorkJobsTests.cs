@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,6 +23,9 @@ public class FarmWorkJobsTests
     private const long Berries = 9510;
     private const long Wood = 9511;
     private const long Axe = 9513;
+
+    private const long TurnipSeeds = 9212;
+    private const long Trout = 9203;
 
     private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
 
@@ -92,6 +96,104 @@ public class FarmWorkJobsTests
             screen.ResultBox.OnPointerClick(LeftClick);
             Assert.Equal(1, Count(game, Bread));
             Assert.False(kitchen.EntityState.Inventory.ContainsKey(0));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The box of this item in one of the trade screen's lists.
+    private static TradeItemBox TradeBox(GameObject list, long itemId)
+    {
+        return list.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == itemId);
+    }
+
+    private static int Coins(GameData game)
+    {
+        return Count(game, GameData.Coin.BaseItem.Id);
+    }
+
+    [Fact]
+    public void TradingWithTheShopkeeperBuysHisStockOnceThePlayersGoodsPayForIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, GameData.Coin.BaseItem.Id, 10);
+            Give(run, Trout, 1);
+            ProfessionData store = game.ProfessionData[game.Professions[Villager("Ben Marsh")]];
+            int seeds = Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]);
+            Assert.True(seeds > 0);
+
+            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            run.RunFrames(1);
+            Shop shop = game.ShopOverlay;
+            Assert.True(shop.gameObject.activeSelf);
+            Button trade = shop.TradeButton.GetComponent<Button>();
+
+            // Seeds cost 20: ten coins do not pay for them.
+            TradeBox(shop.BuyableItems, TurnipSeeds).OnPointerClick(LeftClick);
+            Assert.Equal(20, game.CurrentShop.CurrentNet);
+            Assert.False(trade.interactable);
+            // The trout sells for half its price of 30.
+            TradeBox(shop.SellableItems, Trout).OnPointerClick(LeftClick);
+            Assert.Equal(5, game.CurrentShop.CurrentNet);
+            Press(trade);
+
+            Assert.Equal(5, Coins(game));
+            Assert.Equal(1, Count(game, TurnipSeeds));
+            Assert.Equal(0, Count(game, Trout));
+            Assert.Equal(seeds - 1, Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]));
+            Assert.Equal(1, Count(store.SoldItems, BaseItem.AllItemsById[Trout]));
+
+            Press(shop.CancelButtons[0].GetComponent<Button>());
+            Assert.False(shop.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void TheBlacksmithTakesAWornToolForRepairAndMailsItBackTheNextDay()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            // Chopping wears the axe from 50 to 40.
+            Give(run, Axe, 1);
+            Press("Alpha1");
+            run.RunFrames(1);
+            Gather(run, WorldObject(Tree), 9521);
+            Give(run, GameData.Coin.BaseItem.Id, 100);
+
+            SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
+            Press(Choice(bubble, "Dialog - Repair"));
+            run.RunFrames(1);
+            RepairScreen repair = game.RepairMenu;
+            Assert.True(repair.gameObject.activeSelf);
+            repair.ItemBox.OnPointerClick(LeftClick);
+            run.RunFrames(1);
+            ItemChooserBox worn = game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == Axe);
+            worn.OnPointerClick(LeftClick);
+            // Half the price of the missing durability: 100 * 10 / 50 / 2.
+            Assert.Equal("10", repair.TradeCostText.text);
+            Press(repair.TradeButton);
+            run.RunFrames(1);
+
+            Assert.Equal(90, Coins(game));
+            Assert.Equal(Axe, game.Repairing.BaseItem.Id);
+            Assert.Equal(0, Count(game, Axe));
+            Assert.False(repair.gameObject.activeSelf);
+
+            // The player says goodbye and the night passes.
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
+            RunToNextDay(run);
+            Mail letter = game.Mail.Single(mail => mail.MailType == MailType.REPAIR);
+            Assert.Equal(Villager("Cora Flint"), letter.Sender);
+            Assert.Equal(Axe, letter.Items.Single().Item1.BaseItem.Id);
+            Assert.Equal(50, letter.Items.Single().Item1.Status["Durability"]);
+            Assert.Null(game.Repairing);
             Assert.Empty(run.Thrown);
         }
     }

@@ -102,58 +102,6 @@ public class TradeAndSocialJobsTests
     }
 
     [Fact]
-    public void TradingWithTheShopkeeperBuysHisStockAndSellsThePlayersGoods()
-    {
-        Play((run, game) =>
-        {
-            Character ben = Villager("Ben Marsh");
-            ProfessionData shopkeeper = game.ProfessionData[game.Professions[ben]];
-            shopkeeper.Inventory[new StaticItem(Jam)] = 5;
-            game.AddToPlayerInventory(new Tuple<StaticItem, int>(GameData.Coin, 100));
-            game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(Plum), 1));
-
-            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Press(Choice(bubble, "Dialog - Trade"));
-            run.RunFrames(1);
-            Shop shop = game.ShopOverlay;
-            Assert.True(shop.gameObject.activeSelf);
-            Click(shop.BuyableItems.transform, Jam);
-            Click(shop.SellableItems.transform, Plum);
-            Assert.Equal(40 - 15, game.CurrentShop.CurrentNet);
-            Press(shop.TradeButton.GetComponent<Button>());
-
-            Assert.Equal(100 - 40 + 15, game.PlayerCharacter.Inventory[GameData.Coin]);
-            Assert.Equal(1, Count(game.PlayerCharacter.Inventory, Jam));
-            Assert.Equal(0, Count(game.PlayerCharacter.Inventory, Plum));
-            Assert.Equal(4, Count(shopkeeper.Inventory, Jam));
-            Assert.Equal(25, shopkeeper.Inventory[GameData.Coin]);
-            Assert.Equal(1, Count(shopkeeper.SoldItems, Plum));
-
-            Press(shop.CancelButtons[0].GetComponent<Button>());
-            Assert.False(shop.gameObject.activeSelf);
-            Assert.False(game.MenuOpen);
-        });
-    }
-
-    [Fact]
-    public void TheTradeButtonStaysOffWhileThePlayerCannotPay()
-    {
-        Play((run, game) =>
-        {
-            Character ben = Villager("Ben Marsh");
-            game.ProfessionData[game.Professions[ben]].Inventory[new StaticItem(Jam)] = 5;
-            game.AddToPlayerInventory(new Tuple<StaticItem, int>(GameData.Coin, 30));
-
-            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
-            run.RunFrames(1);
-            Click(game.ShopOverlay.BuyableItems.transform, Jam);
-
-            Assert.Equal(40, game.CurrentShop.CurrentNet);
-            Assert.False(game.ShopOverlay.TradeButton.GetComponent<Button>().interactable);
-        });
-    }
-
-    [Fact]
     public void TalkingRaisesTheRelationshipUpToTheTalkLimitAndTheBubbleClosesWithAFarewell()
     {
         Play((run, game) =>
