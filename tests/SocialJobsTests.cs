@@ -1,0 +1,267 @@
+using System;
+using System.Linq;
+using SocialSimulator.Data;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static JobSteps;
+
+// Social life and family as the player reaches them in a new game: the player clicks a villager,
+// walks up, and presses the speech bubble's choices (Talk, Gift, Insult, Date, Propose, Adopt,
+// Collect, Innoculate); the screens these open (the item chooser, the date planner) finish the
+// job, and the nights that follow bring the game's own dialogs (the wedding day's move-in).
+// The new game's Ben Marsh may be asked on a date, Hazel Moss is the doctor and Pip Wren an
+// orphan; the gifts, rings and adoption papers are items of the base data.
+[Collection("Engine")]
+public class SocialJobsTests
+{
+    private const long SilverRing = 9600;
+    private const long GoldRing = 9601;
+    private const long Scarf = 9602;
+    private const long Toy = 9603;
+    private const long AdoptionPapers = 3378;
+    private const long DeathCake = 4413;
+
+    private static int Score(GameData game, Character c)
+    {
+        return game.RelationsScore.TryGetValue(c, out int score) ? score : 0;
+    }
+
+    private static int Coins(GameData game)
+    {
+        return Count(game, GameData.Coin.BaseItem.Id);
+    }
+
+    // The shown choice whose label starts with this text, or null.
+    private static Button FindChoice(SpeechBubble2 bubble, string label)
+    {
+        foreach (Transform child in bubble.ButtonList)
+        {
+            if (child.gameObject.activeSelf && child.GetComponentInChildren<TextMeshProUGUI>().text.StartsWith(label))
+            {
+                return child.GetComponent<Button>();
+            }
+        }
+        return null;
+    }
+
+    // The player picks the item's box in the item chooser that a choice opened.
+    private static void Pick(GameRun run, long itemId)
+    {
+        ItemChooserPopup chooser = run.Game.ItemChooser;
+        Assert.True(chooser.gameObject.activeSelf);
+        ItemChooserBox box = chooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == itemId);
+        box.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        run.RunFrames(1);
+    }
+
+    private static void Close(GameRun run, SpeechBubble2 bubble)
+    {
+        Press(bubble.CloseButton);
+        Press(bubble.DialogContinueButton);
+        run.RunFrames(1);
+    }
+
+    // A day's courting: two talks and a gift from the chooser.
+    private static SpeechBubble2 Court(GameRun run, string name, long gift)
+    {
+        SpeechBubble2 bubble = TalkTo(run, name);
+        Press(Choice(bubble, "Dialog - Talk"));
+        Press(Choice(bubble, "Dialog - Talk"));
+        run.RunFrames(1);
+        Press(Choice(bubble, "Dialog - Gift"));
+        run.RunFrames(1);
+        Pick(run, gift);
+        return bubble;
+    }
+
+    private static void Play(Action<GameRun, GameData> test)
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            test(run, run.Game);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // E1: talking and a gift priced over 100 raise the relationship; an insult lowers it and
+    // greys out the friendly choices.
+    [Fact]
+    public void TalkAndGiftsRaiseTheRelationshipWhileAnInsultLowersIt()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Scarf, 1);
+            Give(run, Toy, 1);
+            SpeechBubble2 bubble = Court(run, "Cora Flint", Scarf);
+            Character cora = bubble.Character;
+            Assert.Equal(5 + 5 + 15, Score(game, cora));
+            Assert.Equal(2, game.Talked[cora]);
+            Assert.Contains(cora, game.GivenGoodGift);
+            Assert.Equal(0, Count(game, Scarf));
+            run.RunFrames(1);
+            Assert.False(Choice(bubble, "Dialog - Talk").interactable);
+            Assert.False(Choice(bubble, "Dialog - Gift").interactable);
+            Close(run, bubble);
+
+            // A toy is a poor gift for an adult.
+            bubble = TalkTo(run, "Edgar Rickett");
+            Character edgar = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, Toy);
+            Assert.Contains(edgar, game.GivenBadGift);
+            Press(Choice(bubble, "Dialog - Insult"));
+            run.RunFrames(1);
+            Assert.Equal(-10 - 10, Score(game, edgar));
+            Assert.Equal(1, game.Insulted[edgar]);
+            Assert.False(Choice(bubble, "Dialog - Talk").interactable);
+            Close(run, bubble);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<SpeechBubble2>());
+        });
+    }
+
+    // E2: once the relationship passes the proposal threshold, Date opens the date planner;
+    // the day and place chosen there are booked.
+    [Fact]
+    public void AskingAVillagerOutBooksTheDateOnTheChosenDayAndPlace()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Scarf, 1);
+            SpeechBubble2 bubble = Court(run, "Ben Marsh", Scarf);
+            Character ben = bubble.Character;
+            run.RunFrames(1);
+
+            Press(Choice(bubble, "Dialog - Date"));
+            run.RunFrames(1);
+            DateOverlay overlay = game.DateOverlay;
+            Assert.True(overlay.gameObject.activeSelf);
+            Press(overlay.DatePlus);
+            Press(overlay.LocationPlus);
+            Assert.False(overlay.LocationPlus.interactable);
+            Press(overlay.AcceptButton);
+            run.RunFrames(1);
+
+            long day = game.CurrentSimulation.CurrentTime.GetTotalDay() + 2;
+            Assert.Equal(new Tuple<Character, int>(ben, 1), game.Dates[day]);
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.Null(FindChoice(bubble, "Dialog - Date"));
+        });
+    }
+
+    // E3: on the date the player proposes with a ring from the chooser; the next day is the
+    // wedding, whose move-in dialog moves the spouse into the player's house.
+    [Fact]
+    public void AProposalOnTheDateLeadsToTheWeddingAndTheSpouseMovesIn()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Scarf, 1);
+            Give(run, GoldRing, 1);
+            SpeechBubble2 bubble = Court(run, "Ben Marsh", Scarf);
+            Character ben = bubble.Character;
+            run.RunFrames(1);
+            Press(Choice(bubble, "Dialog - Date"));
+            run.RunFrames(1);
+            Press(game.DateOverlay.AcceptButton);
+            run.RunFrames(1);
+            Close(run, bubble);
+
+            RunToNextDay(run);
+            long dateTime = game.ConfigData.DatesInfo.All[0].Time;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= dateTime || run.Thrown.Count > 0, 3000);
+            bubble = TalkTo(run, "Ben Marsh");
+            Press(Choice(bubble, "Dialog - Propose"));
+            run.RunFrames(1);
+            Pick(run, GoldRing);
+            long weddingDay = game.CurrentSimulation.CurrentTime.GetTotalDay() + 1;
+            Assert.Equal(new Tuple<Character, Character>(game.PlayerCharacter, ben), game.Weddings[weddingDay]);
+            Assert.Equal(0, Count(game, GoldRing));
+            Close(run, bubble);
+
+            RunToNextDay(run);
+            MoveInOverlay dialog = game.MoveInDialog;
+            run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 100);
+            run.RunFrames(1);
+            Assert.True(dialog.gameObject.activeSelf);
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[ben]);
+            Assert.Contains(new Tuple<Character, string>(ben, "Spouse"), game.Family[game.PlayerCharacter]);
+            Press(dialog.ConfirmButton);
+            run.RunFrames(1);
+            Assert.False(dialog.gameObject.activeSelf);
+        });
+    }
+
+    // E4: an orphan who is the player's ally takes the adoption papers and moves in.
+    [Fact]
+    public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Toy, 1);
+            Give(run, AdoptionPapers, 1);
+            SpeechBubble2 bubble = Court(run, "Pip Wren", Toy);
+            Character pip = bubble.Character;
+            Close(run, bubble);
+            RunToNextDay(run);
+
+            bubble = TalkTo(run, "Pip Wren");
+            Press(Choice(bubble, "Dialog - Talk"));
+            Press(Choice(bubble, "Dialog - Talk"));
+            run.RunFrames(1);
+            Press(Choice(bubble, "Dialog - Adopt"));
+            run.RunFrames(1);
+
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[pip]);
+            Assert.Contains(new Tuple<Character, string>(game.PlayerCharacter, "Parent"), game.Family[pip]);
+            Assert.Equal(0, Count(game, AdoptionPapers));
+        });
+    }
+
+    // E7: the doctor inoculates the player for her fee.
+    [Fact]
+    public void InoculationChargesTheFeeAndMakesThePlayerImmune()
+    {
+        Play((run, game) =>
+        {
+            DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
+            Give(run, GameData.Coin.BaseItem.Id, 50);
+
+            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+            Assert.Null(FindChoice(bubble, "Dialog - Diagnose"));
+            Press(Choice(bubble, "Dialog - Innoculate"));
+            run.RunFrames(1);
+
+            Assert.Equal(50 - diseases.InnoculateCost, Coins(game));
+            Assert.Equal(1, game.PlayerCharacter.GetStat("Immune" + diseases.InnoculateId));
+            Assert.Null(FindChoice(bubble, "Dialog - Innoculate"));
+        });
+    }
+
+    // E9: a death cake given as a gift kills the villager overnight; the funeral is booked and
+    // its invitation comes by mail.
+    [Fact]
+    public void ADeathCakeGiftKillsTheVillagerOvernightAndBooksTheirFuneral()
+    {
+        Play((run, game) =>
+        {
+            Give(run, DeathCake, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
+            Character ben = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, DeathCake);
+            Close(run, bubble);
+
+            RunToNextDay(run);
+
+            Assert.True(ben.LivesOff);
+            Assert.Equal((long)DeathReason.POISON, ben.GetStat("DeathReason"));
+            Assert.Equal(ben, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == ben);
+        });
+    }
+}
