@@ -190,6 +190,7 @@ public static partial class Scenes
         }
         SceneObjects.Make<Camera>("Main Camera", null, camera => SceneObjects.Add<CameraMagnet>(camera.gameObject, magnet => magnet.MagnetLocation = player));
         BuildCutscenes(section);
+        PlaceDoors(section);
     }
 
     // ConfigData holds the designer assets: those the scene file names are loaded from data,

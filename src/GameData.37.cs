@@ -513,6 +513,16 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     void ReadInput()
     {
+        // The menu key opens the pause menu when it is shut, and otherwise closes the open menu
+        // (as OpenMenuOnEsc does).
+        if (GameInputManager.MainMenuPressed)
+        {
+            if (!MainMenu.gameObject.activeInHierarchy)
+                OpenMainMenu();
+            else
+                CloseMenu();
+            return;
+        }
         if (GameOver || Fading || Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE)
         {
             return;
@@ -534,6 +544,10 @@ public partial class GameData : MonoBehaviour
             else if (GameInputManager.TutorialTab)
             {
                 OpenTabbedMenu(5);
+            }
+            else if (GameInputManager.MapPressed)
+            {
+                OpenTabbedMenu(4);
             }
             else if (GameInputManager.OpenTabbedMenuPressed)
             {

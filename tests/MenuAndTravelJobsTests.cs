@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Xunit;
+using static JobSteps;
+
+// Jobs B3 (bag, hotbar and chest), B4 (sleep), B5 (emote wheel) and walking, played on a new game:
+// keys through the game's input actions, the world objects that the game spawned from data
+// through the player's click, screens through their buttons and boxes.
+[Collection("Engine")]
+public class MenuAndTravelJobsTests
+{
+    private const long Wheat = 9201;
+    private const long Chest = 9400;
+    private const long Bed = 9001;
+
+    private static int SlotCount(System.Collections.Generic.List<Tuple<StaticItem, int>> slot)
+    {
+        return slot.Sum(stack => stack.Item2);
+    }
+
+    [Fact]
+    public void TheInventoryKeyOpensTheBagWhereAStackIsSplitAndMovedAndANumberKeyEquipsIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            TabbedMenu menu = game.TabbedMenu;
+            Give(run, Wheat, 5);
+            Assert.Equal(5, SlotCount(game.InventorySlots[0]));
+
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            ItemBox[] boxes = menu.Tabs[0].GetComponentsInChildren<ItemBox>().OrderBy(box => box.InventorySlot).ToArray();
+
+            // A right click takes the larger half of the stack; a left click on an empty box puts
+            // it down there. The bag still counts all five.
+            boxes[0].OnPointerClick(false);
+            Assert.Equal(3, SlotCount(game.CarriedItems));
+            boxes[1].OnPointerClick(true);
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(2, SlotCount(game.InventorySlots[0]));
+            Assert.Equal(3, SlotCount(game.InventorySlots[1]));
+            Assert.Equal(5, Count(game, Wheat));
+
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.False(menu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+
+            // Key 2 picks the second hotbar box.
+            Press("Alpha2");
+            run.RunFrames(1);
+            Assert.Equal(1, game.EquippedItem);
+            Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void ClickingAChestOpensItWhereBoxesMoveStacksInAndOut()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Interactable interactable = WorldObject(Chest);
+            Entity chest = interactable.Data.Entity;
+            ChestScreen screen = game.ChestScreen;
+            Give(run, Wheat, 5);
+
+            Click(run, interactable, () => screen.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            Assert.Equal(0f, Time.timeScale);
+            ItemBox bagBox = screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+            ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+
+            // A left click moves the whole stack into the chest, a right click one item back.
+            bagBox.OnPointerClick(true);
+            Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
+            Assert.Equal(0, Count(game, Wheat));
+            Assert.Empty(game.InventorySlots[0]);
+            chestBox.OnPointerClick(false);
+            Assert.Equal(4, SlotCount(chest.EntityState.Inventory[0].ToList()));
+            Assert.Equal(1, Count(game, Wheat));
+
+            Press(screen.TakeAllButton);
+            Assert.Equal(5, Count(game, Wheat));
+            Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
+            Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
+
+            // Cancel (Esc or the pad's back button) closes the chest and lets time run again.
+            screen.OnCancel(null);
+            Assert.False(screen.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Equal(1f, Time.timeScale);
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void SleepingInBedUntilDawnPassesTheNightAndRestoresEnergy()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character player = game.PlayerCharacter;
+            SleepOverlay overlay = game.SleepOverlay;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600, 4000);
+            int day = game.CurrentSimulation.CurrentTime.GetTotalDay();
+            long tiredEnergy = player.GetStat("Energy");
+
+            // The player's own bed opens the overlay; Dawn sets the slider to 06:00 (16 half hours).
+            Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == player);
+            Click(run, bed, () => overlay.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            Press(overlay.DawnButton);
+            Assert.Equal(16f, overlay.Slider.value);
+            Press(overlay.SleepButton);
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.Same(BaseTask.Sleep, player.CurrentTask.BaseTask);
+            Assert.Equal(8 * 3600, player.TaskTime);
+
+            // Midnight is passed by GameData.Sleep (time stopped behind a fade); the player then
+            // sleeps on until dawn.
+            run.RunUntil(() => player.CurrentTask == null || player.CurrentTask.BaseTask != BaseTask.Sleep, 3000);
+            Assert.Equal(day + 1, game.CurrentSimulation.CurrentTime.GetTotalDay());
+            Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), 6 * 3600, 6 * 3600 + 300);
+            Assert.True(player.GetStat("Energy") > tiredEnergy);
+            Assert.False(game.Sleeping);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void ClickingTheGroundWalksThePlayerThere()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            PlayerScript player = Player();
+            Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
+            PointerEventData click = new PointerEventData(EventSystem.current)
+            {
+                button = PointerEventData.InputButton.Left,
+                pointerCurrentRaycast = new RaycastResult { worldPosition = target }
+            };
+
+            player.OnGroundClick(click);
+            run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
+            Assert.InRange(Vector3.Distance(player.transform.position, target), 0f, 0.5f);
+
+            // A right click on the ground does nothing.
+            Vector3 stood = player.transform.position;
+            click.button = PointerEventData.InputButton.Right;
+            click.pointerCurrentRaycast = new RaycastResult { worldPosition = stood + new Vector3(-6f, 0f, 0f) };
+            player.OnGroundClick(click);
+            run.RunFrames(20);
+            Assert.Equal(stood, player.transform.position);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void TheEmoteWheelSetsTheFaceChosenWithTheStick()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            RadialMenu wheel = game.RadialMenu;
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
+            InputAction stick = GameInputManager.Instance.PlayerInput.actions["MovementStick"];
+
+            Press("OpenEmoteWheel");
+            run.RunFrames(1);
+            Assert.True(wheel.gameObject.activeSelf);
+            Assert.True(game.MenuOpen);
+            Assert.Equal(0, wheel.CurrentMenu);
+
+            // Up picks the first piece of the root ring: the faces.
+            stick.Trigger(Vector2.up);
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(1);
+            Assert.Equal(1, wheel.CurrentMenu);
+            Assert.True(wheel.Infos[1].Menu.activeSelf);
+
+            // The faces ring holds "none" and each face state, clockwise from the top: right
+            // points at the sixth piece, face 5.
+            stick.Trigger(new Vector2(1f, 0f));
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(1);
+            Assert.Equal(5, game.PlayerCharacter.GetStat("FaceState"));
+            Assert.False(wheel.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            stick.Trigger(Vector2.zero);
+            Assert.Empty(run.Thrown);
+        }
+    }
+}
