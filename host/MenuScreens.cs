@@ -3,6 +3,7 @@
 // objects of the sections' doors.
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -102,5 +103,113 @@ public static partial class Scenes
                 change.SpawnPoint.position = door.At + new Vector3(0f, 0f, 3f);
             });
         }
+    }
+
+    // The main menu's buttons beyond the saves: Options on both, Dress Up on the title screen, and
+    // Quit to Title in the game's pause menu (the game's Game component quits). The options'
+    // second sub-menu is the redeem overlay.
+    private static void BuildMainMenu(MainMenu menu)
+    {
+        Button quit = menu.QuitButton;
+        MakeButton("Options", menu.ButtonListParent, menu.OptionsClick);
+        if (menu.transform.parent == null)
+        {
+            MakeButton("Dress Up", menu.ButtonListParent, menu.DressUpClick);
+        }
+        else
+        {
+            MakeButton("Quit to Title", menu.ButtonListParent, () => UnityEngine.Object.FindObjectOfType<Game>().QuitToMainMenu());
+        }
+        quit.transform.SetAsLastSibling();
+        // The menu's own options, not one of the scene's tabbed menus.
+        menu.OptionsMenu = View<TabbedMenu>("OptionsMenu", menu.transform);
+        menu.OptionsMenu.SubMenus[1] = menu.RedeemOverlay.gameObject;
+        menu.RedeemOverlay.gameObject.SetActive(false);
+    }
+
+    // The options: the gameplay, graphics, audio and controls pages. The gameplay page's credits
+    // and the redeem overlay open over them.
+    private static void BuildOptionsTabs(TabbedMenu menu)
+    {
+        GameplayMenu gameplay = HiddenView<GameplayMenu>("GameplayPage", menu.transform);
+        GraphicsMenu graphics = HiddenView<GraphicsMenu>("GraphicsPage", menu.transform);
+        OptionsMenu audio = HiddenView<OptionsMenu>("AudioPage", menu.transform);
+        ControlsMenu controls = HiddenView<ControlsMenu>("ControlsPage", menu.transform);
+        menu.Tabs = new[] { gameplay.gameObject, graphics.gameObject, audio.gameObject, controls.gameObject };
+        audio.Graphics = graphics.gameObject;
+        gameplay.Credits.SetActive(false);
+        menu.SubMenus = new[] { gameplay.Credits, null };
+    }
+
+    // A page of a menu, whole and hidden until its tab opens it.
+    private static T HiddenView<T>(string name, Transform parent) where T : Component
+    {
+        GameObject page = new GameObject(name);
+        page.SetActive(false);
+        page.AddComponent<RectTransform>();
+        page.transform.SetParent(parent);
+        T view = page.AddComponent<T>();
+        SceneObjects.FillDefaults(view);
+        return Whole(view);
+    }
+
+    // The audio page: the music switch and the graphics button in its list, then the sliders.
+    private static void BuildOptionsMenu(OptionsMenu options)
+    {
+        MakeButton("Music", options.ButtonListParent, options.MusicClick);
+        MakeButton("Graphics", options.ButtonListParent, options.GraphicsClick);
+        options.LeftColumn = new Selectable[] { options.MasterSlider, options.MusicSlider };
+        options.RightColumn = new Selectable[] { options.SoundEffectSlider, options.AmbientSlider };
+    }
+
+    // The graphics page: each choice list with its options, and its two columns.
+    private static void BuildGraphicsMenu(GraphicsMenu graphics)
+    {
+        Options(graphics.SnowDropdown, 3);
+        Options(graphics.WaterDropdown, 2);
+        Options(graphics.AntiAliasingDropdown, 3);
+        Options(graphics.SwitchBoostDropdown, 2);
+        graphics.CaveBrightness.maxValue = 10f;
+        MakeButton("Apply", graphics.ButtonListParent, graphics.ApplyClicked);
+        MakeButton("Back", graphics.ButtonListParent, graphics.BackClicked);
+        MakeButton("Unstuck", graphics.ButtonListParent, graphics.UnstuckClicked);
+        graphics.LeftColumn = new Selectable[] { graphics.ModeDropdown, graphics.ResolutionDropdown, graphics.VSyncDropdown };
+        graphics.RightColumn = new Selectable[] { graphics.CaveBrightness, graphics.SnowDropdown, graphics.WaterDropdown, graphics.AntiAliasingDropdown };
+    }
+
+    // The gameplay page: each choice list with its options (in the order the code maps them),
+    // and its three columns (the right one no longer than the left one and a row).
+    private static void BuildGameplayMenu(GameplayMenu gameplay)
+    {
+        Options(gameplay.Clock24Dropdown, 2);
+        Options(gameplay.FishingDropdown, 2);
+        Options(gameplay.LanguageDropdown, 1);
+        Options(gameplay.AgingDropdown, 4);
+        Options(gameplay.TaxesDropdown, 2);
+        Options(gameplay.PlayerAgingDropdown, 2);
+        Options(gameplay.HungerDropdown, 2);
+        Options(gameplay.EnergyDropdown, 2);
+        Options(gameplay.DiseasesDropdown, 3);
+        Options(gameplay.ToolDurabilityDropdown, 2);
+        Options(gameplay.ItemDecayDropdown, 2);
+        Options(gameplay.VisiblePregnancyDropdown, 3);
+        Options(gameplay.BackerContentDropdown, 2);
+        Options(gameplay.PetMenuDropdown, 2);
+        Options(gameplay.SmallpoxVisibleDropdown, 2);
+        gameplay.RedeemCode.transform.SetParent(gameplay.RedeemCodeParent.transform);
+        MakeButton("Close", gameplay.Credits.transform, gameplay.CreditsClose);
+        gameplay.TopLeftColumn = new Selectable[] { gameplay.Clock24Dropdown, gameplay.FishingDropdown, gameplay.LanguageDropdown };
+        gameplay.LeftColumn = new Selectable[] { gameplay.AgingDropdown, gameplay.PlayerAgingDropdown, gameplay.HungerDropdown, gameplay.EnergyDropdown, gameplay.DiseasesDropdown, gameplay.ToolDurabilityDropdown, gameplay.CreditsButton };
+        gameplay.RightColumn = new Selectable[] { gameplay.TaxesDropdown, gameplay.ItemDecayDropdown, gameplay.VisiblePregnancyDropdown, gameplay.BackerContentDropdown, gameplay.PetMenuDropdown, gameplay.SmallpoxVisibleDropdown, gameplay.RedeemCode };
+    }
+
+    private static void Options(TMP_Dropdown2 dropdown, int count)
+    {
+        dropdown.options = Enumerable.Range(0, count).Select(i => new TMP_Dropdown2.OptionData(dropdown.gameObject.name + i)).ToList();
+    }
+
+    private static void BuildRedeemOverlay(RedeemOverlay redeem)
+    {
+        redeem.CloseButtons = new[] { View<Button>("Close", redeem.transform) };
     }
 }

@@ -101,7 +101,11 @@ public static partial class Scenes
     // The title screen: the main menu with its buttons and save lists.
     public static MainMenu BuildMainMenu()
     {
-        return BuildMenu(null, true);
+        sceneScreens.Clear();
+        sceneScreensByName.Clear();
+        MainMenu menu = Whole(BuildMenu(null, false));
+        menu.gameObject.SetActive(true);
+        return menu;
     }
 
     // The main menu as both the title screen and the game's pause menu hold it. Each button's

@@ -31,6 +31,9 @@ public static partial class Scenes
                 sceneScreensByName["Map"].transform.SetParent(menu.transform);
                 Whole(menu.Tabs[0].AddComponent<PlayerTab>());
                 break;
+            case "OptionsMenu":
+                BuildOptionsTabs(menu);
+                break;
         }
         menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
         menu.CloseButtons = new[] { View<Button>("Close", menu.transform) };
