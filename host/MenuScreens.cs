@@ -3,8 +3,11 @@
 // objects of the sections' doors.
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -211,5 +214,37 @@ public static partial class Scenes
     private static void BuildRedeemOverlay(RedeemOverlay redeem)
     {
         redeem.CloseButtons = new[] { View<Button>("Close", redeem.transform) };
+    }
+
+    // The game's input actions asset: each action's default bindings, keyboard and gamepad.
+    private static IEnumerable<JToken> ControlBindings()
+    {
+        JObject controls = JObject.Parse(Addressables.LoadAssetAsync<TextAsset>("Assets/Input/Controls.json").WaitForCompletion().text);
+        return controls["maps"].SelectMany(map => map["bindings"]);
+    }
+
+    private static void LoadControls(PlayerInput input)
+    {
+        foreach (JToken binding in ControlBindings())
+        {
+            input.actions.FindAction((string)binding["action"]).AddBinding((string)binding["path"], (string)binding["groups"]);
+        }
+    }
+
+    // The controls page: a row for each rebindable action (two keyboard keys and a pad button).
+    private static void BuildControlsMenu(ControlsMenu controls)
+    {
+        controls.Infos = ControlBindings().Select(binding => (string)binding["action"]).Distinct().Select(action => new RebindButtonInfo
+        {
+            ControlStringId = "Controls - " + action,
+            Parameters = new string[0],
+            ActionKeyboard0 = action,
+            IndexKeyboard0 = 0,
+            ActionKeyboard1 = action,
+            IndexKeyboard1 = 1,
+            ActionGamepad = action,
+            IndexGamepad = 0,
+        }).ToArray();
+        controls.ResetBindingsButton.transform.SetParent(controls.transform);
     }
 }

@@ -75,6 +75,7 @@ public static partial class Scenes
         input.SetActive(false);
         PlayerInput playerInput = SceneObjects.Add<PlayerInput>(input);
         SceneObjects.Add<GameInputManager>(input, manager => manager.PlayerInput = playerInput);
+        LoadControls(playerInput);
         input.SetActive(true);
         SceneObjects.Make<MenuManager>("MenuManager");
         SceneObjects.Make<SoundEffectManager>("SoundEffectManager", null, sound =>

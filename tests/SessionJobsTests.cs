@@ -4,6 +4,7 @@ using FMODUnity;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -291,6 +292,35 @@ public class SessionJobsTests
             JobSteps.Press(redeem.RedeemButton);
             Assert.Equal(coins + 25, Coins(game));
             Assert.Equal(GameData.GetLocalizedUIString("Options - Redeem - Fail - Unknown"), redeem.Message.text);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // A rebind takes the next key pressed: the Inventory action's first key becomes K, the row
+    // shows it, and the controls file keeps it. Reset puts the defaults back.
+    [Fact]
+    public void ARebindTakesTheNextKeyPressedAndIsKeptInTheControlsFile()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            ControlsMenu controls = OptionsPage<ControlsMenu>(run, 3);
+            RebindControl row = controls.Infos.Single(info => info.ActionKeyboard0 == "Inventory").RebindControl;
+            InputAction inventory = GameInputManager.Instance.PlayerInput.actions["Inventory"];
+            string shown = row.ButtonKeyboard0Text.text;
+            Assert.Equal("<Keyboard>/tab", inventory.bindings[0].effectivePath);
+
+            JobSteps.Press(row.ButtonKeyboard0Rebind);
+            InputSystem.PressControl("<Keyboard>/k");
+
+            Assert.Equal("<Keyboard>/k", inventory.bindings[0].effectivePath);
+            Assert.NotEqual(shown, row.ButtonKeyboard0Text.text);
+            string file = File.ReadAllText(Path.Combine(Application.persistentDataPath, "controls", "controls.json"));
+            Assert.Contains("<Keyboard>/k", file);
+
+            JobSteps.Press(controls.ResetBindingsButton);
+            Assert.Equal("<Keyboard>/tab", inventory.bindings[0].effectivePath);
+            Assert.Equal(shown, row.ButtonKeyboard0Text.text);
+            Assert.DoesNotContain("<Keyboard>/k", File.ReadAllText(Path.Combine(Application.persistentDataPath, "controls", "controls.json")));
             Assert.Empty(run.Thrown);
         }
     }

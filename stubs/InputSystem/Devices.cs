@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests at (0, 0).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests at (0, 0).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +31,14 @@ namespace UnityEngine.InputSystem
         public static IObservable<InputControl> onAnyButtonPress
         {
             get { return anyButtonPress; }
+        }
+
+        // Stand-in only: the player presses the device control at this path ("<Keyboard>/k"). A
+        // started interactive rebinding takes it, and any button press is seen.
+        public static void PressControl(string path)
+        {
+            InputActionRebindingExtensions.RebindingOperation.ControlPressed(path);
+            AnyButtonPressed();
         }
 
         internal static void AnyButtonPressed()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's InputActionRebindingExtensions (binding overrides, saved and loaded as JSON of the override paths; interactive rebinding that waits for a device and so only ends when cancelled) and InputControlPath's readable names.
+// Stand-in for Unity's InputActionRebindingExtensions (binding overrides, saved and loaded as JSON of the override paths; interactive rebinding that takes the next control pressed (InputSystem.PressControl) unless cancelled) and InputControlPath's readable names.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -74,16 +74,41 @@ namespace UnityEngine.InputSystem
 
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex)
         {
-            return new RebindingOperation();
+            return new RebindingOperation(action, bindingIndex);
         }
 
         public sealed class RebindingOperation : IDisposable
         {
+            // The operations waiting for a control.
+            private static readonly List<RebindingOperation> waiting = new List<RebindingOperation>();
+            private readonly InputAction action;
+            private readonly int bindingIndex;
             private readonly List<string> excluded = new List<string>();
             private Action<RebindingOperation> onComplete;
             private Action<RebindingOperation> onCancel;
             private float waitForAnother;
             private bool started;
+
+            internal RebindingOperation(InputAction action, int bindingIndex)
+            {
+                this.action = action;
+                this.bindingIndex = bindingIndex;
+            }
+
+            // The first control pressed that is not excluded becomes the binding's override.
+            internal static void ControlPressed(string path)
+            {
+                foreach (RebindingOperation operation in waiting.ToArray())
+                {
+                    if (operation.started && !operation.excluded.Contains(path))
+                    {
+                        operation.started = false;
+                        waiting.Remove(operation);
+                        operation.action.ApplyBindingOverride(operation.bindingIndex, path);
+                        operation.onComplete?.Invoke(operation);
+                    }
+                }
+            }
 
             public RebindingOperation WithControlsExcluding(string path)
             {
@@ -112,11 +137,13 @@ namespace UnityEngine.InputSystem
             public RebindingOperation Start()
             {
                 started = true;
+                waiting.Add(this);
                 return this;
             }
 
             public void Cancel()
             {
+                waiting.Remove(this);
                 if (started)
                 {
                     started = false;
@@ -126,6 +153,7 @@ namespace UnityEngine.InputSystem
 
             public void Dispose()
             {
+                waiting.Remove(this);
                 started = false;
             }
         }
