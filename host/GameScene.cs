@@ -50,6 +50,7 @@ public static partial class Scenes
             FillReferences(d.Letterbox, d.Letterbox.transform, true);
             ShowItemDrops(d.ItemDropOverlay);
             BuildScreens(d);
+            BuildFarmParts(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });
@@ -166,6 +167,9 @@ public static partial class Scenes
             sprites.FrontCharacterScale = walking.FrontCharacterScale;
             sprites.BackCharacterScale = walking.BackCharacterScale;
             FillReferences(sprites, root.transform, false);
+            // The lantern the character holds up, drawn while it burns.
+            SceneObjects.Add<SpriteRenderer>(sprites.FrontLight);
+            SceneObjects.Add<SpriteRenderer>(sprites.BackLight);
         });
         return root;
     }
@@ -191,6 +195,7 @@ public static partial class Scenes
         SceneObjects.Make<Camera>("Main Camera", null, camera => SceneObjects.Add<CameraMagnet>(camera.gameObject, magnet => magnet.MagnetLocation = player));
         BuildCutscenes(section);
         PlaceDoors(section);
+        BuildFarmSection(section);
     }
 
     // ConfigData holds the designer assets: those the scene file names are loaded from data,

@@ -23,6 +23,8 @@ public class FarmWorkJobsTests
     private const long Berries = 9510;
     private const long Wood = 9511;
     private const long Axe = 9513;
+    private const long Lantern = 2525;
+    private const long LanternOil = 24019;
 
     private const long TurnipSeeds = 9212;
     private const long Trout = 9203;
@@ -40,7 +42,7 @@ public class FarmWorkJobsTests
     }
 
     [Fact]
-    public void ClickingABushPicksItAndATreeWithTheAxeInHandGivesWoodAndWearsTheAxe()
+    public void ClickingABushPicksItATreeWithTheAxeInHandGivesWoodAndTheHudsLampBurnsOilThatItsOilBoxRefills()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -58,6 +60,22 @@ public class FarmWorkJobsTests
             Assert.Equal(2, Count(game, Wood));
             StaticItem axe = game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == Axe);
             Assert.Equal(40, axe.Status["Durability"]);
+
+            // The HUD's lamp box lights the lantern, which burns its oil; the oil box refills it.
+            Give(run, Lantern, 1);
+            Give(run, LanternOil, 2);
+            LampItemBox lamp = game.Overlay.GetComponentInChildren<LampItemBox>();
+            OilItemBox oil = game.Overlay.GetComponentInChildren<OilItemBox>();
+            lamp.OnPointerClick(LeftClick);
+            Assert.True(game.PlayerCharacter.HasCondition(Condition.Lantern));
+            long full = game.PlayerCharacter.GetStat("LampOil");
+            run.RunFrames(30);
+            Assert.True(game.PlayerCharacter.GetStat("LampOil") < full);
+            oil.OnPointerClick(LeftClick);
+            Assert.Equal(full, game.PlayerCharacter.GetStat("LampOil"));
+            Assert.Equal(1, Count(game, LanternOil));
+            lamp.OnPointerClick(LeftClick);
+            Assert.False(game.PlayerCharacter.HasCondition(Condition.Lantern));
             Assert.Empty(run.Thrown);
         }
     }

@@ -36,27 +36,6 @@ public class FarmingJobsTests
         Assert.True(started());
     }
 
-    // What the game spawns for a drop (the fish landing on the bank): it is launched, then pulled
-    // to the player and collected.
-    private static GameObject DropPrefab()
-    {
-        GameObject gameObject = new GameObject("ItemDrop");
-        gameObject.SetActive(false);
-        ItemDrop drop = gameObject.AddComponent<ItemDrop>();
-        drop.Rigidbody = gameObject.AddComponent<Rigidbody>();
-        drop.Sphere = gameObject.AddComponent<SphereCollider>();
-        GameObject sprite = new GameObject("Sprite");
-        sprite.transform.SetParent(gameObject.transform);
-        drop.SpriteRenderer = sprite.AddComponent<SpriteRenderer>();
-        drop.TimeUntilMagnet = 0.5f;
-        drop.TimeUntilCollect = 0.2f;
-        drop.MaxCollectTime = 1f;
-        drop.CollectionRadius = 0.5f;
-        EngineLoop.MakeAsset(gameObject);
-        gameObject.SetActive(true);
-        return gameObject;
-    }
-
     // The player picks a hotbar box by its number key, then confirms on the tile in front of
     // them with the pad; the task runs until it is done.
     private static void Work(GameRun run, string key, Func<bool> done)
@@ -110,35 +89,12 @@ public class FarmingJobsTests
         }
     }
 
-    // A pond as the lake scene holds one: the water (a fishing spot the player may use) a step
-    // from the bank, and the bank's water spot box, where the player stands, with its catch.
-    private static Interactable Pond(GameRun run, out WaterSpot spot)
-    {
-        Vector3 bank = Player().transform.position;
-        Entity water = new Entity(BaseEntity.BaseEntityById[PondWater]);
-        run.Game.CurrentSimulation.AddEntity(water);
-        GameObject waterObject = new GameObject("Pond");
-        waterObject.SetActive(false);
-        waterObject.transform.position = bank + new Vector3(2f, 0f, 0f);
-        InteractableData data = waterObject.AddComponent<InteractableData>();
-        data.Entity = water;
-        data.BaseId = water.EntityState.Base.Id;
-        Interactable interactable = waterObject.AddComponent<Interactable>();
-        interactable.Data = data;
-        waterObject.SetActive(true);
+    private const long FishingSpot = 9006;
 
-        GameObject spotObject = new GameObject("WaterSpot");
-        spotObject.SetActive(false);
-        GameObject box = new GameObject("Bank");
-        box.transform.SetParent(spotObject.transform);
-        box.transform.position = bank;
-        box.transform.localScale = new Vector3(8f, 8f, 8f);
-        spot = spotObject.AddComponent<WaterSpot>();
-        spot.Colliders = new[] { new WaterSpotColliderInfo { Collider = box.AddComponent<BoxCollider>(), Facing = Facing.RIGHT } };
-        spot.FishingSpotInfo = ScriptableObject.CreateInstance<FishingSpotInfo>();
-        spot.FishingSpotInfo.Pieces = new[] { new FishingInfo { Name = "Pond", Weight = 1, Pieces = new[] { new FishingInfoPiece { Id = Trout, Weight = 1 } } } };
-        spotObject.SetActive(true);
-        return interactable;
+    // The pond's fishing spot that belongs to no one (the fisherman's own is his).
+    private static Interactable PublicFishingSpot()
+    {
+        return UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data != null && i.Data.BaseId == FishingSpot && i.Data.Entity.EntityState.Owner == null);
     }
 
     [Fact]
@@ -147,27 +103,28 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            game.DropPrefab = DropPrefab();
-            // The fishing screen's bite alert, and the collection book's fish page (its third
-            // category), which counts the catch.
-            FillUi(game.FishingOverlay);
-            game.CollectionOverlay.CategoryInfo = new[] { new CategoryInfo(), new CategoryInfo(), new CategoryInfo { Tags = new[] { "Fish" } } };
             // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
             // reeling game.
             game.FishingMode = 2;
-            Interactable pond = Pond(run, out WaterSpot spot);
             Give(run, FishingRod, 1);
             Give(run, WormLure, 1);
             // The family tab's lure picker equips the lure (its durability 30 moves to the player).
             game.EquipLure(game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == WormLure));
             Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
             Assert.Equal(0, Count(game, WormLure));
-            run.RunFrames(1);
-            Assert.Same(spot, game.PlayerWaterSpot);
+
+            // Away from the water the rod is no use; the player walks down to the pond's bank.
+            Assert.Null(game.PlayerWaterSpot);
+            PlayerScript player = Player();
+            Vector3 bank = PublicFishingSpot().transform.position + new Vector3(0f, 0f, 3f);
+            player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
+            run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
+            Assert.NotNull(game.PlayerWaterSpot);
+            Assert.Equal(1, game.PlayerCharacter.GetStat("Fish"));
 
             Press("Alpha1");
             run.RunFrames(1);
-            Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
+            Click(run, PublicFishingSpot(), () => game.PlayerCharacter.CurrentTask != null);
             Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
             Assert.Equal(0, Count(game, FishingRod));
 

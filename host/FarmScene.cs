@@ -1,0 +1,86 @@
+// What the Game scene and its sections hold for farm work: the drop that a catch or a gathered
+// item lands as, the HUD's lamp and oil boxes, and the pond's water spot, where the player stands
+// to fish and from which the catch is drawn. The player's water spot is the game's to set.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // The pond (the fishing spot of the first section) and the bank around it, where the player
+    // stands to fish.
+    private static readonly Vector3 PondBank = new Vector3(-20f, 0f, -40f);
+    private const float PondBankSize = 8f;
+
+    private static void BuildFarmParts(GameData data)
+    {
+        if (data.PlayerWaterSpot != null)
+        {
+            UnityEngine.Object.Destroy(data.PlayerWaterSpot.gameObject);
+            data.PlayerWaterSpot = null;
+        }
+        data.DropPrefab = DropPrefab();
+        // The HUD shows over play (the game hides it while a screen is open). Its lantern panel,
+        // shown while the player carries a light, holds the lamp box, the oil box and the oil
+        // gauge.
+        OilBar lantern = View<OilBar>("Lantern", data.Overlay.transform);
+        lantern.ShowWhenOff = true;
+        View<LampItemBox>("LampItemBox", lantern.Children.transform);
+        View<OilItemBox>("OilItemBox", lantern.Children.transform);
+        lantern.Children.SetActive(false);
+        data.Overlay.SetActive(true);
+    }
+
+    // A drop: launched, then pulled to the player and collected.
+    private static GameObject DropPrefab()
+    {
+        GameObject gameObject = new GameObject("ItemDrop");
+        gameObject.SetActive(false);
+        ItemDrop drop = SceneObjects.Add<ItemDrop>(gameObject);
+        drop.Rigidbody = gameObject.AddComponent<Rigidbody>();
+        drop.Sphere = gameObject.AddComponent<SphereCollider>();
+        drop.SpriteRenderer = SceneObjects.Make<SpriteRenderer>("Sprite", gameObject.transform);
+        drop.TimeUntilMagnet = 0.5f;
+        drop.TimeUntilCollect = 0.2f;
+        drop.MaxCollectTime = 1f;
+        drop.CollectionRadius = 0.5f;
+        return Prefab(gameObject);
+    }
+
+    private static void BuildFarmSection(string section)
+    {
+        if (section == FirstSection)
+        {
+            GameObject spotObject = new GameObject("PondWaterSpot");
+            spotObject.SetActive(false);
+            BoxCollider bank = SceneObjects.Make<BoxCollider>("Bank", spotObject.transform, box =>
+            {
+                box.transform.position = PondBank;
+                box.transform.localScale = new Vector3(PondBankSize, PondBankSize, PondBankSize);
+            });
+            SceneObjects.Add<WaterSpot>(spotObject, spot =>
+            {
+                spot.Colliders = new[] { new WaterSpotColliderInfo { Collider = bank, Facing = Facing.LEFT } };
+                spot.FishingSpotInfo = SceneObjects.Asset<FishingSpotInfo>("Assets/Config/PondFishing.json");
+            });
+            spotObject.SetActive(true);
+        }
+    }
+
+    // The collection book's categories; the third is the fish page, which counts the catch.
+    private static void BuildCollectionOverlay(CollectionOverlay book)
+    {
+        book.CategoryInfo = new[]
+        {
+            Category(book, "Crops", AchievementCompare.COOKING, "Crop"),
+            Category(book, "Food", AchievementCompare.COOKING, "Food"),
+            Category(book, "Fish", AchievementCompare.FISHING, "Fish"),
+        };
+        book.Colors = new ColorBlock[2];
+        book.CollectionItemPrefab = PrefabView<TradeItemBox>("CollectionItem").gameObject;
+    }
+
+    private static CategoryInfo Category(CollectionOverlay book, string name, AchievementCompare compare, params string[] tags)
+    {
+        return new CategoryInfo { Button = View<Button>(name + "Button", book.transform), Tags = tags, SubCategories = new TagsWithName[0], Compare = compare };
+    }
+}
