@@ -41,4 +41,46 @@ public static partial class Scenes
             Selectable = button
         };
     }
+
+    // Rows of the family tab's household list, one for each resident the player's house can
+    // hold.
+    private const int HouseholdRows = 6;
+
+    // The family tab: the household's rows, the belt's icon, and the status bars.
+    private static void BuildFamilyTab(FamilyTab tab)
+    {
+        tab.Members = Enumerable.Range(0, HouseholdRows).Select(i => Member(tab.FamilyScrollRect.transform, i)).ToArray();
+        tab.BeltIcons = new Selectable[] { View<Button>("Belt", tab.transform) };
+        tab.BeltSubIcons = new Selectable[1];
+        foreach (FamilyTab.StatusBar bar in new[] { tab.HappinessBar, tab.HealthBar, tab.HungerBar, tab.SleepBar })
+        {
+            bar.Bar = View<RectTransform>("Bar", tab.StatusPanel.transform).gameObject;
+            bar.Fill = View<RectTransform>("Fill", bar.Bar.transform);
+            bar.Icon = View<Image>("Icon", bar.Bar.transform);
+        }
+    }
+
+    // A household row: the portrait, name, relationship score and the button that shows the
+    // member's details.
+    private static FamilyTab.VillagerUI Member(Transform parent, int i)
+    {
+        Transform outer = View<RectTransform>("Member" + i, parent);
+        return new FamilyTab.VillagerUI
+        {
+            Outer = outer.gameObject,
+            Portrait = View<VillagerPortrait>("Portrait", outer),
+            Name = View<TMPro.TextMeshProUGUI>("Name", outer),
+            Score = View<VillagerScore>("Score", outer),
+            Button = View<Button>("Button", outer),
+            Fade = View<Image>("Fade", outer)
+        };
+    }
+
+    // A relationship score: five bars each way, for scores up to 100.
+    private static void BuildVillagerScore(VillagerScore score)
+    {
+        score.MaxScore = 100;
+        score.Positive = Views<RectTransform>("Positive", score.transform, 5);
+        score.Negative = Views<RectTransform>("Negative", score.transform, 5);
+    }
 }

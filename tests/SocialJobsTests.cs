@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ScriptableObjects;
 using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
@@ -75,6 +76,13 @@ public class SocialJobsTests
         run.RunFrames(1);
         Pick(run, gift);
         return bubble;
+    }
+
+    // The night passes and the player wakes.
+    private static void NextMorning(GameRun run)
+    {
+        RunToNextDay(run);
+        run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
     }
 
     private static void Play(Action<GameRun, GameData> test)
@@ -195,29 +203,68 @@ public class SocialJobsTests
         });
     }
 
+    // Two days' friendship with the orphan Pip, then the adoption papers: Pip's relationship
+    // must pass the ally threshold.
+    private static Character Adopt(GameRun run)
+    {
+        Give(run, Toy, 1);
+        Give(run, AdoptionPapers, 1);
+        SpeechBubble2 bubble = Court(run, "Pip Wren", Toy);
+        Character pip = bubble.Character;
+        Close(run, bubble);
+        NextMorning(run);
+
+        bubble = TalkTo(run, "Pip Wren");
+        Press(Choice(bubble, "Dialog - Talk"));
+        Press(Choice(bubble, "Dialog - Talk"));
+        run.RunFrames(1);
+        Press(Choice(bubble, "Dialog - Adopt"));
+        run.RunFrames(1);
+        Close(run, bubble);
+        return pip;
+    }
+
     // E4: an orphan who is the player's ally takes the adoption papers and moves in.
     [Fact]
     public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
     {
         Play((run, game) =>
         {
-            Give(run, Toy, 1);
-            Give(run, AdoptionPapers, 1);
-            SpeechBubble2 bubble = Court(run, "Pip Wren", Toy);
-            Character pip = bubble.Character;
-            Close(run, bubble);
-            RunToNextDay(run);
-
-            bubble = TalkTo(run, "Pip Wren");
-            Press(Choice(bubble, "Dialog - Talk"));
-            Press(Choice(bubble, "Dialog - Talk"));
-            run.RunFrames(1);
-            Press(Choice(bubble, "Dialog - Adopt"));
-            run.RunFrames(1);
+            Character pip = Adopt(run);
 
             Assert.Same(game.PlayerHouse, game.CharacterToHouses[pip]);
             Assert.Contains(new Tuple<Character, string>(game.PlayerCharacter, "Parent"), game.Family[pip]);
             Assert.Equal(0, Count(game, AdoptionPapers));
+        });
+    }
+
+    // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day.
+    [Fact]
+    public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
+    {
+        Play((run, game) =>
+        {
+            Character pip = Adopt(run);
+            Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
+            Assert.NotSame(farmhand, game.Professions[pip]);
+
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Assert.True(tab.gameObject.activeInHierarchy);
+            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+            Press(tab.Members[1].Button);
+            Assert.Same(pip, tab.DetailCharacter);
+            Assert.True(tab.ProfessionPanel.activeSelf);
+            tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == farmhand.DisplayName);
+            Assert.Same(farmhand, game.NextDayProfessions[pip]);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+            Assert.False(game.MenuOpen);
+
+            RunToNextDay(run);
+
+            Assert.Same(farmhand, game.Professions[pip]);
         });
     }
 
