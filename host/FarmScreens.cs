@@ -1,5 +1,5 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen.
+// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen, the crafting screen.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,5 +30,14 @@ public static partial class Scenes
     private static void BuildRepairScreen(RepairScreen screen)
     {
         screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
+    }
+
+    // The workbench's crafting screen: one blueprint list ("All"), the blueprint row and the
+    // ingredient row prefabs.
+    private static void BuildCraftingScreen(CraftingScreen screen)
+    {
+        screen.OptionLabels = new[] { new OptionLabel { Label = "All", Tags = string.Empty } };
+        screen.BlueprintItemPrefab = PrefabView<BlueprintListItem>("BlueprintItem").gameObject;
+        screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
     }
 }

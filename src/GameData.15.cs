@@ -460,6 +460,7 @@ public partial class GameData : MonoBehaviour
             }
 
             CurrentSimulation.Run(toRun, r);
+            UpdateCrafting(toRun);
             nextTick -= toRun;
 
             if (prevDay != CurrentSimulation.CurrentTime.GetDay())

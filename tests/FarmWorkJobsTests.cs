@@ -18,6 +18,8 @@ public class FarmWorkJobsTests
     private const long Wheat = 9201;
     private const long Bread = 9204;
     private const long CookingPot = 20;
+    private const long Workbench = 23;
+    private const long WoodenCrate = 9515;
     private const long BerryBush = 9500;
     private const long Tree = 9501;
     private const long Berries = 9510;
@@ -212,6 +214,38 @@ public class FarmWorkJobsTests
             Assert.Equal(Axe, letter.Items.Single().Item1.BaseItem.Id);
             Assert.Equal(50, letter.Items.Single().Item1.Status["Durability"]);
             Assert.Null(game.Repairing);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void CraftingAKnownBlueprintAtTheWorkbenchTakesItsTimeThenUsesTheWoodAndGivesTheCrate()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            // The wooden crate (blueprint 9530, three wood, an hour's work) is known from the start.
+            Give(run, Wood, 3);
+            CraftingScreen screen = game.CraftingScreen;
+
+            Click(run, WorldObject(Workbench), () => screen.gameObject.activeSelf);
+            BlueprintListItem crate = screen.BlueprintsContainer.GetComponentsInChildren<BlueprintListItem>().Single(item => item.ThisBlueprint.Id == 9530);
+            crate.OnPointerClick(LeftClick);
+            Assert.Equal(WoodenCrate, screen.ResultBox.BaseItem.Id);
+            Press(screen.CraftButton);
+            Assert.False(screen.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Equal(CraftingScreen.CraftingTaskId, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+
+            // Half an hour in, the wood is still there; at the hour the crate is made.
+            run.RunFrames(90);
+            Assert.Equal(3, Count(game, Wood));
+            Assert.Equal(0, Count(game, WoodenCrate));
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
+            Assert.Equal(0, Count(game, Wood));
+            Assert.Equal(1, Count(game, WoodenCrate));
+            Assert.False(game.CurrentCraftingData.Started);
             Assert.Empty(run.Thrown);
         }
     }
