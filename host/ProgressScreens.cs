@@ -57,6 +57,61 @@ public static partial class Scenes
         View<TextMeshProUGUI>("Text", log.QuestRequiresText.transform);
     }
 
+    // The level-up dialog: its two perk choices.
+    private static void BuildSkillUpDialog(SkillUpDialog dialog)
+    {
+        dialog.Perks = PerkChoices(dialog.SkillChoiceDialog.transform);
+        dialog.Colors = new ColorBlock[2];
+    }
+
+    private static void BuildSkillPerkDialog(SkillPerkDialog dialog)
+    {
+        dialog.Perks = PerkChoices(dialog.transform);
+        dialog.Colors = new ColorBlock[2];
+    }
+
+    private static SkillPerkUI[] PerkChoices(Transform parent)
+    {
+        return Enumerable.Range(0, 2).Select(i =>
+        {
+            Button button = View<Button>("Perk" + i, parent);
+            return new SkillPerkUI
+            {
+                Button = button,
+                Image = View<Image>("Image", button.transform),
+                Text = View<TextMeshProUGUI>("Description", button.transform)
+            };
+        }).ToArray();
+    }
+
+    // The family page's skills: a row for each skill, in the order of the skills' perk ids, with
+    // its level and experience bars and its two perk boxes.
+    private static readonly string[] Skills = { "Farming", "Foraging", "Fishing", "Social", "Crafting", "Cooking" };
+
+    private static void BuildSkillsPage(SkillsPage page)
+    {
+        page.Infos = Enumerable.Range(0, Skills.Length).Select(skill =>
+        {
+            RectTransform row = View<RectTransform>(Skills[skill], page.transform);
+            return new SkillPageInfo
+            {
+                SkillName = Skills[skill],
+                SkillLevel = View<RectTransform>("Level", row),
+                SkillExperience = View<RectTransform>("Experience", row),
+                Boxes = Enumerable.Range(0, 2).Select(level => PerkBox(row, skill, level)).ToArray()
+            };
+        }).ToArray();
+    }
+
+    private static SkillPerkBox PerkBox(Transform row, int skill, int level)
+    {
+        SkillPerkBox box = View<SkillPerkBox>("Perk" + level, row);
+        box.SkillIndex = skill;
+        box.PerkLevel = level;
+        box.RectTransform = (RectTransform)box.transform;
+        return box;
+    }
+
     // The time-to-complete line sits in a panel that the screen hides; a requirement's line of
     // text is a copy of a row holding its text.
     private static void QuestParts(TextMeshProUGUI completeTime, GameObject requiresText)

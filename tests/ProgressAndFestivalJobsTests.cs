@@ -68,52 +68,6 @@ public class ProgressAndFestivalJobsTests
     }
 
     [Fact]
-    public void SkillExperienceReachingLevelFiveOpensTheSkillUpDialogNextMorningAndThePickedPerkIsKept()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            game.ConfigData.SkillLevels = Asset<SkillLevels>(levels => levels.All = new[]
-            {
-                new SkillLevels.SkillInfo
-                {
-                    Name = "Fishing",
-                    DisplayName = "Fishing",
-                    ExperienceToLevel = new[] { 10, 20, 30, 40, 50, 60 },
-                    Perks = new[]
-                    {
-                        new SkillLevels.SkillPerkInfo { Name = "Bigger Catch", Multiplier = 1.5f },
-                        new SkillLevels.SkillPerkInfo { Name = "Quick Reel", Multiplier = 2f }
-                    }
-                }
-            });
-            SkillUpDialog dialog = game.SkillUpDialog;
-            Fill(dialog);
-            dialog.Perks = new[] { PerkChoice(dialog, "Perk1"), PerkChoice(dialog, "Perk2") };
-            // Experience from a finished quest (every action's experience goes through AddSkill).
-            Quest lesson = Quest.AddQuest(ArrivalQuest(980004, new QuestRewardInfo { Type = QuestRewardType.EXP, TrainSkill = "Fishing", Amount = 55 }));
-            run.RunUntil(() => lesson.Status != QuestStatus.ACTIVE || run.Thrown.Count > 0, 200);
-            Assert.Equal(55, game.PlayerCharacter.GetSkill("Fishing"));
-            Assert.False(dialog.gameObject.activeSelf);
-
-            RunToNextDay(run);
-            run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 200);
-            Assert.True(dialog.gameObject.activeSelf);
-            Assert.True(dialog.SkillChoiceDialog.activeSelf);
-            run.RunFrames(1);
-            dialog.Perks[0].Button.onClick.Invoke();
-            run.RunFrames(2);
-
-            Assert.Empty(run.Thrown);
-            Assert.False(dialog.gameObject.activeSelf);
-            Assert.True(game.HasPerk(1));
-            Assert.False(game.HasPerk(2));
-            Assert.Equal(1.5f, game.GetMultiplier(1));
-            Assert.Equal(1f, game.GetMultiplier(2));
-        }
-    }
-
-    [Fact]
     public void OfferingsAtTheAltarAndAFinishedQuestCompleteAPillarWhichPaysItsManaOnlyOnce()
     {
         try
@@ -255,16 +209,6 @@ public class ProgressAndFestivalJobsTests
             Assert.False(game.HasBlessing(2));
             Assert.Empty(run.Thrown);
         }
-    }
-
-    private static SkillPerkUI PerkChoice(SkillUpDialog dialog, string name)
-    {
-        return new SkillPerkUI
-        {
-            Image = SceneObjects.Make<Image>(name + "Image", dialog.transform),
-            Text = SceneObjects.Make<TextMeshProUGUI>(name + "Text", dialog.transform),
-            Button = Scenes.MakeButton(name, dialog.transform, () => { })
-        };
     }
 
     private static Dictionary<FreeSoundEffect, FreeSoundEffectInfo> SoundTable()

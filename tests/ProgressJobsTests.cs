@@ -13,9 +13,11 @@ public class ProgressJobsTests
     private const long Nails = 9202;
 
     // The night posts the data's board quests; the player takes one at the quest board, turns
-    // another down, and brings the first one's bread to its giver for the reward.
+    // another down, and brings the first one's bread to its giver for the reward. Its experience
+    // brings the social skill to level five: the next morning the skill-up dialog offers two
+    // perks, and the one picked is kept.
     [Fact]
-    public void ABoardQuestAcceptedAtTheBoardIsTurnedInToItsGiverAndARejectedOneLeavesTheBoard()
+    public void ABoardQuestTurnedInToItsGiverPaysItsRewardAndItsExperienceBringsAPerkChoiceNextMorning()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -42,12 +44,28 @@ public class ProgressJobsTests
             Assert.False(board.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
-            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Turn in Quest"));
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
+            Press(Choice(bubble, "Dialog - Turn in Quest"));
+            Press(bubble.CloseButton);
 
             Assert.Empty(run.Thrown);
             Assert.Equal(QuestStatus.COMPLETED, errand.Status);
             Assert.Equal(0, Count(game, Bread));
             Assert.Equal(3, Count(game, Nails));
+
+            SkillUpDialog skillUp = game.SkillUpDialog;
+            Assert.False(skillUp.gameObject.activeSelf);
+            RunToNextDay(run);
+            run.RunUntil(() => skillUp.gameObject.activeSelf || run.Thrown.Count > 0, 3000);
+            Assert.True(skillUp.gameObject.activeSelf);
+            Assert.True(skillUp.SkillChoiceDialog.activeSelf);
+            run.RunFrames(1);
+            Press(skillUp.Perks[1].Button);
+
+            Assert.Empty(run.Thrown);
+            Assert.False(skillUp.gameObject.activeSelf);
+            Assert.Equal(new[] { 302 }, game.SkillPerks);
+            Assert.Equal(1.5f, game.GetMultiplier(302));
         }
     }
 
