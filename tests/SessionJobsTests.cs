@@ -324,4 +324,37 @@ public class SessionJobsTests
             Assert.Empty(run.Thrown);
         }
     }
+
+    // A hat the player drew (a PNG in the mods folder's cosmetics/hats) is loaded when a game
+    // starts; the "mods" code then gives it, as often as asked.
+    [Fact]
+    public void TheModsCodeGivesTheHatsInThePlayersModsFolder()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            string hats = Path.Combine(Application.persistentDataPath, "mods", "cosmetics", "hats");
+            Directory.CreateDirectory(hats);
+            byte[] png = new byte[33];
+            new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 64, 0, 0, 0, 32 }.CopyTo(png, 0);
+            File.WriteAllBytes(Path.Combine(hats, "cap.png"), png);
+            MainMenu menu = Pause(run);
+            Scenes.Press(menu.ButtonListParent, "Quit to Title");
+            run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded, 1000);
+            Scenes.Press(UnityEngine.Object.FindObjectOfType<MainMenu>().ButtonListParent, "New Game");
+            run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
+
+            GameData game = run.Game;
+            GameplayMenu gameplay = OptionsPage<GameplayMenu>(run, 0);
+            JobSteps.Press(gameplay.RedeemCode);
+            RedeemOverlay redeem = game.MainMenu.RedeemOverlay;
+            run.RunFrames(1);
+            redeem.Input.text = "mods";
+            JobSteps.Press(redeem.RedeemButton);
+            JobSteps.Press(redeem.RedeemButton);
+
+            Assert.Equal(GameData.GetLocalizedUIString("Options - Redeem - Success"), redeem.Message.text);
+            Assert.Equal(2, game.PlayerCharacter.Inventory.Where(kvp => kvp.Key.BaseItem.Name == "cap" && kvp.Key.BaseItem.Tags.Contains("Hat")).Sum(kvp => kvp.Value));
+            Assert.Empty(run.Thrown);
+        }
+    }
 }
