@@ -185,7 +185,8 @@ public static partial class Scenes
     private static void BuildGameplayMenu(GameplayMenu gameplay)
     {
         Options(gameplay.Clock24Dropdown, 2);
-        Options(gameplay.FishingDropdown, 2);
+        // Fishing: the reeling game, or (2) a bite answered in time is a catch.
+        Options(gameplay.FishingDropdown, 3);
         Options(gameplay.LanguageDropdown, 1);
         Options(gameplay.AgingDropdown, 4);
         Options(gameplay.TaxesDropdown, 2);

@@ -103,15 +103,37 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            // The Gameplay menu's fishing option 2: a bite answered in time is a catch, with no
-            // reeling game.
-            game.FishingMode = 2;
+            // The options' Gameplay page, fishing choice 2: a bite answered in time is a catch,
+            // with no reeling game.
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+            Press("OpenMainMenu");
+            run.RunFrames(1);
+            Scenes.Press(game.MainMenu.ButtonListParent, "Options");
+            run.RunFrames(1);
+            Press(game.MainMenu.OptionsMenu.TabButtons[0]);
+            run.RunFrames(2);
+            GameplayMenu gameplay = game.MainMenu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
+            gameplay.FishingDropdown.value = 2;
+            Press(game.MainMenu.OptionsMenu.CloseButtons[0]);
+            Press("OpenMainMenu");
+            run.RunFrames(1);
+            Assert.Equal(2, game.FishingMode);
+            Assert.False(game.MenuOpen);
             Give(run, FishingRod, 1);
             Give(run, WormLure, 1);
             // The family tab's lure picker equips the lure (its durability 30 moves to the player).
-            game.EquipLure(game.PlayerCharacter.Inventory.Keys.Single(item => item.BaseItem.Id == WormLure));
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Assert.True(family.gameObject.activeInHierarchy);
+            Press(family.LureButton);
+            run.RunFrames(1);
+            game.ItemChooser.Boxes.Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == WormLure).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
             Assert.Equal(0, Count(game, WormLure));
+            Press("Family");
+            run.RunFrames(1);
+            Assert.False(game.MenuOpen);
 
             // Away from the water the rod is no use; the player walks down to the pond's bank.
             Assert.Null(game.PlayerWaterSpot);
