@@ -75,13 +75,15 @@ public static partial class Scenes
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
     }
 
-    // The bag's player page: its column of worn clothes (hat, top, bottom, shoes) and its two
-    // columns of skill buttons.
+    // The bag's player page: its column of worn clothes (hat, top, bottom, shoes), its two
+    // columns of skill buttons, and the trash can.
     private static void BuildPlayerTab(PlayerTab tab)
     {
         tab.ClothingColumn = Views<Button>("Clothing", tab.transform, 4);
         tab.SkillsOne = Views<Button>("SkillOne", tab.transform, 4);
         tab.SkillsTwo = Views<Button>("SkillTwo", tab.transform, 4);
+        // The bag page's trash can, which takes the carried stack.
+        View<TrashButton>("Trash", tab.transform);
     }
 
     // The doors that a section holds as scene objects, each named as the game looks for it: the

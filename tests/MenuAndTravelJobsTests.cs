@@ -48,6 +48,12 @@ public class MenuAndTravelJobsTests
             Assert.Equal(3, SlotCount(game.InventorySlots[1]));
             Assert.Equal(5, Count(game, Wheat));
 
+            // The trash can takes what is carried: two of the three moved.
+            boxes[1].OnPointerClick(false);
+            menu.Tabs[0].GetComponentInChildren<TrashButton>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(3, Count(game, Wheat));
+
             Press("Inventory");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
