@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -107,6 +108,38 @@ public class ProgressJobsTests
             Assert.Empty(run.Thrown);
             Assert.Equal(QuestStatus.FAILED, errand.Status);
             Assert.False(game.GameOver);
+        }
+    }
+
+    // The calendar in the square opens the tabbed menu on its map page; the family page's Calendar
+    // button shows the month, with the market day icon on each week's last day.
+    [Fact]
+    public void TheCalendarObjectOpensTheMapAndTheFamilyPagesCalendarShowsTheMarketDays()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            TabbedMenu menu = game.TabbedMenu;
+
+            // The game's clock starts once the day's schedule is made.
+            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            Click(run, WorldObject(32), () => menu.Tabs[4].activeInHierarchy);
+            Press(menu.TabButtons[1]);
+            run.RunFrames(1);
+            Press(menu.Tabs[1].GetComponent<FamilyTab>().CalenderButton);
+            run.RunFrames(1);
+            QuestBoard calendar = game.CalenderOverlay;
+            Assert.True(calendar.gameObject.activeInHierarchy);
+
+            Sprite market = game.ConfigData.Holidays.MarketDayIcon;
+            Assert.NotNull(market);
+            Assert.Subset(calendar.CalendarHovers.Select(hover => hover.Item2).ToHashSet(), new HashSet<int> { 6, 13, 20 });
+            Assert.Same(market, calendar.Boxes[13].GetChild(1).GetComponentInChildren<Image>().sprite);
+            Assert.Empty(calendar.Boxes[5].GetChild(1).Cast<Transform>());
+            Press(calendar.CancelButtons[0]);
+            Assert.False(calendar.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
         }
     }
 
