@@ -112,6 +112,32 @@ public static partial class Scenes
         return box;
     }
 
+    // The altar's screen: a requirement panel (a button and its line) is copied from its prefab
+    // for each of the pillar's requirements.
+    private static void BuildPillarScreen(PillarScreen screen)
+    {
+        Object.DestroyImmediate(screen.PillarPanel.gameObject);
+        screen.PillarPanel = PrefabView<PillarPanel>("PillarPanel");
+    }
+
+    // The three blessing cards, each with its text, its image and a villager's portrait.
+    private static void BuildBlessingDialog(BlessingDialog dialog)
+    {
+        dialog.Cards = Enumerable.Range(0, 3).Select(i =>
+        {
+            Button button = View<Button>("Card" + i, dialog.transform);
+            GameObject portrait = View<RectTransform>("Portrait", button.transform).gameObject;
+            return new BlessingCard
+            {
+                Button = button,
+                Text = View<TextMeshProUGUI>("Description", button.transform),
+                Image = View<Image>("Image", button.transform),
+                PortraitGO = portrait,
+                Portrait = View<VillagerPortrait>("VillagerPortrait", portrait.transform)
+            };
+        }).ToArray();
+    }
+
     // The time-to-complete line sits in a panel that the screen hides; a requirement's line of
     // text is a copy of a row holding its text.
     private static void QuestParts(TextMeshProUGUI completeTime, GameObject requiresText)

@@ -45,6 +45,7 @@ public class BlessingDialog : MonoBehaviour
         // null.
         GameData.Instance.Blessings.Add(new BlessingData {Character = Cards[i].PortraitGO.activeInHierarchy ? Cards[i].Portrait.Character : null, Duration = 21, Id = Cards[i].Id});
         Chosen = Cards[i].Id;
+        CloseDialog();
     }
     
     private void Update()
@@ -117,5 +118,6 @@ public class BlessingDialog : MonoBehaviour
 
     public void CloseDialog()
     {
+        gameObject.SetActive(false);
     }
 }

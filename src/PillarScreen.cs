@@ -349,6 +349,7 @@ public class PillarScreen : MonoBehaviour
             if (!_data.Finished)
             {
                 GameData.Instance.AddToPlayerInventory(new System.Tuple<StaticItem, int>(GameData.Mana, GameData.Instance.ConfigData.PillarInfos.ManaReward));
+                GameData.Instance.BlessingDialog.Initialize();
             }
             _data.Finished = true;
         }

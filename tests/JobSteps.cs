@@ -42,28 +42,6 @@ public static class JobSteps
         return GameObject.Find(name).GetComponent<WalkingScript>().Character;
     }
 
-    // A world entity of a kind the base data does not hold, with its clickable object a few steps
-    // from the player, that the player's click treats as clickId.
-    public static Interactable Place(GameRun run, BaseEntity baseEntity, long clickId, out Entity entity)
-    {
-        BaseEntity.BaseEntityById[baseEntity.Id] = baseEntity;
-        entity = new Entity(baseEntity);
-        run.Game.CurrentSimulation.AddEntity(entity);
-        GameObject gameObject = new GameObject(baseEntity.Name);
-        gameObject.SetActive(false);
-        gameObject.transform.position = Player().transform.position + new Vector3(3f, 0f, 0f);
-        InteractableData data = gameObject.AddComponent<InteractableData>();
-        data.Entity = entity;
-        data.BaseId = clickId;
-        Interactable interactable = gameObject.AddComponent<Interactable>();
-        interactable.Data = data;
-        gameObject.SetActive(true);
-        // Left out of the scene's interactable updates, which would set its click id back to its
-        // entity's kind.
-        InteractableUpdater.Unregister(data);
-        return interactable;
-    }
-
     // The world object of this kind that the game spawned in the player's section.
     public static Interactable WorldObject(long baseId)
     {
@@ -147,25 +125,6 @@ public static class JobSteps
     public static int Count(Dictionary<StaticItem, int> inventory, BaseItem item)
     {
         return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
-    }
-
-    // A screen's parts as its prefab holds them: its unset references filled the way the host
-    // fills a scene component's references.
-    public static void Fill(Component component)
-    {
-        Scenes.FillReferences(component, component.transform, true);
-    }
-
-    // A portrait draws the character with a flat sprite rig laid out on a RectTransform.
-    public static void FillPortrait(VillagerPortrait portrait)
-    {
-        GameObject sprite = new GameObject("Sprite");
-        sprite.SetActive(false);
-        sprite.AddComponent<RectTransform>();
-        sprite.transform.SetParent(portrait.transform);
-        portrait.Sprite = SceneObjects.Add<CharacterSpriteReferencesFlat>(sprite, Fill);
-        sprite.SetActive(true);
-        Fill(portrait);
     }
 
     // A UI object as a prefab or scene holds it: a RectTransform, the component, and the

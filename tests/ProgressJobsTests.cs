@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
@@ -140,6 +141,106 @@ public class ProgressJobsTests
             Press(calendar.CancelButtons[0]);
             Assert.False(calendar.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
+        }
+    }
+
+    // At the altar the player offers bread toward the data's pillar; the offering that completes
+    // it pays the pillar's mana once and offers three blessings. The one taken holds for 21 days,
+    // counted down each night.
+    [Fact]
+    public void BreadOfferedAtTheAltarCompletesItsPillarWhichPaysItsManaOnceAndGrantsTheBlessingTaken()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Bread, 5);
+            PillarScreen altar = game.PillarScreen;
+
+            Click(run, WorldObject(37), () => altar.gameObject.activeSelf);
+            PillarPanel bread = altar.PanelParent.GetChild(0).GetComponent<PillarPanel>();
+            Assert.Equal("Bread 0/3", bread.Text.text);
+            Press(bread.Button);
+            ItemChooserBox box = game.ItemChooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == Bread);
+            box.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+
+            Assert.Equal("Bread 3/3", bread.Text.text);
+            Assert.False(bread.Button.gameObject.activeSelf);
+            Assert.Equal(2, Count(game, Bread));
+            Assert.True(game.PillarsData.All[0].Finished);
+            Assert.Equal(5, Count(game, GameData.Mana.BaseItem.Id));
+            BlessingDialog blessings = game.BlessingDialog;
+            Assert.True(blessings.gameObject.activeSelf);
+            run.RunFrames(1);
+            Press(blessings.Cards[1].Button);
+            Assert.False(blessings.gameObject.activeSelf);
+            Assert.Equal(21, game.GetBlessing(2).Duration);
+            Assert.Equal(1.5f, game.GetBlessingMultiplier(2));
+            Assert.Equal(1f, game.GetBlessingMultiplier(1));
+            Press(altar.CloseButton);
+            run.RunFrames(1);
+            Assert.False(altar.gameObject.activeSelf);
+
+            Click(run, WorldObject(37), () => altar.gameObject.activeSelf);
+            Assert.Equal(5, Count(game, GameData.Mana.BaseItem.Id));
+            Assert.False(blessings.gameObject.activeSelf);
+            Press(altar.CloseButton);
+            RunToNextDay(run);
+            Assert.Equal(20, game.GetBlessing(2).Duration);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The broken bridge lists the data's materials: without them the player can only say no;
+    // with them, yes repairs it and uses them.
+    [Fact]
+    public void TheBrokenBridgeIsRepairedOnlyWithItsMaterials()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            YesNoDialog dialog = game.YesNoDialog;
+            Give(run, Nails, 2);
+            Interactable bridge = WorldObject(8);
+
+            Click(run, bridge, () => dialog.gameObject.activeSelf);
+            Assert.Contains("Nails 2/3", dialog.DialogText.text);
+            Assert.False(dialog.YesButton.interactable);
+            Press(dialog.NoButton);
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Equal(0, bridge.Data.Entity.EntityState.Status["Constructed"]);
+
+            Give(run, Nails, 3);
+            Click(run, bridge, () => dialog.gameObject.activeSelf);
+            Assert.Contains("Nails 5/3", dialog.DialogText.text);
+            Press(dialog.YesButton);
+            run.RunUntil(() => bridge.Data.Entity.EntityState.Status["Constructed"] == 1 || run.Thrown.Count > 0, 300);
+
+            Assert.Empty(run.Thrown);
+            Assert.Equal(1, bridge.Data.Entity.EntityState.Status["Constructed"]);
+            Assert.Equal(2, Count(game, Nails));
+            Assert.False(game.MenuOpen);
+        }
+    }
+
+    // The boulder in the square only says what it is.
+    [Fact]
+    public void TheBoulderShowsItsNoticeUntilThePlayerClosesIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            YesNoDialog alert = game.AlertDialog;
+            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+
+            Click(run, WorldObject(38), () => alert.gameObject.activeSelf);
+            Assert.Equal("Boulder Popup", alert.DialogText.text);
+            Assert.True(game.MenuOpen);
+            Press(alert.YesButton);
+
+            Assert.Empty(run.Thrown);
+            Assert.False(alert.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
         }
     }
 
