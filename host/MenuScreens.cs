@@ -84,6 +84,8 @@ public static partial class Scenes
         tab.SkillsTwo = Views<Button>("SkillTwo", tab.transform, 4);
         // The bag page's trash can, which takes the carried stack.
         View<TrashButton>("Trash", tab.transform);
+        // The collection book's button opens the book.
+        tab.CollectionBook.onClick.AddPersistentListener(sceneGame, typeof(GameData).GetMethod(nameof(GameData.OpenCollectionScreen)));
     }
 
     // The doors that a section holds as scene objects, each named as the game looks for it: the

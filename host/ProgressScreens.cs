@@ -138,6 +138,19 @@ public static partial class Scenes
         }).ToArray();
     }
 
+    // The tutorial page: a button for each section of the guide, and the section's page that the
+    // scroll view shows.
+    private static readonly string[] TutorialSections = { "Farming", "Villagers", "Quests", "Festivals" };
+
+    private static void BuildTutorialTab(TutorialTab tab)
+    {
+        tab.Sections = TutorialSections.Select(name => new TutorialSectionInfo
+        {
+            Button = View<Button>(name + "Button", tab.ButtonsScroll.transform),
+            Section = View<RectTransform>(name, tab.Scroll.transform).gameObject
+        }).ToArray();
+    }
+
     // The time-to-complete line sits in a panel that the screen hides; a requirement's line of
     // text is a copy of a row holding its text.
     private static void QuestParts(TextMeshProUGUI completeTime, GameObject requiresText)

@@ -23,12 +23,15 @@ public static partial class Scenes
     // once is found by the field's name).
     private static readonly Dictionary<Type, List<Component>> sceneScreens = new Dictionary<Type, List<Component>>();
     private static readonly Dictionary<string, Component> sceneScreensByName = new Dictionary<string, Component>();
+    // The scene's GameData, which some buttons call.
+    private static GameData sceneGame;
     // The views being built, outermost first.
     private static readonly List<Component> viewPath = new List<Component>();
 
     // GameData's screens: each one whole, and known to the others.
     private static void BuildScreens(GameData data)
     {
+        sceneGame = data;
         sceneScreens.Clear();
         sceneScreensByName.Clear();
         List<Component> screens = new List<Component>();

@@ -144,6 +144,61 @@ public class ProgressJobsTests
         }
     }
 
+    // The bag's player page holds the collection book's button; the book lists each category's
+    // items, those not yet collected greyed out.
+    [Fact]
+    public void TheCollectionBookOpensFromTheBagAndListsACategorysItems()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            CollectionOverlay book = game.CollectionOverlay;
+
+            Press("Inventory");
+            run.RunFrames(1);
+            Press(game.TabbedMenu.Tabs[0].GetComponent<PlayerTab>().CollectionBook);
+            Assert.True(book.gameObject.activeInHierarchy);
+            run.RunFrames(1);
+            Press(book.CategoryInfo[1].Button);
+            TradeItemBox[] items = book.ContentContainer.GetComponentsInChildren<TradeItemBox>();
+            Assert.Contains(items, item => item.StaticItem.BaseItem.Id == Bread);
+            Assert.Equal("0/" + items.Length, book.Amount.text);
+            Press(book.CloseButton);
+
+            Assert.Empty(run.Thrown);
+            Assert.False(book.gameObject.activeSelf);
+        }
+    }
+
+    // The tutorial key opens the tabbed menu's guide; a section's button shows that section.
+    [Fact]
+    public void TheTutorialKeyOpensTheGuideAndASectionsButtonShowsIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            TabbedMenu menu = game.TabbedMenu;
+
+            Press("TutorialTab");
+            run.RunFrames(1);
+            Assert.True(menu.Tabs[5].activeInHierarchy);
+            TutorialTab guide = menu.Tabs[5].GetComponent<TutorialTab>();
+            Press(guide.Sections[2].Button);
+
+            Assert.True(guide.Sections[2].Section.activeSelf);
+            Assert.False(guide.Sections[0].Section.activeSelf);
+            Assert.Same(guide.Sections[2].Section.transform, guide.Scroll.content);
+            Press("TutorialTab");
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+            Assert.False(menu.gameObject.activeSelf);
+        }
+    }
+
     // At the altar the player offers bread toward the data's pillar; the offering that completes
     // it pays the pillar's mana once and offers three blessings. The one taken holds for 21 days,
     // counted down each night.
