@@ -1,4 +1,4 @@
-// What the Game scene and its sections hold for farm work: the drop that a catch or a gathered
+// What the Game scene and its sections hold for farm work: the animals' prefabs, the drop that a catch or a gathered
 // item lands as, the HUD's lamp and oil boxes, and the pond's water spot, where the player stands
 // to fish and from which the catch is drawn. The player's water spot is the game's to set.
 using UnityEngine;
@@ -19,6 +19,16 @@ public static partial class Scenes
             data.PlayerWaterSpot = null;
         }
         data.DropPrefab = DropPrefab();
+        // The quality stars (bronze, silver, gold) are art the data leaves out: blank sprites.
+        if (data.ConfigData.QualityStarSprites.All.Length == 0)
+        {
+            data.ConfigData.QualityStarSprites.All = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
+        }
+        foreach (AnimalPrefab animal in data.ConfigData.AnimalPrefabs.Items)
+        {
+            animal.Prefab = AnimalRig(animal.Name);
+            animal.ImagePrefab = PrefabView<RectTransform>(animal.Name + "Image").gameObject;
+        }
         // The HUD shows over play (the game hides it while a screen is open). Its lantern panel,
         // shown while the player carries a light, holds the lamp box, the oil box and the oil
         // gauge.
@@ -28,6 +38,29 @@ public static partial class Scenes
         View<OilItemBox>("OilItemBox", lantern.Children.transform);
         lantern.Children.SetActive(false);
         data.Overlay.SetActive(true);
+    }
+
+    // An animal as its prefab holds it: a character rig with the spots beside it where the
+    // player pets it and where the product is collected.
+    private static GameObject AnimalRig(string name)
+    {
+        GameObject rig = BuildCharacterRig(name);
+        SceneObjects.Add<PetPositions>(rig, spots =>
+        {
+            spots.Offsets = new[] { new Vector3(-1f, 0f, 0f) };
+            spots.Facings = new[] { Facing.LEFT };
+            spots.PlayerFacings = new[] { Facing.RIGHT };
+            spots.GatherOffsets = new[] { new Vector3(0f, 0f, -1f) };
+            spots.GatherFacings = new[] { Facing.LEFT };
+            spots.GatherPlayerFacings = new[] { Facing.RIGHT };
+            rig.GetComponent<WalkingScript>().PetPositions = spots;
+        });
+        return Prefab(rig);
+    }
+
+    private static Sprite BlankSprite()
+    {
+        return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
     }
 
     // A drop: launched, then pulled to the player and collected.

@@ -172,44 +172,23 @@ public class FarmingJobsTests
         }
     }
 
-    // An adult cow of the player's, as the animal shop hands one over, in the field a few steps
-    // away; its prefab's pet and milking spots are beside it.
+    // The player's cow that the game spawned in the pasture.
     private static WalkingScript Cow(GameRun run, out Character cow)
     {
-        GameData game = run.Game;
-        AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
-        cow = new Character(info.Name, "Bill", Gender.FEMALE, new BlankArtificialIntellegence());
-        cow.FirstNameToken = info.Name;
-        cow.FirstNameTable = StringTableId.ANIMAL_STRINGS;
-        cow.Type = AnimalType.COW;
-        cow.AddCondition(new CurrentCondition { BaseCondition = Condition.NoNeeds });
-        cow.SetStat("Age", info.AdultAge * 86400);
-        cow.SetStat("DeathAge", info.OldestAge);
-        cow.Owner = game.PlayerCharacter;
-        Vector3 field = Player().transform.position + new Vector3(4f, 0f, 0f);
-        cow.Location = new UnityLocation { Scene = Scenes.FirstSection, First = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection].Values.First(), LastKnownLocation = new SerializableVector3(field) };
-        game.CurrentSimulation.AllCharacters.Add(cow);
-        game.CurrentSimulation.Characters.Add(cow);
-
-        GameObject rig = Scenes.BuildCharacterRig(cow.FullName);
-        rig.transform.position = field;
-        PetPositions spots = rig.AddComponent<PetPositions>();
-        spots.Offsets = new[] { new Vector3(-1f, 0f, 0f) };
-        spots.Facings = new[] { Facing.LEFT };
-        spots.PlayerFacings = new[] { Facing.RIGHT };
-        spots.GatherOffsets = new[] { new Vector3(0f, 0f, -1f) };
-        spots.GatherFacings = new[] { Facing.LEFT };
-        spots.GatherPlayerFacings = new[] { Facing.RIGHT };
-        WalkingScript walking = rig.GetComponent<WalkingScript>();
-        walking.Character = cow;
-        walking.PetPositions = spots;
-        rig.SetActive(true);
+        cow = run.Game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == run.Game.PlayerCharacter);
+        Character own = cow;
+        WalkingScript walking = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == own);
         return walking;
     }
 
-    private static void ClickAnimal(WalkingScript animal)
+    // The player walks up to the animal (within reach of its spots) and clicks it.
+    private static void ClickAnimal(GameRun run, WalkingScript animal)
     {
-        Player().OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        PlayerScript player = Player();
+        Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
+        player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = near } });
+        run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
+        player.OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
     [Fact]
@@ -218,11 +197,29 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            WalkingScript animal = Cow(run, out Character cow);
             run.RunFrames(1);
+            WalkingScript animal = Cow(run, out Character cow);
 
-            // With empty hands the player walks to the pet spot and pets the cow: a day's love.
-            ClickAnimal(animal);
+            // Overnight the cow fills with a day's milk; the milk pail in hand collects it.
+            RunToNextDay(run);
+            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            Assert.True(cow.GetStat("Product", 0) >= 1000);
+            Give(run, MilkPail, 1);
+            Press("Alpha1");
+            run.RunFrames(1);
+            Assert.Equal(MilkPail, game.GetEquippedItem().BaseItem.Id);
+            ClickAnimal(run, animal);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+            Assert.Equal(7004, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            Assert.Equal(1, Count(game, Milk));
+            Assert.Equal(0, cow.GetStat("Product"));
+
+            // With empty hands the player pets the cow: a day's love.
+            Press("Alpha1");
+            run.RunFrames(1);
+            Assert.Null(game.GetEquippedItem());
+            ClickAnimal(run, animal);
             run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
             Assert.Empty(run.Thrown);
             Assert.Equal(7001, game.PlayerCharacter.CurrentTask.BaseTask.Id);
@@ -231,29 +228,14 @@ public class FarmingJobsTests
             Assert.Equal(game.CurrentSimulation.CurrentTime.GetTotalDay(), cow.GetStat("LastPet"));
             run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
 
-            // A day's production has filled the cow (Product 1000); the milk pail in hand
-            // collects it.
-            cow.SetStat("Product", 1000);
-            Give(run, MilkPail, 1);
-            Press("Alpha1");
-            run.RunFrames(1);
-            ClickAnimal(animal);
-            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
-            Assert.Equal(7004, game.PlayerCharacter.CurrentTask.BaseTask.Id);
-            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
-            Assert.Equal(1, Count(game, Milk));
-            Assert.Equal(0, cow.GetStat("Product"));
-
-            // Within the pet cooldown a click opens the cow's panel (it shows the love star, from
-            // the quality star art); typing a name renames it.
+            // Within the pet cooldown a click opens the cow's panel; typing a name renames it.
+            ClickAnimal(run, animal);
+            run.RunUntil(() => game.AnimalOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 100);
             AnimalOverlay panel = game.AnimalOverlay;
-            FillUi(panel);
-            game.ConfigData.QualityStarSprites.All = new Sprite[3];
-            ClickAnimal(animal);
             Assert.True(panel.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
-            panel.NameInput.text = "Daisy";
-            Assert.Equal("Daisy", cow.DisplayFirstName);
+            panel.NameInput.text = "Buttercup";
+            Assert.Equal("Buttercup", cow.DisplayFirstName);
             Assert.Empty(run.Thrown);
         }
     }
