@@ -46,6 +46,16 @@ public static partial class Scenes
         QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
     }
 
+    // A villager's quest as the speech bubble shows it.
+    private static void BuildQuestDescriptionOverlay(QuestDescriptionOverlay overlay)
+    {
+        overlay.Required = Views<TradeItemBox>("Required", overlay.transform, QuestSlots);
+        overlay.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", overlay.transform, QuestSlots);
+        overlay.Reward = Views<TradeItemBox>("Reward", overlay.transform, QuestSlots);
+        overlay.RewardOr = Views<TextMeshProUGUI>("RewardOr", overlay.transform, QuestSlots);
+        QuestParts(overlay.CompleteTime, overlay.QuestRequiresText);
+    }
+
     // The quest log, the tabbed menu's quests page.
     private static void BuildQuestOverlay(QuestOverlay log)
     {

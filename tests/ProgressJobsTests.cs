@@ -112,6 +112,31 @@ public class ProgressJobsTests
         }
     }
 
+    // A villager with a request shows it from the speech bubble; the player takes it there.
+    [Fact]
+    public void AVillagersRequestViewedFromTheSpeechBubbleIsAccepted()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            RunToNextDay(run);
+            run.RunUntil(() => !game.Sleeping, 3000);
+            QuestDescriptionOverlay request = game.QuestDescriptionOverlay;
+
+            Press(Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
+            Assert.True(request.gameObject.activeSelf);
+            Assert.Equal("A Trout for Supper", request.QuestTitle.text);
+            Assert.Equal("0/1", request.Required[0].QuantityText.text);
+            run.RunFrames(1);
+            Press(request.AcceptButton);
+
+            Assert.Empty(run.Thrown);
+            Assert.False(request.gameObject.activeSelf);
+            Assert.Empty(game.PeopleQuests);
+            Assert.Equal(QuestStatus.ACTIVE, Assert.Single(game.Quests, quest => quest.BaseId == 9704).Status);
+        }
+    }
+
     // The calendar in the square opens the tabbed menu on its map page; the family page's Calendar
     // button shows the month, with the market day icon on each week's last day.
     [Fact]
