@@ -68,6 +68,17 @@ public class ProgressJobsTests
             Assert.False(skillUp.gameObject.activeSelf);
             Assert.Equal(new[] { 302 }, game.SkillPerks);
             Assert.Equal(1.5f, game.GetMultiplier(302));
+
+            // The family page's skills show the social level and the perk taken.
+            Press("Family");
+            run.RunFrames(1);
+            FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Press(family.SkillButton);
+            run.RunFrames(1);
+            SkillPageInfo social = family.SkillsPage.Infos.Single(info => info.SkillName == "Social");
+            Assert.Equal(0.5f, social.SkillLevel.localScale.y);
+            Assert.Same(game.ConfigData.SkillLevels.All[3].Perks[1].Sprite, social.Boxes[0].PerkImage.sprite);
+            Assert.Empty(run.Thrown);
         }
     }
 
