@@ -1,5 +1,5 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen, the crafting screen.
+// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen, the crafting screen, the butcher's screen.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,5 +39,14 @@ public static partial class Scenes
         screen.OptionLabels = new[] { new OptionLabel { Label = "All", Tags = string.Empty } };
         screen.BlueprintItemPrefab = PrefabView<BlueprintListItem>("BlueprintItem").gameObject;
         screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
+    }
+
+    // The butcher's screen: its close button, and the panel prefab it lists each animal with (a
+    // box for each product).
+    private static void BuildButcherScreen(ButcherScreen screen)
+    {
+        UnityEngine.Object.Destroy(screen.AnimalPanel);
+        screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
+        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 }

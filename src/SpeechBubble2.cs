@@ -1578,7 +1578,7 @@ public class SpeechBubble2 : MonoBehaviour
                     for (int animal = 0; animal < GameData.Instance.CurrentSimulation.Characters.Count; animal++)
                     {
                         // Animals already entered in the Fall Festival cannot be butchered.
-                        if (GameData.Instance.CurrentSimulation.Characters[animal].Owner == GameData.Instance.PlayerCharacter && GameData.Instance.CurrentSimulation.Characters[animal].GetStat("FallFestival") == 0) 
+                        if (GameData.Instance.CurrentSimulation.Characters[animal].Owner == GameData.Instance.PlayerCharacter && GameData.Instance.CurrentSimulation.Characters[animal].GetStat("FallFestival", 0L) == 0) 
                         {
                             Character C = GameData.Instance.CurrentSimulation.Characters[animal];
                             AnimalPrefab animalPrefab = GameData.Instance.AnimalTypeToInfo[C.Type];

@@ -246,33 +246,27 @@ public class FarmingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            WalkingScript animal = Cow(run, out Character cow);
+            run.RunFrames(1);
+            Cow(run, out Character cow);
             AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
             Give(run, GameData.Coin.BaseItem.Id, 100);
-            int coins = Count(game, GameData.Coin.BaseItem.Id);
-            // The butcher screen's prefab: one panel per animal, with a box per product, the
-            // animal's picture (blank art) on it; and the yes/no dialog it asks through.
-            ButcherScreen screen = game.ButcherMenu;
-            FillUi(screen);
-            screen.AnimalPanel = Prefab<AnimalPanel>(panel => panel.ItemPanels = new[] { Ui<ItemPanel>("Product", panel.transform) });
-            info.ImagePrefab = Prefab<RectTransform>();
-            FillUi(game.YesNoDialog);
 
-            // The butcher's "Butcher" talk option opens the screen, listing the adult cow.
-            game.OpenButcherMenu();
+            // The butcher's "Butcher" choice opens the screen, listing the adult cow.
+            Press(Choice(TalkTo(run, "Gus Hollow"), "Dialog - Butcher"));
             run.RunFrames(1);
+            ButcherScreen screen = game.ButcherMenu;
+            Assert.True(screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             AnimalPanel cowPanel = Assert.Single(screen.Panels);
             Assert.Same(cow, cowPanel.Animal);
-            Assert.True(cowPanel.ButcherButton.interactable);
             Assert.Equal("x3", cowPanel.ItemPanels[0].AmountText.text);
 
             // The butcher asks first; the player says yes.
-            cowPanel.ButcherButton.onClick.Invoke();
+            Press(cowPanel.ButcherButton);
             run.RunFrames(1);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
-            game.YesNoDialog.YesButton.onClick.Invoke();
-            Assert.Equal(coins - info.ButcherCost, Count(game, GameData.Coin.BaseItem.Id));
+            Press(game.YesNoDialog.YesButton);
+            Assert.Equal(100 - info.ButcherCost, Count(game, GameData.Coin.BaseItem.Id));
             Assert.Equal(3, Count(game, Beef));
             Assert.DoesNotContain(cow, game.CurrentSimulation.Characters);
             Assert.Null(cow.Owner);
