@@ -13,6 +13,7 @@ public class ProgressJobsTests
 {
     private const long Bread = 9204;
     private const long Nails = 9202;
+    private const long BlastingPowder = 25283;
 
     // The night posts the data's board quests; the player takes one at the quest board, turns
     // another down, and brings the first one's bread to its giver for the reward. Its experience
@@ -313,25 +314,33 @@ public class ProgressJobsTests
         }
     }
 
-    // The boulder in the square only says what it is.
+    // The boulder in the square only shows its notice, until the player comes with blasting
+    // powder in hand: then they crack it, and the powder is used up.
     [Fact]
-    public void TheBoulderShowsItsNoticeUntilThePlayerClosesIt()
+    public void TheBoulderShowsItsNoticeAndIsCrackedWithBlastingPowder()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
             YesNoDialog alert = game.AlertDialog;
-            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            Give(run, BlastingPowder, 1);
+            Interactable boulder = WorldObject(38);
 
-            Click(run, WorldObject(38), () => alert.gameObject.activeSelf);
+            Click(run, boulder, () => alert.gameObject.activeSelf);
             Assert.Equal("Boulder Popup", alert.DialogText.text);
-            Assert.True(game.MenuOpen);
             Press(alert.YesButton);
-
-            Assert.Empty(run.Thrown);
             Assert.False(alert.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
+
+            Press("Alpha1");
+            run.RunFrames(1);
+            Assert.Equal(BlastingPowder, game.GetEquippedItem().BaseItem.Id);
+            Click(run, boulder, () => game.PlayerCharacter.CurrentTask != null);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 300);
+
+            Assert.Empty(run.Thrown);
+            Assert.Equal(1, boulder.Data.Entity.EntityState.Status["Cracked"]);
+            Assert.Equal(0, Count(game, BlastingPowder));
         }
     }
 
