@@ -8,9 +8,8 @@ using Xunit;
 using static JobSteps;
 
 // Jobs C1 (farming), C3 (fishing) and C6 (animals), played on a new game as the player reaches
-// them. The base data holds the farm tile (entity 6000), its plot, the tools, seeds, rod, fish and
-// the farm, fishing and animal tasks; a test places in the section what the pond or the barn
-// scene would hold (the water spot, the animal).
+// them: the farm plot laid out around the start, the pond's fishing spot inside its water spot,
+// the player's cow in the pasture and the village's butcher.
 [Collection("Engine")]
 public class FarmingJobsTests
 {
@@ -21,7 +20,6 @@ public class FarmingJobsTests
     private const long FishingRod = 9214;
     private const long WormLure = 9215;
     private const long Trout = 9203;
-    private const long PondWater = 9008;
     private const long Milk = 3507;
     private const long MilkPail = 9217;
     private const long Beef = 9218;

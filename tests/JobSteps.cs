@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SocialSimulator;
 using SocialSimulator.Data;
 using TMPro;
@@ -11,9 +10,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // The steps the job tests take on a running game as the player takes them (clicking objects and
-// villagers, pressing buttons and keys, waiting for the night), what they give and count, the
-// parts of a screen's prefab that the host builds bare, and the bare GameData that the character
-// tests run on.
+// villagers, pressing buttons and keys, waiting for the night), what they give and count, and the
+// bare GameData that the character tests run on.
 public static class JobSteps
 {
     // A GameData with no game around it, holding the simulation, for tests that run characters
@@ -125,67 +123,5 @@ public static class JobSteps
     public static int Count(Dictionary<StaticItem, int> inventory, BaseItem item)
     {
         return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
-    }
-
-    // A UI object as a prefab or scene holds it: a RectTransform, the component, and the
-    // component's unset references filled with child objects (containers active, the game's own
-    // behaviours inactive until the screen opens them).
-    public static T Ui<T>(string name, Transform parent) where T : Component
-    {
-        GameObject gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.SetParent(parent);
-        gameObject.AddComponent<RectTransform>();
-        T component = gameObject.AddComponent<T>();
-        SceneObjects.FillDefaults(component);
-        FillUi(component);
-        return component;
-    }
-
-    // A UI component's unset references filled as Ui does: each a child object laid out by a
-    // RectTransform.
-    public static void FillUi(Component component)
-    {
-        if (!(component.transform is RectTransform))
-        {
-            component.gameObject.AddComponent<RectTransform>();
-        }
-        foreach (FieldInfo field in component.GetType().GetFields())
-        {
-            Type type = field.FieldType;
-            if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
-            {
-                continue;
-            }
-            GameObject child = new GameObject(field.Name);
-            child.SetActive(false);
-            child.transform.SetParent(component.transform);
-            child.AddComponent<RectTransform>();
-            if (type == typeof(GameObject))
-            {
-                field.SetValue(component, child);
-            }
-            else if (type != typeof(Transform) && type != typeof(RectTransform))
-            {
-                Component added = (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(child, null);
-                SceneObjects.FillDefaults(added);
-                field.SetValue(component, added);
-            }
-            else
-            {
-                field.SetValue(component, child.transform);
-            }
-            child.SetActive(type.Assembly != typeof(GameData).Assembly);
-        }
-    }
-
-    // A UI prefab (see Ui), outside the scene and active when instantiated.
-    public static GameObject Prefab<T>(Action<T> setup = null) where T : Component
-    {
-        T component = Ui<T>(typeof(T).Name, null);
-        setup?.Invoke(component);
-        EngineLoop.MakeAsset(component.gameObject);
-        component.gameObject.SetActive(true);
-        return component.gameObject;
     }
 }
