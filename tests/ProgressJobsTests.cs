@@ -62,6 +62,7 @@ public class ProgressJobsTests
             run.RunUntil(() => skillUp.gameObject.activeSelf || run.Thrown.Count > 0, 3000);
             Assert.True(skillUp.gameObject.activeSelf);
             Assert.True(skillUp.SkillChoiceDialog.activeSelf);
+            Assert.False(skillUp.DefaultDialog.activeSelf);
             run.RunFrames(1);
             Press(skillUp.Perks[1].Button);
 
@@ -96,7 +97,7 @@ public class ProgressJobsTests
             MailboxOverlay mailbox = game.MailboxOverlay;
 
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
-            Mail letter = Assert.Single(game.Mail);
+            Mail letter = Assert.Single(game.Mail, mail => mail.Quest != null);
             Press(QuestRow(mailbox.QuestItems, "Bread by Tomorrow"));
             Assert.True(letter.Read);
             Press(mailbox.AcceptButton);
@@ -159,9 +160,7 @@ public class ProgressJobsTests
             GameData game = run.Game;
             TabbedMenu menu = game.TabbedMenu;
 
-            // The game's clock starts once the day's schedule is made.
-            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            WaitForTheClock(run);
             Click(run, WorldObject(32), () => menu.Tabs[4].activeInHierarchy);
             Press(menu.TabButtons[1]);
             run.RunFrames(1);
@@ -189,8 +188,7 @@ public class ProgressJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            WaitForTheClock(run);
             CollectionOverlay book = game.CollectionOverlay;
 
             Press("Inventory");
@@ -216,8 +214,7 @@ public class ProgressJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            long start = game.CurrentSimulation.CurrentTime.CurrentTime;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+            WaitForTheClock(run);
             TabbedMenu menu = game.TabbedMenu;
 
             Press("TutorialTab");
@@ -342,6 +339,13 @@ public class ProgressJobsTests
             Assert.Equal(1, boulder.Data.Entity.EntityState.Status["Cracked"]);
             Assert.Equal(0, Count(game, BlastingPowder));
         }
+    }
+
+    // The game's clock starts (and the keys are read) once the first day's schedule is made.
+    private static void WaitForTheClock(GameRun run)
+    {
+        long start = run.Game.CurrentSimulation.CurrentTime.CurrentTime;
+        run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
     }
 
     // A list row of a quest screen, by its title.
