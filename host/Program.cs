@@ -57,11 +57,17 @@ public static class Program
         DayLog dayLog = new DayLog(game);
         int lastDay = Day(game) + days;
         int maxFrames = frames + (days + 1) * 6000;
-        while ((Day(game) < lastDay || game.Sleeping || game.Fading) && exceptions < 100 && frames < maxFrames)
+        while ((Day(game) < lastDay || game.Sleeping || game.Fading) && !game.GameOver && exceptions < 100 && frames < maxFrames)
         {
             EngineLoop.RunFrame(FrameTime);
             frames++;
             dayLog.Watch();
+        }
+        // A player who never eats starves on the fifth day; with no heir the game is over.
+        if (game.GameOver)
+        {
+            dayLog.Print(false);
+            output.WriteLine($"frame {frames,6}: game over at {Clock(game)}: {game.PlayerCharacter.FullName} died");
         }
 
         // Save through the pause menu: its Save button opens the save window, whose name field

@@ -83,4 +83,28 @@ public static partial class Scenes
         score.Positive = Views<RectTransform>("Positive", score.transform, 5);
         score.Negative = Views<RectTransform>("Negative", score.transform, 5);
     }
+
+    // The death dialog's heirs to choose from: one for each resident the player's house can
+    // hold.
+    private static void BuildDeathDialog(DeathDialog dialog)
+    {
+        dialog.Choices = Enumerable.Range(0, HouseholdRows).Select(i => GridEntry("Choice" + i, dialog.transform)).ToArray();
+    }
+
+    // A villager in a grid: the portrait, the name, the fade over an unchosen one and the button
+    // that chooses it.
+    private static VillagerGridPrefabInfo GridEntry(string name, Transform parent)
+    {
+        Transform entry = View<RectTransform>(name, parent);
+        Button button = View<Button>("Button", entry);
+        return new VillagerGridPrefabInfo
+        {
+            VillagerGridPrefab = entry.gameObject,
+            VillagerPortrait = View<VillagerPortrait>("Portrait", entry),
+            Name = View<TMPro.TextMeshProUGUI>("Name", entry),
+            Fade = View<RectTransform>("Fade", entry).gameObject,
+            Button = button,
+            Selectable = button
+        };
+    }
 }

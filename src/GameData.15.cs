@@ -462,6 +462,7 @@ public partial class GameData : MonoBehaviour
             CurrentSimulation.Run(toRun, r);
             UpdateCrafting(toRun);
             nextTick -= toRun;
+            CheckPlayerDeath();
 
             if (prevDay != CurrentSimulation.CurrentTime.GetDay())
             {

@@ -41,6 +41,7 @@ public class FestivalJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
+            TurnHungerOff(run);
             RunToDayOfYear(run, 11);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FISHING);
 

@@ -102,6 +102,26 @@ public static class JobSteps
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
     }
 
+    // The player turns hunger off in the pause menu's gameplay options, as one who lets many
+    // days pass without eating must (else they starve on the fifth day).
+    public static void TurnHungerOff(GameRun run)
+    {
+        run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
+        Press("OpenMainMenu");
+        run.RunFrames(1);
+        MainMenu menu = run.Game.MainMenu;
+        Scenes.Press(menu.ButtonListParent, "Options");
+        run.RunFrames(1);
+        Press(menu.OptionsMenu.TabButtons[0]);
+        run.RunFrames(2);
+        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().HungerDropdown.value = 1;
+        Press(menu.OptionsMenu.CloseButtons[0]);
+        Press("OpenMainMenu");
+        run.RunFrames(1);
+        Assert.True(run.Game.HungerOff);
+        Assert.False(run.Game.MenuOpen);
+    }
+
     public static void Give(GameData game, long itemId, int count)
     {
         game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));

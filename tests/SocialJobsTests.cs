@@ -163,7 +163,7 @@ public class SocialJobsTests
     // E3: on the date the player proposes with a ring from the chooser; the next day is the
     // wedding, whose move-in dialog moves the spouse into the player's house.
     [Fact]
-    public void AProposalOnTheDateLeadsToTheWeddingAndTheSpouseMovesIn()
+    public void AProposalOnTheDateLeadsToTheWeddingAndTheSpouseMovesInAndEarnsForTheHousehold()
     {
         Play((run, game) =>
         {
@@ -200,6 +200,15 @@ public class SocialJobsTests
             Press(dialog.ConfirmButton);
             run.RunFrames(1);
             Assert.False(dialog.gameObject.activeSelf);
+
+            // E5: the spouse, the shop's head, now earns for the household overnight; the player
+            // collects it from them.
+            NextMorning(run);
+            int coins = Coins(game);
+            bubble = TalkTo(run, "Ben Marsh");
+            Press(Choice(bubble, "Dialog - Collect"));
+            Assert.Equal(coins + 30 * 2, Coins(game));
+            Assert.False(ben.HasStat("Salary"));
         });
     }
 
@@ -309,6 +318,47 @@ public class SocialJobsTests
             Assert.Equal((long)DeathReason.POISON, ben.GetStat("DeathReason"));
             Assert.Equal(ben, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == ben);
+        });
+    }
+
+    // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
+    // goes on as them.
+    [Fact]
+    public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
+    {
+        Play((run, game) =>
+        {
+            Character player = game.PlayerCharacter;
+            Character pip = Adopt(run);
+            DeathDialog dialog = game.DeathDialog;
+            run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 40000);
+            run.RunFrames(1);
+
+            Assert.True(dialog.gameObject.activeSelf);
+            Assert.Equal((long)DeathReason.HUNGER, player.GetStat("DeathReason"));
+            Assert.Same(pip, dialog.Choices[0].Character);
+            Press(dialog.Choices[0].Button);
+            Press(dialog.YesButton);
+            run.RunFrames(1);
+
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Same(pip, game.PlayerCharacter);
+            Assert.True(player.LivesOff);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == player);
+        });
+    }
+
+    // E8: with no one to continue as, the player's death ends the game on the death screen.
+    [Fact]
+    public void WithNoHeirThePlayersDeathEndsTheGame()
+    {
+        Play((run, game) =>
+        {
+            run.RunUntil(() => game.GameOverOverlay.activeSelf || run.Thrown.Count > 0, 40000);
+
+            Assert.True(game.GameOverOverlay.activeSelf);
+            Assert.True(game.GameOver);
+            Assert.False(game.DeathDialog.gameObject.activeSelf);
         });
     }
 }
