@@ -24,6 +24,7 @@ public class SocialJobsTests
     private const long Toy = 9603;
     private const long AdoptionPapers = 3378;
     private const long DeathCake = 4413;
+    private const long Bed = 9001;
 
     private static int Score(GameData game, Character c)
     {
@@ -160,6 +161,48 @@ public class SocialJobsTests
         });
     }
 
+    // Ben courted (two talks and a scarf), asked out for the next day at the square, proposed
+    // to there with the gold ring; the next day is the wedding, whose move-in dialog is
+    // confirmed.
+    private static Character Marry(GameRun run)
+    {
+        GameData game = run.Game;
+        Give(run, Scarf, 1);
+        Give(run, GoldRing, 1);
+        SpeechBubble2 bubble = Court(run, "Ben Marsh", Scarf);
+        Character ben = bubble.Character;
+        run.RunFrames(1);
+        Press(Choice(bubble, "Dialog - Date"));
+        run.RunFrames(1);
+        Press(game.DateOverlay.AcceptButton);
+        run.RunFrames(1);
+        Close(run, bubble);
+
+        NextMorning(run);
+        long dateTime = game.ConfigData.DatesInfo.All[0].Time;
+        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= dateTime || run.Thrown.Count > 0, 3000);
+        bubble = TalkTo(run, "Ben Marsh");
+        Press(Choice(bubble, "Dialog - Propose"));
+        run.RunFrames(1);
+        Pick(run, GoldRing);
+        long weddingDay = game.CurrentSimulation.CurrentTime.GetTotalDay() + 1;
+        Assert.Equal(new Tuple<Character, Character>(game.PlayerCharacter, ben), game.Weddings[weddingDay]);
+        Assert.Equal(0, Count(game, GoldRing));
+        Close(run, bubble);
+
+        RunToNextDay(run);
+        MoveInOverlay dialog = game.MoveInDialog;
+        run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 3000);
+        run.RunFrames(1);
+        Assert.True(dialog.gameObject.activeSelf);
+        Assert.Same(game.PlayerHouse, game.CharacterToHouses[ben]);
+        Assert.Contains(new Tuple<Character, string>(ben, "Spouse"), game.Family[game.PlayerCharacter]);
+        Press(dialog.ConfirmButton);
+        run.RunFrames(1);
+        Assert.False(dialog.gameObject.activeSelf);
+        return ben;
+    }
+
     // E3: on the date the player proposes with a ring from the chooser; the next day is the
     // wedding, whose move-in dialog moves the spouse into the player's house.
     [Fact]
@@ -167,48 +210,68 @@ public class SocialJobsTests
     {
         Play((run, game) =>
         {
-            Give(run, Scarf, 1);
-            Give(run, GoldRing, 1);
-            SpeechBubble2 bubble = Court(run, "Ben Marsh", Scarf);
-            Character ben = bubble.Character;
-            run.RunFrames(1);
-            Press(Choice(bubble, "Dialog - Date"));
-            run.RunFrames(1);
-            Press(game.DateOverlay.AcceptButton);
-            run.RunFrames(1);
-            Close(run, bubble);
-
-            RunToNextDay(run);
-            long dateTime = game.ConfigData.DatesInfo.All[0].Time;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= dateTime || run.Thrown.Count > 0, 3000);
-            bubble = TalkTo(run, "Ben Marsh");
-            Press(Choice(bubble, "Dialog - Propose"));
-            run.RunFrames(1);
-            Pick(run, GoldRing);
-            long weddingDay = game.CurrentSimulation.CurrentTime.GetTotalDay() + 1;
-            Assert.Equal(new Tuple<Character, Character>(game.PlayerCharacter, ben), game.Weddings[weddingDay]);
-            Assert.Equal(0, Count(game, GoldRing));
-            Close(run, bubble);
-
-            RunToNextDay(run);
-            MoveInOverlay dialog = game.MoveInDialog;
-            run.RunUntil(() => dialog.gameObject.activeSelf || run.Thrown.Count > 0, 100);
-            run.RunFrames(1);
-            Assert.True(dialog.gameObject.activeSelf);
-            Assert.Same(game.PlayerHouse, game.CharacterToHouses[ben]);
-            Assert.Contains(new Tuple<Character, string>(ben, "Spouse"), game.Family[game.PlayerCharacter]);
-            Press(dialog.ConfirmButton);
-            run.RunFrames(1);
-            Assert.False(dialog.gameObject.activeSelf);
+            Character ben = Marry(run);
 
             // E5: the spouse, the shop's head, now earns for the household overnight; the player
             // collects it from them.
             NextMorning(run);
             int coins = Coins(game);
-            bubble = TalkTo(run, "Ben Marsh");
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
             Press(Choice(bubble, "Dialog - Collect"));
             Assert.Equal(coins + 30 * 2, Coins(game));
             Assert.False(ben.HasStat("Salary"));
+        });
+    }
+
+    // The player goes to bed at ten and sleeps until dawn.
+    private static void SleepTheNight(GameRun run)
+    {
+        GameData game = run.Game;
+        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
+        Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+        Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+        Press(game.SleepOverlay.DawnButton);
+        Press(game.SleepOverlay.SleepButton);
+        NextMorning(run);
+        run.RunFrames(2);
+    }
+
+    // E4: married and sleeping at home, one night the couple may wish for a baby; the player
+    // carries it, and three nights on the birth dialog asks its name, which may not be blank.
+    [Fact]
+    public void AMarriedCoupleHasABabyThatThePlayerNames()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            Character ben = Marry(run);
+            BabyDialog baby = game.BabyDialog;
+            for (int night = 0; night < 15 && !baby.gameObject.activeSelf && run.Thrown.Count == 0; night++)
+            {
+                SleepTheNight(run);
+            }
+            Assert.True(baby.gameObject.activeSelf);
+            Press(baby.YesButton);
+            Press(baby.PregnantButton);
+            Press(baby.PlayerButton);
+            Assert.False(baby.gameObject.activeSelf);
+            Assert.Equal(3, game.PlayerCharacter.GetStat("Pregnant"));
+
+            BirthDialog birth = game.BirthDialog;
+            run.RunUntil(() => birth.gameObject.activeSelf || run.Thrown.Count > 0, 30000);
+            run.RunFrames(1);
+            Assert.True(birth.gameObject.activeSelf);
+            Character child = birth._c;
+            Assert.True(child.IsBaby());
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[child]);
+            Assert.Contains(new Tuple<Character, string>(child, "Child"), game.Family[ben]);
+            birth.FirstName.text = "";
+            Assert.False(birth.YesButton.interactable);
+            birth.FirstName.text = "Wren";
+            Press(birth.YesButton);
+            run.RunFrames(1);
+            Assert.Equal("Wren", child.GivenName);
+            Assert.False(birth.gameObject.activeSelf);
         });
     }
 
