@@ -596,6 +596,12 @@ public partial class GameData : MonoBehaviour
             SetEquippedItem(EquippedItem == slot ? -1 : slot);
         }
 
+        // The Rotate key turns the item being placed a quarter turn (its Rotation0-3 values).
+        if (GameInputManager.RotatePressed)
+        {
+            ItemRotation = (ItemRotation + 1) % 4;
+        }
+
         if (DEVELOPER_MODE)
         {
             if (GameInputManager.DebugPillars)
