@@ -107,4 +107,19 @@ public static partial class Scenes
             Selectable = button
         };
     }
+
+    // The family tree: its close button, and the villager it lays out for each member, a
+    // portrait with the button that follows the tree from them. The tree is laid out before the
+    // overlay shows, and a hidden object's parts are not found, so its content lies outside it.
+    private static void BuildFamilyTreeOverlay(FamilyTreeOverlay tree)
+    {
+        tree.CloseButtons = new[] { View<Button>("Close", tree.transform) };
+        tree.Content = View<RectTransform>("FamilyTreeContent", null);
+        tree.ScrollRect.content = tree.Content;
+        tree.VillagerPrefab = PrefabView<RectTransform>("Villager", villager =>
+        {
+            View<VillagerPortrait>("Portrait", villager);
+            View<Button>("Button", villager);
+        }).gameObject;
+    }
 }

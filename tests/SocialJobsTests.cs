@@ -328,6 +328,11 @@ public class SocialJobsTests
             Press(tab.Members[1].Button);
             Assert.Same(pip, tab.DetailCharacter);
             Assert.True(tab.ProfessionPanel.activeSelf);
+            Press(tab.FamilyTreeButton);
+            run.RunFrames(1);
+            Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
+            Press(game.FamilyTreeOverlay.CloseButtons[0]);
+            Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
             tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == farmhand.DisplayName);
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
             Press(tab.Parent.CloseButtons[0]);
@@ -335,7 +340,6 @@ public class SocialJobsTests
             Assert.False(game.MenuOpen);
 
             RunToNextDay(run);
-
             Assert.Same(farmhand, game.Professions[pip]);
         });
     }
