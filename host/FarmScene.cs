@@ -1,6 +1,7 @@
-// What the Game scene and its sections hold for farm work: the animals' prefabs, the drop that a catch or a gathered
-// item lands as, the HUD's lamp and oil boxes, and the pond's water spot, where the player stands
-// to fish and from which the catch is drawn. The player's water spot is the game's to set.
+// What the Game scene and its sections hold for farm work: the animals' prefabs, the drop that a
+// catch lands as, the HUD's lantern panel, the collection book's categories, and the pond's water
+// spot, where the player stands to fish and from which the catch is drawn. The player's water
+// spot is the game's to set.
 using UnityEngine;
 using UnityEngine.UI;
 

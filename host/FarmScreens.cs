@@ -1,6 +1,6 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the repair screen, the crafting screen, the butcher's screen.
-using System.Linq;
+// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the
+// repair screen, the crafting screen and the butcher's screen.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -21,6 +21,7 @@ public static partial class Scenes
     // (sellable, selling, buyable, buying) are made of.
     private static void BuildShop(Shop shop)
     {
+        UnityEngine.Object.Destroy(shop.TradeButton);
         shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
         shop.CancelButtons = new[] { View<Button>("CancelButton", shop.transform).gameObject };
         shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox").gameObject;
