@@ -122,4 +122,28 @@ public static partial class Scenes
             View<Button>("Button", villager);
         }).gameObject;
     }
+
+    // The character chooser lies in a panel of its overlay, which the game shows and hides. Its
+    // grids are filled before the overlay shows, and a hidden object's parts are not found, so
+    // they lie outside it; each villager is a portrait with its button and relationship score.
+    private static void BuildCharacterChooser(CharacterChooser chooser)
+    {
+        Transform overlay = View<RectTransform>("CharacterChooserOverlay", chooser.transform.parent);
+        overlay.gameObject.SetActive(false);
+        chooser.transform.SetParent(View<RectTransform>("Panel", overlay));
+        chooser.gameObject.SetActive(true);
+        chooser.VillagerContainer = View<RectTransform>("CharacterChooserVillagers", null);
+        chooser.VillagerGridLeft = View<RectTransform>("Left", chooser.VillagerContainer);
+        chooser.VillagerGridRight = View<RectTransform>("Right", chooser.VillagerContainer);
+        chooser.ScrollRect.content = chooser.VillagerContainer;
+        chooser.PerRow = 6;
+        chooser.RowSize = 200;
+        chooser.CloseButtons = new[] { View<Button>("Close", chooser.transform) };
+        chooser.VillagerPrefab = PrefabView<RectTransform>("Villager", villager =>
+        {
+            VillagerPortrait portrait = View<VillagerPortrait>("Portrait", villager);
+            portrait.Selectable = portrait.Button;
+            View<VillagerScore>("Score", villager);
+        }).gameObject;
+    }
 }

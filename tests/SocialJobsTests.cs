@@ -24,6 +24,7 @@ public class SocialJobsTests
     private const long Toy = 9603;
     private const long AdoptionPapers = 3378;
     private const long DeathCake = 4413;
+    private const long Matchmaking = 4718;
     private const long Bed = 9001;
 
     private static int Score(GameData game, Character c)
@@ -96,7 +97,7 @@ public class SocialJobsTests
     }
 
     // E1: talking and a gift priced over 100 raise the relationship; an insult lowers it and
-    // greys out the friendly choices.
+    // greys out the friendly choices; the matchmaking letter pairs its receiver with a villager.
     [Fact]
     public void TalkAndGiftsRaiseTheRelationshipWhileAnInsultLowersIt()
     {
@@ -104,6 +105,7 @@ public class SocialJobsTests
         {
             Give(run, Scarf, 1);
             Give(run, Toy, 1);
+            Give(run, Matchmaking, 1);
             SpeechBubble2 bubble = Court(run, "Cora Flint", Scarf);
             Character cora = bubble.Character;
             Assert.Equal(5 + 5 + 15, Score(game, cora));
@@ -129,6 +131,20 @@ public class SocialJobsTests
             Assert.False(Choice(bubble, "Dialog - Talk").interactable);
             Close(run, bubble);
             Assert.Null(UnityEngine.Object.FindObjectOfType<SpeechBubble2>());
+
+            // A matchmaking letter asks whom the villager should be matched with.
+            bubble = TalkTo(run, "Hazel Moss");
+            Character hazel = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, Matchmaking);
+            CharacterChooser chooser = game.CharacterChooser;
+            Assert.True(chooser.gameObject.activeInHierarchy);
+            Character ben = Villager("Ben Marsh");
+            Press(chooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Assert.False(chooser.gameObject.activeInHierarchy);
+            Assert.Contains(new Tuple<Character, Character>(hazel, ben), game.Matchmade);
         });
     }
 
