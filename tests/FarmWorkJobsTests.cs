@@ -249,4 +249,34 @@ public class FarmWorkJobsTests
             Assert.Empty(run.Thrown);
         }
     }
+
+    [Fact]
+    public void ACowBoughtAtTheButchersTuesdayMarketIsThePlayersAndArrivesOnTheFarm()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            // The new game starts on a Monday; on Tuesdays the butcher has a cow for sale.
+            RunToNextDay(run);
+            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            Character butcher = Villager("Gus Hollow");
+            Character cow = game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == butcher);
+            Give(run, GameData.Coin.BaseItem.Id, 500);
+
+            Press(Choice(TalkTo(run, "Gus Hollow"), "Dialog - Trade"));
+            run.RunFrames(1);
+            Shop shop = game.ShopOverlay;
+            shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().Single(box => box.Animal == cow).OnPointerClick(LeftClick);
+            Assert.Equal(game.AnimalTypeToInfo[AnimalType.COW].AdultCost, game.CurrentShop.CurrentNet);
+            Press(shop.TradeButton.GetComponent<Button>());
+
+            // The cow is the player's and is led to the farm.
+            Assert.Equal(0, Coins(game));
+            Assert.Same(game.PlayerCharacter, cow.Owner);
+            Assert.Equal(game.HouseScene, cow.Location.Scene);
+            Press(shop.CancelButtons[0].GetComponent<Button>());
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+        }
+    }
 }
