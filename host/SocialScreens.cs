@@ -125,7 +125,7 @@ public static partial class Scenes
 
     // The character chooser lies in a panel of its overlay, which the game shows and hides. Its
     // grids are filled before the overlay shows, and a hidden object's parts are not found, so
-    // they lie outside it; each villager is a portrait with its button and relationship score.
+    // they lie outside it.
     private static void BuildCharacterChooser(CharacterChooser chooser)
     {
         Transform overlay = View<RectTransform>("CharacterChooserOverlay", chooser.transform.parent);
@@ -139,7 +139,22 @@ public static partial class Scenes
         chooser.PerRow = 6;
         chooser.RowSize = 200;
         chooser.CloseButtons = new[] { View<Button>("Close", chooser.transform) };
-        chooser.VillagerPrefab = PrefabView<RectTransform>("Villager", villager =>
+        chooser.VillagerPrefab = VillagerCell();
+    }
+
+    // The villagers tab: the villagers the player has met, in a grid of portraits with their
+    // relationship scores.
+    private static void BuildVillagersTab(VillagersTab tab)
+    {
+        tab.PerRow = 6;
+        tab.RowSize = 200;
+        tab.VillagerPrefab = VillagerCell();
+    }
+
+    // A villager's cell in a grid: the portrait with its button, and the relationship score.
+    private static GameObject VillagerCell()
+    {
+        return PrefabView<RectTransform>("Villager", villager =>
         {
             VillagerPortrait portrait = View<VillagerPortrait>("Portrait", villager);
             portrait.Selectable = portrait.Button;
