@@ -1,5 +1,7 @@
 using System.Linq;
+using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static JobSteps;
 
@@ -8,12 +10,37 @@ using static JobSteps;
 [Collection("Engine")]
 public class FestivalJobsTests
 {
+    // The player turns hunger and sleep off in the pause menu's gameplay options, to live through
+    // the days up to a festival without eating or going to bed.
+    private static void NeedsOff(GameRun run)
+    {
+        run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
+        Press("OpenMainMenu");
+        run.RunFrames(1);
+        MainMenu menu = run.Game.MainMenu;
+        Scenes.Press(menu.ButtonListParent, "Options");
+        run.RunFrames(1);
+        Press(menu.OptionsMenu.TabButtons[0]);
+        run.RunFrames(2);
+        GameplayMenu gameplay = menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
+        gameplay.HungerDropdown.value = 1;
+        gameplay.EnergyDropdown.value = 1;
+        Press(menu.OptionsMenu.CloseButtons[0]);
+        run.RunFrames(1);
+        Press("OpenMainMenu");
+        run.RunFrames(1);
+        Assert.True(run.Game.HungerOff);
+        Assert.True(run.Game.EnergyOff);
+        Assert.False(run.Game.MenuOpen);
+    }
+
     // Lets the days pass until the day of the year.
     private static void RunToDayOfYear(GameRun run, long day)
     {
         while (run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() < day && run.Thrown.Count == 0)
         {
             RunToNextDay(run);
+            System.Console.WriteLine("DBG day " + run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() + " hunger " + run.Game.PlayerCharacter.GetStat("Hunger") + " energy " + run.Game.PlayerCharacter.GetStat("Energy") + " task " + (run.Game.PlayerCharacter.CurrentTask == null ? "none" : run.Game.PlayerCharacter.CurrentTask.BaseTask.Name));
         }
         Assert.Empty(run.Thrown);
     }
@@ -86,6 +113,52 @@ public class FestivalJobsTests
             Press(game.FishingBoard.CloseButton);
             run.RunFrames(1);
             Assert.False(game.FishingBoard.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void OnHalloweenTheChildTakesATreatAndTheirFavouriteScoresMoreThanItsListedWorthAndTheMayorPaysForItNextMorning()
+    {
+        const long CandyApple = 9801;
+        const long Toffee = 9802;
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, CandyApple, 1);
+            Give(run, Toffee, 1);
+            NeedsOff(run);
+            RunToDayOfYear(run, 53);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.HALLOWEEN);
+            RunToNextDay(run);
+            Assert.Equal("Halloween", game.IsHoliday());
+
+            // Pip, tagged a child, goes trick-or-treating from eight.
+            RunToTimeOfDay(run, 10 * 3600);
+            Character pip = Villager("Pip Wren");
+            int before = game.RelationsScore.TryGetValue(pip, out int score) ? score : 0;
+            System.Console.WriteLine("DBG pip " + GameObject.Find("Pip Wren").transform.position + " task " + (pip.CurrentTask == null ? "none" : pip.CurrentTask.BaseTask.Name) + " player " + Player().transform.position + " menu " + game.MenuOpen + " cut " + game.CutsceneMode + " sleeping " + game.Sleeping + " stats " + string.Join(",", new[]{"Energy","Hunger","Health","Joy","DeathReason","Age"}.Select(n => n + "=" + game.PlayerCharacter.GetStat(n, -1))) + " day " + game.CurrentSimulation.CurrentTime.GetTotalDay() + " ptask " + (game.PlayerCharacter.CurrentTask == null ? "none" : game.PlayerCharacter.CurrentTask.BaseTask.Name));
+            SpeechBubble2 bubble = TalkTo(run, "Pip Wren");
+            Press(Choice(bubble, "Dialog - Halloween - Give Treat"));
+            run.RunFrames(1);
+            Assert.True(game.ItemChooser.gameObject.activeSelf);
+            // The chooser holds the treats the player carries; Pip's favourite is the toffee.
+            ItemChooserBox toffee = game.ItemChooser.Boxes.Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == Toffee);
+            Assert.Contains(game.ItemChooser.Boxes, box => box.StaticItem != null && box.StaticItem.BaseItem.Id == CandyApple);
+            toffee.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+            Assert.Equal(0, Count(game, Toffee));
+            Assert.Equal(1, Count(game, CandyApple));
+            // A favourite is worth 20, more than the 5 that the treat list gives it.
+            Assert.Equal(20, game.HalloweenData.TotalRelationship);
+            Assert.Equal(before + 20, game.RelationsScore[pip]);
+            Assert.False(Choice(bubble, "Dialog - Halloween - Give Treat").interactable);
+
+            // The next morning's letter pays five coins for each point.
+            RunToNextDay(run);
+            Mail thanks = Assert.Single(game.Mail, mail => mail.Title == "LETTERS_HALLOWEEN_SUCCESS_TITLE");
+            Assert.Equal(100, thanks.Items.Single().Item2);
             Assert.Empty(run.Thrown);
         }
     }
