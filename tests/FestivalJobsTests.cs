@@ -10,8 +10,9 @@ using static JobSteps;
 [Collection("Engine")]
 public class FestivalJobsTests
 {
-    // The player turns hunger and sleep off in the pause menu's gameplay options, to live through
-    // the days up to a festival without eating or going to bed.
+    // The player turns hunger, sleep and ageing off in the pause menu's gameplay options, to live
+    // through the days up to a festival without eating or going to bed, while the village's child
+    // stays a child.
     private static void NeedsOff(GameRun run)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
@@ -25,12 +26,14 @@ public class FestivalJobsTests
         GameplayMenu gameplay = menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
         gameplay.HungerDropdown.value = 1;
         gameplay.EnergyDropdown.value = 1;
+        gameplay.AgingDropdown.value = 3;
         Press(menu.OptionsMenu.CloseButtons[0]);
         run.RunFrames(1);
         Press("OpenMainMenu");
         run.RunFrames(1);
         Assert.True(run.Game.HungerOff);
         Assert.True(run.Game.EnergyOff);
+        Assert.Equal(AgingMode.OFF, run.Game.AgingMode);
         Assert.False(run.Game.MenuOpen);
     }
 
@@ -40,7 +43,6 @@ public class FestivalJobsTests
         while (run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() < day && run.Thrown.Count == 0)
         {
             RunToNextDay(run);
-            System.Console.WriteLine("DBG day " + run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() + " hunger " + run.Game.PlayerCharacter.GetStat("Hunger") + " energy " + run.Game.PlayerCharacter.GetStat("Energy") + " task " + (run.Game.PlayerCharacter.CurrentTask == null ? "none" : run.Game.PlayerCharacter.CurrentTask.BaseTask.Name));
         }
         Assert.Empty(run.Thrown);
     }
@@ -118,7 +120,7 @@ public class FestivalJobsTests
     }
 
     [Fact]
-    public void OnHalloweenTheChildTakesATreatAndTheirFavouriteScoresMoreThanItsListedWorthAndTheMayorPaysForItNextMorning()
+    public void OnHalloweenTheChildTakesATreatAndTheirFavouriteScoresMoreThanItsListedWorthAndTheVillagePaysCoinsForItNextMorning()
     {
         const long CandyApple = 9801;
         const long Toffee = 9802;
@@ -137,7 +139,6 @@ public class FestivalJobsTests
             RunToTimeOfDay(run, 10 * 3600);
             Character pip = Villager("Pip Wren");
             int before = game.RelationsScore.TryGetValue(pip, out int score) ? score : 0;
-            System.Console.WriteLine("DBG pip " + GameObject.Find("Pip Wren").transform.position + " task " + (pip.CurrentTask == null ? "none" : pip.CurrentTask.BaseTask.Name) + " player " + Player().transform.position + " menu " + game.MenuOpen + " cut " + game.CutsceneMode + " sleeping " + game.Sleeping + " stats " + string.Join(",", new[]{"Energy","Hunger","Health","Joy","DeathReason","Age"}.Select(n => n + "=" + game.PlayerCharacter.GetStat(n, -1))) + " day " + game.CurrentSimulation.CurrentTime.GetTotalDay() + " ptask " + (game.PlayerCharacter.CurrentTask == null ? "none" : game.PlayerCharacter.CurrentTask.BaseTask.Name));
             SpeechBubble2 bubble = TalkTo(run, "Pip Wren");
             Press(Choice(bubble, "Dialog - Halloween - Give Treat"));
             run.RunFrames(1);
@@ -154,6 +155,9 @@ public class FestivalJobsTests
             Assert.Equal(20, game.HalloweenData.TotalRelationship);
             Assert.Equal(before + 20, game.RelationsScore[pip]);
             Assert.False(Choice(bubble, "Dialog - Halloween - Give Treat").interactable);
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
 
             // The next morning's letter pays five coins for each point.
             RunToNextDay(run);
@@ -163,3 +167,4 @@ public class FestivalJobsTests
         }
     }
 }
+
