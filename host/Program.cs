@@ -54,6 +54,12 @@ public static class Program
         GameData game = GameData.Instance;
         output.WriteLine($"frame {frames,6}: New Game -> {LoadedScenes()}; {game.PlayerCharacter.FullName} at {Clock(game)}");
 
+        // The player leaves the game to run by itself, and so first turns hunger off in the
+        // gameplay options (a player who never eats starves on the fifth day).
+        frames += RunUntil(() => !game.NeedScheduleCalculate, 100);
+        frames += TurnHungerOff(game, RunUntil);
+        output.WriteLine($"frame {frames,6}: hunger turned off in the gameplay options");
+
         DayLog dayLog = new DayLog(game);
         int lastDay = Day(game) + days;
         int maxFrames = frames + (days + 1) * 6000;
@@ -63,7 +69,7 @@ public static class Program
             frames++;
             dayLog.Watch();
         }
-        // A player who never eats starves on the fifth day; with no heir the game is over.
+        // A player who dies with no heir ends the game.
         if (game.GameOver)
         {
             dayLog.Print(false);
@@ -103,6 +109,24 @@ public static class Program
         dayLog.Print(false);
         output.WriteLine($"frame {frames,6}: exceptions: {exceptions}");
         return exceptions == 0 && before == after ? 0 : 1;
+    }
+
+    // The pause menu's Options, its gameplay page's hunger choice set to off, and the menu closed
+    // again, through the menu key; runFrames runs frames until its condition holds (at most the
+    // number given) and returns how many it ran.
+    public static int TurnHungerOff(GameData game, Func<Func<bool>, int, Action, int> runFrames)
+    {
+        GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
+        int frames = runFrames(() => false, 1, null);
+        MainMenu menu = game.MainMenu;
+        Scenes.Press(menu.ButtonListParent, "Options");
+        frames += runFrames(() => false, 1, null);
+        menu.OptionsMenu.TabButtons[0].onClick.Invoke();
+        frames += runFrames(() => false, 2, null);
+        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().HungerDropdown.value = 1;
+        menu.OptionsMenu.CloseButtons[0].onClick.Invoke();
+        GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
+        return frames + runFrames(() => false, 1, null);
     }
 
     // What each villager does through the day: their simulation task each time it changes.

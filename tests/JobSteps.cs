@@ -107,17 +107,11 @@ public static class JobSteps
     public static void TurnHungerOff(GameRun run)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
-        Press("OpenMainMenu");
-        run.RunFrames(1);
-        MainMenu menu = run.Game.MainMenu;
-        Scenes.Press(menu.ButtonListParent, "Options");
-        run.RunFrames(1);
-        Press(menu.OptionsMenu.TabButtons[0]);
-        run.RunFrames(2);
-        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().HungerDropdown.value = 1;
-        Press(menu.OptionsMenu.CloseButtons[0]);
-        Press("OpenMainMenu");
-        run.RunFrames(1);
+        Program.TurnHungerOff(run.Game, (done, frames, eachFrame) =>
+        {
+            run.RunUntil(done, frames);
+            return frames;
+        });
         Assert.True(run.Game.HungerOff);
         Assert.False(run.Game.MenuOpen);
     }

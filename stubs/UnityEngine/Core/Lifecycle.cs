@@ -1,5 +1,6 @@
 // Stand-in machinery (not a Unity API): the live-object registry, Unity's message order and destruction.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.SceneManagement;
@@ -376,11 +377,13 @@ namespace UnityEngine
             }
         }
 
+        // As Unity's update lists take in a behaviour enabled during the pass only on the next
+        // pass, the behaviours updated are those live when the pass begins (and still live).
         internal static void RunUpdates(bool late)
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
+            foreach (MonoBehaviour mb in behaviours.Where(mb => mb.live && mb.started).ToArray())
             {
-                if (!mb.destroyed && mb.live && mb.started)
+                if (!mb.destroyed && mb.live)
                 {
                     Messages m = MessagesOf(mb.GetType());
                     Call(mb, late ? m.LateUpdate : m.Update);
