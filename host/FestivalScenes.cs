@@ -11,5 +11,12 @@ public static partial class Scenes
                 Line("FishingDayDirector", "FISHING_DAY_END_1"),
                 Line("FishingDayWinner", "FISHING_DAY_END_2"));
         }
+        else if (section == "Section_01")
+        {
+            // The Lantern Festival's release, for the player who joined with a lantern.
+            Cutscene("LanternFestival", true,
+                Line("Player", "LANTERN_FESTIVAL_1"),
+                Line("Player", "LANTERN_FESTIVAL_2"));
+        }
     }
 }

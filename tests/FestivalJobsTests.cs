@@ -166,5 +166,45 @@ public class FestivalJobsTests
             Assert.Empty(run.Thrown);
         }
     }
-}
 
+    [Fact]
+    public void AtTheLanternFestivalThePlayerJoinsTheHostOnlyWithALanternAndReleasesItAtNine()
+    {
+        const long PaperLantern = 9805;
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            NeedsOff(run);
+            RunToDayOfYear(run, 82);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.LANTERN_FESTIVAL);
+            RunToNextDay(run);
+            Assert.Equal("LanternFestival", game.IsHoliday());
+
+            // From eight in the evening the host takes the players; without a lantern the choice
+            // is greyed out.
+            RunToTimeOfDay(run, 20 * 3600);
+            string host = game.LanternFestivalData.Host.FullName;
+            SpeechBubble2 bubble = TalkTo(run, host);
+            Assert.False(Choice(bubble, "Dialog - Join Lantern Festival").interactable);
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
+
+            Give(run, PaperLantern, 1);
+            bubble = TalkTo(run, host);
+            Press(Choice(bubble, "Dialog - Join Lantern Festival"));
+
+            // The lantern goes with the player, who waits until nine at the release spot.
+            run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 900);
+            Assert.Empty(run.Thrown);
+            Assert.Equal("Section_01", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(21, game.CurrentSimulation.CurrentTime.GetHour());
+            Assert.Equal("LanternFestival", game.CurrentCutscene.DialogCutscene.name);
+            Assert.True(game.LanternFestivalData.Accepted);
+            Assert.Equal(PaperLantern, game.LanternFestivalData.ItemId);
+            Assert.Equal(0, Count(game, PaperLantern));
+            SkipCutscene(run);
+            Assert.True(game.LanternFestivalData.CutscenePlayed);
+        }
+    }
+}
