@@ -2,6 +2,7 @@ using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
@@ -205,6 +206,40 @@ public class FestivalJobsTests
             Assert.Equal(0, Count(game, PaperLantern));
             SkipCutscene(run);
             Assert.True(game.LanternFestivalData.CutscenePlayed);
+        }
+    }
+
+    [Fact]
+    public void TheWinterGalaInvitationAcceptedAtTheMailboxGivesTheGalaQuestAndItsRewardComesAfterTheGala()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            NeedsOff(run);
+            RunToDayOfYear(run, 73);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.WINTER_GALA);
+
+            // The player reads the invitation at the mailbox and accepts it.
+            MailboxOverlay mailbox = game.MailboxOverlay;
+            Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Mail - Winter Gala - Title")));
+            Assert.True(mailbox.WinterGalaInvite.gameObject.activeSelf);
+            Press(mailbox.WinterGalaAcceptButton);
+            Assert.True(game.WinterGalaData.Accepted);
+            Assert.False(mailbox.WinterGalaAcceptButton.interactable);
+            Press(mailbox.CancelButton);
+            Assert.False(game.MenuOpen);
+            Quest gala = Assert.Single(game.Quests, quest => quest.BaseId == 9806);
+            Assert.Same(gala, game.WinterGalaData.Quest);
+            Assert.Equal(QuestStatus.ACTIVE, gala.Status);
+
+            // The morning after the gala the lowest tier's letter brings its coins.
+            RunToNextDay(run);
+            Assert.Equal("Winter1", game.IsHoliday());
+            RunToNextDay(run);
+            Mail thanks = Assert.Single(game.Mail, mail => mail.Title == "LETTERS_WINTER_GALA_LOW_TITLE");
+            Assert.Equal(50, thanks.Items.Single().Item2);
+            Assert.Empty(run.Thrown);
         }
     }
 }
