@@ -11,10 +11,15 @@ using static JobSteps;
 [Collection("Engine")]
 public class FestivalJobsTests
 {
+    private const long Trout = 9203;
+    private const long FishingRod = 9214;
+    private const long WormLure = 9215;
+
     // The player turns hunger, sleep and ageing off in the pause menu's gameplay options, to live
     // through the days up to a festival without eating or going to bed, while the village's child
     // stays a child.
-    private static void NeedsOff(GameRun run)
+    // The fishing choice 2 makes a bite answered in time a catch, with no reeling game.
+    private static void NeedsOff(GameRun run, int fishing = 0)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
         Press("OpenMainMenu");
@@ -28,6 +33,7 @@ public class FestivalJobsTests
         gameplay.HungerDropdown.value = 1;
         gameplay.EnergyDropdown.value = 1;
         gameplay.AgingDropdown.value = 3;
+        gameplay.FishingDropdown.value = fishing;
         Press(menu.OptionsMenu.CloseButtons[0]);
         run.RunFrames(1);
         Press("OpenMainMenu");
@@ -66,12 +72,13 @@ public class FestivalJobsTests
     }
 
     [Fact]
-    public void FishingDayIsAnnouncedByMailTheDayBeforeAndThePlayerWhoSignsUpAtTheBoardFromEightIsTakenToThePartyAtFour()
+    public void FishingDayIsAnnouncedByMailAndThePlayerWhoSignsUpAtTheBoardFromEightFishesForCreditsIsTakenToThePartyAtFourAndBuysARewardWithThem()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            TurnHungerOff(run);
+            Give(run, FishingRod, 1);
+            NeedsOff(run, 2);
             RunToDayOfYear(run, 11);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FISHING);
 
@@ -94,6 +101,21 @@ public class FestivalJobsTests
             Assert.Equal(0L, game.FishingData.Credits);
             Assert.False(game.MenuOpen);
 
+            // A trout caught at the pond earns its price in credits.
+            Interactable pond = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data != null && i.Data.BaseId == 9006 && i.Data.Entity.EntityState.Owner == null);
+            Vector3 bank = pond.transform.position + new Vector3(0f, 0f, 3f);
+            Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
+            run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
+            Press("Alpha1");
+            run.RunFrames(1);
+            Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
+            run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 200);
+            Assert.True(game.IsFishingSuprised());
+            Press("ItemInteract");
+            run.RunUntil(() => Count(game, Trout) > 0 || run.Thrown.Count > 0, 300);
+            Assert.Equal(1, Count(game, Trout));
+            Assert.Equal(30L, game.FishingData.Credits);
+
             // At four the fishing ends and the player is taken to the party.
             RunToTimeOfDay(run, 16 * 3600);
             run.RunUntil(() => (game.FishingData.Teleported && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
@@ -107,12 +129,17 @@ public class FestivalJobsTests
             SkipCutscene(run);
             Assert.True(game.FishingData.CutscenePlayed);
 
-            // The board's rewards are bought with the credits; with none, none can be taken.
+            // The board's rewards are bought with the credits: thirty buy the rod, and then
+            // nothing is left for the lure.
             board = WorldObject(31);
             Click(run, board, () => game.FishingBoard.gameObject.activeSelf);
-            Assert.Equal(new[] { 9215L, 9214L }, game.FishingBoard.Items.Select(item => item.Data.Item));
-            Assert.All(game.FishingBoard.Items, item => Assert.False(item.ItemBox.ThisButton.interactable));
-            Assert.Equal("0", game.FishingBoard.TokenText.text);
+            Assert.Equal(new[] { WormLure, FishingRod }, game.FishingBoard.Items.Select(item => item.Data.Item));
+            Assert.Equal("30", game.FishingBoard.TokenText.text);
+            Press(game.FishingBoard.Items[1].ItemBox.ThisButton);
+            Assert.Equal(0L, game.FishingData.Credits);
+            Assert.Equal(2, Count(game, FishingRod));
+            Assert.False(game.FishingBoard.Items[0].ItemBox.ThisButton.interactable);
+            Assert.Equal(0, Count(game, WormLure));
             Press(game.FishingBoard.CloseButton);
             run.RunFrames(1);
             Assert.False(game.FishingBoard.gameObject.activeSelf);
