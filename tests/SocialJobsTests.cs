@@ -236,6 +236,21 @@ public class SocialJobsTests
             Press(Choice(bubble, "Dialog - Collect"));
             Assert.Equal(coins + 30 * 2, Coins(game));
             Assert.False(ben.HasStat("Salary"));
+            Close(run, bubble);
+
+            // E5: the day after the wedding the player may kick the spouse out in the family tab.
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Assert.Equal(ben.FullName, tab.Members[1].Name.text);
+            Press(tab.Members[1].Button);
+            Press(tab.KickOutButton);
+            run.RunFrames(1);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            Press(game.YesNoDialog.YesButton);
+            run.RunFrames(1);
+            Assert.NotSame(game.PlayerHouse, game.CharacterToHouses[ben]);
+            Assert.False(tab.Members[1].Outer.activeSelf);
         });
     }
 
@@ -326,7 +341,8 @@ public class SocialJobsTests
         });
     }
 
-    // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day.
+    // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day;
+    // the villagers tab shows the housemate among the villagers met.
     [Fact]
     public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
     {
@@ -351,6 +367,11 @@ public class SocialJobsTests
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
             tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == farmhand.DisplayName);
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
+            Press(game.TabbedMenu.TabButtons[3]);
+            run.RunFrames(1);
+            VillagersTab villagers = game.TabbedMenu.Tabs[3].GetComponent<VillagersTab>();
+            Assert.True(villagers.gameObject.activeInHierarchy);
+            Assert.True(villagers.CharacterPrefabs[pip].Item1.activeInHierarchy);
             Press(tab.Parent.CloseButtons[0]);
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
