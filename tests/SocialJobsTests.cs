@@ -381,6 +381,37 @@ public class SocialJobsTests
         });
     }
 
+    // E5: Tom Flint, the smith's apprentice, takes the player's schoolchild on as an apprentice;
+    // the family tab shows the child's next job, and the next day the child is an apprentice
+    // smith.
+    [Fact]
+    public void AnApprenticeTakesOnTheHousematesChildWhoLearnsTheTradeTheNextDay()
+    {
+        Play((run, game) =>
+        {
+            Character pip = Adopt(run);
+            SpeechBubble2 bubble = TalkTo(run, "Tom Flint");
+            Profession smith = game.Professions[bubble.Character];
+            Press(Choice(bubble, "Dialog - Apprentice"));
+            run.RunFrames(1);
+            Assert.Same(smith, game.NextDayProfessions[pip]);
+            Assert.Null(FindChoice(bubble, "Dialog - Apprentice"));
+            Close(run, bubble);
+
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Press(tab.Members[1].Button);
+            Assert.Equal(smith.DisplayName, tab.Dropdown.options[tab.Dropdown.value].text);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+
+            RunToNextDay(run);
+            Assert.Same(smith, game.Professions[pip]);
+            Assert.Equal(ProfessionRanking.APPRENTICE, game.ProfessionData[smith].CharacterData[pip].Ranking);
+        });
+    }
+
     // E7: the doctor inoculates the player for her fee.
     [Fact]
     public void InoculationChargesTheFeeAndMakesThePlayerImmune()
