@@ -15,9 +15,9 @@ public class FestivalJobsTests
     private const long FishingRod = 9214;
     private const long WormLure = 9215;
 
-    // The player turns hunger, sleep and ageing off in the pause menu's gameplay options, to live
-    // through the days up to a festival without eating or going to bed, while the village's child
-    // stays a child.
+    // The player turns hunger, sleep, ageing and taxes off in the pause menu's gameplay options, to
+    // live through the days up to a festival without eating, going to bed or paying the mayor,
+    // while the village's child stays a child.
     // The fishing choice 2 makes a bite answered in time a catch, with no reeling game.
     private static void NeedsOff(GameRun run, int fishing = 0)
     {
@@ -33,6 +33,7 @@ public class FestivalJobsTests
         gameplay.HungerDropdown.value = 1;
         gameplay.EnergyDropdown.value = 1;
         gameplay.AgingDropdown.value = 3;
+        gameplay.TaxesDropdown.value = 1;
         gameplay.FishingDropdown.value = fishing;
         Press(menu.OptionsMenu.CloseButtons[0]);
         run.RunFrames(1);
@@ -41,6 +42,7 @@ public class FestivalJobsTests
         Assert.True(run.Game.HungerOff);
         Assert.True(run.Game.EnergyOff);
         Assert.Equal(AgingMode.OFF, run.Game.AgingMode);
+        Assert.True(run.Game.TaxesOff);
         Assert.False(run.Game.MenuOpen);
     }
 
@@ -84,8 +86,8 @@ public class FestivalJobsTests
 
             RunToNextDay(run);
             Assert.Equal("FishingDay", game.IsHoliday());
-            // The fisherman leads the day.
-            Assert.Equal("Edgar", game.FishingData.Director.GivenName);
+            // The mayor leads the day.
+            Assert.Equal("Walter", game.FishingData.Director.GivenName);
 
             // Before eight the board only says that sign-up has not opened.
             Interactable board = WorldObject(31);

@@ -102,17 +102,19 @@ public static class JobSteps
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
     }
 
-    // The player turns hunger off in the pause menu's gameplay options, as one who lets many
-    // days pass without eating must (else they starve on the fifth day).
+    // The player turns hunger and taxes off in the pause menu's gameplay options, as one who lets
+    // many days pass without eating or paying the mayor must (else they starve on the fifth day,
+    // or lose the game when a tax falls due).
     public static void TurnHungerOff(GameRun run)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
-        Program.TurnHungerOff(run.Game, (done, frames, eachFrame) =>
+        Program.TurnHungerAndTaxesOff(run.Game, (done, frames, eachFrame) =>
         {
             run.RunUntil(done, frames);
             return frames;
         });
         Assert.True(run.Game.HungerOff);
+        Assert.True(run.Game.TaxesOff);
         Assert.False(run.Game.MenuOpen);
     }
 
