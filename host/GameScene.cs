@@ -196,6 +196,7 @@ public static partial class Scenes
         BuildCutscenes(section);
         PlaceDoors(section);
         BuildFarmSection(section);
+        PlaceStage(section);
     }
 
     // ConfigData holds the designer assets: those the scene file names are loaded from data,

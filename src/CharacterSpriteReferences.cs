@@ -448,7 +448,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                     if (newInks.ContainsKey(cosmetic) && newInks[cosmetic] != InkType.NONE)
                     {
                         string inkCosmeticPrefix = string.Empty;
-                        if (GameData.InkToItem != null && GameData.InkToItem.ContainsKey(newInks[cosmetic]))
+                        if (GameData.InkToItem != null)
                         {
                             inkCosmeticPrefix = string.Format("Ink{0}Cosmetic", GameData.InkToItem[newInks[cosmetic]].Values["Ink"]);
                         }
@@ -456,8 +456,8 @@ public class CharacterSpriteReferences : MonoBehaviour
                         {
                             InkType ink = newInks[cosmetic];
                             // Builds a capitalised name from the enum text, e.g. RED becomes
-                            // "Red", giving the prefix "InkRedCosmetic" for a colour ink that has
-                            // no ink item (hair and beard colours such as GREY).
+                            // "Red", giving the prefix "InkRedCosmetic" when no ink-to-item table
+                            // is loaded.
                             string inkString = ink.ToString().Substring(0, 1) + ink.ToString().Substring(1).ToLower();
                             inkCosmeticPrefix = string.Format("Ink{0}Cosmetic", inkString);
                         }

@@ -668,6 +668,16 @@ public partial class GameData : MonoBehaviour
         {InkType.Bones, BaseItem.AllItemsById[11] },
         {InkType.Ghosts, BaseItem.AllItemsById[12] },
         {InkType.GreenClovers, BaseItem.AllItemsById[13] },
+        {InkType.RED, BaseItem.AllItemsById[16000] },
+        {InkType.BLUE, BaseItem.AllItemsById[16001] },
+        {InkType.GREEN, BaseItem.AllItemsById[16002] },
+        {InkType.PURPLE, BaseItem.AllItemsById[16003] },
+        {InkType.PINK, BaseItem.AllItemsById[16004] },
+        {InkType.BROWN, BaseItem.AllItemsById[16005] },
+        {InkType.BLACK, BaseItem.AllItemsById[16006] },
+        {InkType.YELLOW, BaseItem.AllItemsById[16007] },
+        {InkType.WHITE, BaseItem.AllItemsById[16008] },
+        {InkType.GREY, BaseItem.AllItemsById[16009] },
     };
 
     /// <summary>
@@ -687,6 +697,16 @@ public partial class GameData : MonoBehaviour
         {BaseItem.AllItemsById[11],InkType.Bones },
         {BaseItem.AllItemsById[12],InkType.Ghosts },
         {BaseItem.AllItemsById[13], InkType.GreenClovers },
+        {BaseItem.AllItemsById[16000], InkType.RED },
+        {BaseItem.AllItemsById[16001], InkType.BLUE },
+        {BaseItem.AllItemsById[16002], InkType.GREEN },
+        {BaseItem.AllItemsById[16003], InkType.PURPLE },
+        {BaseItem.AllItemsById[16004], InkType.PINK },
+        {BaseItem.AllItemsById[16005], InkType.BROWN },
+        {BaseItem.AllItemsById[16006], InkType.BLACK },
+        {BaseItem.AllItemsById[16007], InkType.YELLOW },
+        {BaseItem.AllItemsById[16008], InkType.WHITE },
+        {BaseItem.AllItemsById[16009], InkType.GREY },
     };
 
     /// <summary>

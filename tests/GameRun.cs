@@ -30,13 +30,20 @@ public sealed class GameRun : IDisposable
 
     public MainMenu Menu { get; private set; }
 
-    public static GameRun NewGame()
+    // The title menu, before any game is started.
+    public static GameRun TitleMenu()
     {
         GameRun run = new GameRun();
         Scenes.RegisterStartChain();
         Scenes.CreatePreroll(1);
         run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded && MenuManager.Instance != null, 1000);
         run.Menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+        return run;
+    }
+
+    public static GameRun NewGame()
+    {
+        GameRun run = TitleMenu();
         Scenes.Press(run.Menu.ButtonListParent, "New Game");
         run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
         return run;

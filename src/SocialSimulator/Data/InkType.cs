@@ -16,7 +16,7 @@ namespace SocialSimulator.Data
         YELLOW,
         WHITE,
         GREY,
-        // Patterns named by GameData.InkToItem.
+        // Patterns named by GameData.InkToItem (which holds the colours too).
         Bunnies,
         Clovers,
         Eggs,
