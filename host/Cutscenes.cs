@@ -11,6 +11,7 @@ public static partial class Scenes
     public static void BuildCutscenes(string section)
     {
         BuildFestivalCutscenes(section);
+        BuildCovenCutscenes(section);
         if (section == "Section_04_Cave_Interior_Center")
         {
             // The cave's cutscene, played the first time the player comes in; the game also asks

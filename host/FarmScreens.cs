@@ -33,10 +33,12 @@ public static partial class Scenes
         screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 
-    // The workbench's crafting screen: one blueprint list ("All"), the blueprint row and the
-    // ingredient row prefabs.
+    // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same
+    // prefab): one blueprint list ("All"), the blueprint row and the ingredient row prefabs. The
+    // book lists the blueprints of magic items, the workbench all others.
     private static void BuildCraftingScreen(CraftingScreen screen)
     {
+        screen.Tags = new[] { screen.name == nameof(GameData.MagicScreen) ? "Magic" : "!Magic" };
         screen.OptionLabels = new[] { new OptionLabel { Label = "All", Tags = string.Empty } };
         screen.BlueprintItemPrefab = PrefabView<BlueprintListItem>("BlueprintItem").gameObject;
         screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;

@@ -94,6 +94,7 @@ public static partial class Scenes
     private static readonly (string Section, string Name, Vector3 At, string To, string ToLocation)[] Doors =
     {
         ("Section_04_Cave_Interior_Middle", "Section_04_Cave_Interior_Center_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Cave_Entrance"),
+        ("Section_04", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Start"),
     };
 
     private static void PlaceDoors(string section)

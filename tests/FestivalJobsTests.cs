@@ -19,7 +19,7 @@ public class FestivalJobsTests
     // live through the days up to a festival without eating, going to bed or paying the mayor,
     // while the village's child stays a child.
     // The fishing choice 2 makes a bite answered in time a catch, with no reeling game.
-    private static void NeedsOff(GameRun run, int fishing = 0)
+    internal static void NeedsOff(GameRun run, int fishing = 0)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
         Press("OpenMainMenu");
@@ -47,7 +47,7 @@ public class FestivalJobsTests
     }
 
     // Lets the days pass until the day of the year.
-    private static void RunToDayOfYear(GameRun run, long day)
+    internal static void RunToDayOfYear(GameRun run, long day)
     {
         while (run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() < day && run.Thrown.Count == 0)
         {
@@ -56,14 +56,14 @@ public class FestivalJobsTests
         Assert.Empty(run.Thrown);
     }
 
-    private static void RunToTimeOfDay(GameRun run, long timeOfDay)
+    internal static void RunToTimeOfDay(GameRun run, long timeOfDay)
     {
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= timeOfDay || run.Thrown.Count > 0, 6000);
         Assert.Empty(run.Thrown);
     }
 
     // Holding the skip key ends the cutscene.
-    private static void SkipCutscene(GameRun run)
+    internal static void SkipCutscene(GameRun run)
     {
         GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(1f);
         run.RunFrames(2);

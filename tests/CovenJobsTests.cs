@@ -1,0 +1,74 @@
+using System.Linq;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static JobSteps;
+
+// The witches' coven, reached by letting the calendar run to its night in a new game, and played
+// with clicks, keys and items from data/.
+[Collection("Engine")]
+public class CovenJobsTests
+{
+    private const long Mana = 14;
+    private const long MoonDraught = 16420;
+
+    [Fact]
+    public void AFriendOfTheWitchIsAskedToTheCovenByMailJoinsAtElevenAndAtTheRitualMakesADraughtWithManaAtTheMagicBook()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Mana, 5);
+            FestivalJobsTests.NeedsOff(run);
+            // A talk with the witch makes the player her friend.
+            SpeechBubble2 bubble = TalkTo(run, "Agnes Bramble");
+            Press(Choice(bubble, "Dialog - Talk"));
+            run.RunFrames(1);
+            Assert.True(game.RelationsScore[Villager("Agnes Bramble")] >= game.ConfigData.Witches.MinRelationship);
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
+
+            // The coven meets on the third Sunday of spring; that morning the invitation comes.
+            FestivalJobsTests.RunToDayOfYear(run, 20);
+            MailboxOverlay mailbox = game.MailboxOverlay;
+            Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "LETTERS_WITCH_COVEN")));
+            Assert.True(mailbox.WitchCovenInvite.activeSelf);
+            Press(mailbox.CancelButton);
+            Assert.False(game.MenuOpen);
+
+            // At eleven the witch takes the player to the ritual.
+            FestivalJobsTests.RunToTimeOfDay(run, 23 * 3600);
+            Press(Choice(TalkTo(run, "Agnes Bramble"), "Dialog - Join Coven"));
+            run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 900);
+            Assert.Empty(run.Thrown);
+            Assert.Equal("Section_04_WitchCoven_Middle", SceneManager.GetActiveScene().name);
+            Assert.Equal("WitchCovenRitual", game.CurrentCutscene.DialogCutscene.name);
+            FestivalJobsTests.SkipCutscene(run);
+            Assert.Contains("Section_04_WitchCoven_Middle", game.PlayedCutscenes);
+            Assert.Contains("AttendedWitchCoven", game.Tags[game.PlayerCharacter]);
+
+            // The magic book makes the moon draught from five mana.
+            CraftingScreen book = game.MagicScreen;
+            Click(run, WorldObject(36), () => book.gameObject.activeSelf);
+            BlueprintListItem draught = book.BlueprintsContainer.GetComponentsInChildren<BlueprintListItem>().Single();
+            draught.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Assert.Equal(MoonDraught, book.ResultBox.BaseItem.Id);
+            Press(book.CraftButton);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
+            Assert.Equal(0, Count(game, Mana));
+            Assert.Equal(1, Count(game, MoonDraught));
+
+            // The coven is left for the forest.
+            Click(run, WorldObject(241), () => game.YesNoDialog.gameObject.activeSelf);
+            Press(game.YesNoDialog.YesButton);
+            run.RunUntil(() => (SceneManager.GetActiveScene().name == "Section_04" && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
+            Assert.Equal("Section_04", SceneManager.GetActiveScene().name);
+            Assert.Empty(run.Thrown);
+        }
+    }
+}
