@@ -52,4 +52,28 @@ public static partial class Scenes
         screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
         screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
+
+    // The building menu, which the sawmill worker opens: the build page (a panel for each
+    // building's blueprint) and the page of the player's buildings (upgrade, move, demolish,
+    // rename), each scrolled sideways.
+    private static void BuildBuildingTabs(TabbedMenu menu)
+    {
+        menu.Parent = null;
+        menu.BuildingMenu = true;
+        BuildingsTab build = View<BuildingsTab>("BuildPage", menu.transform);
+        UpgradesTab upgrades = View<UpgradesTab>("UpgradesPage", menu.transform);
+        menu.Tabs = new[] { Page(build), Page(upgrades) };
+    }
+
+    private static void BuildBuildingsTab(BuildingsTab tab)
+    {
+        tab.PanelPrefab = PrefabView<BuildingPanel>("BuildingPanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
+        tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
+    }
+
+    private static void BuildUpgradesTab(UpgradesTab tab)
+    {
+        tab.PanelPrefab = PrefabView<UpgradePanel>("UpgradePanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
+        tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
+    }
 }

@@ -34,6 +34,9 @@ public static partial class Scenes
             case "OptionsMenu":
                 BuildOptionsTabs(menu);
                 break;
+            case "BuildingMenu":
+                BuildBuildingTabs(menu);
+                break;
         }
         menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
         menu.CloseButtons = new[] { View<Button>("Close", menu.transform) };
