@@ -12,6 +12,7 @@ public static partial class Scenes
     {
         BuildFestivalCutscenes(section);
         BuildCovenCutscenes(section);
+        BuildGhostCutscenes(section);
         if (section == "Section_04_Cave_Interior_Center")
         {
             // The cave's cutscene, played the first time the player comes in; the game also asks

@@ -140,7 +140,13 @@ public partial class GameData : MonoBehaviour
             }
         }
 
-        if (!Sleeping && !GameOver && !UnloadingScene && CutsceneMode == CutsceneMode.NONE)
+        // The player's sleep passes at once behind a fade: Run takes the whole sleep, and cuts one
+        // that goes past midnight there (where the follow-the-ghost quest begins).
+        if (!Sleeping && !GameOver && !UnloadingScene && CutsceneMode == CutsceneMode.NONE && PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask == BaseTask.Sleep)
+        {
+            StartCoroutine(Sleep(PlayerCharacter.TaskTime, 0));
+        }
+        else if (!Sleeping && !GameOver && !UnloadingScene && CutsceneMode == CutsceneMode.NONE)
         {
             ExtraTime += Time.deltaTime * 60f;
             long ticks = (long)ExtraTime;

@@ -133,9 +133,8 @@ public class MenuAndTravelJobsTests
             Assert.Same(BaseTask.Sleep, player.CurrentTask.BaseTask);
             Assert.Equal(8 * 3600, player.TaskTime);
 
-            // Midnight is passed by GameData.Sleep (time stopped behind a fade); the player then
-            // sleeps on until dawn.
-            run.RunUntil(() => player.CurrentTask == null || player.CurrentTask.BaseTask != BaseTask.Sleep, 3000);
+            // The night passes at once behind a fade (GameData.Sleep), and the player wakes at dawn.
+            run.RunUntil(() => (player.CurrentTask == null || player.CurrentTask.BaseTask != BaseTask.Sleep) && !game.Sleeping, 3000);
             Assert.Equal(day + 1, game.CurrentSimulation.CurrentTime.GetTotalDay());
             Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), 6 * 3600, 6 * 3600 + 300);
             Assert.True(player.GetStat("Energy") > tiredEnergy);

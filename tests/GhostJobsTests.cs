@@ -1,0 +1,87 @@
+using System.Linq;
+using SocialSimulator.Data;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static JobSteps;
+
+// The ghosts: the blood moon that rises once the player has been down to Limbo, and the ghost
+// the player is asked to follow; reached by letting the calendar run or by sleeping in a new game.
+[Collection("Engine")]
+public class GhostJobsTests
+{
+    // The player walks into the door at this place and comes out in the section.
+    private static void WalkThrough(GameRun run, Vector3 door, string section)
+    {
+        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
+        run.RunUntil(() => (SceneManager.GetActiveScene().name == section && !run.Game.UnloadingScene && !run.Game.Fading) || run.Thrown.Count > 0, 900);
+        Assert.Empty(run.Thrown);
+        Assert.Equal(section, SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void OnceThePlayerHasBeenDownToLimboABloodMoonRisesWithTheGhostCaptainWithinTwoWeeks()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.NeedsOff(run);
+            // West out of the village to the witch's cottage ground, and down to Limbo, where its
+            // guide speaks the first time; then back home.
+            WalkThrough(run, new Vector3(-45f, 0f, 0f), "Section_05_Special");
+            WalkThrough(run, new Vector3(10f, 0f, 10f), "Section_08_Limbo");
+            run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
+            Assert.Equal("Limbo", game.CurrentCutscene.DialogCutscene.name);
+            FestivalJobsTests.SkipCutscene(run);
+            Assert.Contains("Section_08_Limbo", game.PlayedCutscenes);
+            WalkThrough(run, new Vector3(0f, 0f, -20f), "Section_05_Special");
+            WalkThrough(run, new Vector3(0f, 0f, -20f), Scenes.FirstSection);
+
+            // A blood moon comes one to two weeks on; its captain visits, and at eight the moon
+            // is up.
+            for (int day = 0; day < 15 && !game.BloodMoonData.Today && run.Thrown.Count == 0; day++)
+            {
+                RunToNextDay(run);
+            }
+            Assert.Empty(run.Thrown);
+            Assert.True(game.BloodMoonData.Today);
+            Character captain = Assert.Single(game.CurrentSimulation.GhostBills);
+            Assert.Contains("GhostCaptain", game.Tags[captain]);
+            Assert.Contains(captain, game.CurrentSimulation.Characters);
+            Assert.False(game.BloodMoonActive());
+            FestivalJobsTests.RunToTimeOfDay(run, 20 * 3600);
+            Assert.True(game.BloodMoonActive());
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void SleepingFromTheThirdNightOnStartsTheFollowTheGhostQuestAtMidnight()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.NeedsOff(run);
+            FestivalJobsTests.RunToDayOfYear(run, 2);
+            FestivalJobsTests.RunToTimeOfDay(run, 22 * 3600);
+            Assert.Null(game.FollowGhostQuest.Quest);
+
+            // The player goes to bed until dawn.
+            SleepOverlay overlay = game.SleepOverlay;
+            Interactable bed = Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+            Click(run, bed, () => overlay.gameObject.activeSelf);
+            Press(overlay.DawnButton);
+            Press(overlay.SleepButton);
+            run.RunUntil(() => (game.PlayerCharacter.CurrentTask == null && !game.Sleeping) || run.Thrown.Count > 0, 3000);
+            Assert.Empty(run.Thrown);
+
+            Quest quest = Assert.Single(game.Quests, q => q.BaseId == 19);
+            Assert.Same(quest, game.FollowGhostQuest.Quest);
+            Assert.Equal(QuestStatus.ACTIVE, quest.Status);
+            // The night's sleep ends at midnight, when the quest begins.
+            Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), 0, 300);
+            Assert.Empty(run.Thrown);
+        }
+    }
+}
