@@ -155,6 +155,12 @@ public partial class GameData : MonoBehaviour
                 ExtraTime -= ticks;
                 Run(ticks);
             }
+            // A task that replaced a plot's tile (a decoration placed or taken away) leaves the old
+            // entity marked for deletion and the new one waiting for its place: the scene follows.
+            if (CurrentSimulation.Entities.Any(entity => entity.MarkedForDelete || entity.NeedsLocation))
+            {
+                UpdateEntities();
+            }
         }
         UpdateCutscene();
         UpdateNextMoves();

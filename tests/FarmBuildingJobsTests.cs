@@ -7,13 +7,16 @@ using Xunit;
 using static JobSteps;
 
 // Jobs C6 (the animals' buildings), C7 (farm buildings) and C8 (decorating), played on a new game:
-// the sawmill worker's building menu, the farm's grid section (Section_02) where buildings are
+// placed, and the decorations placed on the first section's farm plot.
 // placed, and the decorations placed on its ground.
 [Collection("Engine")]
 public class FarmBuildingJobsTests
 {
     private const long Wood = 9511;
     private const long Shed = 16100;
+    private const long Decoration = 43;
+    private const long RemovalTool = 2524;
+    private const long FarmTile = 6000;
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
@@ -81,6 +84,50 @@ public class FarmBuildingJobsTests
             Entity shed = loaded.Entities.SelectMany(row => row).Where(tile => tile.EntityState.Base.Id == Shed).Distinct().Single();
             Assert.Equal(placed.UId, shed.UId);
             Assert.True(run.Game.BuildingInfos.ContainsKey(shed));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The player picks a hotbar box by its number key and confirms on the farm tile in front of
+    // them with the pad; the task runs until it is done.
+    private static void Work(GameRun run, string key)
+    {
+        Press(key);
+        run.RunFrames(1);
+        Assert.True(Player().OnFarmClick());
+        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+        Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
+        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
+        Assert.Empty(run.Thrown);
+    }
+
+    [Fact]
+    public void ADecorationTurnedWithTheRotateKeyIsPlacedOnTheFarmPlotAndTheRemovalToolTakesItBack()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            // The first section's farm plot, the player aiming at its first tile.
+            Plot plot = game.CurrentSimulation.Plots.Single(p => p.Base.Name == "Farm Plot");
+            Give(run, Decoration, 1);
+            Give(run, RemovalTool, 1);
+            UsePad(run);
+
+            Press("Rotate");
+            run.RunFrames(1);
+            Assert.Equal(1, game.ItemRotation);
+            Work(run, "Alpha1");
+            Entity placed = plot.Entities[0][0];
+            Assert.Equal(16110, placed.EntityState.Base.Id);
+            Assert.Equal(1, placed.EntityState.Status["Rotation"]);
+            Assert.Equal(0, Count(game, Decoration));
+            run.RunUntil(() => game.EntityToInteractable.ContainsKey(placed) || run.Thrown.Count > 0, 100);
+            Assert.True(game.EntityToInteractable.ContainsKey(placed));
+
+            Work(run, "Alpha2");
+            Assert.Equal(FarmTile, plot.Entities[0][0].EntityState.Base.Id);
+            Assert.Equal(1, Count(game, Decoration));
+            Assert.Equal(1, Count(game, RemovalTool));
             Assert.Empty(run.Thrown);
         }
     }

@@ -2218,7 +2218,7 @@ namespace SocialSimulator.Data {
 														}
 														replacementEntity.SetStatus(newStatus);
 													}
-													simulation.AddEntity(replacementEntity);
+													simulation.AddEntity(replacementEntity, true);
 													replacementEntity.Destination = plot.Destinations[a][b];
 													plot.Entities[a][b] = replacementEntity;
 
@@ -2396,7 +2396,7 @@ namespace SocialSimulator.Data {
 											newStatus["Rotation"] = plotRotation;
 										}
 										newEntity.SetStatus(newStatus);
-										simulation.AddEntity(newEntity);
+										simulation.AddEntity(newEntity, true);
 										{
 											string pattern;
 											string patternRotationNameX, patternRotationNameZ;
