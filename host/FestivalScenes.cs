@@ -18,5 +18,13 @@ public static partial class Scenes
                 Line("Player", "LANTERN_FESTIVAL_1"),
                 Line("Player", "LANTERN_FESTIVAL_2"));
         }
+        else if (section == "Section_04_ForestField")
+        {
+            // The Bake-Off's end, at the venue once the judges have tasted: the first judge names
+            // the winner.
+            Cutscene("BakeOff", true,
+                Line("BakeOffJudge1", "BAKE_OFF_END_1"),
+                Line("BakeOffJudge1", "BAKE_OFF_END_2"));
+        }
     }
 }

@@ -99,6 +99,8 @@ public static partial class Scenes
         ("Section_05_Special", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_05_Special_Transition"),
         ("Section_05_Special", "Section_08_Limbo_Transition", new Vector3(10f, 0f, 10f), "Section_08_Limbo", "Section_05_Special_Transition"),
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),
+        // The path to the forest field, where the Bake-Off is held.
+        (FirstSection, "Section_04_ForestField_Transition", new Vector3(45f, 0f, 0f), "Section_04_ForestField", "Section_00_Transition"),
     };
 
     private static void PlaceDoors(string section)

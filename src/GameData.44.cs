@@ -8,7 +8,8 @@ using static StartingInventory;
 public partial class GameData : MonoBehaviour
 {
     /// <summary>
-    /// The festivals' turns that come with the hour: the clock stops (Run) at the end of the
+    /// The festivals' turns that come with the hour: the bake-off's judges keep to the venue from
+    /// the sign-up; the clock stops (Run) at the end of the
     /// fishing (16:00) and at the crafting contest (15:00) until the player who signed up is moved
     /// to the venue; the bake-off is judged at its end time; in the tent, the player's entry is
     /// chosen as the contest's cutscene begins.
@@ -22,6 +23,10 @@ public partial class GameData : MonoBehaviour
         long timeOfDay = CurrentSimulation.CurrentTime.GetTimeOfDay();
         if (CutsceneMode == CutsceneMode.NONE)
         {
+            if (BakeOffData != null && timeOfDay >= ConfigData.BakeOffInfo.SignUpStart && timeOfDay < ConfigData.BakeOffInfo.EndTime && IsHoliday() == "BakeOff")
+            {
+                SeatBakeOffJudges();
+            }
             if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && timeOfDay >= 86400 - 28800 && IsHoliday() == "FishingDay")
             {
                 FishingData.Teleported = true;

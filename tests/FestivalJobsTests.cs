@@ -73,6 +73,15 @@ public class FestivalJobsTests
         Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
     }
 
+    // The player walks to this spot of the section.
+    private static void WalkTo(GameRun run, Vector3 spot, System.Func<bool> arrived)
+    {
+        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = spot } });
+        run.RunUntil(() => arrived() || run.Thrown.Count > 0, 600);
+        Assert.Empty(run.Thrown);
+        Assert.True(arrived());
+    }
+
     [Fact]
     public void FishingDayIsAnnouncedByMailAndThePlayerWhoSignsUpAtTheBoardFromEightFishesForCreditsIsTakenToThePartyAtFourAndBuysARewardWithThem()
     {
@@ -269,6 +278,84 @@ public class FestivalJobsTests
             Mail thanks = Assert.Single(game.Mail, mail => mail.Title == "LETTERS_WINTER_GALA_LOW_TITLE");
             Assert.Equal(50, thanks.Items.Single().Item2);
             Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void AtTheBakeOffThePlayerWhoSignsUpWithTheFirstJudgeCooksFromThePantryGivesTheDishAndGetsTheirOwnItemsBackWhenTheWinnerIsNamed()
+    {
+        const long Wheat = 9201;
+        const long Oven = 34;
+        const long Pantry = 35;
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Wheat, 3);
+            NeedsOff(run);
+            RunToDayOfYear(run, 32);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.BAKE_OFF);
+            RunToNextDay(run);
+            Assert.Equal("BakeOff", game.IsHoliday());
+
+            // From eight the judges wait at the forest field, where the path from the village
+            // leads; the first judge takes the sign-up.
+            RunToTimeOfDay(run, 9 * 3600);
+            WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
+            BakeOffData bakeOff = game.BakeOffData;
+            SpeechBubble2 bubble = TalkTo(run, bakeOff.Judges[0].FullName);
+            Press(Choice(bubble, "Dialog - Bake Off"));
+
+            // At eleven the contest starts at the counter, with the player's own items put away.
+            run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
+            Assert.Empty(run.Thrown);
+            Assert.True(bakeOff.Accepted);
+            Assert.Equal(11, game.CurrentSimulation.CurrentTime.GetHour());
+            Assert.Equal(0, Count(game, Wheat));
+
+            // The first judge's dish is cooked from what the pantry holds.
+            Recipe dish = Recipe.All.Single(recipe => recipe.ProductId == bakeOff.JudgeItems[0]);
+            Click(run, WorldObject(Pantry), () => game.ChestScreen.gameObject.activeSelf);
+            foreach (long ingredient in dish.IngredientIds)
+            {
+                game.ChestScreen.BuyableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null && box.GetBaseItem().Id == ingredient).OnPointerClick(false);
+            }
+            game.ChestScreen.OnCancel(null);
+            Assert.All(dish.IngredientIds, ingredient => Assert.Equal(1, Count(game, ingredient)));
+
+            Interactable oven = WorldObject(Oven);
+            CookingScreen2 screen = game.CookingScreen;
+            Click(run, oven, () => screen.gameObject.activeSelf);
+            screen.FirstColumn.GetComponentsInChildren<RecipeListItem>().Concat(screen.SecondColumn.GetComponentsInChildren<RecipeListItem>()).Single(item => item.ThisRecipe == dish).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Press(screen.CookButton);
+            Press(screen.CloseButton);
+            run.RunUntil(() => oven.Data.Entity.EntityState.Inventory.ContainsKey(0) || run.Thrown.Count > 0, 1000);
+            Click(run, oven, () => screen.gameObject.activeSelf);
+            screen.ResultBox.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Press(screen.CloseButton);
+            Assert.Equal(1, Count(game, dish.ProductId));
+
+            // The judge takes the dish for its points and asks for another.
+            bubble = TalkTo(run, bakeOff.Judges[0].FullName);
+            Press(Choice(bubble, "Dialog - Bake Off - Give Item"));
+            Assert.Equal(0, Count(game, dish.ProductId));
+            Assert.Equal(10, bakeOff.TotalScore);
+            Assert.NotEqual(dish.ProductId, bakeOff.JudgeItems[0]);
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
+
+            // At three the dishes are judged: one dish is short of the twenty points that win, so
+            // a contestant wins and is named at the counter; the player's items are back.
+            RunToTimeOfDay(run, 15 * 3600);
+            run.RunUntil(() => (game.CutsceneMode == CutsceneMode.TOTAL && !game.Fading) || run.Thrown.Count > 0, 300);
+            Assert.Empty(run.Thrown);
+            Assert.True(bakeOff.Finished);
+            Assert.Contains(bakeOff.Winner, bakeOff.Contestants);
+            Assert.Equal("BakeOff", game.CurrentCutscene.DialogCutscene.name);
+            Assert.Equal(bakeOff.Winner.FullName, game.CurrentCutscene.ReplaceStrings["{BakeOffWinner}"]);
+            Assert.Equal(3, Count(game, Wheat));
+            SkipCutscene(run);
+            Assert.True(bakeOff.CutscenePlayed);
         }
     }
 }

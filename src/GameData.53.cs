@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using SocialSimulator.Data;
+using UnityEngine;
+
+public partial class GameData : MonoBehaviour
+{
+    /// <summary>
+    /// The bake-off's judges keep their places at the venue (BakeOff_Judge_01 and on, in
+    /// Section_04_ForestField) from the sign-up until the village's evening: each judge doing
+    /// something else walks there, and the walk goes on into the judging, which lasts.
+    /// </summary>
+    void SeatBakeOffJudges()
+    {
+        BaseTask walk = BaseTask.AllTasksById[16340];
+        BaseTask judging = BaseTask.AllTasksById[16341];
+        for (int i = 0; i < BakeOffData.Judges.Length; i++)
+        {
+            Character judge = BakeOffData.Judges[i];
+            if (judge.CurrentTask != null && (judge.CurrentTask.BaseTask == walk || judge.CurrentTask.BaseTask == judging))
+            {
+                continue;
+            }
+            UnityDestination seat = _atlas.DestinationsBySceneAndName["Section_04_ForestField"]["BakeOff_Judge_0" + (i + 1)];
+            judge.CurrentTask = new CurrentTask()
+            {
+                BaseTask = walk,
+                Destination = seat,
+                Status = new Dictionary<string, string>(),
+                Targets = new Dictionary<int, Item>()
+            };
+            judge.TaskTime = -1;
+            _atlas.StartTravel(judge.Location, seat, judge.Allowances);
+        }
+    }
+}
