@@ -26,5 +26,13 @@ public static partial class Scenes
                 Line("BakeOffJudge1", "BAKE_OFF_END_1"),
                 Line("BakeOffJudge1", "BAKE_OFF_END_2"));
         }
+        else if (section == "Section_03_TentInterior")
+        {
+            // The crafting contest in the tent at three: the player's entry is chosen as it
+            // begins, then the host and the winner speak.
+            Cutscene("CraftingContest", true,
+                Line("CraftingContestHost", "CRAFTING_CONTEST_1"),
+                Line("CraftingContestWinner", "CRAFTING_CONTEST_2"));
+        }
     }
 }

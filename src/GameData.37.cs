@@ -162,13 +162,15 @@ public partial class GameData : MonoBehaviour
                 UpdateEntities();
             }
         }
+        // The festivals' turns come before the cutscene's step, so that a contest's entry is
+        // chosen as its cutscene begins.
+        UpdateFestivals();
         UpdateCutscene();
         UpdateNextMoves();
 
         UpdateQuests(true);
         UpdateFishing();
         UpdateLantern();
-        UpdateFestivals();
         UpdateItemChange();
         UpdatePlayerInventory();
         OpenFlaggedDialogs();

@@ -358,4 +358,49 @@ public class FestivalJobsTests
             Assert.True(bakeOff.CutscenePlayed);
         }
     }
+
+    [Fact]
+    public void AtTheCraftingContestThePlayerWhoJoinsWithTheHostEntersTheCraftThatMatchesTheJudgesAtThreeAndWinsItsPrize()
+    {
+        long[] entries = { 16360, 16361, 16362, 16363, 16364, 16365 };
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            foreach (long entry in entries)
+            {
+                Give(run, entry, 1);
+            }
+            NeedsOff(run);
+            RunToDayOfYear(run, 67);
+            Assert.Contains(game.Mail, mail => mail.MailType == MailType.CRAFTING_CONTEST);
+            RunToNextDay(run);
+            Assert.Equal("CraftingContest", game.IsHoliday());
+
+            // From nine the host takes the entries.
+            RunToTimeOfDay(run, 9 * 3600);
+            CraftingContestData contest = game.CraftingContestData;
+            SpeechBubble2 bubble = TalkTo(run, contest.Host.FullName);
+            Press(Choice(bubble, "Dialog - Join Crafting Contest"));
+            Assert.True(contest.Accepted);
+            Press(bubble.CloseButton);
+            Press(bubble.DialogContinueButton);
+            run.RunFrames(1);
+
+            // At three the player is taken to the tent, where the entry is chosen from the crafts
+            // the player carries: the judges asked for its price, kind and size.
+            run.RunUntil(() => game.ItemChooser.gameObject.activeSelf || run.Thrown.Count > 0, 6000);
+            Assert.Empty(run.Thrown);
+            Assert.Equal("Section_03_TentInterior", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            int coins = Count(game, 1);
+            ItemChooserBox match = game.ItemChooser.Boxes.First(box => box.StaticItem != null && game.GetCraftingContestCategories(box.StaticItem.BaseItem).SequenceEqual(contest.Categories));
+            match.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            Assert.True(contest.Selected);
+            Assert.Equal(match.StaticItem.BaseItem.Id, contest.Items[3]);
+            Assert.Equal(3, contest.Winner);
+            Assert.Equal(coins + 200, Count(game, 1));
+            SkipCutscene(run);
+            Assert.True(contest.CutscenePlayed);
+        }
+    }
 }
