@@ -6,9 +6,9 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
-// Jobs C6 (the animals' buildings), C7 (farm buildings) and C8 (decorating), played on a new game:
-// placed, and the decorations placed on the first section's farm plot.
-// placed, and the decorations placed on its ground.
+// Jobs C7 (farm buildings) and C8 (decorating), played on a new game: the sawmill worker's
+// building menu, the farm's grid section (Section_02) where buildings are placed, and the
+// decorations placed on the first section's farm plot.
 [Collection("Engine")]
 public class FarmBuildingJobsTests
 {
@@ -88,19 +88,6 @@ public class FarmBuildingJobsTests
         }
     }
 
-    // The player picks a hotbar box by its number key and confirms on the farm tile in front of
-    // them with the pad; the task runs until it is done.
-    private static void Work(GameRun run, string key)
-    {
-        Press(key);
-        run.RunFrames(1);
-        Assert.True(Player().OnFarmClick());
-        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
-        Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
-        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
-        Assert.Empty(run.Thrown);
-    }
-
     [Fact]
     public void ADecorationTurnedWithTheRotateKeyIsPlacedOnTheFarmPlotAndTheRemovalToolTakesItBack()
     {
@@ -116,16 +103,14 @@ public class FarmBuildingJobsTests
             Press("Rotate");
             run.RunFrames(1);
             Assert.Equal(1, game.ItemRotation);
-            Work(run, "Alpha1");
+            Work(run, "Alpha1", () => plot.Entities[0][0].EntityState.Base.Id == 16110);
             Entity placed = plot.Entities[0][0];
-            Assert.Equal(16110, placed.EntityState.Base.Id);
             Assert.Equal(1, placed.EntityState.Status["Rotation"]);
             Assert.Equal(0, Count(game, Decoration));
             run.RunUntil(() => game.EntityToInteractable.ContainsKey(placed) || run.Thrown.Count > 0, 100);
             Assert.True(game.EntityToInteractable.ContainsKey(placed));
 
-            Work(run, "Alpha2");
-            Assert.Equal(FarmTile, plot.Entities[0][0].EntityState.Base.Id);
+            Work(run, "Alpha2", () => plot.Entities[0][0].EntityState.Base.Id == FarmTile);
             Assert.Equal(1, Count(game, Decoration));
             Assert.Equal(1, Count(game, RemovalTool));
             Assert.Empty(run.Thrown);

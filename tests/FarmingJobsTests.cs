@@ -34,20 +34,6 @@ public class FarmingJobsTests
         Assert.True(started());
     }
 
-    // The player picks a hotbar box by its number key, then confirms on the tile in front of
-    // them with the pad; the task runs until it is done.
-    private static void Work(GameRun run, string key, Func<bool> done)
-    {
-        Press(key);
-        run.RunFrames(1);
-        Assert.True(Player().OnFarmClick());
-        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
-        Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
-        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
-        Assert.Empty(run.Thrown);
-        Assert.True(done());
-    }
-
     [Fact]
     public void ATilledPlantedAndWateredFarmTileGrowsATurnipThatIsHarvestedIntoTheBag()
     {
@@ -56,7 +42,7 @@ public class FarmingJobsTests
             GameData game = run.Game;
             // The new game's farm plot, laid out in the first section around the spot where the
             // player starts: cells two units wide, the player aiming at the first one.
-            Entity tile = game.CurrentSimulation.Plots.Single().Entities[0][0];
+            Entity tile = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm Plot").Entities[0][0];
             Assert.True(game.EntityToInteractable.ContainsKey(tile));
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
