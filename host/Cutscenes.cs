@@ -22,6 +22,15 @@ public static partial class Scenes
                 Animate("Abel", new CutsceneAnimation { Animation = -1, WalkType = -1, FaceState = 3 }),
                 Line("Abel", "OLD_MAN_2"));
         }
+        else if (section == "Section_01_TownHall")
+        {
+            // The player's wedding, which the game asks for by name when it brings the player
+            // here dressed for it.
+            Cutscene("Wedding", true,
+                Line("Officiant", "WEDDING_1"),
+                Line("Partner", "WEDDING_2"),
+                Line("Player", "WEDDING_3"));
+        }
     }
 
     // A DialogCutscene object named name in the scene being built, with these pieces. One that

@@ -101,6 +101,7 @@ public static partial class Scenes
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),
         // The path to the forest field, where the Bake-Off is held.
         (FirstSection, "Section_04_ForestField_Transition", new Vector3(45f, 0f, 0f), "Section_04_ForestField", "Section_00_Transition"),
+        ("Section_01_TownHall", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
     };
 
     private static void PlaceDoors(string section)

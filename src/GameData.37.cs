@@ -171,6 +171,7 @@ public partial class GameData : MonoBehaviour
         UpdateQuests(true);
         UpdateFishing();
         UpdateLantern();
+        UpdateWedding();
         UpdateItemChange();
         UpdatePlayerInventory();
         OpenFlaggedDialogs();

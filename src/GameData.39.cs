@@ -143,6 +143,13 @@ public partial class GameData : MonoBehaviour
         {
             CraftingContestData.CutscenePlayed = true;
         }
+        // The wedding ends with its hours: the clock goes on from their end, and the villagers
+        // are where their day puts them then.
+        if (name == "Wedding")
+        {
+            CurrentSimulation.CurrentTime.CurrentTime = (long)CurrentSimulation.CurrentTime.GetTotalDay() * SECONDS_IN_A_DAY + ConfigData.SocialParameters.WeddingEndTime;
+            SetNPCsToScheduledAreas();
+        }
         if (CurrentCutscene.Pillar != -1)
         {
             PillarsData.All[CurrentCutscene.Pillar].CutscenePlayed = true;

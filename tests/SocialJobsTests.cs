@@ -80,6 +80,19 @@ public class SocialJobsTests
         return bubble;
     }
 
+    // The player walks into the door of this name and arrives in the section it leads to.
+    private static void WalkInto(GameRun run, string door, string section)
+    {
+        GameData game = run.Game;
+        Vector3 at = GameObject.Find(door).transform.position;
+        run.RunFrames(10);
+        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = at } });
+        run.RunUntil(() => (game._atlas.CurrentScene == section && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 1000);
+        run.RunFrames(2);
+        Assert.Empty(run.Thrown);
+        Assert.Equal(section, game._atlas.CurrentScene);
+    }
+
     // The night passes and the player wakes.
     private static void NextMorning(GameRun run)
     {
@@ -179,7 +192,8 @@ public class SocialJobsTests
 
     // Ben courted (two talks and a scarf), asked out for the next day at the square, proposed
     // to there with the gold ring; the next day is the wedding, whose move-in dialog is
-    // confirmed.
+    // confirmed, and at its hour the player picks the first outfit and goes through the
+    // ceremony at the town hall.
     private static Character Marry(GameRun run)
     {
         GameData game = run.Game;
@@ -216,11 +230,45 @@ public class SocialJobsTests
         Press(dialog.ConfirmButton);
         run.RunFrames(1);
         Assert.False(dialog.gameObject.activeSelf);
+
+        WeddingDressOverlay dress = game.WeddingDressOverlay;
+        run.RunUntil(() => dress.gameObject.activeSelf || run.Thrown.Count > 0, 6000);
+        Assert.True(dress.gameObject.activeSelf);
+        // The clock holds at the wedding's start until the outfit is chosen; the player, dressed
+        // in it, is taken to the town hall, where the partner says their line, and the clock
+        // goes on from the wedding's end.
+        long held = game.CurrentSimulation.CurrentTime.CurrentTime;
+        Assert.InRange(held % GameData.SECONDS_IN_A_DAY, game.ConfigData.SocialParameters.WeddingStartTime, game.ConfigData.SocialParameters.WeddingStartTime + 60);
+        run.RunFrames(30);
+        Assert.Equal(held, game.CurrentSimulation.CurrentTime.CurrentTime);
+        Press(dress.LeftButton);
+        run.RunUntil(() => (game.CutsceneMode == CutsceneMode.TOTAL && UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null && !game.Fading) || run.Thrown.Count > 0, 900);
+        Assert.Equal("Section_01_TownHall", game._atlas.CurrentScene);
+        Assert.Equal("Wedding", game.CurrentCutscene.DialogCutscene.name);
+        Assert.Equal((int)Outfit.WEDDING_1, Player().GetComponent<WalkingScript>().SpriteReferences.WeddingOverride);
+        for (int line = 0; line < 3 && game.CutsceneMode == CutsceneMode.TOTAL; line++)
+        {
+            SpeechBubble2 said = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            run.RunUntil(() => !said.Talking, 100);
+            if (said.CloseButton.gameObject.activeInHierarchy)
+            {
+                Press(said.CloseButton);
+                run.RunUntil(() => !said.Talking, 100);
+            }
+            Press("Interact");
+            run.RunFrames(2);
+        }
+        Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
+        Assert.Equal(game.ConfigData.SocialParameters.WeddingEndTime, game.CurrentSimulation.CurrentTime.GetTimeOfDay());
+
+        // The player walks out of the town hall, back to the village.
+        WalkInto(run, "Section_00_Transition", Scenes.FirstSection);
         return ben;
     }
 
     // E3: on the date the player proposes with a ring from the chooser; the next day is the
-    // wedding, whose move-in dialog moves the spouse into the player's house.
+    // wedding, whose move-in dialog moves the spouse into the player's house; at the wedding's
+    // hour the player chooses the outfit and the ceremony is held at the town hall.
     [Fact]
     public void AProposalOnTheDateLeadsToTheWeddingAndTheSpouseMovesInAndEarnsForTheHousehold()
     {
