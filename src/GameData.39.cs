@@ -223,7 +223,7 @@ public partial class GameData : MonoBehaviour
     void QueueNextMove(Character character, UnityDestination from, long begins)
     {
         FarmTime now = CurrentSimulation.CurrentTime;
-        CurrentSimulation.CurrentTime = new FarmTime(begins);
+        CurrentSimulation.CurrentTime = new FarmTime(now) { CurrentTime = begins };
         Tuple<Slot, Slot, long> slots = FindPreviousAndNextSlot(character);
         CurrentSimulation.CurrentTime = now;
 

@@ -460,6 +460,27 @@ public class SocialJobsTests
         });
     }
 
+    // E5: the farmhouse's chores go to the household: the adopted child is given the day's
+    // chore at the pasture and sets off there before it is over.
+    [Fact]
+    public void AHousemateDoesTheFarmhousesChoresAtTheirTime()
+    {
+        Play((run, game) =>
+        {
+            Character pip = Adopt(run);
+            RunToNextDay(run);
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+
+            Tuple<long, long, ScheduleSlot> chore = game.Scheduler.Schedule[pip].Single(slot => slot.Item3.Type == ScheduleSlotType.CHORES);
+            Assert.Equal("Pasture", chore.Item3.Chore.Location);
+            UnityDestination pasture = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pasture"];
+            run.RunUntil(() => (game.CurrentSlot.ContainsKey(pip) && game.CurrentSlot[pip].Location == "Pasture") || run.Thrown.Count > 0, 6000);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < chore.Item2);
+            Assert.Same(BaseTask.Move, pip.CurrentTask.BaseTask);
+            Assert.Same(pasture, pip.CurrentTask.Destination);
+        });
+    }
+
     // E7: the doctor inoculates the player for her fee.
     [Fact]
     public void InoculationChargesTheFeeAndMakesThePlayerImmune()
