@@ -9,9 +9,10 @@ public partial class Scheduler
     /// <summary>
     /// Takes one step of building the day set up by CalculateSchedule; _step counts the steps taken
     /// and _done is set after the last one. The fixed parts of the day come first and the free
-    /// ones fill what is left: work, sleep and babies, meals, house chores, store visits, hobbies,
-    /// meetings, and last the evening sleep, which the earlier steps may have pushed later. Times
-    /// are seconds of the day, and every random choice comes from _r, so a seed rebuilds the day.
+    /// ones fill what is left: the day's funeral and work, sleep and babies, meals, house chores,
+    /// store visits, hobbies, meetings, and last the evening sleep, which the earlier steps may
+    /// have pushed later. Times are seconds of the day, and every random choice comes from _r, so
+    /// a seed rebuilds the day.
     /// </summary>
     private void ScheduleStep()
     {
@@ -29,6 +30,13 @@ public partial class Scheduler
         {
             case 0:
             {
+                // Today's funeral comes before work: the mourners stand at the graveyard through
+                // its hours, and a work shift they would miss is dropped.
+                if (gameData.Funerals.ContainsKey(_inProgressDay) && socialParameters.FuneralInfos != null && socialParameters.FuneralInfos.Length > 0)
+                {
+                    BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], characters.Where(CanVisitStore).ToList(), (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
+                }
+
                 // Work. Higher priority shifts are placed first and an overlapping lower one is
                 // dropped. Apprentices work the apprentice shifts, a profession on an expedition
                 // goes there instead of its shifts of no higher priority, and sawmill workers work
@@ -356,5 +364,37 @@ public partial class Scheduler
             }
         }
         _step++;
+    }
+
+    /// <summary>
+    /// Books the funeral of the dead for up to count mourners: the dead's family first, then
+    /// their friends and their enemies (each up to the funeral's cap), then others at random. The
+    /// first mourner speaks from the speaker's place, the others stand at the places of the
+    /// funeral's location group, from the funeral's start to its end.
+    /// </summary>
+    private void BookFuneral(Character dead, SocialParameters.FuneralInfo funeral, List<Character> candidates, int count)
+    {
+        GameData gameData = GameData.Instance;
+        SocialParameters socialParameters = gameData.ConfigData.SocialParameters;
+        int Score(Character c)
+        {
+            return gameData.AllRelationsScore.ContainsKey(c) && gameData.AllRelationsScore[c].ContainsKey(dead) ? gameData.AllRelationsScore[c][dead] : 0;
+        }
+
+        List<Character> mourners = candidates.Where(c => gameData.Family.ContainsKey(dead) && gameData.Family[dead].Any(relation => relation.Item1 == c)).ToList();
+        mourners.AddRange(candidates.Where(c => !mourners.Contains(c) && Score(c) >= socialParameters.ScoreFriend).Take(socialParameters.FuneralMaxFriends));
+        mourners.AddRange(candidates.Where(c => !mourners.Contains(c) && Score(c) <= socialParameters.ScoreDislike).Take(socialParameters.FuneralMaxEnemies));
+        mourners.AddRange(candidates.Where(c => !mourners.Contains(c)).OrderBy(c => _r.Next()).ToList());
+
+        UnityDestination[] places = ScheduleSlot.FindLocationGroupDestinations(ScheduleSlot.FindLocationGroup(funeral.LocationGroup));
+        long start = socialParameters.FuneralStartTime;
+        long end = socialParameters.FuneralEndTime;
+        for (int i = 0; i < Math.Min(count, mourners.Count); i++)
+        {
+            ProfessionSlot place = i == 0
+                ? new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = funeral.SpeakerScene, Location = funeral.SpeakerLocation }
+                : new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = places[(i - 1) % places.Length].Scene, Location = places[(i - 1) % places.Length].Name };
+            AddSlot(_calculatedSchedule, _intervals, mourners[i], start, end, new ScheduleSlot(place, start, end, mourners[i], _inProgressDay, false, ScheduleSlotType.FUNERAL), true);
+        }
     }
 }

@@ -825,6 +825,11 @@ public class UnityAtlas
 	/// </summary>
 	public void Move(UnityLocation location, UnityDestination destination, float distance, FLAGGED_LOCATION_ALLOWANCES allowances)
 	{
+		// A journey that has ended (its path is kept) moves no further.
+		if (!location.Traveling)
+		{
+			return;
+		}
 		// In the live scene, actual movement is driven elsewhere. Here the traveller only moves to
 		// the next waypoint once the live distance to it is zero, within MIN_DISTANCE, and
 		// distance is otherwise ignored.

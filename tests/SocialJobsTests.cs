@@ -525,6 +525,41 @@ public class SocialJobsTests
         });
     }
 
+    // E9: Cora Flint dies of the death cake; on her funeral day her son Tom walks to the
+    // graveyard, where he speaks, and the other mourners have their places there through the
+    // funeral's hours. The player walks through the graveyard gate at the funeral and finds
+    // Tom at the speaker's place.
+    [Fact]
+    public void OnTheFuneralDayTheMournersGoToTheGraveyardWhereThePlayerAttends()
+    {
+        Play((run, game) =>
+        {
+            Give(run, DeathCake, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
+            Character cora = bubble.Character;
+            Character tom = Villager("Tom Flint");
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, DeathCake);
+            Close(run, bubble);
+            RunToNextDay(run);
+            Assert.Equal(cora, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
+            NextMorning(run);
+
+            SocialParameters social = game.ConfigData.SocialParameters;
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.FuneralStartTime + 1800 || run.Thrown.Count > 0, 6000);
+            WalkInto(run, "Section_05_Graveyard_Transition", "Section_05_Graveyard");
+
+            Tuple<long, long, ScheduleSlot>[] funeral = game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == ScheduleSlotType.FUNERAL).ToArray();
+            Assert.InRange(funeral.Length, social.MinFuneral, social.MaxFuneral);
+            Assert.All(funeral, slot => Assert.Equal("Section_05_Graveyard", slot.Item3.Slot.Scene));
+            Assert.All(funeral, slot => Assert.Equal(new Tuple<long, long>(social.FuneralStartTime, social.FuneralEndTime), new Tuple<long, long>(slot.Item1, slot.Item2)));
+            Assert.Equal("Funeral_Speaker", funeral.Single(slot => slot.Item3.Character == tom).Item3.Slot.Location);
+            Assert.Equal("Funeral_Speaker", tom.Location.First.Name);
+            Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
+        });
+    }
+
     // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
     // goes on as them.
     [Fact]
