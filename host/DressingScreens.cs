@@ -1,7 +1,8 @@
 // The screens of the player's looks as their prefabs hold them: the dress-up screen of the title
 // menu's Dress Up, with its body page (skin tones, eyes, noses), its outfit page (a box for each
-// worn slot, the hair colours and the dyes) and its stage controls; and the scene object its
-// background toggle hides.
+// worn slot, the hair colours and the dyes) and its stage controls; the tailor's screen and the
+// makeover overlay (its body page and its tailor page), each with a box for the eight worn slots;
+// and the scene object of the dress-up stage.
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -10,8 +11,8 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     // The cosmetic items the looks screens offer (data/Assets/Data/Items.json).
-    private static readonly long[] SkinToneIds = { 16010, 16011, 16012 };
-    private static readonly long[] NoseIds = { 20, 16013 };
+    private static readonly long[] SkinToneIds = new long[] { 16010, 16011, 16012 }.Concat(Enumerable.Range(16020, 11).Select(id => (long)id)).ToArray();
+    private static readonly long[] NoseIds = { 20, 16013, 16031 };
     private const long NothingItem = 16018;
     private const long LongHair = 16014;
     private const long WorkDress = 16015;
@@ -40,17 +41,57 @@ public static partial class Scenes
         screen.DefaultHairColor = InkType.BROWN;
         screen.DyeColors = DyeColors(screen.DyesControl.transform);
         screen.DefaultDyeColor = InkType.NONE;
-        screen.Slots = new[]
-        {
-            LookSlot(outfit, CosmeticSlots.HAIR, "Hair", hairColor: true),
-            LookSlot(outfit, CosmeticSlots.HAT, "Hat", none: true),
-            LookSlot(outfit, CosmeticSlots.CLOTHES, "Outfit", canDye: true),
-            LookSlot(outfit, CosmeticSlots.SHOES, "Shoes"),
-        };
+        screen.Slots = WornSlots<DressUpScreen.SlotData>(outfit, 4);
         screen.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
         screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
         Options(screen.PronounsDropdown, 3);
         Options(screen.AgeDropdown, 2);
+    }
+
+    // The tailor's screen: the eight slots, the dyes, a tab for each housemate (with a portrait).
+    private static void BuildTailorScreen(TailorScreen screen)
+    {
+        screen.Slots = WornSlots<TailorScreen.SlotData>(screen.OutfitTab.transform, 8);
+        screen.DyeColors = DyeColors(screen.InksChooser.transform);
+        screen.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
+        screen.NoneItem = NothingItem;
+        screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
+        screen.Tabs = Enumerable.Range(0, 4).Select(i => new TailorScreenTab
+        {
+            Tab = View<Button>("Tab" + i, screen.transform),
+            Portrait = View<CharacterSpriteReferencesFlat>("Portrait" + i, screen.transform),
+        }).ToArray();
+    }
+
+    // The makeover overlay: its body and tailor pages behind two tabs.
+    private static void BuildNewYouOverlay(NewYouOverlay overlay)
+    {
+        overlay.Pages = new NewYouPage[] { overlay.BodyPage, overlay.TailorPage };
+        overlay.Tabs = Views<Button>("Tab", overlay.transform, overlay.Pages.Length);
+        overlay.ColorBlocks = new ColorBlock[2];
+    }
+
+    private static void BuildNewYouBodyPage(NewYouBodyPage page)
+    {
+        page.SkinTones = SkinToneIds.Select(id => SkinTone(id, page.transform)).ToArray();
+        page.Noses = Views<TradeItemBox>("Nose", page.transform, NoseIds.Length);
+        page.NoseIds = NoseIds;
+        Options(page.PronounsDropdown, 3);
+    }
+
+    private static void BuildNewYouTailorScreen(NewYouTailorScreen page)
+    {
+        page.Slots = WornSlots<NewYouTailorScreen.SlotData>(page.OutfitTab.transform, 8);
+        page.DyeColors = DyeColors(page.InksChooser.transform);
+        page.HairColors = HairInks.Select(ink =>
+        {
+            DyeOption option = View<DyeOption>(ink.ToString(), page.HairColorChooser.transform);
+            option.Dye = ink;
+            return option;
+        }).ToArray();
+        page.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
+        page.NoneItem = NothingItem;
+        page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
     }
 
     private static SkinToneOption SkinTone(long id, Transform parent)
@@ -82,20 +123,42 @@ public static partial class Scenes
         }).ToArray();
     }
 
-    // A worn slot's box and the items its chooser lists: those with the slot's tag (an outfit is
-    // clothes tagged Outfit).
-    private static DressUpScreen.SlotData LookSlot(Transform parent, CosmeticSlots slot, string tag, bool hairColor = false, bool none = false, bool canDye = false)
+    // The worn slots of the looks screens, in the prefabs' two rows of four (the dress-up screen
+    // has the first four): a slot's box and the items its chooser lists, those with the slot's
+    // tag (an outfit is clothes tagged Outfit). Hair and beard show the hair colour, and offer the
+    // styles collected (the tailor's screens' hair slots).
+    private static readonly (CosmeticSlots Slot, string Tag, bool HairColor, bool None, bool CanDye)[] Worn =
     {
-        return new DressUpScreen.SlotData
+        (CosmeticSlots.HAIR, "Hair", true, false, false),
+        (CosmeticSlots.HAT, "Hat", false, true, false),
+        (CosmeticSlots.CLOTHES, "Outfit", false, false, true),
+        (CosmeticSlots.SHOES, "Shoes", false, false, false),
+        (CosmeticSlots.BEARD, "Beard", true, true, false),
+        (CosmeticSlots.GLASSES, "Glasses", false, true, false),
+        (CosmeticSlots.EARRINGS, "Earrings", false, true, false),
+        (CosmeticSlots.NECKLACE, "Necklace", false, true, false),
+    };
+
+    private static T[] WornSlots<T>(Transform parent, int count) where T : new()
+    {
+        return Worn.Take(count).Select(worn =>
         {
-            ItemBox = View<GenericItemBox>(tag + "Slot", parent),
-            Slot = slot,
-            Tags = tag == "Outfit" ? new[] { "Clothes", tag } : new[] { tag },
-            Exclude = new long[0],
-            HairColor = hairColor,
-            None = none,
-            CanDye = canDye,
-        };
+            T data = new T();
+            SceneObjects.FillDefaults(data);
+            Set(data, "ItemBox", View<GenericItemBox>(worn.Tag + "Slot", parent));
+            Set(data, "Slot", worn.Slot);
+            Set(data, "Tags", worn.Tag == "Outfit" ? new[] { "Clothes", worn.Tag } : new[] { worn.Tag });
+            Set(data, "HairColor", worn.HairColor);
+            Set(data, "None", worn.None);
+            Set(data, "CanDye", worn.CanDye);
+            Set(data, "Collected", worn.HairColor);
+            return data;
+        }).ToArray();
+    }
+
+    private static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field)?.SetValue(target, value);
     }
 
     // The dress-up stage's background, which the screen's toggle hides.

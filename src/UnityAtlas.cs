@@ -825,11 +825,6 @@ public class UnityAtlas
 	/// </summary>
 	public void Move(UnityLocation location, UnityDestination destination, float distance, FLAGGED_LOCATION_ALLOWANCES allowances)
 	{
-		// A journey that has ended (its path is kept) moves no further.
-		if (!location.Traveling)
-		{
-			return;
-		}
 		// In the live scene, actual movement is driven elsewhere. Here the traveller only moves to
 		// the next waypoint once the live distance to it is zero, within MIN_DISTANCE, and
 		// distance is otherwise ignored.
@@ -858,6 +853,12 @@ public class UnityAtlas
 			location.PathIndex++;
 			location.Second = location.TravelingTo[location.PathIndex];
 			return;
+		}
+		// A walk begun in the live scene (the walker led by its agent, not along legs) goes on in
+		// simulation once that scene is left: its legs are planned from where the walker stands.
+		if (!location.Traveling)
+		{
+			this.StartTravel(location, destination, allowances);
 		}
 		// In simulation, distance is used up leg by leg. For example, with 4 left on a leg and 6
 		// to move, the waypoint is reached and the remaining 2 carry onto the next leg.

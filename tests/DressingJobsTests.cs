@@ -1,17 +1,23 @@
+using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
-// The player's looks: dress-up from the title menu (A2), played through its screen's buttons and
-// boxes.
+// The player's looks: dress-up from the title menu (A2), the tailor and the makeover (E6), played
+// through their screens' buttons and boxes.
 [Collection("Engine")]
 public class DressingJobsTests
 {
     private const long DefaultHair = 25;
     private const long LongHair = 16014;
+    private const long StrawHat = 16032;
+    private const long MillinerDoor = 206;
+    private const long MakeoverVoucher = 4717;
+    private const string Milliner = "Section_01_Milliner";
 
     // The hair box's chooser lists the hair items; the one picked is worn.
     private static void PickHair(DressUpScreen screen, long hair)
@@ -82,6 +88,103 @@ public class DressingJobsTests
             run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded || run.Thrown.Count > 0, 1000);
             Assert.Null(GameData.Instance);
             Assert.False(SceneManager.GetSceneByName("KS_DressUp").isLoaded);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    private static bool Arrived(GameData game, string section)
+    {
+        return SceneManager.GetActiveScene().name == section && game._atlas.CurrentScene == section && !game.UnloadingScene && !game.Fading;
+    }
+
+    // A worn slot's box opens its chooser, where the item's box is picked.
+    private static GenericItemBox PickFromChooser(GenericItemBox slot, GameObject chooser, long item)
+    {
+        slot.OnPointerClick(true);
+        GenericItemBox box = chooser.GetComponentsInChildren<GenericItemBox>().Single(b => b.BaseItem != null && b.BaseItem.Id == item);
+        box.OnPointerClick(true);
+        return box;
+    }
+
+    [Fact]
+    public void TheTailorSellsAHatOnceThePlayerHasTheCoins()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character tailor = game.CurrentSimulation.AllCharacters.Single(c => c.GivenName == "Mabel");
+            Dictionary<StaticItem, int> stock = game.ProfessionData.Single(kvp => kvp.Key.name == "Tailor").Value.Inventory;
+            // The tailor keeps the shop from nine.
+            run.RunUntil(() => tailor.Location.First != null && tailor.Location.First.Name == "Tailor_Counter" && !tailor.Location.Traveling || run.Thrown.Count > 0, 6000);
+            Player().OnInteractableClick(WorldObject(MillinerDoor), (HoverPlotData)null);
+            run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
+            Assert.Empty(run.Thrown);
+            Assert.True(Arrived(game, Milliner));
+            Press(Choice(TalkTo(run, "Mabel Thimble"), "Dialog - Tailor"));
+            run.RunUntil(() => game.TailorScreen.gameObject.activeInHierarchy && Arrived(game, "TailorShop") || run.Thrown.Count > 0, 600);
+            run.RunFrames(1);
+            TailorScreen screen = game.TailorScreen;
+            GenericItemBox hat = screen.Slots.Single(slot => slot.Slot == CosmeticSlots.HAT).ItemBox;
+
+            // With no coins the straw hat's price can't be paid: Apply stays greyed out.
+            Assert.Equal(30, PickFromChooser(hat, screen.ItemChooserContent, StrawHat).CoinValue);
+            Assert.False(screen.ApplyButton.interactable);
+            Give(run, GameData.Coin.BaseItem.Id, 50);
+            PickFromChooser(hat, screen.ItemChooserContent, StrawHat);
+            Press(screen.ItemChooserClose);
+            Press(screen.ApplyButton);
+            Assert.Equal(20, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
+            Assert.Equal(2, stock[new StaticItem(BaseItem.AllItemsById[StrawHat])]);
+
+            Press(screen.CancelButton);
+            run.RunUntil(() => Arrived(game, Milliner) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+            Assert.True(Arrived(game, Milliner));
+            Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void AMakeoverVoucherGivenToAVillagerGivesThemANewLookAndName()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, MakeoverVoucher, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Gus Hollow");
+            Character gus = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            ItemChooserBox voucher = game.ItemChooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == MakeoverVoucher);
+            voucher.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunUntil(() => game.NewYouOverlay.gameObject.activeInHierarchy && Arrived(game, "NewYou") || run.Thrown.Count > 0, 600);
+            run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+            Assert.Same(gus, game.NewYouCharacter);
+            NewYouOverlay overlay = game.NewYouOverlay;
+            NewYouTailorScreen page = overlay.TailorPage;
+            Press(overlay.Tabs[1]);
+            run.RunFrames(1);
+
+            // Long red hair.
+            PickFromChooser(page.Slots.Single(slot => slot.Slot == CosmeticSlots.HAIR).ItemBox, page.ItemChooserContent, LongHair);
+            Press(page.HairColors.Single(option => option.Dye == InkType.RED).Button);
+            Press(page.ItemChooserClose);
+            Press(overlay.ConfirmButton);
+            CharacterCreationNameOverlay names = game.NameOverlay;
+            Assert.True(names.gameObject.activeSelf);
+            run.RunFrames(1);
+            Assert.Equal("Gus", names.FirstName.text);
+            names.FirstName.text = "Augustus";
+            Press(names.ConfirmButton);
+            run.RunUntil(() => Arrived(game, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+
+            Assert.True(Arrived(game, Scenes.FirstSection));
+            Assert.Equal("Augustus", gus.GivenName);
+            Assert.Equal(LongHair, gus.Cosmetics[CosmeticSlots.HAIR].Id);
+            Assert.Equal(InkType.RED, gus.CosmeticInks[CosmeticSlots.HAIR]);
+            Assert.Equal(0, Count(game, MakeoverVoucher));
             Assert.Empty(run.Thrown);
         }
     }
