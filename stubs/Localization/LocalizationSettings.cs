@@ -1,4 +1,4 @@
-// Stand-in for Unity's LocalizationSettings: the available locales are the folders under <data>/Localization ("en" at least), "en" is selected at first, and changing the selection raises SelectedLocaleChanged.
+// Stand-in for Unity's LocalizationSettings: the available locales are the folders under <data>/Localization ("en-US" at least), "en-US" is selected at first, and changing the selection raises SelectedLocaleChanged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,9 +39,9 @@ namespace UnityEngine.Localization.Settings
                             codes.Add(Path.GetFileName(dir));
                         }
                     }
-                    if (!codes.Contains("en"))
+                    if (!codes.Contains("en-US"))
                     {
-                        codes.Add("en");
+                        codes.Add("en-US");
                     }
                     codes.Sort(StringComparer.Ordinal);
                     foreach (string code in codes)
@@ -59,7 +59,7 @@ namespace UnityEngine.Localization.Settings
             {
                 if (selected == null)
                 {
-                    selected = AvailableLocales.Locales.Find(l => l.Identifier.Code == "en");
+                    selected = AvailableLocales.Locales.Find(l => l.Identifier.Code == "en-US");
                 }
                 return selected;
             }
