@@ -1,6 +1,7 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
 // screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the
-// repair screen, the crafting screen and the butcher's screen.
+// repair screen, the crafting screen, the butcher's screen, the building menu and the chooser of
+// an animal's house.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -73,7 +74,19 @@ public static partial class Scenes
 
     private static void BuildUpgradesTab(UpgradesTab tab)
     {
-        tab.PanelPrefab = PrefabView<UpgradePanel>("UpgradePanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
+        tab.PanelPrefab = UpgradePanelPrefab();
         tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
+    }
+
+    // The chooser of an animal's house (the animal panel's house button): a panel for each
+    // building of the animal's house type, as the buildings page shows them.
+    private static void BuildBuildingChooser(BuildingChooser chooser)
+    {
+        chooser.PanelPrefab = UpgradePanelPrefab();
+    }
+
+    private static GameObject UpgradePanelPrefab()
+    {
+        return PrefabView<UpgradePanel>("UpgradePanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
     }
 }

@@ -7,8 +7,8 @@ using Xunit;
 using static JobSteps;
 
 // Jobs C7 (farm buildings) and C8 (decorating), played on a new game: the sawmill worker's
-// building menu, the farm's grid section (Section_02) where buildings are placed, and the
-// decorations placed on the first section's farm plot.
+// building menu, the farm's grid section (Section_02) where buildings are placed, the barn the
+// cow is moved into, and the decorations placed on the first section's farm plot.
 [Collection("Engine")]
 public class FarmBuildingJobsTests
 {
@@ -17,17 +17,13 @@ public class FarmBuildingJobsTests
     private const long Decoration = 43;
     private const long RemovalTool = 2524;
     private const long FarmTile = 6000;
+    private const long Barn = 16501;
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
     {
         GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
         run.RunUntil(() => GameInputManager.GamepadActive, 100);
-    }
-
-    private static bool Loaded(GameRun run, string section)
-    {
-        return SceneManager.GetSceneByName(section).isLoaded && !run.Game.UnloadingScene && !run.Game.Fading;
     }
 
     [Fact]
@@ -51,14 +47,7 @@ public class FarmBuildingJobsTests
             Assert.False(game.BuildingMenu.gameObject.activeSelf);
 
             // The farm's grid opens for placing; the shed goes on the tiles before the player.
-            run.RunUntil(() => Loaded(run, "Section_02") || run.Thrown.Count > 0, 300);
-            Assert.Empty(run.Thrown);
-            Assert.Equal(CutsceneMode.PLACEMENT, game.CutsceneMode);
-            // The player stands on the grid once the frame after the load has run.
-            run.RunFrames(2);
-            Player().OnClick(new PointerEventData(EventSystem.current));
-            run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 300);
-            Assert.Empty(run.Thrown);
+            Place(run);
 
             Plot farm = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
             // The shed stands on two tiles by two.
@@ -70,16 +59,7 @@ public class FarmBuildingJobsTests
             Assert.Equal(50, Count(game, GameData.Coin.BaseItem.Id));
 
             // Saved from the pause menu and loaded back, the shed stands on the farm.
-            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-            Press("OpenMainMenu");
-            run.RunFrames(1);
-            MainMenu menu = game.MainMenu;
-            Scenes.Press(menu.ButtonListParent, "Save");
-            Scenes.Press(menu.SaveWindow.transform, "Save");
-            Scenes.Press(menu.ButtonListParent, "Load");
-            menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single().OnClick(null);
-            Scenes.Press(menu.LoadWindow.transform, "Load");
-            run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 1000);
+            SaveAndLoad(run);
             Plot loaded = run.Game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
             Entity shed = loaded.Entities.SelectMany(row => row).Where(tile => tile.EntityState.Base.Id == Shed).Distinct().Single();
             Assert.Equal(placed.UId, shed.UId);
@@ -113,6 +93,52 @@ public class FarmBuildingJobsTests
             Work(run, "Alpha2", () => plot.Entities[0][0].EntityState.Base.Id == FarmTile);
             Assert.Equal(1, Count(game, Decoration));
             Assert.Equal(1, Count(game, RemovalTool));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void TheCowsHouseButtonMovesItIntoTheBarnTheSawmillWorkerBuilt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Wood, 10);
+            Give(run, GameData.Coin.BaseItem.Id, 200);
+            Entity barn = Build(run, Barn);
+
+            // The cow is petted; clicked again within the pet cooldown, its panel opens.
+            WalkingScript animal = Cow(run, out Character cow);
+            ClickAnimal(run, animal);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            ClickAnimal(run, animal);
+            run.RunUntil(() => game.AnimalOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 100);
+            Assert.True(game.AnimalOverlay.gameObject.activeSelf);
+            run.RunFrames(1);
+
+            // The house button lists the barn, a home of the cow's house type; the cow moves in.
+            Press(game.AnimalOverlay.HouseButton);
+            run.RunFrames(1);
+            BuildingChooser chooser = game.BuildingChooser;
+            Assert.True(chooser.gameObject.activeSelf);
+            UpgradePanelData panel = Assert.Single(chooser.Panels);
+            Assert.Same(barn, panel.Entity);
+            Assert.Equal("0/2", panel.Panel.StatusText.text);
+            Press(panel.Panel.ActionButton);
+            Assert.False(chooser.gameObject.activeSelf);
+            Assert.Equal(new[] { cow }, game.BuildingInfos[barn].Animals);
+            // Its home is the barn's first stall, in the barn's own interior scene.
+            Assert.Equal("Barn:" + barn.UId, cow.Location.Scene);
+            Assert.Equal("Stall0", cow.Location.First.Name);
+
+            // It lives there: saved and loaded, the game finds the cow in the barn and no longer by
+            // the farmhouse.
+            SaveAndLoad(run);
+            Entity loaded = run.Game.BuildingInfos.Keys.Single(e => e.UId == barn.UId);
+            Character housed = Assert.Single(run.Game.BuildingInfos[loaded].Animals);
+            Assert.Equal("Barn:" + barn.UId, housed.Location.Scene);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<WalkingScript>(), w => w.Character == housed);
             Assert.Empty(run.Thrown);
         }
     }

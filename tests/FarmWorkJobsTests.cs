@@ -24,6 +24,7 @@ public class FarmWorkJobsTests
     private const long Tree = 9501;
     private const long Berries = 9510;
     private const long Wood = 9511;
+    private const long Barn = 16501;
     private const long Axe = 9513;
     private const long Lantern = 2525;
     private const long LanternOil = 24019;
@@ -251,11 +252,15 @@ public class FarmWorkJobsTests
     }
 
     [Fact]
-    public void ACowBoughtAtTheButchersTuesdayMarketIsThePlayersAndArrivesOnTheFarm()
+    public void ACowBoughtAtTheButchersTuesdayMarketIsThePlayersAndArrivesInItsBarn()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
+            // A cow needs a free stall: the sawmill worker builds the player a barn.
+            Give(run, Wood, 10);
+            Give(run, GameData.Coin.BaseItem.Id, 200);
+            Entity barn = Build(run, Barn);
             // The new game starts on a Monday; on Tuesdays the butcher has a cow for sale.
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
@@ -270,10 +275,10 @@ public class FarmWorkJobsTests
             Assert.Equal(game.AnimalTypeToInfo[AnimalType.COW].AdultCost, game.CurrentShop.CurrentNet);
             Press(shop.TradeButton.GetComponent<Button>());
 
-            // The cow is the player's and is led to the farm.
+            // The cow is the player's and is led to the barn's stall.
             Assert.Equal(0, Coins(game));
             Assert.Same(game.PlayerCharacter, cow.Owner);
-            Assert.Equal(game.HouseScene, cow.Location.Scene);
+            Assert.Equal("Barn:" + barn.UId, cow.Location.Scene);
             Press(shop.CancelButtons[0].GetComponent<Button>());
             run.RunFrames(1);
             Assert.Empty(run.Thrown);

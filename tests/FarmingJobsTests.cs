@@ -156,25 +156,6 @@ public class FarmingJobsTests
         }
     }
 
-    // The player's cow that the game spawned in the pasture.
-    private static WalkingScript Cow(GameRun run, out Character cow)
-    {
-        cow = run.Game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == run.Game.PlayerCharacter);
-        Character own = cow;
-        WalkingScript walking = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == own);
-        return walking;
-    }
-
-    // The player walks up to the animal (within reach of its spots) and clicks it.
-    private static void ClickAnimal(GameRun run, WalkingScript animal)
-    {
-        PlayerScript player = Player();
-        Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
-        player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = near } });
-        run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
-        player.OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-    }
-
     [Fact]
     public void ClickingTheCowPetsItMilksItWithThePailAndAgainOpensItsPanelWhereItIsRenamed()
     {

@@ -154,4 +154,85 @@ public static class JobSteps
         Assert.Empty(run.Thrown);
         Assert.True(done());
     }
+
+    // The player's cow that the game spawned in the pasture.
+    public static WalkingScript Cow(GameRun run, out Character cow)
+    {
+        cow = run.Game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == run.Game.PlayerCharacter);
+        Character own = cow;
+        WalkingScript walking = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == own);
+        return walking;
+    }
+
+    // The player walks up to the animal (within reach of its spots) and clicks it, with the mouse.
+    public static void ClickAnimal(GameRun run, WalkingScript animal)
+    {
+        GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Mouse And Keyboard");
+        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+        PlayerScript player = Player();
+        Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
+        player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = near } });
+        run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
+        player.OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
+    // The sawmill worker builds: her Build choice opens the building menu, the building's panel
+    // on the build page is paid from the bag, and the building is placed on the farm's grid.
+    public static Entity Build(GameRun run, long building)
+    {
+        GameData game = run.Game;
+        Press(Choice(TalkTo(run, "Ivy Birch"), "Dialog - Build"));
+        run.RunFrames(1);
+        BuildingsTab page = game.BuildingMenu.Tabs[0].GetComponent<BuildingsTab>();
+        Press(page.Content.GetComponentsInChildren<BuildingPanel>().Single(p => p.Blueprint.ProductId == building).BuildButton);
+        Assert.False(game.BuildingMenu.gameObject.activeSelf);
+        Place(run);
+        // Back in the village, she says it is done; the player closes her bubble.
+        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null, 100);
+        run.RunFrames(1);
+        Press(UnityEngine.Object.FindObjectOfType<SpeechBubble2>().CloseButton);
+        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() == null, 100);
+        run.RunFrames(1);
+        return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete);
+    }
+
+    // The farm's grid opens for placing (the player's pad in use): the building goes on the tiles
+    // before the player, and the player is back in the first section.
+    public static void Place(GameRun run)
+    {
+        GameData game = run.Game;
+        GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+        run.RunUntil(() => GameInputManager.GamepadActive, 100);
+        run.RunUntil(() => Loaded(run, "Section_02") || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.Equal(CutsceneMode.PLACEMENT, game.CutsceneMode);
+        // The player stands on the grid once the frame after the load has run.
+        run.RunFrames(2);
+        Player().OnClick(new PointerEventData(EventSystem.current));
+        run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+    }
+
+    public static bool Loaded(GameRun run, string section)
+    {
+        return UnityEngine.SceneManagement.SceneManager.GetSceneByName(section).isLoaded && !run.Game.UnloadingScene && !run.Game.Fading;
+    }
+
+    // The game is saved from the pause menu and that save loaded back: a new game data holds it,
+    // in the first section.
+    public static void SaveAndLoad(GameRun run)
+    {
+        GameData game = run.Game;
+        run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+        Press("OpenMainMenu");
+        run.RunFrames(1);
+        MainMenu menu = game.MainMenu;
+        Scenes.Press(menu.ButtonListParent, "Save");
+        Scenes.Press(menu.SaveWindow.transform, "Save");
+        Scenes.Press(menu.ButtonListParent, "Load");
+        menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single().OnClick(null);
+        Scenes.Press(menu.LoadWindow.transform, "Load");
+        run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 1000);
+        Assert.Empty(run.Thrown);
+    }
 }
