@@ -1276,7 +1276,7 @@ public class UpgradesTab : MonoBehaviour
 						SpawnArea = spawnerPlot.Base.Name,
 						SpawnerPlot = spawnerPlot
 					};
-					GameData.Instance.CurrentSimulation.AddEntity(placeholder);
+					GameData.Instance.CurrentSimulation.AddEntity(placeholder, true);
 					spawnerPlot.Entities[i][j] = placeholder;
 					placeholder.Destination = spawnerPlot.Destinations[i][j];
 				}

@@ -18,12 +18,25 @@ public class FarmBuildingJobsTests
     private const long RemovalTool = 2524;
     private const long FarmTile = 6000;
     private const long Barn = 16501;
+    private const long BigBarn = 16502;
+    private const long FarmGround = 16101;
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
     {
         GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
         run.RunUntil(() => GameInputManager.GamepadActive, 100);
+    }
+
+    // The sawmill worker's building menu at its page of the player's buildings, and the panel of
+    // this building there.
+    private static UpgradePanelData BuildingsPage(GameRun run, Entity building)
+    {
+        Press(Choice(TalkTo(run, "Ivy Birch"), "Dialog - Build"));
+        run.RunFrames(1);
+        Press(run.Game.BuildingMenu.TabButtons[1]);
+        run.RunFrames(1);
+        return run.Game.BuildingMenu.Tabs[1].GetComponent<UpgradesTab>().Panels.Single(p => p.Entity == building);
     }
 
     [Fact]
@@ -103,9 +116,7 @@ public class FarmBuildingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Give(run, Wood, 10);
-            Give(run, GameData.Coin.BaseItem.Id, 200);
-            Entity barn = Build(run, Barn);
+            Entity barn = Build(run, Barn, 10, 200);
 
             // The cow is petted; clicked again within the pet cooldown, its panel opens.
             WalkingScript animal = Cow(run, out Character cow);
@@ -139,6 +150,56 @@ public class FarmBuildingJobsTests
             Character housed = Assert.Single(run.Game.BuildingInfos[loaded].Animals);
             Assert.Equal("Barn:" + barn.UId, housed.Location.Scene);
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<WalkingScript>(), w => w.Character == housed);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void TheBuildingsPageUpgradesTheBarnMovesItAndDemolishesIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Entity barn = Build(run, Barn, 20, 500);
+            Plot farm = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
+
+            // The barn's panel shows its upgrade to the big barn with the upgrade's price (the
+            // barn itself is not charged); upgraded, the big barn stands where the barn stood.
+            UpgradePanelData panel = BuildingsPage(run, barn);
+            Press(panel.Panel.RightButton);
+            Assert.Equal("300", panel.Panel.CoinText.text);
+            Assert.Equal("10/10", panel.Panel.ItemPanels[0].AmountText.text);
+            Press(panel.Panel.ActionButton);
+            Assert.False(game.BuildingMenu.gameObject.activeSelf);
+            CloseBubble(run);
+            Entity big = game.BuildingInfos.Keys.Single();
+            Assert.Equal(BigBarn, big.EntityState.Base.Id);
+            Assert.Equal(barn.UId, big.UId);
+            Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == big));
+            Assert.Equal(0, Count(game, Wood));
+            Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+
+            // Moved, the big barn is lifted and placed on other tiles of the grid; the menu opens
+            // again.
+            panel = BuildingsPage(run, big);
+            Press(panel.Panel.MoveButton);
+            Assert.False(game.BuildingMenu.gameObject.activeSelf);
+            Place(run, new Vector2(1f, 0f));
+            Assert.True(game.BuildingMenu.gameObject.activeSelf);
+            Entity moved = game.BuildingInfos.Keys.Single();
+            Assert.Equal(BigBarn, moved.EntityState.Base.Id);
+            Assert.NotEqual(big.UId, moved.UId);
+            Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == moved));
+            Assert.DoesNotContain(farm.Entities.SelectMany(row => row), tile => tile == big);
+
+            // Demolished once the player says yes, it leaves the farm's ground.
+            panel = game.BuildingMenu.Tabs[1].GetComponent<UpgradesTab>().Panels.Single(p => p.Entity == moved);
+            Press(panel.Panel.ActionButton);
+            run.RunFrames(1);
+            Press(game.YesNoDialog.YesButton);
+            run.RunFrames(1);
+            Assert.Empty(game.BuildingInfos);
+            Assert.All(farm.Entities.SelectMany(row => row), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
             Assert.Empty(run.Thrown);
         }
     }

@@ -258,9 +258,7 @@ public class FarmWorkJobsTests
         {
             GameData game = run.Game;
             // A cow needs a free stall: the sawmill worker builds the player a barn.
-            Give(run, Wood, 10);
-            Give(run, GameData.Coin.BaseItem.Id, 200);
-            Entity barn = Build(run, Barn);
+            Entity barn = Build(run, Barn, 10, 200);
             // The new game starts on a Monday; on Tuesdays the butcher has a cow for sale.
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);

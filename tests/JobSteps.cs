@@ -176,8 +176,16 @@ public static class JobSteps
         player.OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
-    // The sawmill worker builds: her Build choice opens the building menu, the building's panel
-    // on the build page is paid from the bag, and the building is placed on the farm's grid.
+    // The player brings the wood and coins, and the sawmill worker builds: her Build choice opens
+    // the building menu, the building's panel on the build page is paid from the bag, and the
+    // building is placed on the farm's grid.
+    public static Entity Build(GameRun run, long building, int wood, int coins)
+    {
+        Give(run, 9511, wood);
+        Give(run, GameData.Coin.BaseItem.Id, coins);
+        return Build(run, building);
+    }
+
     public static Entity Build(GameRun run, long building)
     {
         GameData game = run.Game;
@@ -187,18 +195,15 @@ public static class JobSteps
         Press(page.Content.GetComponentsInChildren<BuildingPanel>().Single(p => p.Blueprint.ProductId == building).BuildButton);
         Assert.False(game.BuildingMenu.gameObject.activeSelf);
         Place(run);
-        // Back in the village, she says it is done; the player closes her bubble.
-        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null, 100);
-        run.RunFrames(1);
-        Press(UnityEngine.Object.FindObjectOfType<SpeechBubble2>().CloseButton);
-        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() == null, 100);
-        run.RunFrames(1);
+        // Back in the village, she says it is done.
+        CloseBubble(run);
         return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete);
     }
 
-    // The farm's grid opens for placing (the player's pad in use): the building goes on the tiles
-    // before the player, and the player is back in the first section.
-    public static void Place(GameRun run)
+    // The farm's grid opens for placing (the player's pad in use): the player walks with the
+    // stick tilted this way a moment, if at all; the building goes on the tiles before the player,
+    // and the player is back in the first section.
+    public static void Place(GameRun run, Vector2 tilt = default)
     {
         GameData game = run.Game;
         GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
@@ -208,9 +213,26 @@ public static class JobSteps
         Assert.Equal(CutsceneMode.PLACEMENT, game.CutsceneMode);
         // The player stands on the grid once the frame after the load has run.
         run.RunFrames(2);
+        if (tilt != Vector2.zero)
+        {
+            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(tilt);
+            run.RunFrames(2);
+            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            run.RunFrames(1);
+        }
         Player().OnClick(new PointerEventData(EventSystem.current));
         run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
+    }
+
+    // The player closes the speech bubble that is open (or opens this frame).
+    public static void CloseBubble(GameRun run)
+    {
+        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null, 100);
+        run.RunFrames(1);
+        Press(UnityEngine.Object.FindObjectOfType<SpeechBubble2>().CloseButton);
+        run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() == null, 100);
+        run.RunFrames(1);
     }
 
     public static bool Loaded(GameRun run, string section)
