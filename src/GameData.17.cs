@@ -482,7 +482,7 @@ public partial class GameData : MonoBehaviour
                 Instance.FallFestivalData.AnimalResults = true;
                 // so, chance = probability of winning with 0 love
                 var probability = ConfigData.FallFestivalInfo.AnimalMinProbability;
-                var love = FallFestivalData.AnimalChosen.GetStat("Love");
+                var love = FallFestivalData.AnimalChosen.GetStat("Love", ConfigData.AnimalPrefabs.LoveMin);
                 if (love >= ConfigData.FallFestivalInfo.AnimalMaxLove)
                 {
                     probability = ConfigData.FallFestivalInfo.AnimalMaxProbability;
