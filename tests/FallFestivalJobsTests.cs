@@ -36,10 +36,7 @@ public class FallFestivalJobsTests
             Give(run, Bread, 1);
             Give(run, GrilledFish, 1);
             NeedsOff(run);
-            RunToDayOfYear(run, 60);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.FALL_FESTIVAL);
-            RunToNextDay(run);
-            Assert.Equal("FallFestival", game.IsHoliday());
+            RunToHoliday(run, 61, MailType.FALL_FESTIVAL, "FallFestival");
             FallFestivalData festival = game.FallFestivalData;
             // The mayor judges the grange, the butcher the animals.
             Assert.Equal("Walter", festival.GrangeJudge.GivenName);

@@ -56,6 +56,15 @@ public class FestivalJobsTests
         Assert.Empty(run.Thrown);
     }
 
+    // The holiday's invitation comes in the mail the day before; the next day is the holiday.
+    internal static void RunToHoliday(GameRun run, long day, MailType invitation, string holiday)
+    {
+        RunToDayOfYear(run, day - 1);
+        Assert.Contains(run.Game.Mail, mail => mail.MailType == invitation);
+        RunToNextDay(run);
+        Assert.Equal(holiday, run.Game.IsHoliday());
+    }
+
     internal static void RunToTimeOfDay(GameRun run, long timeOfDay)
     {
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= timeOfDay || run.Thrown.Count > 0, 6000);
@@ -90,11 +99,7 @@ public class FestivalJobsTests
             GameData game = run.Game;
             Give(run, FishingRod, 1);
             NeedsOff(run, 2);
-            RunToDayOfYear(run, 11);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.FISHING);
-
-            RunToNextDay(run);
-            Assert.Equal("FishingDay", game.IsHoliday());
+            RunToHoliday(run, 12, MailType.FISHING, "FishingDay");
             // The mayor leads the day.
             Assert.Equal("Walter", game.FishingData.Director.GivenName);
 
@@ -169,10 +174,7 @@ public class FestivalJobsTests
             Give(run, CandyApple, 1);
             Give(run, Toffee, 1);
             NeedsOff(run);
-            RunToDayOfYear(run, 53);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.HALLOWEEN);
-            RunToNextDay(run);
-            Assert.Equal("Halloween", game.IsHoliday());
+            RunToHoliday(run, 54, MailType.HALLOWEEN, "Halloween");
 
             // Pip, tagged a child, goes trick-or-treating from eight.
             RunToTimeOfDay(run, 10 * 3600);
@@ -214,10 +216,7 @@ public class FestivalJobsTests
         {
             GameData game = run.Game;
             NeedsOff(run);
-            RunToDayOfYear(run, 82);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.LANTERN_FESTIVAL);
-            RunToNextDay(run);
-            Assert.Equal("LanternFestival", game.IsHoliday());
+            RunToHoliday(run, 83, MailType.LANTERN_FESTIVAL, "LanternFestival");
 
             // From eight in the evening the host takes the players; without a lantern the choice
             // is greyed out.
@@ -292,10 +291,7 @@ public class FestivalJobsTests
             GameData game = run.Game;
             Give(run, Wheat, 3);
             NeedsOff(run);
-            RunToDayOfYear(run, 32);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.BAKE_OFF);
-            RunToNextDay(run);
-            Assert.Equal("BakeOff", game.IsHoliday());
+            RunToHoliday(run, 33, MailType.BAKE_OFF, "BakeOff");
 
             // From eight the judges wait at the forest field, where the path from the village
             // leads; the first judge takes the sign-up.
@@ -371,10 +367,7 @@ public class FestivalJobsTests
                 Give(run, entry, 1);
             }
             NeedsOff(run);
-            RunToDayOfYear(run, 67);
-            Assert.Contains(game.Mail, mail => mail.MailType == MailType.CRAFTING_CONTEST);
-            RunToNextDay(run);
-            Assert.Equal("CraftingContest", game.IsHoliday());
+            RunToHoliday(run, 68, MailType.CRAFTING_CONTEST, "CraftingContest");
 
             // From nine the host takes the entries.
             RunToTimeOfDay(run, 9 * 3600);
