@@ -83,12 +83,7 @@ public static partial class Scenes
     {
         page.Slots = WornSlots<NewYouTailorScreen.SlotData>(page.OutfitTab.transform, 8);
         page.DyeColors = DyeColors(page.InksChooser.transform);
-        page.HairColors = HairInks.Select(ink =>
-        {
-            DyeOption option = View<DyeOption>(ink.ToString(), page.HairColorChooser.transform);
-            option.Dye = ink;
-            return option;
-        }).ToArray();
+        page.HairColors = DyeColors(page.HairColorChooser.transform, HairInks);
         page.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
         page.NoneItem = NothingItem;
         page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
@@ -113,9 +108,10 @@ public static partial class Scenes
         }).ToArray();
     }
 
-    private static DyeOption[] DyeColors(Transform parent)
+    // An option for each ink (the dyes, unless other inks are given).
+    private static DyeOption[] DyeColors(Transform parent, InkType[] inks = null)
     {
-        return GameData.CosmeticInks.Select(ink =>
+        return (inks ?? GameData.CosmeticInks).Select(ink =>
         {
             DyeOption option = View<DyeOption>(ink.ToString(), parent);
             option.Dye = ink;
