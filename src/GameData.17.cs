@@ -283,8 +283,8 @@ public partial class GameData : MonoBehaviour
     // try to add a new speech bubble. THIS IS THE PLACE TO PUT QUEST STUFF FOR THE MOMENT
     public void AddSpeechBubble(Character c, string dialogOverride = "", SpeechBubbleType type = SpeechBubbleType.TALK)
     {
-        // are you a thing?
-        if (!_charactersPrefab.ContainsKey(c) || _speechBubbles.ContainsKey(c))
+        // are you a thing? (the player has no spawned object, only its nav agent)
+        if (!_charactersPrefab.ContainsKey(c) && !_navAgents.ContainsKey(c) || _speechBubbles.ContainsKey(c))
         {
             // no thanks
             return;

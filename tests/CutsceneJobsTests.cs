@@ -34,7 +34,7 @@ public class CutsceneJobsTests
 
     // The player closes the line once it is shown: a new bubble with its Close button (it then
     // says goodbye), and with a click (the Interact key) once it closes.
-    private static void CloseTheLine(GameRun run, SpeechBubble2 bubble)
+    internal static void CloseTheLine(GameRun run, SpeechBubble2 bubble)
     {
         run.RunUntil(() => !bubble.Talking, 100);
         if (bubble.CloseButton.gameObject.activeInHierarchy)

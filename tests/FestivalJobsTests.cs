@@ -82,6 +82,23 @@ public class FestivalJobsTests
         Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
     }
 
+    // The cutscene's lines as they show, one at a time: each over its speaker, held until the
+    // player clicks it away; after the last the cutscene is over.
+    internal static void Hear(GameRun run, params (Character Speaker, string Line)[] lines)
+    {
+        foreach ((Character speaker, string line) in lines)
+        {
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 100);
+            SpeechBubble2 said = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            Assert.True(said != null, "No bubble for: " + line);
+            Assert.Same(speaker, said.Character);
+            Assert.Equal(line, said.DialogText.text);
+            CutsceneJobsTests.CloseTheLine(run, said);
+        }
+        Assert.Empty(run.Thrown);
+        Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
+    }
+
     // The player walks to this spot of the section.
     private static void WalkTo(GameRun run, Vector3 spot, System.Func<bool> arrived)
     {
@@ -241,7 +258,8 @@ public class FestivalJobsTests
             Assert.True(game.LanternFestivalData.Accepted);
             Assert.Equal(PaperLantern, game.LanternFestivalData.ItemId);
             Assert.Equal(0, Count(game, PaperLantern));
-            SkipCutscene(run);
+            // The player says the release's lines.
+            Hear(run, (game.PlayerCharacter, "The lanterns rise over the water, one after another."), (game.PlayerCharacter, "Mine goes up with the rest, carrying the year away."));
             Assert.True(game.LanternFestivalData.CutscenePlayed);
         }
     }
