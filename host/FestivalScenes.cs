@@ -29,10 +29,17 @@ public static partial class Scenes
         else if (section == "Section_03_TentInterior")
         {
             // The crafting contest in the tent at three: the player's entry is chosen as it
-            // begins, then the host and the winner speak.
-            Cutscene("CraftingContest", true,
+            // begins, then the host and the winner speak. Its cast, brought to the tent as it
+            // begins, is the host at the front and the contestants who may win at their tables.
+            DialogCutscene contest = Cutscene("CraftingContest", true,
                 Line("CraftingContestHost", "CRAFTING_CONTEST_1"),
                 Line("CraftingContestWinner", "CRAFTING_CONTEST_2"));
+            string[] cast = { "CraftingContestHost", "CraftingContestant1", "CraftingContestant2", "CraftingContestant3" };
+            string[] places = { "Contest_Host", "Contest_Table_1", "Contest_Table_2", "Contest_Table_3" };
+            for (int i = 0; i < cast.Length; i++)
+            {
+                contest.MovingLoops.Add(new DialogCutsceneNPCMovingLoop { Character = cast[i], Locations = new[] { new DialogCutsceneLocation { Scene = section, Location = places[i] } } });
+            }
         }
     }
 }

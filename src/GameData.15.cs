@@ -143,8 +143,9 @@ public partial class GameData : MonoBehaviour
                 };
                 c.CancelTask();
                 // A looping character is placed at the first location of its loop, and its nav
-                // agent is moved there when it has one. If the scene or location is unknown, the
-                // character keeps its current location.
+                // agent is moved there when it has one; one not yet in the loaded section is
+                // brought into it there. If the scene or location is unknown, the character keeps
+                // its current location.
                 string scene = loop.Locations[0].Scene;
                 if (_atlas.DestinationsBySceneAndName.ContainsKey(scene))
                 {
@@ -161,6 +162,10 @@ public partial class GameData : MonoBehaviour
                         if (_navAgents.ContainsKey(c))
                         {
                             _navAgents[c].transform.position = c.Location.First.Position;
+                        }
+                        else if (scene == _currentScene)
+                        {
+                            CreateNPCInScene(c, c.Location);
                         }
                     }
                 }

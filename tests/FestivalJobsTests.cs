@@ -410,7 +410,9 @@ public class FestivalJobsTests
             Assert.Equal(match.StaticItem.BaseItem.Id, contest.Items[3]);
             Assert.Equal(3, contest.Winner);
             Assert.Equal(coins + 200, Count(game, 1));
-            SkipCutscene(run);
+            // The host, brought to the tent with the contestants, opens; the player has won.
+            Assert.Equal("Section_03_TentInterior", Villager(contest.Host.FullName).Location.Scene);
+            Hear(run, (contest.Host, "Welcome to the crafting contest! The judges have looked at every entry."), (game.PlayerCharacter, "And the best craft of the year is mine!"));
             Assert.True(contest.CutscenePlayed);
         }
     }
