@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
@@ -246,9 +247,11 @@ public class SocialJobsTests
         Assert.Equal("Section_01_TownHall", game._atlas.CurrentScene);
         Assert.Equal("Wedding", game.CurrentCutscene.DialogCutscene.name);
         Assert.Equal((int)Outfit.WEDDING_1, Player().GetComponent<WalkingScript>().SpriteReferences.WeddingOverride);
+        List<Tuple<Character, string>> lines = new List<Tuple<Character, string>>();
         for (int line = 0; line < 3 && game.CutsceneMode == CutsceneMode.TOTAL; line++)
         {
             SpeechBubble2 said = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            lines.Add(new Tuple<Character, string>(said.Character, said.DialogText.text));
             run.RunUntil(() => !said.Talking, 100);
             if (said.CloseButton.gameObject.activeInHierarchy)
             {
@@ -259,6 +262,8 @@ public class SocialJobsTests
             run.RunFrames(2);
         }
         Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
+        // The partner's vow, then the player's own.
+        Assert.Equal(new[] { new Tuple<Character, string>(ben, "I do."), new Tuple<Character, string>(game.PlayerCharacter, "I do.") }, lines.Skip(lines.Count - 2));
         Assert.Equal(game.ConfigData.SocialParameters.WeddingEndTime, game.CurrentSimulation.CurrentTime.GetTimeOfDay());
 
         // The player walks out of the town hall, back to the village.
