@@ -175,6 +175,22 @@ public partial class GameData : MonoBehaviour
             return;
         }
         long now = CurrentSimulation.CurrentTime.CurrentTime;
+        // The blood moon's ghosts are made with the day and are nowhere until their hours: each
+        // then appears at the place the scheduler gave them (in the player's section too), where
+        // it stays until the ghosts leave.
+        foreach (Character ghost in CurrentSimulation.GhostBills.Where(g => g.Location == null && Scheduler.Schedule.ContainsKey(g)))
+        {
+            ScheduleSlot hours = GetCurrentSlot(ghost, now);
+            if (hours != null)
+            {
+                UnityDestination place = _atlas.DestinationsBySceneAndName[hours.Slot.Scene][hours.Slot.Location];
+                ghost.Location = new UnityLocation() { Scene = place.Scene, First = place, LastKnownLocation = new SerializableVector3(place.Position) };
+                if (place.Scene == _currentScene)
+                {
+                    CreateNPCInScene(ghost, ghost.Location);
+                }
+            }
+        }
         foreach (KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> move in NextMove.Where(kvp => kvp.Value.Item1 <= now).ToList())
         {
             Character character = move.Key;

@@ -9,10 +9,10 @@ public partial class Scheduler
     /// <summary>
     /// Takes one step of building the day set up by CalculateSchedule; _step counts the steps taken
     /// and _done is set after the last one. The fixed parts of the day come first and the free
-    /// ones fill what is left: the day's funeral and work, sleep and babies, meals, house chores,
-    /// store visits, hobbies, meetings, and last the evening sleep, which the earlier steps may
-    /// have pushed later. Times are seconds of the day, and every random choice comes from _r, so
-    /// a seed rebuilds the day.
+    /// ones fill what is left: the day's funeral, the blood moon's ghosts and work, sleep and
+    /// babies, meals, house chores, store visits, hobbies, meetings, and last the evening sleep,
+    /// which the earlier steps may have pushed later. Times are seconds of the day, and every
+    /// random choice comes from _r, so a seed rebuilds the day.
     /// </summary>
     private void ScheduleStep()
     {
@@ -35,6 +35,19 @@ public partial class Scheduler
                 if (gameData.Funerals.ContainsKey(_inProgressDay) && socialParameters.FuneralInfos != null && socialParameters.FuneralInfos.Length > 0)
                 {
                     BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], characters.Where(CanVisitStore).ToList(), (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
+                }
+
+                // The blood moon's ghosts stand through their hours at the boat's berth, where no
+                // boat docks on a blood moon or the day after; their hours that run past midnight
+                // end with the day.
+                foreach (Character ghost in _ghosts)
+                {
+                    foreach (ScheduleInterval hours in _intervals[ghost].ToList())
+                    {
+                        ProfessionSlot berth = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = gameData.BoatHouse.BedScene, Location = gameData.BoatHouse.BedLocation };
+                        long end = Math.Min(hours.End, 24 * 3600);
+                        AddSlot(_calculatedSchedule, _intervals, ghost, hours.Start, end, new ScheduleSlot(berth, hours.Start, end, ghost, _inProgressDay), true);
+                    }
                 }
 
                 // Work. Higher priority shifts are placed first and an overlapping lower one is

@@ -11,6 +11,8 @@ using static JobSteps;
 [Collection("Engine")]
 public class GhostJobsTests
 {
+    private const long MoonDraught = 16420;
+
     // The player walks into the door at this place and comes out in the section.
     private static void WalkThrough(GameRun run, Vector3 door, string section)
     {
@@ -52,6 +54,20 @@ public class GhostJobsTests
             Assert.False(game.BloodMoonActive());
             FestivalJobsTests.RunToTimeOfDay(run, 20 * 3600);
             Assert.True(game.BloodMoonActive());
+
+            // From nine the captain stands at the boat's berth in the village, and trades his
+            // moon draughts for coins.
+            FestivalJobsTests.RunToTimeOfDay(run, 21 * 3600 + 60);
+            Assert.Equal("Boat_Bed", captain.Location.First.Name);
+            Give(run, GameData.Coin.BaseItem.Id, 500);
+            Press(Choice(TalkTo(run, captain.FullName), "Dialog - Trade"));
+            run.RunFrames(1);
+            Shop shop = game.ShopOverlay;
+            shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == MoonDraught).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Press(shop.TradeButton.GetComponent<UnityEngine.UI.Button>());
+            Assert.Equal(1, Count(game, MoonDraught));
+            Assert.Equal(2, Count(captain.Inventory, BaseItem.AllItemsById[MoonDraught]));
+            Assert.True(Count(game, GameData.Coin.BaseItem.Id) < 500);
             Assert.Empty(run.Thrown);
         }
     }
