@@ -49,6 +49,18 @@ public sealed class GameRun : IDisposable
         return run;
     }
 
+    // The player quits and starts the program again: the engine starts afresh in the same
+    // player-data folder, and the program comes to the title menu.
+    public void StartAgain()
+    {
+        EngineLoop.Reset();
+        SpeechBubble2.LastUpdate = float.NegativeInfinity;
+        Scenes.RegisterStartChain();
+        Scenes.CreatePreroll(1);
+        RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded && MenuManager.Instance != null, 1000);
+        Menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+    }
+
     public void RunUntil(Func<bool> done, int maxFrames)
     {
         for (int frame = 0; frame < maxFrames && !done(); frame++)

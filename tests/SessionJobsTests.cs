@@ -33,7 +33,12 @@ public class SessionJobsTests
     // 3 controls).
     private static T OptionsPage<T>(GameRun run, int tab) where T : Component
     {
-        MainMenu menu = Pause(run);
+        return OptionsPage<T>(run, Pause(run), tab);
+    }
+
+    // The same from the title menu's or the pause menu's Options button.
+    private static T OptionsPage<T>(GameRun run, MainMenu menu, int tab) where T : Component
+    {
         Scenes.Press(menu.ButtonListParent, "Options");
         run.RunFrames(1);
         JobSteps.Press(menu.OptionsMenu.TabButtons[tab]);
@@ -297,7 +302,8 @@ public class SessionJobsTests
     }
 
     // A rebind takes the next key pressed: the Inventory action's first key becomes K, the row
-    // shows it, and the controls file keeps it. Reset puts the defaults back.
+    // shows it, and the controls file keeps it, from which the program started again reads it
+    // back. Reset (here on the title menu's options) puts the defaults back.
     [Fact]
     public void ARebindTakesTheNextKeyPressedAndIsKeptInTheControlsFile()
     {
@@ -316,6 +322,14 @@ public class SessionJobsTests
             Assert.NotEqual(shown, row.ButtonKeyboard0Text.text);
             string file = File.ReadAllText(Path.Combine(Application.persistentDataPath, "controls", "controls.json"));
             Assert.Contains("<Keyboard>/k", file);
+            string rebound = row.ButtonKeyboard0Text.text;
+
+            run.StartAgain();
+            controls = OptionsPage<ControlsMenu>(run, run.Menu, 3);
+            row = controls.Infos.Single(info => info.ActionKeyboard0 == "Inventory").RebindControl;
+            inventory = GameInputManager.Instance.PlayerInput.actions["Inventory"];
+            Assert.Equal("<Keyboard>/k", inventory.bindings[0].effectivePath);
+            Assert.Equal(rebound, row.ButtonKeyboard0Text.text);
 
             JobSteps.Press(controls.ResetBindingsButton);
             Assert.Equal("<Keyboard>/tab", inventory.bindings[0].effectivePath);
