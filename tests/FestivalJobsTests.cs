@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -82,6 +83,35 @@ public class FestivalJobsTests
         Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
     }
 
+    // The player watches the cutscene: each line shows in its speaker's bubble and is closed
+    // with a click once shown (its Close button first, where it has one). Returns the speakers of
+    // the lines shown, once the game runs on.
+    internal static List<Character> WatchCutscene(GameRun run)
+    {
+        List<Character> speakers = new List<Character>();
+        while (run.Game.CutsceneMode == CutsceneMode.TOTAL && run.Thrown.Count == 0 && speakers.Count < 10)
+        {
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Game.CutsceneMode != CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
+            SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            if (bubble == null)
+            {
+                break;
+            }
+            speakers.Add(bubble.Character);
+            run.RunUntil(() => !bubble.Talking, 100);
+            if (bubble.CloseButton.gameObject.activeInHierarchy)
+            {
+                Press(bubble.CloseButton);
+                run.RunUntil(() => !bubble.Talking, 100);
+            }
+            Press("Interact");
+            run.RunFrames(2);
+        }
+        Assert.Empty(run.Thrown);
+        Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
+        return speakers;
+    }
+
     // The player walks to this spot of the section.
     private static void WalkTo(GameRun run, Vector3 spot, System.Func<bool> arrived)
     {
@@ -139,10 +169,12 @@ public class FestivalJobsTests
             Assert.True(game.FishingData.Teleported);
             Assert.True(Vector3.Distance(Player().transform.position, new Vector3(-16, 0, -36)) < 2f, "The player is at " + Player().transform.position);
 
-            // There the director closes the day; the player skips the rest.
+            // There the director closes the day, and the day's winner speaks: a villager who
+            // caught more than the player.
             Assert.Equal(CutsceneMode.TOTAL, game.CutsceneMode);
             Assert.Equal("FishingDayEnd", game.CurrentCutscene.DialogCutscene.name);
-            SkipCutscene(run);
+            Assert.True(game.FishingData.TopScore > game.FishingData.Credits);
+            Assert.Equal(new[] { game.FishingData.Director, game.FishingData.TopScorer }, WatchCutscene(run));
             Assert.True(game.FishingData.CutscenePlayed);
 
             // The board's rewards are bought with the credits: thirty buy the rod, and then
@@ -298,7 +330,8 @@ public class FestivalJobsTests
             RunToTimeOfDay(run, 9 * 3600);
             WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
             BakeOffData bakeOff = game.BakeOffData;
-            SpeechBubble2 bubble = TalkTo(run, bakeOff.Judges[0].FullName);
+            Character judge = bakeOff.Judges[0];
+            SpeechBubble2 bubble = TalkTo(run, judge.FullName);
             Press(Choice(bubble, "Dialog - Bake Off"));
 
             // At eleven the contest starts at the counter, with the player's own items put away.
@@ -341,7 +374,8 @@ public class FestivalJobsTests
             run.RunFrames(1);
 
             // At three the dishes are judged: one dish is short of the twenty points that win, so
-            // a contestant wins and is named at the counter; the player's items are back.
+            // a contestant wins and the first judge names them at the counter; the player's items
+            // are back.
             RunToTimeOfDay(run, 15 * 3600);
             run.RunUntil(() => (game.CutsceneMode == CutsceneMode.TOTAL && !game.Fading) || run.Thrown.Count > 0, 300);
             Assert.Empty(run.Thrown);
@@ -350,7 +384,7 @@ public class FestivalJobsTests
             Assert.Equal("BakeOff", game.CurrentCutscene.DialogCutscene.name);
             Assert.Equal(bakeOff.Winner.FullName, game.CurrentCutscene.ReplaceStrings["{BakeOffWinner}"]);
             Assert.Equal(3, Count(game, Wheat));
-            SkipCutscene(run);
+            Assert.Equal(new[] { judge, judge }, WatchCutscene(run));
             Assert.True(bakeOff.CutscenePlayed);
         }
     }
