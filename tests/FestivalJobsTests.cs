@@ -279,7 +279,7 @@ public class FestivalJobsTests
     }
 
     [Fact]
-    public void TheWinterGalaInvitationAcceptedAtTheMailboxGivesTheGalaQuestAndItsRewardComesAfterTheGala()
+    public void TheWinterGalaInvitationAcceptedAtTheMailboxGivesTheGalaQuestAndTheLowestTiersCoinsComeAfterTheGalaAsNothingScoresIt()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -302,7 +302,8 @@ public class FestivalJobsTests
             Assert.Same(gala, game.WinterGalaData.Quest);
             Assert.Equal(QuestStatus.ACTIVE, gala.Status);
 
-            // The morning after the gala the lowest tier's letter brings its coins.
+            // The morning after the gala the lowest tier's letter brings its coins: nothing in the
+            // game's code writes the gala's total, so no higher tier is reached.
             RunToNextDay(run);
             Assert.Equal("Winter1", game.IsHoliday());
             RunToNextDay(run);
