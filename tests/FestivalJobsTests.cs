@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -99,6 +100,27 @@ public class FestivalJobsTests
         Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
     }
 
+    // The player watches the cutscene: each line shows in its speaker's bubble and is closed
+    // once shown. Returns the speakers of the lines shown, once the game runs on.
+    internal static List<Character> WatchCutscene(GameRun run)
+    {
+        List<Character> speakers = new List<Character>();
+        while (run.Game.CutsceneMode == CutsceneMode.TOTAL && run.Thrown.Count == 0 && speakers.Count < 10)
+        {
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Game.CutsceneMode != CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
+            SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            if (bubble == null)
+            {
+                break;
+            }
+            speakers.Add(bubble.Character);
+            CutsceneJobsTests.CloseTheLine(run, bubble);
+        }
+        Assert.Empty(run.Thrown);
+        Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
+        return speakers;
+    }
+
     // The player walks to this spot of the section.
     private static void WalkTo(GameRun run, Vector3 spot, System.Func<bool> arrived)
     {
@@ -156,10 +178,12 @@ public class FestivalJobsTests
             Assert.True(game.FishingData.Teleported);
             Assert.True(Vector3.Distance(Player().transform.position, new Vector3(-16, 0, -36)) < 2f, "The player is at " + Player().transform.position);
 
-            // There the director closes the day; the player skips the rest.
+            // There the director closes the day, and the day's winner speaks: a villager who
+            // caught more than the player.
             Assert.Equal(CutsceneMode.TOTAL, game.CutsceneMode);
             Assert.Equal("FishingDayEnd", game.CurrentCutscene.DialogCutscene.name);
-            SkipCutscene(run);
+            Assert.True(game.FishingData.TopScore > game.FishingData.Credits);
+            Assert.Equal(new[] { game.FishingData.Director, game.FishingData.TopScorer }, WatchCutscene(run));
             Assert.True(game.FishingData.CutscenePlayed);
 
             // The board's rewards are bought with the credits: thirty buy the rod, and then
@@ -265,7 +289,7 @@ public class FestivalJobsTests
     }
 
     [Fact]
-    public void TheWinterGalaInvitationAcceptedAtTheMailboxGivesTheGalaQuestAndItsRewardComesAfterTheGala()
+    public void TheWinterGalaInvitationAcceptedAtTheMailboxGivesTheGalaQuestAndTheLowestTiersCoinsComeAfterTheGalaAsNothingScoresIt()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -288,7 +312,8 @@ public class FestivalJobsTests
             Assert.Same(gala, game.WinterGalaData.Quest);
             Assert.Equal(QuestStatus.ACTIVE, gala.Status);
 
-            // The morning after the gala the lowest tier's letter brings its coins.
+            // The morning after the gala the lowest tier's letter brings its coins: nothing in the
+            // game's code writes the gala's total, so no higher tier is reached.
             RunToNextDay(run);
             Assert.Equal("Winter1", game.IsHoliday());
             RunToNextDay(run);
@@ -316,7 +341,8 @@ public class FestivalJobsTests
             RunToTimeOfDay(run, 9 * 3600);
             WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
             BakeOffData bakeOff = game.BakeOffData;
-            SpeechBubble2 bubble = TalkTo(run, bakeOff.Judges[0].FullName);
+            Character judge = bakeOff.Judges[0];
+            SpeechBubble2 bubble = TalkTo(run, judge.FullName);
             Press(Choice(bubble, "Dialog - Bake Off"));
 
             // At eleven the contest starts at the counter, with the player's own items put away.
@@ -359,7 +385,8 @@ public class FestivalJobsTests
             run.RunFrames(1);
 
             // At three the dishes are judged: one dish is short of the twenty points that win, so
-            // a contestant wins and is named at the counter; the player's items are back.
+            // a contestant wins and the first judge names them at the counter; the player's items
+            // are back.
             RunToTimeOfDay(run, 15 * 3600);
             run.RunUntil(() => (game.CutsceneMode == CutsceneMode.TOTAL && !game.Fading) || run.Thrown.Count > 0, 300);
             Assert.Empty(run.Thrown);
@@ -368,7 +395,7 @@ public class FestivalJobsTests
             Assert.Equal("BakeOff", game.CurrentCutscene.DialogCutscene.name);
             Assert.Equal(bakeOff.Winner.FullName, game.CurrentCutscene.ReplaceStrings["{BakeOffWinner}"]);
             Assert.Equal(3, Count(game, Wheat));
-            SkipCutscene(run);
+            Assert.Equal(new[] { judge, judge }, WatchCutscene(run));
             Assert.True(bakeOff.CutscenePlayed);
         }
     }
