@@ -1,7 +1,8 @@
-// What the Game scene and its sections hold for farm work: the animals' prefabs, the drop that a
-// catch lands as, the HUD's lantern panel, the collection book's categories, and the pond's water
-// spot, where the player stands to fish and from which the catch is drawn. The player's water
-// spot is the game's to set.
+// What the Game scene and its sections hold for farm work: the animals' and the shed's prefabs,
+// the drop that a catch lands as, the HUD's lantern panel, the collection book's categories, and
+// the pond's water spot, where the player stands to fish and from which the catch is drawn. The
+// player's water spot is the game's to set.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,6 +26,7 @@ public static partial class Scenes
         {
             data.ConfigData.QualityStarSprites.All = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
         }
+        data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Shed).Prefab = ShedPrefab();
         foreach (AnimalPrefab animal in data.ConfigData.AnimalPrefabs.Items)
         {
             animal.Prefab = AnimalRig(animal.Name);
@@ -57,6 +59,23 @@ public static partial class Scenes
             rig.GetComponent<WalkingScript>().PetPositions = spots;
         });
         return Prefab(rig);
+    }
+
+    // The shed as its prefab holds it: its door, the shed's child entity that opens its interior.
+    private const long Shed = 16100;
+    private const long ShedDoor = 251;
+
+    private static GameObject ShedPrefab()
+    {
+        GameObject shed = new GameObject("Shed");
+        shed.SetActive(false);
+        GameObject door = InteractableObject("Door");
+        door.transform.SetParent(shed.transform);
+        door.transform.localPosition = new Vector3(0f, 0f, -1f);
+        door.GetComponent<InteractableData>().BaseId = ShedDoor;
+        door.GetComponent<InteractableData>().IsChild = true;
+        door.SetActive(true);
+        return Prefab(shed);
     }
 
     private static Sprite BlankSprite()

@@ -7,8 +7,9 @@ using Xunit;
 using static JobSteps;
 
 // Jobs C7 (farm buildings) and C8 (decorating), played on a new game: the sawmill worker's
-// building menu, the farm's grid section (Section_02) where buildings are placed, the barn the
-// cow is moved into, and the decorations placed on the first section's farm plot.
+// building menu, the farm's grid section (Section_02) where buildings are placed and the shed
+// entered, the barn the cow is moved into, and the decorations placed on the first section's
+// farm plot.
 [Collection("Engine")]
 public class FarmBuildingJobsTests
 {
@@ -20,6 +21,8 @@ public class FarmBuildingJobsTests
     private const long Barn = 16501;
     private const long BigBarn = 16502;
     private const long FarmGround = 16101;
+    private const long ShedDoor = 251;
+    private const string ShedInterior = "Section_02_Shed_Interior";
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
@@ -77,6 +80,14 @@ public class FarmBuildingJobsTests
             Entity shed = loaded.Entities.SelectMany(row => row).Where(tile => tile.EntityState.Base.Id == Shed).Distinct().Single();
             Assert.Equal(placed.UId, shed.UId);
             Assert.True(run.Game.BuildingInfos.ContainsKey(shed));
+
+            // The way from the village leads to the farm's own section, where the shed's door
+            // opens its interior; the player walks in and out again, and back to the village.
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            Click(run, WorldObject(ShedDoor), () => Loaded(run, ShedInterior));
+            Assert.Equal(ShedInterior + ":" + shed.UId, run.Game._atlas.CurrentScene);
+            WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
+            WalkThrough(run, new Vector3(30f, 0f, 10f), Scenes.FirstSection);
             Assert.Empty(run.Thrown);
         }
     }

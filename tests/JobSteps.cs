@@ -235,6 +235,15 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
+    // The player walks into the door at this place and comes out in the section.
+    public static void WalkThrough(GameRun run, Vector3 door, string section)
+    {
+        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
+        run.RunUntil(() => (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == section && !run.Game.UnloadingScene && !run.Game.Fading) || run.Thrown.Count > 0, 900);
+        Assert.Empty(run.Thrown);
+        Assert.Equal(section, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
     public static bool Loaded(GameRun run, string section)
     {
         return UnityEngine.SceneManagement.SceneManager.GetSceneByName(section).isLoaded && !run.Game.UnloadingScene && !run.Game.Fading;
