@@ -1,7 +1,7 @@
 // The ghosts' places as their sections hold them: Limbo's dialog cutscene, which its guide (the
 // first ghost in limbo) plays the first time the player comes down, after which the blood moons
-// come; and the followed ghost's end at the witch's cottage ground, which the game asks for by
-// name.
+// come; and the followed ghost's intro on the farm and its end at the witch's cottage ground,
+// which the game asks for by name.
 public static partial class Scenes
 {
     public static void BuildGhostCutscenes(string section)
@@ -11,6 +11,12 @@ public static partial class Scenes
             Cutscene("Limbo", false,
                 Line("Guide", "LIMBO_1"),
                 Line("Guide", "LIMBO_2"));
+        }
+        else if (section == "Section_02")
+        {
+            Cutscene("FollowGhostIntro", true,
+                Line("FollowGhost", "FOLLOW_GHOST_INTRO_1"),
+                Line("FollowGhost", "FOLLOW_GHOST_INTRO_2"));
         }
         else if (section == "Section_05_Special")
         {

@@ -84,6 +84,10 @@ public static partial class Scenes
             sound.FreeSoundEffectInfos = SceneObjects.Asset<FreeSoundEffectInfos>("Assets/Sound/FreeSoundEffectInfos.json");
             sound.Listener = new GameObject("Listener").transform;
             sound.Listener.SetParent(sound.transform);
+            // The followed ghost's ambience, heard where the ghost is while it leads the player.
+            sound.GhostAmbience = new GameObject("GhostAmbience").transform;
+            sound.GhostAmbience.SetParent(sound.transform);
+            sound.GhostAmbience.gameObject.SetActive(false);
         });
         SceneObjects.Make<MusicManager>("MusicManager");
         SceneObjects.Make<AmbientManager>("AmbientManager");

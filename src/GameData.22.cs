@@ -268,7 +268,16 @@ public partial class GameData : MonoBehaviour
             cameraMagnet.Start();
             cameraMagnet.Update(true);
         }
-        PlaceFollowGhostWhereNeeded();
+        // The first load after the follow-the-ghost quest has begun places the characters for the
+        // time, which makes its ghost (and places it); later loads only place the ghost.
+        if (FollowGhostQuest.Quest != null && FollowGhostQuest.Quest.Status != QuestStatus.COMPLETED && FollowGhostQuest.Ghost == null)
+        {
+            SetNPCsToScheduledAreas();
+        }
+        else
+        {
+            PlaceFollowGhostWhereNeeded();
+        }
         // On the first load of an existing save, the player goes to the saved position, if one was
         // set, and characters use their saved locations. On later loads a character is placed only
         // if its location has a First destination.

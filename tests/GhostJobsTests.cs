@@ -1,8 +1,6 @@
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
@@ -11,15 +9,6 @@ using static JobSteps;
 [Collection("Engine")]
 public class GhostJobsTests
 {
-    // The player walks into the door at this place and comes out in the section.
-    private static void WalkThrough(GameRun run, Vector3 door, string section)
-    {
-        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
-        run.RunUntil(() => (SceneManager.GetActiveScene().name == section && !run.Game.UnloadingScene && !run.Game.Fading) || run.Thrown.Count > 0, 900);
-        Assert.Empty(run.Thrown);
-        Assert.Equal(section, SceneManager.GetActiveScene().name);
-    }
-
     [Fact]
     public void OnceThePlayerHasBeenDownToLimboABloodMoonRisesWithTheGhostCaptainWithinTwoWeeks()
     {
@@ -81,6 +70,20 @@ public class GhostJobsTests
             Assert.Equal(QuestStatus.ACTIVE, quest.Status);
             // The night's sleep ends at midnight, when the quest begins.
             Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), 0, 300);
+
+            // Out on the farm's own section, its ghost waits and speaks.
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            Character ghost = game.FollowGhostQuest.Ghost;
+            Assert.NotNull(ghost);
+            Assert.Contains(ghost, game.CurrentSimulation.Characters);
+            Assert.Contains("Ghost", game.Tags[ghost]);
+            run.RunUntil(() => Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 300);
+            Assert.Equal("FollowGhostIntro", game.CurrentCutscene.DialogCutscene.name);
+            SpeechBubble2 bubble = Object.FindObjectOfType<SpeechBubble2>();
+            Assert.Same(ghost, bubble.Character);
+            Assert.Equal("You there, awake at this hour... You can see me?", bubble.DialogText.text);
+            FestivalJobsTests.SkipCutscene(run);
+            Assert.True(game.FollowGhostQuest.CutscenePlayed);
             Assert.Empty(run.Thrown);
         }
     }
