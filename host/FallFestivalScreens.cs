@@ -1,5 +1,5 @@
 // The Fall Festival's screens as their prefabs hold them: the grange stall's screen (the bag's
-// boxes made from the item box prefab, the stall's nine boxes and its close button), the animal
+// boxes made from the item box prefab, the stall's nine boxes), the animal
 // chooser with its animal panel prefab, and the witch's prize wheel with its prizes.
 using System.Linq;
 using UnityEngine;
@@ -11,7 +11,6 @@ public static partial class Scenes
     {
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
         screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).ToList();
-        screen.CancelButtons = new[] { View<Button>("CancelButton", screen.transform).gameObject };
     }
 
     // The chooser lists each animal in a panel with a box for its product.

@@ -1,6 +1,6 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
 // screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the
-// repair screen, the crafting screen, the butcher's screen, the building menu and the chooser of
+// crafting screen, the butcher's screen, the building menu and the chooser of
 // an animal's house.
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,20 +18,13 @@ public static partial class Scenes
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
     }
 
-    // The trade screen: its Trade and Cancel buttons, and the item box prefab its four lists
+    // The trade screen: its Trade button, and the item box prefab its four lists
     // (sellable, selling, buyable, buying) are made of.
     private static void BuildShop(Shop shop)
     {
         UnityEngine.Object.Destroy(shop.TradeButton);
         shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
-        shop.CancelButtons = new[] { View<Button>("CancelButton", shop.transform).gameObject };
         shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox").gameObject;
-    }
-
-    // The blacksmith's repair screen: its close button.
-    private static void BuildRepairScreen(RepairScreen screen)
-    {
-        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 
     // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same
@@ -45,13 +38,11 @@ public static partial class Scenes
         screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
     }
 
-    // The butcher's screen: its close button, and the panel prefab it lists each animal with (a
-    // box for each product).
+    // The butcher's screen: the panel prefab it lists each animal with (a box for each product).
     private static void BuildButcherScreen(ButcherScreen screen)
     {
         UnityEngine.Object.Destroy(screen.AnimalPanel);
         screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
-        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 
     // The building menu, which the sawmill worker opens: the build page (a panel for each

@@ -58,7 +58,6 @@ public static partial class Scenes
             Bars = new Image[0],
             Icons = new Image[0],
         }).ToArray();
-        wheel.CloseButtons = new[] { View<Button>("Close", wheel.transform) };
         wheel.Radius = 100f;
     }
 
@@ -66,7 +65,6 @@ public static partial class Scenes
     private static void BuildSleepOverlay(SleepOverlay overlay)
     {
         overlay.Slider.maxValue = 48;
-        overlay.CancelButtons = new[] { View<Button>("Cancel", overlay.transform) };
     }
 
     // A chest's item boxes are made from the item box prefab.
@@ -224,11 +222,6 @@ public static partial class Scenes
     private static void Options(TMP_Dropdown2 dropdown, int count)
     {
         dropdown.options = Enumerable.Range(0, count).Select(i => new TMP_Dropdown2.OptionData(dropdown.gameObject.name + i)).ToList();
-    }
-
-    private static void BuildRedeemOverlay(RedeemOverlay redeem)
-    {
-        redeem.CloseButtons = new[] { View<Button>("Close", redeem.transform) };
     }
 
     // The game's input actions asset: each action's default bindings, keyboard and gamepad.

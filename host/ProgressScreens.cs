@@ -15,7 +15,6 @@ public static partial class Scenes
     // The quest board and the month calendar (the calendar overlay is a board without quests).
     private static void BuildQuestBoard(QuestBoard board)
     {
-        board.CancelButtons = new[] { View<Button>("Cancel", board.transform) };
         board.QuestButtonPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
         board.Required = Views<TradeItemBox>("Required", board.transform, QuestSlots);
         board.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", board.transform, QuestSlots);

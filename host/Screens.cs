@@ -64,6 +64,7 @@ public static partial class Scenes
     {
         viewPath.Add(view);
         FillFields(view, view);
+        FillParts(view);
         MethodInfo build = typeof(Scenes).GetMethod("Build" + view.GetType().Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { view.GetType() }, null);
         build?.Invoke(null, new object[] { view });
         viewPath.RemoveAt(viewPath.Count - 1);
@@ -106,6 +107,38 @@ public static partial class Scenes
                 {
                     FillFields(value, view);
                 }
+            }
+        }
+    }
+
+    // What the prefab holds besides its references: its close and cancel buttons (the button of
+    // that name where it has one), which the screen's code wires itself; and each scroll view's
+    // viewport and the content scrolled in it (the view's own Content, the list its code fills,
+    // where it has one scroll view).
+    private static void FillParts(Component view)
+    {
+        foreach (FieldInfo field in view.GetType().GetFields().Where(f => f.FieldType.IsArray && (f.Name == "CloseButtons" || f.Name == "CancelButtons")))
+        {
+            Type element = field.FieldType.GetElementType();
+            if (field.GetValue(view) is Array existing && existing.Length > 0)
+            {
+                continue;
+            }
+            string name = field.Name.Substring(0, field.Name.Length - 1);
+            Button button = view.GetType().GetField(name)?.GetValue(view) as Button ?? View<Button>(name, view.transform);
+            Array buttons = Array.CreateInstance(element, 1);
+            buttons.SetValue(element == typeof(GameObject) ? (object)button.gameObject : button, 0);
+            field.SetValue(view, buttons);
+        }
+        FieldInfo[] scrolls = view.GetType().GetFields().Where(f => f.FieldType == typeof(ScrollRect)).ToArray();
+        Transform content = view.GetType().GetField("Content")?.GetValue(view) as Transform;
+        foreach (FieldInfo field in scrolls)
+        {
+            ScrollRect scroll = field.GetValue(view) as ScrollRect;
+            if (scroll != null && scroll.viewport == null)
+            {
+                scroll.viewport = View<RectTransform>("Viewport", scroll.transform);
+                scroll.content = scrolls.Length == 1 && content is RectTransform list ? list : View<RectTransform>("Content", scroll.viewport);
             }
         }
     }

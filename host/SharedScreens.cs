@@ -39,7 +39,6 @@ public static partial class Scenes
                 break;
         }
         menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
-        menu.CloseButtons = new[] { View<Button>("Close", menu.transform) };
         menu.ColorBlocks = new ColorBlock[2];
     }
 

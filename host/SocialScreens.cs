@@ -11,12 +11,6 @@ public static partial class Scenes
     private const int MoveInLeft = 6;
     private const int MoveInRight = 4;
 
-    // The date planner's cancel button is its one cancel button.
-    private static void BuildDateOverlay(DateOverlay overlay)
-    {
-        overlay.CancelButtons = new[] { overlay.CancelButton };
-    }
-
     // The player's side lies in the scroll view's content.
     private static void BuildMoveInOverlay(MoveInOverlay dialog)
     {
@@ -108,12 +102,11 @@ public static partial class Scenes
         };
     }
 
-    // The family tree: its close button, and the villager it lays out for each member, a
+    // The family tree: the villager it lays out for each member, a
     // portrait with the button that follows the tree from them. The tree is laid out before the
     // overlay shows, and a hidden object's parts are not found, so its content lies outside it.
     private static void BuildFamilyTreeOverlay(FamilyTreeOverlay tree)
     {
-        tree.CloseButtons = new[] { View<Button>("Close", tree.transform) };
         tree.Content = View<RectTransform>("FamilyTreeContent", null);
         tree.ScrollRect.content = tree.Content;
         tree.VillagerPrefab = PrefabView<RectTransform>("Villager", villager =>
@@ -138,7 +131,6 @@ public static partial class Scenes
         chooser.ScrollRect.content = chooser.VillagerContainer;
         chooser.PerRow = 6;
         chooser.RowSize = 200;
-        chooser.CloseButtons = new[] { View<Button>("Close", chooser.transform) };
         chooser.VillagerPrefab = VillagerCell();
     }
 

@@ -128,10 +128,15 @@ public class FarmBuildingJobsTests
             Assert.True(game.AnimalOverlay.gameObject.activeSelf);
             run.RunFrames(1);
 
-            // The house button lists the barn, a home of the cow's house type; the cow moves in.
+            // The house button lists the barn, a home of the cow's house type (the chooser's close
+            // button shuts it); the cow moves in, and the panel's close button lets play go on.
+            BuildingChooser chooser = game.BuildingChooser;
             Press(game.AnimalOverlay.HouseButton);
             run.RunFrames(1);
-            BuildingChooser chooser = game.BuildingChooser;
+            Press(chooser.CloseButtons[0]);
+            Assert.False(chooser.gameObject.activeSelf);
+            Press(game.AnimalOverlay.HouseButton);
+            run.RunFrames(1);
             Assert.True(chooser.gameObject.activeSelf);
             UpgradePanelData panel = Assert.Single(chooser.Panels);
             Assert.Same(barn, panel.Entity);
@@ -142,6 +147,9 @@ public class FarmBuildingJobsTests
             // Its home is the barn's first stall, in the barn's own interior scene.
             Assert.Equal("Barn:" + barn.UId, cow.Location.Scene);
             Assert.Equal("Stall0", cow.Location.First.Name);
+            Press(game.AnimalOverlay.CloseButtons[0]);
+            Assert.False(game.AnimalOverlay.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
 
             // It lives there: saved and loaded, the game finds the cow in the barn and no longer by
             // the farmhouse.
@@ -163,9 +171,20 @@ public class FarmBuildingJobsTests
             Entity barn = Build(run, Barn, 20, 500);
             Plot farm = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
 
+            // With the pad, the barn's Rename selects its name field (the page keeps the panel in
+            // view), where a new name is typed.
+            UsePad(run);
+            UpgradePanelData panel = BuildingsPage(run, barn);
+            Press(panel.Panel.RenameButton);
+            run.RunFrames(1);
+            Assert.Same(panel.Panel.TitleInput.gameObject, EventSystem.current.currentSelectedGameObject);
+            panel.Panel.TitleInput.text = "Red Barn";
+            Press(game.BuildingMenu.CloseButtons[0]);
+            Assert.Equal("Red Barn", game.BuildingInfos[barn].Name);
+            panel = BuildingsPage(run, barn);
+
             // The barn's panel shows its upgrade to the big barn with the upgrade's price (the
             // barn itself is not charged); upgraded, the big barn stands where the barn stood.
-            UpgradePanelData panel = BuildingsPage(run, barn);
             Press(panel.Panel.RightButton);
             Assert.Equal("300", panel.Panel.CoinText.text);
             Assert.Equal("10/10", panel.Panel.ItemPanels[0].AmountText.text);

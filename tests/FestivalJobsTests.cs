@@ -315,7 +315,7 @@ public class FestivalJobsTests
             {
                 game.ChestScreen.BuyableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null && box.GetBaseItem().Id == ingredient).OnPointerClick(false);
             }
-            game.ChestScreen.OnCancel(null);
+            Press(game.ChestScreen.CancelButtons[0].GetComponent<Button>());
             Assert.All(dish.IngredientIds, ingredient => Assert.Equal(1, Count(game, ingredient)));
 
             Interactable oven = WorldObject(Oven);

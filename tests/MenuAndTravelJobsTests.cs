@@ -4,6 +4,7 @@ using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
@@ -100,8 +101,8 @@ public class MenuAndTravelJobsTests
             Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
             Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
 
-            // Cancel (Esc or the pad's back button) closes the chest and lets time run again.
-            screen.OnCancel(null);
+            // The close button closes the chest and lets time run again.
+            Press(screen.CancelButtons[0].GetComponent<Button>());
             Assert.False(screen.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
             Assert.Equal(1f, Time.timeScale);
