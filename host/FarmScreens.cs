@@ -45,6 +45,21 @@ public static partial class Scenes
         screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
     }
 
+    // The reeling game: its three levels (a fish's Difficulty), easy to hard, the splash's
+    // difficulty parameter, the arrow's two points, and the (blank) texture it is drawn to.
+    private static void BuildFishingOverlay(FishingOverlay overlay)
+    {
+        overlay.FishingDifficulties = new[]
+        {
+            new FishingDifficulty { MaxAngularSpeed = 0.1f, AngularAcceleration = 0.02f, FishSpeed = 0.2f, StartingPoints = 10 },
+            new FishingDifficulty { MaxAngularSpeed = 0.2f, AngularAcceleration = 0.04f, FishSpeed = 0.3f, StartingPoints = 15 },
+            new FishingDifficulty { MaxAngularSpeed = 0.3f, AngularAcceleration = 0.06f, FishSpeed = 0.4f, StartingPoints = 20 },
+        };
+        overlay.FishSplash.Params = new[] { new FMODUnity.ParamRef() };
+        overlay.Arrow.positionCount = 2;
+        overlay.FishingRenderTexture = new RenderTexture();
+    }
+
     // The building menu, which the sawmill worker opens: the build page (a panel for each
     // building's blueprint) and the page of the player's buildings (upgrade, move, demolish,
     // rename), each scrolled sideways.

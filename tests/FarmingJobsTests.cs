@@ -81,28 +81,25 @@ public class FarmingJobsTests
         return UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data != null && i.Data.BaseId == FishingSpot && i.Data.Entity.EntityState.Owner == null);
     }
 
+    // The next bite is answered: the reeling game opens over the stopped game.
+    private static void AnswerBite(GameRun run, GameData game)
+    {
+        run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
+        Assert.True(game.IsFishingSuprised());
+        Press("ItemInteract");
+        run.RunFrames(2);
+        Assert.Empty(run.Thrown);
+        Assert.True(game.FishingOverlay.gameObject.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+    }
+
     [Fact]
     public void CastingAtThePondAndAnsweringTheBiteLandsAFishAndWearsTheLure()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            // The options' Gameplay page, fishing choice 2: a bite answered in time is a catch,
-            // with no reeling game.
             run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-            Press("OpenMainMenu");
-            run.RunFrames(1);
-            Scenes.Press(game.MainMenu.ButtonListParent, "Options");
-            run.RunFrames(1);
-            Press(game.MainMenu.OptionsMenu.TabButtons[0]);
-            run.RunFrames(2);
-            GameplayMenu gameplay = game.MainMenu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
-            gameplay.FishingDropdown.value = 2;
-            Press(game.MainMenu.OptionsMenu.CloseButtons[0]);
-            Press("OpenMainMenu");
-            run.RunFrames(1);
-            Assert.Equal(2, game.FishingMode);
-            Assert.False(game.MenuOpen);
             Give(run, FishingRod, 1);
             Give(run, WormLure, 1);
             // The family tab's lure picker equips the lure (its durability 30 moves to the player).
@@ -140,10 +137,30 @@ public class FarmingJobsTests
             Assert.True(game.IsFishingSuprised());
             run.RunUntil(() => !game.IsFishingSuprised(), 20);
             Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
-            run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
-            Assert.True(game.IsFishingSuprised());
-            Press("ItemInteract");
-            run.RunFrames(1);
+
+            // A bite answered opens the reeling game, and the game's time stops; its close button
+            // lets the fish go.
+            FishingOverlay reeling = game.FishingOverlay;
+            AnswerBite(run, game);
+            Press(reeling.CloseButtons[0]);
+            Assert.False(reeling.gameObject.activeSelf);
+            Assert.Equal(1f, Time.timeScale);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            Assert.Equal(0, Count(game, Trout));
+
+            // Cast again, the fish is reeled in: the stick follows the line to the fish.
+            Click(run, PublicFishingSpot(), () => game.PlayerCharacter.CurrentTask != null);
+            AnswerBite(run, game);
+            for (int frame = 0; frame < 200 && reeling.gameObject.activeSelf && run.Thrown.Count == 0; frame++)
+            {
+                Vector3 head = reeling.Line.GetPosition(0);
+                Vector3 ahead = Enumerable.Range(1, reeling.Line.positionCount - 1).Select(reeling.Line.GetPosition).First(p => p != head) - head;
+                GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(new Vector2(ahead.x, ahead.z).normalized);
+                run.RunFrames(1);
+            }
+            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            Assert.Empty(run.Thrown);
+            Assert.False(reeling.gameObject.activeSelf);
             Assert.Equal(504, game.PlayerCharacter.CurrentTask.BaseTask.Id);
 
             // Reeling in takes ten minutes; then the trout lands by the player and is picked up.
