@@ -70,6 +70,14 @@ public static partial class Scenes
         return rowTransform;
     }
 
+    // The item hover at its own size, which its small-screen layout keeps (its first scalar).
+    private static void BuildItemInfoHover(ItemInfoHover hover)
+    {
+        hover.BaseScalar = 1f;
+        hover.ChineseScalar = 1f;
+        hover.SteamDeckActivate.Scalars = new[] { new ScalarDiff { ToScale = hover.transform, Off = Vector3.one, On = Vector3.one, Special = Vector3.one } };
+    }
+
     // The item chooser's grid: a box for each slot of the bag.
     private static void BuildItemChooserPopup(ItemChooserPopup popup)
     {

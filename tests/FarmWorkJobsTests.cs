@@ -139,7 +139,7 @@ public class FarmWorkJobsTests
         {
             GameData game = run.Game;
             Give(run, GameData.Coin.BaseItem.Id, 10);
-            Give(run, Trout, 1);
+            Give(run, Trout, 2);
             ProfessionData store = game.ProfessionData[game.Professions[Villager("Ben Marsh")]];
             int seeds = Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]);
             Assert.True(seeds > 0);
@@ -154,14 +154,16 @@ public class FarmWorkJobsTests
             TradeBox(shop.BuyableItems, TurnipSeeds).OnPointerClick(LeftClick);
             Assert.Equal(20, game.CurrentShop.CurrentNet);
             Assert.False(trade.interactable);
-            // The trout sells for half its price of 30.
+            // A click sells one of the two trout, for half its price of 30; the hover shows the
+            // one left.
             TradeBox(shop.SellableItems, Trout).OnPointerClick(LeftClick);
+            Assert.True(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Equal(5, game.CurrentShop.CurrentNet);
             Press(trade);
 
             Assert.Equal(5, Coins(game));
             Assert.Equal(1, Count(game, TurnipSeeds));
-            Assert.Equal(0, Count(game, Trout));
+            Assert.Equal(1, Count(game, Trout));
             Assert.Equal(seeds - 1, Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]));
             Assert.Equal(1, Count(store.SoldItems, BaseItem.AllItemsById[Trout]));
 
