@@ -86,7 +86,9 @@ public static partial class Scenes
             sound.Listener.SetParent(sound.transform);
         });
         SceneObjects.Make<MusicManager>("MusicManager");
-        SceneObjects.Make<AmbientManager>("AmbientManager");
+        // A level's bus volume is ten to the power of its curve (from -1 at 0 to 0 at 1), as the
+        // music and effects buses take theirs.
+        SceneObjects.Make<AmbientManager>("AmbientManager", null, ambient => ambient.VolumeCurve = AnimationCurve.Linear(0f, -1f, 1f, 0f));
         SceneObjects.Make<StringTables>("StringTables", null, tables =>
         {
             foreach (System.Reflection.FieldInfo field in typeof(StringTables).GetFields())

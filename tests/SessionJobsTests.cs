@@ -183,6 +183,15 @@ public class SessionJobsTests
             options.MusicSlider.value = 0.6f;
             Assert.True(MusicManager.Instance._on);
             Assert.Equal(0.6f, ConfigOnDisk().MusicVolume);
+
+            // The master and ambient sliders set their buses the same way.
+            options.MasterSlider.value = 0.5f;
+            RuntimeManager.GetBus("bus:/").getVolume(out volume);
+            Assert.Equal(Mathf.Pow(10f, -0.5f), volume, 4);
+            options.AmbientSlider.value = 0.3f;
+            RuntimeManager.GetBus("bus:/Ambient").getVolume(out volume);
+            Assert.Equal(Mathf.Pow(10f, -0.7f), volume, 4);
+            Assert.Equal(0.3f, ConfigOnDisk().AmbientVolume);
             Assert.Empty(run.Thrown);
         }
     }
