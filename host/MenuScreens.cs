@@ -19,12 +19,16 @@ public static partial class Scenes
         ("Pond", FirstSection, "Pond", new Vector2(0f, 0f)),
         ("Square", FirstSection, "Square", new Vector2(60f, 40f)),
     };
+    // The map's image, the view it scrolls in and its backdrop hold the whole map.
+    private static readonly Vector2 MapSize = new Vector2(200f, 200f);
 
     private static void BuildContentZoom(ContentZoom map)
     {
         map.MapInfos = MapAreas.Select(area =>
         {
+            // The area's image lies on it, where the area is placed.
             RectTransform rect = View<RectTransform>(area.Name + "Area", map.ImageRect);
+            Image image = View<Image>("Image", rect);
             rect.position = new Vector3(area.At.x, area.At.y, 0f);
             return new MapInfo
             {
@@ -35,10 +39,14 @@ public static partial class Scenes
                 Scene = area.Scene,
                 Location = area.Location,
                 Rect = rect,
-                Image = View<Image>("Image", rect),
+                Image = image,
                 Polygon = new[] { new Vector2(-10, -10), new Vector2(-10, 10), new Vector2(10, 10), new Vector2(10, -10) },
             };
         }).ToArray();
+        map.ScrollRect.content = map.ImageRect;
+        map.ImageRect.sizeDelta = MapSize;
+        map.ScrollRect.viewport.sizeDelta = MapSize;
+        map.ParentRect.sizeDelta = MapSize;
         // One head waits in the pool; more are made from the head prefab.
         map.Heads = new List<CharacterSpriteReferencesFlat> { View<CharacterSpriteReferencesFlat>("Head", map.HeadsParent) };
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
@@ -84,11 +85,12 @@ public class TravelJobsTests
         }
     }
 
-    // The map key opens the map tab (unless it shows already), where the pond's area lies under
-    // the resting mouse; the map is clicked.
+    // The map key opens the map tab (unless it shows already), the mouse points at the pond's
+    // area (at the map's origin) and the map is clicked.
     private static void ClickThePondOnTheMap(GameRun run, GameData game)
     {
         run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+        InputSystem.MovePointer(Vector2.zero);
         if (!game.Map.gameObject.activeInHierarchy)
         {
             Press("OpenMap");
@@ -118,6 +120,31 @@ public class TravelJobsTests
             Assert.True(Arrived(game, Scenes.FirstSection));
             Vector3 at = Player().transform.position;
             Assert.True(new Vector2(at.x - pond.x, at.z - pond.z).magnitude < 0.5f, "player at " + at);
+
+            // The map still shows, and its key shuts it. With the pad, the key opens it again with
+            // its cursor at the view's middle; the right stick flicked right takes the cursor to
+            // the square, which is chosen.
+            Assert.True(game.Map.gameObject.activeInHierarchy);
+            Press("OpenMap");
+            run.RunFrames(1);
+            Assert.False(game.Map.gameObject.activeInHierarchy);
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
+            Press("OpenMap");
+            run.RunFrames(2);
+            Assert.True(game.Map.gameObject.activeInHierarchy);
+            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(new Vector2(1f, 0f));
+            run.RunFrames(1);
+            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(Vector2.zero);
+            Assert.Equal("Square", game.Map.MapInfoHover.Title.text);
+            Press(game.Map.ThisButton);
+            run.RunFrames(1);
+            Press(game.YesNoDialog.YesButton);
+            run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
+            Assert.Empty(run.Thrown);
+            Vector3 square = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Square"].Position;
+            at = Player().transform.position;
+            Assert.True(new Vector2(at.x - square.x, at.z - square.z).magnitude < 0.5f, "player at " + at);
         }
     }
 

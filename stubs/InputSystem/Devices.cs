@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests at (0, 0).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,6 +41,12 @@ namespace UnityEngine.InputSystem
             AnyButtonPressed();
         }
 
+        // Stand-in only: the player points the mouse at this screen position.
+        public static void MovePointer(Vector2 position)
+        {
+            Mouse.current.position.value = position;
+        }
+
         internal static void AnyButtonPressed()
         {
             foreach (IObserver<InputControl> observer in anyButtonPress.observers.ToArray())
@@ -81,9 +87,11 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class Vector2Control : InputControl
     {
+        internal Vector2 value;
+
         public Vector2 ReadValue()
         {
-            return Vector2.zero;
+            return value;
         }
     }
 }
