@@ -1,7 +1,9 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the
-// crafting screen, the butcher's screen, the building menu and the chooser of
-// an animal's house.
+// screen with its ingredient boxes and recipe rows, the recipe and blueprint hovers' ingredient
+// rows, the trade screen with its item boxes, the crafting screen, the reeling game, the butcher's
+// screen, the building menu and the chooser of an animal's house.
+using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,6 +18,23 @@ public static partial class Scenes
         screen.CurrentIngredients = Views<IngredientBox>("Ingredient", screen.transform, 5);
         screen.RecipeItemPrefab = PrefabView<RecipeListItem>("RecipeItem", item => item.Colors = new ColorBlock[2]).gameObject;
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
+    }
+
+    // The recipe hover: a box and a name for each ingredient, as many as the pot holds.
+    private static void BuildRecipeInfoHover(RecipeInfoHover hover)
+    {
+        hover.IngredientBoxes = Views<TradeItemBox>("Ingredient", hover.Child.transform, 5);
+        hover.IngredientNames = Views<TextMeshProUGUI>("IngredientName", hover.Child.transform, 5);
+    }
+
+    // The blueprint hover: a row for each ingredient (as many as a building's panel shows), with
+    // its box, name and the amount held of the amount needed.
+    private static void BuildBlueprintInfoHover(BlueprintInfoHover hover)
+    {
+        hover.Children = Views<RectTransform>("Ingredient", hover.IngredientsRect, 4).Select(row => row.gameObject).ToArray();
+        hover.IngredientBoxes = hover.Children.Select(row => View<TradeItemBox>("Box", row.transform)).ToArray();
+        hover.IngredientNames = hover.Children.Select(row => View<TextMeshProUGUI>("Name", row.transform)).ToArray();
+        hover.IngredientQuantities = hover.Children.Select(row => View<TextMeshProUGUI>("Quantity", row.transform)).ToArray();
     }
 
     // The trade screen: its Trade button, and the item box prefab its four lists

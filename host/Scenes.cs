@@ -161,8 +161,8 @@ public static partial class Scenes
         });
     }
 
-    // A save or load window: the list of saves (rows made from ItemPrefab), the name field of the
-    // save window, and its Save (or Load) and Delete buttons.
+    // A save or load window: the list of saves (rows made from ItemPrefab), the content of its
+    // scroll view, the name field of the save window, and its Save (or Load) and Delete buttons.
     private static SavesList MakeSavesList(string name, Transform parent, MainMenu menu, bool save)
     {
         GameObject window = new GameObject(name);
@@ -177,6 +177,8 @@ public static partial class Scenes
         list.IsSaveGameMenu = save;
         list.SelectableMenu = SceneObjects.Add<SelectableMenu>(content);
         list.ScrollRect = SceneObjects.Make<ScrollRect>("Scroll", window.transform);
+        list.ScrollRect.viewport = SceneObjects.Make<RectTransform>("Viewport", list.ScrollRect.transform);
+        list.ScrollRect.content = content.GetComponent<RectTransform>();
         list.SaveButton = MakeButton(save ? "Save" : "Load", window.transform, save ? list.OnSaveClicked : list.OnLoadClicked);
         list.DeleteButton = MakeButton("Delete", window.transform, list.OnDeleteClicked);
         if (save)

@@ -14,8 +14,6 @@ public static partial class Scenes
     // The player's side lies in the scroll view's content.
     private static void BuildMoveInOverlay(MoveInOverlay dialog)
     {
-        dialog.ScrollRect.viewport = View<RectTransform>("Viewport", dialog.ScrollRect.transform);
-        dialog.ScrollRect.content = View<RectTransform>("Content", dialog.ScrollRect.viewport);
         dialog.LeftPortraits = Enumerable.Range(0, MoveInLeft).Select(i => MoveInPortrait("Left" + i, dialog.ScrollRect.content)).ToArray();
         dialog.LeftBlankPortraits = Enumerable.Range(0, MoveInLeft).Select(i => View<RectTransform>("Blank" + i, dialog.ScrollRect.content).gameObject).ToArray();
         dialog.RightPortraits = Enumerable.Range(0, MoveInRight).Select(i => MoveInPortrait("Right" + i, dialog.transform)).ToArray();
