@@ -4,7 +4,8 @@
 // that holds this one, or to one of the scene's screens, points at that object; a field named
 // "...Prefab" is a prefab (outside the scene). Each button the game's code leaves unwired calls its
 // handler, found by the button's name (CloseButton -> CloseClick, CloseClicked, OnCloseClick, ...),
-// as the prefab wires it. What a prefab holds beyond that (its arrays at the sizes the code
+// as the prefab wires it; its close and cancel buttons and each scroll view's viewport and content
+// are made for every view. What a prefab holds beyond that (its arrays at the sizes the code
 // indexes, its list rows) is set by the Build method named after the view's type
 // (BuildTabbedMenu(TabbedMenu), ...), in this file and the other parts of Scenes.
 using System;
