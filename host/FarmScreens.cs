@@ -1,7 +1,9 @@
 // The screens of farm work, making things and trade, as their prefabs hold them: the cooking pot's
-// screen with its ingredient boxes and recipe rows, the trade screen with its item boxes, the
-// repair screen, the crafting screen, the butcher's screen, the building menu and the chooser of
-// an animal's house.
+// screen with its ingredient boxes and recipe rows, the recipe and blueprint hovers' ingredient
+// rows, the trade screen with its item boxes, the crafting screen, the reeling game, the butcher's
+// screen, the building menu and the chooser of an animal's house.
+using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,20 +20,30 @@ public static partial class Scenes
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
     }
 
-    // The trade screen: its Trade and Cancel buttons, and the item box prefab its four lists
+    // The recipe hover: a box and a name for each ingredient, as many as the pot holds.
+    private static void BuildRecipeInfoHover(RecipeInfoHover hover)
+    {
+        hover.IngredientBoxes = Views<TradeItemBox>("Ingredient", hover.Child.transform, 5);
+        hover.IngredientNames = Views<TextMeshProUGUI>("IngredientName", hover.Child.transform, 5);
+    }
+
+    // The blueprint hover: a row for each ingredient (as many as a building's panel shows), with
+    // its box, name and the amount held of the amount needed.
+    private static void BuildBlueprintInfoHover(BlueprintInfoHover hover)
+    {
+        hover.Children = Views<RectTransform>("Ingredient", hover.IngredientsRect, 4).Select(row => row.gameObject).ToArray();
+        hover.IngredientBoxes = hover.Children.Select(row => View<TradeItemBox>("Box", row.transform)).ToArray();
+        hover.IngredientNames = hover.Children.Select(row => View<TextMeshProUGUI>("Name", row.transform)).ToArray();
+        hover.IngredientQuantities = hover.Children.Select(row => View<TextMeshProUGUI>("Quantity", row.transform)).ToArray();
+    }
+
+    // The trade screen: its Trade button, and the item box prefab its four lists
     // (sellable, selling, buyable, buying) are made of.
     private static void BuildShop(Shop shop)
     {
         UnityEngine.Object.Destroy(shop.TradeButton);
         shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
-        shop.CancelButtons = new[] { View<Button>("CancelButton", shop.transform).gameObject };
         shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox").gameObject;
-    }
-
-    // The blacksmith's repair screen: its close button.
-    private static void BuildRepairScreen(RepairScreen screen)
-    {
-        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
     }
 
     // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same
@@ -45,13 +57,26 @@ public static partial class Scenes
         screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
     }
 
-    // The butcher's screen: its close button, and the panel prefab it lists each animal with (a
-    // box for each product).
+    // The butcher's screen: the panel prefab it lists each animal with (a box for each product).
     private static void BuildButcherScreen(ButcherScreen screen)
     {
         UnityEngine.Object.Destroy(screen.AnimalPanel);
         screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
-        screen.CloseButtons = new[] { View<Button>("CloseButton", screen.transform) };
+    }
+
+    // The reeling game: its three levels (a fish's Difficulty), easy to hard, the splash's
+    // difficulty parameter, the arrow's two points, and the (blank) texture it is drawn to.
+    private static void BuildFishingOverlay(FishingOverlay overlay)
+    {
+        overlay.FishingDifficulties = new[]
+        {
+            new FishingDifficulty { MaxAngularSpeed = 0.1f, AngularAcceleration = 0.02f, FishSpeed = 0.2f, StartingPoints = 10 },
+            new FishingDifficulty { MaxAngularSpeed = 0.2f, AngularAcceleration = 0.04f, FishSpeed = 0.3f, StartingPoints = 15 },
+            new FishingDifficulty { MaxAngularSpeed = 0.3f, AngularAcceleration = 0.06f, FishSpeed = 0.4f, StartingPoints = 20 },
+        };
+        overlay.FishSplash.Params = new[] { new FMODUnity.ParamRef() };
+        overlay.Arrow.positionCount = 2;
+        overlay.FishingRenderTexture = new RenderTexture();
     }
 
     // The building menu, which the sawmill worker opens: the build page (a panel for each

@@ -19,12 +19,16 @@ public static partial class Scenes
         ("Pond", FirstSection, "Pond", new Vector2(0f, 0f)),
         ("Square", FirstSection, "Square", new Vector2(60f, 40f)),
     };
+    // The map's image, the view it scrolls in and its backdrop hold the whole map.
+    private static readonly Vector2 MapSize = new Vector2(200f, 200f);
 
     private static void BuildContentZoom(ContentZoom map)
     {
         map.MapInfos = MapAreas.Select(area =>
         {
+            // The area's image lies on it, where the area is placed.
             RectTransform rect = View<RectTransform>(area.Name + "Area", map.ImageRect);
+            Image image = View<Image>("Image", rect);
             rect.position = new Vector3(area.At.x, area.At.y, 0f);
             return new MapInfo
             {
@@ -35,10 +39,14 @@ public static partial class Scenes
                 Scene = area.Scene,
                 Location = area.Location,
                 Rect = rect,
-                Image = View<Image>("Image", rect),
+                Image = image,
                 Polygon = new[] { new Vector2(-10, -10), new Vector2(-10, 10), new Vector2(10, 10), new Vector2(10, -10) },
             };
         }).ToArray();
+        map.ScrollRect.content = map.ImageRect;
+        map.ImageRect.sizeDelta = MapSize;
+        map.ScrollRect.viewport.sizeDelta = MapSize;
+        map.ParentRect.sizeDelta = MapSize;
         // One head waits in the pool; more are made from the head prefab.
         map.Heads = new List<CharacterSpriteReferencesFlat> { View<CharacterSpriteReferencesFlat>("Head", map.HeadsParent) };
     }
@@ -58,7 +66,6 @@ public static partial class Scenes
             Bars = new Image[0],
             Icons = new Image[0],
         }).ToArray();
-        wheel.CloseButtons = new[] { View<Button>("Close", wheel.transform) };
         wheel.Radius = 100f;
     }
 
@@ -66,7 +73,6 @@ public static partial class Scenes
     private static void BuildSleepOverlay(SleepOverlay overlay)
     {
         overlay.Slider.maxValue = 48;
-        overlay.CancelButtons = new[] { View<Button>("Cancel", overlay.transform) };
     }
 
     // A chest's item boxes are made from the item box prefab.
@@ -230,11 +236,6 @@ public static partial class Scenes
     private static void Options(TMP_Dropdown2 dropdown, int count)
     {
         dropdown.options = Enumerable.Range(0, count).Select(i => new TMP_Dropdown2.OptionData(dropdown.gameObject.name + i)).ToList();
-    }
-
-    private static void BuildRedeemOverlay(RedeemOverlay redeem)
-    {
-        redeem.CloseButtons = new[] { View<Button>("Close", redeem.transform) };
     }
 
     // The game's input actions asset: each action's default bindings, keyboard and gamepad.

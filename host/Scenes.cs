@@ -90,7 +90,9 @@ public static partial class Scenes
             sound.GhostAmbience.gameObject.SetActive(false);
         });
         SceneObjects.Make<MusicManager>("MusicManager");
-        SceneObjects.Make<AmbientManager>("AmbientManager");
+        // A level's bus volume is ten to the power of its curve (from -1 at 0 to 0 at 1), as the
+        // music and effects buses take theirs.
+        SceneObjects.Make<AmbientManager>("AmbientManager", null, ambient => ambient.VolumeCurve = AnimationCurve.Linear(0f, -1f, 1f, 0f));
         SceneObjects.Make<StringTables>("StringTables", null, tables =>
         {
             foreach (System.Reflection.FieldInfo field in typeof(StringTables).GetFields())
@@ -163,8 +165,8 @@ public static partial class Scenes
         });
     }
 
-    // A save or load window: the list of saves (rows made from ItemPrefab), the name field of the
-    // save window, and its Save (or Load) and Delete buttons.
+    // A save or load window: the list of saves (rows made from ItemPrefab), the content of its
+    // scroll view, the name field of the save window, and its Save (or Load) and Delete buttons.
     private static SavesList MakeSavesList(string name, Transform parent, MainMenu menu, bool save)
     {
         GameObject window = new GameObject(name);
@@ -179,6 +181,8 @@ public static partial class Scenes
         list.IsSaveGameMenu = save;
         list.SelectableMenu = SceneObjects.Add<SelectableMenu>(content);
         list.ScrollRect = SceneObjects.Make<ScrollRect>("Scroll", window.transform);
+        list.ScrollRect.viewport = SceneObjects.Make<RectTransform>("Viewport", list.ScrollRect.transform);
+        list.ScrollRect.content = content.GetComponent<RectTransform>();
         list.SaveButton = MakeButton(save ? "Save" : "Load", window.transform, save ? list.OnSaveClicked : list.OnLoadClicked);
         list.DeleteButton = MakeButton("Delete", window.transform, list.OnDeleteClicked);
         if (save)

@@ -4,7 +4,8 @@
 // that holds this one, or to one of the scene's screens, points at that object; a field named
 // "...Prefab" is a prefab (outside the scene). Each button the game's code leaves unwired calls its
 // handler, found by the button's name (CloseButton -> CloseClick, CloseClicked, OnCloseClick, ...),
-// as the prefab wires it. What a prefab holds beyond that (its arrays at the sizes the code
+// as the prefab wires it; its close and cancel buttons and each scroll view's viewport and content
+// are made for every view. What a prefab holds beyond that (its arrays at the sizes the code
 // indexes, its list rows) is set by the Build method named after the view's type
 // (BuildTabbedMenu(TabbedMenu), ...), in this file and the other parts of Scenes.
 using System;
@@ -64,6 +65,7 @@ public static partial class Scenes
     {
         viewPath.Add(view);
         FillFields(view, view);
+        FillParts(view);
         MethodInfo build = typeof(Scenes).GetMethod("Build" + view.GetType().Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { view.GetType() }, null);
         build?.Invoke(null, new object[] { view });
         viewPath.RemoveAt(viewPath.Count - 1);
@@ -106,6 +108,38 @@ public static partial class Scenes
                 {
                     FillFields(value, view);
                 }
+            }
+        }
+    }
+
+    // What the prefab holds besides its references: its close and cancel buttons (the button of
+    // that name where it has one), which the screen's code wires itself; and each scroll view's
+    // viewport and the content scrolled in it (the view's own Content, the list its code fills,
+    // where it has one scroll view).
+    private static void FillParts(Component view)
+    {
+        foreach (FieldInfo field in view.GetType().GetFields().Where(f => f.FieldType.IsArray && (f.Name == "CloseButtons" || f.Name == "CancelButtons")))
+        {
+            Type element = field.FieldType.GetElementType();
+            if (field.GetValue(view) is Array existing && existing.Length > 0)
+            {
+                continue;
+            }
+            string name = field.Name.Substring(0, field.Name.Length - 1);
+            Button button = view.GetType().GetField(name)?.GetValue(view) as Button ?? View<Button>(name, view.transform);
+            Array buttons = Array.CreateInstance(element, 1);
+            buttons.SetValue(element == typeof(GameObject) ? (object)button.gameObject : button, 0);
+            field.SetValue(view, buttons);
+        }
+        FieldInfo[] scrolls = view.GetType().GetFields().Where(f => f.FieldType == typeof(ScrollRect)).ToArray();
+        Transform content = view.GetType().GetField("Content")?.GetValue(view) as Transform;
+        foreach (FieldInfo field in scrolls)
+        {
+            ScrollRect scroll = field.GetValue(view) as ScrollRect;
+            if (scroll != null && scroll.viewport == null)
+            {
+                scroll.viewport = View<RectTransform>("Viewport", scroll.transform);
+                scroll.content = scrolls.Length == 1 && content is RectTransform list ? list : View<RectTransform>("Content", scroll.viewport);
             }
         }
     }

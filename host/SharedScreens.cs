@@ -39,7 +39,6 @@ public static partial class Scenes
                 break;
         }
         menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
-        menu.CloseButtons = new[] { View<Button>("Close", menu.transform) };
         menu.ColorBlocks = new ColorBlock[2];
     }
 
@@ -69,6 +68,14 @@ public static partial class Scenes
         }
         rowTransform.gameObject.SetActive(true);
         return rowTransform;
+    }
+
+    // The item hover at its own size, which its small-screen layout keeps (its first scalar).
+    private static void BuildItemInfoHover(ItemInfoHover hover)
+    {
+        hover.BaseScalar = 1f;
+        hover.ChineseScalar = 1f;
+        hover.SteamDeckActivate.Scalars = new[] { new ScalarDiff { ToScale = hover.transform, Off = Vector3.one, On = Vector3.one, Special = Vector3.one } };
     }
 
     // The item chooser's grid: a box for each slot of the bag.

@@ -11,17 +11,9 @@ public static partial class Scenes
     private const int MoveInLeft = 6;
     private const int MoveInRight = 4;
 
-    // The date planner's cancel button is its one cancel button.
-    private static void BuildDateOverlay(DateOverlay overlay)
-    {
-        overlay.CancelButtons = new[] { overlay.CancelButton };
-    }
-
     // The player's side lies in the scroll view's content.
     private static void BuildMoveInOverlay(MoveInOverlay dialog)
     {
-        dialog.ScrollRect.viewport = View<RectTransform>("Viewport", dialog.ScrollRect.transform);
-        dialog.ScrollRect.content = View<RectTransform>("Content", dialog.ScrollRect.viewport);
         dialog.LeftPortraits = Enumerable.Range(0, MoveInLeft).Select(i => MoveInPortrait("Left" + i, dialog.ScrollRect.content)).ToArray();
         dialog.LeftBlankPortraits = Enumerable.Range(0, MoveInLeft).Select(i => View<RectTransform>("Blank" + i, dialog.ScrollRect.content).gameObject).ToArray();
         dialog.RightPortraits = Enumerable.Range(0, MoveInRight).Select(i => MoveInPortrait("Right" + i, dialog.transform)).ToArray();
@@ -108,12 +100,11 @@ public static partial class Scenes
         };
     }
 
-    // The family tree: its close button, and the villager it lays out for each member, a
+    // The family tree: the villager it lays out for each member, a
     // portrait with the button that follows the tree from them. The tree is laid out before the
     // overlay shows, and a hidden object's parts are not found, so its content lies outside it.
     private static void BuildFamilyTreeOverlay(FamilyTreeOverlay tree)
     {
-        tree.CloseButtons = new[] { View<Button>("Close", tree.transform) };
         tree.Content = View<RectTransform>("FamilyTreeContent", null);
         tree.ScrollRect.content = tree.Content;
         tree.VillagerPrefab = PrefabView<RectTransform>("Villager", villager =>
@@ -138,7 +129,6 @@ public static partial class Scenes
         chooser.ScrollRect.content = chooser.VillagerContainer;
         chooser.PerRow = 6;
         chooser.RowSize = 200;
-        chooser.CloseButtons = new[] { View<Button>("Close", chooser.transform) };
         chooser.VillagerPrefab = VillagerCell();
     }
 
