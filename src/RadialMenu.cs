@@ -113,6 +113,8 @@ public class RadialMenu : MonoBehaviour
                     TargetEntity = null,
                     Targets = new Dictionary<int, Item>()
                 };
+                // A task with no Length starts at zero time.
+                GameData.Instance.PlayerCharacter.TaskTime = GameData.Instance.PlayerCharacter.CurrentTask.BaseTask.Length ?? 0;
             }
             CurrentHover = -1;
         }

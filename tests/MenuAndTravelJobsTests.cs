@@ -173,7 +173,7 @@ public class MenuAndTravelJobsTests
     }
 
     [Fact]
-    public void TheEmoteWheelSetsTheFaceChosenWithTheStick()
+    public void TheEmoteWheelSetsTheFaceChosenWithTheStickAndStartsItsQuickTask()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -206,7 +206,25 @@ public class MenuAndTravelJobsTests
             Assert.Equal(5, game.PlayerCharacter.GetStat("FaceState"));
             Assert.False(wheel.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
+
+            // Left picks the root's third piece, the quick tasks; the bench's task is held for its
+            // hour.
+            Press("OpenEmoteWheel");
+            run.RunFrames(1);
+            stick.Trigger(new Vector2(-1f, 0f));
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(1);
+            Assert.Equal(3, wheel.CurrentMenu);
+            // The bench is the ring's one piece; the stick is let go before the press, so that the
+            // player stays put.
+            run.RunFrames(1);
             stick.Trigger(Vector2.zero);
+            run.RunFrames(1);
+            Press("Interact");
+            run.RunFrames(30);
+            Assert.Equal(9107, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            Assert.True(game.PlayerCharacter.TaskTime > 0);
             Assert.Empty(run.Thrown);
         }
     }
