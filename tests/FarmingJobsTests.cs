@@ -127,6 +127,11 @@ public class FarmingJobsTests
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
             Assert.NotNull(game.PlayerWaterSpot);
             Assert.Equal(1, game.PlayerCharacter.GetStat("Fish"));
+            // With no rod in hand the spot has nothing for the player (the villagers' fishing is
+            // theirs alone).
+            Assert.False(player.OnInteractableClick(PublicFishingSpot(), (HoverPlotData)null));
+            run.RunFrames(30);
+            Assert.Null(game.PlayerCharacter.CurrentTask);
 
             Press("Alpha1");
             run.RunFrames(1);
