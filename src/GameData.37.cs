@@ -89,6 +89,10 @@ public partial class GameData : MonoBehaviour
             // The recipes and blueprints the player knows from the start.
             CurrentSimulation.KnownRecipes.AddRange(ConfigData.StartingRecipes.Recipes);
             CurrentSimulation.KnownBlueprints.AddRange(ConfigData.StartingBlueprints.Blueprints);
+            if (description == null || !description.IsDressUp)
+            {
+                TakeNewGameRules(FarmSceneManager.PlayerConfig);
+            }
             ClearDay(true);
         }
         else
@@ -106,6 +110,27 @@ public partial class GameData : MonoBehaviour
         {
             _needScheduleCalculate = true;
         }
+    }
+
+    /// <summary>
+    /// A new game takes the rules chosen in the title's gameplay options (kept in the player's
+    /// config), as the options apply them to a game in play when they close.
+    /// </summary>
+    void TakeNewGameRules(PlayerConfig config)
+    {
+        FishingMode = config.FishingMode;
+        UpdateAging(config.Aging);
+        UpdateTaxes(config.TaxesOff);
+        UpdatePlayerAging(config.PlayerAgingOff);
+        UpdateHunger(config.HungerOff);
+        UpdateEnergy(config.EnergyOff);
+        UpdateDiseaseMode(config.DiseasesMode);
+        UpdateToolDurability(config.ToolDurabilityOff);
+        UpdateItemDecay(config.ItemDecayOff);
+        UpdateVisiblePregnancy(config.VisiblePregnancy);
+        UpdatePetMenu(config.PetMenu);
+        UpdateBackerContent(config.BackerContent);
+        UpdateSmallpoxVisible(config.SmallpoxVisible);
     }
 
     /// <summary>

@@ -264,6 +264,33 @@ public class SessionJobsTests
         }
     }
 
+    // On the title screen the gameplay choices are kept for the next new game, which starts with
+    // them: taxes off (the mayor asks for no tax) and hunger off.
+    [Fact]
+    public void GameplayChoicesMadeOnTheTitleAreTheNextNewGamesRules()
+    {
+        using (GameRun run = GameRun.TitleMenu())
+        {
+            Scenes.Press(run.Menu.ButtonListParent, "Options");
+            run.RunFrames(1);
+            JobSteps.Press(run.Menu.OptionsMenu.TabButtons[0]);
+            run.RunFrames(2);
+            GameplayMenu gameplay = run.Menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
+            gameplay.TaxesDropdown.value = 1;
+            gameplay.HungerDropdown.value = 1;
+            JobSteps.Press(run.Menu.OptionsMenu.CloseButtons[0]);
+
+            Scenes.Press(run.Menu.ButtonListParent, "New Game");
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance.PlayerCharacter != null || run.Thrown.Count > 0, 1000);
+            GameData game = run.Game;
+            Assert.True(game.TaxesOff);
+            Assert.DoesNotContain(game.Quests, quest => quest.BaseId == 8);
+            Assert.True(game.HungerOff);
+            Assert.True(game.PlayerCharacter.HasCondition(Condition.NoHunger));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // A code from the game's redeem list puts its items in the player's inventory once; the
     // same code again is refused as a duplicate, and an unknown code gives nothing.
     [Fact]
