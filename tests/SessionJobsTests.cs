@@ -4,6 +4,7 @@ using FMODUnity;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -288,6 +289,34 @@ public class SessionJobsTests
             Assert.True(game.HungerOff);
             Assert.True(game.PlayerCharacter.HasCondition(Condition.NoHunger));
             Assert.Empty(run.Thrown);
+        }
+    }
+
+    // Unstuck on the graphics page, once the player says yes, takes the player to Section_03,
+    // whose way out leads back to the village.
+    [Fact]
+    public void UnstuckTakesThePlayerToSection03WhoseWayOutLeadsBackToTheVillage()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            GraphicsMenu graphics = OptionsPage<GraphicsMenu>(run, 1);
+            Scenes.Press(graphics.ButtonListParent, "Unstuck");
+            run.RunFrames(1);
+            JobSteps.Press(game.YesNoDialog.YesButton);
+            run.RunUntil(() => JobSteps.Loaded(run, "Section_03") || run.Thrown.Count > 0, 600);
+            Assert.Empty(run.Thrown);
+            Assert.Equal("Section_03", game._atlas.CurrentScene);
+            // The menu key closes the options.
+            JobSteps.Press("OpenMainMenu");
+            run.RunFrames(1);
+            Assert.False(game.MenuOpen);
+
+            Vector3 exit = GameObject.Find("Section_00_Transition").transform.position;
+            JobSteps.Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = exit } });
+            run.RunUntil(() => JobSteps.Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
+            Assert.Empty(run.Thrown);
+            Assert.Equal(Scenes.FirstSection, game._atlas.CurrentScene);
         }
     }
 
