@@ -390,7 +390,8 @@ public class SocialJobsTests
     }
 
     // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day;
-    // the villagers tab shows the housemate among the villagers met.
+    // the villagers tab shows the housemate among the villagers met; a farmhand's farm tasks are
+    // switched on and off there.
     [Fact]
     public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
     {
@@ -424,8 +425,19 @@ public class SocialJobsTests
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
 
-            RunToNextDay(run);
+            NextMorning(run);
             Assert.Same(farmhand, game.Professions[pip]);
+
+            // A farmhand's page shows a button for each farm task, all on; a press switches one off.
+            Press("Family");
+            run.RunFrames(2);
+            Press(tab.Members[1].Button);
+            Assert.True(tab.FarmTasksPanel.activeSelf);
+            Assert.Equal(game.ConfigData.SocialParameters.FarmhandTasks.Length, tab.FarmWorkButtons.Count(b => b.gameObject.activeSelf));
+            Assert.Equal(1, pip.GetStat("Farmhand:Water"));
+            Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Water").Button);
+            Assert.Equal(0, pip.GetStat("Farmhand:Water"));
+            Assert.Equal(1, pip.GetStat("Farmhand:Harvest"));
         });
     }
 
