@@ -46,8 +46,15 @@ public class SkillPerkBox : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
     {
     }
 
+    /// <summary>
+    /// A box whose level's perk can still be taken opens the perk dialog for its skill and level.
+    /// </summary>
     public void OnClick()
     {
+        if (CanSkill)
+        {
+            GameData.Instance.SkillPerkDialog.ShowDialog(SkillIndex, PerkLevel);
+        }
     }
 
     private float _prevTime;
@@ -157,6 +164,10 @@ public class SkillPerkBox : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
     public void UpdateButton()
     {
         var perkId = GameData.Instance.GetPerkId(SkillIndex, PerkLevel);
+        // The perk of this level can be taken once the skill has reached the level that offers it
+        // (5, then 10, as the skill-up dialog does) and the perk of the level below is taken.
+        CanSkill = perkId == -1 && GameData.Instance.ConfigData.SkillLevels.GetLevel(SkillIndex) >= 5 * (PerkLevel + 1)
+            && (PerkLevel == 0 || GameData.Instance.GetPerkId(SkillIndex, PerkLevel - 1) != -1);
         // Stays non-interactable and shows no icon when GetPerkId returns -1.
         Button.interactable = false;
         if (perkId == -1)

@@ -18,7 +18,7 @@ public class ProgressJobsTests
     // The night posts the data's board quests; the player takes one at the quest board, turns
     // another down, and brings the first one's bread to its giver for the reward. Its experience
     // brings the social skill to level five: the next morning the skill-up dialog offers two
-    // perks, and the one picked is kept.
+    // perks, left for later and taken at the skills page's perk box.
     [Fact]
     public void ABoardQuestTurnedInToItsGiverPaysItsRewardAndItsExperienceBringsAPerkChoiceNextMorning()
     {
@@ -64,14 +64,14 @@ public class ProgressJobsTests
             Assert.True(skillUp.SkillChoiceDialog.activeSelf);
             Assert.False(skillUp.DefaultDialog.activeSelf);
             run.RunFrames(1);
-            Press(skillUp.Perks[1].Button);
-
-            Assert.Empty(run.Thrown);
+            // The player closes it without a pick.
+            Press(skillUp.ConfirmButton);
             Assert.False(skillUp.gameObject.activeSelf);
-            Assert.Equal(new[] { 302 }, game.SkillPerks);
-            Assert.Equal(1.5f, game.GetMultiplier(302));
+            Assert.Empty(game.SkillPerks);
 
-            // The family page's skills show the social level and the perk taken.
+            // The family page's skills show the social level; its first perk box, whose perk is
+            // still to be taken, opens the perk dialog with the same two perks, and the one picked
+            // is kept.
             Press("Family");
             run.RunFrames(1);
             FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
@@ -79,6 +79,18 @@ public class ProgressJobsTests
             run.RunFrames(1);
             SkillPageInfo social = family.SkillsPage.Infos.Single(info => info.SkillName == "Social");
             Assert.Equal(0.5f, social.SkillLevel.localScale.y);
+            social.Boxes[1].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            SkillPerkDialog dialog = game.SkillPerkDialog;
+            Assert.False(dialog.gameObject.activeSelf);
+            social.Boxes[0].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.True(dialog.gameObject.activeSelf);
+            run.RunFrames(1);
+            Press(dialog.Perks[1].Button);
+            Press(dialog.YesButton);
+            Assert.Empty(run.Thrown);
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Equal(new[] { 302 }, game.SkillPerks);
+            Assert.Equal(1.5f, game.GetMultiplier(302));
             Assert.Same(game.ConfigData.SkillLevels.All[3].Perks[1].Sprite, social.Boxes[0].PerkImage.sprite);
             Assert.Empty(run.Thrown);
         }
