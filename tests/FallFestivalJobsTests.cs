@@ -46,7 +46,7 @@ public class FallFestivalJobsTests
             RunToTimeOfDay(run, 9 * 3600);
             Assert.Equal(0, Count(game, Coin));
             SpeechBubble2 bubble = TalkTo(run, "Agnes Bramble");
-            Assert.False(Choice(bubble, "Dialog - Spin").interactable);
+            Assert.False(Choice(bubble, "Spin (25 coins)").interactable);
             Leave(run, bubble);
 
             // The mayor signs the player up for the grange, and the stall takes the harvest.
@@ -104,7 +104,7 @@ public class FallFestivalJobsTests
             // The wheel costs twenty-five coins, and pays what its section at rest shows.
             int coins = Count(game, Coin);
             bubble = TalkTo(run, "Agnes Bramble");
-            Press(Choice(bubble, "Dialog - Spin"));
+            Press(Choice(bubble, "Spin (25 coins)"));
             Assert.Equal(coins - 25, Count(game, Coin));
             SpinWheelDialog wheel = game.SpinWheelDialog;
             Assert.True(wheel.gameObject.activeSelf);

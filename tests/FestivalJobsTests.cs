@@ -332,7 +332,7 @@ public class FestivalJobsTests
 
             // The judge takes the dish for its points and asks for another.
             bubble = TalkTo(run, bakeOff.Judges[0].FullName);
-            Press(Choice(bubble, "Dialog - Bake Off - Give Item"));
+            Press(Choice(bubble, "Give " + BaseItem.AllItemsById[dish.ProductId].GetDisplayName()));
             Assert.Equal(0, Count(game, dish.ProductId));
             Assert.Equal(10, bakeOff.TotalScore);
             Assert.NotEqual(dish.ProductId, bakeOff.JudgeItems[0]);

@@ -128,6 +128,9 @@ public class MenuAndTravelJobsTests
             Assert.True(game.MenuOpen);
             Press(overlay.DawnButton);
             Assert.Equal(16f, overlay.Slider.value);
+            run.RunFrames(1);
+            Assert.Equal("8 Hours", overlay.Hours.text);
+            Assert.StartsWith("Wake up at 6:", overlay.Wakeup.text);
             Press(overlay.SleepButton);
             Assert.False(overlay.gameObject.activeSelf);
             Assert.Same(BaseTask.Sleep, player.CurrentTask.BaseTask);

@@ -503,13 +503,13 @@ public class SocialJobsTests
             Give(run, GameData.Coin.BaseItem.Id, 50);
 
             SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
-            Assert.Null(FindChoice(bubble, "Dialog - Diagnose"));
-            Press(Choice(bubble, "Dialog - Innoculate"));
+            Assert.Null(FindChoice(bubble, "Diagnose"));
+            Press(FindChoice(bubble, "Inoculate"));
             run.RunFrames(1);
 
             Assert.Equal(50 - diseases.InnoculateCost, Coins(game));
             Assert.Equal(1, game.PlayerCharacter.GetStat("Immune" + diseases.InnoculateId));
-            Assert.Null(FindChoice(bubble, "Dialog - Innoculate"));
+            Assert.Null(FindChoice(bubble, "Inoculate"));
         });
     }
 

@@ -110,6 +110,7 @@ public class TravelJobsTests
             ClickThePondOnTheMap(run, game);
             Assert.Empty(run.Thrown);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            Assert.Matches(@"^Travel there\? You will arrive at \d+:\d\d", game.YesNoDialog.DialogText.text);
             Press(game.YesNoDialog.YesButton);
             Assert.True(game.UnloadingScene);
             run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
