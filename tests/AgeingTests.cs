@@ -1,3 +1,4 @@
+using System.Linq;
 using SocialSimulator.Data;
 using Xunit;
 
@@ -28,6 +29,34 @@ public class AgeingTests
             Assert.Equal(12004, ada.Cosmetics[CosmeticSlots.HEAD].Id);
             Assert.Equal(InkType.GREY, ada.CosmeticInks[CosmeticSlots.HAIR]);
             Assert.Equal(4, ada.GetStat("WalkType"));
+        }
+    }
+
+    // The adults the game makes itself (limbo's special ghost at the start, a newcomer off the
+    // boat) wear a head of their gender, and turn elderly at the year's end as the villagers do.
+    [Fact]
+    public void TheAdultsTheGameMakesTurnElderlyWithTheElderlyHeadOfTheirGender()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character ghost = game.CurrentSimulation.AllCharacters.Single(c => c.FullName == "Rat");
+            Character newcomer = game.CreateAdult();
+            game.CurrentSimulation.Characters.Add(newcomer);
+            game.CurrentSimulation.AllCharacters.Add(newcomer);
+            Assert.Equal(newcomer.Gender == Gender.FEMALE ? 12001 : 12002, newcomer.Cosmetics[CosmeticSlots.HEAD].Id);
+            while (ghost.GetStat("Age") < Character.OldAge - FarmTime.TICKS_IN_DAY)
+            {
+                game.ClearDay();
+            }
+
+            JobSteps.RunToNextDay(run);
+            run.RunFrames(10);
+
+            Assert.Empty(run.Thrown);
+            Assert.Equal(12003, ghost.Cosmetics[CosmeticSlots.HEAD].Id);
+            Assert.Contains("Elderly", game.Tags[newcomer]);
+            Assert.Equal(newcomer.Gender == Gender.FEMALE ? 12004 : 12003, newcomer.Cosmetics[CosmeticSlots.HEAD].Id);
         }
     }
 }
