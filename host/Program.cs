@@ -54,12 +54,13 @@ public static class Program
         GameData game = GameData.Instance;
         output.WriteLine($"frame {frames,6}: New Game -> {LoadedScenes()}; {game.PlayerCharacter.FullName} at {Clock(game)}");
 
-        // The player leaves the game to run by itself, and so first turns hunger and taxes off in
-        // the gameplay options (a player who never eats starves on the fifth day, and one who
-        // leaves the mayor's weekly tax unpaid loses the game when it falls due).
+        // The player leaves the game to run by itself, and so first turns hunger, taxes and their
+        // own ageing off in the gameplay options (a player who never eats starves on the fifth
+        // day, one who leaves the mayor's weekly tax unpaid loses the game when it falls due, and
+        // one with no heir who dies of old age, in the second year, ends it).
         frames += RunUntil(() => !game.NeedScheduleCalculate, 100);
         frames += TurnHungerAndTaxesOff(game, RunUntil);
-        output.WriteLine($"frame {frames,6}: hunger and taxes turned off in the gameplay options");
+        output.WriteLine($"frame {frames,6}: hunger, taxes and the player's ageing turned off in the gameplay options");
 
         DayLog dayLog = new DayLog(game);
         int lastDay = Day(game) + days;
@@ -112,9 +113,9 @@ public static class Program
         return exceptions == 0 && before == after ? 0 : 1;
     }
 
-    // The pause menu's Options, its gameplay page's hunger and taxes choices set to off, and the
-    // menu closed again, through the menu key; runFrames runs frames until its condition holds (at
-    // most the number given) and returns how many it ran.
+    // The pause menu's Options, its gameplay page's hunger, taxes and player ageing choices set to
+    // off, and the menu closed again, through the menu key; runFrames runs frames until its
+    // condition holds (at most the number given) and returns how many it ran.
     public static int TurnHungerAndTaxesOff(GameData game, Func<Func<bool>, int, Action, int> runFrames)
     {
         GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
@@ -126,6 +127,7 @@ public static class Program
         frames += runFrames(() => false, 2, null);
         menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().HungerDropdown.value = 1;
         menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().TaxesDropdown.value = 1;
+        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().PlayerAgingDropdown.value = 1;
         menu.OptionsMenu.CloseButtons[0].onClick.Invoke();
         GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
         return frames + runFrames(() => false, 1, null);
