@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.AI.NavMesh queries: there is no baked mesh, so every point is on it and every path is the straight line.
+// Stand-in for Unity's UnityEngine.AI.NavMesh queries: there is no baked mesh; the mesh is the ground (height 0, where all the
+// world's places are), so a point samples to the ground below or above it, and every path is the straight line.
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus
@@ -44,7 +45,7 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true };
+            hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0f, sourcePosition.z), hit = true };
             return true;
         }
 
