@@ -7,9 +7,12 @@ public static partial class Scenes
     {
         if (section == "Section_04_WitchCoven_Middle")
         {
-            Cutscene("WitchCovenRitual", false,
+            // The witch, brought to the venue as it begins (the game moves her there only after
+            // the player's sleep to midnight), leads the ritual.
+            DialogCutscene ritual = Cutscene("WitchCovenRitual", false,
                 Line("Agnes", "WITCH_COVEN_1"),
                 Line("Agnes", "WITCH_COVEN_2"));
+            ritual.MovingLoops.Add(new DialogCutsceneNPCMovingLoop { Character = "Agnes", Locations = new[] { new DialogCutsceneLocation { Scene = section, Location = "WitchStart" } } });
         }
         else if (section == "Section_04_WitchCoven")
         {

@@ -48,7 +48,7 @@ public class CovenJobsTests
             Assert.Empty(run.Thrown);
             Assert.Equal("Section_04_WitchCoven_Middle", SceneManager.GetActiveScene().name);
             Assert.Equal("WitchCovenRitual", game.CurrentCutscene.DialogCutscene.name);
-            FestivalJobsTests.SkipCutscene(run);
+            Assert.Equal(new[] { Villager("Agnes Bramble"), Villager("Agnes Bramble") }, FestivalJobsTests.WatchCutscene(run));
             Assert.Contains("Section_04_WitchCoven_Middle", game.PlayedCutscenes);
             Assert.Contains("AttendedWitchCoven", game.Tags[game.PlayerCharacter]);
 
