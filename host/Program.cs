@@ -9,6 +9,7 @@ using System.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 public static class Program
@@ -92,7 +93,7 @@ public static class Program
         // Load through the same menu: Load lists the saves, the row is clicked, then Load.
         Scenes.Press(pause.ButtonListParent, "Load");
         SaveSelect row = pause.LoadSaveList.GetComponentsInChildren<SaveSelect>().First(r => r.Text.text == saveName);
-        row.OnClick(null);
+        row.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
         Scenes.Press(pause.LoadWindow.transform, "Load");
         frames += RunUntil(() => GameData.Instance != null && GameData.Instance != game && GameRunning(), 10000);
         if (GameData.Instance == game || !GameRunning())

@@ -3,6 +3,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 using UnityEngine.SceneManagement;
@@ -194,6 +195,13 @@ public static partial class Scenes
         return list;
     }
 
+    private static void Trigger(EventTrigger trigger, EventTriggerType id, SaveSelect target, string method)
+    {
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
+        entry.callback.AddPersistentListener(target, typeof(SaveSelect).GetMethod(method));
+        trigger.triggers.Add(entry);
+    }
+
     // One row of a saves list: a selectable backplate with the save's name.
     private static GameObject MakeSaveRowPrefab()
     {
@@ -204,6 +212,12 @@ public static partial class Scenes
         SceneObjects.Add<Selectable>(row);
         SaveSelect select = SceneObjects.Add<SaveSelect>(row);
         select.Text = SceneObjects.Make<TextMeshProUGUI>("Text", row.transform);
+        // The row's trigger hands a click, a selection, the submit and the cancel to the row.
+        EventTrigger trigger = SceneObjects.Add<EventTrigger>(row);
+        Trigger(trigger, EventTriggerType.PointerClick, select, nameof(SaveSelect.OnClick));
+        Trigger(trigger, EventTriggerType.Select, select, nameof(SaveSelect.OnSelect));
+        Trigger(trigger, EventTriggerType.Submit, select, nameof(SaveSelect.OnSubmit));
+        Trigger(trigger, EventTriggerType.Cancel, select, nameof(SaveSelect.OnCanel));
         EngineLoop.MakeAsset(row);
         row.SetActive(true);
         return row;

@@ -90,6 +90,12 @@ public static class JobSteps
         button.onClick.Invoke();
     }
 
+    // A click on a list's row, through the event trigger that its prefab wires.
+    public static void ClickRow(Component row)
+    {
+        row.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
     // A key or pad press, through the game's input action of that name.
     public static void Press(string action)
     {
@@ -261,7 +267,7 @@ public static class JobSteps
         Scenes.Press(menu.ButtonListParent, "Save");
         Scenes.Press(menu.SaveWindow.transform, "Save");
         Scenes.Press(menu.ButtonListParent, "Load");
-        menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single().OnClick(null);
+        ClickRow(menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single());
         Scenes.Press(menu.LoadWindow.transform, "Load");
         run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 1000);
         Assert.Empty(run.Thrown);

@@ -76,7 +76,7 @@ public class SessionJobsTests
             Pause(run);
             Scenes.Press(menu.ButtonListParent, "Load");
             SaveSelect row = menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single(r => r.Text.text == name);
-            row.OnClick(null);
+            JobSteps.ClickRow(row);
             Scenes.Press(menu.LoadWindow.transform, "Load");
             run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
 
@@ -88,7 +88,7 @@ public class SessionJobsTests
 
             menu = Pause(run);
             Scenes.Press(menu.ButtonListParent, "Load");
-            menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single(r => r.Text.text == name).OnClick(null);
+            JobSteps.ClickRow(menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single(r => r.Text.text == name));
             Scenes.Press(menu.LoadWindow.transform, "Delete");
             Assert.Empty(GameData.FindSavedGames());
             Assert.Empty(run.Thrown);

@@ -36,7 +36,8 @@ namespace UnityEngine.Events
             {
                 foreach (KeyValuePair<Object, MethodInfo> call in persistentCalls.ToArray())
                 {
-                    call.Value.Invoke(call.Key, args);
+                    // A call wired to a method that takes no argument is made without the event's.
+                    call.Value.Invoke(call.Key, call.Value.GetParameters().Length == 0 ? null : args);
                 }
             }
         }
@@ -84,6 +85,7 @@ namespace UnityEngine.Events
             {
                 ((UnityAction<T0>)call)(arg0);
             }
+            InvokePersistent(new object[] { arg0 });
         }
     }
 }
