@@ -2,7 +2,8 @@
 // menu's Dress Up, with its body page (skin tones, eyes, noses), its outfit page (a box for each
 // worn slot, the hair colours and the dyes) and its stage controls; the tailor's screen and the
 // makeover overlay (its body page and its tailor page), each with a box for the eight worn slots;
-// and the scene object of the dress-up stage.
+// the character creation overlay of a new game (its hair, body, outfit and shoe pages); and the
+// scene object of the dress-up stage.
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
@@ -17,6 +18,12 @@ public static partial class Scenes
     private const long LongHair = 16014;
     private const long WorkDress = 16015;
     private const long DefaultShoes = 34;
+    private const long DefaultHair = 25;
+    private const long FarmOveralls = 16016;
+    private const long Boots = 16017;
+    private const long DefaultGlasses = 29;
+    // An id that is no item: the "none" choice of the creation's glasses and beards.
+    private const long NoItem = 0;
 
     // The hair colours a hair box shows, grey last (offered to elders); the dyes a garment takes.
     private static readonly InkType[] HairInks = { InkType.BROWN, InkType.BLACK, InkType.YELLOW, InkType.RED, InkType.GREY };
@@ -87,6 +94,63 @@ public static partial class Scenes
         page.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
         page.NoneItem = NothingItem;
         page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
+    }
+
+    // The character creation overlay: its four pages behind four tabs.
+    private static void BuildCharacterCreationOverlay(CharacterCreationOverlay overlay)
+    {
+        overlay.Pages = new CharacterCreationPage[] { overlay.HairPage, overlay.BodyPage, overlay.OutfitPage, overlay.ShoePage };
+        overlay.Tabs = Views<Button>("Tab", overlay.transform, overlay.Pages.Length);
+        overlay.ColorBlocks = new ColorBlock[2];
+    }
+
+    // The hair styles with the hair colours (brown first chosen).
+    private static void BuildCharacterCreationHairPage(CharacterCreationHairPage page)
+    {
+        page.Default = InkType.BROWN;
+        page.HairColors = HairColors(page.transform);
+        page.HairIds = new[] { DefaultHair, LongHair };
+        page.HairBoxes = Views<TradeItemBox>("Hair", page.transform, page.HairIds.Length);
+    }
+
+    private static void BuildCharacterCreationBodyPage(CharacterCreationBodyPage page)
+    {
+        page.SkinTones = SkinToneIds.Select(id => SkinTone(id, page.transform)).ToArray();
+        page.Noses = Views<TradeItemBox>("Nose", page.transform, NoseIds.Length);
+        page.NoseIds = NoseIds;
+        page.FemaleDefaultHair = LongHair;
+        page.FemaleDefaultOutfit = WorkDress;
+        page.FemaleDefaultShoes = DefaultShoes;
+        page.MaleDefaultHair = DefaultHair;
+        page.MaleDefaultOutfit = FarmOveralls;
+        page.MaleDefaultShoes = DefaultShoes;
+        Options(page.PronounsDropdown, 3);
+    }
+
+    // The outfits, each dyed with the dyes; a dye button is made from the prefab for each.
+    private static void BuildCharacterCreationOutfitPage(CharacterCreationOutfitPage page)
+    {
+        page.DyePrefab = PrefabView<DyeOption>("Dye").gameObject;
+        page.Outfits = new[] { WorkDress, FarmOveralls }.Select(id => new InitialOutfitInfo
+        {
+            ItemBox = View<TradeItemBox>("Outfit" + id, page.transform),
+            OutfitId = id,
+            AllowedInks = GameData.CosmeticInks,
+            DefaultInk = InkType.NONE,
+        }).ToArray();
+    }
+
+    private static void BuildCharacterCreationShoePage(CharacterCreationShoePage page)
+    {
+        page.Shoes = new[] { DefaultShoes, Boots }.Select(id => new InitialShoeInfo { ItemBox = View<TradeItemBox>("Shoes" + id, page.transform), ShoeId = id }).ToArray();
+        page.Glasses = new[] { NoItem, DefaultGlasses }.Select(id => new InitialGlassesInfo { ItemBox = View<TradeItemBox>("Glasses" + id, page.transform), GlassesId = id }).ToArray();
+        page.Beards = new[] { new InitialFacialHairInfo { ItemBox = View<TradeItemBox>("Beard", page.transform), BeardId = NoItem } };
+    }
+
+    // The name overlay's Confirm is greyed until both names are filled in.
+    private static void BuildCharacterCreationNameOverlay(CharacterCreationNameOverlay overlay)
+    {
+        overlay.ConfirmButton.interactable = false;
     }
 
     private static SkinToneOption SkinTone(long id, Transform parent)

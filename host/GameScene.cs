@@ -15,7 +15,9 @@ using UnityEngine.SceneManagement;
 
 public static partial class Scenes
 {
-    // The section a new game starts in (Game.InitialSceneName).
+    // The section where a new game starts (Game.InitialSceneName): character creation in the
+    // intro's tailor shop; and the first section of the village, where the intro leads.
+    public const string IntroSection = "Intro_England_TailorShop";
     public const string FirstSection = "Section_00";
 
     public static GameData BuildGame()
@@ -25,7 +27,7 @@ public static partial class Scenes
         GameObject ui = new GameObject("UI");
         GameObject root = new GameObject("Game");
         root.SetActive(false);
-        SceneObjects.Add<Game>(root, g => g.InitialSceneName = FirstSection);
+        SceneObjects.Add<Game>(root, g => g.InitialSceneName = IntroSection);
         ConfigData config = SceneObjects.Add<ConfigData>(root, c => FillConfig(c, (JObject)scene["ConfigData"]));
         SpawnData spawnData = SceneObjects.Add<SpawnData>(root);
         SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root, ids => ids.Infos = scene["SpawnIds"].ToObject<SpawnerInfo[]>());

@@ -9,6 +9,7 @@ using System.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 public static class Program
@@ -45,14 +46,27 @@ public static class Program
 
         MainMenu menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
         Scenes.Press(menu.ButtonListParent, "New Game");
-        frames += RunUntil(GameRunning, 10000);
+        frames += RunUntil(CreationOpen, 10000) + RunUntil(() => false, 1);
+        if (!CreationOpen())
+        {
+            output.WriteLine("character creation did not open");
+            return 1;
+        }
+        GameData game = GameData.Instance;
+        output.WriteLine($"frame {frames,6}: New Game -> {LoadedScenes()}; character creation open");
+
+        // The player's look: red hair, on the outfit page the overalls; then the name.
+        CharacterCreationOverlay creation = game.CharacterCreationOverlay;
+        creation.HairPage.HairColors.First(option => option.Ink == InkType.RED).SelectButton.onClick.Invoke();
+        creation.Tabs[2].onClick.Invoke();
+        creation.OutfitPage.Outfits.Last().ItemBox.ThisButton.onClick.Invoke();
+        frames += CreateCharacter(game, "Wren", "Hollis", RunUntil);
         if (!GameRunning())
         {
             output.WriteLine("the game did not start");
             return 1;
         }
-        GameData game = GameData.Instance;
-        output.WriteLine($"frame {frames,6}: New Game -> {LoadedScenes()}; {game.PlayerCharacter.FullName} at {Clock(game)}");
+        output.WriteLine($"frame {frames,6}: created {game.PlayerCharacter.FullName} -> {LoadedScenes()} at {Clock(game)}");
 
         // The player leaves the game to run by itself, and so first turns hunger, taxes and their
         // own ageing off in the gameplay options (a player who never eats starves on the fifth
@@ -111,6 +125,31 @@ public static class Program
         dayLog.Print(false);
         output.WriteLine($"frame {frames,6}: exceptions: {exceptions}");
         return exceptions == 0 && before == after ? 0 : 1;
+    }
+
+    // The creation overlay's look confirmed, the name typed into the name overlay and confirmed:
+    // the player walks out of the tailor shop to London, and through London's door into the
+    // first section; runFrames as below.
+    public static int CreateCharacter(GameData game, string firstName, string lastName, Func<Func<bool>, int, Action, int> runFrames)
+    {
+        game.CharacterCreationOverlay.ConfirmButton.onClick.Invoke();
+        CharacterCreationNameOverlay names = game.NameOverlay;
+        // Typing takes the player a moment, in which the day's schedule is worked out.
+        int frames = runFrames(() => !game.NeedScheduleCalculate, 100, null);
+        names.FirstName.text = firstName;
+        names.LastName.text = lastName;
+        names.ConfirmButton.onClick.Invoke();
+        return frames + WalkThroughLondon(game, runFrames);
+    }
+
+    // Once London has loaded, the player clicks its door and walks through it into the first
+    // section.
+    public static int WalkThroughLondon(GameData game, Func<Func<bool>, int, Action, int> runFrames)
+    {
+        int frames = runFrames(() => SceneManager.GetSceneByName("Intro_London").isLoaded && !game.UnloadingScene && !game.Fading, 1000, null);
+        Vector3 door = GameObject.Find("Section_00_Transition").transform.position;
+        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
+        return frames + runFrames(GameRunning, 1000, null);
     }
 
     // The pause menu's Options, its gameplay page's hunger, taxes and player ageing choices set to
@@ -237,7 +276,12 @@ public static class Program
         return $"Year {time.GetYear()}, {seasons[time.GetMonth()]}, week {time.GetWeek() + 1}, {FarmTime._dayOfWeek[time.GetDay()]}";
     }
 
-    static bool GameRunning()
+    static bool CreationOpen()
+    {
+        return GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut;
+    }
+
+    public static bool GameRunning()
     {
         GameData game = GameData.Instance;
         return game != null && game.CurrentSimulation != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !game.Fading && !GameFade.Instance.FadeOut;

@@ -704,6 +704,16 @@ public partial class GameData : MonoBehaviour
                 Instance.OpenTabbedMenu(5);
                 ShowTutorialScreenOnNewGame = false;
             }
+            // Character creation's mode, kept on the way out of the intro's tailor shop, ends in
+            // a section where no cutscene plays: the HUD comes back and the player walks.
+            if (CutsceneMode == CutsceneMode.CHARACTER)
+            {
+                foreach (GameObject hudItem in HUD)
+                {
+                    hudItem.SetActive(true);
+                }
+                CutsceneMode = CutsceneMode.NONE;
+            }
         }
         else if (CutsceneMode != CutsceneMode.PLACEMENT && CutsceneMode != CutsceneMode.POST_PLACEMENT)
         {

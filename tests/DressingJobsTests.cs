@@ -7,13 +7,15 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
-// The player's looks: dress-up from the title menu (A2), the tailor and the makeover (E6), played
-// through their screens' buttons and boxes.
+// The player's looks: character creation in a new game, dress-up from the title menu (A2), the
+// tailor and the makeover (E6), played through their screens' buttons and boxes.
 [Collection("Engine")]
 public class DressingJobsTests
 {
     private const long DefaultHair = 25;
     private const long LongHair = 16014;
+    private const long DarkSkin = 16012;
+    private const long FarmOveralls = 16016;
     private const long StrawHat = 16032;
     private const long MillinerDoor = 206;
     private const long MakeoverVoucher = 4717;
@@ -88,6 +90,51 @@ public class DressingJobsTests
             run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded || run.Thrown.Count > 0, 1000);
             Assert.Null(GameData.Instance);
             Assert.False(SceneManager.GetSceneByName("KS_DressUp").isLoaded);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
+    public void ANewGameOpensCharacterCreationAndTheLookAndNameChosenThereAreThePlayersInTheVillage()
+    {
+        using (GameRun run = GameRun.CharacterCreation())
+        {
+            GameData game = run.Game;
+            CharacterCreationOverlay creation = game.CharacterCreationOverlay;
+            Assert.Equal(Scenes.IntroSection, game._atlas.CurrentScene);
+            Assert.Equal(CutsceneMode.CHARACTER, game.CutsceneMode);
+
+            // Long red hair, the dark skin and the farm overalls.
+            Press(creation.HairPage.HairBoxes.Single(box => box.StaticItem.BaseItem.Id == LongHair).ThisButton);
+            Press(creation.HairPage.HairColors.Single(option => option.Ink == InkType.RED).SelectButton);
+            Press(creation.Tabs[1]);
+            Press(creation.BodyPage.SkinTones.Single(tone => tone.Id == DarkSkin).Button);
+            Press(creation.Tabs[2]);
+            Press(creation.OutfitPage.Outfits.Single(outfit => outfit.OutfitId == FarmOveralls).ItemBox.ThisButton);
+            Press(creation.ConfirmButton);
+            run.RunFrames(1);
+
+            // With the last name blank, Confirm stays greyed; the random button fills it from the
+            // last names.
+            CharacterCreationNameOverlay names = game.NameOverlay;
+            Assert.True(names.gameObject.activeSelf);
+            names.FirstName.text = "Wren";
+            Assert.False(names.ConfirmButton.interactable);
+            Press(names.RandomizeLast);
+            string surname = names.LastName.text;
+            Assert.NotEmpty(surname);
+            Press(names.ConfirmButton);
+            Program.WalkThroughLondon(game, run.RunUntil);
+
+            Assert.True(Arrived(game, Scenes.FirstSection));
+            Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
+            Character player = game.PlayerCharacter;
+            Assert.Equal("Wren " + surname, player.FullName);
+            Assert.Equal(surname, GameData.GetLocalizedString(player.LastNameToken, StringTableId.LAST_NAMES));
+            Assert.Equal(LongHair, player.Cosmetics[CosmeticSlots.HAIR].Id);
+            Assert.Equal(InkType.RED, player.CosmeticInks[CosmeticSlots.HAIR]);
+            Assert.Equal(DarkSkin, player.Cosmetics[CosmeticSlots.SKIN].Id);
+            Assert.Equal(FarmOveralls, player.Cosmetics[CosmeticSlots.CLOTHES].Id);
             Assert.Empty(run.Thrown);
         }
     }

@@ -41,11 +41,21 @@ public sealed class GameRun : IDisposable
         return run;
     }
 
+    // The new game's character creation opens; with the look it offers, the player is named
+    // Robin Reed and walks on through London into the first section.
     public static GameRun NewGame()
+    {
+        GameRun run = CharacterCreation();
+        Program.CreateCharacter(run.Game, "Robin", "Reed", run.RunUntil);
+        return run;
+    }
+
+    public static GameRun CharacterCreation()
     {
         GameRun run = TitleMenu();
         Scenes.Press(run.Menu.ButtonListParent, "New Game");
-        run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
+        run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut, 1000);
+        run.RunFrames(1);
         return run;
     }
 
@@ -67,6 +77,13 @@ public sealed class GameRun : IDisposable
         {
             EngineLoop.RunFrame(Program.FrameTime);
         }
+    }
+
+    // As above, in the form the host's steps take: the frames allowed are returned.
+    public int RunUntil(Func<bool> done, int maxFrames, Action eachFrame)
+    {
+        RunUntil(done, maxFrames);
+        return maxFrames;
     }
 
     public void RunFrames(int frames)
