@@ -163,6 +163,7 @@ public class DressingJobsTests
             Dictionary<StaticItem, int> stock = game.ProfessionData.Single(kvp => kvp.Key.name == "Tailor").Value.Inventory;
             // The tailor keeps the shop from nine.
             run.RunUntil(() => tailor.Location.First != null && tailor.Location.First.Name == "Tailor_Counter" && !tailor.Location.Traveling || run.Thrown.Count > 0, 6000);
+            Assert.Equal("Tailor_Counter", tailor.Location.First.Name);
             Player().OnInteractableClick(WorldObject(MillinerDoor), (HoverPlotData)null);
             run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
