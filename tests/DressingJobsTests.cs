@@ -114,10 +114,12 @@ public class DressingJobsTests
             Press(creation.ConfirmButton);
             run.RunFrames(1);
 
-            // With the last name blank, Confirm stays greyed; the random button fills it from the
-            // last names.
+            // The random buttons fill the names from the name tables; while the last name is blank,
+            // Confirm stays greyed. The first name is typed over.
             CharacterCreationNameOverlay names = game.NameOverlay;
             Assert.True(names.gameObject.activeSelf);
+            Press(names.RandomizeFirst);
+            Assert.Contains(names.FirstName.text, Names.FemaleNames.Select(name => GameData.GetLocalizedString(name, StringTableId.FEMALE_NAMES)));
             names.FirstName.text = "Wren";
             Assert.False(names.ConfirmButton.interactable);
             Press(names.RandomizeLast);
