@@ -704,8 +704,10 @@ public partial class GameData : MonoBehaviour
                 Instance.OpenTabbedMenu(5);
                 ShowTutorialScreenOnNewGame = false;
             }
-            // Character creation's mode, kept on the way out of the intro's tailor shop, ends in
-            // a section where no cutscene plays: the HUD comes back and the player walks.
+            // Character creation's mode, kept on the way out of the intro's tailor shop (the
+            // intro's cutscenes, not held here, would end it), ends in a section where no cutscene
+            // plays: the HUD comes back and the player walks. The farm's own cutscene, which the
+            // intro would bring, counts played (creation cleared the list).
             if (CutsceneMode == CutsceneMode.CHARACTER)
             {
                 foreach (GameObject hudItem in HUD)
@@ -713,6 +715,7 @@ public partial class GameData : MonoBehaviour
                     hudItem.SetActive(true);
                 }
                 CutsceneMode = CutsceneMode.NONE;
+                PlayedCutscenes.Add("Section_02");
             }
         }
         else if (CutsceneMode != CutsceneMode.PLACEMENT && CutsceneMode != CutsceneMode.POST_PLACEMENT)
