@@ -124,6 +124,11 @@ public static partial class Scenes
 
     private static void PlaceDoors(string section)
     {
+        // The first section's start, where London's door and the others to it bring the player.
+        if (section == FirstSection)
+        {
+            new GameObject("Start").transform.position = GameData.Instance._atlas.DestinationsBySceneAndName[section]["Start"].Position;
+        }
         foreach (var door in Doors.Where(d => d.Section == section))
         {
             SceneObjects.Make<OnCollideChangeScene>(door.Name, null, change =>

@@ -238,6 +238,12 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     void QueueNextMove(Character character, UnityDestination from, long begins)
     {
+        // A villager who has lost their home has no table or bed in the day's plan to go on to.
+        if (!CharacterToHouses.ContainsKey(character))
+        {
+            NextSlot.Remove(character);
+            return;
+        }
         FarmTime now = CurrentSimulation.CurrentTime;
         CurrentSimulation.CurrentTime = new FarmTime(now) { CurrentTime = begins };
         Tuple<Slot, Slot, long> slots = FindPreviousAndNextSlot(character);

@@ -484,9 +484,9 @@ public partial class GameData : MonoBehaviour
                     NextMove[character] = new Tuple<long, UnityDestination, int, float>(slots.Item3 + CurrentSimulation.CurrentTime.CurrentTime, null, walkTypeOverride, 0);
                 }
             }
-            // A character between two slots (up before the day's first) sets off for the next
-            // one as a queued move does.
-            else if (nextSlot != null)
+            // A character between two slots (up before the day's first) sets off from home for
+            // the next one as a queued move does.
+            else if (nextSlot != null && spawn != null)
             {
                 QueueNextMove(character, null, CurrentSimulation.CurrentTime.CurrentTime);
             }
