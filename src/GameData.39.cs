@@ -201,7 +201,8 @@ public partial class GameData : MonoBehaviour
             {
                 ReservedLocations.Remove(character.Location.First);
             }
-            if (destination != null && character.Location != null)
+            // A villager somewhere with no way to the place (taken to the coven's venue) stays.
+            if (destination != null && character.Location != null && !float.IsInfinity(_atlas.Distance(character.Location, destination, character.Allowances).Item1))
             {
                 begins += Math.Max(1, (long)(_atlas.Distance(character.Location, destination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick));
                 character.SetStat("WalkTypeOverride", move.Value.Item3);
