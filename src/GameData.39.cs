@@ -201,7 +201,8 @@ public partial class GameData : MonoBehaviour
             {
                 ReservedLocations.Remove(character.Location.First);
             }
-            if (destination != null && character.Location != null)
+            // A villager somewhere with no way to the place (taken to the coven's venue) stays.
+            if (destination != null && character.Location != null && !float.IsInfinity(_atlas.Distance(character.Location, destination, character.Allowances).Item1))
             {
                 begins += Math.Max(1, (long)(_atlas.Distance(character.Location, destination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick));
                 character.SetStat("WalkTypeOverride", move.Value.Item3);
@@ -238,6 +239,12 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     void QueueNextMove(Character character, UnityDestination from, long begins)
     {
+        // A villager who has lost their home has no table or bed in the day's plan to go on to.
+        if (!CharacterToHouses.ContainsKey(character))
+        {
+            NextSlot.Remove(character);
+            return;
+        }
         FarmTime now = CurrentSimulation.CurrentTime;
         CurrentSimulation.CurrentTime = new FarmTime(now) { CurrentTime = begins };
         Tuple<Slot, Slot, long> slots = FindPreviousAndNextSlot(character);
