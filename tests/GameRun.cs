@@ -10,6 +10,11 @@ public sealed class GameRun : IDisposable
 {
     public readonly List<Exception> Thrown = new List<Exception>();
     private readonly string playerData;
+    // The player's config as the process's first start wrote it. The engine keeps the config it
+    // read in a static, and reads it again only from a config file, so each later game is given
+    // this file in its new folder: it starts as a first start does, and not with the options that
+    // an earlier game chose.
+    private static string firstStartConfig;
 
     private GameRun()
     {
@@ -20,6 +25,11 @@ public sealed class GameRun : IDisposable
         SpeechBubble2.LastUpdate = float.NegativeInfinity;
         playerData = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
         Application.persistentDataPath = playerData;
+        if (firstStartConfig != null)
+        {
+            Directory.CreateDirectory(playerData);
+            File.WriteAllText(Path.Combine(playerData, "config.json"), firstStartConfig);
+        }
         EngineLoop.ExceptionThrown += OnException;
     }
 
@@ -38,6 +48,7 @@ public sealed class GameRun : IDisposable
         Scenes.CreatePreroll(1);
         run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded && MenuManager.Instance != null, 1000);
         run.Menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+        firstStartConfig = firstStartConfig ?? File.ReadAllText(Path.Combine(run.playerData, "config.json"));
         return run;
     }
 

@@ -280,7 +280,7 @@ public class SessionJobsTests
     }
 
     // On the title screen the gameplay choices are kept for the next new game, which starts with
-    // them: taxes off (the mayor asks for no tax) and hunger off.
+    // them: taxes off (at the week's start the mayor asks for no tax) and hunger off.
     [Fact]
     public void GameplayChoicesMadeOnTheTitleAreTheNextNewGamesRules()
     {
@@ -296,8 +296,16 @@ public class SessionJobsTests
             JobSteps.Press(run.Menu.OptionsMenu.CloseButtons[0]);
 
             Scenes.Press(run.Menu.ButtonListParent, "New Game");
-            run.RunUntil(() => GameData.Instance != null && GameData.Instance.PlayerCharacter != null || run.Thrown.Count > 0, 1000);
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut || run.Thrown.Count > 0, 1000);
+            run.RunFrames(1);
             GameData game = run.Game;
+            Program.CreateCharacter(game, "Robin", "Reed", run.RunUntil);
+            do
+            {
+                JobSteps.RunToNextDay(run);
+            }
+            while (game.CurrentSimulation.CurrentTime.GetDay() != 0 && run.Thrown.Count == 0);
+            run.RunFrames(5);
             Assert.True(game.TaxesOff);
             Assert.DoesNotContain(game.Quests, quest => quest.BaseId == 8);
             Assert.True(game.HungerOff);
