@@ -26,6 +26,8 @@ public static partial class Scenes
         {
             Button box = View<Button>("DayBox" + day, month);
             View<RectTransform>("Icons", box.transform);
+            // A week a row, its seven days side by side (a box is 100 wide).
+            ((RectTransform)box.transform).anchoredPosition = new Vector2((day % 7 - 3) * 100f, (1 - day / 7) * 100f);
         }
         if (board.gameObject.name == "CalenderOverlay")
         {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
@@ -163,7 +164,8 @@ public class ProgressJobsTests
     }
 
     // The calendar in the square opens the tabbed menu on its map page; the family page's Calendar
-    // button shows the month, with the market day icon on each week's last day.
+    // button shows the month, with the market day icon on each week's last day, and the mouse over
+// one shows the market day.
     [Fact]
     public void TheCalendarObjectOpensTheMapAndTheFamilyPagesCalendarShowsTheMarketDays()
     {
@@ -186,6 +188,11 @@ public class ProgressJobsTests
             Assert.Subset(calendar.CalendarHovers.Select(hover => hover.Item2).ToHashSet(), new HashSet<int> { 6, 13, 20 });
             Assert.Same(market, calendar.Boxes[13].GetChild(1).GetComponentInChildren<Image>().sprite);
             Assert.Empty(calendar.Boxes[5].GetChild(1).Cast<Transform>());
+            // The mouse over the second week's last day shows the market day's description.
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, calendar.Boxes[13].position));
+            run.RunFrames(1);
+            Assert.True(calendar.Hover.gameObject.activeSelf);
+            Assert.Equal(GameData.GetLocalizedUIString(game.ConfigData.Holidays.MarketDayDescription), calendar.Hover.Description.text);
             Press(calendar.CancelButtons[0]);
             Assert.False(calendar.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
