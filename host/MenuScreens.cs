@@ -47,6 +47,9 @@ public static partial class Scenes
         map.ImageRect.sizeDelta = MapSize;
         map.ScrollRect.viewport.sizeDelta = MapSize;
         map.ParentRect.sizeDelta = MapSize;
+        // The map's button is the selectable that the pad selects, so submit presses it.
+        Object.DestroyImmediate(map.Selectable.gameObject);
+        map.Selectable = map.ThisButton;
         // One head waits in the pool; more are made from the head prefab.
         map.Heads = new List<CharacterSpriteReferencesFlat> { View<CharacterSpriteReferencesFlat>("Head", map.HeadsParent) };
     }
