@@ -471,7 +471,7 @@ public partial class GameData : MonoBehaviour
         }
         // A zero-length trip shows no dialog at all.
         if (distance2 > 0)
-            OpenYesNoDialog(string.Format(GetLocalizedUIString("Fast Travel - Time to Travel"), TimeDisplay.Format(CurrentSimulation.CurrentTime.CurrentTime + (distance2 * 60))), (yes, cancel) => { if (yes) { InstantTraveling = true; LoadScene(section, location); } });
+            OpenYesNoDialog(string.Format(GetLocalizedUIString("Fast Travel - Time to Travel"), TimeDisplay.Format(CurrentSimulation.CurrentTime.CurrentTime + (distance2 * 60))), (yes, cancel) => { if (yes) { InstantTraveling = true; LoadScene(section, location, null, () => Run(distance2 * 60)); } });
     }
 
     private IEnumerator FadeThenUnload(string newScene, Tuple<LocationSoundEffect, List<string>> doorInfo, Action whileFaded = null)

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
@@ -85,34 +88,42 @@ public class TravelJobsTests
         }
     }
 
-    // The map key opens the map tab (unless it shows already), the mouse points at the pond's
-    // area (at the map's origin) and the map is clicked.
-    private static void ClickThePondOnTheMap(GameRun run, GameData game)
+    // The map key opens the map tab (unless it shows already), the mouse points where the map
+    // shows the area (or a spot off it by the offset) and the map is clicked.
+    private static void ClickOnTheMap(GameRun run, GameData game, string area, Vector3 offset = default)
     {
         run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-        InputSystem.MovePointer(Vector2.zero);
         if (!game.Map.gameObject.activeInHierarchy)
         {
             Press("OpenMap");
             run.RunFrames(2);
         }
         Assert.True(game.Map.gameObject.activeInHierarchy);
+        Vector3 at = game.Map.MapInfos.Single(info => info.Name == area).Rect.position + offset;
+        InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, at));
+        run.RunFrames(1);
         Press(game.Map.ThisButton);
         run.RunFrames(1);
     }
 
     [Fact]
-    public void ClickingThePondOnTheMapTakesThePlayerThereOnceTheyAgreeToTheTrip()
+    public void ClickingTheSquareOnTheMapTakesThePlayerThereAtTheTimePromisedOnceTheyAgreeToTheTrip()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Vector3 pond = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pond"].Position;
+            Vector3 square = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Square"].Position;
 
-            ClickThePondOnTheMap(run, game);
+            // A click where the map shows no area does nothing.
+            ClickOnTheMap(run, game, "Square", new Vector3(0f, -40f, 0f));
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.False(game.AlertDialog.gameObject.activeSelf);
+
+            ClickOnTheMap(run, game, "Square");
             Assert.Empty(run.Thrown);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
-            Assert.Matches(@"^Travel there\? You will arrive at \d+:\d\d", game.YesNoDialog.DialogText.text);
+            Match promised = Regex.Match(game.YesNoDialog.DialogText.text, @"^Travel there\? You will arrive at (\d+):(\d\d)");
+            Assert.True(promised.Success, game.YesNoDialog.DialogText.text);
             Press(game.YesNoDialog.YesButton);
             Assert.True(game.UnloadingScene);
             run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
@@ -120,11 +131,13 @@ public class TravelJobsTests
             Assert.Empty(run.Thrown);
             Assert.True(Arrived(game, Scenes.FirstSection));
             Vector3 at = Player().transform.position;
-            Assert.True(new Vector2(at.x - pond.x, at.z - pond.z).magnitude < 0.5f, "player at " + at);
+            Assert.True(new Vector2(at.x - square.x, at.z - square.z).magnitude < 0.5f, "player at " + at);
+            // The trip took its time: the clock stands at the minute promised (a morning's).
+            Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay() / 60 - (int.Parse(promised.Groups[1].Value) * 60 + int.Parse(promised.Groups[2].Value)), 0, 1);
 
             // The map still shows, and its key shuts it. With the pad, the key opens it again with
-            // its cursor at the view's middle; the right stick flicked right takes the cursor to
-            // the square, which is chosen.
+            // its cursor at the view's middle and the map selected; the right stick flicked left
+            // takes the cursor to the pond, and submit on the selection chooses it.
             Assert.True(game.Map.gameObject.activeInHierarchy);
             Press("OpenMap");
             run.RunFrames(1);
@@ -134,18 +147,18 @@ public class TravelJobsTests
             Press("OpenMap");
             run.RunFrames(2);
             Assert.True(game.Map.gameObject.activeInHierarchy);
-            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(new Vector2(1f, 0f));
+            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(new Vector2(-1f, 0f));
             run.RunFrames(1);
             GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(Vector2.zero);
-            Assert.Equal("Square", game.Map.MapInfoHover.Title.text);
-            Press(game.Map.ThisButton);
+            Assert.Equal("Pond", game.Map.MapInfoHover.Title.text);
+            Press(EventSystem.current.currentSelectedGameObject.GetComponent<Button>());
             run.RunFrames(1);
             Press(game.YesNoDialog.YesButton);
             run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
-            Vector3 square = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Square"].Position;
+            Vector3 pond = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pond"].Position;
             at = Player().transform.position;
-            Assert.True(new Vector2(at.x - square.x, at.z - square.z).magnitude < 0.5f, "player at " + at);
+            Assert.True(new Vector2(at.x - pond.x, at.z - pond.z).magnitude < 0.5f, "player at " + at);
         }
     }
 
@@ -158,14 +171,14 @@ public class TravelJobsTests
             Vector3 start = Player().transform.position;
             game.PlayerCharacter.AddCondition(Condition.Drunk);
 
-            ClickThePondOnTheMap(run, game);
+            ClickOnTheMap(run, game, "Square");
             Assert.Empty(run.Thrown);
             Assert.True(game.AlertDialog.gameObject.activeSelf);
             Assert.False(game.YesNoDialog.gameObject.activeSelf);
             Press(game.AlertDialog.YesButton);
 
             game.PlayerCharacter.Conditions.Clear();
-            ClickThePondOnTheMap(run, game);
+            ClickOnTheMap(run, game, "Square");
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
             Press(game.YesNoDialog.NoButton);
             run.RunFrames(60);
