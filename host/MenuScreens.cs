@@ -247,11 +247,12 @@ public static partial class Scenes
         dropdown.options = Enumerable.Range(0, count).Select(i => new TMP_Dropdown2.OptionData(dropdown.gameObject.name + i)).ToList();
     }
 
-    // The game's input actions asset: each action's default bindings, keyboard and gamepad.
-    private static IEnumerable<JToken> ControlBindings()
+    // The game's input actions asset: each action's default bindings, keyboard and gamepad (of
+    // one map, or of all).
+    private static IEnumerable<JToken> ControlBindings(string map = null)
     {
         JObject controls = JObject.Parse(Addressables.LoadAssetAsync<TextAsset>("Assets/Input/Controls.json").WaitForCompletion().text);
-        return controls["maps"].SelectMany(map => map["bindings"]);
+        return controls["maps"].Where(m => map == null || (string)m["name"] == map).SelectMany(m => m["bindings"]);
     }
 
     private static void LoadControls(PlayerInput input)
@@ -262,10 +263,11 @@ public static partial class Scenes
         }
     }
 
-    // The controls page: a row for each rebindable action (two keyboard keys and a pad button).
+    // The controls page: a row for each rebindable action (two keyboard keys and a pad button),
+    // the player's; the UI's submit and cancel are not on it.
     private static void BuildControlsMenu(ControlsMenu controls)
     {
-        controls.Infos = ControlBindings().Select(binding => (string)binding["action"]).Distinct().Select(action => new RebindButtonInfo
+        controls.Infos = ControlBindings("Player").Select(binding => (string)binding["action"]).Distinct().Select(action => new RebindButtonInfo
         {
             ControlStringId = "Controls - " + action,
             Parameters = new string[0],

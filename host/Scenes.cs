@@ -78,6 +78,8 @@ public static partial class Scenes
         SceneObjects.Add<GameInputManager>(input, manager => manager.PlayerInput = playerInput);
         LoadControls(playerInput);
         input.SetActive(true);
+        // The event system, whose UI input module takes its submit and cancel from the same actions.
+        SceneObjects.Make<EventSystem>("EventSystem", null, system => SceneObjects.Add<UnityEngine.InputSystem.UI.InputSystemUIInputModule>(system.gameObject, module => module.actionsAsset = playerInput.actions));
         SceneObjects.Make<MenuManager>("MenuManager");
         SceneObjects.Make<SoundEffectManager>("SoundEffectManager", null, sound =>
         {

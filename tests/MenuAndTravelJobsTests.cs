@@ -80,15 +80,17 @@ public class MenuAndTravelJobsTests
             Entity chest = interactable.Data.Entity;
             ChestScreen screen = game.ChestScreen;
             Give(run, Wheat, 5);
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive, 100);
 
             Click(run, interactable, () => screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             Assert.Equal(0f, Time.timeScale);
-            ItemBox bagBox = screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
             ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
 
-            // A left click moves the whole stack into the chest, a right click one item back.
-            bagBox.OnPointerClick(true);
+            // With the pad, the bag's first box is selected and A moves its whole stack into the
+            // chest; a right click moves one item back.
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
             Assert.Equal(0, Count(game, Wheat));
             Assert.Empty(game.InventorySlots[0]);
@@ -101,8 +103,10 @@ public class MenuAndTravelJobsTests
             Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
             Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
 
-            // The close button closes the chest and lets time run again.
-            Press(screen.CancelButtons[0].GetComponent<Button>());
+            // Esc (the UI's cancel on the selected box, passed up to the chest) closes the chest and
+            // lets time run again.
+            run.RunFrames(1);
+            InputSystem.PressControl("<Keyboard>/escape");
             Assert.False(screen.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
             Assert.Equal(1f, Time.timeScale);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press, which triggers the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,12 +33,27 @@ namespace UnityEngine.InputSystem
             get { return anyButtonPress; }
         }
 
-        // Stand-in only: the player presses the device control at this path ("<Keyboard>/k"). A
-        // started interactive rebinding takes it, and any button press is seen.
+        // Stand-in only: the player presses and releases the device control at this path
+        // ("<Keyboard>/k"). A started interactive rebinding takes it; otherwise each action of the
+        // players' actions that a binding puts on the control is triggered. Any button press is seen.
         public static void PressControl(string path)
         {
-            InputActionRebindingExtensions.RebindingOperation.ControlPressed(path);
+            bool taken = InputActionRebindingExtensions.RebindingOperation.ControlPressed(path);
             AnyButtonPressed();
+            if (taken)
+            {
+                return;
+            }
+            foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
+            {
+                foreach (InputAction action in new List<InputAction>(player.actions.actions.Values))
+                {
+                    if (action.bindingList.Exists(binding => binding.effectivePath == path))
+                    {
+                        action.Trigger();
+                    }
+                }
+            }
         }
 
         // Stand-in only: the player points the mouse at this screen position.

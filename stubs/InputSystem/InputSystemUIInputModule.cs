@@ -1,10 +1,35 @@
-// Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings.
+// Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
+// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.UI
 {
     public class InputSystemUIInputModule : BaseInputModule
     {
+        private InputActionAsset m_ActionsAsset;
+
         public float scrollDeltaPerTick { get; set; } = 6f;
+
+        // As the module's actions: each time the action is performed, its event goes to the selected object's
+        // own handlers (not its parents'), while the module is enabled.
+        public InputActionAsset actionsAsset
+        {
+            get { return m_ActionsAsset; }
+            set
+            {
+                m_ActionsAsset = value;
+                value["Submit"].performed += context => Send(ExecuteEvents.submitHandler);
+                value["Cancel"].performed += context => Send(ExecuteEvents.cancelHandler);
+            }
+        }
+
+        private void Send<T>(ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+        {
+            EventSystem system = EventSystem.current;
+            if (this != null && isActiveAndEnabled && system.currentInputModule == this)
+            {
+                ExecuteEvents.Execute(system.currentSelectedGameObject, new BaseEventData(system), handler);
+            }
+        }
     }
 }

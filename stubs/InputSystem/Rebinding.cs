@@ -95,9 +95,10 @@ namespace UnityEngine.InputSystem
                 this.bindingIndex = bindingIndex;
             }
 
-            // The first control pressed that is not excluded becomes the binding's override.
-            internal static void ControlPressed(string path)
+            // The first control pressed that is not excluded becomes the binding's override; true if one took it.
+            internal static bool ControlPressed(string path)
             {
+                bool taken = false;
                 foreach (RebindingOperation operation in waiting.ToArray())
                 {
                     if (operation.started && !operation.excluded.Contains(path))
@@ -106,8 +107,10 @@ namespace UnityEngine.InputSystem
                         waiting.Remove(operation);
                         operation.action.ApplyBindingOverride(operation.bindingIndex, path);
                         operation.onComplete?.Invoke(operation);
+                        taken = true;
                     }
                 }
+                return taken;
             }
 
             public RebindingOperation WithControlsExcluding(string path)

@@ -13,6 +13,11 @@ namespace UnityEngine.EventSystems
             get { return (handler, eventData) => handler.OnCancel(eventData); }
         }
 
+        internal static EventFunction<ISubmitHandler> submitHandler
+        {
+            get { return (handler, eventData) => handler.OnSubmit(eventData); }
+        }
+
         internal static EventFunction<ISelectHandler> selectHandler
         {
             get { return (handler, eventData) => handler.OnSelect(eventData); }
