@@ -151,7 +151,7 @@ public class TravelJobsTests
             run.RunFrames(1);
             GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(Vector2.zero);
             Assert.Equal("Pond", game.Map.MapInfoHover.Title.text);
-            Press(EventSystem.current.currentSelectedGameObject.GetComponent<Button>());
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
             Press(game.YesNoDialog.YesButton);
             run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
