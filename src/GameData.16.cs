@@ -245,6 +245,15 @@ public partial class GameData : MonoBehaviour
         if (!Traits.ContainsKey(rickett.Key))
             Traits[rickett.Key] = new string[0];
 
+        // Each witch of the coven is created once, where she is absent.
+        foreach (WitchInfo info in ConfigData.Witches.Infos)
+        {
+            if (!CurrentSimulation.AllCharacters.Any(c => c.GivenName == info.Witch.FirstName))
+            {
+                CreateWitch(info);
+            }
+        }
+
         long today = (long) (CurrentSimulation.CurrentTime.CurrentTime/FarmTime.TICKS_IN_DAY);
         DiseaseInfoFragment boatDisease = null;
         // A boat can bring a disease only on its arrival day, only when diseases are enabled, and

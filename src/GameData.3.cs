@@ -89,6 +89,9 @@ public partial class GameData : MonoBehaviour
         Tags[character].Add("OtherWitch");
         // The witch's traits are copied from the starting data as a new array.
         Traits[character] = info.Witch.Traits.ToArray();
+        // She is placed where her schedule puts her, where she stands on the days she visits.
+        var firstDest = _atlas.DestinationsBySceneAndName[info.Witch.Schedule.Slots[0].Scene][info.Witch.Schedule.Slots[0].Location];
+        character.Location = new UnityLocation { Scene = firstDest.Scene, LastKnownLocation = new SerializableVector3(firstDest.Position), First = firstDest };
         return character;
 
 

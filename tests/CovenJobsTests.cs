@@ -69,6 +69,33 @@ public class CovenJobsTests
             run.RunUntil(() => (SceneManager.GetActiveScene().name == "Section_04" && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
             Assert.Equal("Section_04", SceneManager.GetActiveScene().name);
             Assert.Empty(run.Thrown);
+
+            // The next day the coven's other witch is in the village square with her stock.
+            FestivalJobsTests.RunToDayOfYear(run, 21);
+            FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
+            WalkThrough(run, new Vector3(0f, 0f, -20f), Scenes.FirstSection);
+            Character cow = game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == game.PlayerCharacter);
+            SpeechBubble2 witchBubble = TalkTo(run, "Maud Fenn");
+            Character witch = witchBubble.Character;
+            Assert.Contains("OtherWitch", game.Tags[witch]);
+            Press(Choice(witchBubble, "Dialog - Trade"));
+            run.RunFrames(1);
+
+            // A draught costs more coins than the player has; she buys the player's cow, and
+            // with it the draught is paid.
+            Shop shop = game.ShopOverlay;
+            Button trade = shop.TradeButton.GetComponent<Button>();
+            shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == MoonDraught).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.False(trade.interactable);
+            shop.SellableItems.GetComponentsInChildren<TradeItemBox>().Single(box => box.Animal == cow).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            int net = game.CurrentShop.CurrentNet;
+            Press(trade);
+            Assert.Equal(2, Count(game, MoonDraught));
+            Assert.Same(witch, cow.Owner);
+            Assert.True(net < 0);
+            Assert.Equal(-net, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Empty(run.Thrown);
         }
     }
 }
