@@ -11,6 +11,7 @@ using static JobSteps;
 public class GhostJobsTests
 {
     private const long MoonDraught = 16420;
+    private const long Ring = 9600;
 
     [Fact]
     public void OnceThePlayerHasBeenDownToLimboABloodMoonRisesWithTheGhostCaptainWithinTwoWeeks()
@@ -38,8 +39,7 @@ public class GhostJobsTests
             }
             Assert.Empty(run.Thrown);
             Assert.True(game.BloodMoonData.Today);
-            Character captain = Assert.Single(game.CurrentSimulation.GhostBills);
-            Assert.Contains("GhostCaptain", game.Tags[captain]);
+            Character captain = Assert.Single(game.CurrentSimulation.GhostBills, ghost => game.Tags[ghost].Contains("GhostCaptain"));
             Assert.Contains(captain, game.CurrentSimulation.Characters);
             Assert.False(game.BloodMoonActive());
             FestivalJobsTests.RunToTimeOfDay(run, 20 * 3600);
@@ -58,6 +58,27 @@ public class GhostJobsTests
             Assert.Equal(1, Count(game, MoonDraught));
             Assert.Equal(2, Count(captain.Inventory, BaseItem.AllItemsById[MoonDraught]));
             Assert.True(Count(game, GameData.Coin.BaseItem.Id) < 500);
+            Press(shop.CancelButtons[0].GetComponent<UnityEngine.UI.Button>());
+            run.RunFrames(1);
+
+            // Two visitors stand there too; one has lost a ring at the graveyard, which the
+            // player finds there and brings back for the reward.
+            Character visitor = game.CurrentSimulation.GhostBills.First(ghost => game.Tags[ghost].Contains("GhostTourist"));
+            Assert.Equal(2, game.CurrentSimulation.GhostBills.Count(ghost => game.Tags[ghost].Contains("GhostTourist")));
+            Press(Choice(TalkTo(run, visitor.FullName), "Dialog - View Quest"));
+            run.RunFrames(1);
+            Press(game.QuestDescriptionOverlay.AcceptButton);
+            Quest quest = Assert.Single(game.Quests, q => q.QuestGiver == visitor);
+            Assert.Equal(Ring, quest.Requirements[0].Item.BaseItem.Id);
+            CloseBubble(run);
+            int coins = Count(game, GameData.Coin.BaseItem.Id);
+            WalkThrough(run, new Vector3(-40f, 0f, 40f), "Section_05_Graveyard");
+            Click(run, WorldObject(8010), () => Count(game, Ring) == 1);
+            WalkThrough(run, new Vector3(0f, 0f, -10f), Scenes.FirstSection);
+            Press(Choice(TalkTo(run, visitor.FullName), "Dialog - Turn in Quest"));
+            Assert.Equal(QuestStatus.COMPLETED, quest.Status);
+            Assert.Equal(0, Count(game, Ring));
+            Assert.Equal(coins + 100, Count(game, GameData.Coin.BaseItem.Id));
             Assert.Empty(run.Thrown);
         }
     }
