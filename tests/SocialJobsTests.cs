@@ -419,7 +419,7 @@ public class SocialJobsTests
             Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
             Press(game.FamilyTreeOverlay.CloseButtons[0]);
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
-            tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == farmhand.DisplayName);
+            tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == "Farmhand");
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
             Press(game.TabbedMenu.TabButtons[3]);
             run.RunFrames(1);
@@ -437,6 +437,7 @@ public class SocialJobsTests
             Press("Family");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
+            Assert.Equal("Farmhand", tab.JobName.text);
             Assert.True(tab.FarmTasksPanel.activeSelf);
             Assert.Equal(game.ConfigData.SocialParameters.FarmhandTasks.Length, tab.FarmWorkButtons.Count(b => b.gameObject.activeSelf));
             Assert.Equal(1, pip.GetStat("Farmhand:Water"));
