@@ -105,7 +105,7 @@ public static partial class Scenes
         ("Section_03", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Start"),
         // London, where the intro's tailor shop lets out: the way on to the village.
         ("Intro_London", "Section_00_Transition", new Vector3(0f, 0f, 10f), FirstSection, "Start"),
-        (FirstSection, "Section_05_Special_Transition", new Vector3(-45f, 0f, 0f), "Section_05_Special", "Section_00_Transition"),
+        (FirstSection, "Section_05_Special_Transition", new Vector3(-30f, 0f, 0f), "Section_05_Special", "Section_00_Transition"),
         ("Section_05_Special", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_05_Special_Transition"),
         ("Section_05_Special", "Section_08_Limbo_Transition", new Vector3(10f, 0f, 10f), "Section_08_Limbo", "Section_05_Special_Transition"),
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),

@@ -21,7 +21,7 @@ public class GhostJobsTests
             FestivalJobsTests.NeedsOff(run);
             // West out of the village to the witch's cottage ground, and down to Limbo, where its
             // guide speaks the first time; then back home.
-            WalkThrough(run, new Vector3(-45f, 0f, 0f), "Section_05_Special");
+            WalkThrough(run, new Vector3(-30f, 0f, 0f), "Section_05_Special");
             WalkThrough(run, new Vector3(10f, 0f, 10f), "Section_08_Limbo");
             run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
             Assert.Equal("Limbo", game.CurrentCutscene.DialogCutscene.name);
@@ -101,7 +101,15 @@ public class GhostJobsTests
             Assert.Equal("You there, awake at this hour... You can see me?", bubble.DialogText.text);
             FestivalJobsTests.SkipCutscene(run);
             Assert.True(game.FollowGhostQuest.CutscenePlayed);
-            Assert.Empty(run.Thrown);
+
+            // The player follows it back to the village, where it goes ahead on the way to the
+            // witch's cottage ground; there it is gone, and the player says so.
+            WalkThrough(run, new Vector3(30f, 0f, 10f), Scenes.FirstSection);
+            WalkingScript ahead = Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == ghost);
+            Assert.True(ahead.transform.position.x > Player().transform.position.x + 5f);
+            WalkThrough(run, new Vector3(-30f, 0f, 0f), "Section_05_Special");
+            FestivalJobsTests.Hear(run, (game.PlayerCharacter, "Here the ghost fades into the trees."));
+            Assert.Equal(QuestStatus.COMPLETED, quest.Status);
         }
     }
 }
