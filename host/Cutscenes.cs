@@ -52,6 +52,14 @@ public static partial class Scenes
         return piece;
     }
 
+    // The cutscene holds for this many seconds of the game's time, with no line shown.
+    public static DialogCutscenePiece Wait(float seconds)
+    {
+        DialogCutscenePiece piece = new DialogCutscenePiece { Type = DialogCutscenePieceType.WAIT, Time = seconds };
+        SceneObjects.FillDefaults(piece);
+        return piece;
+    }
+
     // The character in this role takes on the animation (held until the cutscene ends).
     public static DialogCutscenePiece Animate(string role, CutsceneAnimation animation)
     {

@@ -13,10 +13,17 @@ public static partial class Scenes
         }
         else if (section == "Section_01")
         {
-            // The Lantern Festival's release, for the player who joined with a lantern.
+            // The Lantern Festival's release, for the player who joined with a lantern: after the
+            // first line the participants let theirs go (within a quarter of an hour of the game's
+            // time from nine, a minute of it a second), then the player takes the release pose
+            // (task 60, whose clip lets the lantern go). The town holds the released lanterns.
             Cutscene("LanternFestival", true,
                 Line("Player", "LANTERN_FESTIVAL_1"),
+                Wait(25f),
+                Animate("Player", new CutsceneAnimation { Animation = 60, WalkType = -1 }),
+                Wait(2f),
                 Line("Player", "LANTERN_FESTIVAL_2"));
+            SceneObjects.Make<LanternController>("Lanterns");
         }
         else if (section == "Section_04_ForestField")
         {

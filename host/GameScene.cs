@@ -3,7 +3,9 @@
 // prefab and the HUD's item-gained list; and the section scenes the game loads, with the camera.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
@@ -147,8 +149,10 @@ public static partial class Scenes
     }
 
     // A character as the game's character prefab holds it (inactive until placed): a nav agent
-    // and walking script on the root, front and back walk views with their scales, and the sprite
-    // references with one blank renderer or anchor per body part.
+    // and walking script on the root, front and back walk views with their scales and animators
+    // (the characters' controller: the clip each task plays, with its events, in
+    // data/Assets/Animation/Character.json), the sprite references with one blank renderer or
+    // anchor per body part, and the item it lets go of (a released lantern).
     public static GameObject BuildCharacterRig(string name)
     {
         GameObject root = new GameObject(name);
@@ -164,6 +168,10 @@ public static partial class Scenes
         walking.BackWalk.SetActive(false);
         walking.FrontCharacterScale = SceneObjects.Add<CharacterScale>(walking.FrontWalk, scale => scale.WalkingScript = walking);
         walking.BackCharacterScale = SceneObjects.Add<CharacterScale>(walking.BackWalk, scale => scale.WalkingScript = walking);
+        RuntimeAnimatorController controller = JsonConvert.DeserializeObject<RuntimeAnimatorController>(File.ReadAllText(Path.Combine(Addressables.DataRoot, "Assets/Animation/Character.json")));
+        SceneObjects.Add<Animator>(walking.FrontWalk, animator => animator.runtimeAnimatorController = controller);
+        SceneObjects.Add<Animator>(walking.BackWalk, animator => animator.runtimeAnimatorController = controller);
+        walking.ItemPrefab = Prefab(SceneObjects.Make<SpriteRenderer>("Item").gameObject).GetComponent<SpriteRenderer>();
         walking.SpriteReferences = SceneObjects.Add<CharacterSpriteReferences>(root, sprites =>
         {
             sprites.FrontCharacterScale = walking.FrontCharacterScale;

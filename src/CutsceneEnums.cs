@@ -20,4 +20,5 @@ public enum DialogCutscenePieceType
 {
     SPEECH,
     ANIMATE,
+    WAIT,
 }

@@ -11,8 +11,9 @@ public partial class GameData : MonoBehaviour
     /// <summary>
     /// Plays the dialog cutscene that StartCutscene set up, one piece a line. A SPEECH piece shows
     /// its line over the speaker and holds until the bubble is closed; an ANIMATE piece sets the
-    /// character's cutscene animation, which WalkingScript reads, and goes straight on. Time is
-    /// the time spent on the current line. Past the last piece (where SkipCutscene also puts the
+    /// character's cutscene animation, which WalkingScript reads, and goes straight on; a WAIT
+    /// piece holds for its Time in the game's (scaled) seconds. Time is the time spent on the
+    /// current line. Past the last piece (where SkipCutscene also puts the
     /// line) the cutscene ends. Nothing runs while a menu is open or the screen fades.
     /// </summary>
     void UpdateCutscene()
@@ -20,6 +21,12 @@ public partial class GameData : MonoBehaviour
         if (CutsceneMode != CutsceneMode.TOTAL || MenuOpen || Fading)
         {
             return;
+        }
+        // The festival's lanterns go up as its cutscene plays: its start is their hour, nine, from
+        // which the participants' release times count.
+        if (CurrentCutscene.LanternTime == 0 && CurrentCutscene.DialogCutscene.name == "LanternFestival")
+        {
+            CurrentCutscene.LanternTime = Time.time;
         }
         // The skip key is held down; an unskippable cutscene ignores it.
         if (GameInputManager.SkipCutsceneDown && !CurrentCutscene.Unskippable)
@@ -69,6 +76,11 @@ public partial class GameData : MonoBehaviour
                 {
                     CurrentCutscene.Animation[character] = piece.AnimationType;
                 }
+            }
+            else if (piece.Type == DialogCutscenePieceType.WAIT && CurrentCutscene.Time < piece.Time)
+            {
+                CurrentCutscene.Time += Time.deltaTime;
+                return;
             }
             CurrentCutscene.Line++;
             CurrentCutscene.Time = 0;

@@ -282,9 +282,20 @@ public class FestivalJobsTests
             Assert.True(game.LanternFestivalData.Accepted);
             Assert.Equal(PaperLantern, game.LanternFestivalData.ItemId);
             Assert.Equal(0, Count(game, PaperLantern));
-            // The player says the release's lines.
-            Hear(run, (game.PlayerCharacter, "The lanterns rise over the water, one after another."), (game.PlayerCharacter, "Mine goes up with the rest, carrying the year away."));
-            Assert.True(game.LanternFestivalData.CutscenePlayed);
+            // After the player's first line the participants at the release spot let their
+            // lanterns go, and then the player takes the pose and lets theirs go.
+            LanternFestivalData festival = game.LanternFestivalData;
+            List<int> here = Enumerable.Range(0, festival.Participants.Length).Where(i => festival.Participants[i].Location?.First?.Name == "Release_Spot_01" && !festival.Participants[i].Location.Traveling).ToList();
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 100);
+            SpeechBubble2 said = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+            Assert.Equal("The lanterns rise over the water, one after another.", said.DialogText.text);
+            CutsceneJobsTests.CloseTheLine(run, said);
+            run.RunUntil(() => festival.PlayerReleased || run.Thrown.Count > 0, 300);
+            Assert.True(festival.PlayerReleased);
+            Assert.All(here, i => Assert.Equal(0, festival.ReleaseTime[i]));
+            Hear(run, (game.PlayerCharacter, "Mine goes up with the rest, carrying the year away."));
+            Assert.True(UnityEngine.Object.FindObjectOfType<LanternController>().Lanterns.Count >= 1 + here.Count);
+            Assert.True(festival.CutscenePlayed);
         }
     }
 

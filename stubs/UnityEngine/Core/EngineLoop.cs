@@ -16,6 +16,7 @@ namespace UnityEngine
             Lifecycle.RunStarts();
             Lifecycle.RunUpdates(false);
             Coroutines.RunFrame();
+            Animator.RunFrame();
             Lifecycle.RunUpdates(true);
             Lifecycle.DestroyPending();
         }
@@ -32,6 +33,7 @@ namespace UnityEngine
         {
             Lifecycle.ResetAll();
             Coroutines.ResetAll();
+            Animator.ResetAll();
             SceneManager.ResetAll();
             Time.ResetAll();
             Application.ResetAll();
