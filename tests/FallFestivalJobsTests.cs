@@ -87,7 +87,7 @@ public class FallFestivalJobsTests
             RunToTimeOfDay(run, 14 * 3600);
             bubble = TalkTo(run, festival.GrangeJudge.FullName);
             Assert.True(festival.GrangeReward);
-            Assert.Equal("Dialogue - Fall Festival Win", bubble.DialogText.text);
+            Assert.Equal("Your display wins the contest!", bubble.DialogText.text);
             Assert.Equal(250, Count(game, Coin));
             Leave(run, bubble);
 
@@ -96,8 +96,8 @@ public class FallFestivalJobsTests
             bubble = TalkTo(run, festival.AnimalJudge.FullName);
             Assert.Empty(run.Thrown);
             Assert.True(festival.AnimalResults);
-            bool won = bubble.DialogText.text == "Dialogue - Fall Festival Win";
-            Assert.True(won || bubble.DialogText.text == "Dialogue - Fall Festival Loss", bubble.DialogText.text);
+            bool won = bubble.DialogText.text == "Your display wins the contest!";
+            Assert.True(won || bubble.DialogText.text == "Not enough to win this year.", bubble.DialogText.text);
             Assert.Equal(won ? 450 : 250, Count(game, Coin));
             Leave(run, bubble);
 

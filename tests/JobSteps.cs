@@ -71,9 +71,10 @@ public static class JobSteps
         return bubble;
     }
 
-    // The choice the speech bubble shows with this label.
+    // The choice the speech bubble shows with this label (a key of the UI strings reads as its text).
     public static Button Choice(SpeechBubble2 bubble, string label)
     {
+        label = GameData.GetLocalizedUIString(label);
         foreach (Transform child in bubble.ButtonList)
         {
             if (child.gameObject.activeSelf && child.GetComponentInChildren<TextMeshProUGUI>().text == label)

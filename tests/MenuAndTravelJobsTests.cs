@@ -130,8 +130,9 @@ public class MenuAndTravelJobsTests
             Press(overlay.DawnButton);
             Assert.Equal(16f, overlay.Slider.value);
             run.RunFrames(1);
-            Assert.Equal("8 Hours", overlay.Hours.text);
-            Assert.StartsWith("Wake up at 6:", overlay.Wakeup.text);
+            Assert.Equal("8 hours", overlay.Hours.text);
+            Assert.Matches(@"^Wake up at 6:\d\d AM$", overlay.Wakeup.text);
+            Assert.Equal("Until rested", overlay.RestedButtonText.text);
             Press(overlay.SleepButton);
             Assert.False(overlay.gameObject.activeSelf);
             Assert.Same(BaseTask.Sleep, player.CurrentTask.BaseTask);

@@ -272,6 +272,7 @@ public class ProgressJobsTests
             BlessingDialog blessings = game.BlessingDialog;
             Assert.True(blessings.gameObject.activeSelf);
             run.RunFrames(1);
+            Assert.Equal("Harvest: a blessing on the harvest.", blessings.Cards[1].Text.text);
             Press(blessings.Cards[1].Button);
             Assert.False(blessings.gameObject.activeSelf);
             Assert.Equal(21, game.GetBlessing(2).Duration);
@@ -305,6 +306,7 @@ public class ProgressJobsTests
 
             Click(run, bridge, () => dialog.gameObject.activeSelf);
             Assert.Contains("Nails 2/3", dialog.DialogText.text);
+            Assert.Equal(("Yes", "No"), (dialog.YesButtonText.text, dialog.NoButtonText.text));
             Assert.False(dialog.YesButton.interactable);
             Press(dialog.NoButton);
             Assert.False(dialog.gameObject.activeSelf);
@@ -336,7 +338,8 @@ public class ProgressJobsTests
             Interactable boulder = WorldObject(38);
 
             Click(run, boulder, () => alert.gameObject.activeSelf);
-            Assert.Equal("Boulder Popup", alert.DialogText.text);
+            Assert.Equal("A boulder blocks the way.", alert.DialogText.text);
+            Assert.Equal("OK", alert.YesButtonText.text);
             Press(alert.YesButton);
             Assert.False(alert.gameObject.activeSelf);
             Assert.False(game.MenuOpen);

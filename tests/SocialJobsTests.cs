@@ -41,6 +41,7 @@ public class SocialJobsTests
     // The shown choice whose label starts with this text, or null.
     private static Button FindChoice(SpeechBubble2 bubble, string label)
     {
+        label = GameData.GetLocalizedUIString(label);
         foreach (Transform child in bubble.ButtonList)
         {
             if (child.gameObject.activeSelf && child.GetComponentInChildren<TextMeshProUGUI>().text.StartsWith(label))
@@ -528,6 +529,9 @@ public class SocialJobsTests
             Give(run, DeathCake, 1);
             SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
             Character ben = bubble.Character;
+            string[] labels = bubble.ButtonList.Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text).ToArray();
+            Assert.Contains("Talk", labels);
+            Assert.DoesNotContain(labels, label => label.Contains(" - "));
             Press(Choice(bubble, "Dialog - Gift"));
             run.RunFrames(1);
             Pick(run, DeathCake);
@@ -539,6 +543,8 @@ public class SocialJobsTests
             Assert.Equal((long)DeathReason.POISON, ben.GetStat("DeathReason"));
             Assert.Equal(ben, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == ben);
+            Click(run, WorldObject(10308), () => game.MailboxOverlay.gameObject.activeSelf);
+            Assert.Contains(game.MailboxOverlay.QuestItems.GetComponentsInChildren<TextMeshProUGUI>(), text => text.text == "Funeral for Ben");
         });
     }
 

@@ -78,7 +78,7 @@ public class TravelJobsTests
 
             Assert.Empty(run.Thrown);
             Assert.True(game.AlertDialog.gameObject.activeSelf);
-            Assert.Equal("Cave Alert", game.AlertDialog.DialogText.text);
+            Assert.Equal("This way is not open yet.", game.AlertDialog.DialogText.text);
             Assert.False(game.UnloadingScene);
             Assert.Equal(Scenes.FirstSection, SceneManager.GetActiveScene().name);
             Assert.False(SceneManager.GetSceneByName(Cave).isLoaded);
