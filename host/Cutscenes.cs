@@ -55,7 +55,7 @@ public static partial class Scenes
     // The cutscene holds for this many seconds of the game's time, with no line shown.
     public static DialogCutscenePiece Wait(float seconds)
     {
-        DialogCutscenePiece piece = new DialogCutscenePiece { Type = DialogCutscenePieceType.WAIT, Time = seconds };
+        DialogCutscenePiece piece = new DialogCutscenePiece { Type = DialogCutscenePieceType.TIME_SKIP, Time = seconds };
         SceneObjects.FillDefaults(piece);
         return piece;
     }

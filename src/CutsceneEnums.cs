@@ -20,5 +20,5 @@ public enum DialogCutscenePieceType
 {
     SPEECH,
     ANIMATE,
-    WAIT,
+    TIME_SKIP,
 }

@@ -11,7 +11,7 @@ public partial class GameData : MonoBehaviour
     /// <summary>
     /// Plays the dialog cutscene that StartCutscene set up, one piece a line. A SPEECH piece shows
     /// its line over the speaker and holds until the bubble is closed; an ANIMATE piece sets the
-    /// character's cutscene animation, which WalkingScript reads, and goes straight on; a WAIT
+    /// character's cutscene animation, which WalkingScript reads, and goes straight on; a TIME_SKIP
     /// piece holds for its Time in the game's (scaled) seconds. Time is the time spent on the
     /// current line. Past the last piece (where SkipCutscene also puts the
     /// line) the cutscene ends. Nothing runs while a menu is open or the screen fades.
@@ -77,7 +77,7 @@ public partial class GameData : MonoBehaviour
                     CurrentCutscene.Animation[character] = piece.AnimationType;
                 }
             }
-            else if (piece.Type == DialogCutscenePieceType.WAIT && CurrentCutscene.Time < piece.Time)
+            else if (piece.Type == DialogCutscenePieceType.TIME_SKIP && CurrentCutscene.Time < piece.Time)
             {
                 CurrentCutscene.Time += Time.deltaTime;
                 return;
