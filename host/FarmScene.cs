@@ -1,4 +1,4 @@
-// What the Game scene and its sections hold for farm work: the animals' and the shed's prefabs,
+// What the Game scene and its sections hold for farm work: the animals' and buildings' prefabs,
 // the drop that a catch lands as, the HUD's lantern panel, the collection book's categories, and
 // the pond's water spot, where the player stands to fish and from which the catch is drawn. The
 // player's water spot is the game's to set.
@@ -26,7 +26,9 @@ public static partial class Scenes
         {
             data.ConfigData.QualityStarSprites.All = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
         }
-        data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Shed).Prefab = ShedPrefab();
+        data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Shed).Prefab = BuildingPrefab("Shed", ShedDoor);
+        data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Barn).Prefab = BuildingPrefab("Barn", BarnDoor);
+        data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == BigBarn).Prefab = BuildingPrefab("Big Barn", BigBarnDoor);
         foreach (AnimalPrefab animal in data.ConfigData.AnimalPrefabs.Items)
         {
             animal.Prefab = AnimalRig(animal.Name);
@@ -61,21 +63,26 @@ public static partial class Scenes
         return Prefab(rig);
     }
 
-    // The shed as its prefab holds it: its door, the shed's child entity that opens its interior.
+    // The shed (and each barn) as its prefab holds it: its door, the building's child entity that
+    // opens its interior.
     private const long Shed = 16100;
     private const long ShedDoor = 251;
+    private const long Barn = 16501;
+    private const long BarnDoor = 226;
+    private const long BigBarn = 16502;
+    private const long BigBarnDoor = 246;
 
-    private static GameObject ShedPrefab()
+    private static GameObject BuildingPrefab(string name, long doorId)
     {
-        GameObject shed = new GameObject("Shed");
-        shed.SetActive(false);
+        GameObject building = new GameObject(name);
+        building.SetActive(false);
         GameObject door = InteractableObject("Door");
-        door.transform.SetParent(shed.transform);
+        door.transform.SetParent(building.transform);
         door.transform.localPosition = new Vector3(0f, 0f, -1f);
-        door.GetComponent<InteractableData>().BaseId = ShedDoor;
+        door.GetComponent<InteractableData>().BaseId = doorId;
         door.GetComponent<InteractableData>().IsChild = true;
         door.SetActive(true);
-        return Prefab(shed);
+        return Prefab(building);
     }
 
     private static Sprite BlankSprite()

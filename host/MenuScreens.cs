@@ -115,11 +115,13 @@ public static partial class Scenes
         ("Section_01_TownHall", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
         ("Section_01_Milliner", "Section_01_Transition", new Vector3(0f, 0f, -3f), FirstSection, "Milliner_Door"),
         ("Section_03_TentInterior", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
-        // The farm's own section (its grid), and the way out of a shed built there (the game
-        // takes the player to the shed's door outside).
+        // The farm's own section (its grid), and the way out of a shed or barn built there (the
+        // game takes the player to the building's door outside).
         (FirstSection, "Section_02_Transition", new Vector3(-50f, 0f, -50f), "Section_02", "Section_00_Transition"),
         ("Section_02", "Section_00_Transition", new Vector3(30f, 0f, 10f), FirstSection, "Section_02_Transition"),
         ("Section_02_Shed_Interior", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
+        ("Section_02_Interior_AnimalBarn_01", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
+        ("Section_02_Interior_AnimalBarn_02", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
     };
 
     private static void PlaceDoors(string section)

@@ -350,6 +350,7 @@ public partial class GameData : MonoBehaviour
 						}
 
 						this._atlas.DestinationsBySceneAndName[sceneUid][kvp.Key] = copy;
+						info.Destinations.Add(copy);
 					}
 
 					// Distances are copied with both ends remapped. Every neighbour in a template

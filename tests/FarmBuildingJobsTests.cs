@@ -23,6 +23,10 @@ public class FarmBuildingJobsTests
     private const long FarmGround = 16101;
     private const long ShedDoor = 251;
     private const string ShedInterior = "Section_02_Shed_Interior";
+    private const long BarnDoor = 226;
+    private const string BarnInterior = "Section_02_Interior_AnimalBarn_01";
+    private const long MilkPail = 9217;
+    private const long Milk = 3507;
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
@@ -156,7 +160,7 @@ public class FarmBuildingJobsTests
             Assert.False(chooser.gameObject.activeSelf);
             Assert.Equal(new[] { cow }, game.BuildingInfos[barn].Animals);
             // Its home is the barn's first stall, in the barn's own interior scene.
-            Assert.Equal("Barn:" + barn.UId, cow.Location.Scene);
+            Assert.Equal(BarnInterior + ":" + barn.UId, cow.Location.Scene);
             Assert.Equal("Stall0", cow.Location.First.Name);
             Press(game.AnimalOverlay.CloseButtons[0]);
             Assert.False(game.AnimalOverlay.gameObject.activeSelf);
@@ -167,8 +171,26 @@ public class FarmBuildingJobsTests
             SaveAndLoad(run);
             Entity loaded = run.Game.BuildingInfos.Keys.Single(e => e.UId == barn.UId);
             Character housed = Assert.Single(run.Game.BuildingInfos[loaded].Animals);
-            Assert.Equal("Barn:" + barn.UId, housed.Location.Scene);
+            Assert.Equal(BarnInterior + ":" + barn.UId, housed.Location.Scene);
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<WalkingScript>(), w => w.Character == housed);
+
+            // Overnight the cow fills with a day's milk. On the farm's grid the barn's door opens
+            // its interior, where the cow stands at its stall and is milked; the player walks out
+            // by the barn's door.
+            RunToNextDay(run);
+            run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            Click(run, WorldObject(BarnDoor), () => Loaded(run, BarnInterior));
+            Assert.Equal(BarnInterior + ":" + barn.UId, run.Game._atlas.CurrentScene);
+            animal = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == housed);
+            Assert.Equal(Vector3.zero, animal.transform.position);
+            Give(run, MilkPail, 1);
+            Press("Alpha1");
+            run.RunFrames(1);
+            ClickAnimal(run, animal);
+            run.RunUntil(() => Count(run.Game, Milk) == 1 || run.Thrown.Count > 0, 300);
+            Assert.Equal(1, Count(run.Game, Milk));
+            WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
             Assert.Empty(run.Thrown);
         }
     }

@@ -278,7 +278,7 @@ public class FarmWorkJobsTests
             // The cow is the player's and is led to the barn's stall.
             Assert.Equal(0, Coins(game));
             Assert.Same(game.PlayerCharacter, cow.Owner);
-            Assert.Equal("Barn:" + barn.UId, cow.Location.Scene);
+            Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, cow.Location.Scene);
             Press(shop.CancelButtons[0].GetComponent<Button>());
             run.RunFrames(1);
             Assert.Empty(run.Thrown);
