@@ -111,6 +111,10 @@ public static partial class Scenes
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),
         // The path to the forest field, where the Bake-Off is held.
         (FirstSection, "Section_04_ForestField_Transition", new Vector3(45f, 0f, 0f), "Section_04_ForestField", "Section_00_Transition"),
+        // The road to the town (Section_01), where the lanterns are released and the animals
+        // shown, and back.
+        (FirstSection, "Section_01_Transition", new Vector3(0f, 0f, -60f), "Section_01", "Section_00_Transition"),
+        ("Section_01", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_01_Transition"),
         (FirstSection, "Section_05_Graveyard_Transition", new Vector3(-40f, 0f, 40f), "Section_05_Graveyard", "Section_00_Transition"),
         ("Section_01_TownHall", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
         ("Section_01_Milliner", "Section_01_Transition", new Vector3(0f, 0f, -3f), FirstSection, "Milliner_Door"),

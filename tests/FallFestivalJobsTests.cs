@@ -82,6 +82,12 @@ public class FallFestivalJobsTests
             Assert.Equal("F_AnimalSpot_02", cow.Animal.Location.First.Name);
             Leave(run, bubble);
 
+            // The road from the village leads to the town, where the cow stands in the pen, and
+            // back.
+            WalkThrough(run, new Vector3(0f, 0f, -60f), "Section_01");
+            Assert.Equal(new Vector3(10f, 0f, 0f), Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == cow.Animal).transform.position);
+            WalkThrough(run, new Vector3(0f, 0f, -20f), Scenes.FirstSection);
+
             // At two the grange is judged: the turnip (a crop, twice its 30), the bread (40) and
             // the fish (60) make the 150 that wins its coins.
             RunToTimeOfDay(run, 14 * 3600);
