@@ -109,8 +109,9 @@ public static partial class Scenes
         ("Section_05_Special", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_05_Special_Transition"),
         ("Section_05_Special", "Section_08_Limbo_Transition", new Vector3(10f, 0f, 10f), "Section_08_Limbo", "Section_05_Special_Transition"),
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),
-        // The path to the forest field, where the Bake-Off is held.
+        // The path to the forest field, where the Bake-Off is held, and back.
         (FirstSection, "Section_04_ForestField_Transition", new Vector3(45f, 0f, 0f), "Section_04_ForestField", "Section_00_Transition"),
+        ("Section_04_ForestField", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_04_ForestField_Transition"),
         // The road to the town (Section_01), where the lanterns are released and the animals
         // shown, and back.
         (FirstSection, "Section_01_Transition", new Vector3(0f, 0f, -60f), "Section_01", "Section_00_Transition"),

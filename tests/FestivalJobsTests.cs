@@ -401,6 +401,38 @@ public class FestivalJobsTests
     }
 
     [Fact]
+    public void AtTheBakeOffThePlayerWhoWalksOutOfTheVenueMidContestIsAskedAndLeavesForTheVillageWithTheirOwnItems()
+    {
+        const long Wheat = 9201;
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Wheat, 3);
+            NeedsOff(run);
+            RunToHoliday(run, 33, MailType.BAKE_OFF, "BakeOff");
+            RunToTimeOfDay(run, 9 * 3600);
+            WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
+            BakeOffData bakeOff = game.BakeOffData;
+            Press(Choice(TalkTo(run, bakeOff.Judges[0].FullName), "Dialog - Bake Off"));
+            run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
+            Assert.Equal(0, Count(game, Wheat));
+
+            // The way back to the village asks first; leaving ends the contest and gives the
+            // player's items back.
+            WalkTo(run, new Vector3(0f, 0f, -20f), () => game.YesNoDialog.gameObject.activeSelf);
+            run.RunFrames(1);
+            Assert.Equal("Bake Off - Leave Alert", game.YesNoDialog.DialogText.text);
+            Press(game.YesNoDialog.YesButton);
+            run.RunUntil(() => (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Scenes.FirstSection && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
+            Assert.Equal(Scenes.FirstSection, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(bakeOff.Finished);
+            Assert.False(bakeOff.Running);
+            Assert.Equal(3, Count(game, Wheat));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    [Fact]
     public void AtTheCraftingContestThePlayerWhoJoinsWithTheHostEntersTheCraftThatMatchesTheJudgesAtThreeAndWinsItsPrize()
     {
         long[] entries = { 16360, 16361, 16362, 16363, 16364, 16365 };
