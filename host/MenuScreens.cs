@@ -112,18 +112,25 @@ public static partial class Scenes
         ("Section_05_Special", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_05_Special_Transition"),
         ("Section_05_Special", "Section_08_Limbo_Transition", new Vector3(10f, 0f, 10f), "Section_08_Limbo", "Section_05_Special_Transition"),
         ("Section_08_Limbo", "Section_05_Special_Transition", new Vector3(0f, 0f, -20f), "Section_05_Special", "Section_08_Limbo_Transition"),
-        // The path to the forest field, where the Bake-Off is held.
+        // The path to the forest field, where the Bake-Off is held, and back.
         (FirstSection, "Section_04_ForestField_Transition", new Vector3(45f, 0f, 0f), "Section_04_ForestField", "Section_00_Transition"),
+        ("Section_04_ForestField", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_04_ForestField_Transition"),
+        // The road to the town (Section_01), where the lanterns are released and the animals
+        // shown, and back.
+        (FirstSection, "Section_01_Transition", new Vector3(0f, 0f, -60f), "Section_01", "Section_00_Transition"),
+        ("Section_01", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_01_Transition"),
         (FirstSection, "Section_05_Graveyard_Transition", new Vector3(-40f, 0f, 40f), "Section_05_Graveyard", "Section_00_Transition"),
         ("Section_05_Graveyard", "Section_00_Transition", new Vector3(0f, 0f, -10f), FirstSection, "Section_05_Graveyard_Transition"),
         ("Section_01_TownHall", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
         ("Section_01_Milliner", "Section_01_Transition", new Vector3(0f, 0f, -3f), FirstSection, "Milliner_Door"),
         ("Section_03_TentInterior", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
-        // The farm's own section (its grid), and the way out of a shed built there (the game
-        // takes the player to the shed's door outside).
+        // The farm's own section (its grid), and the way out of a shed or barn built there (the
+        // game takes the player to the building's door outside).
         (FirstSection, "Section_02_Transition", new Vector3(-50f, 0f, -50f), "Section_02", "Section_00_Transition"),
         ("Section_02", "Section_00_Transition", new Vector3(30f, 0f, 10f), FirstSection, "Section_02_Transition"),
         ("Section_02_Shed_Interior", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
+        ("Section_02_Interior_AnimalBarn_01", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
+        ("Section_02_Interior_AnimalBarn_02", "Section_02_Transition", new Vector3(0f, 0f, -6f), "Section_02", ""),
     };
 
     private static void PlaceDoors(string section)
