@@ -175,22 +175,23 @@ public partial class GameData : MonoBehaviour
             return;
         }
         long now = CurrentSimulation.CurrentTime.CurrentTime;
-        // The blood moon's ghosts are made with the day and are nowhere until their hours: each
-        // then appears at the place the scheduler gave them (in the player's section too), where
-        // it stays until the ghosts leave.
-        foreach (Character ghost in CurrentSimulation.GhostBills.Where(g => g.Location == null && Scheduler.Schedule.ContainsKey(g)))
+        // A character who is nowhere yet (one the game made during the year, the blood moon's
+        // ghosts before their hours, Limbo's) appears where the day books them once their hours
+        // have come, and goes on through the day from there as the placed villagers do.
+        foreach (Character character in CurrentSimulation.Characters.Where(c => c.Location == null && c != PlayerCharacter && !c.IsBaby() && Scheduler.Schedule.ContainsKey(c)).ToList())
         {
-            ScheduleSlot hours = GetCurrentSlot(ghost, now);
-            if (hours != null)
+            ScheduleSlot hours = GetCurrentSlot(character, now);
+            Slot slot = hours != null ? ScheduledSlotToSlot(hours, character, now) : null;
+            UnityDestination place = slot != null ? PlaceOf(slot) : null;
+            if (place != null)
             {
-                UnityDestination place = _atlas.DestinationsBySceneAndName[hours.Slot.Scene][hours.Slot.Location];
-                ghost.Location = new UnityLocation() { Scene = place.Scene, First = place, LastKnownLocation = new SerializableVector3(place.Position) };
-                if (place.Scene == _currentScene)
-                {
-                    CreateNPCInScene(ghost, ghost.Location);
-                }
+                character.Location = new UnityLocation() { Scene = place.Scene, First = place, LastKnownLocation = new SerializableVector3(place.Position) };
+                ReservedLocations.Add(place);
+                CurrentSlot[character] = slot;
+                QueueNextMove(character, null, now);
             }
         }
+        UpdateCharactersInSection();
         foreach (KeyValuePair<Character, Tuple<long, UnityDestination, int, float>> move in NextMove.Where(kvp => kvp.Value.Item1 <= now).ToList())
         {
             Character character = move.Key;
@@ -252,32 +253,7 @@ public partial class GameData : MonoBehaviour
 
         Slot nextSlot = slots.Item2;
         NextSlot[character] = nextSlot;
-        UnityDestination moveDestination = null;
-        if (nextSlot != null && nextSlot.Type == SlotType.LOCATION)
-        {
-            moveDestination = _atlas.DestinationsBySceneAndName[nextSlot.Scene][nextSlot.Location];
-        }
-        else if (nextSlot != null && nextSlot.Type == SlotType.LOCATION_GROUP)
-        {
-            var group = ConfigData.LocationGroups.Groups.First(g => g.Name == nextSlot.Group);
-            List<UnityDestination> destinations = new List<UnityDestination>();
-            for (int i = 0; i < group.Scenes.Length; i++)
-            {
-                var destination = _atlas.DestinationsBySceneAndName[group.Scenes[i]][group.Locations[i]];
-                if (!ReservedLocations.Contains(destination))
-                    destinations.Add(destination);
-            }
-            // As in SetNPCsToScheduledAreas, a group with every spot reserved is shared.
-            if (destinations.Count > 0)
-            {
-                moveDestination = destinations[r.Next(destinations.Count)];
-            }
-            else
-            {
-                int rIndex = r.Next(group.Scenes.Length);
-                moveDestination = _atlas.DestinationsBySceneAndName[group.Scenes[rIndex]][group.Locations[rIndex]];
-            }
-        }
+        UnityDestination moveDestination = nextSlot != null ? PlaceOf(nextSlot) : null;
 
         if (moveDestination == null)
         {
@@ -289,5 +265,55 @@ public partial class GameData : MonoBehaviour
             : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
         NextMove[character] = new Tuple<long, UnityDestination, int, float>(begins + slots.Item3 - Math.Max(1, travelTime), moveDestination, nextSlot.WalkOverride, 0);
         ReservedLocations.Add(moveDestination);
+    }
+
+    /// <summary>
+    /// The place a slot goes to, as SetNPCsToScheduledAreas finds it: a location's own, or a free
+    /// spot of a group (any spot of it when every one is reserved); null for other slots.
+    /// </summary>
+    UnityDestination PlaceOf(Slot slot)
+    {
+        if (slot.Type == SlotType.LOCATION)
+        {
+            return _atlas.DestinationsBySceneAndName[slot.Scene][slot.Location];
+        }
+        if (slot.Type != SlotType.LOCATION_GROUP)
+        {
+            return null;
+        }
+        var group = ConfigData.LocationGroups.Groups.First(g => g.Name == slot.Group);
+        List<UnityDestination> destinations = new List<UnityDestination>();
+        for (int i = 0; i < group.Scenes.Length; i++)
+        {
+            var destination = _atlas.DestinationsBySceneAndName[group.Scenes[i]][group.Locations[i]];
+            if (!ReservedLocations.Contains(destination))
+                destinations.Add(destination);
+        }
+        if (destinations.Count > 0)
+        {
+            return destinations[r.Next(destinations.Count)];
+        }
+        int rIndex = r.Next(group.Scenes.Length);
+        return _atlas.DestinationsBySceneAndName[group.Scenes[rIndex]][group.Locations[rIndex]];
+    }
+
+    /// <summary>
+    /// Keeps the loaded section's characters as a scene load gives them (SceneLoaded): one whose
+    /// place has come to be this section (docked, walked in, made or booked here) gets its object
+    /// there, and one whose place has left it loses its object.
+    /// </summary>
+    void UpdateCharactersInSection()
+    {
+        foreach (Character c in CurrentSimulation.AllCharacters.Where(c => c != PlayerCharacter && c.Location != null && c.Location.First != null && c.Location.Scene == _currentScene && !c.IsBaby() && !_walkingScripts.ContainsKey(c) && (CurrentSimulation.Characters.Contains(c) || CurrentSimulation.CutsceneCharacters.Contains(c))).ToList())
+        {
+            CreateNPCInScene(c, c.Location);
+        }
+        foreach (Character c in _charactersPrefab.Keys.Where(c => c.Location == null || c.Location.Scene != _currentScene).ToList())
+        {
+            Destroy(_charactersPrefab[c]);
+            _charactersPrefab.Remove(c);
+            _walkingScripts.Remove(c);
+            _navAgents.Remove(c);
+        }
     }
 }

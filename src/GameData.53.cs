@@ -21,8 +21,8 @@ public partial class GameData : MonoBehaviour
                 continue;
             }
             UnityDestination seat = _atlas.DestinationsBySceneAndName["Section_04_ForestField"]["BakeOff_Judge_0" + (i + 1)];
-            // A judge the game made during the year and never placed (it has no schedule) is
-            // nowhere to walk from: it comes to its seat.
+            // A judge who is nowhere yet (one the game made, before the day books its place)
+            // has nowhere to walk from: it comes to its seat.
             if (judge.Location == null)
             {
                 judge.Location = new UnityLocation() { Scene = seat.Scene, First = seat, LastKnownLocation = new SerializableVector3(seat.Position) };

@@ -50,6 +50,13 @@ public partial class Scheduler
                     }
                 }
 
+                // Limbo's characters stand the whole day at their place down in Limbo.
+                foreach (Character limbo in _limbos.Where(c => c != gameData.PlayerCharacter))
+                {
+                    ProfessionSlot place = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_08_Limbo", Location = "Limbo_Ghosts" };
+                    AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
+                }
+
                 // Work. Higher priority shifts are placed first and an overlapping lower one is
                 // dropped. Apprentices work the apprentice shifts, a profession on an expedition
                 // goes there instead of its shifts of no higher priority, and sawmill workers work

@@ -20,12 +20,14 @@ public class GhostJobsTests
             GameData game = run.Game;
             FestivalJobsTests.NeedsOff(run);
             // West out of the village to the witch's cottage ground, and down to Limbo, where its
-            // guide speaks the first time; then back home.
+            // guide, who stands there all day, speaks the first time; then back home.
             WalkThrough(run, new Vector3(-45f, 0f, 0f), "Section_05_Special");
             WalkThrough(run, new Vector3(10f, 0f, 10f), "Section_08_Limbo");
             run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
             Assert.Equal("Limbo", game.CurrentCutscene.DialogCutscene.name);
-            FestivalJobsTests.SkipCutscene(run);
+            Character guide = game.CurrentSimulation.LimboBills[0];
+            Assert.Equal("Limbo_Ghosts", guide.Location.First.Name);
+            FestivalJobsTests.Hear(run, (guide, "So you found the way down. This is where the village's dead wait."), (guide, "When the moon turns red, we walk among the living again."));
             Assert.Contains("Section_08_Limbo", game.PlayedCutscenes);
             WalkThrough(run, new Vector3(0f, 0f, -20f), "Section_05_Special");
             WalkThrough(run, new Vector3(0f, 0f, -20f), Scenes.FirstSection);

@@ -542,10 +542,39 @@ public class SocialJobsTests
         });
     }
 
+    // The shopkeeper dead of the death cake leaves the shop to the doctor, and the doctor's
+    // place open; the next boat (the Bake-Off's day) brings a new villager whom the game makes
+    // for it, who from the next morning walks through the day that the schedule gives them: at
+    // ten they are at their work's place in the square, where the player finds them.
+    [Fact]
+    public void TheVillagerWhomTheBoatBringsAfterADeathGoesAboutTheirDayFromTheNextMorning()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.NeedsOff(run);
+            List<Character> first = game.CurrentSimulation.AllCharacters.ToList();
+            Give(run, DeathCake, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, DeathCake);
+            Close(run, bubble);
+
+            FestivalJobsTests.RunToDayOfYear(run, 34);
+            Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c));
+            FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
+            ScheduleSlot work = game.Scheduler.Schedule[made].Single(slot => slot.Item1 <= 10 * 3600 && 10 * 3600 < slot.Item2).Item3;
+            Assert.Equal(ScheduleSlotType.PROFESSION, work.Type);
+            Assert.Equal(work.Slot.Location, made.Location.First.Name);
+            Assert.Same(made, TalkTo(run, made.FullName).Character);
+        });
+    }
+
     // E9: Cora Flint dies of the death cake; on her funeral day her son Tom walks to the
     // graveyard, where he speaks, and the other mourners have their places there through the
-    // funeral's hours. The player walks through the graveyard gate at the funeral and finds
-    // Tom at the speaker's place.
+    // funeral's hours. The player goes through the graveyard gate in the morning and waits: Tom
+    // walks in, is seen there and takes the speaker's place; after the funeral he walks out and
+    // is gone.
     [Fact]
     public void OnTheFuneralDayTheMournersGoToTheGraveyardWhereThePlayerAttends()
     {
@@ -564,8 +593,9 @@ public class SocialJobsTests
             NextMorning(run);
 
             SocialParameters social = game.ConfigData.SocialParameters;
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.FuneralStartTime + 1800 || run.Thrown.Count > 0, 6000);
             WalkInto(run, "Section_05_Graveyard_Transition", "Section_05_Graveyard");
+            Assert.NotEqual("Section_05_Graveyard", tom.Location.Scene);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.FuneralStartTime + 1800 || run.Thrown.Count > 0, 6000);
 
             Tuple<long, long, ScheduleSlot>[] funeral = game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == ScheduleSlotType.FUNERAL).ToArray();
             Assert.InRange(funeral.Length, social.MinFuneral, social.MaxFuneral);
@@ -573,7 +603,10 @@ public class SocialJobsTests
             Assert.All(funeral, slot => Assert.Equal(new Tuple<long, long>(social.FuneralStartTime, social.FuneralEndTime), new Tuple<long, long>(slot.Item1, slot.Item2)));
             Assert.Equal("Funeral_Speaker", funeral.Single(slot => slot.Item3.Character == tom).Item3.Slot.Location);
             Assert.Equal("Funeral_Speaker", tom.Location.First.Name);
+            Assert.False(tom.Location.Traveling);
             Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
+            run.RunUntil(() => tom.Location.Scene != "Section_05_Graveyard" || run.Thrown.Count > 0, 6000);
+            Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
         });
     }
 
