@@ -9,7 +9,7 @@ public partial class Scheduler
     /// <summary>
     /// Takes one step of building the day set up by CalculateSchedule; _step counts the steps taken
     /// and _done is set after the last one. The fixed parts of the day come first and the free
-    /// ones fill what is left: the day's funeral, the blood moon's ghosts and work, sleep and
+    /// ones fill what is left: the day's funeral, the blood moon's ghosts, Limbo's and work, sleep and
     /// babies, meals, house chores, store visits, hobbies, meetings, and last the evening sleep,
     /// which the earlier steps may have pushed later. Times are seconds of the day, and every
     /// random choice comes from _r, so a seed rebuilds the day.
@@ -48,6 +48,13 @@ public partial class Scheduler
                         long end = Math.Min(hours.End, 24 * 3600);
                         AddSlot(_calculatedSchedule, _intervals, ghost, hours.Start, end, new ScheduleSlot(berth, hours.Start, end, ghost, _inProgressDay), true);
                     }
+                }
+
+                // Limbo's characters stand the whole day at their place down in Limbo.
+                foreach (Character limbo in _limbos.Where(c => c != gameData.PlayerCharacter))
+                {
+                    ProfessionSlot place = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_08_Limbo", Location = "Limbo_Ghosts" };
+                    AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
                 }
 
                 // Work. Higher priority shifts are placed first and an overlapping lower one is
