@@ -343,21 +343,8 @@ public class FestivalJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Give(run, Wheat, 3);
-            NeedsOff(run);
-            RunToHoliday(run, 33, MailType.BAKE_OFF, "BakeOff");
-
-            // From eight the judges wait at the forest field, where the path from the village
-            // leads; the first judge takes the sign-up.
-            RunToTimeOfDay(run, 9 * 3600);
-            WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
-            BakeOffData bakeOff = game.BakeOffData;
+            BakeOffData bakeOff = SignUpForTheBakeOff(run, Wheat);
             Character judge = bakeOff.Judges[0];
-            SpeechBubble2 bubble = TalkTo(run, judge.FullName);
-            Press(Choice(bubble, "Dialog - Bake Off"));
-
-            // At eleven the contest starts at the counter, with the player's own items put away.
-            run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
             Assert.Empty(run.Thrown);
             Assert.True(bakeOff.Accepted);
             Assert.Equal(11, game.CurrentSimulation.CurrentTime.GetHour());
@@ -386,7 +373,7 @@ public class FestivalJobsTests
             Assert.Equal(1, Count(game, dish.ProductId));
 
             // The judge takes the dish for its points and asks for another.
-            bubble = TalkTo(run, bakeOff.Judges[0].FullName);
+            SpeechBubble2 bubble = TalkTo(run, bakeOff.Judges[0].FullName);
             Press(Choice(bubble, "Give " + BaseItem.AllItemsById[dish.ProductId].GetDisplayName()));
             Assert.Equal(0, Count(game, dish.ProductId));
             Assert.Equal(10, bakeOff.TotalScore);
@@ -411,6 +398,23 @@ public class FestivalJobsTests
         }
     }
 
+    // The player brings three wheat to the Bake-Off. From eight the judges wait at the forest
+    // field, where the path from the village leads; the first judge takes the sign-up. At eleven
+    // the contest starts at the counter, with the player's own items put away.
+    static BakeOffData SignUpForTheBakeOff(GameRun run, long wheat)
+    {
+        GameData game = run.Game;
+        Give(run, wheat, 3);
+        NeedsOff(run);
+        RunToHoliday(run, 33, MailType.BAKE_OFF, "BakeOff");
+        RunToTimeOfDay(run, 9 * 3600);
+        WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
+        BakeOffData bakeOff = game.BakeOffData;
+        Press(Choice(TalkTo(run, bakeOff.Judges[0].FullName), "Dialog - Bake Off"));
+        run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
+        return bakeOff;
+    }
+
     [Fact]
     public void AtTheBakeOffThePlayerWhoWalksOutOfTheVenueMidContestIsAskedAndLeavesForTheVillageWithTheirOwnItems()
     {
@@ -418,21 +422,14 @@ public class FestivalJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Give(run, Wheat, 3);
-            NeedsOff(run);
-            RunToHoliday(run, 33, MailType.BAKE_OFF, "BakeOff");
-            RunToTimeOfDay(run, 9 * 3600);
-            WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
-            BakeOffData bakeOff = game.BakeOffData;
-            Press(Choice(TalkTo(run, bakeOff.Judges[0].FullName), "Dialog - Bake Off"));
-            run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
+            BakeOffData bakeOff = SignUpForTheBakeOff(run, Wheat);
             Assert.Equal(0, Count(game, Wheat));
 
             // The way back to the village asks first; leaving ends the contest and gives the
             // player's items back.
             WalkTo(run, new Vector3(0f, 0f, -20f), () => game.YesNoDialog.gameObject.activeSelf);
             run.RunFrames(1);
-            Assert.Equal("Bake Off - Leave Alert", game.YesNoDialog.DialogText.text);
+            Assert.Equal("Leave the Bake-Off?", game.YesNoDialog.DialogText.text);
             Press(game.YesNoDialog.YesButton);
             run.RunUntil(() => (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Scenes.FirstSection && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
             Assert.Equal(Scenes.FirstSection, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
