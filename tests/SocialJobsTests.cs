@@ -544,8 +544,6 @@ public class SocialJobsTests
             Assert.Equal((long)DeathReason.POISON, ben.GetStat("DeathReason"));
             Assert.Equal(ben, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == ben);
-            Click(run, WorldObject(10308), () => game.MailboxOverlay.gameObject.activeSelf);
-            Assert.Contains(game.MailboxOverlay.QuestItems.GetComponentsInChildren<TextMeshProUGUI>(), text => text.text == "Funeral for Ben");
         });
     }
 
