@@ -331,10 +331,12 @@ public class SocialJobsTests
             TurnHungerOff(run);
             Character ben = Marry(run);
             BabyDialog baby = game.BabyDialog;
-            for (int night = 0; night < 15 && !baby.gameObject.activeSelf && run.Thrown.Count == 0; night++)
+            // The wish comes by chance (a quarter a night): forty nights leave it nearly sure.
+            for (int night = 0; night < 40 && !baby.gameObject.activeSelf && run.Thrown.Count == 0; night++)
             {
                 SleepTheNight(run);
             }
+            Assert.Empty(run.Thrown);
             Assert.True(baby.gameObject.activeSelf);
             Press(baby.YesButton);
             Press(baby.PregnantButton);
