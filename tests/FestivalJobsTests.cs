@@ -410,6 +410,8 @@ public class FestivalJobsTests
         RunToTimeOfDay(run, 9 * 3600);
         WalkTo(run, new Vector3(45f, 0f, 0f), () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Section_04_ForestField" && !game.UnloadingScene && !game.Fading);
         BakeOffData bakeOff = game.BakeOffData;
+        // A judge who had far to come may still be on the way: the player waits for the first.
+        run.RunUntil(() => GameObject.Find(bakeOff.Judges[0].FullName) != null || run.Thrown.Count > 0, 3000);
         Press(Choice(TalkTo(run, bakeOff.Judges[0].FullName), "Dialog - Bake Off"));
         run.RunUntil(() => (bakeOff.Running && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 900);
         return bakeOff;
