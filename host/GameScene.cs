@@ -33,7 +33,8 @@ public static partial class Scenes
         ConfigData config = SceneObjects.Add<ConfigData>(root, c => FillConfig(c, (JObject)scene["ConfigData"]));
         SpawnData spawnData = SceneObjects.Add<SpawnData>(root);
         SpawnIds spawnIds = SceneObjects.Add<SpawnIds>(root, ids => ids.Infos = scene["SpawnIds"].ToObject<SpawnerInfo[]>());
-        SceneObjects.Add<AllSceneEntities>(root);
+        // The entities that the interiors' template scenes hold (the barns' feeders).
+        SceneObjects.Add<AllSceneEntities>(root, all => all.Entities = scene["AllSceneEntities"].ToObject<EntityInfo[]>());
         // Runs each world object's update (its setup once the scene has loaded).
         SceneObjects.Add<InteractableUpdater>(root);
         GameData data = SceneObjects.Add<GameData>(root, d =>

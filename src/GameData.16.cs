@@ -3229,6 +3229,12 @@ public partial class GameData : MonoBehaviour
                 {
                     RemoveBoatCharacter(FallFestivalData.Animals[i]);
                 }
+                // The day after the festival the entered animal goes home with the others, once.
+                if (!FallFestivalData.ReturnedAnimals)
+                {
+                    FallFestivalData.ReturnedAnimals = true;
+                    ResetHouseSpots();
+                }
             }
         }
 

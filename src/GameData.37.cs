@@ -67,7 +67,14 @@ public partial class GameData : MonoBehaviour
             }
             if (!_atlas.DestinationsBySceneAndName[destination.Scene].ContainsKey(destination.Name))
             {
-                _atlas.DestinationsBySceneAndName[destination.Scene][destination.Name] = new UnityDestination(destination);
+                // With its distances to its scene's places, as UpdateEntities gave them.
+                UnityDestination made = new UnityDestination(destination);
+                _atlas.LocalDistances[made] = new Dictionary<UnityDestination, float>();
+                foreach (UnityDestination other in _atlas.DestinationsBySceneAndName[destination.Scene].Values)
+                {
+                    _atlas.LocalDistances[made][other] = _atlas.LocalDistances[other][made] = Vector3.Distance(made.Position, other.Position);
+                }
+                _atlas.DestinationsBySceneAndName[destination.Scene][destination.Name] = made;
             }
         }
 

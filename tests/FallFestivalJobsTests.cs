@@ -121,7 +121,13 @@ public class FallFestivalJobsTests
             SpinWheelSection prize = wheel.Sections.FirstOrDefault(section => section.Min <= angle && angle <= section.Max);
             Assert.Equal(coins - 25 + (prize == null ? 0 : prize.ItemNum), Count(game, Coin));
             Leave(run, bubble);
+
+            // The day after, the cow is back at its stall in the farm's barn.
+            RunToNextDay(run);
+            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
             Assert.Empty(run.Thrown);
+            Assert.Equal("Section_02_Interior_AnimalBarn_01:" + game.BuildingInfos.Keys.Single().UId, cow.Animal.Location.Scene);
+            Assert.Equal("Stall0", cow.Animal.Location.First.Name);
         }
     }
 }

@@ -23,10 +23,11 @@ public class FarmBuildingJobsTests
     private const long FarmGround = 16101;
     private const long ShedDoor = 251;
     private const string ShedInterior = "Section_02_Shed_Interior";
-    private const long BarnDoor = 226;
     private const string BarnInterior = "Section_02_Interior_AnimalBarn_01";
     private const long MilkPail = 9217;
     private const long Milk = 3507;
+    private const long Feeder = 24;
+    private const long Feed = 3319;
 
     // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
     private static void UsePad(GameRun run)
@@ -153,8 +154,8 @@ public class FarmBuildingJobsTests
             Press(game.AnimalOverlay.HouseButton);
             run.RunFrames(1);
             Assert.True(chooser.gameObject.activeSelf);
-            UpgradePanelData panel = Assert.Single(chooser.Panels);
-            Assert.Same(barn, panel.Entity);
+            UpgradePanelData panel = chooser.Panels.Single(p => p.Entity == barn);
+            Assert.Equal("1/2", chooser.Panels.Single(p => p.Entity != barn).Panel.StatusText.text);
             Assert.Equal("0/2", panel.Panel.StatusText.text);
             Press(panel.Panel.ActionButton);
             Assert.False(chooser.gameObject.activeSelf);
@@ -165,6 +166,8 @@ public class FarmBuildingJobsTests
             Press(game.AnimalOverlay.CloseButtons[0]);
             Assert.False(game.AnimalOverlay.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
+            WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
+            WalkThrough(run, new Vector3(30f, 0f, 10f), Scenes.FirstSection);
 
             // It lives there: saved and loaded, the game finds the cow in the barn and no longer by
             // the farmhouse.
@@ -180,8 +183,7 @@ public class FarmBuildingJobsTests
             RunToNextDay(run);
             run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
             WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
-            Click(run, WorldObject(BarnDoor), () => Loaded(run, BarnInterior));
-            Assert.Equal(BarnInterior + ":" + barn.UId, run.Game._atlas.CurrentScene);
+            EnterBarn(run, loaded);
             animal = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == housed);
             Assert.Equal(Vector3.zero, animal.transform.position);
             Give(run, MilkPail, 1);
@@ -190,7 +192,18 @@ public class FarmBuildingJobsTests
             ClickAnimal(run, animal);
             run.RunUntil(() => Count(run.Game, Milk) == 1 || run.Thrown.Count > 0, 300);
             Assert.Equal(1, Count(run.Game, Milk));
+
+            // The barn's feeder takes feed from the bag, and overnight the cow eats one.
+            Give(run, Feed, 5);
+            Interactable feeder = WorldObject(Feeder);
+            ChestScreen screen = run.Game.ChestScreen;
+            Click(run, feeder, () => screen.gameObject.activeSelf);
+            screen.SellableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null && box.GetBaseItem().Id == Feed).OnPointerClick(true);
+            Press(screen.CancelButtons[0].GetComponent<UnityEngine.UI.Button>());
+            Assert.Equal(5, feeder.Data.Entity.EntityState.Inventory[0][0].Item2);
             WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
+            RunToNextDay(run);
+            Assert.Equal(4, feeder.Data.Entity.EntityState.Inventory[0][0].Item2);
             Assert.Empty(run.Thrown);
         }
     }
@@ -224,8 +237,7 @@ public class FarmBuildingJobsTests
             Press(panel.Panel.ActionButton);
             Assert.False(game.BuildingMenu.gameObject.activeSelf);
             CloseBubble(run);
-            Entity big = game.BuildingInfos.Keys.Single();
-            Assert.Equal(BigBarn, big.EntityState.Base.Id);
+            Entity big = game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == BigBarn);
             Assert.Equal(barn.UId, big.UId);
             Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == big));
             Assert.Equal(0, Count(game, Wood));
@@ -238,8 +250,7 @@ public class FarmBuildingJobsTests
             Assert.False(game.BuildingMenu.gameObject.activeSelf);
             Place(run, new Vector2(1f, 0f));
             Assert.True(game.BuildingMenu.gameObject.activeSelf);
-            Entity moved = game.BuildingInfos.Keys.Single();
-            Assert.Equal(BigBarn, moved.EntityState.Base.Id);
+            Entity moved = game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == BigBarn);
             Assert.NotEqual(big.UId, moved.UId);
             Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == moved));
             Assert.DoesNotContain(farm.Entities.SelectMany(row => row), tile => tile == big);
@@ -250,7 +261,7 @@ public class FarmBuildingJobsTests
             run.RunFrames(1);
             Press(game.YesNoDialog.YesButton);
             run.RunFrames(1);
-            Assert.Empty(game.BuildingInfos);
+            Assert.DoesNotContain(game.BuildingInfos.Keys, e => e.EntityState.Base.Id == BigBarn);
             Assert.All(farm.Entities.SelectMany(row => row), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
             Assert.Empty(run.Thrown);
         }

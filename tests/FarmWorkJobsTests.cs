@@ -24,7 +24,6 @@ public class FarmWorkJobsTests
     private const long Tree = 9501;
     private const long Berries = 9510;
     private const long Wood = 9511;
-    private const long Barn = 16501;
     private const long Axe = 9513;
     private const long Lantern = 2525;
     private const long LanternOil = 24019;
@@ -259,8 +258,8 @@ public class FarmWorkJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            // A cow needs a free stall: the sawmill worker builds the player a barn.
-            Entity barn = Build(run, Barn, 10, 200);
+            // A cow needs a free stall: the farm's barn has one.
+            Entity barn = game.BuildingInfos.Keys.Single();
             // The new game starts on a Monday; on Tuesdays the butcher has a cow for sale.
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);

@@ -234,7 +234,7 @@ public class FarmingJobsTests
         {
             GameData game = run.Game;
             run.RunFrames(1);
-            Cow(run, out Character cow);
+            Character cow = game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == game.PlayerCharacter);
             AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
             Give(run, GameData.Coin.BaseItem.Id, 100);
 

@@ -162,13 +162,24 @@ public static class JobSteps
         Assert.True(done());
     }
 
-    // The player's cow that the game spawned in the pasture.
+    // The player's cow, in the barn that the new game's farm holds: the player walks to the farm
+    // and in through the barn's door, and finds the cow there.
     public static WalkingScript Cow(GameRun run, out Character cow)
     {
-        cow = run.Game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == run.Game.PlayerCharacter);
+        GameData game = run.Game;
+        cow = game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == game.PlayerCharacter);
         Character own = cow;
-        WalkingScript walking = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == own);
-        return walking;
+        WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+        EnterBarn(run, game.BuildingInfos.Keys.Single(e => game.BuildingInfos[e].Animals != null && game.BuildingInfos[e].Animals.Contains(own)));
+        return UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == own);
+    }
+
+    // On the farm, the player clicks this barn's door and is in its interior.
+    public static void EnterBarn(GameRun run, Entity barn)
+    {
+        Interactable door = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data != null && i.Data.Entity != null && i.Data.Entity.Parent == barn);
+        Click(run, door, () => Loaded(run, "Section_02_Interior_AnimalBarn_01"));
+        Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, run.Game._atlas.CurrentScene);
     }
 
     // The player walks up to the animal (within reach of its spots) and clicks it, with the mouse.
@@ -204,7 +215,7 @@ public static class JobSteps
         Place(run);
         // Back in the village, she says it is done.
         CloseBubble(run);
-        return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete);
+        return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete && e.SpawnerPlot != null);
     }
 
     // The farm's grid opens for placing (the player's pad in use): the player walks with the
