@@ -169,8 +169,8 @@ public class FarmBuildingJobsTests
             WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
             WalkThrough(run, new Vector3(30f, 0f, 10f), Scenes.FirstSection);
 
-            // It lives there: saved and loaded, the game finds the cow in the barn and no longer by
-            // the farmhouse.
+            // It lives there: saved and loaded, the game finds the cow in the new barn and no longer
+            // in the farm's first one.
             SaveAndLoad(run);
             Entity loaded = run.Game.BuildingInfos.Keys.Single(e => e.UId == barn.UId);
             Character housed = Assert.Single(run.Game.BuildingInfos[loaded].Animals);
