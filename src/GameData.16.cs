@@ -3229,10 +3229,12 @@ public partial class GameData : MonoBehaviour
                 {
                     RemoveBoatCharacter(FallFestivalData.Animals[i]);
                 }
-                // The day after the festival the entered animal goes home with the others, once.
+                // The day after the festival the entered animal goes home with the others, once,
+                // and is no longer entered.
                 if (!FallFestivalData.ReturnedAnimals)
                 {
                     FallFestivalData.ReturnedAnimals = true;
+                    FallFestivalData.AnimalChosen?.RemoveStat("FallFestival");
                     ResetHouseSpots();
                 }
             }

@@ -122,12 +122,16 @@ public class FallFestivalJobsTests
             Assert.Equal(coins - 25 + (prize == null ? 0 : prize.ItemNum), Count(game, Coin));
             Leave(run, bubble);
 
-            // The day after, the cow is back at its stall in the farm's barn.
+            // The day after, the cow is back at its stall in the farm's barn, the player's like
+            // any other: the butcher's list offers it again.
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
             Assert.Empty(run.Thrown);
             Assert.Equal("Section_02_Interior_AnimalBarn_01:" + game.BuildingInfos.Keys.Single().UId, cow.Animal.Location.Scene);
             Assert.Equal("Stall0", cow.Animal.Location.First.Name);
+            Press(Choice(TalkTo(run, festival.AnimalJudge.FullName), "Dialog - Butcher"));
+            run.RunFrames(1);
+            Assert.Same(cow.Animal, Assert.Single(game.ButcherMenu.Panels).Animal);
         }
     }
 }

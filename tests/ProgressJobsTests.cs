@@ -165,7 +165,7 @@ public class ProgressJobsTests
 
     // The calendar in the square opens the tabbed menu on its map page; the family page's Calendar
     // button shows the month, with the market day icon on each week's last day, and the mouse over
-// one shows the market day.
+    // one shows the market day; a festival day shows its icon and, under the mouse, its hours.
     [Fact]
     public void TheCalendarObjectOpensTheMapAndTheFamilyPagesCalendarShowsTheMarketDays()
     {
@@ -193,6 +193,14 @@ public class ProgressJobsTests
             run.RunFrames(1);
             Assert.True(calendar.Hover.gameObject.activeSelf);
             Assert.Equal(GameData.GetLocalizedUIString(game.ConfigData.Holidays.MarketDayDescription), calendar.Hover.Description.text);
+            // The twelfth day is Fishing Day: it has its icon, the pad steps onto it from the
+            // first market day, and the mouse over it shows its hours.
+            Assert.NotNull(calendar.Boxes[12].GetChild(1).GetComponentInChildren<Image>().sprite);
+            Assert.Same(calendar.Boxes[12].GetComponent<Selectable>(), calendar.Boxes[6].GetComponent<Selectable>().navigation.selectOnRight);
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, calendar.Boxes[12].position));
+            run.RunFrames(1);
+            Assert.Equal("Fishing Day", calendar.Hover.Title.text);
+            Assert.Equal("8:00 AM - 4:00 PM", calendar.Hover.Tags.text);
             Press(calendar.CancelButtons[0]);
             Assert.False(calendar.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
