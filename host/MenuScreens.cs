@@ -170,8 +170,10 @@ public static partial class Scenes
             MakeButton("Quit to Title", menu.ButtonListParent, () => UnityEngine.Object.FindObjectOfType<Game>().QuitToMainMenu());
         }
         quit.transform.SetAsLastSibling();
-        // The menu's own options, not one of the scene's tabbed menus.
-        menu.OptionsMenu = View<TabbedMenu>("OptionsMenu", menu.transform);
+        // The menu's own options, not one of the scene's tabbed menus (one made under the menu
+        // when its fields were filled is that one).
+        if (!menu.OptionsMenu || menu.OptionsMenu.transform.parent != menu.transform)
+            menu.OptionsMenu = View<TabbedMenu>("OptionsMenu", menu.transform);
         menu.OptionsMenu.SubMenus[1] = menu.RedeemOverlay.gameObject;
         menu.RedeemOverlay.gameObject.SetActive(false);
     }
@@ -275,7 +277,7 @@ public static partial class Scenes
     }
 
     // The controls page: a row for each rebindable action (two keyboard keys and a pad button),
-    // the player's; the UI's submit and cancel are not on it.
+    // the player's; the UI's submit, cancel and close are not on it.
     private static void BuildControlsMenu(ControlsMenu controls)
     {
         controls.Infos = ControlBindings("Player").Select(binding => (string)binding["action"]).Distinct().Select(action => new RebindButtonInfo

@@ -555,19 +555,51 @@ public partial class GameData : MonoBehaviour
     }
 
     /// <summary>
+    /// Closes the screen on top as its own close does (a dialog as a click on its background, the
+    /// pause menu's windows as ResetMenuOnEsc does) and says whether one was open.
+    /// </summary>
+    bool CloseOpenScreen()
+    {
+        YesNoDialog dialog = Shown(YesNoDialog) ? YesNoDialog : AlertDialog;
+        if (Shown(dialog))
+            dialog.BackgroundButton.onClick.Invoke();
+        else if (Shown(MainMenu) && (Shown(MainMenu.OptionsMenu) || MainMenu.SaveWindow.activeInHierarchy || MainMenu.LoadWindow.activeInHierarchy))
+            MainMenu.Reset();
+        else if (Shown(MainMenu) || Shown(CookingScreen) || Shown(CraftingScreen) || Shown(MagicScreen) || Shown(PillarScreen))
+            CloseMenu();
+        else if (Shown(ChestScreen))
+            CloseChestMenu();
+        else if (Shown(ShopOverlay))
+            CloseShopMenu();
+        else if (Shown(TabbedMenu) || Shown(BuildingMenu))
+            (Shown(TabbedMenu) ? TabbedMenu : BuildingMenu).Close();
+        else
+            return false;
+        return true;
+    }
+
+    static bool Shown(Component screen)
+    {
+        return screen && screen.gameObject.activeInHierarchy;
+    }
+
+    /// <summary>
     /// Acts on the input flags GameInputManager sets for one frame. The tab keys also switch or
     /// close the tabbed menu when it is the open menu (OpenTab closes on its own tab).
     /// </summary>
     void ReadInput()
     {
-        // The menu key opens the pause menu when it is shut, and otherwise closes the open menu
-        // (as OpenMenuOnEsc does).
-        if (GameInputManager.MainMenuPressed)
+        // Where the selected object took Esc or B as the UI's cancel, it closed its own screen.
+        if (GameInputManager.CloseOverride)
         {
-            if (!MainMenu.gameObject.activeInHierarchy)
+            return;
+        }
+        // Otherwise Esc or B (CloseMenu) and the menu key (Esc, Start) close the screen on top and
+        // only that; with nothing open the menu key opens the pause menu.
+        if (GameInputManager.MainMenuPressed || CloseMenuPressed())
+        {
+            if (!CloseOpenScreen() && GameInputManager.MainMenuPressed && !MenuOpen)
                 OpenMainMenu();
-            else
-                CloseMenu();
             return;
         }
         if (GameOver || Fading || Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE)

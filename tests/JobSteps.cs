@@ -85,9 +85,11 @@ public static class JobSteps
         throw new InvalidOperationException("No choice " + label);
     }
 
+    // The mouse's press selects the button (as the engine's does), and its click runs it.
     public static void Press(Button button)
     {
         Assert.True(button.interactable, button.gameObject.name + " is greyed out");
+        button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
         button.onClick.Invoke();
     }
 

@@ -60,6 +60,16 @@ public class MenuAndTravelJobsTests
             Assert.False(menu.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
+            // The pad's B closes the bag too, and opens nothing else.
+            Press("Inventory");
+            run.RunFrames(1);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(menu.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Equal(1f, Time.timeScale);
+
             // Key 2 picks the second hotbar box.
             Press("Alpha2");
             run.RunFrames(1);
@@ -98,19 +108,29 @@ public class MenuAndTravelJobsTests
             Assert.Equal(4, SlotCount(chest.EntityState.Inventory[0].ToList()));
             Assert.Equal(1, Count(game, Wheat));
 
+            // Esc (the UI's cancel on the selected box, passed up to the chest) closes the chest,
+            // and only that, and lets time run again.
+            run.RunFrames(1);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(screen.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Equal(1f, Time.timeScale);
+
+            // Opened again, Take All clicked with the mouse: Esc closes the chest through the
+            // game's close step (the clicked button has no cancel of its own).
+            Click(run, interactable, () => screen.gameObject.activeSelf);
             Press(screen.TakeAllButton);
             Assert.Equal(5, Count(game, Wheat));
             Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
             Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
-
-            // Esc (the UI's cancel on the selected box, passed up to the chest) closes the chest and
-            // lets time run again.
-            run.RunFrames(1);
             InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
             Assert.False(screen.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
             Assert.Equal(1f, Time.timeScale);
-            run.RunFrames(1);
             Assert.Empty(run.Thrown);
         }
     }

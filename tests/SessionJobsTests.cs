@@ -24,7 +24,7 @@ public class SessionJobsTests
     private static MainMenu Pause(GameRun run)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
-        JobSteps.Press("OpenMainMenu");
+        InputSystem.PressControl("<Keyboard>/escape");
         run.RunFrames(1);
         Assert.True(run.Game.MainMenu.gameObject.activeSelf);
         return run.Game.MainMenu;
@@ -137,9 +137,22 @@ public class SessionJobsTests
             run.RunFrames(100);
             Assert.True(menu.gameObject.activeSelf);
             Assert.Equal(pausedAt, game.CurrentSimulation.CurrentTime.CurrentTime);
-            JobSteps.Press("OpenMainMenu");
-            run.RunFrames(100);
+
+            // Quit asks first; Esc closes the question as a click beside it does, and the pause
+            // menu stays with the clock stopped. Esc again closes the pause menu.
+            JobSteps.Press(menu.QuitButton);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.Equal(0f, Time.timeScale);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Equal(1f, Time.timeScale);
+            run.RunFrames(100);
             Assert.True(game.CurrentSimulation.CurrentTime.CurrentTime > pausedAt);
 
             Pause(run);
@@ -293,7 +306,10 @@ public class SessionJobsTests
             GameplayMenu gameplay = run.Menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
             gameplay.TaxesDropdown.value = 1;
             gameplay.HungerDropdown.value = 1;
-            JobSteps.Press(run.Menu.OptionsMenu.CloseButtons[0]);
+            // Esc closes the options.
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(run.Menu.OptionsMenu.gameObject.activeSelf);
 
             Scenes.Press(run.Menu.ButtonListParent, "New Game");
             run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut || run.Thrown.Count > 0, 1000);
@@ -329,8 +345,12 @@ public class SessionJobsTests
             run.RunUntil(() => JobSteps.Loaded(run, "Section_03") || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
             Assert.Equal("Section_03", game._atlas.CurrentScene);
-            // The menu key closes the options.
-            JobSteps.Press("OpenMainMenu");
+            // Esc closes the options, and again the pause menu.
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(game.MainMenu.OptionsMenu.gameObject.activeSelf);
+            Assert.True(game.MainMenu.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
 
@@ -386,6 +406,7 @@ public class SessionJobsTests
             RebindControl row = controls.Infos.Single(info => info.ActionKeyboard0 == "Inventory").RebindControl;
             InputAction inventory = GameInputManager.Instance.PlayerInput.actions["Inventory"];
             string shown = row.ButtonKeyboard0Text.text;
+            Assert.Equal("Inventory", row.Title.text);
             Assert.Equal("<Keyboard>/tab", inventory.bindings[0].effectivePath);
 
             JobSteps.Press(row.ButtonKeyboard0Rebind);

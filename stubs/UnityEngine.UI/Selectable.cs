@@ -1,9 +1,9 @@
-// Stand-in for Unity's UnityEngine.UI.Selectable: holds interactable, navigation and colours; moves the selection along explicit navigation.
+// Stand-in for Unity's UnityEngine.UI.Selectable: holds interactable, navigation and colours; selects itself when the mouse presses it; moves the selection along explicit navigation.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerUpHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler
     {
         private Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
         private bool m_Interactable = true;
@@ -44,6 +44,16 @@ namespace UnityEngine.UI
                 return;
             }
             system.SetSelectedGameObject(gameObject);
+        }
+
+        // As the engine's: the left button's press selects an interactable selectable that navigation reaches.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && interactable
+                && m_Navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+            {
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            }
         }
 
         public virtual void OnPointerUp(PointerEventData eventData)
