@@ -43,6 +43,8 @@ public static partial class Scenes
             d.SpawnData = spawnData;
             d.SpawnIds = spawnIds;
             d.PlotOffset = (float)scene["PlotOffset"];
+            // The bag's size: its five rows of ten boxes, as the save's slots are.
+            d.BaseInventorySpace = (int)scene["BaseInventorySpace"];
             d.MainMenu = BuildMenu(ui.transform, false);
             d.NPCPrefab = Prefab(BuildCharacterRig("NPC"));
             d.InteractablePrefab = Prefab(InteractableObject("Interactable"));

@@ -88,6 +88,8 @@ public partial class GameData : MonoBehaviour
         };
         CurrentSimulation.LoadFromSaveFileData(save.SimulationSave);
         LoadSave(save);
+        // The whole bag takes items; locked rows are only filled last (AddToPlayerInventory).
+        CurrentInventorySpace = BaseInventorySpace;
 
         if (isNew)
         {

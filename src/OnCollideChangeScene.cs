@@ -3,7 +3,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Loads another scene when the player is inside this object's unit cube, unless placement mode is
-/// active.
+/// active or a scene change is under way.
 /// </summary>
 public class OnCollideChangeScene : MonoBehaviour
 {
@@ -30,7 +30,7 @@ public class OnCollideChangeScene : MonoBehaviour
 		// ±0.5 on each axis.
 		Vector3 localPoint = transform.InverseTransformPoint(_player.transform.position);
 
-		if (localPoint.x < 0.5 && localPoint.x > -0.5 && localPoint.y < 0.5 && localPoint.y > -0.5 && localPoint.z < 0.5 && localPoint.z > -0.5 && GameData.Instance.CutsceneMode != CutsceneMode.PLACEMENT)
+		if (localPoint.x < 0.5 && localPoint.x > -0.5 && localPoint.y < 0.5 && localPoint.y > -0.5 && localPoint.z < 0.5 && localPoint.z > -0.5 && GameData.Instance.CutsceneMode != CutsceneMode.PLACEMENT && !GameData.Instance.UnloadingScene)
 		{
 			if (GameData.Instance.BakeOffData != null && GameData.Instance.BakeOffData.Running)
 			{
@@ -39,8 +39,7 @@ public class OnCollideChangeScene : MonoBehaviour
 				if (!MenuOpen)
 				{
 					MenuOpen = true;
-					// Time is frozen while the leave prompt is open; it is restored only if the
-					// player leaves.
+					// Time is frozen while the leave prompt is open; either answer restores it.
 					Time.timeScale = 0;
 					GameData.Instance.OpenYesNoDialog(GameData.GetLocalizedUIString("Bake Off - Leave Alert"), (yes, cancel) =>
 					{
@@ -66,6 +65,7 @@ public class OnCollideChangeScene : MonoBehaviour
 						else
 						{
 							// Declining the prompt moves the player back to the contest counter.
+							Time.timeScale = GameData.Instance.SpeedMultiplier;
 							GameData.Instance.LoadScene("Section_04_ForestField", "02_Contestant_Counter_01");
 						}
 					}, true);

@@ -427,17 +427,45 @@ public class FestivalJobsTests
             BakeOffData bakeOff = SignUpForTheBakeOff(run, Wheat);
             Assert.Equal(0, Count(game, Wheat));
 
-            // The way back to the village asks first; leaving ends the contest and gives the
-            // player's items back.
+            // The contest's bag opens with the Inventory key, and shuts with it.
+            Press("Inventory");
+            run.RunFrames(2);
+            Assert.True(game.TabbedMenu.gameObject.activeSelf);
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.False(game.TabbedMenu.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
+
+            // The way back to the village asks first. No keeps the player in the contest: back
+            // at the contestant counter, asked nothing more, with the clock running.
             WalkTo(run, new Vector3(0f, 0f, -20f), () => game.YesNoDialog.gameObject.activeSelf);
             run.RunFrames(1);
             Assert.Equal("Leave the Bake-Off?", game.YesNoDialog.DialogText.text);
+            Press(game.YesNoDialog.NoButton);
+            run.RunUntil(() => (!game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
+            long time = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
+            run.RunFrames(30);
+            Assert.Empty(run.Thrown);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.True(bakeOff.Running);
+            Vector3 counter = game._atlas.DestinationsBySceneAndName["Section_04_ForestField"]["02_Contestant_Counter_01"].Position;
+            Vector3 at = Player().transform.position;
+            Assert.True(new Vector2(at.x - counter.x, at.z - counter.z).magnitude < 1f);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() > time);
+
+            // Leaving ends the contest and gives the player's items back.
+            WalkTo(run, new Vector3(0f, 0f, -20f), () => game.YesNoDialog.gameObject.activeSelf);
+            run.RunFrames(1);
             Press(game.YesNoDialog.YesButton);
             run.RunUntil(() => (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Scenes.FirstSection && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 300);
             Assert.Equal(Scenes.FirstSection, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.True(bakeOff.Finished);
             Assert.False(bakeOff.Running);
             Assert.Equal(3, Count(game, Wheat));
+            Press("Inventory");
+            run.RunFrames(2);
+            Assert.Contains(game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>(), box => box.GetBaseItem() != null && box.GetBaseItem().Id == Wheat);
             Assert.Empty(run.Thrown);
         }
     }

@@ -65,6 +65,17 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             Assert.Equal(1, game.EquippedItem);
             Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
+
+            // More kinds than a row holds all go into the bag, past its first row.
+            long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };
+            foreach (long kind in kinds)
+            {
+                Give(run, kind, 1);
+            }
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.All(kinds, kind => Assert.Contains(boxes, box => box.GetBaseItem() != null && box.GetBaseItem().Id == kind));
+            Assert.All(kinds, kind => Assert.Equal(1, Count(game, kind)));
             Assert.Empty(run.Thrown);
         }
     }
