@@ -91,8 +91,12 @@ public partial class GameData : MonoBehaviour
 
         if (isNew)
         {
-            // The player's farm plots are laid out once, when the game begins.
-            CurrentSimulation.InitializePlots(PlayerCharacter);
+            // The player's farm plots are laid out once, when the game begins, unless the new-game
+            // save holds them with what stands on them.
+            if (CurrentSimulation.Plots.Count == 0)
+            {
+                CurrentSimulation.InitializePlots(PlayerCharacter);
+            }
             // The recipes and blueprints the player knows from the start.
             CurrentSimulation.KnownRecipes.AddRange(ConfigData.StartingRecipes.Recipes);
             CurrentSimulation.KnownBlueprints.AddRange(ConfigData.StartingBlueprints.Blueprints);

@@ -48,7 +48,7 @@ public class FarmBuildingJobsTests
     }
 
     [Fact]
-    public void TheSawmillWorkersBuildMenuPlacesAPaidShedOnTheFarmsGrid()
+    public void TheSawmillWorkersBuildMenuPlacesAPaidShedOnTheFarmsGridAndHerBuildingsPageDemolishesIt()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -93,6 +93,17 @@ public class FarmBuildingJobsTests
             Assert.Equal(ShedInterior + ":" + shed.UId, run.Game._atlas.CurrentScene);
             WalkThrough(run, new Vector3(0f, 0f, -6f), "Section_02");
             WalkThrough(run, new Vector3(30f, 0f, 10f), Scenes.FirstSection);
+
+            // From the sawmill worker's buildings page, demolished once the player says yes, the
+            // shed leaves the farm's ground.
+            UpgradePanelData page = BuildingsPage(run, shed);
+            Press(page.Panel.ActionButton);
+            run.RunFrames(1);
+            Press(run.Game.YesNoDialog.YesButton);
+            run.RunFrames(1);
+            Assert.DoesNotContain(run.Game.BuildingInfos.Keys, e => e.EntityState.Base.Id == Shed);
+            Assert.DoesNotContain(loaded.Entities.SelectMany(row => row), tile => tile.EntityState.Base.Id == Shed);
+            Assert.All(loaded.Entities.SelectMany(row => row).Where(tile => !run.Game.BuildingInfos.ContainsKey(tile)), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
             Assert.Empty(run.Thrown);
         }
     }
@@ -209,13 +220,19 @@ public class FarmBuildingJobsTests
     }
 
     [Fact]
-    public void TheBuildingsPageUpgradesTheBarnMovesItAndDemolishesIt()
+    public void TheBuildingsPageUpgradesTheFarmsBarnAndMovesItWithItsCow()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Entity barn = Build(run, Barn, 20, 500);
+            // The farm's own barn stands on the grid's cells, its cow at the first stall.
             Plot farm = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
+            Entity barn = game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == Barn);
+            Character cow = Assert.Single(game.BuildingInfos[barn].Animals);
+            Assert.Same(farm, barn.SpawnerPlot);
+            Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == barn));
+            Give(run, Wood, 10);
+            Give(run, GameData.Coin.BaseItem.Id, 300);
 
             // With the pad, the barn's Rename selects its name field (the page keeps the panel in
             // view), where a new name is typed.
@@ -230,7 +247,8 @@ public class FarmBuildingJobsTests
             panel = BuildingsPage(run, barn);
 
             // The barn's panel shows its upgrade to the big barn with the upgrade's price (the
-            // barn itself is not charged); upgraded, the big barn stands where the barn stood.
+            // barn itself is not charged); upgraded, the big barn stands where the barn stood, the
+            // cow at its first stall and the feeder's feed in the big barn's feeder.
             Press(panel.Panel.RightButton);
             Assert.Equal("300", panel.Panel.CoinText.text);
             Assert.Equal("10/10", panel.Panel.ItemPanels[0].AmountText.text);
@@ -242,9 +260,10 @@ public class FarmBuildingJobsTests
             Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == big));
             Assert.Equal(0, Count(game, Wood));
             Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+            AtStallWithFeed(game, big, cow);
 
-            // Moved, the big barn is lifted and placed on other tiles of the grid; the menu opens
-            // again.
+            // Moved, the big barn is lifted and placed on other tiles of the grid, with its cow
+            // and feeder; the menu opens again.
             panel = BuildingsPage(run, big);
             Press(panel.Panel.MoveButton);
             Assert.False(game.BuildingMenu.gameObject.activeSelf);
@@ -254,16 +273,23 @@ public class FarmBuildingJobsTests
             Assert.NotEqual(big.UId, moved.UId);
             Assert.Equal(4, farm.Entities.SelectMany(row => row).Count(tile => tile == moved));
             Assert.DoesNotContain(farm.Entities.SelectMany(row => row), tile => tile == big);
+            AtStallWithFeed(game, moved, cow);
 
-            // Demolished once the player says yes, it leaves the farm's ground.
+            // The cow has no other stall: the big barn cannot be demolished.
             panel = game.BuildingMenu.Tabs[1].GetComponent<UpgradesTab>().Panels.Single(p => p.Entity == moved);
-            Press(panel.Panel.ActionButton);
-            run.RunFrames(1);
-            Press(game.YesNoDialog.YesButton);
-            run.RunFrames(1);
-            Assert.DoesNotContain(game.BuildingInfos.Keys, e => e.EntityState.Base.Id == BigBarn);
-            Assert.All(farm.Entities.SelectMany(row => row), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
+            Assert.False(panel.Panel.ActionButton.interactable);
             Assert.Empty(run.Thrown);
         }
+    }
+
+    // The cow lives at the first stall of this barn's interior, whose feeder holds the new game's
+    // feed.
+    private static void AtStallWithFeed(GameData game, Entity barn, Character cow)
+    {
+        Assert.Equal(new[] { cow }, game.BuildingInfos[barn].Animals);
+        Assert.Equal(barn.EntityState.Base.Values["Scene"] + ":" + barn.UId, cow.Location.Scene);
+        Assert.Equal("Stall0", cow.Location.First.Name);
+        Entity feeder = game.EntityScenes[barn].Entities.Values.Single(e => e.EntityState.Base.Id == Feeder);
+        Assert.Equal(99, feeder.EntityState.Inventory.SelectMany(slot => slot.Value).Sum(stack => stack.Item2));
     }
 }

@@ -30,6 +30,7 @@ public class FarmWorkJobsTests
 
     private const long TurnipSeeds = 9212;
     private const long Trout = 9203;
+    private const long Feed = 3319;
 
     private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
 
@@ -158,10 +159,14 @@ public class FarmWorkJobsTests
             TradeBox(shop.SellableItems, Trout).OnPointerClick(LeftClick);
             Assert.True(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Equal(5, game.CurrentShop.CurrentNet);
+            // The store sells feed from the first day, at 5.
+            TradeBox(shop.BuyableItems, Feed).OnPointerClick(LeftClick);
+            Assert.Equal(10, game.CurrentShop.CurrentNet);
             Press(trade);
 
-            Assert.Equal(5, Coins(game));
+            Assert.Equal(0, Coins(game));
             Assert.Equal(1, Count(game, TurnipSeeds));
+            Assert.Equal(1, Count(game, Feed));
             Assert.Equal(1, Count(game, Trout));
             Assert.Equal(seeds - 1, Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]));
             Assert.Equal(1, Count(store.SoldItems, BaseItem.AllItemsById[Trout]));

@@ -207,6 +207,8 @@ public static class JobSteps
     public static Entity Build(GameRun run, long building)
     {
         GameData game = run.Game;
+        // The farm's own buildings (its barn) stand already.
+        Entity[] standing = game.BuildingInfos.Keys.ToArray();
         Press(Choice(TalkTo(run, "Ivy Birch"), "Dialog - Build"));
         run.RunFrames(1);
         BuildingsTab page = game.BuildingMenu.Tabs[0].GetComponent<BuildingsTab>();
@@ -215,7 +217,7 @@ public static class JobSteps
         Place(run);
         // Back in the village, she says it is done.
         CloseBubble(run);
-        return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete && e.SpawnerPlot != null);
+        return game.BuildingInfos.Keys.Single(e => e.EntityState.Base.Id == building && !e.MarkedForDelete && !standing.Contains(e));
     }
 
     // The farm's grid opens for placing (the player's pad in use): the player walks with the
