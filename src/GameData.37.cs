@@ -199,6 +199,7 @@ public partial class GameData : MonoBehaviour
         UpdateFestivals();
         UpdateCutscene();
         UpdateNextMoves();
+        UpdateFarmhands();
 
         UpdateQuests(true);
         UpdateFishing();

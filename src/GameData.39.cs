@@ -328,4 +328,193 @@ public partial class GameData : MonoBehaviour
             _navAgents.Remove(c);
         }
     }
+
+    /// <summary>
+    /// The farm work that each farm helper was last set to (a walk, or a task on a tile).
+    /// </summary>
+    readonly Dictionary<Character, CurrentTask> _farmWork = new Dictionary<Character, CurrentTask>();
+
+    /// <summary>
+    /// A farm helper works the player's farm in its profession's hours, from when its day's plan
+    /// has it at the profession's place until the move out of there: each farm task that the
+    /// family tab leaves on (its "Farmhand:" stat; one never switched counts as on, as the tab
+    /// first shows it) is done with the game's own task on the player's tiles that it matches,
+    /// one tile at a time: the helper walks to the tile and works it as the player would. What the
+    /// task needs (its items, and the farm task's tool) comes from the helper's bag, or else from
+    /// the worker chest (the day's step puts the bag back there, with what was harvested). Other
+    /// work (a villager's chore, a walk of the day's plan) gives way; the helper's own goes on.
+    /// </summary>
+    void UpdateFarmhands()
+    {
+        if (Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE)
+        {
+            return;
+        }
+        long now = CurrentSimulation.CurrentTime.CurrentTime;
+        foreach (Character helper in CurrentSimulation.Characters)
+        {
+            if (!Professions.ContainsKey(helper) || Professions[helper].ProfessionName != "Farm Helper" || helper.Location == null || !Scheduler.Schedule.ContainsKey(helper) || !CurrentSlot.ContainsKey(helper))
+            {
+                continue;
+            }
+            ScheduleSlot hours = GetCurrentSlot(helper, now);
+            Slot place = CurrentSlot[helper];
+            if (hours == null || hours.Type != ScheduleSlotType.PROFESSION || hours.Slot == null
+                || (hours.Slot.LocationType == SlotType.LOCATION_GROUP ? place.Group != hours.Slot.LocationGroup : place.Scene != hours.Slot.Scene || place.Location != hours.Slot.Location))
+            {
+                continue;
+            }
+            CurrentTask current = helper.CurrentTask;
+            if (current != null && ((_farmWork.ContainsKey(helper) && _farmWork[helper] == current) || (current.BaseTask != BaseTask.Move && (current.BaseTask.Tags == null || !current.BaseTask.Tags.Contains("Dummy")))))
+            {
+                continue;
+            }
+            List<Entity> workerChests = FindWorkerChest();
+            Entity chest = workerChests != null ? workerChests[0] : null;
+            foreach (SocialParameters.FarmhandTask farmTask in ConfigData.SocialParameters.FarmhandTasks.Where(task => helper.GetStat("Farmhand:" + task.Name, 1L) > 0))
+            {
+                if (WorkTheFarm(helper, farmTask, chest))
+                {
+                    break;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sets the helper to its next step of this farm task, if one of the player's tiles needs it
+    /// and what it needs is at hand: the walk to the tile, or the task on it.
+    /// </summary>
+    bool WorkTheFarm(Character helper, SocialParameters.FarmhandTask farmTask, Entity chest)
+    {
+        foreach (long taskId in farmTask.TaskIds)
+        {
+            BaseTask baseTask = BaseTask.AllTasksById[taskId];
+            Entity tile = PlayerCharacter.OwnedEntities.FirstOrDefault(entity => entity.Destination != null && !entity.MarkedForDelete && FarmTileMatches(farmTask, entity.EntityState)
+                && helper.EntityMatchesTask(baseTask, entity.EntityState, true) && !CurrentSimulation.Characters.Any(c => c != helper && c.CurrentTask != null && c.CurrentTask.TargetEntity == entity));
+            if (tile == null || !FarmItemsAtHand(helper, farmTask, baseTask, chest, false))
+            {
+                continue;
+            }
+            float distance = _atlas.Distance(helper.Location, tile.Destination, helper.Allowances).Item1;
+            if (float.IsInfinity(distance))
+            {
+                continue;
+            }
+            helper.CancelTask();
+            if (distance > .1f)
+            {
+                helper.CurrentTask = new CurrentTask()
+                {
+                    BaseTask = BaseTask.Move,
+                    Destination = tile.Destination,
+                    Status = new Dictionary<string, string>(),
+                    TargetEntity = null,
+                    Targets = new Dictionary<int, Item>()
+                };
+                _atlas.StartTravel(helper.Location, tile.Destination, helper.Allowances);
+            }
+            else
+            {
+                // At the tile: the items go from the bag into the task, as the player's do.
+                FarmItemsAtHand(helper, farmTask, baseTask, chest, true);
+                Dictionary<int, Item> targets = new Dictionary<int, Item>();
+                foreach (KeyValuePair<int, List<StaticItem>> candidates in helper.TaskItems(baseTask, CurrentSimulation.CurrentTime.GetMonth()))
+                {
+                    StaticItem item = candidates.Value.First(candidate => FarmItemMatches(farmTask, candidate));
+                    helper.Inventory[item]--;
+                    if (helper.Inventory[item] == 0)
+                    {
+                        helper.Inventory.Remove(item);
+                    }
+                    targets[candidates.Key] = new Item() { BaseItem = item.BaseItem, Status = item.Status.ToDictionary(kvp => kvp.Key, kvp => kvp.Value) };
+                    helper.WorkedInventory.Add(targets[candidates.Key]);
+                }
+                helper.CurrentTask = new CurrentTask()
+                {
+                    BaseTask = baseTask,
+                    TargetEntity = tile,
+                    Targets = targets,
+                    Status = new Dictionary<string, string>()
+                };
+                helper.TaskTime = baseTask.Length.HasValue ? baseTask.Length.Value : 0;
+            }
+            _farmWork[helper] = helper.CurrentTask;
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Whether a farm task works this entity: one of its entity ids (if it names any), all its
+    /// entity tags, and each status it asks for, as the task's entity requirement reads one.
+    /// </summary>
+    static bool FarmTileMatches(SocialParameters.FarmhandTask farmTask, EntityState entity)
+    {
+        return (farmTask.EntityIds == null || farmTask.EntityIds.Length == 0 || farmTask.EntityIds.Contains(entity.Base.Id))
+            && (farmTask.EntityTags == null || farmTask.EntityTags.All(tag => entity.Base.Tags != null && entity.Base.Tags.Contains(tag)))
+            && StatusMatches(farmTask.EntityStatus, entity.Status);
+    }
+
+    /// <summary>
+    /// Whether an item has each status that a farm task asks of the items it uses.
+    /// </summary>
+    static bool FarmItemMatches(SocialParameters.FarmhandTask farmTask, StaticItem item)
+    {
+        return StatusMatches(farmTask.ItemStatus, item.Status);
+    }
+
+    static bool StatusMatches(SocialParameters.EntityStatusRequirement[] requirements, IEnumerable<KeyValuePair<string, long>> status)
+    {
+        return requirements == null || requirements.All(requirement => status != null && status.Any(kvp => kvp.Key == requirement.Name && (kvp.Value <= requirement.Value) == requirement.LessThanOrEqual));
+    }
+
+    /// <summary>
+    /// Whether the helper's bag, or else the worker chest, holds what the task needs: each of its
+    /// item requirements, and the farm task's tool. With take, what the bag lacks is moved into it
+    /// from the chest.
+    /// </summary>
+    bool FarmItemsAtHand(Character helper, SocialParameters.FarmhandTask farmTask, BaseTask baseTask, Entity chest, bool take)
+    {
+        List<ItemRequirement> needs = baseTask.Requirements != null && baseTask.Requirements.ItemRequirements != null ? baseTask.Requirements.ItemRequirements.ToList() : new List<ItemRequirement>();
+        if (!string.IsNullOrEmpty(farmTask.ToolTag) && !needs.Any(need => need.Tag == farmTask.ToolTag))
+        {
+            needs.Add(new ItemRequirement() { Tag = farmTask.ToolTag, Quantity = 1 });
+        }
+        foreach (ItemRequirement need in needs)
+        {
+            Func<StaticItem, bool> fits = item => (string.IsNullOrEmpty(need.Tag) ? item.BaseItem.Id == need.Id : item.BaseItem.Tags.Contains(need.Tag)) && FarmItemMatches(farmTask, item);
+            int missing = need.Quantity - helper.Inventory.Where(kvp => fits(kvp.Key)).Sum(kvp => kvp.Value);
+            if (missing <= 0)
+            {
+                continue;
+            }
+            if (chest == null || chest.EntityState.Inventory.Sum(slot => slot.Value.Where(stack => fits(stack.Item1)).Sum(stack => stack.Item2)) < missing)
+            {
+                return false;
+            }
+            foreach (int slot in take ? chest.EntityState.Inventory.Where(slot => slot.Value.Any(stack => fits(stack.Item1))).Select(slot => slot.Key).ToList() : new List<int>())
+            {
+                List<Tuple<StaticItem, int>> stacks = chest.EntityState.Inventory[slot].ToList();
+                for (int i = 0; i < stacks.Count && missing > 0; i++)
+                {
+                    if (fits(stacks[i].Item1))
+                    {
+                        int taken = Math.Min(missing, stacks[i].Item2);
+                        missing -= taken;
+                        helper.Inventory[stacks[i].Item1] = (helper.Inventory.ContainsKey(stacks[i].Item1) ? helper.Inventory[stacks[i].Item1] : 0) + taken;
+                        stacks[i] = new Tuple<StaticItem, int>(stacks[i].Item1, stacks[i].Item2 - taken);
+                    }
+                }
+                // The simulation is told of the chest's new state, as AddToChest tells it.
+                EntityState state = chest.EntityState;
+                chest.UpdateInventory(slot, stacks.Where(stack => stack.Item2 > 0).ToList());
+                if (!state.Equals(chest.EntityState))
+                {
+                    CurrentSimulation.SetSingleEntityState(state, chest);
+                }
+            }
+        }
+        return true;
+    }
 }

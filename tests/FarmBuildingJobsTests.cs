@@ -21,6 +21,7 @@ public class FarmBuildingJobsTests
     private const long Barn = 16501;
     private const long BigBarn = 16502;
     private const long FarmGround = 16101;
+    private const long WorkerChest = 10330;
     private const long ShedDoor = 251;
     private const string ShedInterior = "Section_02_Shed_Interior";
     private const string BarnInterior = "Section_02_Interior_AnimalBarn_01";
@@ -262,7 +263,7 @@ public class FarmBuildingJobsTests
             Press(game.YesNoDialog.YesButton);
             run.RunFrames(1);
             Assert.DoesNotContain(game.BuildingInfos.Keys, e => e.EntityState.Base.Id == BigBarn);
-            Assert.All(farm.Entities.SelectMany(row => row), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
+            Assert.All(farm.Entities.SelectMany(row => row), tile => Assert.Contains(tile.EntityState.Base.Id, new[] { FarmGround, WorkerChest }));
             Assert.Empty(run.Thrown);
         }
     }

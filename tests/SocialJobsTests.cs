@@ -27,6 +27,19 @@ public class SocialJobsTests
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
     private const long Bed = 9001;
+    private const long Hoe = 9210;
+    private const long TurnipSeeds = 9212;
+    private const long Turnip = 9213;
+    private const long WateringCan = 2501;
+    private const long WorkerChest = 10330;
+    private const long WaterSoil = 9112;
+    private const long Harvest = 9113;
+
+    // How many of this item the chest holds.
+    private static int SlotCount(Entity chest, long itemId)
+    {
+        return chest.EntityState.Inventory.Sum(slot => slot.Value.Where(stack => stack.Item1.BaseItem.Id == itemId).Sum(stack => stack.Item2));
+    }
 
     private static int Score(GameData game, Character c)
     {
@@ -399,12 +412,28 @@ public class SocialJobsTests
 
     // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day;
     // the villagers tab shows the housemate among the villagers met; a farmhand's farm tasks are
-    // switched on and off there.
+    // switched on and off there, and the farmhand does those left on in its hours, on the
+    // player's tiles, with what the farm's worker chest holds: with only Water on it waters the
+    // planted tile and tills none; with Harvest on it harvests the ripe turnip, which is in the
+    // worker chest the next day.
     [Fact]
     public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
     {
         Play((run, game) =>
         {
+            // The player tills and plants the first tile of the farm plot, before which the game
+            // starts; the second stays untilled.
+            Plot plot = game.CurrentSimulation.Plots.Single(p => p.Base.Name == "Farm Plot");
+            Entity planted = plot.Entities[0][0];
+            Entity bare = plot.Entities[0][1];
+            Give(run, Hoe, 1);
+            Give(run, TurnipSeeds, 3);
+            Give(run, WateringCan, 1);
+            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            Work(run, "Alpha1", () => planted.EntityState.Status["Hoed"] == 1);
+            Work(run, "Alpha2", () => planted.EntityState.Status["Produce"] == Turnip);
+
             Character pip = Adopt(run);
             Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
             Assert.NotSame(farmhand, game.Professions[pip]);
@@ -433,10 +462,23 @@ public class SocialJobsTests
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
 
+            // The player puts the hoe, the seeds and the can in the worker chest on the farm's grid.
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            Interactable workerChest = WorldObject(WorkerChest);
+            Entity chest = workerChest.Data.Entity;
+            Click(run, workerChest, () => game.ChestScreen.gameObject.activeSelf);
+            foreach (long item in new[] { Hoe, TurnipSeeds, WateringCan })
+            {
+                game.ChestScreen.SellableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null && box.GetBaseItem().Id == item).OnPointerClick(true);
+            }
+            Press(game.ChestScreen.CancelButtons[0].GetComponent<Button>());
+            Assert.Equal(0, Count(game, WateringCan));
+
             NextMorning(run);
             Assert.Same(farmhand, game.Professions[pip]);
 
-            // A farmhand's page shows a button for each farm task, all on; a press switches one off.
+            // A farmhand's page shows a button for each farm task, all on; a press switches one
+            // off: all but Water.
             Press("Family");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
@@ -444,9 +486,52 @@ public class SocialJobsTests
             Assert.True(tab.FarmTasksPanel.activeSelf);
             Assert.Equal(game.ConfigData.SocialParameters.FarmhandTasks.Length, tab.FarmWorkButtons.Count(b => b.gameObject.activeSelf));
             Assert.Equal(1, pip.GetStat("Farmhand:Water"));
-            Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Water").Button);
-            Assert.Equal(0, pip.GetStat("Farmhand:Water"));
-            Assert.Equal(1, pip.GetStat("Farmhand:Harvest"));
+            foreach (string task in new[] { "Till", "Plant", "Harvest" })
+            {
+                Press(tab.FarmWorkButtons.Single(b => b.Task.Name == task).Button);
+                Assert.Equal(0, pip.GetStat("Farmhand:" + task));
+            }
+            Assert.Equal(1, pip.GetStat("Farmhand:Water"));
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+
+            // In her hours Pip takes the can from the chest and waters the dry planted tile, the
+            // turnip ripens, and the bare tile stays untilled.
+            HashSet<long> done = new HashSet<long>();
+            Func<bool> working = () =>
+            {
+                if (pip.CurrentTask != null && (pip.CurrentTask.TargetEntity == planted || pip.CurrentTask.TargetEntity == bare))
+                {
+                    done.Add(pip.CurrentTask.BaseTask.Id);
+                }
+                return run.Thrown.Count > 0;
+            };
+            run.RunUntil(() => working() || (done.Contains(WaterSoil) && planted.EntityState.Status["Water"] > 0), 2500);
+            Assert.Equal(new HashSet<long> { WaterSoil }, done);
+            Assert.True(planted.EntityState.Status["Water"] > 0);
+            Assert.Equal(0, SlotCount(chest, WateringCan));
+            Assert.Equal(1, SlotCount(chest, Hoe));
+            run.RunUntil(() => working() || planted.EntityState.Status["Ripe"] == 1, 100);
+            Assert.Equal(1, planted.EntityState.Status["Ripe"]);
+            Assert.Equal(new HashSet<long> { WaterSoil }, done);
+            Assert.Equal(0, bare.EntityState.Status["Hoed"]);
+
+            // Harvest switched on, she harvests it.
+            Press("Family");
+            run.RunFrames(2);
+            Press(tab.Members[1].Button);
+            Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Harvest").Button);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+            run.RunUntil(() => working() || planted.EntityState.Status["Produce"] == 0, 300);
+            Assert.Contains(Harvest, done);
+            Assert.Equal(0, planted.EntityState.Status["Produce"]);
+            Assert.Equal(0, bare.EntityState.Status["Hoed"]);
+
+            // The next day the turnip is in the worker chest, and the can is back.
+            RunToNextDay(run);
+            Assert.Equal(1, SlotCount(chest, Turnip));
+            Assert.Equal(1, SlotCount(chest, WateringCan));
         });
     }
 

@@ -335,6 +335,12 @@ namespace SocialSimulator
         {
             foreach(var plot in BasePlot.BasePlotsById.Values)
             {
+                // A plot that the new game's save already lays out (the farm's grid with its
+                // worker chest) is kept as the save holds it.
+                if (_plots.Any(laid => laid.Base == plot))
+                {
+                    continue;
+                }
                 SpawnerInfo plotInfo = null;
                 foreach (var info in GameData.Instance.SpawnIds.Infos)
                 {
