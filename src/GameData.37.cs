@@ -205,6 +205,7 @@ public partial class GameData : MonoBehaviour
         UpdateFestivals();
         UpdateCutscene();
         UpdateNextMoves();
+        UpdateFarmhands();
 
         UpdateQuests(true);
         UpdateFishing();

@@ -21,6 +21,7 @@ public class FarmBuildingJobsTests
     private const long Barn = 16501;
     private const long BigBarn = 16502;
     private const long FarmGround = 16101;
+    private const long WorkerChest = 10330;
     private const long ShedDoor = 251;
     private const string ShedInterior = "Section_02_Shed_Interior";
     private const string BarnInterior = "Section_02_Interior_AnimalBarn_01";
@@ -103,7 +104,7 @@ public class FarmBuildingJobsTests
             run.RunFrames(1);
             Assert.DoesNotContain(run.Game.BuildingInfos.Keys, e => e.EntityState.Base.Id == Shed);
             Assert.DoesNotContain(loaded.Entities.SelectMany(row => row), tile => tile.EntityState.Base.Id == Shed);
-            Assert.All(loaded.Entities.SelectMany(row => row).Where(tile => !run.Game.BuildingInfos.ContainsKey(tile)), tile => Assert.Equal(FarmGround, tile.EntityState.Base.Id));
+            Assert.All(loaded.Entities.SelectMany(row => row).Where(tile => !run.Game.BuildingInfos.ContainsKey(tile)), tile => Assert.Contains(tile.EntityState.Base.Id, new[] { FarmGround, WorkerChest }));
             Assert.Empty(run.Thrown);
         }
     }
