@@ -95,8 +95,9 @@ public partial class GameData : MonoBehaviour
 
         // The remainder is the seconds since midnight, so this sleeps until 21:00 of the same day.
         // For example, at 10:00 (36000 s) it sleeps 75600 - 36000 = 39600 s. The scene loads after
-        // the sleep completes.
-        StartCoroutine(Instance.Sleep((60 * 21 * 60) - CurrentSimulation.CurrentTime.CurrentTime % (60 * 60 * 24), 0, null, () =>
+        // the sleep completes; behind the fade the villagers are put where their day has them at
+        // nine (the festival's participants at the release spot), as after the wedding's hours.
+        StartCoroutine(Instance.Sleep((60 * 21 * 60) - CurrentSimulation.CurrentTime.CurrentTime % (60 * 60 * 24), 0, SetNPCsToScheduledAreas, () =>
         {
             Instance.LoadScene("Section_01", "Release_Spot_01");
         }));

@@ -9,7 +9,7 @@ public partial class GameData : MonoBehaviour
 {
     /// <summary>
     /// The festivals' turns that come with the hour: the bake-off's judges keep to the venue from
-    /// the sign-up; the clock stops (Run) at the end of the
+    /// the sign-up, and go on with their day once it is judged; the clock stops (Run) at the end of the
     /// fishing (16:00) and at the crafting contest (15:00) until the player who signed up is moved
     /// to the venue; the bake-off is judged at its end time; in the tent, the player's entry is
     /// chosen as the contest's cutscene begins.
@@ -26,6 +26,11 @@ public partial class GameData : MonoBehaviour
             if (BakeOffData != null && timeOfDay >= ConfigData.BakeOffInfo.SignUpStart && timeOfDay < ConfigData.BakeOffInfo.EndTime && IsHoliday() == "BakeOff")
             {
                 SeatBakeOffJudges();
+            }
+            // Out of its hours (once the bake-off is judged) its judges go on with their day.
+            else if (BakeOffData != null && !BakeOffData.Running)
+            {
+                ReleaseBakeOffJudges();
             }
             if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && timeOfDay >= 86400 - 28800 && IsHoliday() == "FishingDay")
             {

@@ -37,6 +37,18 @@ public partial class Scheduler
                     BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], characters.Where(CanVisitStore).ToList(), (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
                 }
 
+                // The Lantern Festival's participants, chosen with the day, stand at the release
+                // spot through the festival's hours (20:00 to 22:00), where they let their
+                // lanterns go from nine.
+                if (gameData.IsHoliday() == "LanternFestival" && gameData.LanternFestivalData != null)
+                {
+                    ProfessionSlot spot = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_01", Location = "Release_Spot_01" };
+                    foreach (Character c in gameData.LanternFestivalData.Participants.Where(c => characters.Contains(c) && CanVisitStore(c)))
+                    {
+                        AddSlot(_calculatedSchedule, _intervals, c, 20 * 3600, 22 * 3600, new ScheduleSlot(spot, 20 * 3600, 22 * 3600, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                    }
+                }
+
                 // The blood moon's ghosts stand through their hours at the boat's berth, where no
                 // boat docks on a blood moon or the day after; their hours that run past midnight
                 // end with the day.

@@ -282,10 +282,12 @@ public class FestivalJobsTests
             Assert.True(game.LanternFestivalData.Accepted);
             Assert.Equal(PaperLantern, game.LanternFestivalData.ItemId);
             Assert.Equal(0, Count(game, PaperLantern));
-            // After the player's first line the participants at the release spot let their
-            // lanterns go, and then the player takes the pose and lets theirs go.
+            // After the player's first line the participants at the release spot (booked there
+            // for the festival's hours) let their lanterns go, and then the player takes the pose
+            // and lets theirs go.
             LanternFestivalData festival = game.LanternFestivalData;
             List<int> here = Enumerable.Range(0, festival.Participants.Length).Where(i => festival.Participants[i].Location?.First?.Name == "Release_Spot_01" && !festival.Participants[i].Location.Traveling).ToList();
+            Assert.NotEmpty(here);
             run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 100);
             SpeechBubble2 said = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
             Assert.Equal("The lanterns rise over the water, one after another.", said.DialogText.text);
@@ -395,6 +397,9 @@ public class FestivalJobsTests
             Assert.Equal(3, Count(game, Wheat));
             Assert.Equal(new[] { judge, judge }, WatchCutscene(run));
             Assert.True(bakeOff.CutscenePlayed);
+            // Judged, the judges leave their seats and go on with their day.
+            run.RunFrames(2);
+            Assert.All(bakeOff.Judges, j => Assert.True(j.Location.Traveling && j.CurrentTask.BaseTask.Id != 16341));
         }
     }
 
