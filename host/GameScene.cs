@@ -60,6 +60,7 @@ public static partial class Scenes
             FillReferences(d.Letterbox, d.Letterbox.transform, true);
             ShowItemDrops(d.ItemDropOverlay);
             BuildScreens(d);
+            BuildHotbar(d.Hotbar);
             BuildFarmParts(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);

@@ -70,6 +70,19 @@ public static partial class Scenes
         return rowTransform;
     }
 
+    // The hotbar over play: a box for each slot of the bag's first row, with its number key, shown
+    // from the start.
+    private static void BuildHotbar(GameObject hotbar)
+    {
+        for (int slot = 0; slot < BagColumns; slot++)
+        {
+            ItemBox box = View<ItemBox>("Slot" + slot, hotbar.transform);
+            box.InventorySlot = slot;
+            box.HotBarShortcut = ((slot + 1) % 10).ToString();
+        }
+        hotbar.SetActive(true);
+    }
+
     // The item hover at its own size, which its small-screen layout keeps (its first scalar).
     private static void BuildItemInfoHover(ItemInfoHover hover)
     {

@@ -17,6 +17,9 @@ public partial class GameData : MonoBehaviour
     void Awake()
     {
         Instance = this;
+        // The bag's slots stand empty until Start loads the save, so the hotbar's boxes, enabled
+        // with the scene, draw nothing before then.
+        InventorySlots = new List<Tuple<StaticItem, int>>[BaseInventorySpace];
         if (!_baseDataLoaded)
         {
             foreach (DiseaseInfoFragment disease in ConfigData.DiseaseInfo.Diseases)

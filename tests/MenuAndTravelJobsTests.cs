@@ -76,6 +76,14 @@ public class MenuAndTravelJobsTests
             Assert.Equal(1, game.EquippedItem);
             Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
 
+            // A left click on the hotbar's first box equips its slot; a second click unequips it.
+            ItemBox hotbarBox = game.Hotbar.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+            Assert.True(hotbarBox.gameObject.activeInHierarchy);
+            hotbarBox.OnPointerClick(true);
+            Assert.Equal(0, game.EquippedItem);
+            hotbarBox.OnPointerClick(true);
+            Assert.Equal(-1, game.EquippedItem);
+
             // More kinds than a row holds all go into the bag, past its first row.
             long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };
             foreach (long kind in kinds)
