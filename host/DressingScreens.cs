@@ -51,8 +51,8 @@ public static partial class Scenes
         screen.Slots = WornSlots<DressUpScreen.SlotData>(outfit, 4);
         screen.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
         screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
-        Options(screen.PronounsDropdown, 3);
-        Options(screen.AgeDropdown, 2);
+        Options(screen.PronounsDropdown, "She/her", "He/him", "They/them");
+        Options(screen.AgeDropdown, "Adult", "Elder");
     }
 
     // The tailor's screen: the eight slots, the dyes, a tab for each housemate (with a portrait).
@@ -83,7 +83,7 @@ public static partial class Scenes
         page.SkinTones = SkinToneIds.Select(id => SkinTone(id, page.transform)).ToArray();
         page.Noses = Views<TradeItemBox>("Nose", page.transform, NoseIds.Length);
         page.NoseIds = NoseIds;
-        Options(page.PronounsDropdown, 3);
+        Options(page.PronounsDropdown, "They/them", "He/him", "She/her");
     }
 
     private static void BuildNewYouTailorScreen(NewYouTailorScreen page)
@@ -124,7 +124,7 @@ public static partial class Scenes
         page.MaleDefaultHair = DefaultHair;
         page.MaleDefaultOutfit = FarmOveralls;
         page.MaleDefaultShoes = DefaultShoes;
-        Options(page.PronounsDropdown, 3);
+        Options(page.PronounsDropdown, "She/her", "He/him", "They/them");
     }
 
     // The outfits, each dyed with the dyes; a dye button is made from the prefab for each.

@@ -216,10 +216,10 @@ public static partial class Scenes
     // The graphics page: each choice list with its options, and its two columns.
     private static void BuildGraphicsMenu(GraphicsMenu graphics)
     {
-        Options(graphics.SnowDropdown, 3);
-        Options(graphics.WaterDropdown, 2);
-        Options(graphics.AntiAliasingDropdown, 3);
-        Options(graphics.SwitchBoostDropdown, 2);
+        Options(graphics.SnowDropdown, "High", "Low", "Off");
+        Options(graphics.WaterDropdown, "High", "Low");
+        Options(graphics.AntiAliasingDropdown, "Off", "FXAA", "SMAA");
+        Options(graphics.SwitchBoostDropdown, "Off", "On");
         graphics.CaveBrightness.maxValue = 10f;
         MakeButton("Apply", graphics.ButtonListParent, graphics.ApplyClicked);
         MakeButton("Back", graphics.ButtonListParent, graphics.BackClicked);
@@ -232,22 +232,22 @@ public static partial class Scenes
     // and its three columns (the right one no longer than the left one and a row).
     private static void BuildGameplayMenu(GameplayMenu gameplay)
     {
-        Options(gameplay.Clock24Dropdown, 2);
+        Options(gameplay.Clock24Dropdown, "12-hour", "24-hour");
         // Fishing: the reeling game, or (2) a bite answered in time is a catch.
-        Options(gameplay.FishingDropdown, 3);
-        Options(gameplay.LanguageDropdown, 1);
-        Options(gameplay.AgingDropdown, 4);
-        Options(gameplay.TaxesDropdown, 2);
-        Options(gameplay.PlayerAgingDropdown, 2);
-        Options(gameplay.HungerDropdown, 2);
-        Options(gameplay.EnergyDropdown, 2);
-        Options(gameplay.DiseasesDropdown, 3);
-        Options(gameplay.ToolDurabilityDropdown, 2);
-        Options(gameplay.ItemDecayDropdown, 2);
-        Options(gameplay.VisiblePregnancyDropdown, 3);
-        Options(gameplay.BackerContentDropdown, 2);
-        Options(gameplay.PetMenuDropdown, 2);
-        Options(gameplay.SmallpoxVisibleDropdown, 2);
+        Options(gameplay.FishingDropdown, "Normal", "Easy", "Automatic");
+        Options(gameplay.LanguageDropdown, "English");
+        Options(gameplay.AgingDropdown, "Fast", "Normal", "Slow", "Off");
+        Options(gameplay.TaxesDropdown, "On", "Off");
+        Options(gameplay.PlayerAgingDropdown, "On", "Off");
+        Options(gameplay.HungerDropdown, "On", "Off");
+        Options(gameplay.EnergyDropdown, "On", "Off");
+        Options(gameplay.DiseasesDropdown, "On", "NPCs only", "Off");
+        Options(gameplay.ToolDurabilityDropdown, "On", "Off");
+        Options(gameplay.ItemDecayDropdown, "On", "Off");
+        Options(gameplay.VisiblePregnancyDropdown, "Off", "Family only", "All");
+        Options(gameplay.BackerContentDropdown, "On", "Off");
+        Options(gameplay.PetMenuDropdown, "On", "Off");
+        Options(gameplay.SmallpoxVisibleDropdown, "On", "Off");
         gameplay.RedeemCode.transform.SetParent(gameplay.RedeemCodeParent.transform);
         MakeButton("Close", gameplay.Credits.transform, gameplay.CreditsClose);
         gameplay.TopLeftColumn = new Selectable[] { gameplay.Clock24Dropdown, gameplay.FishingDropdown, gameplay.LanguageDropdown };
@@ -255,9 +255,9 @@ public static partial class Scenes
         gameplay.RightColumn = new Selectable[] { gameplay.TaxesDropdown, gameplay.ItemDecayDropdown, gameplay.VisiblePregnancyDropdown, gameplay.BackerContentDropdown, gameplay.PetMenuDropdown, gameplay.SmallpoxVisibleDropdown, gameplay.RedeemCode };
     }
 
-    private static void Options(TMP_Dropdown2 dropdown, int count)
+    private static void Options(TMP_Dropdown2 dropdown, params string[] texts)
     {
-        dropdown.options = Enumerable.Range(0, count).Select(i => new TMP_Dropdown2.OptionData(dropdown.gameObject.name + i)).ToList();
+        dropdown.options = texts.Select(text => new TMP_Dropdown2.OptionData(text)).ToList();
     }
 
     // The game's input actions asset: each action's default bindings, keyboard and gamepad (of

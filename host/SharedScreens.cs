@@ -1,7 +1,8 @@
 // The screens that many jobs share, as their prefabs hold them: the game's tabbed menu with its six
 // pages (items, family, quests, villagers, the map, tutorial), the bag's boxes and the hotbar, and
-// the item choosers' grids.
+// the item choosers' grids, and every dropdown's list.
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -91,5 +92,13 @@ public static partial class Scenes
         popup.Row.transform.SetParent(popup.Items.transform);
         popup.Row.SetActive(true);
         popup.Boxes = Views<ItemChooserBox>("Box", popup.Row.transform, 9);
+    }
+
+    // A dropdown's list as TextMeshPro's dropdown holds it: an inactive template holding one item,
+    // a toggle with its label, which the opened list copies for each option.
+    private static void BuildTMP_Dropdown2(TMP_Dropdown2 dropdown)
+    {
+        dropdown.template.gameObject.SetActive(false);
+        SceneObjects.Make<TextMeshProUGUI>("Item Label", View<Toggle>("Item", dropdown.template).transform);
     }
 }

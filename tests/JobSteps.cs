@@ -93,6 +93,33 @@ public static class JobSteps
         button.onClick.Invoke();
     }
 
+    // The mouse's press selects the control and its click works it: a dropdown opens its list, an
+    // item of the list is chosen.
+    public static void Click(Selectable control)
+    {
+        PointerEventData click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        control.OnPointerDown(click);
+        ((IPointerClickHandler)control).OnPointerClick(click);
+    }
+
+    // The pad's d-pad: the UI's move goes to the selected object, which passes the selection on
+    // along its navigation.
+    public static void PadMove(Vector2 direction)
+    {
+        EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>().OnMove(new AxisEventData(EventSystem.current) { moveVector = direction });
+    }
+
+    // The items of the dropdown's open list, in order.
+    public static Toggle[] ListItems(TMP_Dropdown2 dropdown)
+    {
+        return dropdown.GetComponentsInChildren<Toggle>();
+    }
+
+    public static Toggle ListItem(TMP_Dropdown2 dropdown, string text)
+    {
+        return ListItems(dropdown).Single(item => item.GetComponentInChildren<TMP_Text>().text == text);
+    }
+
     // A click on a list's row, through the event trigger that its prefab wires.
     public static void ClickRow(Component row)
     {

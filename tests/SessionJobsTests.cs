@@ -3,6 +3,7 @@ using System.Linq;
 using FMODUnity;
 using Newtonsoft.Json;
 using SocialSimulator.Data;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -304,9 +305,17 @@ public class SessionJobsTests
             JobSteps.Press(run.Menu.OptionsMenu.TabButtons[0]);
             run.RunFrames(2);
             GameplayMenu gameplay = run.Menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
-            gameplay.TaxesDropdown.value = 1;
+            // A click opens the taxes' list, in English; a click on Off chooses it.
+            JobSteps.Click(gameplay.TaxesDropdown);
+            Assert.Equal(new[] { "On", "Off" }, JobSteps.ListItems(gameplay.TaxesDropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
+            JobSteps.Click(JobSteps.ListItem(gameplay.TaxesDropdown, "Off"));
+            run.RunFrames(1);
+            Assert.Equal("Off", gameplay.TaxesDropdown.captionText.text);
+            Assert.Empty(JobSteps.ListItems(gameplay.TaxesDropdown));
             gameplay.HungerDropdown.value = 1;
-            // Esc closes the options.
+            // Esc closes the options, once a click on the tab has taken the selection from the
+            // dropdown (which takes Esc as its own cancel).
+            JobSteps.Press(run.Menu.OptionsMenu.TabButtons[0]);
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(run.Menu.OptionsMenu.gameObject.activeSelf);

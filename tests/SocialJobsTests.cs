@@ -6,6 +6,7 @@ using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
@@ -451,7 +452,17 @@ public class SocialJobsTests
             Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
             Press(game.FamilyTreeOverlay.CloseButtons[0]);
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
-            tab.Dropdown.value = tab.Dropdown.options.FindIndex(option => option.text == "Farmhand");
+            // With the pad: down from the family tree button to the job dropdown; A opens its
+            // list, down moves to Farmhand and A chooses it.
+            run.RunFrames(1);
+            Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(0f, -1f));
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.Equal(new[] { "Student", "Farmhand" }, ListItems(tab.Dropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
+            PadMove(new Vector2(0f, -1f));
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.Equal("Farmhand", tab.Dropdown.captionText.text);
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
             Press(game.TabbedMenu.TabButtons[3]);
             run.RunFrames(1);
@@ -477,14 +488,14 @@ public class SocialJobsTests
             NextMorning(run);
             Assert.Same(farmhand, game.Professions[pip]);
 
-            // A farmhand's page shows a button for each farm task, all on; a press switches one
-            // off: all but Water.
+            // A farmhand's page shows a button for each farm task, by name, all on; a press
+            // switches one off: all but Water.
             Press("Family");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
             Assert.Equal("Farmhand", tab.JobName.text);
             Assert.True(tab.FarmTasksPanel.activeSelf);
-            Assert.Equal(game.ConfigData.SocialParameters.FarmhandTasks.Length, tab.FarmWorkButtons.Count(b => b.gameObject.activeSelf));
+            Assert.Equal(new[] { "Till", "Plant", "Water", "Harvest" }, tab.FarmWorkButtons.Where(b => b.gameObject.activeSelf).Select(b => b.Text.text));
             Assert.Equal(1, pip.GetStat("Farmhand:Water"));
             foreach (string task in new[] { "Till", "Plant", "Harvest" })
             {

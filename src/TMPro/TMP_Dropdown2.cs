@@ -205,8 +205,19 @@ namespace TMPro
                     selected = item;
 
                 item.onValueChanged.AddListener(x => OnSelectItem(item));
+                // As in TMP_Dropdown, automatic navigation does not work in the list: each item
+                // leads up and down to its neighbours.
+                Toggle above = m_Items.Count > 0 ? m_Items[m_Items.Count - 1] : null;
+                item.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = above };
+                if (above != null)
+                    above.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = above.navigation.selectOnUp, selectOnDown = item };
                 m_Items.Add(item);
             }
+
+            // The open list is the menu on top, which keeps the pad's selection among its items.
+            SelectableMenu menu = m_Dropdown.AddComponent<SelectableMenu>();
+            m_Items.ForEach(menu.Add);
+            MenuManager.RegisterMenu(menu);
 
             if (selected != null)
                 selected.Select();

@@ -1,9 +1,10 @@
-// Stand-in for Unity's UnityEngine.UI.Toggle: setting isOn to a new value fires onValueChanged.
+// Stand-in for Unity's UnityEngine.UI.Toggle: setting isOn to a new value fires onValueChanged; a click or submit switches it.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public class ToggleEvent : UnityEvent<bool>
         {
@@ -25,6 +26,29 @@ namespace UnityEngine.UI
                 m_IsOn = value;
                 onValueChanged.Invoke(m_IsOn);
             }
+        }
+
+        private void InternalToggle()
+        {
+            if (!IsActive() || !interactable)
+            {
+                return;
+            }
+            isOn = !isOn;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            InternalToggle();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            InternalToggle();
         }
     }
 }
