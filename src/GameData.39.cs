@@ -275,8 +275,21 @@ public partial class GameData : MonoBehaviour
         long travelTime = from == null
             ? (long)(_atlas.Distance(character.Location, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick)
             : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
-        NextMove[character] = new Tuple<long, UnityDestination, int, float>(begins + slots.Item3 - Math.Max(1, travelTime), moveDestination, nextSlot.WalkOverride, 0);
+        // The walk leaves to arrive as the next slot starts, but not before the hours it leaves end.
+        ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, begins) : null;
+        NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(begins + slots.Item3 - Math.Max(1, travelTime), hours != null ? begins - begins % 86400 + hours.Finish : 0), moveDestination, nextSlot.WalkOverride, 0);
         ReservedLocations.Add(moveDestination);
+    }
+
+    /// <summary>
+    /// Whether the day books the villager where others gather (a meeting, a festival, a funeral,
+    /// a wedding) for its hours now, or for its next ones when it has none now: it keeps to them
+    /// and takes up nothing else.
+    /// </summary>
+    internal bool Booked(Character character, long time)
+    {
+        ScheduleSlot hours = Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2 : null;
+        return hours != null && (hours.Type == ScheduleSlotType.SOCIAL || hours.Type == ScheduleSlotType.FUNERAL || hours.Type == ScheduleSlotType.WEDDING);
     }
 
     /// <summary>

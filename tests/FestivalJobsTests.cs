@@ -296,8 +296,38 @@ public class FestivalJobsTests
             Assert.True(festival.PlayerReleased);
             Assert.All(here, i => Assert.Equal(0, festival.ReleaseTime[i]));
             Hear(run, (game.PlayerCharacter, "Mine goes up with the rest, carrying the year away."));
-            Assert.True(UnityEngine.Object.FindObjectOfType<LanternController>().Lanterns.Count >= 1 + here.Count);
+            LanternController lanterns = UnityEngine.Object.FindObjectOfType<LanternController>();
+            Assert.True(lanterns.Lanterns.Count >= 1 + here.Count);
             Assert.True(festival.CutscenePlayed);
+            // The lanterns let go rise, frame after frame.
+            float height = lanterns.Lanterns[0].transform.position.y;
+            run.RunFrames(3);
+            Assert.True(lanterns.Lanterns[0].transform.position.y > height);
+            // The participants stay at the spot through their hours, until ten.
+            RunToTimeOfDay(run, 21 * 3600 + 1800);
+            Assert.All(here, i => Assert.True(festival.Participants[i].Location.First.Name == "Release_Spot_01" && !festival.Participants[i].Location.Traveling, festival.Participants[i].FullName));
+        }
+    }
+
+    // A player who walks into the town at eight to watch, without joining, finds at half past
+    // nine each participant at the release spot (booked there until ten), its lantern let go at
+    // its time (between nine and a quarter past) and held by the lanterns' controller.
+    [Fact]
+    public void AtTheLanternFestivalAPlayerWhoWatchesFromTheTownSeesEachParticipantAtTheSpotLetItsLanternGo()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            NeedsOff(run);
+            RunToHoliday(run, 83, MailType.LANTERN_FESTIVAL, "LanternFestival");
+            RunToTimeOfDay(run, 20 * 3600);
+            WalkThrough(run, new Vector3(0f, 0f, -60f), "Section_01");
+            RunToTimeOfDay(run, 21 * 3600 + 1800);
+
+            LanternFestivalData festival = game.LanternFestivalData;
+            Assert.All(festival.Participants, p => Assert.True(p.Location?.First?.Name == "Release_Spot_01" && !p.Location.Traveling, p.FullName + " at " + p.Location?.First?.Name));
+            Assert.All(festival.ReleaseTime, time => Assert.Equal(0, time));
+            Assert.Equal(festival.Participants.Length, UnityEngine.Object.FindObjectOfType<LanternController>().Lanterns.Count);
         }
     }
 

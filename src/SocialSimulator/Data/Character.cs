@@ -2628,7 +2628,7 @@ namespace SocialSimulator.Data {
 				}
 			}
 			#region No current task so pick a new one
-			else {
+			else if (!GameData.Instance.Booked(this, currentTime.CurrentTime)) {
 				TaskChoice nextTaskChoice = Mind.PickTask(this, currentTime, simulation);
 				if (nextTaskChoice != null) {
 					Dictionary<int, Item> newWorkedInventory = new Dictionary<int, Item>();
