@@ -275,8 +275,8 @@ public partial class GameData : MonoBehaviour
         long travelTime = from == null
             ? (long)(_atlas.Distance(character.Location, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick)
             : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
-        // The walk leaves to arrive as the next slot starts, but not before the hours it leaves end.
-        ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, begins) : null;
+        // The walk leaves to arrive as the next slot starts, but not before a gathering's hours end.
+        ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? Gathering(GetCurrentSlot(character, begins)) : null;
         NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(begins + slots.Item3 - Math.Max(1, travelTime), hours != null ? begins - begins % 86400 + hours.Finish : 0), moveDestination, nextSlot.WalkOverride, 0);
         ReservedLocations.Add(moveDestination);
     }
@@ -288,8 +288,16 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     internal bool Booked(Character character, long time)
     {
-        ScheduleSlot hours = Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2 : null;
-        return hours != null && (hours.Type == ScheduleSlotType.SOCIAL || hours.Type == ScheduleSlotType.FUNERAL || hours.Type == ScheduleSlotType.WEDDING);
+        return Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) && Gathering(GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2) != null;
+    }
+
+    /// <summary>
+    /// The hours, where they book the villager with others (a meeting, a festival, a funeral, a
+    /// wedding); null for other hours.
+    /// </summary>
+    internal ScheduleSlot Gathering(ScheduleSlot hours)
+    {
+        return hours != null && (hours.Type == ScheduleSlotType.SOCIAL || hours.Type == ScheduleSlotType.FUNERAL || hours.Type == ScheduleSlotType.WEDDING) ? hours : null;
     }
 
     /// <summary>

@@ -469,8 +469,8 @@ public partial class GameData : MonoBehaviour
                             else
                             {
                                 NextSlot[character] = nextSlot;
-                                // The walk leaves no earlier than the hours it leaves end.
-                                ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, CurrentSimulation.CurrentTime.CurrentTime) : null;
+                                // The walk leaves no earlier than the end of the gathering it leaves.
+                                ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? Gathering(GetCurrentSlot(character, CurrentSimulation.CurrentTime.CurrentTime)) : null;
                                 NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(next - toSpawnTravelTime, hours != null ? hours.Finish - CurrentSimulation.CurrentTime.GetTimeOfDay() : 0) + CurrentSimulation.CurrentTime.CurrentTime, moveDestination, walkTypeOverride, 0);
                                 ReservedLocations.Add(moveDestination);
                             }
