@@ -210,7 +210,8 @@ public partial class GameData : MonoBehaviour
             UnityDestination destination = move.Value.Item2;
             NextMove.Remove(character);
             long begins = now;
-            if (character.Location != null && character.Location.First != null)
+            // The place left stays reserved while another queued move still goes there.
+            if (character.Location != null && character.Location.First != null && !NextMove.Values.Any(other => other.Item2 == character.Location.First))
             {
                 ReservedLocations.Remove(character.Location.First);
             }
@@ -289,6 +290,18 @@ public partial class GameData : MonoBehaviour
     internal bool Booked(Character character, long time)
     {
         return Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) && Gathering(GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2) != null;
+    }
+
+    /// <summary>
+    /// Whether the villager walks to the place of their current slot (a queued move under way): a
+    /// block of the simulation's own tasks does not replace the walk.
+    /// </summary>
+    internal bool OnTheirWay(Character character)
+    {
+        Slot slot = CurrentSlot.ContainsKey(character) ? CurrentSlot[character] : null;
+        return slot != null && character.CurrentTask != null && character.CurrentTask.BaseTask == BaseTask.Move && (slot.Type == SlotType.LOCATION_GROUP
+            ? ConfigData.LocationGroups.Groups.First(g => g.Name == slot.Group).Locations.Contains(character.CurrentTask.Destination?.Name)
+            : PlaceOf(slot) == character.CurrentTask.Destination);
     }
 
     /// <summary>

@@ -102,9 +102,9 @@ public class CutsceneJobsTests
         }
     }
 
-    // The new game holds Pip Wren's next move (from his bed to the inn's table, for his breakfast
-    // at 08:33): when its time comes he walks there, the table's slot is his current one and the
-    // move after it is queued.
+    // The new game holds Pip Wren's next move (to the inn's table, for his breakfast, or for his
+    // supper on some of the days the schedule draws): when its time comes he walks there, the
+    // table's slot is his current one and the move after it is queued.
     [Fact]
     public void AVillagerWalksToTheirNextScheduledPlaceWhenItsTimeComes()
     {
@@ -117,7 +117,7 @@ public class CutsceneJobsTests
             Assert.Same(table, game.NextMove[pip].Item2);
             Assert.True(due > game.CurrentSimulation.CurrentTime.CurrentTime);
 
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime >= due || run.Thrown.Count > 0, 2000);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.CurrentTime >= due || run.Thrown.Count > 0, 4000);
             run.RunFrames(1);
             Assert.Empty(run.Thrown);
             Assert.Same(BaseTask.Move, pip.CurrentTask.BaseTask);

@@ -542,8 +542,9 @@ namespace SocialSimulator
                         tagsToUse = postTags;
                     }
                     // Only active characters are reprogrammed: those that are idle, those whose
-                    // block changed, or those forced into the next block.
-                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart))
+                    // block changed, or those forced into the next block; one on a queued walk to
+                    // its slot's place gets there first.
+                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart) && !GameData.Instance.OnTheirWay(bill))
                     {
                         bill.CancelTask();
                         List<BaseTask> tasksToUse = new List<BaseTask>();
