@@ -36,7 +36,7 @@ public class CovenJobsTests
             FestivalJobsTests.RunToDayOfYear(run, 20);
             MailboxOverlay mailbox = game.MailboxOverlay;
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
-            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "LETTERS_WITCH_COVEN")));
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "An invitation from the coven")));
             Assert.True(mailbox.WitchCovenInvite.activeSelf);
             Press(mailbox.CancelButton);
             Assert.False(game.MenuOpen);

@@ -221,6 +221,13 @@ public class FarmWorkJobsTests
             Assert.Equal(Axe, letter.Items.Single().Item1.BaseItem.Id);
             Assert.Equal(50, letter.Items.Single().Item1.Status["Durability"]);
             Assert.Null(game.Repairing);
+
+            // At the mailbox the letter reads in English, with the names filled in.
+            MailboxOverlay mailbox = game.MailboxOverlay;
+            Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Your repair is done")));
+            Assert.Equal("Your repair is done", mailbox.QuestTitle.text);
+            Assert.Equal("Dear Robin Reed,\nYour tool is mended and as good as new. You will find it with this letter.\nCora Flint", mailbox.QuestDescription.text);
             Assert.Empty(run.Thrown);
         }
     }

@@ -344,7 +344,7 @@ public class FestivalJobsTests
             // The player reads the invitation at the mailbox and accepts it.
             MailboxOverlay mailbox = game.MailboxOverlay;
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
-            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Mail - Winter Gala - Title")));
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Invitation to the Winter Gala")));
             Assert.True(mailbox.WinterGalaInvite.gameObject.activeSelf);
             Press(mailbox.WinterGalaAcceptButton);
             Assert.True(game.WinterGalaData.Accepted);
