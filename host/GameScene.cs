@@ -62,6 +62,7 @@ public static partial class Scenes
             BuildScreens(d);
             BuildHotbar(d.Hotbar);
             BuildFarmParts(d);
+            BuildHud(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });

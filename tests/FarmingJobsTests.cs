@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -23,6 +24,7 @@ public class FarmingJobsTests
     private const long Milk = 3507;
     private const long MilkPail = 9217;
     private const long Beef = 9218;
+    private const long Coin = 1;
 
     // The player clicks the object: walks to it, and on arrival the object's action runs. Unlike
     // JobSteps.Click, no frame runs after the action has started.
@@ -49,8 +51,21 @@ public class FarmingJobsTests
             Give(run, WateringCan, 1);
             GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
             run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            // The HUD over play: the clock and the date read the game's time, the coins and the
+            // energy bar the player's.
+            TextMeshProUGUI clock = game.Overlay.GetComponentInChildren<TimeDisplay>().text;
+            TextMeshProUGUI date = game.Overlay.GetComponentInChildren<DateDisplay>().text;
+            TextMeshProUGUI coins = game.Overlay.GetComponentInChildren<CoinAmount>().GetComponent<TextMeshProUGUI>();
+            RectTransform energy = (RectTransform)game.Overlay.GetComponentInChildren<EnergyBar>().transform;
+            Assert.Equal(TimeDisplay.Format(game.CurrentSimulation.CurrentTime.CurrentTime, true), clock.text);
+            Assert.Equal("Monday 1", date.text);
+            float rested = energy.rect.width;
+            long restedEnergy = game.PlayerCharacter.GetStat("Energy");
 
             Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
+            // The work tired the player, and the bar shows it.
+            Assert.True(energy.rect.width < rested);
+            Assert.Equal(rested * game.PlayerCharacter.GetStat("Energy") / restedEnergy, energy.rect.width, 1);
             Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);
             Assert.Equal(2, Count(game, TurnipSeeds));
             // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
@@ -69,6 +84,25 @@ public class FarmingJobsTests
             Assert.Null(game.GetEquippedItem());
             Assert.Equal(0, tile.EntityState.Status["Produce"]);
             Assert.Equal(1, tile.EntityState.Status["Hoed"]);
+
+            // A gift of coins shows on the HUD; an hour later its clock reads the hour.
+            int had = Count(game, Coin);
+            Give(game, Coin, 25);
+            run.RunFrames(1);
+            Assert.Equal((had + 25).ToString(), coins.text);
+            string before = clock.text;
+            run.RunFrames(180);
+            Assert.NotEqual(before, clock.text);
+            Assert.Equal(TimeDisplay.Format(game.CurrentSimulation.CurrentTime.CurrentTime, true), clock.text);
+            // The bag hides the HUD and its hotbar; closed, they show again.
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.False(game.Overlay.activeSelf);
+            Assert.False(game.Hotbar.activeInHierarchy);
+            Press("Inventory");
+            run.RunFrames(1);
+            Assert.True(clock.gameObject.activeInHierarchy);
+            Assert.True(game.Hotbar.activeInHierarchy);
             Assert.Empty(run.Thrown);
         }
     }
