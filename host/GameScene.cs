@@ -46,7 +46,7 @@ public static partial class Scenes
             // The bag's size: its five rows of ten boxes, as the save's slots are.
             d.BaseInventorySpace = (int)scene["BaseInventorySpace"];
             d.MainMenu = BuildMenu(ui.transform, false);
-            d.NPCPrefab = Prefab(BuildCharacterRig("NPC"));
+            d.NPCPrefab = Prefab(VillagerRig());
             d.InteractablePrefab = Prefab(InteractableObject("Interactable"));
             d.InteractablePrefabWithCrop = Prefab(InteractableObject("InteractableWithCrop"));
             d.SpeechBubblePrefab = Prefab(SpeechBubbleObject());
@@ -62,6 +62,7 @@ public static partial class Scenes
             BuildScreens(d);
             BuildHotbar(d.Hotbar);
             BuildFarmParts(d);
+            BuildMarkers(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);
         });
@@ -214,6 +215,7 @@ public static partial class Scenes
         PlaceDoors(section);
         BuildFarmSection(section);
         PlaceStage(section);
+        PlaceKitchens(section);
     }
 
     // ConfigData holds the designer assets: those the scene file names are loaded from data,

@@ -108,10 +108,18 @@ public class FarmWorkJobsTests
             Press(screen.CloseButton);
             Assert.False(screen.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
+            // The pot's bubble shows the dish's progress and the time left.
+            CookingProgressBubble progress = pot.GetComponentInChildren<CookingProgressBubble>();
+            run.RunFrames(1);
+            Assert.True(progress.Child.activeSelf);
+            Assert.Equal("1:59", progress.ProgressTime.text);
 
             // Two hours of game time later the bread waits in the pot.
             run.RunUntil(() => kitchen.EntityState.Inventory.ContainsKey(0) || run.Thrown.Count > 0, 1000);
             Assert.Equal(0, kitchen.EntityState.Status["Cooking"]);
+            run.RunFrames(1);
+            Assert.False(progress.Child.activeSelf);
+            Assert.True(pot.GetComponentInChildren<CookingFinishedIcon>().Child.activeSelf);
             Click(run, pot, () => screen.gameObject.activeSelf);
             Assert.True(screen.ResultBox.Made);
             screen.ResultBox.OnPointerClick(LeftClick);

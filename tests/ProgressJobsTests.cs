@@ -109,10 +109,15 @@ public class ProgressJobsTests
             run.RunUntil(() => !game.Sleeping, 3000);
             MailboxOverlay mailbox = game.MailboxOverlay;
 
+            // Unread mail shows the mailbox's marker; read, it hides.
+            GameObject marker = WorldObject(10308).GetComponentInChildren<HideNoMail>().ToHide;
+            Assert.True(marker.activeSelf);
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
             Mail letter = Assert.Single(game.Mail, mail => mail.Quest != null);
             Press(QuestRow(mailbox.QuestItems, "Bread by Tomorrow"));
             Assert.True(letter.Read);
+            run.RunFrames(1);
+            Assert.False(marker.activeSelf);
             Press(mailbox.AcceptButton);
             Assert.Equal(MailQuestStatus.ACCEPTED, letter.QuestStatus);
             Assert.False(mailbox.AcceptButton.gameObject.activeSelf);
@@ -148,6 +153,9 @@ public class ProgressJobsTests
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping, 3000);
             QuestDescriptionOverlay request = game.QuestDescriptionOverlay;
+            // His marker shows over him while his request waits, and hides once it is taken.
+            GameObject marker = GameObject.Find("Edgar Rickett").GetComponent<WalkingScript>().QuestNotifier.gameObject;
+            Assert.True(marker.activeSelf);
 
             Press(Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
             Assert.True(request.gameObject.activeSelf);
@@ -160,6 +168,8 @@ public class ProgressJobsTests
             Assert.False(request.gameObject.activeSelf);
             Assert.Empty(game.PeopleQuests);
             Assert.Equal(QuestStatus.ACTIVE, Assert.Single(game.Quests, quest => quest.BaseId == 9704).Status);
+            run.RunFrames(1);
+            Assert.False(marker.activeSelf);
         }
     }
 
