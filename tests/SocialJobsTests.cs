@@ -453,15 +453,25 @@ public class SocialJobsTests
             Press(game.FamilyTreeOverlay.CloseButtons[0]);
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
             // With the pad: down from the family tree button to the job dropdown; A opens its
-            // list, down moves to Farmhand and A chooses it.
+            // list, B closes the list alone and A opens it again; down moves to Farmhand and A
+            // chooses it, and the selection stays on the dropdown.
             run.RunFrames(1);
             Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(new Vector2(0f, -1f));
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(2);
+            Assert.True(tab.gameObject.activeInHierarchy);
+            Assert.Empty(ListItems(tab.Dropdown));
+            Assert.Equal("Student", tab.Dropdown.captionText.text);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
             Assert.Equal(new[] { "Student", "Farmhand" }, ListItems(tab.Dropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
             PadMove(new Vector2(0f, -1f));
             InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(2);
+            Assert.Same(tab.Dropdown.gameObject, EventSystem.current.currentSelectedGameObject);
             Assert.Equal("Farmhand", tab.Dropdown.captionText.text);
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
             Press(game.TabbedMenu.TabButtons[3]);

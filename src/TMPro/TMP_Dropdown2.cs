@@ -189,6 +189,7 @@ namespace TMPro
                 return;
 
             itemTemplate.gameObject.SetActive(false);
+            itemTemplate.gameObject.AddComponent<DropdownItem>();
             Toggle selected = null;
             for (int i = 0; i < m_Options.Count; i++)
             {
@@ -252,14 +253,31 @@ namespace TMPro
         private void DestroyList()
         {
             m_Items.Clear();
+            // Hidden at once: destroyed only at the frame's end, the list's menu would stay on top
+            // until then and take the selection back from the dropdown.
             if (m_Dropdown != null)
+            {
+                m_Dropdown.SetActive(false);
                 Destroy(m_Dropdown);
+            }
             m_Dropdown = null;
         }
 
         private void OnDisable()
         {
             DestroyList();
+        }
+
+        /// <summary>
+        /// On each item of the open list, as in TMP_Dropdown: cancel (Esc, the pad's B) closes the
+        /// list and leaves the value as it was.
+        /// </summary>
+        protected internal class DropdownItem : MonoBehaviour, ICancelHandler
+        {
+            public virtual void OnCancel(BaseEventData eventData)
+            {
+                GetComponentInParent<TMP_Dropdown2>().Hide();
+            }
         }
     }
 }
