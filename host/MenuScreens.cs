@@ -78,11 +78,17 @@ public static partial class Scenes
         overlay.Slider.maxValue = 48;
     }
 
-    // A chest's item boxes are made from the item box prefab.
+    // A chest's item boxes are made from the item box prefab; its sort dropdowns offer the sorts.
     private static void BuildChestScreen(ChestScreen screen)
     {
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
+        Options(screen.SortDropdownLeft, SortOptions);
+        Options(screen.SortDropdownRight, SortOptions);
     }
+
+    // A sort dropdown's options: the first rests (the dropdown goes back to it after a sort), the
+    // others sort by tag, freshness, name and id.
+    private static readonly string[] SortOptions = { "Sort", "Tag", "Freshness", "Alpha", "Id" };
 
     // The bag's player page: its column of worn clothes (hat, top, bottom, shoes), its two
     // columns of skill buttons, and the trash can.

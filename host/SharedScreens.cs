@@ -50,9 +50,11 @@ public static partial class Scenes
         return page.gameObject;
     }
 
-    // The bag: its rows of boxes, one for each inventory slot, each row with its lock.
+    // The bag: its rows of boxes, one for each inventory slot, each row with its lock, and its sort
+    // dropdown.
     private static void BuildItemTab(ItemTab tab)
     {
+        Options(tab.SortDropdown, SortOptions);
         tab.Rows.ButtonsX = BagColumns;
         tab.Rows.ButtonsY = BagRows;
         tab.Rows.Rows = Enumerable.Range(0, BagRows).Select(row => BagRow(row, tab.Rows.transform)).ToArray();

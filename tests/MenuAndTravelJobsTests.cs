@@ -94,6 +94,16 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             Assert.All(kinds, kind => Assert.Contains(boxes, box => box.GetBaseItem() != null && box.GetBaseItem().Id == kind));
             Assert.All(kinds, kind => Assert.Equal(1, Count(game, kind)));
+
+            // The sort dropdown's Alpha puts the bag's first row (the rows below are locked) in the
+            // order of the items' names.
+            ItemTab bag = menu.Tabs[0].GetComponent<ItemTab>();
+            Click(bag.SortDropdown);
+            Click(ListItem(bag.SortDropdown, "Alpha"));
+            run.RunFrames(1);
+            string[] names = game.InventorySlots.Take(10).Where(slot => slot.Count > 0).Select(slot => slot[0].Item1.BaseItem.GetDisplayName()).ToArray();
+            Assert.Equal(names.OrderBy(name => name, StringComparer.CurrentCulture), names);
+            Assert.Equal("Sort", bag.SortDropdown.captionText.text);
             Assert.Empty(run.Thrown);
         }
     }
