@@ -30,13 +30,6 @@ public class FarmBuildingJobsTests
     private const long Feeder = 24;
     private const long Feed = 3319;
 
-    // The player's pad is in use: on the farm's grid the tile aimed at lies in front of the player.
-    private static void UsePad(GameRun run)
-    {
-        GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-        run.RunUntil(() => GameInputManager.GamepadActive, 100);
-    }
-
     // The sawmill worker's building menu at its page of the player's buildings, and the panel of
     // this building there.
     private static UpgradePanelData BuildingsPage(GameRun run, Entity building)

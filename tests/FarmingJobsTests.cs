@@ -47,8 +47,7 @@ public class FarmingJobsTests
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
 
             Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
             Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);

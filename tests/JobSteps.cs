@@ -6,6 +6,7 @@ using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -211,10 +212,19 @@ public static class JobSteps
         Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, run.Game._atlas.CurrentScene);
     }
 
+    // The player picks up the pad and presses one of its buttons (X, which the game leaves
+    // unbound): the game sees the pad in use, and on the farm's grid the tile aimed at lies in
+    // front of the player.
+    public static void UsePad(GameRun run)
+    {
+        InputSystem.PressControl("<Gamepad>/buttonWest");
+        run.RunUntil(() => GameInputManager.GamepadActive, 100);
+    }
+
     // The player walks up to the animal (within reach of its spots) and clicks it, with the mouse.
     public static void ClickAnimal(GameRun run, WalkingScript animal)
     {
-        GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Mouse And Keyboard");
+        InputSystem.PressControl("<Mouse>/leftButton");
         run.RunUntil(() => !GameInputManager.GamepadActive, 100);
         PlayerScript player = Player();
         Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
@@ -255,8 +265,7 @@ public static class JobSteps
     public static void Place(GameRun run, Vector2 tilt = default)
     {
         GameData game = run.Game;
-        GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-        run.RunUntil(() => GameInputManager.GamepadActive, 100);
+        UsePad(run);
         run.RunUntil(() => Loaded(run, "Section_02") || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
         Assert.Equal(CutsceneMode.PLACEMENT, game.CutsceneMode);

@@ -119,16 +119,16 @@ public class MenuAndTravelJobsTests
             Entity chest = interactable.Data.Entity;
             ChestScreen screen = game.ChestScreen;
             Give(run, Wheat, 5);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
 
             Click(run, interactable, () => screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             Assert.Equal(0f, Time.timeScale);
             ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
 
-            // With the pad, the bag's first box is selected and A moves its whole stack into the
-            // chest; a right click moves one item back.
+            // With the pad in use, the bag's first box is selected and A moves its whole stack
+            // into the chest; a right click moves one item back.
+            Assert.Same(screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0).gameObject, EventSystem.current.currentSelectedGameObject);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
             Assert.Equal(0, Count(game, Wheat));
@@ -237,7 +237,7 @@ public class MenuAndTravelJobsTests
         {
             GameData game = run.Game;
             RadialMenu wheel = game.RadialMenu;
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            InputSystem.PressControl("<Gamepad>/buttonWest");
             run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
             InputAction stick = GameInputManager.Instance.PlayerInput.actions["MovementStick"];
 

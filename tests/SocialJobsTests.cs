@@ -430,8 +430,7 @@ public class SocialJobsTests
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
             Work(run, "Alpha1", () => planted.EntityState.Status["Hoed"] == 1);
             Work(run, "Alpha2", () => planted.EntityState.Status["Produce"] == Turnip);
 

@@ -142,7 +142,7 @@ public class TravelJobsTests
             Press("OpenMap");
             run.RunFrames(1);
             Assert.False(game.Map.gameObject.activeInHierarchy);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            InputSystem.PressControl("<Gamepad>/buttonWest");
             run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
             Press("OpenMap");
             run.RunFrames(2);

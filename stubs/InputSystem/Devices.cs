@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press, which triggers the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press, which switches the players' control scheme to its device's and triggers the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,10 +34,16 @@ namespace UnityEngine.InputSystem
         }
 
         // Stand-in only: the player presses and releases the device control at this path
-        // ("<Keyboard>/k"). A started interactive rebinding takes it; otherwise each action of the
-        // players' actions that a binding puts on the control is triggered. Any button press is seen.
+        // ("<Keyboard>/k"). As PlayerInput's automatic switch does, each player's control scheme
+        // becomes the device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). A
+        // started interactive rebinding takes the press; otherwise each action of the players'
+        // actions that a binding puts on the control is triggered. Any button press is seen.
         public static void PressControl(string path)
         {
+            foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
+            {
+                player.currentControlScheme = path.StartsWith("<Gamepad>") ? "Gamepad" : "Mouse And Keyboard";
+            }
             bool taken = InputActionRebindingExtensions.RebindingOperation.ControlPressed(path);
             AnyButtonPressed();
             if (taken)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerInput: holds the actions asset (an empty one that fills on lookup unless set), the current control scheme ("Mouse And Keyboard" at first) and the paired devices (none).
+// Stand-in for Unity's PlayerInput: holds the actions asset (an empty one that fills on lookup unless set), the current control scheme ("Mouse And Keyboard" at first, switched by a press of another device) and the paired devices (none).
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Utilities;
 
@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem
     public class PlayerInput : MonoBehaviour
     {
         private InputActionAsset actionAsset;
-        private InputDevice[] pairedDevices = new InputDevice[0];
+        private readonly InputDevice[] pairedDevices = new InputDevice[0];
 
         public InputActionAsset actions
         {
@@ -22,7 +22,8 @@ namespace UnityEngine.InputSystem
             set { actionAsset = value; }
         }
 
-        public string currentControlScheme { get; private set; } = "Mouse And Keyboard";
+        // Unity switches the scheme when the player uses a device of another scheme (InputSystem.PressControl does so here).
+        public string currentControlScheme { get; internal set; } = "Mouse And Keyboard";
 
         public ReadOnlyArray<InputDevice> devices
         {
@@ -35,14 +36,6 @@ namespace UnityEngine.InputSystem
             {
                 action.Enable();
             }
-        }
-
-        // Unity switches the scheme when the player uses a device of another scheme; the host and tests call this as Unity's API allows.
-        public bool SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices)
-        {
-            currentControlScheme = controlScheme;
-            pairedDevices = devices;
-            return true;
         }
     }
 }
