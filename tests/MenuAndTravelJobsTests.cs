@@ -76,13 +76,29 @@ public class MenuAndTravelJobsTests
             Assert.Equal(1, game.EquippedItem);
             Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
 
-            // A left click on the hotbar's first box equips its slot; a second click unequips it.
+            // A left click on the hotbar's first box (whose press selects it) equips its slot; a
+            // second click unequips it.
             ItemBox hotbarBox = game.Hotbar.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
             Assert.True(hotbarBox.gameObject.activeInHierarchy);
+            hotbarBox.ThisButton.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             hotbarBox.OnPointerClick(true);
             Assert.Equal(0, game.EquippedItem);
             hotbarBox.OnPointerClick(true);
             Assert.Equal(-1, game.EquippedItem);
+
+            // A click on the ground, which hits no UI, walks the player there; Esc then opens the
+            // pause menu, and closes it.
+            PlayerScript player = Player();
+            Vector3 target = player.transform.position + new Vector3(4f, 0f, 0f);
+            InputSystem.PressControl("<Mouse>/leftButton");
+            player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = target } });
+            run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.True(game.MainMenu.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
 
             // More kinds than a row holds all go into the bag, past its first row.
             long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };

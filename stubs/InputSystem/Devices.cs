@@ -37,7 +37,8 @@ namespace UnityEngine.InputSystem
         // ("<Keyboard>/k"). As PlayerInput's automatic switch does, each player's control scheme
         // becomes the device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). A
         // started interactive rebinding takes the press; otherwise each action of the players'
-        // actions that a binding puts on the control is triggered. Any button press is seen.
+        // actions that a binding puts on the control is triggered, and a mouse press goes to the UI input
+        // module. Any button press is seen.
         public static void PressControl(string path)
         {
             foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
@@ -49,6 +50,13 @@ namespace UnityEngine.InputSystem
             if (taken)
             {
                 return;
+            }
+            if (path.StartsWith("<Mouse>"))
+            {
+                foreach (UI.InputSystemUIInputModule module in Object.FindObjectsOfType<UI.InputSystemUIInputModule>())
+                {
+                    module.MousePressed();
+                }
             }
             foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
             {

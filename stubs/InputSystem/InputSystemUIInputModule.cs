@@ -1,5 +1,6 @@
 // Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
-// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object.
+// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object; a
+// mouse press, which hits no UI object, clears the selection.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.UI
@@ -20,6 +21,17 @@ namespace UnityEngine.InputSystem.UI
                 m_ActionsAsset = value;
                 value["Submit"].performed += context => Send(ExecuteEvents.submitHandler);
                 value["Cancel"].performed += context => Send(ExecuteEvents.cancelHandler);
+            }
+        }
+
+        // Stand-in only: a mouse button is pressed. As the module does when a press hits no UI
+        // object (here none is hit-tested, so the pointer is over none), the selection is cleared.
+        internal void MousePressed()
+        {
+            EventSystem system = EventSystem.current;
+            if (isActiveAndEnabled && system.currentInputModule == this && !system.IsPointerOverGameObject())
+            {
+                system.SetSelectedGameObject(null);
             }
         }
 
