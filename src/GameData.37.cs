@@ -566,7 +566,8 @@ public partial class GameData : MonoBehaviour
 
     /// <summary>
     /// Closes the screen on top as its own close does (a dialog as a click on its background, the
-    /// pause menu's windows as ResetMenuOnEsc does) and says whether one was open.
+    /// pause menu's windows as ResetMenuOnEsc does, the sleep overlay as its Cancel does) and says
+    /// whether one was open.
     /// </summary>
     bool CloseOpenScreen()
     {
@@ -583,6 +584,8 @@ public partial class GameData : MonoBehaviour
             CloseShopMenu();
         else if (Shown(TabbedMenu) || Shown(BuildingMenu))
             (Shown(TabbedMenu) ? TabbedMenu : BuildingMenu).Close();
+        else if (Shown(SleepOverlay))
+            CloseSleepOverlay(true);
         else
             return false;
         return true;

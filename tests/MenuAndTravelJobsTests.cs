@@ -192,10 +192,17 @@ public class MenuAndTravelJobsTests
             int day = game.CurrentSimulation.CurrentTime.GetTotalDay();
             long tiredEnergy = player.GetStat("Energy");
 
-            // The player's own bed opens the overlay; Dawn sets the slider to 06:00 (16 half hours).
+            // The player's own bed opens the overlay, which Esc closes as its Cancel does (and
+            // opens nothing else); opened again, Dawn sets the slider to 06:00 (16 half hours).
             Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == player);
             Click(run, bed, () => overlay.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Click(run, bed, () => overlay.gameObject.activeSelf);
             Press(overlay.DawnButton);
             Assert.Equal(16f, overlay.Slider.value);
             run.RunFrames(1);
