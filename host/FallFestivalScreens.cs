@@ -11,6 +11,7 @@ public static partial class Scenes
     {
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
         screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).ToList();
+        Backdrop(screen);
     }
 
     // The chooser lists each animal in a panel with a box for its product.

@@ -84,6 +84,7 @@ public static partial class Scenes
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
         Options(screen.SortDropdownLeft, SortOptions);
         Options(screen.SortDropdownRight, SortOptions);
+        Backdrop(screen);
     }
 
     // A sort dropdown's options: the first rests (the dropdown goes back to it after a sort), the

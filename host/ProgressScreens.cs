@@ -34,6 +34,7 @@ public static partial class Scenes
             board.IsCalenderOverlay = true;
             Object.DestroyImmediate(board.QuestDetails);
             board.QuestDetails = null;
+            Backdrop(board);
         }
     }
 

@@ -31,6 +31,7 @@ public static partial class Scenes
                 ((ContentZoom)sceneScreensByName["Map"]).Parent = menu;
                 sceneScreensByName["Map"].transform.SetParent(menu.transform);
                 Whole(menu.Tabs[0].AddComponent<PlayerTab>());
+                Backdrop(menu);
                 break;
             case "OptionsMenu":
                 BuildOptionsTabs(menu);
@@ -41,6 +42,13 @@ public static partial class Scenes
         }
         menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
         menu.ColorBlocks = new ColorBlock[2];
+    }
+
+    // The backdrop behind a screen that the carried stack is dropped on (or that closes the screen
+    // when nothing is carried).
+    private static void Backdrop(Component screen)
+    {
+        View<TossButton>("Backdrop", screen.transform);
     }
 
     // A tab's page: shown when its tab is opened.

@@ -55,6 +55,18 @@ public class MenuAndTravelJobsTests
             Assert.Empty(game.CarriedItems);
             Assert.Equal(3, Count(game, Wheat));
 
+            // A click on the backdrop behind the bag drops what is carried before the player, as
+            // an item drop.
+            boxes[0].OnPointerClick(false);
+            int carried = SlotCount(game.CarriedItems);
+            Assert.InRange(carried, 1, 2);
+            menu.GetComponentInChildren<TossButton>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(3 - carried, Count(game, Wheat));
+            ItemDrop drop = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single();
+            Assert.Equal(Wheat, drop.Items.Single().Item1.BaseItem.Id);
+            Assert.Equal(carried, drop.Items.Single().Item2);
+
             Press("Inventory");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
