@@ -188,9 +188,10 @@ public static partial class Scenes
                 return found != null ? found : null;
             }
         }
-        // An item box of the bag, a chest or a list is its own button, as its prefab holds it, and
-        // passes a cancel up to the screen that holds it: the selected box takes submit and cancel.
-        if (name == nameof(AbstractItemBox.ThisButton) && (view is ItemBox || view is GenericItemBox))
+        // An item box of the bag, a chest, a list or a wardrobe is its own button, as its prefab
+        // holds it, and passes a cancel up to the screen that holds it: the selected box takes
+        // submit and cancel.
+        if (name == nameof(AbstractItemBox.ThisButton) && (view is ItemBox || view is GenericItemBox || view is CosmeticItemBox))
         {
             SceneObjects.Add<PropogateCancelUp>(view.gameObject);
             return SceneObjects.Add<Button>(view.gameObject);

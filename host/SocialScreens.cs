@@ -1,7 +1,8 @@
 // The screens of social life and family as their prefabs hold them: the date planner, the
 // wedding day's move-in dialog with its portraits, the baby, birth and death dialogs, and the
-// family tab's members and status bars.
+// family tab's members, status bars and wardrobe.
 using System.Linq;
+using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -50,6 +51,18 @@ public static partial class Scenes
             bar.Fill = View<RectTransform>("Fill", bar.Bar.transform);
             bar.Icon = View<Image>("Icon", bar.Bar.transform);
         }
+        // The wardrobe of the member shown: a box for each slot worn, hat, clothes and shoes, then
+        // glasses, earrings and necklace (the hat and these may be taken off).
+        tab.Cosmetics = new[] { Wardrobe(tab, CosmeticSlots.HAT, true), Wardrobe(tab, CosmeticSlots.CLOTHES, false), Wardrobe(tab, CosmeticSlots.SHOES, false) };
+        tab.Cosmetics2 = new[] { Wardrobe(tab, CosmeticSlots.GLASSES, true), Wardrobe(tab, CosmeticSlots.EARRINGS, true), Wardrobe(tab, CosmeticSlots.NECKLACE, true) };
+    }
+
+    private static CosmeticItemBox Wardrobe(FamilyTab tab, CosmeticSlots slot, bool removable)
+    {
+        CosmeticItemBox box = View<CosmeticItemBox>(slot.ToString(), tab.transform);
+        box.CosmeticSlot = slot;
+        box.RemoveOnNone = removable;
+        return box;
     }
 
     // A household row: the portrait, name, relationship score and the button that shows the

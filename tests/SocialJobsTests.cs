@@ -28,6 +28,7 @@ public class SocialJobsTests
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
     private const long Bed = 9001;
+    private const long StrawHat = 16032;
     private const long Hoe = 9210;
     private const long TurnipSeeds = 9212;
     private const long Turnip = 9213;
@@ -306,12 +307,22 @@ public class SocialJobsTests
             Assert.False(ben.HasStat("Salary"));
             Close(run, bubble);
 
-            // E5: the day after the wedding the player may kick the spouse out in the family tab.
+            // E5: in the family tab the player puts a straw hat from the bag on the spouse (a
+            // click on the spouse's hat box opens the bag's hats); the day after the wedding the
+            // player may kick the spouse out there.
+            Give(run, StrawHat, 1);
             Press("Family");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Assert.Equal(ben.FullName, tab.Members[1].Name.text);
             Press(tab.Members[1].Button);
+            CosmeticItemBox hat = tab.Cosmetics.Single(box => box.CosmeticSlot == CosmeticSlots.HAT);
+            hat.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == StrawHat).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            Assert.Equal(StrawHat, ben.Cosmetics[CosmeticSlots.HAT].Id);
+            Assert.Equal(0, Count(game, StrawHat));
             Press(tab.KickOutButton);
             run.RunFrames(1);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
