@@ -36,9 +36,9 @@ namespace UnityEngine.InputSystem
         // Stand-in only: the player presses and releases the device control at this path
         // ("<Keyboard>/k"). As PlayerInput's automatic switch does, each player's control scheme
         // becomes the device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). A
-        // started interactive rebinding takes the press; otherwise each action of the players'
-        // actions that a binding puts on the control is triggered, and a mouse press goes to the UI input
-        // module. Any button press is seen.
+        // started interactive rebinding takes the press; otherwise a mouse press goes to the UI
+        // input module, and each action of the players' actions that a binding puts on the control
+        // is triggered. Any button press is seen.
         public static void PressControl(string path)
         {
             foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())

@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem
     public class PlayerInput : MonoBehaviour
     {
         private InputActionAsset actionAsset;
-        private readonly InputDevice[] pairedDevices = new InputDevice[0];
+        private InputDevice[] pairedDevices = new InputDevice[0];
 
         public InputActionAsset actions
         {
