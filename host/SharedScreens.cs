@@ -31,6 +31,7 @@ public static partial class Scenes
                 ((ContentZoom)sceneScreensByName["Map"]).Parent = menu;
                 sceneScreensByName["Map"].transform.SetParent(menu.transform);
                 Whole(menu.Tabs[0].AddComponent<PlayerTab>());
+                Backdrop(menu);
                 break;
             case "OptionsMenu":
                 BuildOptionsTabs(menu);
@@ -43,6 +44,13 @@ public static partial class Scenes
         menu.ColorBlocks = new ColorBlock[2];
     }
 
+    // The backdrop behind a screen that the carried stack is dropped on (or that closes the screen
+    // when nothing is carried).
+    private static void Backdrop(Component screen)
+    {
+        View<TossButton>("Backdrop", screen.transform);
+    }
+
     // A tab's page: shown when its tab is opened.
     private static GameObject Page(Component page)
     {
@@ -50,9 +58,11 @@ public static partial class Scenes
         return page.gameObject;
     }
 
-    // The bag: its rows of boxes, one for each inventory slot, each row with its lock.
+    // The bag: its rows of boxes, one for each inventory slot, each row with its lock, and its sort
+    // dropdown.
     private static void BuildItemTab(ItemTab tab)
     {
+        Options(tab.SortDropdown, SortOptions);
         tab.Rows.ButtonsX = BagColumns;
         tab.Rows.ButtonsY = BagRows;
         tab.Rows.Rows = Enumerable.Range(0, BagRows).Select(row => BagRow(row, tab.Rows.transform)).ToArray();

@@ -49,8 +49,7 @@ public class FarmingJobsTests
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
             // The HUD over play: the clock and the date read the game's time, the coins and the
             // energy bar the player's.
             TextMeshProUGUI clock = game.Overlay.GetComponentInChildren<TimeDisplay>().text;

@@ -55,6 +55,18 @@ public class MenuAndTravelJobsTests
             Assert.Empty(game.CarriedItems);
             Assert.Equal(3, Count(game, Wheat));
 
+            // A click on the backdrop behind the bag drops what is carried before the player, as
+            // an item drop.
+            boxes[0].OnPointerClick(false);
+            int carried = SlotCount(game.CarriedItems);
+            Assert.InRange(carried, 1, 2);
+            menu.GetComponentInChildren<TossButton>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(3 - carried, Count(game, Wheat));
+            ItemDrop drop = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single();
+            Assert.Equal(Wheat, drop.Items.Single().Item1.BaseItem.Id);
+            Assert.Equal(carried, drop.Items.Single().Item2);
+
             Press("Inventory");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
@@ -76,13 +88,29 @@ public class MenuAndTravelJobsTests
             Assert.Equal(1, game.EquippedItem);
             Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
 
-            // A left click on the hotbar's first box equips its slot; a second click unequips it.
+            // A left click on the hotbar's first box (whose press selects it) equips its slot; a
+            // second click unequips it.
             ItemBox hotbarBox = game.Hotbar.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
             Assert.True(hotbarBox.gameObject.activeInHierarchy);
+            hotbarBox.ThisButton.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             hotbarBox.OnPointerClick(true);
             Assert.Equal(0, game.EquippedItem);
             hotbarBox.OnPointerClick(true);
             Assert.Equal(-1, game.EquippedItem);
+
+            // A click on the ground, which hits no UI, walks the player there; Esc then opens the
+            // pause menu, and closes it.
+            PlayerScript player = Player();
+            Vector3 target = player.transform.position + new Vector3(4f, 0f, 0f);
+            InputSystem.PressControl("<Mouse>/leftButton");
+            player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = target } });
+            run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.True(game.MainMenu.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
 
             // More kinds than a row holds all go into the bag, past its first row.
             long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };
@@ -94,6 +122,16 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             Assert.All(kinds, kind => Assert.Contains(boxes, box => box.GetBaseItem() != null && box.GetBaseItem().Id == kind));
             Assert.All(kinds, kind => Assert.Equal(1, Count(game, kind)));
+
+            // The sort dropdown's Alpha puts the bag's first row (the rows below are locked) in the
+            // order of the items' names.
+            ItemTab bag = menu.Tabs[0].GetComponent<ItemTab>();
+            Click(bag.SortDropdown);
+            Click(ListItem(bag.SortDropdown, "Alpha"));
+            run.RunFrames(1);
+            string[] names = game.InventorySlots.Take(10).Where(slot => slot.Count > 0).Select(slot => slot[0].Item1.BaseItem.GetDisplayName()).ToArray();
+            Assert.Equal(names.OrderBy(name => name, StringComparer.CurrentCulture), names);
+            Assert.Equal("Sort", bag.SortDropdown.captionText.text);
             Assert.Empty(run.Thrown);
         }
     }
@@ -109,16 +147,16 @@ public class MenuAndTravelJobsTests
             Entity chest = interactable.Data.Entity;
             ChestScreen screen = game.ChestScreen;
             Give(run, Wheat, 5);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
 
             Click(run, interactable, () => screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             Assert.Equal(0f, Time.timeScale);
             ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
 
-            // With the pad, the bag's first box is selected and A moves its whole stack into the
-            // chest; a right click moves one item back.
+            // With the pad in use, the bag's first box is selected and A moves its whole stack
+            // into the chest; a right click moves one item back.
+            Assert.Same(screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0).gameObject, EventSystem.current.currentSelectedGameObject);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
             Assert.Equal(0, Count(game, Wheat));
@@ -166,10 +204,17 @@ public class MenuAndTravelJobsTests
             int day = game.CurrentSimulation.CurrentTime.GetTotalDay();
             long tiredEnergy = player.GetStat("Energy");
 
-            // The player's own bed opens the overlay; Dawn sets the slider to 06:00 (16 half hours).
+            // The player's own bed opens the overlay, which Esc closes as its Cancel does (and
+            // opens nothing else); opened again, Dawn sets the slider to 06:00 (16 half hours).
             Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == player);
             Click(run, bed, () => overlay.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Click(run, bed, () => overlay.gameObject.activeSelf);
             Press(overlay.DawnButton);
             Assert.Equal(16f, overlay.Slider.value);
             run.RunFrames(1);
@@ -227,7 +272,7 @@ public class MenuAndTravelJobsTests
         {
             GameData game = run.Game;
             RadialMenu wheel = game.RadialMenu;
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
+            InputSystem.PressControl("<Gamepad>/buttonWest");
             run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
             InputAction stick = GameInputManager.Instance.PlayerInput.actions["MovementStick"];
 

@@ -28,6 +28,7 @@ public class SocialJobsTests
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
     private const long Bed = 9001;
+    private const long StrawHat = 16032;
     private const long Hoe = 9210;
     private const long TurnipSeeds = 9212;
     private const long Turnip = 9213;
@@ -306,12 +307,22 @@ public class SocialJobsTests
             Assert.False(ben.HasStat("Salary"));
             Close(run, bubble);
 
-            // E5: the day after the wedding the player may kick the spouse out in the family tab.
+            // E5: in the family tab the player puts a straw hat from the bag on the spouse (a
+            // click on the spouse's hat box opens the bag's hats); the day after the wedding the
+            // player may kick the spouse out there.
+            Give(run, StrawHat, 1);
             Press("Family");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Assert.Equal(ben.FullName, tab.Members[1].Name.text);
             Press(tab.Members[1].Button);
+            CosmeticItemBox hat = tab.Cosmetics.Single(box => box.CosmeticSlot == CosmeticSlots.HAT);
+            hat.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == StrawHat).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            Assert.Equal(StrawHat, ben.Cosmetics[CosmeticSlots.HAT].Id);
+            Assert.Equal(0, Count(game, StrawHat));
             Press(tab.KickOutButton);
             run.RunFrames(1);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
@@ -430,8 +441,7 @@ public class SocialJobsTests
             Give(run, Hoe, 1);
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
-            GameInputManager.Instance.PlayerInput.SwitchCurrentControlScheme("Gamepad");
-            run.RunUntil(() => GameInputManager.GamepadActive, 100);
+            UsePad(run);
             Work(run, "Alpha1", () => planted.EntityState.Status["Hoed"] == 1);
             Work(run, "Alpha2", () => planted.EntityState.Status["Produce"] == Turnip);
 
@@ -453,15 +463,25 @@ public class SocialJobsTests
             Press(game.FamilyTreeOverlay.CloseButtons[0]);
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
             // With the pad: down from the family tree button to the job dropdown; A opens its
-            // list, down moves to Farmhand and A chooses it.
+            // list, B closes the list alone and A opens it again; down moves to Farmhand and A
+            // chooses it, and the selection stays on the dropdown.
             run.RunFrames(1);
             Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(new Vector2(0f, -1f));
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(2);
+            Assert.True(tab.gameObject.activeInHierarchy);
+            Assert.Empty(ListItems(tab.Dropdown));
+            Assert.Equal("Student", tab.Dropdown.captionText.text);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
             Assert.Equal(new[] { "Student", "Farmhand" }, ListItems(tab.Dropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
             PadMove(new Vector2(0f, -1f));
             InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(2);
+            Assert.Same(tab.Dropdown.gameObject, EventSystem.current.currentSelectedGameObject);
             Assert.Equal("Farmhand", tab.Dropdown.captionText.text);
             Assert.Same(farmhand, game.NextDayProfessions[pip]);
             Press(game.TabbedMenu.TabButtons[3]);
