@@ -166,6 +166,7 @@ public partial class GameData : MonoBehaviour
             if (Scheduler.CalculateSchedule(CurrentSimulation.CurrentTime.CurrentTime))
             {
                 _needScheduleCalculate = false;
+                QueueMovesAgain();
             }
             return;
         }

@@ -245,6 +245,24 @@ public partial class GameData : MonoBehaviour
     }
 
     /// <summary>
+    /// Once the day's plan is made, the moves queued from the plan before it are queued again
+    /// from the new one: from where each villager is now, or from the end of their walk under way.
+    /// </summary>
+    void QueueMovesAgain()
+    {
+        foreach (Character character in NextMove.Keys.Where(c => c.Location != null).ToList())
+        {
+            UnityDestination queued = NextMove[character].Item2;
+            UnityDestination to = OnTheirWay(character) ? character.CurrentTask.Destination : null;
+            if (queued != null && character.Location.First != queued && to != queued && NextMove.Values.Count(move => move.Item2 == queued) == 1)
+            {
+                ReservedLocations.Remove(queued);
+            }
+            QueueNextMove(character, to, CurrentSimulation.CurrentTime.CurrentTime + (to != null ? (long)(_atlas.Distance(character.Location, to, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick) : 0));
+        }
+    }
+
+    /// <summary>
     /// Queues the move out of the slot that begins at the given time, from the place given (the
     /// character's own when null), as SetNPCsToScheduledAreas queues one: the slot after it from
     /// the schedule as it stands at that time, the walk timed to arrive as that slot starts, and
@@ -264,6 +282,15 @@ public partial class GameData : MonoBehaviour
         Tuple<Slot, Slot, long> slots = FindPreviousAndNextSlot(character);
         CurrentSimulation.CurrentTime = now;
 
+        // A slot of the day's plan already begun by then, other than the one arrived at (the day's
+        // plan made anew, or a late arrival), is gone to first, at once.
+        Slot begun = Scheduler.Schedule.ContainsKey(character) && GetCurrentSlot(character, begins) != null ? slots.Item1 : null;
+        Slot arrived = CurrentSlot.ContainsKey(character) ? CurrentSlot[character] : null;
+        bool late = begun != null && arrived != null && (begun.Type != arrived.Type || begun.Scene != arrived.Scene || begun.Location != arrived.Location || begun.Group != arrived.Group);
+        if (late)
+        {
+            slots = new Tuple<Slot, Slot, long>(arrived, begun, 0);
+        }
         Slot nextSlot = slots.Item2;
         NextSlot[character] = nextSlot;
         UnityDestination moveDestination = nextSlot != null ? PlaceOf(nextSlot) : null;
@@ -277,7 +304,7 @@ public partial class GameData : MonoBehaviour
             ? (long)(_atlas.Distance(character.Location, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick)
             : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
         // The walk leaves to arrive as the next slot starts, but not before a gathering's hours end.
-        ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) ? Gathering(GetCurrentSlot(character, begins)) : null;
+        ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) && !late ? Gathering(GetCurrentSlot(character, begins)) : null;
         NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(begins + slots.Item3 - Math.Max(1, travelTime), hours != null ? begins - begins % 86400 + hours.Finish : 0), moveDestination, nextSlot.WalkOverride, 0);
         ReservedLocations.Add(moveDestination);
     }

@@ -578,23 +578,33 @@ public class SocialJobsTests
     }
 
     // E5: the farmhouse's chores go to the household: the adopted child is given the day's
-    // chore at the pasture and sets off there before it is over.
+    // chore at the pasture. On a day when it comes just after the night's sleep, the walk there
+    // is queued as soon as the day's plan is made, and the child is there at its time.
     [Fact]
     public void AHousemateDoesTheFarmhousesChoresAtTheirTime()
     {
         Play((run, game) =>
         {
+            TurnHungerOff(run);
             Character pip = Adopt(run);
-            RunToNextDay(run);
-            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-
-            Tuple<long, long, ScheduleSlot> chore = game.Scheduler.Schedule[pip].Single(slot => slot.Item3.Type == ScheduleSlotType.CHORES);
-            Assert.Equal("Pasture", chore.Item3.Chore.Location);
             UnityDestination pasture = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pasture"];
-            run.RunUntil(() => (game.CurrentSlot.ContainsKey(pip) && game.CurrentSlot[pip].Location == "Pasture") || run.Thrown.Count > 0, 6000);
+            Tuple<long, long, ScheduleSlot> chore;
+            int days = 0;
+            do
+            {
+                RunToNextDay(run);
+                run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+                chore = game.Scheduler.Schedule[pip].Single(slot => slot.Item3.Type == ScheduleSlotType.CHORES);
+                Assert.Equal("Pasture", chore.Item3.Chore.Location);
+            }
+            while (game.Scheduler.Schedule[pip].Any(slot => slot.Item1 > 0 && slot.Item1 < chore.Item1) && ++days < 20);
+            Assert.True(days < 20);
+            Assert.Same(pasture, game.NextMove[pip].Item2);
+            Assert.True(game.NextMove[pip].Item1 % 86400 < chore.Item1);
+
+            run.RunUntil(() => (pip.Location.First == pasture && !pip.Location.Traveling) || run.Thrown.Count > 0, 6000);
             Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < chore.Item2);
-            Assert.Same(BaseTask.Move, pip.CurrentTask.BaseTask);
-            Assert.Same(pasture, pip.CurrentTask.Destination);
+            Assert.Equal("Pasture", game.CurrentSlot[pip].Location);
         });
     }
 
