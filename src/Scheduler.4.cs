@@ -69,6 +69,21 @@ public partial class Scheduler
                     AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
                 }
 
+                // Fishing Day's party gathers its director, the day's participants and up to its
+                // number of visitors at its places (in turn) through its hours.
+                if (gameData.IsHoliday() == "FishingDay" && gameData.FishingData != null)
+                {
+                    FishingDayInfo party = gameData.ConfigData.FishingDayInfo;
+                    List<ProfessionSlot> places = party.LocationReserve.Select(place => new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = place.Scene, Location = place.Location })
+                        .Concat(party.LocationGroupsReserve.Select(group => new ProfessionSlot() { LocationType = SlotType.LOCATION_GROUP, LocationGroup = group })).ToList();
+                    List<Character> guests = new[] { gameData.FishingData.Director }.Concat(gameData.FishingData.Participants ?? new List<Character>()).Where(c => characters.Contains(c) && CanVisitStore(c)).ToList();
+                    guests.AddRange(characters.Where(c => !guests.Contains(c) && CanVisitStore(c)).OrderBy(c => _r.Next()).Take(party.Visitors));
+                    for (int i = 0; i < guests.Count; i++)
+                    {
+                        AddSlot(_calculatedSchedule, _intervals, guests[i], party.PartyStartTime, party.PartyEndTime, new ScheduleSlot(places[i % places.Count], party.PartyStartTime, party.PartyEndTime, guests[i], _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                    }
+                }
+
                 // Work. Higher priority shifts are placed first and an overlapping lower one is
                 // dropped. Apprentices work the apprentice shifts, a profession on an expedition
                 // goes there instead of its shifts of no higher priority, and sawmill workers work

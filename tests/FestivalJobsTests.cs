@@ -177,6 +177,13 @@ public class FestivalJobsTests
             Assert.Empty(run.Thrown);
             Assert.True(game.FishingData.Teleported);
             Assert.True(Vector3.Distance(Player().transform.position, new Vector3(-16, 0, -36)) < 2f, "The player is at " + Player().transform.position);
+            // The party gathers its director and the day's participants at its place.
+            Assert.NotEmpty(game.FishingData.Participants);
+            Assert.All(game.FishingData.Participants.Prepend(game.FishingData.Director), c =>
+            {
+                Assert.Equal("Fishing_Party", game.CurrentSlot[c].Location);
+                Assert.True(Vector3.Distance(GameObject.Find(c.FullName).transform.position, new Vector3(-16, 0, -36)) < 2f, c.FullName + " is at " + GameObject.Find(c.FullName).transform.position);
+            });
 
             // There the director closes the day, and the day's winner speaks: a villager who
             // caught more than the player.
