@@ -21,6 +21,8 @@ public class TravelJobsTests
     // The cave entrance among the game's transition doors (its click asks for a light).
     private const long CaveDoor = 223;
     private const long Lantern = 2525;
+    private const long MillinerDoor = 206;
+    private const string Milliner = "Section_01_Milliner";
 
     private static bool Arrived(GameData game, string section)
     {
@@ -85,6 +87,33 @@ public class TravelJobsTests
             Assert.False(game.UnloadingScene);
             Assert.Equal(Scenes.FirstSection, SceneManager.GetActiveScene().name);
             Assert.False(SceneManager.GetSceneByName(Cave).isLoaded);
+        }
+    }
+
+    // The Milliner keeps its tailor's hours: at night its door shows the closed sign with its
+    // hours and leaves the player outside; by day it lets them in.
+    [Fact]
+    public void AtNightTheMillinersDoorShowsItsHoursAndByDayLetsThePlayerIn()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.RunToTimeOfDay(run, 20 * 3600);
+            Interactable door = WorldObject(MillinerDoor);
+            Click(run, door, () => game.ShopHoursOverlay.gameObject.activeSelf);
+            run.RunFrames(60);
+            Assert.Equal("The Milliner", game.ShopHoursOverlay.ShopName.text);
+            Assert.Equal("Open every day from 9:00 AM to 5:00 PM", game.ShopHoursOverlay.ShopHours.text);
+            Assert.Equal(Scenes.FirstSection, SceneManager.GetActiveScene().name);
+            Assert.False(SceneManager.GetSceneByName(Milliner).isLoaded);
+            Press(game.ShopHoursOverlay.CancelButtons[0]);
+            run.RunFrames(1);
+            Assert.False(game.ShopHoursOverlay.gameObject.activeSelf);
+
+            RunToNextDay(run);
+            FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
+            Click(run, door, () => Arrived(game, Milliner));
+            Assert.Empty(run.Thrown);
         }
     }
 
