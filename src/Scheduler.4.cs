@@ -69,19 +69,25 @@ public partial class Scheduler
                     AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
                 }
 
-                // Fishing Day's party gathers its director, the day's participants and up to its
-                // number of visitors at its places (in turn) through its hours.
-                if (gameData.IsHoliday() == "FishingDay" && gameData.FishingData != null)
+                // Fishing Day's party gathers its director and the day's participants at its
+                // places (in turn) through its hours, a work shift they would miss dropped, and
+                // after work up to its number of visitors who are free then.
+                bool fishingDay = gameData.IsHoliday() == "FishingDay" && gameData.FishingData != null;
+                FishingDayInfo party = gameData.ConfigData.FishingDayInfo;
+                List<Character> guests = new List<Character>();
+                void Gather(IEnumerable<Character> joining)
                 {
-                    FishingDayInfo party = gameData.ConfigData.FishingDayInfo;
                     List<ProfessionSlot> places = party.LocationReserve.Select(place => new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = place.Scene, Location = place.Location })
                         .Concat(party.LocationGroupsReserve.Select(group => new ProfessionSlot() { LocationType = SlotType.LOCATION_GROUP, LocationGroup = group })).ToList();
-                    List<Character> guests = new[] { gameData.FishingData.Director }.Concat(gameData.FishingData.Participants ?? new List<Character>()).Where(c => characters.Contains(c) && CanVisitStore(c)).ToList();
-                    guests.AddRange(characters.Where(c => !guests.Contains(c) && CanVisitStore(c)).OrderBy(c => _r.Next()).Take(party.Visitors));
-                    for (int i = 0; i < guests.Count; i++)
+                    foreach (Character c in joining.ToList())
                     {
-                        AddSlot(_calculatedSchedule, _intervals, guests[i], party.PartyStartTime, party.PartyEndTime, new ScheduleSlot(places[i % places.Count], party.PartyStartTime, party.PartyEndTime, guests[i], _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                        AddSlot(_calculatedSchedule, _intervals, c, party.PartyStartTime, party.PartyEndTime, new ScheduleSlot(places[guests.Count % places.Count], party.PartyStartTime, party.PartyEndTime, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                        guests.Add(c);
                     }
+                }
+                if (fishingDay)
+                {
+                    Gather(new[] { gameData.FishingData.Director }.Concat(gameData.FishingData.Participants ?? new List<Character>()).Where(c => characters.Contains(c) && CanVisitStore(c)));
                 }
 
                 // Work. Higher priority shifts are placed first and an overlapping lower one is
@@ -140,6 +146,10 @@ public partial class Scheduler
                         }
                         AddSlot(_calculatedSchedule, _intervals, c, start, end, new ScheduleSlot(workSlot, start, end, c, _inProgressDay), true);
                     }
+                }
+                if (fishingDay)
+                {
+                    Gather(characters.Where(c => !guests.Contains(c) && CanVisitStore(c) && (!_calculatedSchedule.ContainsKey(c) || _calculatedSchedule[c].All(slot => slot.Item2 < party.PartyStartTime || party.PartyEndTime < slot.Item1))).OrderBy(c => _r.Next()).Take(party.Visitors));
                 }
                 break;
             }
