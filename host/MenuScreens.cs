@@ -13,11 +13,12 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     // The map's areas that the player can travel to: a name, the section and the place there,
-    // and the outline on the map (the map's origin lies in the pond's).
-    private static readonly (string Name, string Scene, string Location, Vector2 At)[] MapAreas =
+    // and the outline on the map (the map's origin lies in the pond's), and its tags text (the
+    // Square's holds the Milliner's door, so its tags tell the shop's hours: ShopHours' MapNum 1).
+    private static readonly (string Name, string Scene, string Location, Vector2 At, string Tags)[] MapAreas =
     {
-        ("Pond", FirstSection, "Pond", new Vector2(0f, 0f)),
-        ("Square", FirstSection, "Square", new Vector2(60f, 40f)),
+        ("Pond", FirstSection, "Pond", new Vector2(0f, 0f), ""),
+        ("Square", FirstSection, "Square", new Vector2(60f, 40f), "Square Tags"),
     };
     // The map's image, the view it scrolls in and its backdrop hold the whole map.
     private static readonly Vector2 MapSize = new Vector2(200f, 200f);
@@ -33,7 +34,7 @@ public static partial class Scenes
             return new MapInfo
             {
                 Name = area.Name,
-                Tags = "",
+                Tags = area.Tags,
                 Description = "",
                 FastTravel = true,
                 Scene = area.Scene,

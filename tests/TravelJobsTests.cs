@@ -150,6 +150,8 @@ public class TravelJobsTests
 
             ClickOnTheMap(run, game, "Square");
             Assert.Empty(run.Thrown);
+            // The hover over the Square, where the Milliner's door is, tells the shop's hours.
+            Assert.Equal("The Milliner: 9:00 AM to 5:00 PM", game.Map.MapInfoHover.Tags.text);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
             Match promised = Regex.Match(game.YesNoDialog.DialogText.text, @"^Travel there\? You will arrive at (\d+):(\d\d)");
             Assert.True(promised.Success, game.YesNoDialog.DialogText.text);
