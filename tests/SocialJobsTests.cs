@@ -308,14 +308,20 @@ public class SocialJobsTests
             Close(run, bubble);
 
             // E5: in the family tab the player puts a straw hat from the bag on the spouse (a
-            // click on the spouse's hat box opens the bag's hats); the day after the wedding the
-            // player may kick the spouse out there.
+            // click on the spouse's hat box opens the bag's hats, and the clothes box does not
+            // offer it); the day after the wedding the player may kick the spouse out there.
             Give(run, StrawHat, 1);
             Press("Family");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Assert.Equal(ben.FullName, tab.Members[1].Name.text);
             Press(tab.Members[1].Button);
+            tab.Cosmetics.Single(box => box.CosmeticSlot == CosmeticSlots.CLOTHES).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            run.RunFrames(1);
+            Assert.True(game.ItemChooser.gameObject.activeSelf);
+            Assert.DoesNotContain(game.ItemChooser.Boxes, box => box.StaticItem != null && box.StaticItem.BaseItem.Id == StrawHat);
+            Press(game.ItemChooser.CloseButton);
+            run.RunFrames(1);
             CosmeticItemBox hat = tab.Cosmetics.Single(box => box.CosmeticSlot == CosmeticSlots.HAT);
             hat.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             run.RunFrames(1);
