@@ -567,8 +567,9 @@ public partial class GameData : MonoBehaviour
 
     /// <summary>
     /// Closes the screen on top as its own close does (a dialog as a click on its background, the
-    /// pause menu's windows as ResetMenuOnEsc does, the sleep overlay as its Cancel does) and says
-    /// whether one was open.
+    /// pause menu's windows as ResetMenuOnEsc does, the other screens as their close or cancel
+    /// button does; the chooser or overlay over another screen first) and says whether one was
+    /// open. The blessing dialog waits for its choice over the altar, and both stay.
     /// </summary>
     bool CloseOpenScreen()
     {
@@ -577,6 +578,20 @@ public partial class GameData : MonoBehaviour
             dialog.BackgroundButton.onClick.Invoke();
         else if (Shown(MainMenu) && (Shown(MainMenu.OptionsMenu) || MainMenu.SaveWindow.activeInHierarchy || MainMenu.LoadWindow.activeInHierarchy))
             MainMenu.Reset();
+        else if (Shown(ItemChooser))
+            ItemChooser.Close();
+        else if (Shown(AnimalChooserOverlay))
+            CloseAnimalChooser(false);
+        else if (Shown(CharacterChooser))
+            CloseCharacterChooser();
+        else if (Shown(SkillPerkDialog))
+            SkillPerkDialog.BackgroundButton.onClick.Invoke();
+        else if (Shown(FamilyTreeOverlay))
+            CloseFamilyTreeOverlay();
+        else if (Shown(CalenderOverlay))
+            CloseCalendarOverlay();
+        else if (Shown(BlessingDialog))
+            return true;
         else if (Shown(MainMenu) || Shown(CookingScreen) || Shown(CraftingScreen) || Shown(MagicScreen) || Shown(PillarScreen))
             CloseMenu();
         else if (Shown(ChestScreen))
@@ -587,6 +602,32 @@ public partial class GameData : MonoBehaviour
             (Shown(TabbedMenu) ? TabbedMenu : BuildingMenu).Close();
         else if (Shown(SleepOverlay))
             CloseSleepOverlay(true);
+        else if (Shown(ShopHoursOverlay))
+            CloseShopHoursOverlay();
+        else if (Shown(RepairMenu))
+            RepairMenu.CloseButtons[0].onClick.Invoke();
+        else if (Shown(ButcherMenu))
+            CloseButcherMenu();
+        else if (Shown(AnimalOverlay))
+            CloseAnimalOverlay();
+        else if (Shown(AnimalBoard))
+            CloseAnimalBoard();
+        else if (Shown(MailboxOverlay))
+            CloseMailOverlay();
+        else if (Shown(QuestBoard))
+            CloseQuestBoard();
+        else if (Shown(QuestDescriptionOverlay))
+            CloseQuestDescriptionOverlay();
+        else if (Shown(FishingBoard))
+            CloseFishingBoard();
+        else if (Shown(GrangeScreen))
+            CloseGrangeMenu();
+        else if (Shown(RadialMenu))
+            CloseRadialMenu();
+        else if (Shown(FishingOverlay))
+            FishingOverlay.CloseButtons[0].onClick.Invoke();
+        else if (Shown(DressUpScreen))
+            (DressUpScreen.ItemChooserTab.activeInHierarchy ? DressUpScreen.ItemChooserClose : DressUpScreen.MenuButton).onClick.Invoke();
         else
             return false;
         return true;
