@@ -53,6 +53,9 @@ public static partial class Scenes
         screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
         Options(screen.PronounsDropdown, "She/her", "He/him", "They/them");
         Options(screen.AgeDropdown, "Adult", "Elder");
+        Menu(screen, screen.Slots.Select(slot => (Selectable)slot.ItemBox.ThisButton).Concat(screen.HairColors.Select(color => color.SelectButton)).Concat(screen.DyeColors.Select(dye => dye.Button))
+            .Concat(screen.SkinTones.Select(tone => tone.Button)).Concat(screen.Eyes.Concat(screen.Noses).Select(box => box.ThisButton)).Concat(screen.Tabs)
+            .Concat(new Selectable[] { screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton, screen.ItemChooserClose }).ToArray());
     }
 
     // The tailor's screen: the eight slots, the dyes, a tab for each housemate (with a portrait).

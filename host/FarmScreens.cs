@@ -64,6 +64,18 @@ public static partial class Scenes
         screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
     }
 
+    // The repair screen: Repair, the box that chooses what to repair, and the close.
+    private static void BuildRepairScreen(RepairScreen screen)
+    {
+        Menu(screen, screen.TradeButton, screen.ItemBox.ThisButton, screen.CloseButtons[0]);
+    }
+
+    // An animal's overlay: its rename (and the name), its house and the close.
+    private static void BuildAnimalOverlay(AnimalOverlay overlay)
+    {
+        Menu(overlay, overlay.RenameButton, overlay.NameInput, overlay.HouseButton, overlay.CloseButtons[0]);
+    }
+
     // The reeling game: its three levels (a fish's Difficulty), easy to hard, the splash's
     // difficulty parameter, the arrow's two points, and the (blank) texture it is drawn to.
     private static void BuildFishingOverlay(FishingOverlay overlay)

@@ -76,6 +76,13 @@ public static partial class Scenes
     private static void BuildSleepOverlay(SleepOverlay overlay)
     {
         overlay.Slider.maxValue = 48;
+        Menu(overlay, overlay.SleepButton, overlay.Slider, overlay.DawnButton, overlay.RestedButton, overlay.CancelButtons[0]);
+    }
+
+    // The closed sign: its close.
+    private static void BuildShopHoursOverlay(ShopHoursOverlay sign)
+    {
+        Menu(sign, sign.CancelButtons[0]);
     }
 
     // A chest's item boxes are made from the item box prefab; its sort dropdowns offer the sorts.

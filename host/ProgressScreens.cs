@@ -74,12 +74,14 @@ public static partial class Scenes
     {
         dialog.Perks = PerkChoices(dialog.SkillChoiceDialog.transform);
         dialog.Colors = new ColorBlock[2];
+        Menu(dialog, dialog.Perks[0].Button, dialog.Perks[1].Button, dialog.ConfirmButton);
     }
 
     private static void BuildSkillPerkDialog(SkillPerkDialog dialog)
     {
         dialog.Perks = PerkChoices(dialog.transform);
         dialog.Colors = new ColorBlock[2];
+        Menu(dialog, dialog.Perks[0].Button, dialog.Perks[1].Button, dialog.YesButton);
     }
 
     private static SkillPerkUI[] PerkChoices(Transform parent)
@@ -148,6 +150,7 @@ public static partial class Scenes
                 Portrait = View<VillagerPortrait>("VillagerPortrait", portrait.transform)
             };
         }).ToArray();
+        Menu(dialog, dialog.Cards.Select(card => card.Button).ToArray());
     }
 
     // The tutorial page: a button for each section of the guide, and the section's page that the

@@ -51,6 +51,13 @@ public static partial class Scenes
         View<TossButton>("Backdrop", screen.transform);
     }
 
+    // The screen's menu: the pad selects into its selectables when it opens, the one that does its
+    // main job first.
+    private static void Menu(Component screen, params Selectable[] selectables)
+    {
+        SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
+    }
+
     // A tab's page: shown when its tab is opened.
     private static GameObject Page(Component page)
     {

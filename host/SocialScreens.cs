@@ -94,6 +94,33 @@ public static partial class Scenes
     private static void BuildDeathDialog(DeathDialog dialog)
     {
         dialog.Choices = Enumerable.Range(0, HouseholdRows).Select(i => GridEntry("Choice" + i, dialog.transform)).ToArray();
+        Menu(dialog, dialog.Choices.Select(choice => choice.Selectable).Append(dialog.YesButton).ToArray());
+    }
+
+    // The birth dialog: its confirm, the baby's name and the name's dice.
+    private static void BuildBirthDialog(BirthDialog dialog)
+    {
+        Menu(dialog, dialog.YesButton, dialog.FirstName, dialog.RandomizeButton);
+    }
+
+    // The baby dialog's three steps, each holding its buttons (a parent's portrait is its button).
+    private static void BuildBabyDialog(BabyDialog dialog)
+    {
+        dialog.PlayerSelectable = dialog.PlayerButton;
+        dialog.SpouseSelectable = dialog.SpouseButton;
+        Button[] buttons = { dialog.YesButton, dialog.NoButton, dialog.AdoptionButton, dialog.PregnantButton, dialog.MethodBackButton, dialog.PlayerButton, dialog.SpouseButton, dialog.PregnantBackButton };
+        GameObject[] steps = { dialog.YesNoDialog, dialog.YesNoDialog, dialog.MethodDialog, dialog.MethodDialog, dialog.MethodDialog, dialog.PregnantDialog, dialog.PregnantDialog, dialog.PregnantDialog };
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i].transform.SetParent(steps[i].transform);
+        }
+        Menu(dialog, buttons);
+    }
+
+    // The wedding outfits: the pad selects a portrait, which A picks.
+    private static void BuildWeddingDressOverlay(WeddingDressOverlay overlay)
+    {
+        Menu(overlay, SceneObjects.Add<Selectable>(overlay.Left.gameObject), SceneObjects.Add<Selectable>(overlay.Right.gameObject));
     }
 
     // A villager in a grid: the portrait, the name, the fade over an unchosen one and the button
@@ -125,6 +152,7 @@ public static partial class Scenes
             View<VillagerPortrait>("Portrait", villager);
             View<Button>("Button", villager);
         }).gameObject;
+        Menu(tree, tree.CloseButtons[0]);
     }
 
     // The character chooser lies in a panel of its overlay, which the game shows and hides. Its

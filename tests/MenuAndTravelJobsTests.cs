@@ -17,6 +17,8 @@ public class MenuAndTravelJobsTests
     private const long Wheat = 9201;
     private const long Chest = 9400;
     private const long Bed = 9001;
+    private const long Mailbox = 10308;
+    private const long MillinerDoor = 206;
 
     private static int SlotCount(System.Collections.Generic.List<Tuple<StaticItem, int>> slot)
     {
@@ -233,6 +235,38 @@ public class MenuAndTravelJobsTests
             Assert.True(player.GetStat("Energy") > tiredEnergy);
             Assert.False(game.Sleeping);
             Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // Esc and B close a screen as its close does, and with the pad a screen's own buttons take
+    // the selection when it opens: at night the mailbox closes on Esc, the Milliner's closed sign
+    // on B, and the bed's overlay sleeps on A.
+    [Fact]
+    public void EscClosesTheMailboxBClosesTheClosedSignAndAOnTheBedsOverlaySleeps()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.RunToTimeOfDay(run, 20 * 3600);
+            Click(run, WorldObject(Mailbox), () => game.MailboxOverlay.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.False(game.MailboxOverlay.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+
+            UsePad(run);
+            Click(run, WorldObject(MillinerDoor), () => game.ShopHoursOverlay.gameObject.activeSelf);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(game.ShopHoursOverlay.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+
+            Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+            Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.False(game.SleepOverlay.gameObject.activeSelf);
+            Assert.Same(BaseTask.Sleep, game.PlayerCharacter.CurrentTask.BaseTask);
             Assert.Empty(run.Thrown);
         }
     }

@@ -460,12 +460,18 @@ public class SocialJobsTests
             Press(tab.FamilyTreeButton);
             run.RunFrames(1);
             Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
-            Press(game.FamilyTreeOverlay.CloseButtons[0]);
+            // B closes the family tree, and not the tabbed menu under it; the pad's selection is
+            // back on the family tab's button.
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(2);
             Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
-            // With the pad: down from the family tree button to the job dropdown; A opens its
-            // list, B closes the list alone and A opens it again; down moves to Farmhand and A
-            // chooses it, and the selection stays on the dropdown.
-            run.RunFrames(1);
+            Assert.True(tab.gameObject.activeInHierarchy);
+            Assert.Same(game.TabbedMenu.TabButtons[1].gameObject, EventSystem.current.currentSelectedGameObject);
+            // With the pad: down to the first member and left to the family tree button, down to
+            // the job dropdown; A opens its list, B closes the list alone and A opens it again;
+            // down moves to Farmhand and A chooses it, and the selection stays on the dropdown.
+            PadMove(new Vector2(0f, -1f));
+            PadMove(new Vector2(-1f, 0f));
             Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(new Vector2(0f, -1f));
             InputSystem.PressControl("<Gamepad>/buttonSouth");
