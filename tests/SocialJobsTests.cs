@@ -744,7 +744,7 @@ public class SocialJobsTests
     }
 
     // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
-    // goes on as them.
+    // goes on as them: after the night the heir wakes in the house.
     [Fact]
     public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
     {
@@ -767,6 +767,13 @@ public class SocialJobsTests
             Assert.Same(pip, game.PlayerCharacter);
             Assert.True(player.LivesOff);
             Assert.Contains(game.Mail, mail => mail.MailType == MailType.FUNERAL && mail.Sender == player);
+
+            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            run.RunUntil(() => !game.UnloadingScene && !game.Fading || run.Thrown.Count > 0, 1000);
+            Assert.Empty(run.Thrown);
+            Assert.False(game.Sleeping);
+            Assert.Equal(game.HouseScene, game._atlas.CurrentScene);
+            Assert.Equal(game.HouseScene, pip.Location.Scene);
         });
     }
 
