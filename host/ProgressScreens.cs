@@ -46,6 +46,27 @@ public static partial class Scenes
         mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.transform, QuestSlots);
         mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.transform, QuestSlots);
         QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
+        // A page's parts are on its page and hide with it: the letter's on the letter, an
+        // invitation's on the invitation, the Rickett letter's on that letter.
+        mailbox.QuestContent.transform.SetParent(mailbox.LetterBack.transform);
+        mailbox.QuestTitle.transform.SetParent(mailbox.QuestContent.transform);
+        mailbox.QuestDate.transform.SetParent(mailbox.QuestContent.transform);
+        mailbox.QuestDescription.transform.SetParent(mailbox.QuestContent.transform);
+        mailbox.Portrait.transform.SetParent(mailbox.QuestContent.transform);
+        mailbox.HalloweenInviteDate.transform.SetParent(mailbox.HalloweenInvite.transform);
+        mailbox.FishingInviteDate.transform.SetParent(mailbox.FishingInvite.transform);
+        mailbox.WinterGalaDate.transform.SetParent(mailbox.WinterGalaInvite.transform);
+        mailbox.WinterGalaAcceptButton.transform.SetParent(mailbox.WinterGalaInvite.transform);
+        mailbox.WinterGalaAcceptButtonText.transform.SetParent(mailbox.WinterGalaAcceptButton.transform);
+        mailbox.CraftingContestDate.transform.SetParent(mailbox.CraftingContestInvite.transform);
+        mailbox.LanternFestivalDate.transform.SetParent(mailbox.LanternFestivalInvite.transform);
+        mailbox.FallFestivalDate.transform.SetParent(mailbox.FallFestivalInvite.transform);
+        mailbox.BakeOffDate.transform.SetParent(mailbox.BakeOffInvite.transform);
+        mailbox.WitchCovenDate.transform.SetParent(mailbox.WitchCovenInvite.transform);
+        mailbox.WitchCovenDescription.transform.SetParent(mailbox.WitchCovenInvite.transform);
+        mailbox.RickettMailTitle.transform.SetParent(mailbox.RickettMail.transform);
+        mailbox.RickettMailDate.transform.SetParent(mailbox.RickettMail.transform);
+        mailbox.RickettGift.transform.SetParent(mailbox.RickettMail.transform);
     }
 
     // A villager's quest as the speech bubble shows it.

@@ -236,6 +236,16 @@ public class FarmWorkJobsTests
             Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Your repair is done")));
             Assert.Equal("Your repair is done", mailbox.QuestTitle.text);
             Assert.Equal("Dear Robin Reed,\nYour tool is mended and as good as new. You will find it with this letter.\nCora Flint", mailbox.QuestDescription.text);
+
+            // A later invitation's page shows none of the letter's text.
+            string[] letterText = { mailbox.QuestTitle.text, mailbox.QuestDate.text, mailbox.QuestDescription.text };
+            Press(mailbox.CancelButton);
+            FestivalJobsTests.NeedsOff(run);
+            FestivalJobsTests.RunToDayOfYear(run, 11);
+            Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
+            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Invitation to the Fishing Contest")));
+            Assert.True(mailbox.FishingInvite.activeInHierarchy);
+            Assert.DoesNotContain(mailbox.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.gameObject.activeInHierarchy && !text.transform.IsChildOf(mailbox.QuestItems) && letterText.Contains(text.text));
             Assert.Empty(run.Thrown);
         }
     }
