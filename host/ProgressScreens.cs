@@ -67,6 +67,13 @@ public static partial class Scenes
         mailbox.RickettMailTitle.transform.SetParent(mailbox.RickettMail.transform);
         mailbox.RickettMailDate.transform.SetParent(mailbox.RickettMail.transform);
         mailbox.RickettGift.transform.SetParent(mailbox.RickettMail.transform);
+        // The pages and their parts lie in the details pane, which the close and a new list hide.
+        foreach (GameObject page in new[] { mailbox.LetterBack, mailbox.FuneralInvitation.gameObject, mailbox.WeddingInvitation.gameObject, mailbox.HalloweenInvite, mailbox.FishingInvite,
+            mailbox.WinterGalaInvite, mailbox.CraftingContestInvite, mailbox.LanternFestivalInvite, mailbox.FallFestivalInvite, mailbox.BakeOffInvite, mailbox.WitchCovenInvite,
+            mailbox.RickettMail, mailbox.RequirementTitle, mailbox.RewardPane, mailbox.AcceptButton.gameObject, mailbox.RejectButton.gameObject })
+        {
+            page.transform.SetParent(mailbox.QuestDetails.transform);
+        }
     }
 
     // A villager's quest as the speech bubble shows it.
