@@ -408,6 +408,51 @@ public class SocialJobsTests
         return pip;
     }
 
+    // The player opens the family tab (the Family key) on the housemate's page and chooses
+    // Farmhand for her next job with the pad; the tab stays open.
+    private static FamilyTab ChooseFarmhand(GameRun run, Character pip)
+    {
+        GameData game = run.Game;
+        Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
+        UsePad(run);
+        Press("Family");
+        run.RunFrames(2);
+        FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+        Assert.True(tab.gameObject.activeInHierarchy);
+        Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+        Press(tab.Members[1].Button);
+        Assert.Same(pip, tab.DetailCharacter);
+        Assert.True(tab.ProfessionPanel.activeSelf);
+        Press(tab.FamilyTreeButton);
+        run.RunFrames(1);
+        Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
+        Press(game.FamilyTreeOverlay.CloseButtons[0]);
+        Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
+        // With the pad: down from the family tree button to the job dropdown; A opens its
+        // list, B closes the list alone and A opens it again; down moves to Farmhand and A
+        // chooses it, and the selection stays on the dropdown.
+        run.RunFrames(1);
+        Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
+        PadMove(new Vector2(0f, -1f));
+        InputSystem.PressControl("<Gamepad>/buttonSouth");
+        run.RunFrames(1);
+        InputSystem.PressControl("<Gamepad>/buttonEast");
+        run.RunFrames(2);
+        Assert.True(tab.gameObject.activeInHierarchy);
+        Assert.Empty(ListItems(tab.Dropdown));
+        Assert.Equal("Student", tab.Dropdown.captionText.text);
+        InputSystem.PressControl("<Gamepad>/buttonSouth");
+        run.RunFrames(1);
+        Assert.Equal(new[] { "Student", "Farmhand" }, ListItems(tab.Dropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
+        PadMove(new Vector2(0f, -1f));
+        InputSystem.PressControl("<Gamepad>/buttonSouth");
+        run.RunFrames(2);
+        Assert.Same(tab.Dropdown.gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Equal("Farmhand", tab.Dropdown.captionText.text);
+        Assert.Same(farmhand, game.NextDayProfessions[pip]);
+        return tab;
+    }
+
     // E4: an orphan who is the player's ally takes the adoption papers and moves in.
     [Fact]
     public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
@@ -449,41 +494,7 @@ public class SocialJobsTests
             Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
             Assert.NotSame(farmhand, game.Professions[pip]);
 
-            Press("Family");
-            run.RunFrames(2);
-            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
-            Assert.True(tab.gameObject.activeInHierarchy);
-            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
-            Press(tab.Members[1].Button);
-            Assert.Same(pip, tab.DetailCharacter);
-            Assert.True(tab.ProfessionPanel.activeSelf);
-            Press(tab.FamilyTreeButton);
-            run.RunFrames(1);
-            Assert.True(game.FamilyTreeOverlay.gameObject.activeSelf);
-            Press(game.FamilyTreeOverlay.CloseButtons[0]);
-            Assert.False(game.FamilyTreeOverlay.gameObject.activeSelf);
-            // With the pad: down from the family tree button to the job dropdown; A opens its
-            // list, B closes the list alone and A opens it again; down moves to Farmhand and A
-            // chooses it, and the selection stays on the dropdown.
-            run.RunFrames(1);
-            Assert.Same(tab.FamilyTreeButton.gameObject, EventSystem.current.currentSelectedGameObject);
-            PadMove(new Vector2(0f, -1f));
-            InputSystem.PressControl("<Gamepad>/buttonSouth");
-            run.RunFrames(1);
-            InputSystem.PressControl("<Gamepad>/buttonEast");
-            run.RunFrames(2);
-            Assert.True(tab.gameObject.activeInHierarchy);
-            Assert.Empty(ListItems(tab.Dropdown));
-            Assert.Equal("Student", tab.Dropdown.captionText.text);
-            InputSystem.PressControl("<Gamepad>/buttonSouth");
-            run.RunFrames(1);
-            Assert.Equal(new[] { "Student", "Farmhand" }, ListItems(tab.Dropdown).Select(item => item.GetComponentInChildren<TMP_Text>().text));
-            PadMove(new Vector2(0f, -1f));
-            InputSystem.PressControl("<Gamepad>/buttonSouth");
-            run.RunFrames(2);
-            Assert.Same(tab.Dropdown.gameObject, EventSystem.current.currentSelectedGameObject);
-            Assert.Equal("Farmhand", tab.Dropdown.captionText.text);
-            Assert.Same(farmhand, game.NextDayProfessions[pip]);
+            FamilyTab tab = ChooseFarmhand(run, pip);
             Press(game.TabbedMenu.TabButtons[3]);
             run.RunFrames(1);
             VillagersTab villagers = game.TabbedMenu.Tabs[3].GetComponent<VillagersTab>();
@@ -597,9 +608,9 @@ public class SocialJobsTests
         });
     }
 
-    // E5: the farmhouse's chores go to the household: the adopted child is given the day's
-    // chore at the pasture. On a day when it comes just after the night's sleep, the walk there
-    // is queued as soon as the day's plan is made, and the child is there at its time.
+    // E5: the farmhouse's chores go to the household: the adopted child, made Farmhand in the
+    // family tab, is given the day's chore at the pasture. On mornings when it comes before her
+    // shift, she is there at its time and stays there until her move out of it.
     [Fact]
     public void AHousemateDoesTheFarmhousesChoresAtTheirTime()
     {
@@ -607,24 +618,30 @@ public class SocialJobsTests
         {
             TurnHungerOff(run);
             Character pip = Adopt(run);
+            Press(ChooseFarmhand(run, pip).Parent.CloseButtons[0]);
+            run.RunFrames(1);
             UnityDestination pasture = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pasture"];
-            Tuple<long, long, ScheduleSlot> chore;
-            int days = 0;
-            do
+            int mornings = 0;
+            for (int days = 0; mornings < 3 && days < 20; days++)
             {
                 RunToNextDay(run);
                 run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-                chore = game.Scheduler.Schedule[pip].Single(slot => slot.Item3.Type == ScheduleSlotType.CHORES);
+                Assert.Same(game.ConfigData.SocialParameters.Farmhand, game.Professions[pip]);
+                Tuple<long, long, ScheduleSlot> chore = game.Scheduler.Schedule[pip].Single(slot => slot.Item3.Type == ScheduleSlotType.CHORES);
                 Assert.Equal("Pasture", chore.Item3.Chore.Location);
+                if (chore.Item1 >= 8 * 3600)
+                {
+                    continue;
+                }
+                mornings++;
+                // A walk leaves on the frame its time comes: at most a minute late.
+                FestivalJobsTests.RunToTimeOfDay(run, chore.Item1 + 60);
+                Assert.Same(pasture, pip.Location.First);
+                Assert.False(pip.Location.Traveling);
+                run.RunUntil(() => game.CurrentSlot[pip].Location != "Pasture" || pip.Location.First != pasture || pip.Location.Traveling || run.Thrown.Count > 0, 6000);
+                Assert.NotEqual("Pasture", game.CurrentSlot[pip].Location);
             }
-            while (game.Scheduler.Schedule[pip].Any(slot => slot.Item1 > 0 && slot.Item1 < chore.Item1) && ++days < 20);
-            Assert.True(days < 20);
-            Assert.Same(pasture, game.NextMove[pip].Item2);
-            Assert.True(game.NextMove[pip].Item1 % 86400 < chore.Item1);
-
-            run.RunUntil(() => (pip.Location.First == pasture && !pip.Location.Traveling) || run.Thrown.Count > 0, 6000);
-            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < chore.Item2);
-            Assert.Equal("Pasture", game.CurrentSlot[pip].Location);
+            Assert.Equal(3, mornings);
         });
     }
 

@@ -543,8 +543,9 @@ namespace SocialSimulator
                     }
                     // Only active characters are reprogrammed: those that are idle, those whose
                     // block changed, or those forced into the next block; one on a queued walk to
-                    // its slot's place gets there first.
-                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart) && !GameData.Instance.OnTheirWay(bill))
+                    // its slot's place gets there first, and the player's household keeps to its
+                    // day's plan (what they own lies at their old homes).
+                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart) && !GameData.Instance.OnTheirWay(bill) && !(GameData.Instance.CharacterToHouses.ContainsKey(bill) && GameData.Instance.CharacterToHouses[bill] == GameData.Instance.PlayerHouse))
                     {
                         bill.CancelTask();
                         List<BaseTask> tasksToUse = new List<BaseTask>();
