@@ -81,7 +81,10 @@ public partial class Scheduler
                         .Concat(party.LocationGroupsReserve.Select(group => new ProfessionSlot() { LocationType = SlotType.LOCATION_GROUP, LocationGroup = group })).ToList();
                     foreach (Character c in joining.ToList())
                     {
-                        AddSlot(_calculatedSchedule, _intervals, c, party.PartyStartTime, party.PartyEndTime, new ScheduleSlot(places[guests.Count % places.Count], party.PartyStartTime, party.PartyEndTime, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                        // A visitor whose work ends as the party starts (a slot's end is its last
+                        // second) joins it the second after.
+                        long start = _calculatedSchedule.ContainsKey(c) && _calculatedSchedule[c].Any(slot => slot.Item2 == party.PartyStartTime) ? party.PartyStartTime + 1 : party.PartyStartTime;
+                        AddSlot(_calculatedSchedule, _intervals, c, start, party.PartyEndTime, new ScheduleSlot(places[guests.Count % places.Count], start, party.PartyEndTime, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
                         guests.Add(c);
                     }
                 }
@@ -149,7 +152,7 @@ public partial class Scheduler
                 }
                 if (fishingDay)
                 {
-                    Gather(characters.Where(c => !guests.Contains(c) && CanVisitStore(c) && (!_calculatedSchedule.ContainsKey(c) || _calculatedSchedule[c].All(slot => slot.Item2 < party.PartyStartTime || party.PartyEndTime < slot.Item1))).OrderBy(c => _r.Next()).Take(party.Visitors));
+                    Gather(characters.Where(c => !guests.Contains(c) && CanVisitStore(c) && (!_calculatedSchedule.ContainsKey(c) || _calculatedSchedule[c].All(slot => slot.Item2 <= party.PartyStartTime || party.PartyEndTime < slot.Item1))).OrderBy(c => _r.Next()).Take(party.Visitors));
                 }
                 break;
             }

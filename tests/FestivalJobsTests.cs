@@ -184,6 +184,8 @@ public class FestivalJobsTests
                 Assert.Equal("Fishing_Party", game.CurrentSlot[c].Location);
                 Assert.True(Vector3.Distance(GameObject.Find(c.FullName).transform.position, new Vector3(-16, 0, -36)) < 2f, c.FullName + " is at " + GameObject.Find(c.FullName).transform.position);
             });
+            // Its visitors come after work, those whose work ends at four among them.
+            Assert.Contains(game.Scheduler.Schedule.Values, day => day.Any(slot => slot.Item3.Type == ScheduleSlotType.PROFESSION && slot.Item2 == 16 * 3600) && day.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL));
 
             // There the director closes the day, and the day's winner speaks: a villager who
             // caught more than the player.
