@@ -114,6 +114,11 @@ public class ProgressJobsTests
             Assert.True(marker.activeSelf);
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
             Mail letter = Assert.Single(game.Mail, mail => mail.Quest != null);
+            // Any other letter of the night's post is read too (a villager's may come with it).
+            foreach (Button row in mailbox.QuestItems.Cast<Transform>().Select(r => r.GetComponent<Button>()).Where(r => r != QuestRow(mailbox.QuestItems, "Bread by Tomorrow")).ToList())
+            {
+                Press(row);
+            }
             Press(QuestRow(mailbox.QuestItems, "Bread by Tomorrow"));
             Assert.True(letter.Read);
             run.RunFrames(1);
