@@ -278,9 +278,25 @@ public static class JobSteps
             GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
             run.RunFrames(1);
         }
+        // The player comes onto the grid where they stood before, maybe at its edge; while the
+        // highlight shows that the building does not fit there, they walk on toward the middle.
+        for (int step = 0; step < 60 && !FitsBeforePlayer(game); step++)
+        {
+            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(new Vector2(Player().transform.position.x > 10f ? 1f : -1f, 0f));
+            run.RunFrames(1);
+            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            run.RunFrames(1);
+        }
         Player().OnClick(new PointerEventData(EventSystem.current));
         run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
+    }
+
+    // The placing building fits the tiles before the player, as the click places it.
+    private static bool FitsBeforePlayer(GameData game)
+    {
+        HoverPlotData hover = Highlighter.FindHoverPlot(false, false);
+        return hover != null && game.CanPlaceable(BaseEntity.BaseEntityById[long.Parse(game.GetEquippedItem().BaseItem.Values["EntityId"])], hover.Plot, hover.Z, hover.X, 0);
     }
 
     // The player closes the speech bubble that is open (or opens this frame).
