@@ -41,14 +41,18 @@ public static partial class Scenes
     private static void BuildMailboxOverlay(MailboxOverlay mailbox)
     {
         mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
-        mailbox.Required = Views<TradeItemBox>("Required", mailbox.transform, QuestSlots);
-        mailbox.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", mailbox.transform, QuestSlots);
-        mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.transform, QuestSlots);
-        mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.transform, QuestSlots);
+        // The quest's required boxes, their "or" labels and its time panel are in the letter's
+        // content, the reward boxes in the reward pane on the letter.
+        mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots);
+        mailbox.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", mailbox.QuestContent.transform, QuestSlots);
+        mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.RewardPane.transform, QuestSlots);
+        mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.RewardPane.transform, QuestSlots);
+        mailbox.CompleteTime.transform.SetParent(mailbox.QuestContent.transform);
         QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
         // A page's parts are on its page and hide with it: the letter's on the letter, an
         // invitation's on the invitation, the Rickett letter's on that letter.
         mailbox.QuestContent.transform.SetParent(mailbox.LetterBack.transform);
+        mailbox.RewardPane.transform.SetParent(mailbox.LetterBack.transform);
         mailbox.QuestTitle.transform.SetParent(mailbox.QuestContent.transform);
         mailbox.QuestDate.transform.SetParent(mailbox.QuestContent.transform);
         mailbox.QuestDescription.transform.SetParent(mailbox.QuestContent.transform);
@@ -70,7 +74,7 @@ public static partial class Scenes
         // The pages and their parts lie in the details pane, which the close and a new list hide.
         foreach (GameObject page in new[] { mailbox.LetterBack, mailbox.FuneralInvitation.gameObject, mailbox.WeddingInvitation.gameObject, mailbox.HalloweenInvite, mailbox.FishingInvite,
             mailbox.WinterGalaInvite, mailbox.CraftingContestInvite, mailbox.LanternFestivalInvite, mailbox.FallFestivalInvite, mailbox.BakeOffInvite, mailbox.WitchCovenInvite,
-            mailbox.RickettMail, mailbox.RequirementTitle, mailbox.RewardPane, mailbox.AcceptButton.gameObject, mailbox.RejectButton.gameObject })
+            mailbox.RickettMail, mailbox.RequirementTitle, mailbox.AcceptButton.gameObject, mailbox.RejectButton.gameObject })
         {
             page.transform.SetParent(mailbox.QuestDetails.transform);
         }

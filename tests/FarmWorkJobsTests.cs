@@ -233,19 +233,29 @@ public class FarmWorkJobsTests
             // At the mailbox the letter reads in English, with the names filled in.
             MailboxOverlay mailbox = game.MailboxOverlay;
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
-            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Your repair is done")));
+            Press(QuestRow(mailbox.QuestItems, "Your repair is done"));
             Assert.Equal("Your repair is done", mailbox.QuestTitle.text);
             Assert.Equal("Dear Robin Reed,\nYour tool is mended and as good as new. You will find it with this letter.\nCora Flint", mailbox.QuestDescription.text);
 
-            // A later invitation's page shows none of the letter's text.
+            // A later invitation's page shows none of the letter's text, nor the night's quest
+            // letter's item boxes and time line; accepted, that letter's row in the read list
+            // reads its status.
             string[] letterText = { mailbox.QuestTitle.text, mailbox.QuestDate.text, mailbox.QuestDescription.text };
+            Press(QuestRow(mailbox.QuestItems, "Bread by Tomorrow"));
+            Assert.True(mailbox.CompleteTime.gameObject.activeInHierarchy);
+            Assert.Contains(mailbox.Required.Concat(mailbox.Reward), box => box.gameObject.activeInHierarchy);
+            Press(mailbox.AcceptButton);
+            Press(mailbox.UnreadTab);
+            Assert.Contains(QuestRow(mailbox.QuestItems, "Bread by Tomorrow").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.text == "Accepted");
             Press(mailbox.CancelButton);
             FestivalJobsTests.NeedsOff(run);
             FestivalJobsTests.RunToDayOfYear(run, 11);
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
-            Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "Invitation to the Fishing Contest")));
+            Press(QuestRow(mailbox.QuestItems, "Invitation to the Fishing Contest"));
             Assert.True(mailbox.FishingInvite.activeInHierarchy);
             Assert.DoesNotContain(mailbox.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.gameObject.activeInHierarchy && !text.transform.IsChildOf(mailbox.QuestItems) && letterText.Contains(text.text));
+            Assert.DoesNotContain(mailbox.Required.Concat(mailbox.Reward), box => box.gameObject.activeInHierarchy);
+            Assert.False(mailbox.CompleteTime.gameObject.activeInHierarchy);
             Assert.Empty(run.Thrown);
         }
     }

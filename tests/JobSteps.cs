@@ -86,6 +86,12 @@ public static class JobSteps
         throw new InvalidOperationException("No choice " + label);
     }
 
+    // A list row of a quest screen or the mailbox, by its title.
+    public static Button QuestRow(Transform list, string title)
+    {
+        return list.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TextMeshProUGUI>().Any(text => text.text == title));
+    }
+
     // The mouse's press selects the button (as the engine's does), and its click runs it.
     public static void Press(Button button)
     {

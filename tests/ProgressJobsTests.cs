@@ -392,10 +392,4 @@ public class ProgressJobsTests
         long start = run.Game.CurrentSimulation.CurrentTime.CurrentTime;
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
     }
-
-    // A list row of a quest screen, by its title.
-    private static Button QuestRow(Transform list, string title)
-    {
-        return list.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == title));
-    }
 }
