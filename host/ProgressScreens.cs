@@ -41,14 +41,17 @@ public static partial class Scenes
     private static void BuildMailboxOverlay(MailboxOverlay mailbox)
     {
         mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
-        // The quest's required boxes, their "or" labels and its time panel are in the letter's
-        // content, the reward boxes in the reward pane on the letter.
+        // The quest's required boxes, their "or" labels, its requirement texts and its time panel
+        // are in the letter's content, the reward boxes in the reward pane on the letter.
         mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots);
         mailbox.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", mailbox.QuestContent.transform, QuestSlots);
         mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.RewardPane.transform, QuestSlots);
         mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.RewardPane.transform, QuestSlots);
         mailbox.CompleteTime.transform.SetParent(mailbox.QuestContent.transform);
         QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
+        mailbox.QuestDescriptionScrollContent.transform.SetParent(mailbox.QuestContent.transform);
+        mailbox.ItemRequires.transform.SetParent(mailbox.QuestDescriptionScrollContent.transform);
+        mailbox.QuestRequiresText.transform.SetParent(mailbox.QuestDescriptionScrollContent.transform);
         // A page's parts are on its page and hide with it: the letter's on the letter, an
         // invitation's on the invitation, the Rickett letter's on that letter.
         mailbox.QuestContent.transform.SetParent(mailbox.LetterBack.transform);
