@@ -1,6 +1,6 @@
 // The screens of the player's looks as their prefabs hold them: the dress-up screen of the title
-// menu's Dress Up, with its body page (skin tones, eyes, noses), its outfit page (a box for each
-// worn slot, the hair colours and the dyes) and its stage controls; the tailor's screen and the
+// menu's Dress Up, with its outfit page (a box for each worn slot, the hair colours and the dyes),
+// which it opens on, its body page (skin tones, eyes, noses) and its stage controls; the tailor's screen and the
 // makeover overlay (its body page and its tailor page), each with a box for the eight worn slots;
 // the character creation overlay of a new game (its hair, body, outfit and shoe pages); and the
 // scene object of the dress-up stage.
@@ -32,7 +32,7 @@ public static partial class Scenes
     {
         Transform body = View<RectTransform>("BodyPage", screen.transform);
         Transform outfit = View<RectTransform>("OutfitPage", screen.transform);
-        screen.Pages = new[] { body.gameObject, outfit.gameObject };
+        screen.Pages = new[] { outfit.gameObject, body.gameObject };
         screen.Tabs = Views<Button>("Tab", screen.transform, screen.Pages.Length);
         screen.ColorBlocks = new ColorBlock[2];
         screen.NoneItem = NothingItem;

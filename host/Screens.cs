@@ -196,6 +196,12 @@ public static partial class Scenes
             SceneObjects.Add<PropogateCancelUp>(view.gameObject);
             return SceneObjects.Add<Button>(view.gameObject);
         }
+        // A shop's or a chooser's box is its own button too (the selected box takes submit), and
+        // leaves a cancel to the game's close of its screen.
+        if (name == nameof(AbstractItemBox.ThisButton) && (view is TradeItemBox || view is ItemChooserBox))
+        {
+            return SceneObjects.Add<Button>(view.gameObject);
+        }
         bool prefab = name.EndsWith("Prefab");
         Component made = View(name, type, prefab ? null : view.transform, prefab);
         return type == typeof(GameObject) ? (object)made.gameObject : made;

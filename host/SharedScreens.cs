@@ -52,9 +52,15 @@ public static partial class Scenes
     }
 
     // The screen's menu: the pad selects into its selectables when it opens, the one that does its
-    // main job first.
+    // main job first. They lie in their order, each right of and below the one before (clear of
+    // the screens laid at the origin), so that the engine's automatic navigation moves right or
+    // down to the next one shown, left or up to the one before.
     private static void Menu(Component screen, params Selectable[] selectables)
     {
+        for (int i = 0; i < selectables.Length; i++)
+        {
+            selectables[i].transform.position = new Vector3(i + 1, -i - 1, 0f);
+        }
         SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
     }
 

@@ -10,7 +10,7 @@ using UnityEngine;
 /// <summary>
 /// Lets the player pick a worn durable tool, pay coins and hand it over for repair.
 /// </summary>
-public class RepairScreen : MonoBehaviour
+public class RepairScreen : MonoBehaviour, ICancelHandler
 {
     public Button[] CloseButtons;
     public GenericItemBox ItemBox;
@@ -35,7 +35,7 @@ public class RepairScreen : MonoBehaviour
         // index.
         ItemBox.ClickAction = () =>
         {
-                    GameData.Instance.OpenWithItemsAndStopTime(_possibleItems, OnItemChoose, _prices, true);
+                    GameData.Instance.OpenWithItemsAndStopTime(_possibleItems, OnItemChoose, _prices, false);
         };
         TradeButton.onClick.AddListener(RepairClick);
     }
@@ -43,6 +43,11 @@ public class RepairScreen : MonoBehaviour
     private void Close()
     {
         Close(false);
+    }
+
+    public void OnCancel(BaseEventData eventData)
+    {
+        Close();
     }
     
     private void Close(bool noSound = false)

@@ -5,6 +5,7 @@ using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
@@ -135,6 +136,34 @@ public class FarmWorkJobsTests
         return list.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == itemId);
     }
 
+    private static readonly Vector2 Right = new Vector2(1f, 0f);
+    private static readonly Vector2 Left = new Vector2(-1f, 0f);
+    private static readonly Vector2 Up = new Vector2(0f, 1f);
+    private static readonly Vector2 Down = new Vector2(0f, -1f);
+
+    // The pad's A, as the UI's submit on the selected object.
+    private static void PadA(GameRun run)
+    {
+        InputSystem.PressControl("<Gamepad>/buttonSouth");
+        run.RunFrames(1);
+    }
+
+    // The blacksmith's Repair opens the repair screen, its box selected; A on it opens the
+    // chooser, which lists the worn axe alone, and A chooses it.
+    private static void ChooseWornAxe(GameRun run, SpeechBubble2 bubble, RepairScreen repair)
+    {
+        Press(Choice(bubble, "Dialog - Repair"));
+        run.RunFrames(1);
+        Assert.True(repair.gameObject.activeSelf);
+        Assert.Same(repair.ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+        PadA(run);
+        ItemChooserBox worn = run.Game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null);
+        Assert.Equal(Axe, worn.StaticItem.BaseItem.Id);
+        Assert.Same(worn.gameObject, EventSystem.current.currentSelectedGameObject);
+        PadA(run);
+        Assert.Same(worn.StaticItem, repair.ItemBox.StaticItem);
+    }
+
     private static int Coins(GameData game)
     {
         return Count(game, GameData.Coin.BaseItem.Id);
@@ -152,25 +181,46 @@ public class FarmWorkJobsTests
             int seeds = Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]);
             Assert.True(seeds > 0);
 
+            UsePad(run);
             Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
-            run.RunFrames(1);
+            run.RunFrames(2);
             Shop shop = game.ShopOverlay;
             Assert.True(shop.gameObject.activeSelf);
             Button trade = shop.TradeButton.GetComponent<Button>();
 
-            // Seeds cost 20: ten coins do not pay for them.
-            TradeBox(shop.BuyableItems, TurnipSeeds).OnPointerClick(LeftClick);
+            // With the pad, the player's trout is selected; right is the stock's first box, the
+            // seeds, which A puts in the basket. Seeds cost 20: ten coins do not pay for them.
+            Assert.Same(TradeBox(shop.SellableItems, Trout).gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(Right);
+            Assert.Same(TradeBox(shop.BuyableItems, TurnipSeeds).gameObject, EventSystem.current.currentSelectedGameObject);
+            PadA(run);
             Assert.Equal(20, game.CurrentShop.CurrentNet);
             Assert.False(trade.interactable);
-            // A click sells one of the two trout, for half its price of 30; the hover shows the
-            // one left.
-            TradeBox(shop.SellableItems, Trout).OnPointerClick(LeftClick);
+            // Left past the basket's seeds to the trout: A sells one of the two, for half its
+            // price of 30; the hover shows the one left.
+            PadMove(Left);
+            PadMove(Left);
+            PadA(run);
             Assert.True(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Equal(5, game.CurrentShop.CurrentNet);
-            // The store sells feed from the first day, at 5.
-            TradeBox(shop.BuyableItems, Feed).OnPointerClick(LeftClick);
+            // Right past the trout sold and along the stock to the feed: the store sells feed from
+            // the first day, at 5.
+            for (int i = 0; i < 5; i++)
+            {
+                PadMove(Right);
+            }
+            Assert.Same(TradeBox(shop.BuyableItems, Feed).gameObject, EventSystem.current.currentSelectedGameObject);
+            PadA(run);
             Assert.Equal(10, game.CurrentShop.CurrentNet);
-            Press(trade);
+            // Back left along the stock into the basket, down past the trout sold to Trade.
+            for (int i = 0; i < 4; i++)
+            {
+                PadMove(Left);
+            }
+            PadMove(Down);
+            PadMove(Down);
+            Assert.Same(trade.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadA(run);
 
             Assert.Equal(0, Coins(game));
             Assert.Equal(1, Count(game, TurnipSeeds));
@@ -200,19 +250,27 @@ public class FarmWorkJobsTests
             Gather(run, WorldObject(Tree), 9521);
             Give(run, GameData.Coin.BaseItem.Id, 100);
 
+            // With the pad: the repair screen's box is selected (Repair is greyed out), and A
+            // opens the chooser, where A chooses the worn axe. The screen stays open over the
+            // stopped clock, and B, its box selected again, closes it.
+            UsePad(run);
             SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
-            Press(Choice(bubble, "Dialog - Repair"));
-            run.RunFrames(1);
             RepairScreen repair = game.RepairMenu;
-            Assert.True(repair.gameObject.activeSelf);
-            repair.ItemBox.OnPointerClick(LeftClick);
+            ChooseWornAxe(run, bubble, repair);
+            Assert.True(game.MenuOpen);
+            Assert.Same(repair.ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
             run.RunFrames(1);
-            ItemChooserBox worn = game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == Axe);
-            worn.OnPointerClick(LeftClick);
+            Assert.False(repair.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+
+            // Opened again, the axe is chosen; up is Repair, which A presses.
+            ChooseWornAxe(run, bubble, repair);
             // Half the price of the missing durability: 100 * 10 / 50 / 2.
             Assert.Equal("10", repair.TradeCostText.text);
-            Press(repair.TradeButton);
-            run.RunFrames(1);
+            PadMove(Up);
+            Assert.Same(repair.TradeButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadA(run);
 
             Assert.Equal(90, Coins(game));
             Assert.Equal(Axe, game.Repairing.BaseItem.Id);

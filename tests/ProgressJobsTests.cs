@@ -85,9 +85,17 @@ public class ProgressJobsTests
             Assert.False(dialog.gameObject.activeSelf);
             social.Boxes[0].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Assert.True(dialog.gameObject.activeSelf);
+            // With the pad, the first perk is selected; a move right goes to the second, which A
+            // picks, and another to Yes, which A presses.
+            UsePad(run);
             run.RunFrames(1);
-            Press(dialog.Perks[1].Button);
-            Press(dialog.YesButton);
+            Assert.Same(dialog.Perks[0].Button.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(1f, 0f));
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            PadMove(new Vector2(1f, 0f));
+            Assert.Same(dialog.YesButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.Empty(run.Thrown);
             Assert.False(dialog.gameObject.activeSelf);
             Assert.Equal(new[] { 302 }, game.SkillPerks);

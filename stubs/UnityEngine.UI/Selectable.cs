@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Selectable: holds interactable, navigation and colours; selects itself when the mouse presses it; moves the selection along explicit navigation.
+// Stand-in for Unity's UnityEngine.UI.Selectable: holds interactable, navigation and colours; selects itself when the mouse presses it; moves the selection along explicit navigation, or (automatic, horizontal, vertical) to the nearest selectable in the move's direction.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -60,27 +60,53 @@ namespace UnityEngine.UI
         {
         }
 
-        // Explicit navigation only: there is no layout to search for the nearest selectable.
+        // As the engine's: the move goes along explicit navigation, or where the mode navigates on
+        // the move's axis (automatic: both), to the nearest selectable in its direction.
         public virtual void OnMove(AxisEventData eventData)
         {
             Vector2 move = eventData.moveVector;
-            if (m_Navigation.mode != Navigation.Mode.Explicit || (move.x == 0f && move.y == 0f))
+            if (move.x == 0f && move.y == 0f)
             {
                 return;
             }
+            bool horizontal = Mathf.Abs(move.x) > Mathf.Abs(move.y);
             Selectable next;
-            if (Mathf.Abs(move.x) > Mathf.Abs(move.y))
+            if (m_Navigation.mode == Navigation.Mode.Explicit)
             {
-                next = move.x > 0f ? m_Navigation.selectOnRight : m_Navigation.selectOnLeft;
+                next = horizontal ? (move.x > 0f ? m_Navigation.selectOnRight : m_Navigation.selectOnLeft) : (move.y > 0f ? m_Navigation.selectOnUp : m_Navigation.selectOnDown);
+            }
+            else if ((m_Navigation.mode & (horizontal ? Navigation.Mode.Horizontal : Navigation.Mode.Vertical)) != 0)
+            {
+                next = FindSelectable(horizontal ? new Vector3(Mathf.Sign(move.x), 0f, 0f) : new Vector3(0f, Mathf.Sign(move.y), 0f));
             }
             else
             {
-                next = move.y > 0f ? m_Navigation.selectOnUp : m_Navigation.selectOnDown;
+                next = null;
             }
             if (next != null && next.IsActive())
             {
                 next.Select();
             }
+        }
+
+        // The engine's search (from the selectable's position, not its rect's edge): of the other
+        // active, interactable, navigable selectables ahead in the direction, the one with the most
+        // distance along it for its squared distance.
+        private Selectable FindSelectable(Vector3 direction)
+        {
+            Selectable best = null;
+            float bestScore = float.NegativeInfinity;
+            foreach (Selectable other in FindObjectsOfType<Selectable>())
+            {
+                Vector3 toOther = other.transform.position - transform.position;
+                float along = Vector3.Dot(direction, toOther);
+                if (other != this && other.IsActive() && other.interactable && other.m_Navigation.mode != Navigation.Mode.None && along > 0f && along / toOther.sqrMagnitude > bestScore)
+                {
+                    bestScore = along / toOther.sqrMagnitude;
+                    best = other;
+                }
+            }
+            return best;
         }
     }
 }
