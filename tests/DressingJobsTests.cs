@@ -49,6 +49,10 @@ public class DressingJobsTests
             Assert.True(screen.gameObject.activeSelf);
             Assert.Equal(CutsceneMode.DRESS_UP, game.CutsceneMode);
             Press(game.AlertDialog.YesButton);
+            // The screen opens on its outfit page: with the pad, its first slot box is selected.
+            UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
 
             // Red default hair: the hair box shows the red ink.
             PickHair(screen, DefaultHair);
