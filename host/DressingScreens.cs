@@ -44,6 +44,7 @@ public static partial class Scenes
         screen.Noses = Views<TradeItemBox>("Nose", body, NoseIds.Length);
         screen.NoseIds = NoseIds;
         screen.HairColors = HairColors(screen.HairColorControl.transform);
+        Object.DestroyImmediate(screen.GreyHair.gameObject);
         screen.GreyHair = screen.HairColors.Last();
         screen.DefaultHairColor = InkType.BROWN;
         screen.DyeColors = DyeColors(screen.DyesControl.transform);
