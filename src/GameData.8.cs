@@ -535,6 +535,7 @@ public partial class GameData : MonoBehaviour
         // From here on PlayerCharacter is the heir. The profession removal, the sleep callback and
         // the household code below all rely on that, and the inventory copy above must run before
         // it.
+        GetPlayerWalkingScript().Character = character;
         PlayerCharacter = character;
 
         if (Professions.ContainsKey(character))
@@ -549,6 +550,7 @@ public partial class GameData : MonoBehaviour
         {
             CurrentSimulation.SimpleScheduleBills.Remove(character);
         }
+        character.Mind = new BlankArtificialIntellegence();
 
         // Shifts the clock so 06:00 counts as zero, then measures the seconds left until the next
         // 06:00. Adding a full day before the modulo keeps the value non-negative before 06:00. At

@@ -773,7 +773,7 @@ public class SocialJobsTests
     }
 
     // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
-    // goes on as them: after the night the heir wakes in the house.
+    // goes on as them: after the night the heir wakes in the house and walks out of it.
     [Fact]
     public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
     {
@@ -803,6 +803,12 @@ public class SocialJobsTests
             Assert.False(game.Sleeping);
             Assert.Equal(game.HouseScene, game._atlas.CurrentScene);
             Assert.Equal(game.HouseScene, pip.Location.Scene);
+
+            // The heir is the player now: a ground click takes her out of the house, and nothing
+            // gives her a villager's task.
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            run.RunFrames(100);
+            Assert.Null(pip.CurrentTask);
         });
     }
 
