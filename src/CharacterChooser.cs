@@ -251,6 +251,7 @@ public class CharacterChooser : MonoBehaviour
                 // The character is copied per iteration so each button closes the chooser with its
                 // own character.
                 var charcopy = export[i];
+                CharacterPrefabs[export[i]].Item2.Button.onClick.RemoveAllListeners();
                 CharacterPrefabs[export[i]].Item2.Button.onClick.AddListener(() => GameData.Instance.CloseCharacterChooser(charcopy));
             }
         }

@@ -135,7 +135,7 @@ public class SocialJobsTests
         {
             Give(run, Scarf, 1);
             Give(run, Toy, 1);
-            Give(run, Matchmaking, 1);
+            Give(run, Matchmaking, 2);
             SpeechBubble2 bubble = Court(run, "Cora Flint", Scarf);
             Character cora = bubble.Character;
             Assert.Equal(5 + 5 + 15, Score(game, cora));
@@ -175,6 +175,18 @@ public class SocialJobsTests
             run.RunFrames(1);
             Assert.False(chooser.gameObject.activeInHierarchy);
             Assert.Contains(new Tuple<Character, Character>(hazel, ben), game.Matchmade);
+            Close(run, bubble);
+
+            // The chooser's second opening records the match once.
+            bubble = TalkTo(run, "Ada Barley");
+            Character ada = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, Matchmaking);
+            Assert.True(chooser.gameObject.activeInHierarchy);
+            Press(chooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Assert.Single(game.Matchmade, match => match.Item1 == ada);
         });
     }
 
