@@ -124,8 +124,8 @@ public partial class GameData : MonoBehaviour
         }
 
         // Every simulated character's task is cancelled so that characters do not keep acting
-        // during the cutscene.
-        foreach (var c in CurrentSimulation.Characters)
+        // during the cutscene; a walk to the place of one's slot is kept, to go on after it.
+        foreach (var c in CurrentSimulation.Characters.Where(character => !OnTheirWay(character)))
         {
             c.CancelTask();
         }

@@ -209,6 +209,16 @@ public class FestivalJobsTests
             Press(game.FishingBoard.CloseButton);
             run.RunFrames(1);
             Assert.False(game.FishingBoard.gameObject.activeSelf);
+
+            // The visitors whose work ends at four are at the party through its hours.
+            RunToTimeOfDay(run, 17 * 3600);
+            Character[] afterWork = game.Scheduler.Schedule.Where(day => day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.PROFESSION && slot.Item2 == 16 * 3600) && day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL)).Select(day => day.Key).ToArray();
+            Assert.NotEmpty(afterWork);
+            Assert.All(afterWork, c =>
+            {
+                Assert.Equal("Fishing_Party", c.Location.First.Name);
+                Assert.False(c.Location.Traveling);
+            });
             Assert.Empty(run.Thrown);
         }
     }
