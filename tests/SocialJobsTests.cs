@@ -135,7 +135,7 @@ public class SocialJobsTests
         {
             Give(run, Scarf, 1);
             Give(run, Toy, 1);
-            Give(run, Matchmaking, 1);
+            Give(run, Matchmaking, 2);
             SpeechBubble2 bubble = Court(run, "Cora Flint", Scarf);
             Character cora = bubble.Character;
             Assert.Equal(5 + 5 + 15, Score(game, cora));
@@ -175,6 +175,18 @@ public class SocialJobsTests
             run.RunFrames(1);
             Assert.False(chooser.gameObject.activeInHierarchy);
             Assert.Contains(new Tuple<Character, Character>(hazel, ben), game.Matchmade);
+            Close(run, bubble);
+
+            // The chooser's second opening records the match once.
+            bubble = TalkTo(run, "Ada Barley");
+            Character ada = bubble.Character;
+            Press(Choice(bubble, "Dialog - Gift"));
+            run.RunFrames(1);
+            Pick(run, Matchmaking);
+            Assert.True(chooser.gameObject.activeInHierarchy);
+            Press(chooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Assert.Single(game.Matchmade, match => match.Item1 == ada);
         });
     }
 
@@ -773,7 +785,7 @@ public class SocialJobsTests
     }
 
     // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
-    // goes on as them: after the night the heir wakes in the house.
+    // goes on as them: after the night the heir wakes in the house and walks out of it.
     [Fact]
     public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
     {
@@ -803,6 +815,12 @@ public class SocialJobsTests
             Assert.False(game.Sleeping);
             Assert.Equal(game.HouseScene, game._atlas.CurrentScene);
             Assert.Equal(game.HouseScene, pip.Location.Scene);
+
+            // The heir is the player now: a ground click takes her out of the house, and nothing
+            // gives her a villager's task.
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            run.RunFrames(100);
+            Assert.Null(pip.CurrentTask);
         });
     }
 
