@@ -536,6 +536,7 @@ public partial class GameData : MonoBehaviour
         // the household code below all rely on that, and the inventory copy above must run before
         // it.
         GetPlayerWalkingScript().Character = character;
+        GetPlayerWalkingScript().SpriteReferences.Character = character;
         PlayerCharacter = character;
 
         if (Professions.ContainsKey(character))
