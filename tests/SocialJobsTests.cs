@@ -67,9 +67,11 @@ public class SocialJobsTests
         return null;
     }
 
-    // The player picks the item's box in the item chooser that a choice opened.
-    private static void Pick(GameRun run, long itemId)
+    // The player takes the bubble's choice and picks the item's box in the item chooser it opens.
+    private static void Pick(GameRun run, SpeechBubble2 bubble, string choice, long itemId)
     {
+        Press(Choice(bubble, choice));
+        run.RunFrames(1);
         ItemChooserPopup chooser = run.Game.ItemChooser;
         Assert.True(chooser.gameObject.activeSelf);
         ItemChooserBox box = chooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == itemId);
@@ -91,9 +93,7 @@ public class SocialJobsTests
         Press(Choice(bubble, "Dialog - Talk"));
         Press(Choice(bubble, "Dialog - Talk"));
         run.RunFrames(1);
-        Press(Choice(bubble, "Dialog - Gift"));
-        run.RunFrames(1);
-        Pick(run, gift);
+        Pick(run, bubble, "Dialog - Gift", gift);
         return bubble;
     }
 
@@ -150,9 +150,7 @@ public class SocialJobsTests
             // A toy is a poor gift for an adult.
             bubble = TalkTo(run, "Edgar Rickett");
             Character edgar = bubble.Character;
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, Toy);
+            Pick(run, bubble, "Dialog - Gift", Toy);
             Assert.Contains(edgar, game.GivenBadGift);
             Press(Choice(bubble, "Dialog - Insult"));
             run.RunFrames(1);
@@ -165,9 +163,7 @@ public class SocialJobsTests
             // A matchmaking letter asks whom the villager should be matched with.
             bubble = TalkTo(run, "Hazel Moss");
             Character hazel = bubble.Character;
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, Matchmaking);
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
             CharacterChooser chooser = game.CharacterChooser;
             Assert.True(chooser.gameObject.activeInHierarchy);
             Character ben = Villager("Ben Marsh");
@@ -180,9 +176,7 @@ public class SocialJobsTests
             // The chooser's second opening records the match once.
             bubble = TalkTo(run, "Ada Barley");
             Character ada = bubble.Character;
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, Matchmaking);
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
             Assert.True(chooser.gameObject.activeInHierarchy);
             Press(chooser.CharacterPrefabs[ben].Item2.Button);
             run.RunFrames(1);
@@ -241,9 +235,7 @@ public class SocialJobsTests
         long dateTime = game.ConfigData.DatesInfo.All[0].Time;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= dateTime || run.Thrown.Count > 0, 3000);
         bubble = TalkTo(run, "Ben Marsh");
-        Press(Choice(bubble, "Dialog - Propose"));
-        run.RunFrames(1);
-        Pick(run, GoldRing);
+        Pick(run, bubble, "Dialog - Propose", GoldRing);
         long weddingDay = game.CurrentSimulation.CurrentTime.GetTotalDay() + 1;
         Assert.Equal(new Tuple<Character, Character>(game.PlayerCharacter, ben), game.Weddings[weddingDay]);
         Assert.Equal(0, Count(game, GoldRing));
@@ -702,9 +694,7 @@ public class SocialJobsTests
             string[] labels = bubble.ButtonList.Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text).ToArray();
             Assert.Contains("Talk", labels);
             Assert.DoesNotContain(labels, label => label.Contains(" - "));
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, DeathCake);
+            Pick(run, bubble, "Dialog - Gift", DeathCake);
             Close(run, bubble);
 
             RunToNextDay(run);
@@ -729,9 +719,7 @@ public class SocialJobsTests
             List<Character> first = game.CurrentSimulation.AllCharacters.ToList();
             Give(run, DeathCake, 1);
             SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, DeathCake);
+            Pick(run, bubble, "Dialog - Gift", DeathCake);
             Close(run, bubble);
 
             FestivalJobsTests.RunToDayOfYear(run, 34);
@@ -758,9 +746,7 @@ public class SocialJobsTests
             SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
             Character cora = bubble.Character;
             Character tom = Villager("Tom Flint");
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            Pick(run, DeathCake);
+            Pick(run, bubble, "Dialog - Gift", DeathCake);
             Close(run, bubble);
             RunToNextDay(run);
             Assert.Equal(cora, game.Funerals[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
