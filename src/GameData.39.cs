@@ -403,7 +403,8 @@ public partial class GameData : MonoBehaviour
     /// one tile at a time: the helper walks to the tile and works it as the player would. What the
     /// task needs (its items, and the farm task's tool) comes from the helper's bag, or else from
     /// the worker chest (the day's step puts the bag back there, with what was harvested). Other
-    /// work (a villager's chore, a walk of the day's plan) gives way; the helper's own goes on.
+    /// work (a villager's chore, a walk of the day's plan, a task the helper's mind picks) gives
+    /// way; what befalls the helper (death, fainting, sickness) goes on.
     /// </summary>
     void UpdateFarmhands()
     {
@@ -426,7 +427,7 @@ public partial class GameData : MonoBehaviour
                 continue;
             }
             CurrentTask current = helper.CurrentTask;
-            if (current != null && ((_farmWork.ContainsKey(helper) && _farmWork[helper] == current) || (current.BaseTask != BaseTask.Move && (current.BaseTask.Tags == null || !current.BaseTask.Tags.Contains("Dummy")))))
+            if (current != null && ((_farmWork.ContainsKey(helper) && _farmWork[helper] == current) || !BaseTask.PossibleTasks.Contains(current.BaseTask)))
             {
                 continue;
             }

@@ -487,8 +487,9 @@ public class SocialJobsTests
     // the villagers tab shows the housemate among the villagers met; a farmhand's farm tasks are
     // switched on and off there, and the farmhand does those left on in its hours, on the
     // player's tiles, with what the farm's worker chest holds: with only Water on it waters the
-    // planted tile and tills none; with Harvest on it harvests the ripe turnip, which is in the
-    // worker chest the next day.
+    // planted tile and tills none; with Harvest on it harvests the ripe turnip; with Till
+    // switched on while she is at a pastime, she leaves it and tills the bare tile; the turnip is
+    // in the worker chest the next day.
     [Fact]
     public void AHousematesJobChosenInTheFamilyTabIsTheirJobTheNextDay()
     {
@@ -585,6 +586,25 @@ public class SocialJobsTests
             Assert.Contains(Harvest, done);
             Assert.Equal(0, planted.EntityState.Status["Produce"]);
             Assert.Equal(0, bare.EntityState.Status["Hoed"]);
+
+            // Till switched on while she is at a pastime in her hours (berries, fishing: a task
+            // her mind picks), she leaves it for the farm work before it would have ended, takes
+            // the hoe from the worker chest and tills the bare tile before her hours end.
+            Func<long> now = () => game.CurrentSimulation.CurrentTime.CurrentTime;
+            Func<bool> inHours = () => game.GetCurrentSlot(pip, now())?.Type == ScheduleSlotType.PROFESSION;
+            run.RunUntil(() => working() || (pip.CurrentTask != null && pip.CurrentTask.BaseTask.Tags != null && pip.CurrentTask.BaseTask.Tags.Intersect(new[] { "Gather", "Fishing" }).Any() && pip.CurrentTask.TargetEntity != null && pip.TaskTime > 120), 1000);
+            Assert.True(inHours());
+            long pastimeEnds = now() + pip.TaskTime;
+            Press("Family");
+            run.RunFrames(2);
+            Press(tab.Members[1].Button);
+            Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Till").Button);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunUntil(() => working() || (pip.CurrentTask != null && (pip.CurrentTask.TargetEntity == bare || pip.CurrentTask.Destination == bare.Destination)) || now() >= pastimeEnds, 300);
+            Assert.True(now() < pastimeEnds);
+            run.RunUntil(() => working() || bare.EntityState.Status["Hoed"] == 1 || !inHours(), 3000);
+            Assert.Equal(1, bare.EntityState.Status["Hoed"]);
+            Assert.Equal(0, SlotCount(chest, Hoe));
 
             // The next day the turnip is in the worker chest, and the can is back.
             RunToNextDay(run);
