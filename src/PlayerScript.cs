@@ -633,6 +633,8 @@ public class PlayerScript : MonoBehaviour
                         }
                         foundHover = EntityHasAction(hoverPlotData.Entity, status);
                     }
+                    // The pad's confirm works the tile in front of the player.
+                    if (GameInputManager.InteractPressed) { OnFarmClick(); }
                 }
                 
             }

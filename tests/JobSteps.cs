@@ -184,13 +184,13 @@ public static class JobSteps
         return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
     }
 
-    // The player picks a hotbar box by its number key, then confirms on the tile in front of
-    // them with the pad; the task runs until it is done.
+    // The player picks a hotbar box by its number key, then presses the pad's A on the tile in
+    // front of them; the task runs until it is done.
     public static void Work(GameRun run, string key, Func<bool> done)
     {
         Press(key);
         run.RunFrames(1);
-        Assert.True(Player().OnFarmClick());
+        InputSystem.PressControl("<Gamepad>/buttonSouth");
         run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
         Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
         run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
