@@ -219,9 +219,16 @@ public static partial class Scenes
         return Whole(view);
     }
 
-    // The audio page: the music switch and the graphics button in its list, then the sliders.
+    // The audio page: the volume sliders (the master and sound effect ones from 0 to 100, for
+    // their step of 5), then the music switch and the graphics button, each a row of its list.
     private static void BuildOptionsMenu(OptionsMenu options)
     {
+        foreach (Slider slider in new Slider[] { options.MasterSlider, options.MusicSlider, options.SoundEffectSlider, options.AmbientSlider })
+        {
+            slider.transform.SetParent(options.ButtonListParent);
+        }
+        options.MasterSlider.maxValue = 100f;
+        options.SoundEffectSlider.maxValue = 100f;
         MakeButton("Music", options.ButtonListParent, options.MusicClick);
         MakeButton("Graphics", options.ButtonListParent, options.GraphicsClick);
         options.LeftColumn = new Selectable[] { options.MasterSlider, options.MusicSlider };

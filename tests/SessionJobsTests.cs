@@ -205,13 +205,55 @@ public class SessionJobsTests
             Assert.Equal(0.6f, ConfigOnDisk().MusicVolume);
 
             // The master and ambient sliders set their buses the same way.
-            options.MasterSlider.value = 0.5f;
+            options.MasterSlider.value = 50f;
             RuntimeManager.GetBus("bus:/").getVolume(out volume);
             Assert.Equal(Mathf.Pow(10f, -0.5f), volume, 4);
             options.AmbientSlider.value = 0.3f;
             RuntimeManager.GetBus("bus:/Ambient").getVolume(out volume);
             Assert.Equal(Mathf.Pow(10f, -0.7f), volume, 4);
             Assert.Equal(0.3f, ConfigOnDisk().AmbientVolume);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // With the pad alone: Start opens the pause menu, down to Options and A; right along the
+    // options' tabs to the audio one and A; down to the master slider (at full), and a left move
+    // takes it down a step of 5 of its 100; down to the music slider, and a right move takes it
+    // up a tenth.
+    [Fact]
+    public void ThePadReachesTheVolumeSlidersAndStepsThem()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
+            JobSteps.UsePad(run);
+            InputSystem.PressControl("<Gamepad>/start");
+            run.RunFrames(1);
+            MainMenu menu = run.Game.MainMenu;
+            for (int i = 0; i < 8 && EventSystem.current.currentSelectedGameObject.name != "Options"; i++)
+            {
+                JobSteps.PadMove(new Vector2(0f, -1f));
+            }
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            JobSteps.PadMove(new Vector2(1f, 0f));
+            JobSteps.PadMove(new Vector2(1f, 0f));
+            Assert.Same(menu.OptionsMenu.TabButtons[2].gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(2);
+            OptionsMenu options = menu.OptionsMenu.Tabs[2].GetComponent<OptionsMenu>();
+            Assert.True(options.gameObject.activeInHierarchy);
+
+            JobSteps.PadMove(new Vector2(0f, -1f));
+            Assert.Same(options.MasterSlider.gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Equal(1f, FarmSceneManager.PlayerConfig.MasterVolume);
+            JobSteps.PadMove(new Vector2(-1f, 0f));
+            Assert.Equal(0.95f, FarmSceneManager.PlayerConfig.MasterVolume, 4);
+            JobSteps.PadMove(new Vector2(0f, -1f));
+            Assert.Same(options.MusicSlider.gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Equal(0.5f, FarmSceneManager.PlayerConfig.MusicVolume);
+            JobSteps.PadMove(new Vector2(1f, 0f));
+            Assert.Equal(0.6f, FarmSceneManager.PlayerConfig.MusicVolume, 4);
             Assert.Empty(run.Thrown);
         }
     }

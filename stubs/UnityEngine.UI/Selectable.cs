@@ -64,10 +64,18 @@ namespace UnityEngine.UI
         // the move's axis (automatic: both), to the nearest selectable in its direction.
         public virtual void OnMove(AxisEventData eventData)
         {
-            Vector2 move = eventData.moveVector;
+            Selectable next = FindSelectableOnMove(eventData.moveVector);
+            if (next != null && next.IsActive())
+            {
+                next.Select();
+            }
+        }
+
+        internal Selectable FindSelectableOnMove(Vector2 move)
+        {
             if (move.x == 0f && move.y == 0f)
             {
-                return;
+                return null;
             }
             bool horizontal = Mathf.Abs(move.x) > Mathf.Abs(move.y);
             Selectable next;
@@ -83,10 +91,7 @@ namespace UnityEngine.UI
             {
                 next = null;
             }
-            if (next != null && next.IsActive())
-            {
-                next.Select();
-            }
+            return next;
         }
 
         // The engine's search (from the selectable's position, not its rect's edge): of the other

@@ -1,5 +1,6 @@
-// Stand-in for Unity's UnityEngine.UI.Slider: value clamped to its range; a changed value fires onValueChanged.
+// Stand-in for Unity's UnityEngine.UI.Slider: value clamped to its range; a changed value fires onValueChanged; a left or right move that navigation takes nowhere steps it by a tenth of the range.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -47,6 +48,21 @@ namespace UnityEngine.UI
                 return (m_Value - m_MinValue) / (m_MaxValue - m_MinValue);
             }
             set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+        }
+
+        // As the engine's (a horizontal slider): a left or right move that navigation takes nowhere
+        // steps the value by a tenth of its range.
+        public override void OnMove(AxisEventData eventData)
+        {
+            Vector2 move = eventData.moveVector;
+            if (Mathf.Abs(move.x) > Mathf.Abs(move.y) && FindSelectableOnMove(move) == null)
+            {
+                Set(m_Value + Mathf.Sign(move.x) * (m_MaxValue - m_MinValue) * 0.1f);
+            }
+            else
+            {
+                base.OnMove(eventData);
+            }
         }
 
         private void Set(float input)
