@@ -496,9 +496,24 @@ public class FamilyTab : MonoBehaviour
 				selectOnUp = button,
 				selectOnLeft = ((i - 1 >= 0) ? BeltIcons[i - 1] : null),
 				selectOnRight = ((i + 1 < BeltIcons.Length) ? BeltIcons[i + 1] : (SkillOverlay.activeInHierarchy ? GetFirstSkillBox() : Members[0].Portrait.Selectable)),
-				selectOnDown = ((BeltSubIcons[i] == null) ? null : BeltSubIcons[i])
+				selectOnDown = ((BeltSubIcons[i] == null) ? SkillButton : BeltSubIcons[i])
 			};
 		}
+		// The skills and calendar buttons lie below the belt, side by side.
+		_selectables[SkillButton.gameObject] = SkillButton;
+		SkillButton.navigation = new Navigation
+		{
+			mode = Navigation.Mode.Explicit,
+			selectOnUp = BeltIcons[0],
+			selectOnRight = CalenderButton
+		};
+		_selectables[CalenderButton.gameObject] = CalenderButton;
+		CalenderButton.navigation = new Navigation
+		{
+			mode = Navigation.Mode.Explicit,
+			selectOnUp = BeltIcons[0],
+			selectOnLeft = SkillButton
+		};
 		for (int j = 0; j < BeltSubIcons.Length; j++)
 		{
 			if (!(BeltSubIcons[j] == null))

@@ -70,14 +70,25 @@ public class ProgressJobsTests
             Assert.False(skillUp.gameObject.activeSelf);
             Assert.Empty(game.SkillPerks);
 
-            // The family page's skills show the social level; its first perk box, whose perk is
-            // still to be taken, opens the perk dialog with the same two perks, and the one picked
-            // is kept.
+            // The family page's skills, opened with the pad (down from its tab through the
+            // wardrobe and the belt to the skills button, right to the calendar button and back,
+            // and A), show the social level; its first perk box, whose perk is still to be taken,
+            // opens the perk dialog with the same two perks, and the one picked is kept.
+            UsePad(run);
             Press("Family");
-            run.RunFrames(1);
+            run.RunFrames(2);
             FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
-            Press(family.SkillButton);
+            for (int i = 0; i < 5; i++)
+            {
+                PadMove(new Vector2(0f, -1f));
+            }
+            Assert.Same(family.SkillButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(1f, 0f));
+            Assert.Same(family.CalenderButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(-1f, 0f));
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
+            Assert.True(family.SkillOverlay.activeSelf);
             SkillPageInfo social = family.SkillsPage.Infos.Single(info => info.SkillName == "Social");
             Assert.Equal(0.5f, social.SkillLevel.localScale.y);
             social.Boxes[1].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
