@@ -54,6 +54,9 @@ public static partial class Scenes
         screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
         Options(screen.PronounsDropdown, "She/her", "He/him", "They/them");
         Options(screen.AgeDropdown, "Adult", "Elder");
+        // Its developer controls, which its DisableNotDeveloper shows only in developer mode.
+        View<DisableNotDeveloper>("DisableNotDeveloper", screen.transform).ToDisable = new Component[] { screen.CharacterDropdown, screen.AnimationPreset, screen.ToggleButton, screen.InputFieldR, screen.InputFieldG, screen.InputFieldB,
+            screen.Idle, screen.Animation, screen.FaceState, screen.WalkState, screen.Item1, screen.Item2, screen.Talking, screen.Walking, screen.InputFieldLightR, screen.InputFieldLightG, screen.InputFieldLightB }.Select(control => control.gameObject).ToArray();
         Menu(screen, screen.Slots.Select(slot => (Selectable)slot.ItemBox.ThisButton).Concat(screen.HairColors.Select(color => color.SelectButton)).Concat(screen.DyeColors.Select(dye => dye.Button))
             .Concat(screen.SkinTones.Select(tone => tone.Button)).Concat(screen.Eyes.Concat(screen.Noses).Select(box => box.ThisButton)).Concat(screen.Tabs)
             .Concat(new Selectable[] { screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton, screen.ItemChooserClose }).ToArray());

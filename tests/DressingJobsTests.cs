@@ -1,3 +1,8 @@
+            // The developer controls are hidden: the character list is not shown, and a move left
+            // from the first box stays there.
+            Assert.False(screen.CharacterDropdown.gameObject.activeInHierarchy);
+            PadMove(new Vector2(-1f, 0f));
+            Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
 using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
@@ -53,6 +58,19 @@ public class DressingJobsTests
             UsePad(run);
             run.RunFrames(1);
             Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+            // The developer controls are hidden: the character list is not shown, and a move left
+            // from the first box stays there. B there asks to leave, as on the tabs; B again stays.
+            Assert.False(screen.CharacterDropdown.gameObject.activeInHierarchy);
+            PadMove(new Vector2(-1f, 0f));
+            Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            Assert.Equal("Exit to the main menu?", game.YesNoDialog.DialogText.text);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(screen.gameObject.activeSelf);
 
             // Red default hair: the hair box shows the red ink.
             PickHair(screen, DefaultHair);
