@@ -1,13 +1,9 @@
-            // The developer controls are hidden: the character list is not shown, and a move left
-            // from the first box stays there.
-            Assert.False(screen.CharacterDropdown.gameObject.activeInHierarchy);
-            PadMove(new Vector2(-1f, 0f));
-            Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
 using System.Collections.Generic;
 using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
