@@ -3,6 +3,7 @@ using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
@@ -53,6 +54,19 @@ public class DressingJobsTests
             UsePad(run);
             run.RunFrames(1);
             Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+            // The developer controls are hidden: the character list is not shown, and a move left
+            // from the first box stays there. B there asks to leave, as on the tabs; B again stays.
+            Assert.False(screen.CharacterDropdown.gameObject.activeInHierarchy);
+            PadMove(new Vector2(-1f, 0f));
+            Assert.Same(screen.Slots[0].ItemBox.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            Assert.Equal("Exit to the main menu?", game.YesNoDialog.DialogText.text);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(screen.gameObject.activeSelf);
 
             // Red default hair: the hair box shows the red ink.
             PickHair(screen, DefaultHair);
