@@ -469,6 +469,33 @@ public class SocialJobsTests
         return tab;
     }
 
+    // E5: the spouse sent in the family tab to look for a job leaves the shop with no adult;
+    // that night the shop's new head is sought among the retired and found in the spouse.
+    [Fact]
+    public void TheSpouseSentToLookForAJobLeavesTheShopWhoseHeadTheNightFinds()
+    {
+        Play((run, game) =>
+        {
+            Character ben = Marry(run);
+            Profession shop = game.Professions[ben];
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Press(tab.Members[1].Button);
+            Click(tab.Dropdown);
+            Click(ListItem(tab.Dropdown, "Look for a job"));
+            run.RunFrames(1);
+            Assert.Same(game.Retired, game.NextDayProfessions[ben]);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+
+            RunToNextDay(run);
+            Assert.Empty(run.Thrown);
+            Assert.Same(shop, game.Professions[ben]);
+            Assert.Equal(ProfessionRanking.HEAD, game.ProfessionData[shop].CharacterData[ben].Ranking);
+        });
+    }
+
     // E4: an orphan who is the player's ally takes the adoption papers and moves in.
     [Fact]
     public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
