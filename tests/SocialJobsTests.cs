@@ -15,8 +15,9 @@ using static JobSteps;
 // walks up, and presses the speech bubble's choices (Talk, Gift, Insult, Date, Propose, Adopt,
 // Collect, Innoculate); the screens these open (the item chooser, the date planner) finish the
 // job, and the nights that follow bring the game's own dialogs (the wedding day's move-in).
-// The new game's Ben Marsh may be asked on a date, Hazel Moss is the doctor and Pip Wren an
-// orphan; the gifts, rings and adoption papers are items of the base data.
+// The new game's Ben Marsh may be asked on a date, Hazel Moss is the doctor (the journeyman
+// under Silas Crane, the practice's head) and Pip Wren an orphan; the gifts, rings and adoption
+// papers are items of the base data.
 [Collection("Engine")]
 public class SocialJobsTests
 {
@@ -688,13 +689,15 @@ public class SocialJobsTests
         });
     }
 
-    // E7: the doctor inoculates the player for her fee.
+    // E7: the next day the doctor, still the journeyman under the practice's head, inoculates
+    // the player for her fee.
     [Fact]
     public void InoculationChargesTheFeeAndMakesThePlayerImmune()
     {
         Play((run, game) =>
         {
             DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
+            NextMorning(run);
             Give(run, GameData.Coin.BaseItem.Id, 50);
 
             SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
@@ -733,10 +736,11 @@ public class SocialJobsTests
         });
     }
 
-    // The shopkeeper dead of the death cake leaves the shop to the doctor, and the doctor's
-    // place open; the next boat (the Bake-Off's day) brings a new villager whom the game makes
-    // for it, who from the next morning walks through the day that the schedule gives them: at
-    // ten they are at their work's place in the square, where the player finds them.
+    // The shopkeeper and the head doctor dead of the death cake leave the shop to the doctor's
+    // journeyman, and the doctor's place open; the next boat (the Bake-Off's day) brings a new
+    // villager whom the game makes for it, who from the next morning walks through the day that
+    // the schedule gives them: at ten they are at their work's place in the square, where the
+    // player finds them.
     [Fact]
     public void TheVillagerWhomTheBoatBringsAfterADeathGoesAboutTheirDayFromTheNextMorning()
     {
@@ -744,10 +748,13 @@ public class SocialJobsTests
         {
             FestivalJobsTests.NeedsOff(run);
             List<Character> first = game.CurrentSimulation.AllCharacters.ToList();
-            Give(run, DeathCake, 1);
-            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Pick(run, bubble, "Dialog - Gift", DeathCake);
-            Close(run, bubble);
+            Give(run, DeathCake, 2);
+            foreach (string name in new[] { "Ben Marsh", "Silas Crane" })
+            {
+                SpeechBubble2 bubble = TalkTo(run, name);
+                Pick(run, bubble, "Dialog - Gift", DeathCake);
+                Close(run, bubble);
+            }
 
             FestivalJobsTests.RunToDayOfYear(run, 34);
             Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c));
