@@ -1666,7 +1666,8 @@ public class Quest
 				Quest = created,
 				CannotReject = quest.CannotReject,
 				LocationGroup = quest.LocationGroup,
-				QuestLength = quest.TimeUntilExpires
+				QuestLength = quest.TimeUntilExpires,
+				DaysLeft = GameData.Instance.ConfigData.ProceduralQuests.MinBoardStay + GameData.Instance.r.Next(GameData.Instance.ConfigData.ProceduralQuests.MaxBoardStay - GameData.Instance.ConfigData.ProceduralQuests.MinBoardStay + 1)
 			}
 		});
 		return created;

@@ -38,6 +38,11 @@ public class CovenJobsTests
             Click(run, WorldObject(10308), () => mailbox.gameObject.activeSelf);
             Press(mailbox.QuestItems.Cast<Transform>().Select(row => row.GetComponent<Button>()).Single(row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(text => text.text == "An invitation from the coven")));
             Assert.True(mailbox.WitchCovenInvite.activeSelf);
+            // The nights' quest letters, left undecided, count their days down (no row reads
+            // fewer than one) and run out: the read list holds expired ones.
+            Assert.DoesNotContain(mailbox.QuestItems.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.text.StartsWith("Expires in -") || text.text.StartsWith("Expires in 0"));
+            Press(mailbox.UnreadTab);
+            Assert.Contains(mailbox.QuestItems.Cast<Transform>(), row => row.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Count(text => text.text == "Bread by Tomorrow" || text.text == "Expired") == 2);
             Press(mailbox.CancelButton);
             Assert.False(game.MenuOpen);
 
