@@ -15,8 +15,9 @@ using static JobSteps;
 // walks up, and presses the speech bubble's choices (Talk, Gift, Insult, Date, Propose, Adopt,
 // Collect, Innoculate); the screens these open (the item chooser, the date planner) finish the
 // job, and the nights that follow bring the game's own dialogs (the wedding day's move-in).
-// The new game's Ben Marsh may be asked on a date, Hazel Moss is the doctor and Pip Wren an
-// orphan; the gifts, rings and adoption papers are items of the base data.
+// The new game's Ben Marsh may be asked on a date, Hazel Moss is the doctor (the journeyman
+// under Silas Crane, the practice's head) and Pip Wren an orphan; the gifts, rings and adoption
+// papers are items of the base data.
 [Collection("Engine")]
 public class SocialJobsTests
 {
@@ -469,6 +470,33 @@ public class SocialJobsTests
         return tab;
     }
 
+    // E5: the spouse sent in the family tab to look for a job leaves the shop with no adult;
+    // that night the shop's new head is sought among the retired and found in the spouse.
+    [Fact]
+    public void TheSpouseSentToLookForAJobLeavesTheShopWhoseHeadTheNightFinds()
+    {
+        Play((run, game) =>
+        {
+            Character ben = Marry(run);
+            Profession shop = game.Professions[ben];
+            Press("Family");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Press(tab.Members[1].Button);
+            Click(tab.Dropdown);
+            Click(ListItem(tab.Dropdown, "Look for a job"));
+            run.RunFrames(1);
+            Assert.Same(game.Retired, game.NextDayProfessions[ben]);
+            Press(tab.Parent.CloseButtons[0]);
+            run.RunFrames(1);
+
+            RunToNextDay(run);
+            Assert.Empty(run.Thrown);
+            Assert.Same(shop, game.Professions[ben]);
+            Assert.Equal(ProfessionRanking.HEAD, game.ProfessionData[shop].CharacterData[ben].Ranking);
+        });
+    }
+
     // E4: an orphan who is the player's ally takes the adoption papers and moves in.
     [Fact]
     public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
@@ -681,13 +709,15 @@ public class SocialJobsTests
         });
     }
 
-    // E7: the doctor inoculates the player for her fee.
+    // E7: the next day the doctor, still the journeyman under the practice's head, inoculates
+    // the player for her fee.
     [Fact]
     public void InoculationChargesTheFeeAndMakesThePlayerImmune()
     {
         Play((run, game) =>
         {
             DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
+            NextMorning(run);
             Give(run, GameData.Coin.BaseItem.Id, 50);
 
             SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
@@ -726,10 +756,11 @@ public class SocialJobsTests
         });
     }
 
-    // The shopkeeper dead of the death cake leaves the shop to the doctor, and the doctor's
-    // place open; the next boat (the Bake-Off's day) brings a new villager whom the game makes
-    // for it, who from the next morning walks through the day that the schedule gives them: at
-    // ten they are at their work's place in the square, where the player finds them.
+    // The shopkeeper and the head doctor dead of the death cake leave the shop to the doctor's
+    // journeyman, and the doctor's place open; the next boat (the Bake-Off's day) brings a new
+    // villager whom the game makes for it, who from the next morning walks through the day that
+    // the schedule gives them: at ten they are at their work's place in the square, where the
+    // player finds them.
     [Fact]
     public void TheVillagerWhomTheBoatBringsAfterADeathGoesAboutTheirDayFromTheNextMorning()
     {
@@ -737,10 +768,13 @@ public class SocialJobsTests
         {
             FestivalJobsTests.NeedsOff(run);
             List<Character> first = game.CurrentSimulation.AllCharacters.ToList();
-            Give(run, DeathCake, 1);
-            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
-            Pick(run, bubble, "Dialog - Gift", DeathCake);
-            Close(run, bubble);
+            Give(run, DeathCake, 2);
+            foreach (string name in new[] { "Ben Marsh", "Silas Crane" })
+            {
+                SpeechBubble2 bubble = TalkTo(run, name);
+                Pick(run, bubble, "Dialog - Gift", DeathCake);
+                Close(run, bubble);
+            }
 
             FestivalJobsTests.RunToDayOfYear(run, 34);
             Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c));
