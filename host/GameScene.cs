@@ -211,12 +211,34 @@ public static partial class Scenes
                 SceneObjects.Make<PlotSpawner>(info.Name, null, spawner => spawner.transform.position = info.Position);
             }
         }
-        SceneObjects.Make<Camera>("Main Camera", null, camera => SceneObjects.Add<CameraMagnet>(camera.gameObject, magnet => magnet.MagnetLocation = player));
+        SceneObjects.Make<Camera>("Main Camera", null, camera => BuildCamera(camera.gameObject, player));
         BuildCutscenes(section);
         PlaceDoors(section);
         BuildFarmSection(section);
         PlaceStage(section);
         PlaceKitchens(section);
+    }
+
+    // The camera as the game's prefab holds it: it follows the player, fades what stands before
+    // the player (HideBlocking, whose camera the mouse's rays start from) and outlines the tile
+    // aimed at on a grid (Highlighter, with its border piece); its materials are blank art.
+    private static void BuildCamera(GameObject camera, Transform player)
+    {
+        Material blank = Addressables.LoadAssetAsync<Material>("Blank").WaitForCompletion();
+        SceneObjects.Add<CameraMagnet>(camera, magnet => magnet.MagnetLocation = player);
+        SceneObjects.Add<HideBlocking>(camera, hide =>
+        {
+            hide.shadowMaterial = blank;
+            hide.specialShadowMaterial = blank;
+        });
+        SceneObjects.Add<Highlighter>(camera, highlighter =>
+        {
+            highlighter.Border = Prefab(SceneObjects.Make<MeshRenderer>("Border").gameObject);
+            highlighter.HoverYes = highlighter.MaterialYes = Color.green;
+            highlighter.HoverNo = highlighter.MaterialNo = Color.red;
+            highlighter.PreviewMaterial = blank;
+            highlighter.specialPreviewMaterial = blank;
+        });
     }
 
     // ConfigData holds the designer assets: those the scene file names are loaded from data,

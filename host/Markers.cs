@@ -47,9 +47,11 @@ public static partial class Scenes
         GameObject fishing = new GameObject("FishingBoard");
         fishing.SetActive(false);
         SceneObjects.Add<FishBoardIcon>(fishing, icon => icon.ToHide = Marker("Marker", fishing.transform, null));
+        // The entities' prefabs: these hold the markers, the buildings' are the farm's, and the
+        // others' (the decorations', the crafted furniture's) are blank art.
         foreach (EntityToPrefabInfo info in data.ConfigData.EntitiesToPrefab.All)
         {
-            info.Prefab = info.Id == Mailbox ? Prefab(mailbox) : info.Id == NoticeBoard ? Prefab(board) : info.Id == FishingBoard ? Prefab(fishing) : info.Prefab;
+            info.Prefab = info.Id == Mailbox ? Prefab(mailbox) : info.Id == NoticeBoard ? Prefab(board) : info.Id == FishingBoard ? Prefab(fishing) : info.Prefab != null ? info.Prefab : Prefab(new GameObject(info.Id.ToString()));
         }
     }
 

@@ -26,11 +26,12 @@ public class FarmingJobsTests
     private const long Beef = 9218;
     private const long Coin = 1;
 
-    // The player clicks the object: walks to it, and on arrival the object's action runs. Unlike
-    // JobSteps.Click, no frame runs after the action has started.
+    // The player clicks the object with the mouse, as the engine delivers the click to the object's
+    // own pointer handler (the object pressed): walks to it, and on arrival the object's action
+    // runs. Unlike JobSteps.Click, no frame runs after the action has started.
     private static void Click(GameRun run, Interactable interactable, Func<bool> started)
     {
-        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
         run.RunUntil(() => started() || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
         Assert.True(started());
@@ -149,11 +150,12 @@ public class FarmingJobsTests
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
 
-            // Away from the water the rod is no use; the player walks down to the pond's bank.
+            // Away from the water the rod is no use; the player clicks the ground of the pond's
+            // bank and walks down to it.
             Assert.Null(game.PlayerWaterSpot);
             PlayerScript player = Player();
             Vector3 bank = PublicFishingSpot().transform.position + new Vector3(0f, 0f, 3f);
-            player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
+            player.OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
             Assert.NotNull(game.PlayerWaterSpot);
             Assert.Equal(1, game.PlayerCharacter.GetStat("Fish"));
