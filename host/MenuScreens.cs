@@ -171,7 +171,7 @@ public static partial class Scenes
 
     // The main menu's buttons beyond the saves: Options on both, Dress Up on the title screen, and
     // Quit to Title in the game's pause menu (the game's Game component quits). The options'
-    // second sub-menu is the redeem overlay.
+    // second sub-menu is the redeem overlay; it and the Yes/No dialog are hidden until opened.
     private static void BuildMainMenu(MainMenu menu)
     {
         Button quit = menu.QuitButton;
@@ -191,6 +191,7 @@ public static partial class Scenes
             menu.OptionsMenu = View<TabbedMenu>("OptionsMenu", menu.transform);
         menu.OptionsMenu.SubMenus[1] = menu.RedeemOverlay.gameObject;
         menu.RedeemOverlay.gameObject.SetActive(false);
+        menu.YesNoDialog.gameObject.SetActive(false);
     }
 
     // The options: the gameplay, graphics, audio and controls pages. The gameplay page's credits

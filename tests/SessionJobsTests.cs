@@ -167,6 +167,10 @@ public class SessionJobsTests
             Assert.Equal(1f, Time.timeScale);
             MainMenu title = UnityEngine.Object.FindObjectOfType<MainMenu>();
             Assert.False(title.ContinueButton.gameObject.activeSelf);
+            // No question is asked: the pad selects one of the title's buttons.
+            JobSteps.UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(title.ButtonListParent, EventSystem.current.currentSelectedGameObject.transform.parent);
 
             Scenes.Press(title.ButtonListParent, "New Game");
             run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
