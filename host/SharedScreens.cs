@@ -64,6 +64,14 @@ public static partial class Scenes
         SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
     }
 
+    // A question's Yes and No lie side by side, No right of Yes (above the screens laid at the
+    // origin), so that a move right from Yes selects No and a move left goes back.
+    private static void BuildYesNoDialog(YesNoDialog dialog)
+    {
+        dialog.YesButton.transform.position = new Vector3(0f, 1f, 0f);
+        dialog.NoButton.transform.position = new Vector3(1f, 1f, 0f);
+    }
+
     // A tab's page: shown when its tab is opened.
     private static GameObject Page(Component page)
     {

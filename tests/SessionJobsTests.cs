@@ -148,6 +148,18 @@ public class SessionJobsTests
             Assert.False(game.YesNoDialog.gameObject.activeSelf);
             Assert.True(menu.gameObject.activeSelf);
             Assert.Equal(0f, Time.timeScale);
+            // Asked again, with the pad: Yes is selected, a move right selects No, and A on it
+            // answers no.
+            JobSteps.Press(menu.QuitButton);
+            JobSteps.UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(game.YesNoDialog.YesButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            JobSteps.PadMove(new Vector2(1f, 0f));
+            Assert.Same(game.YesNoDialog.NoButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(menu.gameObject.activeSelf);
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
