@@ -148,6 +148,18 @@ public class SessionJobsTests
             Assert.False(game.YesNoDialog.gameObject.activeSelf);
             Assert.True(menu.gameObject.activeSelf);
             Assert.Equal(0f, Time.timeScale);
+            // Asked again, with the pad: Yes is selected, a move right selects No, and A on it
+            // answers no.
+            JobSteps.Press(menu.QuitButton);
+            JobSteps.UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(game.YesNoDialog.YesButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            JobSteps.PadMove(new Vector2(1f, 0f));
+            Assert.Same(game.YesNoDialog.NoButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(menu.gameObject.activeSelf);
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
@@ -167,6 +179,10 @@ public class SessionJobsTests
             Assert.Equal(1f, Time.timeScale);
             MainMenu title = UnityEngine.Object.FindObjectOfType<MainMenu>();
             Assert.False(title.ContinueButton.gameObject.activeSelf);
+            // No question is asked: the pad selects one of the title's buttons.
+            JobSteps.UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(title.ButtonListParent, EventSystem.current.currentSelectedGameObject.transform.parent);
 
             Scenes.Press(title.ButtonListParent, "New Game");
             run.RunUntil(() => GameData.Instance != null && SceneManager.GetSceneByName(Scenes.FirstSection).isLoaded && !GameFade.Instance.FadeOut, 1000);
