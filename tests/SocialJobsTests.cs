@@ -727,6 +727,7 @@ public class SocialJobsTests
 
             Assert.Equal(50 - diseases.InnoculateCost, Coins(game));
             Assert.Equal(1, game.PlayerCharacter.GetStat("Immune" + diseases.InnoculateId));
+            Assert.Equal("There you are: you are inoculated now.", bubble.DialogText.text);
             Assert.Null(FindChoice(bubble, "Inoculate"));
         });
     }
