@@ -14,7 +14,6 @@ public static partial class Scenes
     // The cosmetic items the looks screens offer (data/Assets/Data/Items.json).
     private static readonly long[] SkinToneIds = new long[] { 16010, 16011, 16012 }.Concat(Enumerable.Range(16020, 11).Select(id => (long)id)).ToArray();
     private static readonly long[] NoseIds = { 20, 16013, 16031 };
-    private const long NothingItem = 16018;
     private const long LongHair = 16014;
     private const long WorkDress = 16015;
     private const long DefaultShoes = 34;
@@ -35,7 +34,6 @@ public static partial class Scenes
         screen.Pages = new[] { outfit.gameObject, body.gameObject };
         screen.Tabs = Views<Button>("Tab", screen.transform, screen.Pages.Length);
         screen.ColorBlocks = new ColorBlock[2];
-        screen.NoneItem = NothingItem;
         screen.FemaleDefaultHair = LongHair;
         screen.FemaleDefaultOutfit = WorkDress;
         screen.FemaleDefaultShoes = DefaultShoes;
@@ -68,7 +66,6 @@ public static partial class Scenes
         screen.Slots = WornSlots<TailorScreen.SlotData>(screen.OutfitTab.transform, 8);
         screen.DyeColors = DyeColors(screen.InksChooser.transform);
         screen.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
-        screen.NoneItem = NothingItem;
         screen.ItemChooserContent.transform.SetParent(screen.ItemChooserTab.transform);
         screen.Tabs = Enumerable.Range(0, 4).Select(i => new TailorScreenTab
         {
@@ -99,7 +96,6 @@ public static partial class Scenes
         page.DyeColors = DyeColors(page.InksChooser.transform);
         page.HairColors = DyeColors(page.HairColorChooser.transform, HairInks);
         page.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
-        page.NoneItem = NothingItem;
         page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
     }
 

@@ -39,12 +39,13 @@ public static partial class Scenes
     // hold.
     private const int HouseholdRows = 6;
 
-    // The family tab: the household's rows, the belt's icon, and the status bars.
+    // The family tab: the household's rows, the belt's icon with the lure's button below it, and
+    // the status bars.
     private static void BuildFamilyTab(FamilyTab tab)
     {
         tab.Members = Enumerable.Range(0, HouseholdRows).Select(i => Member(tab.FamilyScrollRect.transform, i)).ToArray();
         tab.BeltIcons = new Selectable[] { View<Button>("Belt", tab.transform) };
-        tab.BeltSubIcons = new Selectable[1];
+        tab.BeltSubIcons = new Selectable[] { tab.LureButton };
         foreach (FamilyTab.StatusBar bar in new[] { tab.HappinessBar, tab.HealthBar, tab.HungerBar, tab.SleepBar })
         {
             bar.Bar = View<RectTransform>("Bar", tab.StatusPanel.transform).gameObject;

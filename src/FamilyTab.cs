@@ -499,7 +499,7 @@ public class FamilyTab : MonoBehaviour
 				selectOnDown = ((BeltSubIcons[i] == null) ? SkillButton : BeltSubIcons[i])
 			};
 		}
-		// The skills and calendar buttons lie below the belt, side by side.
+		// The skills and calendar buttons lie below the belt and its sub-icons, side by side.
 		_selectables[SkillButton.gameObject] = SkillButton;
 		SkillButton.navigation = new Navigation
 		{
@@ -524,7 +524,8 @@ public class FamilyTab : MonoBehaviour
 					mode = Navigation.Mode.Explicit,
 					selectOnUp = BeltIcons[j],
 					selectOnLeft = ((j - 1 >= 0) ? BeltIcons[j - 1] : null),
-					selectOnRight = ((j + 1 < BeltIcons.Length) ? BeltIcons[j + 1] : (SkillOverlay.activeInHierarchy ? GetFirstSkillBox() : Members[0].Portrait.Selectable))
+					selectOnRight = ((j + 1 < BeltIcons.Length) ? BeltIcons[j + 1] : (SkillOverlay.activeInHierarchy ? GetFirstSkillBox() : Members[0].Portrait.Selectable)),
+					selectOnDown = SkillButton
 				};
 			}
 		}

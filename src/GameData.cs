@@ -659,7 +659,7 @@ public partial class GameData : MonoBehaviour
         {InkType.NONE, BaseItem.AllItemsById[2] },
         {InkType.Bunnies, BaseItem.AllItemsById[3] },
         {InkType.Clovers, BaseItem.AllItemsById[4] },
-        {InkType.Eggs, BaseItem.AllItemsById[5] },
+        {InkType.Eggs, BaseItem.AllItemsById[15] },
         {InkType.Hearts, BaseItem.AllItemsById[6] },
         {InkType.PurpleFlowers, BaseItem.AllItemsById[7] },
         {InkType.Carrots, BaseItem.AllItemsById[8] },
@@ -688,7 +688,7 @@ public partial class GameData : MonoBehaviour
         {BaseItem.AllItemsById[2],InkType.NONE },
         {BaseItem.AllItemsById[3],InkType.Bunnies },
         {BaseItem.AllItemsById[4],InkType.Clovers },
-        {BaseItem.AllItemsById[5],InkType.Eggs },
+        {BaseItem.AllItemsById[15],InkType.Eggs },
         {BaseItem.AllItemsById[6],InkType.Hearts },
         {BaseItem.AllItemsById[7],InkType.PurpleFlowers },
         {BaseItem.AllItemsById[8],InkType.Carrots },
@@ -729,15 +729,15 @@ public partial class GameData : MonoBehaviour
     };
 
     /// <summary>
-    /// The item ids 2 to 13 map in order to indexes 0 to 11. These indexes must agree with
-    /// InkToIndex and the order of CosmeticInks.
+    /// The ink items' ids (2 to 13, but 15 for Eggs, as 5 is the None item) map in order to
+    /// indexes 0 to 11. These indexes must agree with InkToIndex and the order of CosmeticInks.
     /// </summary>
     public static Dictionary<long, int> InkIdToIndex = new Dictionary<long, int>()
     {
         {2,0},
         {3,1},
         {4,2},
-        {5,3},
+        {15,3},
         {6,4},
         {7,5},
         {8,6},

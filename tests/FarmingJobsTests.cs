@@ -5,6 +5,7 @@ using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 using static JobSteps;
 
@@ -207,6 +208,21 @@ public class FarmingJobsTests
             Assert.Equal(1, Count(game, FishingRod));
             Assert.Null(game.PlayerCharacter.CurrentTask);
             Assert.Equal(20, game.PlayerCharacter.GetStat("LureDurability"));
+
+            // With the pad, the lure's button lies below the belt, five moves down from the family
+            // tab; A opens its chooser, which offers to take the lure off with its None entry.
+            InputSystem.PressControl("<Keyboard>/f");
+            UsePad(run);
+            run.RunFrames(2);
+            for (int i = 0; i < 5; i++)
+            {
+                PadMove(new Vector2(0f, -1f));
+            }
+            Assert.Same(family.LureButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.True(game.ItemChooser.gameObject.activeInHierarchy);
+            Assert.Equal("None", game.ItemChooser.Boxes.Single(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == BaseItem.NoneId).ItemNameText.text);
             Assert.Empty(run.Thrown);
         }
     }

@@ -71,9 +71,10 @@ public class ProgressJobsTests
             Assert.Empty(game.SkillPerks);
 
             // The family page's skills, opened with the pad (down from its tab through the
-            // wardrobe and the belt to the skills button, right to the calendar button and back,
-            // and A), show the social level; its first perk box, whose perk is still to be taken,
-            // opens the perk dialog with the same two perks, and the one picked is kept.
+            // wardrobe, the belt and the lure's button below it to the skills button, right to the
+            // calendar button and back, and A), show the social level; its first perk box, whose
+            // perk is still to be taken, opens the perk dialog with the same two perks, and the one
+            // picked is kept.
             UsePad(run);
             Press("Family");
             run.RunFrames(2);
@@ -82,6 +83,8 @@ public class ProgressJobsTests
             {
                 PadMove(new Vector2(0f, -1f));
             }
+            Assert.Same(family.LureButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(0f, -1f));
             Assert.Same(family.SkillButton.gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(new Vector2(1f, 0f));
             Assert.Same(family.CalenderButton.gameObject, EventSystem.current.currentSelectedGameObject);
