@@ -150,10 +150,16 @@ public static partial class Scenes
         page.Beards = new[] { new InitialFacialHairInfo { ItemBox = View<TradeItemBox>("Beard", page.transform), BeardId = NoItem } };
     }
 
-    // The name overlay's Confirm is greyed until both names are filled in.
+    // The name overlay's Confirm is greyed until both names are filled in. Its fields lie one below
+    // the other, each with its dice on its right, and Back and Confirm side by side below them.
     private static void BuildCharacterCreationNameOverlay(CharacterCreationNameOverlay overlay)
     {
         overlay.ConfirmButton.interactable = false;
+        Selectable[] rows = { overlay.FirstName, overlay.RandomizeFirst, overlay.LastName, overlay.RandomizeLast, overlay.BackButton, overlay.ConfirmButton };
+        for (int i = 0; i < rows.Length; i++)
+        {
+            rows[i].transform.position = new Vector3(1 + i % 2 * 2, -1 - i / 2, 0f);
+        }
     }
 
     private static SkinToneOption SkinTone(long id, Transform parent)

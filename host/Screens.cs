@@ -188,17 +188,17 @@ public static partial class Scenes
                 return found != null ? found : null;
             }
         }
-        // An item box of the bag, a chest, a list or a wardrobe is its own button, as its prefab
-        // holds it, and passes a cancel up to the screen that holds it: the selected box takes
-        // submit and cancel.
-        if (name == nameof(AbstractItemBox.ThisButton) && (view is ItemBox || view is GenericItemBox && !(viewPath[0] is DressUpScreen) || view is CosmeticItemBox))
+        // An item box of the bag, a chest, a list, a wardrobe or the repair screen is its own
+        // button, as its prefab holds it, and passes a cancel up to the screen that holds it: the
+        // selected box takes submit and cancel.
+        if (name == nameof(AbstractItemBox.ThisButton) && (view is ItemBox || view is GenericItemBox && viewPath[0] is RepairScreen || view is CosmeticItemBox))
         {
             SceneObjects.Add<PropogateCancelUp>(view.gameObject);
             return SceneObjects.Add<Button>(view.gameObject);
         }
-        // A shop's, a chooser's or the dress-up screen's box (a screen with no cancel of its own) is
-        // its own button too (the selected box takes submit), and leaves a cancel to the game's
-        // close of its screen.
+        // A shop's, a chooser's or a looks screen's box (the dress-up screen, the tailor's and the
+        // makeover, screens with no cancel of their own) is its own button too (the selected box
+        // takes submit), and leaves a cancel to the game's close of its screen.
         if (name == nameof(AbstractItemBox.ThisButton) && (view is TradeItemBox || view is ItemChooserBox || view is GenericItemBox))
         {
             return SceneObjects.Add<Button>(view.gameObject);

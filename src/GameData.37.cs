@@ -568,8 +568,9 @@ public partial class GameData : MonoBehaviour
     /// <summary>
     /// Closes the screen on top as its own close does (a dialog as a click on its background, the
     /// pause menu's windows as ResetMenuOnEsc does, the other screens as their close or cancel
-    /// button does; the chooser or overlay over another screen first) and says whether one was
-    /// open. The blessing dialog waits for its choice over the altar, and both stay.
+    /// button does, the makeover, which has none, as the tailor's cancel does; the chooser or
+    /// overlay over another screen first) and says whether one was open. The blessing dialog
+    /// waits for its choice over the altar, and both stay.
     /// </summary>
     bool CloseOpenScreen()
     {
@@ -628,6 +629,15 @@ public partial class GameData : MonoBehaviour
             FishingOverlay.CloseButtons[0].onClick.Invoke();
         else if (Shown(DressUpScreen))
             (DressUpScreen.ItemChooserTab.activeInHierarchy ? DressUpScreen.ItemChooserClose : DressUpScreen.MenuButton).onClick.Invoke();
+        else if (Shown(TailorScreen))
+            (TailorScreen.ItemChooserTab.activeInHierarchy ? TailorScreen.ItemChooserClose : TailorScreen.CancelButton).onClick.Invoke();
+        else if (Shown(NewYouOverlay) && NewYouOverlay.TailorPage.ItemChooserTab.activeInHierarchy)
+            NewYouOverlay.TailorPage.ItemChooserClose.onClick.Invoke();
+        else if (Shown(NewYouOverlay))
+        {
+            NewYouOverlay.gameObject.SetActive(false);
+            LoadScene(BeforePreviewScene, null, null, NewYouOverlay.TailorPage.Revert);
+        }
         else
             return false;
         return true;

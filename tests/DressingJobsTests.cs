@@ -143,7 +143,21 @@ public class DressingJobsTests
             Press(names.RandomizeLast);
             string surname = names.LastName.text;
             Assert.NotEmpty(surname);
-            Press(names.ConfirmButton);
+            // With the pad: from the last name's dice, left to its field, up to the first name's,
+            // down twice to Back, right to Confirm, and A goes on.
+            UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(names.RandomizeLast.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(-1f, 0f));
+            Assert.Same(names.LastName.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(0f, 1f));
+            Assert.Same(names.FirstName.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(0f, -1f));
+            PadMove(new Vector2(0f, -1f));
+            Assert.Same(names.BackButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(new Vector2(1f, 0f));
+            Assert.Same(names.ConfirmButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             Program.WalkThroughLondon(game, run.RunUntil);
 
             Assert.True(Arrived(game, Scenes.FirstSection));
@@ -188,16 +202,49 @@ public class DressingJobsTests
             run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
             Assert.True(Arrived(game, Milliner));
-            Press(Choice(TalkTo(run, "Mabel Thimble"), "Dialog - Tailor"));
-            run.RunUntil(() => game.TailorScreen.gameObject.activeInHierarchy && Arrived(game, "TailorShop") || run.Thrown.Count > 0, 600);
-            run.RunFrames(1);
             TailorScreen screen = game.TailorScreen;
             GenericItemBox hat = screen.Slots.Single(slot => slot.Slot == CosmeticSlots.HAT).ItemBox;
+            Give(run, GameData.Coin.BaseItem.Id, 20);
+            OpenTailor(run, game);
 
-            // With no coins the straw hat's price can't be paid: Apply stays greyed out.
-            Assert.Equal(30, PickFromChooser(hat, screen.ItemChooserContent, StrawHat).CoinValue);
+            // With the pad: right, up and right select the hat's box, whose chooser A opens on its
+            // None entry; right and A try the straw hat on. Its price is more than the coins held:
+            // Apply stays greyed out.
+            UsePad(run);
+            run.RunFrames(1);
+            PadMove(new Vector2(1f, 0f));
+            PadMove(new Vector2(0f, 1f));
+            PadMove(new Vector2(1f, 0f));
+            Assert.Same(hat.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.True(screen.ItemChooserTab.activeSelf);
+            Assert.Equal(BaseItem.NoneId, EventSystem.current.currentSelectedGameObject.GetComponent<GenericItemBox>().BaseItem.Id);
+            PadMove(new Vector2(1f, 0f));
+            GenericItemBox strawHat = EventSystem.current.currentSelectedGameObject.GetComponent<GenericItemBox>();
+            Assert.Equal(StrawHat, strawHat.BaseItem.Id);
+            Assert.Equal(30, strawHat.CoinValue);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
             Assert.False(screen.ApplyButton.interactable);
-            Give(run, GameData.Coin.BaseItem.Id, 50);
+            // B closes the chooser, and again leaves the tailor as its Cancel does: the hat tried
+            // on is taken off, and nothing is bought.
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(screen.ItemChooserTab.activeSelf);
+            Assert.True(screen.gameObject.activeSelf);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunUntil(() => Arrived(game, Milliner) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+            Assert.True(Arrived(game, Milliner));
+            Assert.False(game.MenuOpen);
+            Assert.False(game.PlayerCharacter.Cosmetics.ContainsKey(CosmeticSlots.HAT));
+            Assert.Equal(20, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Equal(3, stock[new StaticItem(BaseItem.AllItemsById[StrawHat])]);
+
+            // With the coins for it, the mouse buys it.
+            Give(run, GameData.Coin.BaseItem.Id, 30);
+            OpenTailor(run, game);
             PickFromChooser(hat, screen.ItemChooserContent, StrawHat);
             Press(screen.ItemChooserClose);
             Press(screen.ApplyButton);
@@ -205,12 +252,22 @@ public class DressingJobsTests
             Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
             Assert.Equal(2, stock[new StaticItem(BaseItem.AllItemsById[StrawHat])]);
 
-            Press(screen.CancelButton);
+            // Esc leaves it too, and opens no pause menu.
+            InputSystem.PressControl("<Keyboard>/escape");
             run.RunUntil(() => Arrived(game, Milliner) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
             Assert.True(Arrived(game, Milliner));
+            Assert.False(game.MainMenu.gameObject.activeSelf);
             Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
             Assert.Empty(run.Thrown);
         }
+    }
+
+    // Mabel Thimble's Tailor choice opens the tailor's screen in her shop.
+    private static void OpenTailor(GameRun run, GameData game)
+    {
+        Press(Choice(TalkTo(run, "Mabel Thimble"), "Dialog - Tailor"));
+        run.RunUntil(() => game.TailorScreen.gameObject.activeInHierarchy && Arrived(game, "TailorShop") || run.Thrown.Count > 0, 600);
+        run.RunFrames(1);
     }
 
     [Fact]
@@ -219,24 +276,33 @@ public class DressingJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Give(run, MakeoverVoucher, 1);
-            SpeechBubble2 bubble = TalkTo(run, "Gus Hollow");
-            Character gus = bubble.Character;
-            Press(Choice(bubble, "Dialog - Gift"));
-            run.RunFrames(1);
-            ItemChooserBox voucher = game.ItemChooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == MakeoverVoucher);
-            voucher.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-            run.RunUntil(() => game.NewYouOverlay.gameObject.activeInHierarchy && Arrived(game, "NewYou") || run.Thrown.Count > 0, 600);
-            run.RunFrames(1);
-            Assert.Empty(run.Thrown);
-            Assert.Same(gus, game.NewYouCharacter);
+            Give(run, MakeoverVoucher, 2);
+            Character ben = Villager("Ben Marsh");
+            Character gus = Villager("Gus Hollow");
+            Dictionary<CosmeticSlots, BaseItem> look = new Dictionary<CosmeticSlots, BaseItem>(ben.Cosmetics);
             NewYouOverlay overlay = game.NewYouOverlay;
             NewYouTailorScreen page = overlay.TailorPage;
-            Press(overlay.Tabs[1]);
+            GenericItemBox hair = page.Slots.Single(slot => slot.Slot == CosmeticSlots.HAIR).ItemBox;
+
+            // Esc closes the hair's chooser, and again leaves the makeover as the tailor's Cancel
+            // leaves the tailor: Ben keeps his look, and no pause menu opens.
+            GiveVoucher(run, ben);
+            PickFromChooser(hair, page.ItemChooserContent, LongHair);
+            InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
+            Assert.False(page.ItemChooserTab.activeSelf);
+            Assert.True(overlay.gameObject.activeSelf);
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunUntil(() => Arrived(game, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+            Assert.True(Arrived(game, Scenes.FirstSection));
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Assert.Equal(look, ben.Cosmetics);
+            CloseBubble(run);
 
             // Long red hair.
-            PickFromChooser(page.Slots.Single(slot => slot.Slot == CosmeticSlots.HAIR).ItemBox, page.ItemChooserContent, LongHair);
+            GiveVoucher(run, gus);
+            PickFromChooser(hair, page.ItemChooserContent, LongHair);
             Press(page.HairColors.Single(option => option.Dye == InkType.RED).Button);
             Press(page.ItemChooserClose);
             Press(overlay.ConfirmButton);
@@ -255,5 +321,22 @@ public class DressingJobsTests
             Assert.Equal(0, Count(game, MakeoverVoucher));
             Assert.Empty(run.Thrown);
         }
+    }
+
+    // The voucher given to the villager opens the makeover on its tailor page.
+    private static void GiveVoucher(GameRun run, Character villager)
+    {
+        GameData game = run.Game;
+        SpeechBubble2 bubble = TalkTo(run, villager.FullName);
+        Press(Choice(bubble, "Dialog - Gift"));
+        run.RunFrames(1);
+        ItemChooserBox voucher = game.ItemChooser.Boxes.First(b => b.gameObject.activeSelf && b.StaticItem != null && b.StaticItem.BaseItem.Id == MakeoverVoucher);
+        voucher.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        run.RunUntil(() => game.NewYouOverlay.gameObject.activeInHierarchy && Arrived(game, "NewYou") || run.Thrown.Count > 0, 600);
+        run.RunFrames(1);
+        Assert.Empty(run.Thrown);
+        Assert.Same(villager, game.NewYouCharacter);
+        Press(game.NewYouOverlay.Tabs[1]);
+        run.RunFrames(1);
     }
 }
