@@ -282,27 +282,30 @@ public static partial class Scenes
         dropdown.options = texts.Select(text => new TMP_Dropdown2.OptionData(text)).ToList();
     }
 
-    // The game's input actions asset: each action's default bindings, keyboard and gamepad (of
-    // one map, or of all).
-    private static IEnumerable<JToken> ControlBindings(string map = null)
-    {
-        JObject controls = JObject.Parse(Addressables.LoadAssetAsync<TextAsset>("Assets/Input/Controls.json").WaitForCompletion().text);
-        return controls["maps"].Where(m => map == null || (string)m["name"] == map).SelectMany(m => m["bindings"]);
-    }
-
+    // The game's input actions asset: each action's default bindings, keyboard and gamepad (a
+    // composite's parts after it).
     private static void LoadControls(PlayerInput input)
     {
-        foreach (JToken binding in ControlBindings())
+        JObject controls = JObject.Parse(Addressables.LoadAssetAsync<TextAsset>("Assets/Input/Controls.json").WaitForCompletion().text);
+        InputAction.CompositeSyntax composite = default;
+        foreach (JToken binding in controls["maps"].SelectMany(m => m["bindings"]))
         {
-            input.actions.FindAction((string)binding["action"]).AddBinding((string)binding["path"], (string)binding["groups"]);
+            InputAction action = input.actions.FindAction((string)binding["action"]);
+            if ((bool?)binding["isComposite"] == true)
+                composite = action.AddCompositeBinding((string)binding["path"]);
+            else if ((bool?)binding["isPartOfComposite"] == true)
+                composite.With((string)binding["name"], (string)binding["path"], (string)binding["groups"]);
+            else
+                action.AddBinding((string)binding["path"], (string)binding["groups"]);
         }
     }
 
-    // The controls page: a row for each rebindable action (two keyboard keys and a pad button),
-    // the player's; the UI's submit, cancel and close are not on it.
+    // The controls page: a row for each rebindable action (two keyboard keys and a pad button);
+    // the other actions (the walk, the hotbar's keys, the modifiers, the UI's submit, cancel and
+    // close) are not on it.
     private static void BuildControlsMenu(ControlsMenu controls)
     {
-        controls.Infos = ControlBindings("Player").Select(binding => (string)binding["action"]).Distinct().Select(action => new RebindButtonInfo
+        controls.Infos = new[] { "Interact", "Inventory", "Family", "Quests", "OpenMap", "OpenEmoteWheel", "OpenMainMenu" }.Select(action => new RebindButtonInfo
         {
             ControlStringId = "Controls - " + action,
             Parameters = new string[0],

@@ -10,6 +10,7 @@ using ScriptableObjects;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 public static class Program
@@ -157,7 +158,7 @@ public static class Program
     // condition holds (at most the number given) and returns how many it ran.
     public static int TurnHungerAndTaxesOff(GameData game, Func<Func<bool>, int, Action, int> runFrames)
     {
-        GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
+        InputSystem.PressControl("<Keyboard>/escape");
         int frames = runFrames(() => false, 1, null);
         MainMenu menu = game.MainMenu;
         Scenes.Press(menu.ButtonListParent, "Options");
@@ -168,7 +169,7 @@ public static class Program
         menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().TaxesDropdown.value = 1;
         menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().PlayerAgingDropdown.value = 1;
         menu.OptionsMenu.CloseButtons[0].onClick.Invoke();
-        GameInputManager.Instance.PlayerInput.actions["OpenMainMenu"].Trigger();
+        InputSystem.PressControl("<Keyboard>/escape");
         return frames + runFrames(() => false, 1, null);
     }
 

@@ -650,14 +650,16 @@ public partial class GameData : MonoBehaviour
             return;
         }
         // Otherwise Esc or B (CloseMenu) and the menu key (Esc, Start) close the screen on top and
-        // only that; with nothing open the menu key opens the pause menu.
-        if (GameInputManager.MainMenuPressed || CloseMenuPressed())
+        // only that; with nothing open the menu key opens the pause menu, and B goes on to open the
+        // inventory (its glyph's button).
+        bool closed = (GameInputManager.MainMenuPressed || CloseMenuPressed()) && CloseOpenScreen();
+        if (GameInputManager.MainMenuPressed || closed)
         {
-            if (!CloseOpenScreen() && GameInputManager.MainMenuPressed && !MenuOpen)
+            if (!closed && !MenuOpen)
                 OpenMainMenu();
             return;
         }
-        if (GameOver || Fading || Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE)
+        if (GameOver || Fading || Sleeping || UnloadingScene || CutsceneMode != CutsceneMode.NONE || _skippedFrame == Time.frameCount)
         {
             return;
         }

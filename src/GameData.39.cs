@@ -8,6 +8,10 @@ using static SimpleSchedule;
 
 public partial class GameData : MonoBehaviour
 {
+    // The frame in which the skip key ended a cutscene: that key (F, the pad's Y) also opens a tab
+    // (Family, Quests), and ReadInput spends the press on the skip alone.
+    int _skippedFrame = -1;
+
     /// <summary>
     /// Plays the dialog cutscene that StartCutscene set up, one piece a line. A SPEECH piece shows
     /// its line over the speaker and holds until the bubble is closed; an ANIMATE piece sets the
@@ -32,6 +36,7 @@ public partial class GameData : MonoBehaviour
         if (GameInputManager.SkipCutsceneDown && !CurrentCutscene.Unskippable)
         {
             SkipCutscene();
+            _skippedFrame = Time.frameCount;
         }
 
         List<DialogCutscenePiece> pieces = CurrentCutscene.DialogCutscene.Pieces;

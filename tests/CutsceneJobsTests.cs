@@ -3,6 +3,7 @@ using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.InputSystem;
 using Xunit;
 using static JobSteps;
 
@@ -42,7 +43,7 @@ public class CutsceneJobsTests
             Press(bubble.CloseButton);
             run.RunUntil(() => !bubble.Talking, 100);
         }
-        Press("Interact");
+        Press("<Keyboard>/e");
         run.RunFrames(2);
     }
 
@@ -89,12 +90,14 @@ public class CutsceneJobsTests
             EnterTheCave(run);
             long frozen = game.CurrentSimulation.CurrentTime.CurrentTime;
 
-            GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(1f);
+            InputSystem.SetControl("<Keyboard>/f", 1f);
             run.RunFrames(2);
-            GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(0f);
+            InputSystem.SetControl("<Keyboard>/f", 0f);
 
+            // F, the family tab's key too, opens nothing as it skips.
             Assert.Empty(run.Thrown);
             Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
+            Assert.False(game.MenuOpen);
             Assert.Null(Object.FindObjectOfType<SpeechBubble2>());
             Assert.Contains(Cave, game.PlayedCutscenes);
             run.RunFrames(30);

@@ -2,6 +2,7 @@ using System.Linq;
 using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
@@ -114,17 +115,23 @@ public class FarmBuildingJobsTests
             Give(run, RemovalTool, 1);
             UsePad(run);
 
-            Press("Rotate");
+            // The right stick, held down, takes the pad's aim two units on, off the plot's tile.
+            Assert.NotNull(Highlighter.FindHoverPlot());
+            InputSystem.SetControl("<Gamepad>/rightStick", new Vector2(0f, -1f));
+            Assert.Null(Highlighter.FindHoverPlot());
+            InputSystem.SetControl("<Gamepad>/rightStick", Vector2.zero);
+
+            Press("<Gamepad>/rightShoulder");
             run.RunFrames(1);
             Assert.Equal(1, game.ItemRotation);
-            Work(run, "Alpha1", () => plot.Entities[0][0].EntityState.Base.Id == 16110);
+            Work(run, "<Keyboard>/1", () => plot.Entities[0][0].EntityState.Base.Id == 16110);
             Entity placed = plot.Entities[0][0];
             Assert.Equal(1, placed.EntityState.Status["Rotation"]);
             Assert.Equal(0, Count(game, Decoration));
             run.RunUntil(() => game.EntityToInteractable.ContainsKey(placed) || run.Thrown.Count > 0, 100);
             Assert.True(game.EntityToInteractable.ContainsKey(placed));
 
-            Work(run, "Alpha2", () => plot.Entities[0][0].EntityState.Base.Id == FarmTile);
+            Work(run, "<Keyboard>/2", () => plot.Entities[0][0].EntityState.Base.Id == FarmTile);
             Assert.Equal(1, Count(game, Decoration));
             Assert.Equal(1, Count(game, RemovalTool));
             Assert.Empty(run.Thrown);
@@ -192,7 +199,7 @@ public class FarmBuildingJobsTests
             animal = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == housed);
             Assert.Equal(Vector3.zero, animal.transform.position);
             Give(run, MilkPail, 1);
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             ClickAnimal(run, animal);
             run.RunUntil(() => Count(run.Game, Milk) == 1 || run.Thrown.Count > 0, 300);

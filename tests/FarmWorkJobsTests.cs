@@ -58,7 +58,7 @@ public class FarmWorkJobsTests
 
             // The axe goes in the hotbar's second box, after the berries.
             Give(run, Axe, 1);
-            Press("Alpha2");
+            Press("<Keyboard>/2");
             run.RunFrames(1);
             Gather(run, WorldObject(Tree), 9521);
             Assert.Equal(2, Count(game, Wood));
@@ -245,7 +245,7 @@ public class FarmWorkJobsTests
             run.RunFrames(1);
             // Chopping wears the axe from 50 to 40.
             Give(run, Axe, 1);
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Gather(run, WorldObject(Tree), 9521);
             Give(run, GameData.Coin.BaseItem.Id, 100);

@@ -5,6 +5,7 @@ using SocialSimulator.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 using static JobSteps;
 
@@ -61,17 +62,17 @@ public class FarmingJobsTests
             float rested = energy.rect.width;
             long restedEnergy = game.PlayerCharacter.GetStat("Energy");
 
-            Work(run, "Alpha1", () => tile.EntityState.Status["Hoed"] == 1);
+            Work(run, "<Keyboard>/1", () => tile.EntityState.Status["Hoed"] == 1);
             // The work tired the player, and the bar shows it.
             Assert.True(energy.rect.width < rested);
             Assert.Equal(rested * game.PlayerCharacter.GetStat("Energy") / restedEnergy, energy.rect.width, 1);
-            Work(run, "Alpha2", () => tile.EntityState.Status["Produce"] == Turnip);
+            Work(run, "<Keyboard>/2", () => tile.EntityState.Status["Produce"] == Turnip);
             Assert.Equal(2, Count(game, TurnipSeeds));
             // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
             run.RunFrames(45);
             Assert.Equal(0, tile.EntityState.Status["Growth"]);
             Assert.Equal(0, tile.EntityState.Status["Ripe"]);
-            Work(run, "Alpha3", () => tile.EntityState.Status["Water"] > 0);
+            Work(run, "<Keyboard>/3", () => tile.EntityState.Status["Water"] > 0);
             Assert.Equal(1, Count(game, Hoe));
             Assert.Equal(1, Count(game, WateringCan));
 
@@ -79,7 +80,7 @@ public class FarmingJobsTests
             // and the tile is harvested.
             run.RunUntil(() => tile.EntityState.Status["Ripe"] == 1 || run.Thrown.Count > 0, 200);
             Assert.Equal(1, tile.EntityState.Status["Ripe"]);
-            Work(run, "Alpha3", () => Count(game, Turnip) == 1);
+            Work(run, "<Keyboard>/3", () => Count(game, Turnip) == 1);
             Assert.Null(game.GetEquippedItem());
             Assert.Equal(0, tile.EntityState.Status["Produce"]);
             Assert.Equal(1, tile.EntityState.Status["Hoed"]);
@@ -94,11 +95,11 @@ public class FarmingJobsTests
             Assert.NotEqual(before, clock.text);
             Assert.Equal(TimeDisplay.Format(game.CurrentSimulation.CurrentTime.CurrentTime, true), clock.text);
             // The bag hides the HUD and its hotbar; closed, they show again.
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.False(game.Overlay.activeSelf);
             Assert.False(game.Hotbar.activeInHierarchy);
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.True(clock.gameObject.activeInHierarchy);
             Assert.True(game.Hotbar.activeInHierarchy);
@@ -119,7 +120,7 @@ public class FarmingJobsTests
     {
         run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 100);
         Assert.True(game.IsFishingSuprised());
-        Press("ItemInteract");
+        Press("<Keyboard>/space");
         run.RunFrames(2);
         Assert.Empty(run.Thrown);
         Assert.True(game.FishingOverlay.gameObject.activeSelf);
@@ -136,7 +137,7 @@ public class FarmingJobsTests
             Give(run, FishingRod, 1);
             Give(run, WormLure, 1);
             // The family tab's lure picker equips the lure (its durability 30 moves to the player).
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Assert.True(family.gameObject.activeInHierarchy);
@@ -145,7 +146,7 @@ public class FarmingJobsTests
             game.ItemChooser.Boxes.Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == WormLure).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
             Assert.Equal(0, Count(game, WormLure));
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(1);
             Assert.False(game.MenuOpen);
 
@@ -163,7 +164,7 @@ public class FarmingJobsTests
             run.RunFrames(30);
             Assert.Null(game.PlayerCharacter.CurrentTask);
 
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Click(run, PublicFishingSpot(), () => game.PlayerCharacter.CurrentTask != null);
             Assert.Equal(503, game.PlayerCharacter.CurrentTask.BaseTask.Id);
@@ -193,10 +194,10 @@ public class FarmingJobsTests
             {
                 Vector3 head = reeling.Line.GetPosition(0);
                 Vector3 ahead = Enumerable.Range(1, reeling.Line.positionCount - 1).Select(reeling.Line.GetPosition).First(p => p != head) - head;
-                GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(new Vector2(ahead.x, ahead.z).normalized);
+                InputSystem.SetControl("<Gamepad>/leftStick", new Vector2(ahead.x, ahead.z).normalized);
                 run.RunFrames(1);
             }
-            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
             Assert.Empty(run.Thrown);
             Assert.False(reeling.gameObject.activeSelf);
             Assert.Equal(504, game.PlayerCharacter.CurrentTask.BaseTask.Id);
@@ -225,7 +226,7 @@ public class FarmingJobsTests
             run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
             Assert.True(cow.GetStat("Product", 0) >= 1000);
             Give(run, MilkPail, 1);
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Assert.Equal(MilkPail, game.GetEquippedItem().BaseItem.Id);
             ClickAnimal(run, animal);
@@ -236,7 +237,7 @@ public class FarmingJobsTests
             Assert.Equal(0, cow.GetStat("Product"));
 
             // With empty hands the player pets the cow: a day's love.
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Assert.Null(game.GetEquippedItem());
             ClickAnimal(run, animal);

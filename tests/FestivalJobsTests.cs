@@ -4,6 +4,7 @@ using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.InputSystem;
 using Xunit;
 using static JobSteps;
 
@@ -23,7 +24,7 @@ public class FestivalJobsTests
     internal static void NeedsOff(GameRun run, int fishing = 0)
     {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
-        Press("OpenMainMenu");
+        Press("<Keyboard>/escape");
         run.RunFrames(1);
         MainMenu menu = run.Game.MainMenu;
         Scenes.Press(menu.ButtonListParent, "Options");
@@ -38,7 +39,7 @@ public class FestivalJobsTests
         gameplay.FishingDropdown.value = fishing;
         Press(menu.OptionsMenu.CloseButtons[0]);
         run.RunFrames(1);
-        Press("OpenMainMenu");
+        Press("<Keyboard>/escape");
         run.RunFrames(1);
         Assert.True(run.Game.HungerOff);
         Assert.True(run.Game.EnergyOff);
@@ -75,9 +76,9 @@ public class FestivalJobsTests
     // Holding the skip key ends the cutscene.
     internal static void SkipCutscene(GameRun run)
     {
-        GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(1f);
+        InputSystem.SetControl("<Gamepad>/buttonNorth", 1f);
         run.RunFrames(2);
-        GameInputManager.Instance.PlayerInput.actions["SkipCutscene"].Trigger(0f);
+        InputSystem.SetControl("<Gamepad>/buttonNorth", 0f);
         run.RunFrames(1);
         Assert.Empty(run.Thrown);
         Assert.Equal(CutsceneMode.NONE, run.Game.CutsceneMode);
@@ -161,12 +162,12 @@ public class FestivalJobsTests
             Vector3 bank = pond.transform.position + new Vector3(0f, 0f, 3f);
             Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Click(run, pond, () => game.PlayerCharacter.CurrentTask != null);
             run.RunUntil(() => game.IsFishingSuprised() || run.Thrown.Count > 0, 200);
             Assert.True(game.IsFishingSuprised());
-            Press("ItemInteract");
+            Press("<Gamepad>/buttonWest");
             run.RunUntil(() => Count(game, Trout) > 0 || run.Thrown.Count > 0, 300);
             Assert.Equal(1, Count(game, Trout));
             Assert.Equal(30L, game.FishingData.Credits);
@@ -482,10 +483,10 @@ public class FestivalJobsTests
             Assert.Equal(0, Count(game, Wheat));
 
             // The contest's bag opens with the Inventory key, and shuts with it.
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(2);
             Assert.True(game.TabbedMenu.gameObject.activeSelf);
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.False(game.TabbedMenu.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
@@ -517,7 +518,7 @@ public class FestivalJobsTests
             Assert.True(bakeOff.Finished);
             Assert.False(bakeOff.Running);
             Assert.Equal(3, Count(game, Wheat));
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(2);
             Assert.Contains(game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>(), box => box.GetBaseItem() != null && box.GetBaseItem().Id == Wheat);
             Assert.Empty(run.Thrown);

@@ -133,10 +133,10 @@ public static class JobSteps
         row.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
-    // A key or pad press, through the game's input action of that name.
-    public static void Press(string action)
+    // A key or pad button pressed ("<Keyboard>/i"), as the player's device gives it.
+    public static void Press(string control)
     {
-        GameInputManager.Instance.PlayerInput.actions[action].Trigger();
+        InputSystem.PressControl(control);
     }
 
     public static void RunToNextDay(GameRun run)
@@ -184,12 +184,13 @@ public static class JobSteps
         return inventory.Where(kvp => kvp.Key.BaseItem == item).Sum(kvp => kvp.Value);
     }
 
-    // The player picks a hotbar box by its number key, then presses the pad's A on the tile in
-    // front of them; the task runs until it is done.
+    // The player picks a hotbar box by its number key, then takes the pad again and presses its A
+    // on the tile in front of them; the task runs until it is done.
     public static void Work(GameRun run, string key, Func<bool> done)
     {
         Press(key);
         run.RunFrames(1);
+        UsePad(run);
         InputSystem.PressControl("<Gamepad>/buttonSouth");
         run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
         Assert.NotNull(run.Game.PlayerCharacter.CurrentTask);
@@ -218,9 +219,9 @@ public static class JobSteps
         Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, run.Game._atlas.CurrentScene);
     }
 
-    // The player picks up the pad and presses one of its buttons (X, which the game leaves
-    // unbound): the game sees the pad in use, and on the farm's grid the tile aimed at lies in
-    // front of the player.
+    // The player picks up the pad and presses one of its buttons (X, which acts only at a fish's
+    // bite): the game sees the pad in use, and on the farm's grid the tile aimed at lies in front
+    // of the player.
     public static void UsePad(GameRun run)
     {
         InputSystem.PressControl("<Gamepad>/buttonWest");
@@ -279,18 +280,18 @@ public static class JobSteps
         run.RunFrames(2);
         if (tilt != Vector2.zero)
         {
-            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(tilt);
+            InputSystem.SetControl("<Gamepad>/leftStick", tilt);
             run.RunFrames(2);
-            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
             run.RunFrames(1);
         }
         // The player comes onto the grid where they stood before, maybe at its edge; while the
         // highlight shows that the building does not fit there, they walk on toward the middle.
         for (int step = 0; step < 60 && !FitsBeforePlayer(game); step++)
         {
-            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(new Vector2(Player().transform.position.x > 10f ? 1f : -1f, 0f));
+            InputSystem.SetControl("<Gamepad>/leftStick", new Vector2(Player().transform.position.x > 10f ? 1f : -1f, 0f));
             run.RunFrames(1);
-            GameInputManager.Instance.PlayerInput.actions["MovementStick"].Trigger(Vector2.zero);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
             run.RunFrames(1);
         }
         Player().OnClick(new PointerEventData(EventSystem.current));
@@ -335,7 +336,7 @@ public static class JobSteps
     {
         GameData game = run.Game;
         run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-        Press("OpenMainMenu");
+        Press("<Keyboard>/escape");
         run.RunFrames(1);
         MainMenu menu = game.MainMenu;
         Scenes.Press(menu.ButtonListParent, "Save");

@@ -35,7 +35,7 @@ public class MenuAndTravelJobsTests
             Give(run, Wheat, 5);
             Assert.Equal(5, SlotCount(game.InventorySlots[0]));
 
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.True(menu.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
@@ -69,14 +69,15 @@ public class MenuAndTravelJobsTests
             Assert.Equal(Wheat, drop.Items.Single().Item1.BaseItem.Id);
             Assert.Equal(carried, drop.Items.Single().Item2);
 
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
-            // The pad's B closes the bag too, and opens nothing else.
-            Press("Inventory");
+            // The pad's B, the bag's button, opens it too; B closes it, and opens nothing else.
+            InputSystem.PressControl("<Gamepad>/buttonEast");
             run.RunFrames(1);
+            Assert.True(menu.gameObject.activeSelf);
             InputSystem.PressControl("<Gamepad>/buttonEast");
             run.RunFrames(1);
             Assert.False(menu.gameObject.activeSelf);
@@ -84,8 +85,17 @@ public class MenuAndTravelJobsTests
             Assert.False(game.MenuOpen);
             Assert.Equal(1f, Time.timeScale);
 
+            // The mouse wheel steps the hotbar down to the bag's next row (empty), the pad's d-pad
+            // up steps it back.
+            Press("<Mouse>/scroll/down");
+            run.RunFrames(1);
+            Assert.Equal(0, game.InventorySlots.Take(10).Sum(SlotCount));
+            Press("<Gamepad>/dpad/up");
+            run.RunFrames(1);
+            Assert.Equal(3 - carried, game.InventorySlots.Take(10).Sum(SlotCount));
+
             // Key 2 picks the second hotbar box.
-            Press("Alpha2");
+            Press("<Keyboard>/2");
             run.RunFrames(1);
             Assert.Equal(1, game.EquippedItem);
             Assert.Equal(Wheat, game.GetEquippedItem().BaseItem.Id);
@@ -114,13 +124,25 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             Assert.False(game.MainMenu.gameObject.activeSelf);
 
+            // Held, W walks the player up the screen (toward the world's -z) until it is let go;
+            // so does the pad's left stick, tilted.
+            foreach (string control in new[] { "<Keyboard>/w", "<Gamepad>/leftStick" })
+            {
+                float z = player.transform.position.z;
+                InputSystem.SetControl(control, control.EndsWith("w") ? (object)1f : new Vector2(0f, 1f));
+                run.RunFrames(3);
+                InputSystem.SetControl(control, control.EndsWith("w") ? (object)0f : Vector2.zero);
+                run.RunFrames(1);
+                Assert.True(player.transform.position.z < z - 1f, "player at " + player.transform.position);
+            }
+
             // More kinds than a row holds all go into the bag, past its first row.
             long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };
             foreach (long kind in kinds)
             {
                 Give(run, kind, 1);
             }
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Assert.All(kinds, kind => Assert.Contains(boxes, box => box.GetBaseItem() != null && box.GetBaseItem().Id == kind));
             Assert.All(kinds, kind => Assert.Equal(1, Count(game, kind)));
@@ -134,6 +156,22 @@ public class MenuAndTravelJobsTests
             string[] names = game.InventorySlots.Take(10).Where(slot => slot.Count > 0).Select(slot => slot[0].Item1.BaseItem.GetDisplayName()).ToArray();
             Assert.Equal(names.OrderBy(name => name, StringComparer.CurrentCulture), names);
             Assert.Equal("Sort", bag.SortDropdown.captionText.text);
+
+            // With Shift held, a click on a box moves its stack past the first row.
+            BaseItem first = boxes[0].GetBaseItem();
+            InputSystem.SetControl("<Keyboard>/shift", 1f);
+            boxes[0].OnPointerClick(true);
+            InputSystem.SetControl("<Keyboard>/shift", 0f);
+            Assert.Empty(game.InventorySlots[0]);
+            Assert.Contains(game.InventorySlots.Skip(10), slot => slot.Count > 0 && slot[0].Item1.BaseItem == first);
+
+            // The pad's right trigger goes to the menu's next tab (the family), the left one back.
+            InputSystem.PressControl("<Gamepad>/rightTrigger");
+            run.RunFrames(1);
+            Assert.True(menu.Tabs[1].activeSelf);
+            InputSystem.PressControl("<Gamepad>/leftTrigger");
+            run.RunFrames(1);
+            Assert.True(menu.Tabs[0].activeSelf);
             Assert.Empty(run.Thrown);
         }
     }
@@ -308,27 +346,26 @@ public class MenuAndTravelJobsTests
             RadialMenu wheel = game.RadialMenu;
             InputSystem.PressControl("<Gamepad>/buttonWest");
             run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
-            InputAction stick = GameInputManager.Instance.PlayerInput.actions["MovementStick"];
 
-            Press("OpenEmoteWheel");
+            Press("<Gamepad>/dpad/right");
             run.RunFrames(1);
             Assert.True(wheel.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             Assert.Equal(0, wheel.CurrentMenu);
 
             // Up picks the first piece of the root ring: the faces.
-            stick.Trigger(Vector2.up);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.up);
             run.RunFrames(1);
-            Press("Interact");
+            Press("<Gamepad>/buttonSouth");
             run.RunFrames(1);
             Assert.Equal(1, wheel.CurrentMenu);
             Assert.True(wheel.Infos[1].Menu.activeSelf);
 
             // The faces ring holds "none" and each face state, clockwise from the top: right
             // points at the sixth piece, face 5.
-            stick.Trigger(new Vector2(1f, 0f));
+            InputSystem.SetControl("<Gamepad>/leftStick", new Vector2(1f, 0f));
             run.RunFrames(1);
-            Press("Interact");
+            Press("<Gamepad>/buttonSouth");
             run.RunFrames(1);
             Assert.Equal(5, game.PlayerCharacter.GetStat("FaceState"));
             Assert.False(wheel.gameObject.activeSelf);
@@ -336,19 +373,19 @@ public class MenuAndTravelJobsTests
 
             // Left picks the root's third piece, the quick tasks; the bench's task is held for its
             // hour.
-            Press("OpenEmoteWheel");
+            Press("<Gamepad>/dpad/right");
             run.RunFrames(1);
-            stick.Trigger(new Vector2(-1f, 0f));
+            InputSystem.SetControl("<Gamepad>/leftStick", new Vector2(-1f, 0f));
             run.RunFrames(1);
-            Press("Interact");
+            Press("<Gamepad>/buttonSouth");
             run.RunFrames(1);
             Assert.Equal(3, wheel.CurrentMenu);
             // The bench is the ring's one piece; the stick is let go before the press, so that the
             // player stays put.
             run.RunFrames(1);
-            stick.Trigger(Vector2.zero);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
             run.RunFrames(1);
-            Press("Interact");
+            Press("<Gamepad>/buttonSouth");
             run.RunFrames(30);
             Assert.Equal(9107, game.PlayerCharacter.CurrentTask.BaseTask.Id);
             Assert.True(game.PlayerCharacter.TaskTime > 0);

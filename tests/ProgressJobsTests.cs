@@ -75,7 +75,7 @@ public class ProgressJobsTests
             // and A), show the social level; its first perk box, whose perk is still to be taken,
             // opens the perk dialog with the same two perks, and the one picked is kept.
             UsePad(run);
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             for (int i = 0; i < 5; i++)
@@ -150,7 +150,7 @@ public class ProgressJobsTests
             Quest errand = Assert.Single(game.Quests, quest => quest.BaseId == 9703);
             Assert.Equal(QuestStatus.ACTIVE, errand.Status);
 
-            Press("Quests");
+            Press("<Keyboard>/j");
             run.RunFrames(2);
             QuestOverlay log = game.TabbedMenu.Tabs[2].GetComponent<QuestOverlay>();
             Assert.True(log.gameObject.activeInHierarchy);
@@ -252,7 +252,7 @@ public class ProgressJobsTests
             WaitForTheClock(run);
             CollectionOverlay book = game.CollectionOverlay;
 
-            Press("Inventory");
+            Press("<Keyboard>/i");
             run.RunFrames(1);
             Press(game.TabbedMenu.Tabs[0].GetComponent<PlayerTab>().CollectionBook);
             Assert.True(book.gameObject.activeInHierarchy);
@@ -278,7 +278,7 @@ public class ProgressJobsTests
             WaitForTheClock(run);
             TabbedMenu menu = game.TabbedMenu;
 
-            Press("TutorialTab");
+            Press("<Keyboard>/t");
             run.RunFrames(1);
             Assert.True(menu.Tabs[5].activeInHierarchy);
             TutorialTab guide = menu.Tabs[5].GetComponent<TutorialTab>();
@@ -287,7 +287,7 @@ public class ProgressJobsTests
             Assert.True(guide.Sections[2].Section.activeSelf);
             Assert.False(guide.Sections[0].Section.activeSelf);
             Assert.Same(guide.Sections[2].Section.transform, guide.Scroll.content);
-            Press("TutorialTab");
+            Press("<Keyboard>/t");
             run.RunFrames(1);
             Assert.Empty(run.Thrown);
             Assert.False(menu.gameObject.activeSelf);
@@ -393,7 +393,7 @@ public class ProgressJobsTests
             Assert.False(alert.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
-            Press("Alpha1");
+            Press("<Keyboard>/1");
             run.RunFrames(1);
             Assert.Equal(BlastingPowder, game.GetEquippedItem().BaseItem.Id);
             Click(run, boulder, () => game.PlayerCharacter.CurrentTask != null);

@@ -71,7 +71,7 @@ public class SessionJobsTests
             Assert.False(menu.SaveWindow.activeSelf);
             Assert.Equal(new[] { name }, GameData.FindSavedGames());
 
-            JobSteps.Press("OpenMainMenu");
+            JobSteps.Press("<Keyboard>/escape");
             run.RunFrames(300);
             Assert.NotEqual(savedTime, game.CurrentSimulation.CurrentTime.CurrentTime);
             Pause(run);

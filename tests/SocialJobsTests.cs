@@ -279,7 +279,7 @@ public class SocialJobsTests
                 Press(said.CloseButton);
                 run.RunUntil(() => !said.Talking, 100);
             }
-            Press("Interact");
+            Press("<Keyboard>/e");
             run.RunFrames(2);
         }
         Assert.Equal(CutsceneMode.NONE, game.CutsceneMode);
@@ -316,7 +316,7 @@ public class SocialJobsTests
             // click on the spouse's hat box opens the bag's hats, and the clothes box does not
             // offer it); the day after the wedding the player may kick the spouse out there.
             Give(run, StrawHat, 1);
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Assert.Equal(ben.FullName, tab.Members[1].Name.text);
@@ -419,14 +419,14 @@ public class SocialJobsTests
         return pip;
     }
 
-    // The player opens the family tab (the Family key) on the housemate's page and chooses
-    // Farmhand for her next job with the pad; the tab stays open.
+    // The player opens the family tab (the pad's LB, the Family button) on the housemate's page
+    // and chooses Farmhand for her next job with the pad; the tab stays open.
     private static FamilyTab ChooseFarmhand(GameRun run, Character pip)
     {
         GameData game = run.Game;
         Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
         UsePad(run);
-        Press("Family");
+        Press("<Gamepad>/leftShoulder");
         run.RunFrames(2);
         FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
         Assert.True(tab.gameObject.activeInHierarchy);
@@ -479,7 +479,7 @@ public class SocialJobsTests
         {
             Character ben = Marry(run);
             Profession shop = game.Professions[ben];
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Press(tab.Members[1].Button);
@@ -532,8 +532,8 @@ public class SocialJobsTests
             Give(run, TurnipSeeds, 3);
             Give(run, WateringCan, 1);
             UsePad(run);
-            Work(run, "Alpha1", () => planted.EntityState.Status["Hoed"] == 1);
-            Work(run, "Alpha2", () => planted.EntityState.Status["Produce"] == Turnip);
+            Work(run, "<Keyboard>/1", () => planted.EntityState.Status["Hoed"] == 1);
+            Work(run, "<Keyboard>/2", () => planted.EntityState.Status["Produce"] == Turnip);
 
             Character pip = Adopt(run);
             Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
@@ -566,7 +566,7 @@ public class SocialJobsTests
 
             // A farmhand's page shows a button for each farm task, by name, all on; a press
             // switches one off: all but Water.
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
             Assert.Equal("Farmhand", tab.JobName.text);
@@ -604,7 +604,7 @@ public class SocialJobsTests
             Assert.Equal(0, bare.EntityState.Status["Hoed"]);
 
             // Harvest switched on, she harvests it.
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
             Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Harvest").Button);
@@ -623,7 +623,7 @@ public class SocialJobsTests
             run.RunUntil(() => working() || (pip.CurrentTask != null && pip.CurrentTask.BaseTask.Tags != null && pip.CurrentTask.BaseTask.Tags.Intersect(new[] { "Gather", "Fishing" }).Any() && pip.CurrentTask.TargetEntity != null && pip.TaskTime > 120), 1000);
             Assert.True(inHours());
             long pastimeEnds = now() + pip.TaskTime;
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             Press(tab.Members[1].Button);
             Press(tab.FarmWorkButtons.Single(b => b.Task.Name == "Till").Button);
@@ -658,7 +658,7 @@ public class SocialJobsTests
             Assert.Null(FindChoice(bubble, "Dialog - Apprentice"));
             Close(run, bubble);
 
-            Press("Family");
+            Press("<Keyboard>/f");
             run.RunFrames(2);
             FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
             Press(tab.Members[1].Button);

@@ -124,7 +124,7 @@ public class TravelJobsTests
         run.RunUntil(() => !game.NeedScheduleCalculate, 100);
         if (!game.Map.gameObject.activeInHierarchy)
         {
-            Press("OpenMap");
+            Press("<Keyboard>/m");
             run.RunFrames(2);
         }
         Assert.True(game.Map.gameObject.activeInHierarchy);
@@ -170,17 +170,17 @@ public class TravelJobsTests
             // its cursor at the view's middle and the map selected; the right stick flicked left
             // takes the cursor to the pond, and submit on the selection chooses it.
             Assert.True(game.Map.gameObject.activeInHierarchy);
-            Press("OpenMap");
+            Press("<Keyboard>/m");
             run.RunFrames(1);
             Assert.False(game.Map.gameObject.activeInHierarchy);
             InputSystem.PressControl("<Gamepad>/buttonWest");
             run.RunUntil(() => GameInputManager.GamepadActive && !game.NeedScheduleCalculate, 100);
-            Press("OpenMap");
+            Press("<Gamepad>/select");
             run.RunFrames(2);
             Assert.True(game.Map.gameObject.activeInHierarchy);
-            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(new Vector2(-1f, 0f));
+            InputSystem.SetControl("<Gamepad>/rightStick", new Vector2(-1f, 0f));
             run.RunFrames(1);
-            GameInputManager.Instance.PlayerInput.actions["ScrollStick"].Trigger(Vector2.zero);
+            InputSystem.SetControl("<Gamepad>/rightStick", Vector2.zero);
             Assert.Equal("Pond", game.Map.MapInfoHover.Title.text);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control press, which switches the players' control scheme to its device's and triggers the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control pressed, held or moved, which switches the players' control scheme to its device's and actuates the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,40 +33,71 @@ namespace UnityEngine.InputSystem
             get { return anyButtonPress; }
         }
 
+        // The controls held or moved from rest (SetControl), by path.
+        private static readonly Dictionary<string, object> controls = new Dictionary<string, object>();
+
         // Stand-in only: the player presses and releases the device control at this path
-        // ("<Keyboard>/k"). As PlayerInput's automatic switch does, each player's control scheme
-        // becomes the device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). A
-        // started interactive rebinding takes the press; otherwise a mouse press goes to the UI
-        // input module, and each action of the players' actions that a binding puts on the control
-        // is triggered. Any button press is seen.
+        // ("<Keyboard>/k"), switching the control scheme as SetControl does. A started interactive
+        // rebinding takes the press; otherwise a mouse button's press goes to the UI input module,
+        // and the control is held and let go again (SetControl). Any button press is seen.
         public static void PressControl(string path)
         {
-            foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
-            {
-                player.currentControlScheme = path.StartsWith("<Gamepad>") ? "Gamepad" : "Mouse And Keyboard";
-            }
+            SwitchScheme(path);
             bool taken = InputActionRebindingExtensions.RebindingOperation.ControlPressed(path);
             AnyButtonPressed();
             if (taken)
             {
                 return;
             }
-            if (path.StartsWith("<Mouse>"))
+            if (path.StartsWith("<Mouse>") && path.EndsWith("Button"))
             {
                 foreach (UI.InputSystemUIInputModule module in Object.FindObjectsOfType<UI.InputSystemUIInputModule>())
                 {
                     module.MousePressed();
                 }
             }
+            SetControl(path, 1f);
+            SetControl(path, 0f);
+        }
+
+        // Stand-in only: the device control at this path takes this value until the next: a key
+        // or button held (1f) or let go (0f), a stick tilted (a Vector2) or let go (Vector2.zero).
+        // As PlayerInput's automatic switch does, each player's control scheme becomes the
+        // device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). Each action of
+        // the players' actions that a binding puts on the control takes the value; one whose
+        // composite has it as a part (a 2D vector's up, down, left and right) takes the sum of the
+        // directions of its parts held, at most 1 long.
+        public static void SetControl(string path, object value)
+        {
+            SwitchScheme(path);
+            controls[path] = value;
             foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
             {
                 foreach (InputAction action in new List<InputAction>(player.actions.actions.Values))
                 {
-                    if (action.bindingList.Exists(binding => binding.effectivePath == path))
+                    if (action.bindingList.Exists(binding => binding.effectivePath == path && binding.isPartOfComposite))
                     {
-                        action.Trigger();
+                        Vector2 sum = Vector2.zero;
+                        foreach (InputBinding part in action.bindingList.FindAll(binding =>
+                            binding.isPartOfComposite && controls.TryGetValue(binding.effectivePath, out object held) && held is float pressed && pressed > 0f))
+                        {
+                            sum += part.name == "up" ? new Vector2(0f, 1f) : part.name == "down" ? new Vector2(0f, -1f) : part.name == "left" ? new Vector2(-1f, 0f) : new Vector2(1f, 0f);
+                        }
+                        action.Trigger(sum.magnitude > 1f ? sum.normalized : sum);
+                    }
+                    else if (action.bindingList.Exists(binding => binding.effectivePath == path))
+                    {
+                        action.Trigger(value);
                     }
                 }
+            }
+        }
+
+        private static void SwitchScheme(string path)
+        {
+            foreach (PlayerInput player in Object.FindObjectsOfType<PlayerInput>())
+            {
+                player.currentControlScheme = path.StartsWith("<Gamepad>") ? "Gamepad" : "Mouse And Keyboard";
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's InputAction, InputActionType, InputBinding and InputActionAsset: named actions that hold bindings (with overrides) and raise started/performed/canceled when Trigger actuates them.
+// Stand-in for Unity's InputAction, InputActionType, InputBinding (a composite's too) and InputActionAsset: named actions that hold bindings (with overrides) and raise started/performed/canceled when a control bound to them moves (InputSystem.SetControl).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,6 +16,8 @@ namespace UnityEngine.InputSystem
         internal string path;
         internal string overridePath;
 
+        public string name { get; internal set; }
+
         public string groups { get; internal set; }
 
         public string effectivePath
@@ -23,15 +25,9 @@ namespace UnityEngine.InputSystem
             get { return overridePath ?? path; }
         }
 
-        public bool isComposite
-        {
-            get { return false; }
-        }
+        public bool isComposite { get; internal set; }
 
-        public bool isPartOfComposite
-        {
-            get { return false; }
-        }
+        public bool isPartOfComposite { get; internal set; }
     }
 
     public sealed class InputAction
@@ -89,17 +85,17 @@ namespace UnityEngine.InputSystem
             bindingList.Add(new InputBinding { path = path, groups = groups });
         }
 
-        // Stand-in only: the action's control moves to value. A value at rest (0, Vector2.zero, false) cancels
-        // the action if it was in progress; any other value starts it (if not yet in progress) and performs it;
-        // no value is a button press and release (started and performed with 1f, then canceled).
-        public void Trigger(object value = null)
+        // As AddBinding, a composite ("2DVector") whose parts With adds after it.
+        public CompositeSyntax AddCompositeBinding(string composite)
         {
-            if (value == null)
-            {
-                Trigger(1f);
-                Trigger(0f);
-                return;
-            }
+            bindingList.Add(new InputBinding { path = composite, groups = string.Empty, isComposite = true });
+            return new CompositeSyntax(this);
+        }
+
+        // The action's control moves to value (InputSystem.SetControl). A value at rest (0, Vector2.zero, false)
+        // cancels the action if it was in progress; any other value starts it (if not yet in progress) and performs it.
+        internal void Trigger(object value)
+        {
             if (!enabled)
             {
                 return;
@@ -123,6 +119,22 @@ namespace UnityEngine.InputSystem
                 started?.Invoke(new CallbackContext(value));
             }
             performed?.Invoke(new CallbackContext(value));
+        }
+
+        public struct CompositeSyntax
+        {
+            private readonly InputAction action;
+
+            internal CompositeSyntax(InputAction action)
+            {
+                this.action = action;
+            }
+
+            public CompositeSyntax With(string name, string binding, string groups = null)
+            {
+                action.bindingList.Add(new InputBinding { name = name, path = binding, groups = groups, isPartOfComposite = true });
+                return this;
+            }
         }
 
         public struct CallbackContext
