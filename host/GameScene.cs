@@ -88,13 +88,15 @@ public static partial class Scenes
         return gameObject;
     }
 
-    // What the game spawns for each world entity: the clickable object with its entity data.
+    // What the game spawns for each world entity: the clickable object with its entity data and
+    // the box the mouse's ray hits.
     private static GameObject InteractableObject(string name)
     {
         GameObject gameObject = new GameObject(name);
         gameObject.SetActive(false);
         SceneObjects.Add<InteractableData>(gameObject);
         SceneObjects.Add<Interactable>(gameObject);
+        SceneObjects.Add<BoxCollider>(gameObject);
         return gameObject;
     }
 
@@ -143,11 +145,17 @@ public static partial class Scenes
         drops.gameObject.SetActive(true);
     }
 
+    // The spot the sections' cameras keep to: above the player.
+    private static Transform cameraLocation;
+
     // The player's object, found by name ("Player") and by its PlayerScript: a character rig
-    // that the player controls.
+    // that the player controls, with the spot of the camera that follows it.
     private static void BuildPlayer()
     {
         GameObject player = BuildCharacterRig("Player");
+        cameraLocation = new GameObject("CameraLocation").transform;
+        cameraLocation.SetParent(player.transform);
+        cameraLocation.localPosition = new Vector3(0f, 20f, 0f);
         SceneObjects.Add<PlayerScript>(player, p =>
         {
             p._playerTrans = player.transform;
@@ -157,9 +165,9 @@ public static partial class Scenes
         player.SetActive(true);
     }
 
-    // A character as the game's character prefab holds it (inactive until placed): a nav agent
-    // and walking script on the root, front and back walk views with their scales and animators
-    // (the characters' controller: the clip each task plays, with its events, in
+    // A character as the game's character prefab holds it (inactive until placed): a nav agent,
+    // walking script and hit box on the root, front and back walk views with their scales and
+    // animators (the characters' controller: the clip each task plays, with its events, in
     // data/Assets/Animation/Character.json), the sprite references with one blank renderer or
     // anchor per body part, and the item it lets go of (a released lantern).
     public static GameObject BuildCharacterRig(string name)
@@ -170,6 +178,7 @@ public static partial class Scenes
         WalkingScript walking = SceneObjects.Add<WalkingScript>(root);
         walking._playerTrans = root.transform;
         walking._agent = agent;
+        walking.Collider = SceneObjects.Add<BoxCollider>(root);
         walking.FrontWalk = new GameObject("FrontWalk");
         walking.FrontWalk.transform.SetParent(root.transform);
         walking.BackWalk = new GameObject("BackWalk");
@@ -198,12 +207,12 @@ public static partial class Scenes
         return (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(gameObject, null);
     }
 
-    // A section scene: the spawners of the plots that lie in it (the game places each plot's
-    // tiles from its spawner) and the camera that follows the player. The places the player
+    // A section scene: the ground, the spawners of the plots that lie in it (the game places each
+    // plot's tiles from its spawner) and the camera that follows the player. The places the player
     // arrives at are the section's destinations in the game's atlas.
     public static void BuildSection(string section)
     {
-        Transform player = UnityEngine.Object.FindObjectOfType<PlayerScript>().transform;
+        SceneObjects.Make<TerrainCollider>("Terrain");
         foreach (SpawnerInfo info in GameData.Instance.SpawnIds.Infos)
         {
             if (info.Scene == section)
@@ -211,7 +220,7 @@ public static partial class Scenes
                 SceneObjects.Make<PlotSpawner>(info.Name, null, spawner => spawner.transform.position = info.Position);
             }
         }
-        SceneObjects.Make<Camera>("Main Camera", null, camera => BuildCamera(camera.gameObject, player));
+        SceneObjects.Make<Camera>("Main Camera", null, camera => BuildCamera(camera.gameObject));
         BuildCutscenes(section);
         PlaceDoors(section);
         BuildFarmSection(section);
@@ -219,13 +228,15 @@ public static partial class Scenes
         PlaceKitchens(section);
     }
 
-    // The camera as the game's prefab holds it: it follows the player, fades what stands before
-    // the player (HideBlocking, whose camera the mouse's rays start from) and outlines the tile
-    // aimed at on a grid (Highlighter, with its border piece); its materials are blank art.
-    private static void BuildCamera(GameObject camera, Transform player)
+    // The camera as the game's prefab holds it: it follows the player (looking down on them from
+    // its spot), fades what stands before the player (HideBlocking, whose camera the mouse's rays
+    // start from) and outlines the tile aimed at on a grid (Highlighter, with its border piece);
+    // its materials are blank art.
+    private static void BuildCamera(GameObject camera)
     {
         Material blank = Addressables.LoadAssetAsync<Material>("Blank").WaitForCompletion();
-        SceneObjects.Add<CameraMagnet>(camera, magnet => magnet.MagnetLocation = player);
+        camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        SceneObjects.Add<CameraMagnet>(camera, magnet => magnet.MagnetLocation = cameraLocation);
         SceneObjects.Add<HideBlocking>(camera, hide =>
         {
             hide.shadowMaterial = blank;

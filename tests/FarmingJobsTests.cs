@@ -155,7 +155,7 @@ public class FarmingJobsTests
             Assert.Null(game.PlayerWaterSpot);
             PlayerScript player = Player();
             Vector3 bank = PublicFishingSpot().transform.position + new Vector3(0f, 0f, 3f);
-            player.OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
+            ClickGround(bank);
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
             Assert.NotNull(game.PlayerWaterSpot);
             Assert.Equal(1, game.PlayerCharacter.GetStat("Fish"));

@@ -52,11 +52,33 @@ public static class JobSteps
     // The player clicks the object: walks to it, and on arrival the object's action runs.
     public static void Click(GameRun run, Interactable interactable, Func<bool> opened)
     {
-        Player().OnInteractableClick(interactable, (HoverPlotData)null);
+        Click(interactable);
         run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
         Assert.True(opened());
         run.RunFrames(1);
+    }
+
+    // The player rests the mouse on this place in the section, as the camera shows it.
+    public static void PointAt(Vector3 position)
+    {
+        InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(position));
+    }
+
+    // The player points the mouse at the object and clicks: the engine gives the click to the
+    // object's own pointer handler.
+    public static void Click(Interactable interactable)
+    {
+        PointAt(interactable.transform.position);
+        interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
+    }
+
+    // The player points the mouse at this place on the ground and clicks: the engine gives the
+    // click to the ground's pointer handler, and the player walks there.
+    public static void ClickGround(Vector3 at)
+    {
+        PointAt(at);
+        Player().OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
     // The player clicks the villager, walks up and the speech bubble opens with its choices.

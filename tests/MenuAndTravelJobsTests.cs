@@ -149,6 +149,11 @@ public class MenuAndTravelJobsTests
             Entity chest = interactable.Data.Entity;
             ChestScreen screen = game.ChestScreen;
             Give(run, Wheat, 5);
+            // The player steps off the farm plot to the chest's side (on the plot, with the pad in
+            // use, a click takes the tile that the pad aims at, not the chest clicked).
+            Vector3 side = interactable.transform.position + new Vector3(-2f, 0f, 0f);
+            ClickGround(side);
+            run.RunUntil(() => Vector3.Distance(Player().transform.position, side) < 0.5f, 300);
             UsePad(run);
 
             Click(run, interactable, () => screen.gameObject.activeSelf);

@@ -350,7 +350,12 @@ public class SocialJobsTests
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+        // The spouse already lies in the bed, their box on the bed's own (a mouse click there
+        // talks to them), so the bed is clicked as the game's handler takes it.
+        Player().OnInteractableClick(bed, (HoverPlotData)null);
+        run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
+        Assert.True(game.SleepOverlay.gameObject.activeSelf);
+        run.RunFrames(1);
         Press(game.SleepOverlay.DawnButton);
         Press(game.SleepOverlay.SleepButton);
         NextMorning(run);

@@ -39,7 +39,7 @@ public class TravelJobsTests
             Interactable door = WorldObject(CaveDoor);
             long before = game.CurrentSimulation.CurrentTime.CurrentTime;
 
-            Player().OnInteractableClick(door, (HoverPlotData)null);
+            Click(door);
             run.RunUntil(() => Arrived(game, Cave) || run.Thrown.Count > 0, 600);
 
             Assert.Empty(run.Thrown);
@@ -53,10 +53,10 @@ public class TravelJobsTests
             run.RunFrames(30);
             Assert.True(game.CurrentSimulation.CurrentTime.CurrentTime > inCave);
 
-            // The cave's way out, where the player came in: walking into it leads back to the
-            // cave door in the village.
+            // The cave's way out, where the player came in: a click on the ground there walks the
+            // player into it, which leads back to the cave door in the village.
             Vector3 exit = GameObject.Find("Section_04_Cave_Interior_Center_Transition").transform.position;
-            Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = exit } });
+            ClickGround(exit);
             run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
 
             Assert.Empty(run.Thrown);

@@ -1,8 +1,16 @@
-// Stand-in for Unity's physics: Collider and its kinds, Rigidbody, CharacterController, Collision, RaycastHit and Physics. Values are held; nothing is simulated and ray casts hit nothing.
+// Stand-in for Unity's physics: Collider and its kinds, Rigidbody, CharacterController, Collision, RaycastHit and Physics. Values are held and nothing is simulated; a ray hits the enabled colliders on active objects whose world bounds it passes through, in no order (a terrain's bounds are the flat ground at its height, with no edge).
 namespace UnityEngine
 {
     public class Collider : Component
     {
+        // Every collider made (on an object, a prefab or a clone), for the ray casts.
+        internal static readonly System.Collections.Generic.List<Collider> all = new System.Collections.Generic.List<Collider>();
+
+        public Collider()
+        {
+            all.Add(this);
+        }
+
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
@@ -66,6 +74,10 @@ namespace UnityEngine
 
     public class TerrainCollider : Collider
     {
+        internal override Vector3 LocalSize
+        {
+            get { return new Vector3(float.PositiveInfinity, 0f, float.PositiveInfinity); }
+        }
     }
 
     public class CharacterController : Collider
@@ -112,12 +124,55 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray)
         {
-            return new RaycastHit[0];
+            Collider.all.RemoveAll(collider => collider == null);
+            System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>();
+            foreach (Collider collider in Collider.all)
+            {
+                float distance;
+                if (collider.enabled && !collider.gameObject.IsAsset && collider.gameObject.activeInHierarchy && Enters(ray, collider.bounds, out distance))
+                {
+                    hits.Add(new RaycastHit { collider = collider, point = ray.origin + ray.direction * distance, distance = distance });
+                }
+            }
+            return hits.ToArray();
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction)
         {
-            return new RaycastHit[0];
+            return RaycastAll(new Ray(origin, direction));
+        }
+
+        // Where the ray enters the box, at or ahead of its origin (one that starts inside misses it).
+        private static bool Enters(Ray ray, Bounds box, out float distance)
+        {
+            Vector3 origin = ray.origin;
+            Vector3 direction = ray.direction;
+            Vector3 min = box.min;
+            Vector3 max = box.max;
+            float near = 0f;
+            float far = float.PositiveInfinity;
+            distance = 0f;
+            bool inside = origin.x > min.x && origin.x < max.x && origin.y > min.y && origin.y < max.y && origin.z > min.z && origin.z < max.z;
+            if (inside || !Slab(origin.x, direction.x, min.x, max.x, ref near, ref far) || !Slab(origin.y, direction.y, min.y, max.y, ref near, ref far) || !Slab(origin.z, direction.z, min.z, max.z, ref near, ref far))
+            {
+                return false;
+            }
+            distance = near;
+            return near <= far;
+        }
+
+        // Narrows the ray's stretch [near, far] to where it lies between the box's faces on one axis.
+        private static bool Slab(float origin, float direction, float min, float max, ref float near, ref float far)
+        {
+            if (direction == 0f)
+            {
+                return origin >= min && origin <= max;
+            }
+            float t1 = (min - origin) / direction;
+            float t2 = (max - origin) / direction;
+            near = System.Math.Max(near, System.Math.Min(t1, t2));
+            far = System.Math.Min(far, System.Math.Max(t1, t2));
+            return true;
         }
     }
 }
