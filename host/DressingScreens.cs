@@ -99,12 +99,31 @@ public static partial class Scenes
         page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
     }
 
-    // The character creation overlay: its four pages behind four tabs.
+    // The character creation overlay: its four pages behind four tabs. The tabs lie in a row at the
+    // top, each page's options below them in a row of each kind (the outfit's dyes are made in
+    // their row), and Flip and Confirm side by side at the bottom.
     private static void BuildCharacterCreationOverlay(CharacterCreationOverlay overlay)
     {
         overlay.Pages = new CharacterCreationPage[] { overlay.HairPage, overlay.BodyPage, overlay.OutfitPage, overlay.ShoePage };
         overlay.Tabs = Views<Button>("Tab", overlay.transform, overlay.Pages.Length);
         overlay.ColorBlocks = new ColorBlock[2];
+        CharacterCreationBodyPage body = overlay.BodyPage;
+        CharacterCreationShoePage shoe = overlay.ShoePage;
+        Component[][] rows =
+        {
+            overlay.Tabs, overlay.HairPage.HairBoxes.Select(box => box.ThisButton).ToArray(), overlay.HairPage.HairColors.Select(option => option.SelectButton).ToArray(),
+            new Component[] { body.PronounsDropdown, body.FemaleEyes.ThisButton, body.MaleEyes.ThisButton }, body.Noses.Select(box => box.ThisButton).ToArray(), body.SkinTones.Select(tone => tone.Button).ToArray(),
+            overlay.OutfitPage.Outfits.Select(outfit => outfit.ItemBox.ThisButton).ToArray(), new Component[] { overlay.OutfitPage.DyesParent },
+            shoe.Shoes.Select(info => info.ItemBox.ThisButton).ToArray(), shoe.Glasses.Select(info => info.ItemBox.ThisButton).ToArray(), shoe.Beards.Select(info => info.ItemBox.ThisButton).ToArray(),
+            new Component[] { overlay.FlipButton, overlay.ConfirmButton },
+        };
+        for (int row = 0; row < rows.Length; row++)
+        {
+            for (int i = 0; i < rows[row].Length; i++)
+            {
+                rows[row][i].transform.position = new Vector3(i + 1, -1 - row, 0f);
+            }
+        }
     }
 
     // The hair styles with the hair colours (brown first chosen).

@@ -638,6 +638,8 @@ public partial class GameData : MonoBehaviour
             NewYouOverlay.gameObject.SetActive(false);
             LoadScene(BeforePreviewScene, null, null, NewYouOverlay.TailorPage.Revert);
         }
+        else if (Shown(NameOverlay))
+            NameOverlay.BackButton.onClick.Invoke();
         else
             return false;
         return true;

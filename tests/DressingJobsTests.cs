@@ -21,6 +21,9 @@ public class DressingJobsTests
     private const long MillinerDoor = 206;
     private const long MakeoverVoucher = 4717;
     private const string Milliner = "Section_01_Milliner";
+    private static readonly Vector2 Down = new Vector2(0f, -1f);
+    private static readonly Vector2 Right = new Vector2(1f, 0f);
+    private static readonly Vector2 Left = new Vector2(-1f, 0f);
 
     // The hair box's chooser lists the hair items; the one picked is worn.
     private static void PickHair(DressUpScreen screen, long hair)
@@ -115,27 +118,69 @@ public class DressingJobsTests
     [Fact]
     public void ANewGameOpensCharacterCreationAndTheLookAndNameChosenThereAreThePlayersInTheVillage()
     {
-        using (GameRun run = GameRun.CharacterCreation())
+        using (GameRun run = GameRun.TitleMenu())
         {
+            // By the pad alone: A on the title's New Game, selected first.
+            void A() { Press("<Gamepad>/buttonSouth"); run.RunFrames(1); }
+            UsePad(run);
+            run.RunFrames(1);
+            A();
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut, 1000);
+            run.RunFrames(1);
             GameData game = run.Game;
             CharacterCreationOverlay creation = game.CharacterCreationOverlay;
             Assert.Equal(Scenes.IntroSection, game._atlas.CurrentScene);
             Assert.Equal(CutsceneMode.CHARACTER, game.CutsceneMode);
 
-            // Long red hair, the dark skin and the farm overalls.
-            Press(creation.HairPage.HairBoxes.Single(box => box.StaticItem.BaseItem.Id == LongHair).ThisButton);
-            Press(creation.HairPage.HairColors.Single(option => option.Ink == InkType.RED).SelectButton);
-            Press(creation.Tabs[1]);
-            Press(creation.BodyPage.SkinTones.Single(tone => tone.Id == DarkSkin).Button);
-            Press(creation.Tabs[2]);
-            Press(creation.OutfitPage.Outfits.Single(outfit => outfit.OutfitId == FarmOveralls).ItemBox.ThisButton);
-            Press(creation.ConfirmButton);
+            // Long red hair, the farm overalls and the dark skin: from the first tab down to the
+            // hair styles, right to the long hair; down to the colours, right twice to red; up to
+            // the last tab, left to the outfits' tab, down to the overalls; up to the body's tab,
+            // down to the skin tones (past the eyes and noses), right to the dark one; down to Confirm.
+            Assert.Same(creation.Tabs[0].gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(Down);
+            PadMove(Right);
+            A();
+            PadMove(Down);
+            PadMove(Right);
+            PadMove(Right);
+            A();
+            PadMove(Vector2.up);
+            PadMove(Left);
+            A();
+            PadMove(Down);
+            A();
+            PadMove(Vector2.up);
+            A();
+            PadMove(Down);
+            PadMove(Down);
+            PadMove(Down);
+            PadMove(Right);
+            A();
+            PadMove(Down);
+            Assert.Same(creation.ConfirmButton.gameObject, EventSystem.current.currentSelectedGameObject);
             run.RunFrames(1);
+            A();
+
+            // B, then Esc, on the name overlay go back to the look (no pause menu), as its Back does.
+            CharacterCreationNameOverlay names = game.NameOverlay;
+            Assert.True(names.gameObject.activeSelf);
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.True(creation.gameObject.activeSelf);
+            Assert.False(names.gameObject.activeSelf);
+            run.RunFrames(1);
+            Assert.Same(creation.ConfirmButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            A();
+            Assert.True(names.gameObject.activeSelf);
+            Press("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.True(creation.gameObject.activeSelf);
+            Assert.False(names.gameObject.activeSelf);
+            Assert.False(game.MainMenu.gameObject.activeSelf);
+            Press(creation.ConfirmButton);
 
             // The random buttons fill the names from the name tables; while the last name is blank,
             // Confirm stays greyed. The first name is typed over.
-            CharacterCreationNameOverlay names = game.NameOverlay;
-            Assert.True(names.gameObject.activeSelf);
             Press(names.RandomizeFirst);
             Assert.Contains(names.FirstName.text, Names.FemaleNames.Select(name => GameData.GetLocalizedString(name, StringTableId.FEMALE_NAMES)));
             names.FirstName.text = "Wren";
