@@ -153,6 +153,7 @@ public static partial class Scenes
     private static void BuildCharacterCreationOutfitPage(CharacterCreationOutfitPage page)
     {
         page.DyePrefab = PrefabView<DyeOption>("Dye").gameObject;
+        page.DyesParent.gameObject.AddComponent<HorizontalLayoutGroup>();
         page.Outfits = new[] { WorkDress, FarmOveralls }.Select(id => new InitialOutfitInfo
         {
             ItemBox = View<TradeItemBox>("Outfit" + id, page.transform),

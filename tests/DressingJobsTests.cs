@@ -134,7 +134,7 @@ public class DressingJobsTests
 
             // Long red hair, the farm overalls and the dark skin: from the first tab down to the
             // hair styles, right to the long hair; down to the colours, right twice to red; up to
-            // the last tab, left to the outfits' tab, down to the overalls; up to the body's tab,
+            // the last tab, left to the outfits' tab, down to the overalls, down to the dyes and right to the third; up to the body's tab,
             // down to the skin tones (past the eyes and noses), right to the dark one; down to Confirm.
             Assert.Same(creation.Tabs[0].gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(Down);
@@ -149,6 +149,12 @@ public class DressingJobsTests
             A();
             PadMove(Down);
             A();
+            run.RunFrames(1);
+            PadMove(Down);
+            PadMove(Right);
+            A();
+            Assert.Equal(creation.OutfitPage.DyesParent.GetChild(2).GetComponent<DyeOption>().Dye, game.PlayerCharacter.CosmeticInks[CosmeticSlots.CLOTHES]);
+            PadMove(Vector2.up);
             PadMove(Vector2.up);
             A();
             PadMove(Down);
