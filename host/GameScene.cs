@@ -229,13 +229,14 @@ public static partial class Scenes
     }
 
     // The camera as the game's prefab holds it: it follows the player (looking down on them from
-    // its spot), fades what stands before the player (HideBlocking, whose camera the mouse's rays
-    // start from) and outlines the tile aimed at on a grid (Highlighter, with its border piece);
-    // its materials are blank art.
+    // its spot, the screen's up toward the world's -z and its right toward -x, as the game's
+    // walking takes them), fades what stands before the player (HideBlocking, whose camera the
+    // mouse's rays start from) and outlines the tile aimed at on a grid (Highlighter, with its
+    // border piece); its materials are blank art.
     private static void BuildCamera(GameObject camera)
     {
         Material blank = Addressables.LoadAssetAsync<Material>("Blank").WaitForCompletion();
-        camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        camera.transform.rotation = Quaternion.Euler(90f, 180f, 0f);
         SceneObjects.Add<CameraMagnet>(camera, magnet => magnet.MagnetLocation = cameraLocation);
         SceneObjects.Add<HideBlocking>(camera, hide =>
         {

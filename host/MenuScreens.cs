@@ -114,7 +114,10 @@ public static partial class Scenes
 
     // The doors that a section holds as scene objects, each named as the game looks for it: the
     // place where the player arrives through it (SpawnPoint, a few steps inside), and the box
-    // that takes the player who walks into it to the door's other side.
+    // that takes the player who walks into it to the door's other side (deeper along z, the way
+    // through it, than the player walks in a frame, and high enough to hold them where they stand
+    // half their height above the ground, as after a walk by keys or the stick, and on it, as at
+    // the end of a mouse walk).
     private static readonly (string Section, string Name, Vector3 At, string To, string ToLocation)[] Doors =
     {
         ("Section_04_Cave_Interior_Middle", "Section_04_Cave_Interior_Center_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Cave_Entrance"),
@@ -160,6 +163,7 @@ public static partial class Scenes
             SceneObjects.Make<OnCollideChangeScene>(door.Name, null, change =>
             {
                 change.transform.position = door.At;
+                change.transform.localScale = new Vector3(1f, 3f, 2f);
                 change.newScene = door.To;
                 change.newLocation = door.ToLocation;
                 change.SpawnPoint = new GameObject("SpawnPoint").transform;

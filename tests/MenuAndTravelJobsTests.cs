@@ -4,6 +4,7 @@ using SocialSimulator.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
@@ -124,16 +125,17 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             Assert.False(game.MainMenu.gameObject.activeSelf);
 
-            // Held, W walks the player up the screen (toward the world's -z) until it is let go;
-            // so does the pad's left stick, tilted.
-            foreach (string control in new[] { "<Keyboard>/w", "<Gamepad>/leftStick" })
+            // Held, W walks the player up the screen as the camera shows it, and D to its right,
+            // until let go; so does the pad's left stick, tilted up or right.
+            foreach (var (control, way) in new[] { ("<Keyboard>/w", Vector2.up), ("<Keyboard>/d", new Vector2(1f, 0f)), ("<Gamepad>/leftStick", Vector2.up), ("<Gamepad>/leftStick", new Vector2(1f, 0f)) })
             {
-                float z = player.transform.position.z;
-                InputSystem.SetControl(control, control.EndsWith("w") ? (object)1f : new Vector2(0f, 1f));
+                Vector3 from = player.transform.position;
+                InputSystem.SetControl(control, control.StartsWith("<Keyboard>") ? (object)1f : way);
                 run.RunFrames(3);
-                InputSystem.SetControl(control, control.EndsWith("w") ? (object)0f : Vector2.zero);
+                InputSystem.SetControl(control, control.StartsWith("<Keyboard>") ? (object)0f : Vector2.zero);
                 run.RunFrames(1);
-                Assert.True(player.transform.position.z < z - 1f, "player at " + player.transform.position);
+                Vector2 moved = HideBlocking.CurrentCamera.WorldToScreenPoint(player.transform.position) - HideBlocking.CurrentCamera.WorldToScreenPoint(from);
+                Assert.True(Vector2.Dot(moved, way) > 0.9f * moved.magnitude && moved.magnitude > 10f, control + " moved the player " + moved + " on screen");
             }
 
             // More kinds than a row holds all go into the bag, past its first row.
@@ -315,11 +317,27 @@ public class MenuAndTravelJobsTests
     }
 
     [Fact]
-    public void ClickingTheGroundWalksThePlayerThere()
+    public void TheStickWalksThePlayerThroughLondonsDoorAndClickingTheGroundWalksThemThere()
     {
-        using (GameRun run = GameRun.NewGame())
+        using (GameRun run = GameRun.CharacterCreation())
         {
+            // The new player, named, comes out into London; the stick tilted toward its door, as
+            // the camera shows it, walks them through it into the first section.
+            GameData game = run.Game;
+            Press(game.CharacterCreationOverlay.ConfirmButton);
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+            game.NameOverlay.FirstName.text = "Robin";
+            game.NameOverlay.LastName.text = "Reed";
+            Press(game.NameOverlay.ConfirmButton);
+            run.RunUntil(() => SceneManager.GetSceneByName("Intro_London").isLoaded && !game.UnloadingScene && !game.Fading, 1000);
             PlayerScript player = Player();
+            Vector2 toDoor = HideBlocking.CurrentCamera.WorldToScreenPoint(GameObject.Find("Section_00_Transition").transform.position) - HideBlocking.CurrentCamera.WorldToScreenPoint(player.transform.position);
+            InputSystem.SetControl("<Gamepad>/leftStick", toDoor.normalized);
+            run.RunUntil(() => game._atlas.CurrentScene == Scenes.FirstSection, 300);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
+            run.RunUntil(Program.GameRunning, 1000);
+            Assert.True(Program.GameRunning(), "player at " + player.transform.position + " in " + game._atlas.CurrentScene);
+
             Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
             PointerEventData click = new PointerEventData(EventSystem.current)
             {
