@@ -45,11 +45,13 @@ public static partial class Scenes
         data.Overlay.SetActive(true);
     }
 
-    // An animal as its prefab holds it: a character rig with the spots beside it where the
-    // player pets it and where the product is collected.
+    // An animal as its prefab holds it: a character rig that takes the mouse's click (its
+    // NPCTrigger), with the spots beside it where the player pets it and where the product is
+    // collected.
     private static GameObject AnimalRig(string name)
     {
         GameObject rig = BuildCharacterRig(name);
+        SceneObjects.Add<NPCTrigger>(rig);
         SceneObjects.Add<PetPositions>(rig, spots =>
         {
             spots.Offsets = new[] { new Vector3(-1f, 0f, 0f) };

@@ -89,14 +89,14 @@ public static partial class Scenes
     }
 
     // What the game spawns for each world entity: the clickable object with its entity data and
-    // the box the mouse's ray hits.
+    // the box the mouse's ray hits, a piece of furniture's within its tile (a tile is two units).
     private static GameObject InteractableObject(string name)
     {
         GameObject gameObject = new GameObject(name);
         gameObject.SetActive(false);
         SceneObjects.Add<InteractableData>(gameObject);
         SceneObjects.Add<Interactable>(gameObject);
-        SceneObjects.Add<BoxCollider>(gameObject);
+        SceneObjects.Add<BoxCollider>(gameObject, box => box.size = new Vector3(1.5f, 1f, 1.5f));
         return gameObject;
     }
 
@@ -165,8 +165,8 @@ public static partial class Scenes
         player.SetActive(true);
     }
 
-    // A character as the game's character prefab holds it (inactive until placed): a nav agent,
-    // walking script and hit box on the root, front and back walk views with their scales and
+    // A character as the game's character prefab holds it (inactive until placed): a nav agent and
+    // walking script on the root, its hit box, front and back walk views with their scales and
     // animators (the characters' controller: the clip each task plays, with its events, in
     // data/Assets/Animation/Character.json), the sprite references with one blank renderer or
     // anchor per body part, and the item it lets go of (a released lantern).
@@ -178,7 +178,12 @@ public static partial class Scenes
         WalkingScript walking = SceneObjects.Add<WalkingScript>(root);
         walking._playerTrans = root.transform;
         walking._agent = agent;
-        walking.Collider = SceneObjects.Add<BoxCollider>(root);
+        // The hit box, which the walking script sizes as a person's (one wide and two tall, a
+        // child's lower), stands on the ground from a person's half height up.
+        GameObject hitBox = new GameObject("HitBox");
+        hitBox.transform.SetParent(root.transform);
+        hitBox.transform.localPosition = new Vector3(0f, 1f, 0f);
+        walking.Collider = SceneObjects.Add<BoxCollider>(hitBox);
         walking.FrontWalk = new GameObject("FrontWalk");
         walking.FrontWalk.transform.SetParent(root.transform);
         walking.BackWalk = new GameObject("BackWalk");

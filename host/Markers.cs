@@ -23,9 +23,12 @@ public static partial class Scenes
         ("Section_04_ForestField", 16301, 35, "Pantry"),
     };
 
+    // A villager as its prefab holds it: a character rig that takes the mouse's click (its
+    // NPCTrigger), with its quest marker.
     private static GameObject VillagerRig()
     {
         GameObject rig = BuildCharacterRig("NPC");
+        SceneObjects.Add<NPCTrigger>(rig);
         WalkingScript walking = rig.GetComponent<WalkingScript>();
         walking.QuestNotifier = Marker("QuestNotifier", rig.transform, null);
         walking.QuestNotifier.gameObject.SetActive(false);

@@ -143,13 +143,14 @@ public static class Program
         return frames + WalkThroughLondon(game, runFrames);
     }
 
-    // Once London has loaded, the player clicks its door and walks through it into the first
-    // section.
+    // Once London has loaded, the player points the mouse at its door and clicks (the ground's
+    // pointer handler takes it), and walks through it into the first section.
     public static int WalkThroughLondon(GameData game, Func<Func<bool>, int, Action, int> runFrames)
     {
         int frames = runFrames(() => SceneManager.GetSceneByName("Intro_London").isLoaded && !game.UnloadingScene && !game.Fading, 1000, null);
         Vector3 door = GameObject.Find("Section_00_Transition").transform.position;
-        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
+        InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(door));
+        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
         return frames + runFrames(GameRunning, 1000, null);
     }
 

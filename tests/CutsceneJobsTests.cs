@@ -24,7 +24,7 @@ public class CutsceneJobsTests
         GameData game = run.Game;
         run.RunFrames(1);
         Interactable door = WorldObject(MineDoor);
-        Player().OnInteractableClick(door, (HoverPlotData)null);
+        Click(door);
         run.RunUntil(() => (Object.FindObjectOfType<SpeechBubble2>() != null && !game.Fading) || run.Thrown.Count > 0, 900);
         Assert.Empty(run.Thrown);
         Assert.Equal(Cave, SceneManager.GetActiveScene().name);

@@ -198,7 +198,7 @@ public class DressingJobsTests
             // The tailor keeps the shop from nine.
             run.RunUntil(() => tailor.Location.First != null && tailor.Location.First.Name == "Tailor_Counter" && !tailor.Location.Traveling || run.Thrown.Count > 0, 6000);
             Assert.Equal("Tailor_Counter", tailor.Location.First.Name);
-            Player().OnInteractableClick(WorldObject(MillinerDoor), (HoverPlotData)null);
+            Click(WorldObject(MillinerDoor));
             run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
             Assert.True(Arrived(game, Milliner));

@@ -32,7 +32,7 @@ public class FarmingJobsTests
     // runs. Unlike JobSteps.Click, no frame runs after the action has started.
     private static void Click(GameRun run, Interactable interactable, Func<bool> started)
     {
-        interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
+        JobSteps.Click(interactable);
         run.RunUntil(() => started() || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
         Assert.True(started());
@@ -154,7 +154,6 @@ public class FarmingJobsTests
             // Away from the water the rod is no use; the player clicks the ground of the pond's
             // bank and walks down to it.
             Assert.Null(game.PlayerWaterSpot);
-            PlayerScript player = Player();
             Vector3 bank = PublicFishingSpot().transform.position + new Vector3(0f, 0f, 3f);
             ClickGround(bank);
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
@@ -162,7 +161,7 @@ public class FarmingJobsTests
             Assert.Equal(1, game.PlayerCharacter.GetStat("Fish"));
             // With no rod in hand the spot has nothing for the player (the villagers' fishing is
             // theirs alone).
-            Assert.False(player.OnInteractableClick(PublicFishingSpot(), (HoverPlotData)null));
+            JobSteps.Click(PublicFishingSpot());
             run.RunFrames(30);
             Assert.Null(game.PlayerCharacter.CurrentTask);
 

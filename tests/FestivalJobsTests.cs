@@ -125,7 +125,7 @@ public class FestivalJobsTests
     // The player walks to this spot of the section.
     private static void WalkTo(GameRun run, Vector3 spot, System.Func<bool> arrived)
     {
-        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = spot } });
+        ClickGround(spot);
         run.RunUntil(() => arrived() || run.Thrown.Count > 0, 600);
         Assert.Empty(run.Thrown);
         Assert.True(arrived());
@@ -160,7 +160,7 @@ public class FestivalJobsTests
             // A trout caught at the pond earns its price in credits.
             Interactable pond = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data != null && i.Data.BaseId == 9006 && i.Data.Entity.EntityState.Owner == null);
             Vector3 bank = pond.transform.position + new Vector3(0f, 0f, 3f);
-            Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = bank } });
+            ClickGround(bank);
             run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
             Press("<Keyboard>/1");
             run.RunFrames(1);

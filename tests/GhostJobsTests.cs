@@ -61,7 +61,7 @@ public class GhostJobsTests
             Assert.Equal(2, Count(captain.Inventory, BaseItem.AllItemsById[MoonDraught]));
             Assert.True(Count(game, GameData.Coin.BaseItem.Id) < 500);
             Press(shop.CancelButtons[0].GetComponent<UnityEngine.UI.Button>());
-            run.RunFrames(1);
+            CloseBubble(run);
 
             // Two visitors stand there too; one has lost a ring at the graveyard, which the
             // player finds there and brings back for the reward.

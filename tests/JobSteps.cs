@@ -65,27 +65,38 @@ public static class JobSteps
         InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(position));
     }
 
-    // The player points the mouse at the object and clicks: the engine gives the click to the
-    // object's own pointer handler.
-    public static void Click(Interactable interactable)
+    // The player points the mouse at the object (or this far aside on it) and clicks: the engine
+    // gives the click to the object's own pointer handler.
+    public static void Click(Interactable interactable, Vector3 aside = default)
     {
-        PointAt(interactable.transform.position);
+        PointAt(interactable.transform.position + aside);
         interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
     }
 
-    // The player points the mouse at this place on the ground and clicks: the engine gives the
-    // click to the ground's pointer handler, and the player walks there.
-    public static void ClickGround(Vector3 at)
+    // The player points the mouse at the villager or animal and clicks: the engine gives the click
+    // to the character's own pointer handler (its NPCTrigger).
+    public static void Click(WalkingScript character)
     {
-        PointAt(at);
-        Player().OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        PointAt(character.transform.position);
+        character.GetComponent<NPCTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = character.gameObject });
     }
 
-    // The player clicks the villager, walks up and the speech bubble opens with its choices.
+    // The player points the mouse at this place on the ground and clicks (the left button, or the
+    // one given): the engine gives the click to the ground's pointer handler, and a left click
+    // walks the player there.
+    public static void ClickGround(Vector3 at, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+    {
+        PointAt(at);
+        Player().OnClick(new PointerEventData(EventSystem.current) { button = button });
+    }
+
+    // The player clicks the villager (once the game takes clicks: it ignores them while a speech
+    // bubble shows and a moment after), walks up and the speech bubble opens with its choices.
     public static SpeechBubble2 TalkTo(GameRun run, string name)
     {
         WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
-        Player().OnNPCClick(villager, new PointerEventData(EventSystem.current));
+        run.RunUntil(() => !Player().DisallowInput(), 100);
+        Click(villager);
         run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
         run.RunFrames(1);
         SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
@@ -257,9 +268,9 @@ public static class JobSteps
         run.RunUntil(() => !GameInputManager.GamepadActive, 100);
         PlayerScript player = Player();
         Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
-        player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = near } });
+        ClickGround(near);
         run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
-        player.OnNPCClick(animal, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Click(animal);
     }
 
     // The player brings the wood and coins, and the sawmill worker builds: her Build choice opens
@@ -341,7 +352,7 @@ public static class JobSteps
     // The player walks into the door at this place and comes out in the section.
     public static void WalkThrough(GameRun run, Vector3 door, string section)
     {
-        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = door } });
+        ClickGround(door);
         run.RunUntil(() => (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == section && !run.Game.UnloadingScene && !run.Game.Fading) || run.Thrown.Count > 0, 900);
         Assert.Empty(run.Thrown);
         Assert.Equal(section, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

@@ -115,7 +115,7 @@ public class MenuAndTravelJobsTests
             PlayerScript player = Player();
             Vector3 target = player.transform.position + new Vector3(4f, 0f, 0f);
             InputSystem.PressControl("<Mouse>/leftButton");
-            player.OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = target } });
+            ClickGround(target);
             run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
@@ -321,21 +321,13 @@ public class MenuAndTravelJobsTests
         {
             PlayerScript player = Player();
             Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
-            PointerEventData click = new PointerEventData(EventSystem.current)
-            {
-                button = PointerEventData.InputButton.Left,
-                pointerCurrentRaycast = new RaycastResult { worldPosition = target }
-            };
-
-            player.OnGroundClick(click);
+            ClickGround(target);
             run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
             Assert.InRange(Vector3.Distance(player.transform.position, target), 0f, 0.5f);
 
             // A right click on the ground does nothing.
             Vector3 stood = player.transform.position;
-            click.button = PointerEventData.InputButton.Right;
-            click.pointerCurrentRaycast = new RaycastResult { worldPosition = stood + new Vector3(-6f, 0f, 0f) };
-            player.OnGroundClick(click);
+            ClickGround(stood + new Vector3(-6f, 0f, 0f), PointerEventData.InputButton.Right);
             run.RunFrames(20);
             Assert.Equal(stood, player.transform.position);
             Assert.Empty(run.Thrown);

@@ -422,7 +422,7 @@ public class SessionJobsTests
             Assert.False(game.MenuOpen);
 
             Vector3 exit = GameObject.Find("Section_00_Transition").transform.position;
-            JobSteps.Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = exit } });
+            JobSteps.ClickGround(exit);
             run.RunUntil(() => JobSteps.Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
             Assert.Empty(run.Thrown);
             Assert.Equal(Scenes.FirstSection, game._atlas.CurrentScene);

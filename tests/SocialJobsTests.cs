@@ -104,7 +104,7 @@ public class SocialJobsTests
         GameData game = run.Game;
         Vector3 at = GameObject.Find(door).transform.position;
         run.RunFrames(10);
-        Player().OnGroundClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerCurrentRaycast = new RaycastResult { worldPosition = at } });
+        ClickGround(at);
         run.RunUntil(() => (game._atlas.CurrentScene == section && !game.UnloadingScene && !game.Fading) || run.Thrown.Count > 0, 1000);
         run.RunFrames(2);
         Assert.Empty(run.Thrown);
@@ -350,9 +350,9 @@ public class SocialJobsTests
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        // The spouse already lies in the bed, their box on the bed's own (a mouse click there
-        // talks to them), so the bed is clicked as the game's handler takes it.
-        Player().OnInteractableClick(bed, (HoverPlotData)null);
+        // The spouse already lies in the bed; the player clicks the bed beside them, on the side
+        // toward the camera (the other side is seen behind the sleeper).
+        Click(bed, new Vector3(HideBlocking.CurrentCamera.transform.position.x < bed.transform.position.x ? -0.6f : 0.6f, 0f, 0f));
         run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
         Assert.True(game.SleepOverlay.gameObject.activeSelf);
         run.RunFrames(1);
