@@ -338,14 +338,17 @@ public class MenuAndTravelJobsTests
             run.RunUntil(Program.GameRunning, 1000);
             Assert.True(Program.GameRunning(), "player at " + player.transform.position + " in " + game._atlas.CurrentScene);
 
-            Vector3 target = player.transform.position + new Vector3(6f, 0f, 4f);
+            // The mouse takes over from the pad.
+            InputSystem.PressControl("<Mouse>/leftButton");
+            run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+            Vector3 target = player.transform.position + new Vector3(-6f, 0f, 4f);
             ClickGround(target);
             run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
             Assert.InRange(Vector3.Distance(player.transform.position, target), 0f, 0.5f);
 
             // A right click on the ground does nothing.
             Vector3 stood = player.transform.position;
-            ClickGround(stood + new Vector3(-6f, 0f, 0f), PointerEventData.InputButton.Right);
+            ClickGround(stood + new Vector3(6f, 0f, 0f), PointerEventData.InputButton.Right);
             run.RunFrames(20);
             Assert.Equal(stood, player.transform.position);
             Assert.Empty(run.Thrown);
