@@ -133,6 +133,12 @@ public static class Program
     // first section; runFrames as below.
     public static int CreateCharacter(GameData game, string firstName, string lastName, Func<Func<bool>, int, Action, int> runFrames)
     {
+        return NameCharacter(game, firstName, lastName, runFrames) + WalkThroughLondon(game, runFrames);
+    }
+
+    // The look confirmed and the name typed and confirmed, after which the game goes to London.
+    public static int NameCharacter(GameData game, string firstName, string lastName, Func<Func<bool>, int, Action, int> runFrames)
+    {
         game.CharacterCreationOverlay.ConfirmButton.onClick.Invoke();
         CharacterCreationNameOverlay names = game.NameOverlay;
         // Typing takes the player a moment, in which the day's schedule is worked out.
@@ -140,7 +146,7 @@ public static class Program
         names.FirstName.text = firstName;
         names.LastName.text = lastName;
         names.ConfirmButton.onClick.Invoke();
-        return frames + WalkThroughLondon(game, runFrames);
+        return frames;
     }
 
     // Once London has loaded, the player points the mouse at its door and clicks (the ground's

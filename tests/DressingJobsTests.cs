@@ -21,9 +21,6 @@ public class DressingJobsTests
     private const long MillinerDoor = 206;
     private const long MakeoverVoucher = 4717;
     private const string Milliner = "Section_01_Milliner";
-    private static readonly Vector2 Down = new Vector2(0f, -1f);
-    private static readonly Vector2 Right = new Vector2(1f, 0f);
-    private static readonly Vector2 Left = new Vector2(-1f, 0f);
 
     // The hair box's chooser lists the hair items; the one picked is worn.
     private static void PickHair(DressUpScreen screen, long hair)
@@ -144,7 +141,7 @@ public class DressingJobsTests
             PadMove(Right);
             PadMove(Right);
             A();
-            PadMove(Vector2.up);
+            PadMove(Up);
             PadMove(Left);
             A();
             PadMove(Down);
@@ -154,8 +151,8 @@ public class DressingJobsTests
             PadMove(Right);
             A();
             Assert.Equal(creation.OutfitPage.DyesParent.GetChild(2).GetComponent<DyeOption>().Dye, game.PlayerCharacter.CosmeticInks[CosmeticSlots.CLOTHES]);
-            PadMove(Vector2.up);
-            PadMove(Vector2.up);
+            PadMove(Up);
+            PadMove(Up);
             A();
             PadMove(Down);
             PadMove(Down);

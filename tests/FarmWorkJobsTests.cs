@@ -136,11 +136,6 @@ public class FarmWorkJobsTests
         return list.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == itemId);
     }
 
-    private static readonly Vector2 Right = new Vector2(1f, 0f);
-    private static readonly Vector2 Left = new Vector2(-1f, 0f);
-    private static readonly Vector2 Up = new Vector2(0f, 1f);
-    private static readonly Vector2 Down = new Vector2(0f, -1f);
-
     // The pad's A, as the UI's submit on the selected object.
     private static void PadA(GameRun run)
     {

@@ -142,6 +142,12 @@ public static class JobSteps
         ((IPointerClickHandler)control).OnPointerClick(click);
     }
 
+    // The pad's d-pad and stick ways, as the UI's moves take them.
+    public static readonly Vector2 Right = new Vector2(1f, 0f);
+    public static readonly Vector2 Left = new Vector2(-1f, 0f);
+    public static readonly Vector2 Up = new Vector2(0f, 1f);
+    public static readonly Vector2 Down = new Vector2(0f, -1f);
+
     // The pad's d-pad: the UI's move goes to the selected object, which passes the selection on
     // along its navigation.
     public static void PadMove(Vector2 direction)

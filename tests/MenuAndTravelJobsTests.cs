@@ -127,7 +127,7 @@ public class MenuAndTravelJobsTests
 
             // Held, W walks the player up the screen as the camera shows it, and D to its right,
             // until let go; so does the pad's left stick, tilted up or right.
-            foreach (var (control, way) in new[] { ("<Keyboard>/w", Vector2.up), ("<Keyboard>/d", new Vector2(1f, 0f)), ("<Gamepad>/leftStick", Vector2.up), ("<Gamepad>/leftStick", new Vector2(1f, 0f)) })
+            foreach (var (control, way) in new[] { ("<Keyboard>/w", Up), ("<Keyboard>/d", Right), ("<Gamepad>/leftStick", Up), ("<Gamepad>/leftStick", Right) })
             {
                 Vector3 from = player.transform.position;
                 InputSystem.SetControl(control, control.StartsWith("<Keyboard>") ? (object)1f : way);
@@ -324,11 +324,7 @@ public class MenuAndTravelJobsTests
             // The new player, named, comes out into London; the stick tilted toward its door, as
             // the camera shows it, walks them through it into the first section.
             GameData game = run.Game;
-            Press(game.CharacterCreationOverlay.ConfirmButton);
-            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-            game.NameOverlay.FirstName.text = "Robin";
-            game.NameOverlay.LastName.text = "Reed";
-            Press(game.NameOverlay.ConfirmButton);
+            Program.NameCharacter(game, "Robin", "Reed", run.RunUntil);
             run.RunUntil(() => SceneManager.GetSceneByName("Intro_London").isLoaded && !game.UnloadingScene && !game.Fading, 1000);
             PlayerScript player = Player();
             Vector2 toDoor = HideBlocking.CurrentCamera.WorldToScreenPoint(GameObject.Find("Section_00_Transition").transform.position) - HideBlocking.CurrentCamera.WorldToScreenPoint(player.transform.position);
