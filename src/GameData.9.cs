@@ -407,6 +407,10 @@ public partial class GameData : MonoBehaviour
                             character.CharacterSpeed = Character.BaseMoveSpeedPerTick;
                             _atlas.StartTravel(unityLocation, moveDestination, character.Allowances);
                             _atlas.Move(unityLocation, moveDestination, duration * Character.BaseMoveSpeedPerTick, character.Allowances);
+                            // The slot walked to is the current one, as for a queued move under
+                            // way, and the move after it is queued from the arrival.
+                            CurrentSlot[character] = nextSlot;
+                            QueueNextMove(character, moveDestination, CurrentSimulation.CurrentTime.CurrentTime + next);
                         }
                         else
                         {

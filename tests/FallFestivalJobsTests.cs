@@ -36,7 +36,7 @@ public class FallFestivalJobsTests
             Give(run, Bread, 1);
             Give(run, GrilledFish, 1);
             NeedsOff(run);
-            RunToHoliday(run, 61, MailType.FALL_FESTIVAL, "FallFestival");
+            RunToHoliday(run, 61, MailType.FALL_FESTIVAL, "FallFestival", true);
             FallFestivalData festival = game.FallFestivalData;
             // The mayor judges the grange, the butcher the animals.
             Assert.Equal("Walter", festival.GrangeJudge.GivenName);

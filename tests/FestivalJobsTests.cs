@@ -48,22 +48,25 @@ public class FestivalJobsTests
         Assert.False(run.Game.MenuOpen);
     }
 
-    // Lets the days pass until the day of the year.
-    internal static void RunToDayOfYear(GameRun run, long day)
+    // Lets the days pass until the day of the year, awake or with each night slept in the bed.
+    internal static void RunToDayOfYear(GameRun run, long day, bool inBed = false)
     {
         while (run.Game.CurrentSimulation.CurrentTime.GetDayOfYear() < day && run.Thrown.Count == 0)
         {
-            RunToNextDay(run);
+            if (inBed)
+                SleepTheNight(run);
+            else
+                RunToNextDay(run);
         }
         Assert.Empty(run.Thrown);
     }
 
     // The holiday's invitation comes in the mail the day before; the next day is the holiday.
-    internal static void RunToHoliday(GameRun run, long day, MailType invitation, string holiday)
+    internal static void RunToHoliday(GameRun run, long day, MailType invitation, string holiday, bool inBed = false)
     {
-        RunToDayOfYear(run, day - 1);
+        RunToDayOfYear(run, day - 1, inBed);
         Assert.Contains(run.Game.Mail, mail => mail.MailType == invitation);
-        RunToNextDay(run);
+        RunToDayOfYear(run, day, inBed);
         Assert.Equal(holiday, run.Game.IsHoliday());
     }
 
@@ -139,7 +142,7 @@ public class FestivalJobsTests
             GameData game = run.Game;
             Give(run, FishingRod, 1);
             NeedsOff(run, 2);
-            RunToHoliday(run, 12, MailType.FISHING, "FishingDay");
+            RunToHoliday(run, 12, MailType.FISHING, "FishingDay", true);
             // The mayor leads the day.
             Assert.Equal("Walter", game.FishingData.Director.GivenName);
 
@@ -211,15 +214,18 @@ public class FestivalJobsTests
             run.RunFrames(1);
             Assert.False(game.FishingBoard.gameObject.activeSelf);
 
-            // The visitors whose work ends at four are at the party through its hours.
-            RunToTimeOfDay(run, 17 * 3600);
-            Character[] afterWork = game.Scheduler.Schedule.Where(day => day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.PROFESSION && slot.Item2 == 16 * 3600) && day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL)).Select(day => day.Key).ToArray();
-            Assert.NotEmpty(afterWork);
-            Assert.All(afterWork, c =>
+            // Everyone booked for the party, the visitors whose work ends at four among them, is
+            // there through its hours.
+            Character[] booked = game.Scheduler.Schedule.Where(day => day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL)).Select(day => day.Key).ToArray();
+            foreach (long timeOfDay in new[] { 16 * 3600 + 15 * 60, 17 * 3600 + 55 * 60 })
             {
-                Assert.Equal("Fishing_Party", c.Location.First.Name);
-                Assert.False(c.Location.Traveling);
-            });
+                RunToTimeOfDay(run, timeOfDay);
+                Assert.All(booked, c =>
+                {
+                    Assert.Equal("Fishing_Party", c.Location.First.Name);
+                    Assert.False(c.Location.Traveling);
+                });
+            }
             Assert.Empty(run.Thrown);
         }
     }

@@ -184,6 +184,20 @@ public static class JobSteps
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
     }
 
+    // The player goes to bed at ten (a click on their bed, Dawn, Sleep), and the night passes
+    // behind the fade until the next morning.
+    public static void SleepTheNight(GameRun run)
+    {
+        GameData game = run.Game;
+        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
+        Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+        Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+        Press(game.SleepOverlay.DawnButton);
+        Press(game.SleepOverlay.SleepButton);
+        RunToNextDay(run);
+        run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+    }
+
     // The player turns hunger and taxes off in the pause menu's gameplay options, as one who lets
     // many days pass without eating or paying the mayor must (else they starve on the fifth day,
     // or lose the game when a tax falls due).
