@@ -184,18 +184,29 @@ public static class JobSteps
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
     }
 
-    // The player goes to bed at ten (a click on their bed, Dawn, Sleep), and the night passes
-    // behind the fade until the next morning.
+    // The night passes (asleep or awake) and the player is up the next morning.
+    public static void NextMorning(GameRun run)
+    {
+        RunToNextDay(run);
+        run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
+    }
+
+    // The player goes to bed at ten and sleeps until dawn.
     public static void SleepTheNight(GameRun run)
     {
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+        // A spouse may lie in the bed already; the player clicks the bed beside them, on the side
+        // toward the camera (the other side is seen behind the sleeper).
+        Click(bed, new Vector3(HideBlocking.CurrentCamera.transform.position.x < bed.transform.position.x ? -0.6f : 0.6f, 0f, 0f));
+        run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
+        Assert.True(game.SleepOverlay.gameObject.activeSelf);
+        run.RunFrames(1);
         Press(game.SleepOverlay.DawnButton);
         Press(game.SleepOverlay.SleepButton);
-        RunToNextDay(run);
-        run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+        NextMorning(run);
+        run.RunFrames(2);
     }
 
     // The player turns hunger and taxes off in the pause menu's gameplay options, as one who lets

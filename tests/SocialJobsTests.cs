@@ -111,13 +111,6 @@ public class SocialJobsTests
         Assert.Equal(section, game._atlas.CurrentScene);
     }
 
-    // The night passes and the player wakes.
-    private static void NextMorning(GameRun run)
-    {
-        RunToNextDay(run);
-        run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
-    }
-
     private static void Play(Action<GameRun, GameData> test)
     {
         using (GameRun run = GameRun.NewGame())
@@ -342,24 +335,6 @@ public class SocialJobsTests
             Assert.NotSame(game.PlayerHouse, game.CharacterToHouses[ben]);
             Assert.False(tab.Members[1].Outer.activeSelf);
         });
-    }
-
-    // The player goes to bed at ten and sleeps until dawn.
-    private static void SleepTheNight(GameRun run)
-    {
-        GameData game = run.Game;
-        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
-        Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        // The spouse already lies in the bed; the player clicks the bed beside them, on the side
-        // toward the camera (the other side is seen behind the sleeper).
-        Click(bed, new Vector3(HideBlocking.CurrentCamera.transform.position.x < bed.transform.position.x ? -0.6f : 0.6f, 0f, 0f));
-        run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
-        Assert.True(game.SleepOverlay.gameObject.activeSelf);
-        run.RunFrames(1);
-        Press(game.SleepOverlay.DawnButton);
-        Press(game.SleepOverlay.SleepButton);
-        NextMorning(run);
-        run.RunFrames(2);
     }
 
     // E4: married and sleeping at home, one night the couple may wish for a baby; the player
