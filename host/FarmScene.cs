@@ -4,6 +4,7 @@
 // player's water spot is the game's to set.
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -29,6 +30,10 @@ public static partial class Scenes
         data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Shed).Prefab = BuildingPrefab("Shed", ShedDoor);
         data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == Barn).Prefab = BuildingPrefab("Barn", BarnDoor);
         data.ConfigData.EntitiesToPrefab.All.Single(entity => entity.Id == BigBarn).Prefab = BuildingPrefab("Big Barn", BigBarnDoor);
+        foreach (EntityToPrefabInfo info in data.ConfigData.EntitiesToPrefab.All.Where(entity => WalkInDoors.Contains(entity.Id)))
+        {
+            info.Prefab = DoorPrefab(info.Id.ToString());
+        }
         foreach (AnimalPrefab animal in data.ConfigData.AnimalPrefabs.Items)
         {
             animal.Prefab = AnimalRig(animal.Name);
@@ -85,6 +90,30 @@ public static partial class Scenes
         door.GetComponent<InteractableData>().IsChild = true;
         door.SetActive(true);
         return Prefab(building);
+    }
+
+    // The doors that the world's entities are (the Milliner's, the cave's, the mine's, the barns'
+    // and the shed's) as their prefabs hold them: the wall the door stands in, which the player
+    // walks up to and not through, and before it (below it on screen) the box where the player
+    // who walks up into the door for a while enters it.
+    private static readonly long[] WalkInDoors = { 206, 223, 224, BarnDoor, BigBarnDoor, ShedDoor };
+
+    private static GameObject DoorPrefab(string name)
+    {
+        GameObject door = new GameObject(name);
+        door.SetActive(false);
+        SceneObjects.Make<NavMeshObstacle>("Wall", door.transform, wall =>
+        {
+            wall.transform.localPosition = new Vector3(0f, 0f, -0.75f);
+            wall.size = new Vector3(3f, 3f, 1f);
+        });
+        SceneObjects.Make<WalkIntoDoor>("WalkIn", door.transform, walkIn =>
+        {
+            walkIn.transform.localPosition = new Vector3(0f, 0f, 0.5f);
+            walkIn.transform.localScale = new Vector3(3f, 3f, 2f);
+            walkIn.Directions = WalkDirection.UP;
+        });
+        return Prefab(door);
     }
 
     private static Sprite BlankSprite()

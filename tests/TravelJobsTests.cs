@@ -117,6 +117,45 @@ public class TravelJobsTests
         }
     }
 
+    // A door walked up to takes the player in as its click does: the stick held up into the
+    // Milliner's door in its hours, and W into the farm barn's door; the wall stops the player in
+    // front of each door.
+    [Fact]
+    public void HoldingTheStickUpIntoTheMillinersDoorInItsHoursAndWIntoTheBarnsDoorTakesThePlayerIn()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
+            WalkInto(run, game, WorldObject(MillinerDoor), "<Gamepad>/leftStick", () => Arrived(game, Milliner));
+            WalkThrough(run, new Vector3(0f, 0f, -3f), Scenes.FirstSection);
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            Interactable barnDoor = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 226);
+            WalkInto(run, game, barnDoor, "<Keyboard>/w", () => Loaded(run, "Section_02_Interior_AnimalBarn_01"));
+        }
+    }
+
+    // The player walks by the mouse to a spot below the door on screen, then holds the control up
+    // (in a player's frames, sixty a second) until the door opens.
+    private static void WalkInto(GameRun run, GameData game, Interactable door, string control, Func<bool> entered)
+    {
+        InputSystem.PressControl("<Mouse>/leftButton");
+        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+        Vector3 below = door.transform.position + new Vector3(0f, 0f, 3f);
+        ClickGround(below);
+        run.RunUntil(() => Vector3.Distance(Player().transform.position, below) < 0.5f || run.Thrown.Count > 0, 300);
+        bool key = control.StartsWith("<Keyboard>");
+        InputSystem.SetControl(control, key ? (object)1f : Up);
+        for (int frame = 0; frame < 600 && !game.Fading; frame++)
+        {
+            EngineLoop.RunFrame(1f / 60f);
+        }
+        InputSystem.SetControl(control, key ? (object)0f : Vector2.zero);
+        run.RunUntil(() => entered() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(entered(), "player at " + Player().transform.position);
+    }
+
     // The map key opens the map tab (unless it shows already), the mouse points where the map
     // shows the area (or a spot off it by the offset) and the map is clicked.
     private static void ClickOnTheMap(GameRun run, GameData game, string area, Vector3 offset = default)

@@ -138,7 +138,11 @@ namespace UnityEngine.AI
             }
             if (velocityWritten)
             {
-                transform.position += currentVelocity * dt;
+                // The agent stops at the edge of an obstacle's carved box.
+                if (!NavMeshObstacle.Carves(Position + currentVelocity * dt))
+                {
+                    transform.position += currentVelocity * dt;
+                }
                 velocityWritten = false;
             }
             else
