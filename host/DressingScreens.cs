@@ -80,6 +80,9 @@ public static partial class Scenes
         overlay.Pages = new NewYouPage[] { overlay.BodyPage, overlay.TailorPage };
         overlay.Tabs = Views<Button>("Tab", overlay.transform, overlay.Pages.Length);
         overlay.ColorBlocks = new ColorBlock[2];
+        // The tailor page fills the overlay's own menu, the one the overlay registers.
+        Object.DestroyImmediate(overlay.TailorPage.Menu.gameObject);
+        overlay.TailorPage.Menu = overlay.SelectableMenu;
     }
 
     private static void BuildNewYouBodyPage(NewYouBodyPage page)

@@ -198,6 +198,8 @@ public class PlayerScript : MonoBehaviour
                     HideBlocking.Current.Highlighter.PlayerUpdate(false, placementHover);
                 }
             }
+            // The pad's confirm places the building on the highlighted tile, as the mouse's click does.
+            if (GameInputManager.InteractPressed) { OnFarmClick((PointerEventData)null); }
             // Placement mode skips all normal movement, clicks and hover logic for this frame.
             return;
         }

@@ -319,7 +319,7 @@ public class DressingJobsTests
     }
 
     [Fact]
-    public void AMakeoverVoucherGivenToAVillagerGivesThemANewLookAndName()
+    public void AMakeoverVoucherGivenToAVillagerGivesThemANewLookChosenWithThePadAndAName()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -348,12 +348,33 @@ public class DressingJobsTests
             Assert.Equal(look, ben.Cosmetics);
             CloseBubble(run);
 
-            // Long red hair.
+            // Long red hair, by the pad: from the tailor page's tab, left to the first tab and down
+            // to the hair's box, whose chooser A opens on the long hair, and A wears it; right to
+            // the short hair, down to the hair colours, right thrice to red and A. B closes the
+            // chooser, and down thrice from the first tab, A on Confirm.
             GiveVoucher(run, gus);
-            PickFromChooser(hair, page.ItemChooserContent, LongHair);
-            Press(page.HairColors.Single(option => option.Dye == InkType.RED).Button);
-            Press(page.ItemChooserClose);
-            Press(overlay.ConfirmButton);
+            void A() { Press("<Gamepad>/buttonSouth"); run.RunFrames(1); }
+            UsePad(run);
+            run.RunFrames(1);
+            PadMove(Left);
+            PadMove(Down);
+            Assert.Same(hair.gameObject, EventSystem.current.currentSelectedGameObject);
+            A();
+            Assert.Equal(LongHair, EventSystem.current.currentSelectedGameObject.GetComponent<GenericItemBox>().BaseItem.Id);
+            A();
+            PadMove(Right);
+            PadMove(Down);
+            PadMove(Right);
+            PadMove(Right);
+            PadMove(Right);
+            A();
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(2);
+            PadMove(Down);
+            PadMove(Down);
+            PadMove(Down);
+            Assert.Same(overlay.ConfirmButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            A();
             CharacterCreationNameOverlay names = game.NameOverlay;
             Assert.True(names.gameObject.activeSelf);
             run.RunFrames(1);

@@ -62,8 +62,9 @@ public class FarmBuildingJobsTests
             Press(panel.BuildButton);
             Assert.False(game.BuildingMenu.gameObject.activeSelf);
 
-            // The farm's grid opens for placing; the shed goes on the tiles before the player.
-            Place(run);
+            // The farm's grid opens for placing; by the pad alone (the stick and A), the shed goes
+            // on the tiles before the player.
+            Place(run, padA: true);
 
             Plot farm = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm");
             // The shed stands on two tiles by two.

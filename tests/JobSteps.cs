@@ -306,9 +306,9 @@ public static class JobSteps
     }
 
     // The farm's grid opens for placing (the player's pad in use): the player walks with the
-    // stick tilted this way a moment, if at all; the building goes on the tiles before the player,
-    // and the player is back in the first section.
-    public static void Place(GameRun run, Vector2 tilt = default)
+    // stick tilted this way a moment, if at all; the building goes on the tiles before the player
+    // (by the mouse's click, or the pad's A), and the player is back in the first section.
+    public static void Place(GameRun run, Vector2 tilt = default, bool padA = false)
     {
         GameData game = run.Game;
         UsePad(run);
@@ -333,7 +333,14 @@ public static class JobSteps
             InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
             run.RunFrames(1);
         }
-        Player().OnClick(new PointerEventData(EventSystem.current));
+        if (padA)
+        {
+            Press("<Gamepad>/buttonSouth");
+        }
+        else
+        {
+            Player().OnClick(new PointerEventData(EventSystem.current));
+        }
         run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
     }
