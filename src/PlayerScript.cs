@@ -199,7 +199,7 @@ public class PlayerScript : MonoBehaviour
                 }
             }
             // The pad's confirm places the building on the highlighted tile, as the mouse's click does.
-            if (GameInputManager.InteractPressed) { OnFarmClick((PointerEventData)null); }
+            if (GameInputManager.GamepadActive && GameInputManager.InteractPressed) { OnFarmClick((PointerEventData)null); }
             // Placement mode skips all normal movement, clicks and hover logic for this frame.
             return;
         }
