@@ -139,7 +139,7 @@ namespace UnityEngine.AI
             if (velocityWritten)
             {
                 // The agent stops at the edge of an obstacle's carved box.
-                if (!NavMeshObstacle.Carves(Position + currentVelocity * dt))
+                if (currentVelocity != Vector3.zero && !NavMeshObstacle.Carves(Position + currentVelocity * dt))
                 {
                     transform.position += currentVelocity * dt;
                 }
