@@ -197,9 +197,11 @@ public static class JobSteps
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        // A spouse may lie in the bed already; the player clicks the bed beside them, on the side
-        // toward the camera (the other side is seen behind the sleeper).
-        Click(bed, new Vector3(HideBlocking.CurrentCamera.transform.position.x < bed.transform.position.x ? -0.6f : 0.6f, 0f, 0f));
+        // The player clicks the bed where it shows: where no one (a spouse lying in it, the
+        // player beside it) is in the way of the mouse's ray.
+        Vector3 aside = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).First(way =>
+            !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(bed.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null));
+        Click(bed, aside);
         run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
         Assert.True(game.SleepOverlay.gameObject.activeSelf);
         run.RunFrames(1);
