@@ -184,6 +184,33 @@ public static class JobSteps
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.GetTotalDay() > today || run.Thrown.Count > 0, 6000);
     }
 
+    // The night passes (asleep or awake) and the player is up the next morning.
+    public static void NextMorning(GameRun run)
+    {
+        RunToNextDay(run);
+        run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
+    }
+
+    // The player goes to bed at ten and sleeps until dawn.
+    public static void SleepTheNight(GameRun run)
+    {
+        GameData game = run.Game;
+        run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
+        Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+        // The player clicks the bed where it shows: where no one (a spouse lying in it, the
+        // player beside it) is in the way of the mouse's ray.
+        Vector3 aside = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).First(way =>
+            !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(bed.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null));
+        Click(bed, aside);
+        run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
+        Assert.True(game.SleepOverlay.gameObject.activeSelf);
+        run.RunFrames(1);
+        Press(game.SleepOverlay.DawnButton);
+        Press(game.SleepOverlay.SleepButton);
+        NextMorning(run);
+        run.RunFrames(2);
+    }
+
     // The player turns hunger and taxes off in the pause menu's gameplay options, as one who lets
     // many days pass without eating or paying the mayor must (else they starve on the fifth day,
     // or lose the game when a tax falls due).
