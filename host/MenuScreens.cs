@@ -121,6 +121,8 @@ public static partial class Scenes
     private static readonly (string Section, string Name, Vector3 At, string To, string ToLocation)[] Doors =
     {
         ("Section_04_Cave_Interior_Middle", "Section_04_Cave_Interior_Center_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Cave_Entrance"),
+        // The mine's way back to the village, behind the player who comes in at its entrance.
+        ("Section_04_Cave_Interior_Center", "Section_00_Transition", new Vector3(0f, 0f, -6f), FirstSection, "Mine_Door"),
         ("Section_04", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Start"),
         // The section that Unstuck (the graphics options) takes the player to.
         ("Section_03", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Start"),

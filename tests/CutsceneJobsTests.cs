@@ -9,7 +9,8 @@ using static JobSteps;
 
 // Dialog cutscenes, played on a new game: the mine door takes the player into the cave, which
 // plays its "OldMan" cutscene (the old man who lives there speaks) the first time. The game stands still while its lines show; each
-// click closes a line, and after the last one (or a skip) the game runs on. And a villager's queued
+// click closes a line, and after the last one (or a skip) the game runs on; the way out behind the
+// entrance takes the player back to the mine door. And a villager's queued
 // move (GameData.NextMove) starts when its time comes.
 [Collection("Engine")]
 public class CutsceneJobsTests
@@ -78,6 +79,11 @@ public class CutsceneJobsTests
             Assert.Equal(game.SpeedMultiplier, Time.timeScale);
             run.RunFrames(30);
             Assert.True(game.CurrentSimulation.CurrentTime.CurrentTime > frozen);
+
+            // The mine's way out, behind the entrance, takes the player back to its door.
+            WalkThrough(run, new Vector3(0f, 0f, -6f), Scenes.FirstSection);
+            Vector3 mineDoor = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Mine_Door"].Position;
+            Assert.True(Vector3.Distance(mineDoor, Player().transform.position) < 2f);
         }
     }
 
