@@ -124,8 +124,7 @@ public class FallFestivalJobsTests
 
             // The day after, the cow is back at its stall in the farm's barn, the player's like
             // any other: the butcher's list offers it again.
-            RunToNextDay(run);
-            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            NextMorning(run);
             Assert.Empty(run.Thrown);
             Assert.Equal("Section_02_Interior_AnimalBarn_01:" + game.BuildingInfos.Keys.Single().UId, cow.Animal.Location.Scene);
             Assert.Equal("Stall0", cow.Animal.Location.First.Name);

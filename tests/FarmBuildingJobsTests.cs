@@ -193,8 +193,7 @@ public class FarmBuildingJobsTests
             // Overnight the cow fills with a day's milk. On the farm's grid the barn's door opens
             // its interior, where the cow stands at its stall and is milked; the player walks out
             // by the barn's door.
-            RunToNextDay(run);
-            run.RunUntil(() => !run.Game.Sleeping || run.Thrown.Count > 0, 3000);
+            NextMorning(run);
             WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
             EnterBarn(run, loaded);
             animal = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(w => w.Character == housed);

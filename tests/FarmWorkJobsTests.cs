@@ -354,8 +354,7 @@ public class FarmWorkJobsTests
             // A cow needs a free stall: the farm's barn has one.
             Entity barn = game.BuildingInfos.Keys.Single();
             // The new game starts on a Monday; on Tuesdays the butcher has a cow for sale.
-            RunToNextDay(run);
-            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            NextMorning(run);
             Character butcher = Villager("Gus Hollow");
             Character cow = game.CurrentSimulation.Characters.Single(c => c.Type == AnimalType.COW && c.Owner == butcher);
             Give(run, GameData.Coin.BaseItem.Id, 500);

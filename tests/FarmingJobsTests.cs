@@ -238,8 +238,7 @@ public class FarmingJobsTests
             WalkingScript animal = Cow(run, out Character cow);
 
             // Overnight the cow fills with a day's milk; the milk pail in hand collects it.
-            RunToNextDay(run);
-            run.RunUntil(() => !game.Sleeping || run.Thrown.Count > 0, 3000);
+            NextMorning(run);
             Assert.True(cow.GetStat("Product", 0) >= 1000);
             Give(run, MilkPail, 1);
             Press("<Keyboard>/1");
