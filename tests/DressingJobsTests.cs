@@ -16,7 +16,9 @@ public class DressingJobsTests
     private const long DefaultHair = 25;
     private const long LongHair = 16014;
     private const long DarkSkin = 16012;
+    private const long WorkDress = 16015;
     private const long FarmOveralls = 16016;
+    private const long HeartsDye = 6;
     private const long StrawHat = 16032;
     private const long MillinerDoor = 206;
     private const long MakeoverVoucher = 4717;
@@ -292,6 +294,7 @@ public class DressingJobsTests
 
             // With the coins for it, the mouse buys it.
             Give(run, GameData.Coin.BaseItem.Id, 30);
+            Give(run, HeartsDye, 1);
             OpenTailor(run, game);
             PickFromChooser(hat, screen.ItemChooserContent, StrawHat);
             Press(screen.ItemChooserClose);
@@ -299,6 +302,16 @@ public class DressingJobsTests
             Assert.Equal(20, Count(game, GameData.Coin.BaseItem.Id));
             Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
             Assert.Equal(2, stock[new StaticItem(BaseItem.AllItemsById[StrawHat])]);
+
+            // The dress's box shows the dyes: the one in the bag dyes the dress, and is used up.
+            screen.Slots.Single(slot => slot.Slot == CosmeticSlots.CLOTHES).ItemBox.OnPointerClick(true);
+            Assert.True(screen.InksChooser.activeSelf);
+            Press(screen.DyeColors.Single(dye => dye.Dye == InkType.Hearts).Button);
+            Press(screen.ItemChooserClose);
+            Press(screen.ApplyButton);
+            Assert.Equal(WorkDress, game.PlayerCharacter.Cosmetics[CosmeticSlots.CLOTHES].Id);
+            Assert.Equal(InkType.Hearts, game.PlayerCharacter.CosmeticInks[CosmeticSlots.CLOTHES]);
+            Assert.Equal(0, Count(game, HeartsDye));
 
             // Esc leaves it too, and opens no pause menu.
             InputSystem.PressControl("<Keyboard>/escape");
@@ -325,12 +338,15 @@ public class DressingJobsTests
         {
             GameData game = run.Game;
             Give(run, MakeoverVoucher, 2);
+            Give(run, FarmOveralls, 1);
+            Give(run, HeartsDye, 1);
             Character ben = Villager("Ben Marsh");
             Character gus = Villager("Gus Hollow");
             Dictionary<CosmeticSlots, BaseItem> look = new Dictionary<CosmeticSlots, BaseItem>(ben.Cosmetics);
             NewYouOverlay overlay = game.NewYouOverlay;
             NewYouTailorScreen page = overlay.TailorPage;
             GenericItemBox hair = page.Slots.Single(slot => slot.Slot == CosmeticSlots.HAIR).ItemBox;
+            GenericItemBox outfit = page.Slots.Single(slot => slot.Slot == CosmeticSlots.CLOTHES).ItemBox;
 
             // Esc closes the hair's chooser, and again leaves the makeover as the tailor's Cancel
             // leaves the tailor: Ben keeps his look, and no pause menu opens.
@@ -351,7 +367,10 @@ public class DressingJobsTests
             // Long red hair, by the pad: from the tailor page's tab, left to the first tab and down
             // to the hair's box, whose chooser A opens on the long hair, and A wears it; right to
             // the short hair, down to the hair colours, right thrice to red and A. B closes the
-            // chooser, and down thrice from the first tab, A on Confirm.
+            // chooser. Right to the tailor page's tab and down to the outfit's box, whose chooser A
+            // opens on the dress worn; right to the overalls from the bag, A wears them and goes to
+            // the dyes' first, right to the hearts from the bag and A. B closes the chooser, and
+            // down thrice from the first tab, A on Confirm.
             GiveVoucher(run, gus);
             void A() { Press("<Gamepad>/buttonSouth"); run.RunFrames(1); }
             UsePad(run);
@@ -367,6 +386,19 @@ public class DressingJobsTests
             PadMove(Right);
             PadMove(Right);
             PadMove(Right);
+            A();
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(2);
+            PadMove(Right);
+            PadMove(Down);
+            Assert.Same(outfit.gameObject, EventSystem.current.currentSelectedGameObject);
+            A();
+            Assert.Equal(WorkDress, EventSystem.current.currentSelectedGameObject.GetComponent<GenericItemBox>().BaseItem.Id);
+            PadMove(Right);
+            A();
+            Assert.True(page.InksChooser.activeSelf);
+            PadMove(Right);
+            Assert.Equal(InkType.Hearts, EventSystem.current.currentSelectedGameObject.GetComponentInParent<DyeOption>().Dye);
             A();
             Press("<Gamepad>/buttonEast");
             run.RunFrames(2);
@@ -387,6 +419,11 @@ public class DressingJobsTests
             Assert.Equal("Augustus", gus.GivenName);
             Assert.Equal(LongHair, gus.Cosmetics[CosmeticSlots.HAIR].Id);
             Assert.Equal(InkType.RED, gus.CosmeticInks[CosmeticSlots.HAIR]);
+            Assert.Equal(FarmOveralls, gus.Cosmetics[CosmeticSlots.CLOTHES].Id);
+            Assert.Equal(InkType.Hearts, gus.CosmeticInks[CosmeticSlots.CLOTHES]);
+            Assert.Equal(0, Count(game, FarmOveralls));
+            Assert.Equal(0, Count(game, HeartsDye));
+            Assert.Equal(1, Count(game, WorkDress));
             Assert.Equal(0, Count(game, MakeoverVoucher));
             Assert.Empty(run.Thrown);
         }
