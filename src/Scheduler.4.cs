@@ -37,6 +37,13 @@ public partial class Scheduler
                     BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], characters.Where(CanVisitStore).ToList(), (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
                 }
 
+                // Today's wedding, in the same way: the couple and the guests stand at the town
+                // hall through its hours.
+                if (gameData.Weddings.ContainsKey(_inProgressDay))
+                {
+                    BookWedding(gameData.Weddings[_inProgressDay], characters.Where(CanVisitStore).ToList(), (int)Between(socialParameters.WeddingMin, socialParameters.WeddingMax));
+                }
+
                 // The Lantern Festival's participants, chosen with the day, stand at the release
                 // spot through the festival's hours (20:00 to 22:00), where they let their
                 // lanterns go from nine.
@@ -455,6 +462,42 @@ public partial class Scheduler
                 ? new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = funeral.SpeakerScene, Location = funeral.SpeakerLocation }
                 : new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = places[(i - 1) % places.Length].Scene, Location = places[(i - 1) % places.Length].Name };
             AddSlot(_calculatedSchedule, _intervals, mourners[i], start, end, new ScheduleSlot(place, start, end, mourners[i], _inProgressDay, false, ScheduleSlotType.FUNERAL), true);
+        }
+    }
+
+    /// <summary>
+    /// Books the wedding of the couple: each of them who is not the player stands at the town
+    /// hall, the first at the player's place and the second at the partner's, and up to count
+    /// guests (the couple's family first, then their friends up to the wedding's cap, then others
+    /// at random) at the places of the guests' location group, from the wedding's start to its end.
+    /// </summary>
+    private void BookWedding(Tuple<Character, Character> couple, List<Character> candidates, int count)
+    {
+        GameData gameData = GameData.Instance;
+        SocialParameters socialParameters = gameData.ConfigData.SocialParameters;
+        Character[] pair = { couple.Item1, couple.Item2 };
+        int Score(Character c)
+        {
+            return gameData.AllRelationsScore.ContainsKey(c) ? pair.Max(p => gameData.AllRelationsScore[c].ContainsKey(p) ? gameData.AllRelationsScore[c][p] : 0) : 0;
+        }
+
+        List<Character> guests = candidates.Where(c => !pair.Contains(c) && pair.Any(p => gameData.Family.ContainsKey(p) && gameData.Family[p].Any(relation => relation.Item1 == c))).ToList();
+        guests.AddRange(candidates.Where(c => !pair.Contains(c) && !guests.Contains(c) && Score(c) >= socialParameters.ScoreFriend).Take(socialParameters.WeddingMaxFriends));
+        guests.AddRange(candidates.Where(c => !pair.Contains(c) && !guests.Contains(c)).OrderBy(c => _r.Next()).ToList());
+
+        UnityDestination[] places = ScheduleSlot.FindLocationGroupDestinations(ScheduleSlot.FindLocationGroup("Wedding_Guests"));
+        long start = socialParameters.WeddingStartTime;
+        long end = socialParameters.WeddingEndTime;
+        for (int i = 0; i < 2 + Math.Min(count, guests.Count); i++)
+        {
+            Character c = i < 2 ? pair[i] : guests[i - 2];
+            ProfessionSlot place = i < 2
+                ? new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_01_TownHall", Location = i == 0 ? "Wedding_Player" : "Wedding_Partner" }
+                : new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = places[(i - 2) % places.Length].Scene, Location = places[(i - 2) % places.Length].Name };
+            if (candidates.Contains(c))
+            {
+                AddSlot(_calculatedSchedule, _intervals, c, start, end, new ScheduleSlot(place, start, end, c, _inProgressDay, false, ScheduleSlotType.WEDDING), true);
+            }
         }
     }
 }

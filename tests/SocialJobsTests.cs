@@ -805,6 +805,47 @@ public class SocialJobsTests
         });
     }
 
+    // Hazel, matched with Ben by the matchmaking letter, marries him overnight; on the wedding
+    // day the player walks into the town hall, where through the wedding's hours the couple
+    // stand at their places and the guests at theirs.
+    [Fact]
+    public void OnAVillagersWeddingDayTheCoupleAndTheGuestsGoToTheTownHall()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Matchmaking, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+            Character hazel = bubble.Character;
+            Character ben = Villager("Ben Marsh");
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
+            Press(game.CharacterChooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Close(run, bubble);
+            RunToNextDay(run);
+            Assert.Equal(new Tuple<Character, Character>(hazel, ben), game.Weddings[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
+            NextMorning(run);
+
+            SocialParameters social = game.ConfigData.SocialParameters;
+            WalkInto(run, "Section_01_TownHall_Transition", "Section_01_TownHall");
+            Assert.NotEqual("Section_01_TownHall", hazel.Location.Scene);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingStartTime + 1800 || run.Thrown.Count > 0, 6000);
+
+            Tuple<long, long, ScheduleSlot>[] wedding = game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == ScheduleSlotType.WEDDING).ToArray();
+            Assert.InRange(wedding.Length - 2, social.WeddingMin, social.WeddingMax);
+            Assert.Equal("Wedding_Player", wedding.Single(slot => slot.Item3.Character == hazel).Item3.Slot.Location);
+            Assert.Equal("Wedding_Partner", wedding.Single(slot => slot.Item3.Character == ben).Item3.Slot.Location);
+            WalkingScript[] there = UnityEngine.Object.FindObjectsOfType<WalkingScript>();
+            Assert.All(wedding, slot =>
+            {
+                Assert.Equal(new Tuple<long, long>(social.WeddingStartTime, social.WeddingEndTime), new Tuple<long, long>(slot.Item1, slot.Item2));
+                Assert.Equal("Section_01_TownHall", slot.Item3.Character.Location.Scene);
+                Assert.Equal(slot.Item3.Slot.Location, slot.Item3.Character.Location.First.Name);
+                Assert.False(slot.Item3.Character.Location.Traveling);
+                Assert.Contains(there, walking => walking.Character == slot.Item3.Character);
+            });
+        });
+    }
+
     // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
     // goes on as them: after the night the heir wakes in the house and walks out of it.
     [Fact]
