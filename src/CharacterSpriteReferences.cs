@@ -298,20 +298,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                 var baseCosmetics = newCosmetics.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 baseCosmetics.Remove(CosmeticSlots.HAT);
                 var gender = _character.GetOutfit();
-                // The IsKid branch selects the "Adult" config entries and the other branch the
-                // "Kid" ones; the chosen item comes straight from these config ids.
                 if (_character.IsKid())
-                {
-                    if (gender == Gender.FEMALE)
-                    {
-                        baseCosmetics[CosmeticSlots.CLOTHES] = BaseItem.AllItemsById[GameData.Instance.ConfigData.SocialParameters.FuneralClothesFemaleAdult];
-                    }
-                    else
-                    {
-                        baseCosmetics[CosmeticSlots.CLOTHES] = BaseItem.AllItemsById[GameData.Instance.ConfigData.SocialParameters.FuneralClothesMaleAdult];
-                    }
-                }
-                else
                 {
                     if (gender == Gender.FEMALE)
                     {
@@ -320,6 +307,17 @@ public class CharacterSpriteReferences : MonoBehaviour
                     else
                     {
                         baseCosmetics[CosmeticSlots.CLOTHES] = BaseItem.AllItemsById[GameData.Instance.ConfigData.SocialParameters.FuneralClothesMaleKid];
+                    }
+                }
+                else
+                {
+                    if (gender == Gender.FEMALE)
+                    {
+                        baseCosmetics[CosmeticSlots.CLOTHES] = BaseItem.AllItemsById[GameData.Instance.ConfigData.SocialParameters.FuneralClothesFemaleAdult];
+                    }
+                    else
+                    {
+                        baseCosmetics[CosmeticSlots.CLOTHES] = BaseItem.AllItemsById[GameData.Instance.ConfigData.SocialParameters.FuneralClothesMaleAdult];
                     }
                 }
 

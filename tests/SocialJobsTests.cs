@@ -800,6 +800,20 @@ public class SocialJobsTests
             Assert.Equal("Funeral_Speaker", tom.Location.First.Name);
             Assert.False(tom.Location.Traveling);
             Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
+
+            // The grown mourners are drawn in the adult funeral clothes and shoes for their
+            // outfit. No villager of the new game has come to like or dislike her, so each, her
+            // son too, shows indifference rather than the plain sadness of a graveyard visit.
+            T Drawn<T>(object owner, string field) => (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+            WalkingScript[] mourners = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Where(walking => funeral.Any(slot => slot.Item3.Character == walking.Character)).ToArray();
+            Assert.True(mourners.Length >= 2);
+            Assert.All(mourners.Where(walking => !walking.Character.IsKid()), walking =>
+            {
+                Dictionary<CosmeticSlots, BaseItem> worn = Drawn<Dictionary<CosmeticSlots, BaseItem>>(walking.SpriteReferences, "_oldCosmetics");
+                Assert.Equal(walking.Character.GetOutfit() == Gender.FEMALE ? social.FuneralClothesFemaleAdult : social.FuneralClothesMaleAdult, worn[CosmeticSlots.CLOTHES].Id);
+                Assert.Equal(social.FuneralShoes, worn[CosmeticSlots.SHOES].Id);
+            });
+            Assert.All(mourners, walking => Assert.True(Drawn<bool>(walking, "_graveyardMeh") && !Drawn<bool>(walking, "_graveyardSad")));
             run.RunUntil(() => tom.Location.Scene != "Section_05_Graveyard" || run.Thrown.Count > 0, 6000);
             Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
         });
