@@ -261,6 +261,7 @@ public class SocialJobsTests
         Assert.Equal("Section_01_TownHall", game._atlas.CurrentScene);
         Assert.Equal("Wedding", game.CurrentCutscene.DialogCutscene.name);
         Assert.Equal((int)Outfit.WEDDING_1, Player().GetComponent<WalkingScript>().SpriteReferences.WeddingOverride);
+        Assert.Equal((int)Outfit.WEDDING_1, UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(walking => walking.Character == ben).SpriteReferences.WeddingOverride);
         List<Tuple<Character, string>> lines = new List<Tuple<Character, string>>();
         for (int line = 0; line < 3 && game.CutsceneMode == CutsceneMode.TOTAL; line++)
         {
@@ -821,7 +822,7 @@ public class SocialJobsTests
 
     // Hazel, matched with Ben by the matchmaking letter, marries him overnight; on the wedding
     // day the player walks into the town hall, where through the wedding's hours the couple
-    // stand at their places and the guests at theirs.
+    // stand at their places in the wedding clothes and the guests at theirs.
     [Fact]
     public void OnAVillagersWeddingDayTheCoupleAndTheGuestsGoToTheTownHall()
     {
@@ -857,6 +858,7 @@ public class SocialJobsTests
                 Assert.False(slot.Item3.Character.Location.Traveling);
                 Assert.Contains(there, walking => walking.Character == slot.Item3.Character);
             });
+            Assert.All(new[] { hazel, ben }, c => Assert.Equal((int)Outfit.WEDDING_1, there.Single(walking => walking.Character == c).SpriteReferences.WeddingOverride));
         });
     }
 
