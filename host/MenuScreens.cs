@@ -141,7 +141,6 @@ public static partial class Scenes
         ("Section_01", "Section_00_Transition", new Vector3(0f, 0f, -20f), FirstSection, "Section_01_Transition"),
         (FirstSection, "Section_05_Graveyard_Transition", new Vector3(-40f, 0f, 40f), "Section_05_Graveyard", "Section_00_Transition"),
         ("Section_05_Graveyard", "Section_00_Transition", new Vector3(0f, 0f, -10f), FirstSection, "Section_05_Graveyard_Transition"),
-        (FirstSection, "Section_01_TownHall_Transition", new Vector3(40f, 0f, 40f), "Section_01_TownHall", "Section_00_Transition"),
         ("Section_01_TownHall", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),
         ("Section_01_Milliner", "Section_01_Transition", new Vector3(0f, 0f, -3f), FirstSection, "Milliner_Door"),
         ("Section_03_TentInterior", "Section_00_Transition", new Vector3(0f, 0f, -4f), FirstSection, "Square"),

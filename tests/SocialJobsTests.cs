@@ -28,6 +28,7 @@ public class SocialJobsTests
     private const long AdoptionPapers = 3378;
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
+    private const long TownHallDoor = 214;
     private const long Bed = 9001;
     private const long StrawHat = 16032;
     private const long Hoe = 9210;
@@ -821,8 +822,8 @@ public class SocialJobsTests
     }
 
     // Hazel, matched with Ben by the matchmaking letter, marries him overnight; on the wedding
-    // day the player walks into the town hall, where through the wedding's hours the couple
-    // stand at their places in the wedding clothes and the guests at theirs.
+    // day the player goes through the town hall's door, where through the wedding's hours the
+    // couple stand at their places in the wedding clothes and the guests at theirs.
     [Fact]
     public void OnAVillagersWeddingDayTheCoupleAndTheGuestsGoToTheTownHall()
     {
@@ -841,11 +842,13 @@ public class SocialJobsTests
             NextMorning(run);
 
             SocialParameters social = game.ConfigData.SocialParameters;
-            WalkInto(run, "Section_01_TownHall_Transition", "Section_01_TownHall");
+            Click(run, WorldObject(TownHallDoor), () => game._atlas.CurrentScene == "Section_01_TownHall" && !game.UnloadingScene && !game.Fading);
             Assert.NotEqual("Section_01_TownHall", hazel.Location.Scene);
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingStartTime + 1800 || run.Thrown.Count > 0, 6000);
-
             Tuple<long, long, ScheduleSlot>[] wedding = game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == ScheduleSlotType.WEDDING).ToArray();
+            // Those who come from far off arrive a while after the start.
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingStartTime && wedding.All(slot => slot.Item3.Character.Location.Scene == "Section_01_TownHall" && !slot.Item3.Character.Location.Traveling)
+                || game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingEndTime || run.Thrown.Count > 0, 6000);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < social.WeddingEndTime);
             Assert.InRange(wedding.Length - 2, social.WeddingMin, social.WeddingMax);
             Assert.Equal("Wedding_Player", wedding.Single(slot => slot.Item3.Character == hazel).Item3.Slot.Location);
             Assert.Equal("Wedding_Partner", wedding.Single(slot => slot.Item3.Character == ben).Item3.Slot.Location);
