@@ -28,6 +28,7 @@ public class SocialJobsTests
     private const long AdoptionPapers = 3378;
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
+    private const long TownHallDoor = 214;
     private const long Bed = 9001;
     private const long StrawHat = 16032;
     private const long Hoe = 9210;
@@ -261,6 +262,7 @@ public class SocialJobsTests
         Assert.Equal("Section_01_TownHall", game._atlas.CurrentScene);
         Assert.Equal("Wedding", game.CurrentCutscene.DialogCutscene.name);
         Assert.Equal((int)Outfit.WEDDING_1, Player().GetComponent<WalkingScript>().SpriteReferences.WeddingOverride);
+        Assert.Equal((int)Outfit.WEDDING_1, UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(walking => walking.Character == ben).SpriteReferences.WeddingOverride);
         List<Tuple<Character, string>> lines = new List<Tuple<Character, string>>();
         for (int line = 0; line < 3 && game.CutsceneMode == CutsceneMode.TOTAL; line++)
         {
@@ -816,6 +818,50 @@ public class SocialJobsTests
             Assert.All(mourners, walking => Assert.True(Drawn<bool>(walking, "_graveyardMeh") && !Drawn<bool>(walking, "_graveyardSad")));
             run.RunUntil(() => tom.Location.Scene != "Section_05_Graveyard" || run.Thrown.Count > 0, 6000);
             Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
+        });
+    }
+
+    // Hazel, matched with Ben by the matchmaking letter, marries him overnight; on the wedding
+    // day the player goes through the town hall's door, where through the wedding's hours the
+    // couple stand at their places in the wedding clothes and the guests at theirs.
+    [Fact]
+    public void OnAVillagersWeddingDayTheCoupleAndTheGuestsGoToTheTownHall()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Matchmaking, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+            Character hazel = bubble.Character;
+            Character ben = Villager("Ben Marsh");
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
+            Press(game.CharacterChooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Close(run, bubble);
+            RunToNextDay(run);
+            Assert.Equal(new Tuple<Character, Character>(hazel, ben), game.Weddings[game.CurrentSimulation.CurrentTime.GetTotalDay() + 1]);
+            NextMorning(run);
+
+            SocialParameters social = game.ConfigData.SocialParameters;
+            Click(run, WorldObject(TownHallDoor), () => game._atlas.CurrentScene == "Section_01_TownHall" && !game.UnloadingScene && !game.Fading);
+            Assert.NotEqual("Section_01_TownHall", hazel.Location.Scene);
+            Tuple<long, long, ScheduleSlot>[] wedding = game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == ScheduleSlotType.WEDDING).ToArray();
+            // Those who come from far off arrive a while after the start.
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingStartTime && wedding.All(slot => slot.Item3.Character.Location.Scene == "Section_01_TownHall" && !slot.Item3.Character.Location.Traveling)
+                || game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= social.WeddingEndTime || run.Thrown.Count > 0, 6000);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < social.WeddingEndTime);
+            Assert.InRange(wedding.Length - 2, social.WeddingMin, social.WeddingMax);
+            Assert.Equal("Wedding_Player", wedding.Single(slot => slot.Item3.Character == hazel).Item3.Slot.Location);
+            Assert.Equal("Wedding_Partner", wedding.Single(slot => slot.Item3.Character == ben).Item3.Slot.Location);
+            WalkingScript[] there = UnityEngine.Object.FindObjectsOfType<WalkingScript>();
+            Assert.All(wedding, slot =>
+            {
+                Assert.Equal(new Tuple<long, long>(social.WeddingStartTime, social.WeddingEndTime), new Tuple<long, long>(slot.Item1, slot.Item2));
+                Assert.Equal("Section_01_TownHall", slot.Item3.Character.Location.Scene);
+                Assert.Equal(slot.Item3.Slot.Location, slot.Item3.Character.Location.First.Name);
+                Assert.False(slot.Item3.Character.Location.Traveling);
+                Assert.Contains(there, walking => walking.Character == slot.Item3.Character);
+            });
+            Assert.All(new[] { hazel, ben }, c => Assert.Equal((int)Outfit.WEDDING_1, there.Single(walking => walking.Character == c).SpriteReferences.WeddingOverride));
         });
     }
 
