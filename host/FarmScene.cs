@@ -92,10 +92,10 @@ public static partial class Scenes
         return Prefab(building);
     }
 
-    // The doors that the world's entities are (the Milliner's, the town hall's, the cave's, the mine's, the barns'
-    // and the shed's) as their prefabs hold them: the wall the door stands in, which the player
-    // walks up to and not through, and before it (below it on screen) the box where the player
-    // who walks up into the door for a while enters it.
+    // The doors that the world's entities are (the Milliner's, the town hall's, the cave's, the
+    // mine's, the barns' and the shed's) as their prefabs hold them: the wall the door stands in,
+    // which the player walks up to and not through, and before it (below it on screen) the box
+    // where the player who walks up into the door for a while enters it.
     private static readonly long[] WalkInDoors = { 206, 214, 223, 224, BarnDoor, BigBarnDoor, ShedDoor };
 
     private static GameObject DoorPrefab(string name)

@@ -30,18 +30,20 @@ public partial class Scheduler
         {
             case 0:
             {
-                // Today's funeral comes before work: the mourners, none of them from Limbo, stand
-                // at the graveyard through its hours, and a work shift they would miss is dropped.
+                // Today's funeral comes before work: the mourners stand at the graveyard through
+                // its hours, and a work shift they would miss is dropped. They, and a wedding's
+                // guests, are of those who may go out, none of them from Limbo.
+                List<Character> goers = characters.Where(c => CanVisitStore(c) && !_limbos.Contains(c)).ToList();
                 if (gameData.Funerals.ContainsKey(_inProgressDay) && socialParameters.FuneralInfos != null && socialParameters.FuneralInfos.Length > 0)
                 {
-                    BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], characters.Where(c => CanVisitStore(c) && !_limbos.Contains(c)).ToList(), (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
+                    BookFuneral(gameData.Funerals[_inProgressDay], socialParameters.FuneralInfos[_r.Next(socialParameters.FuneralInfos.Length)], goers, (int)Between(socialParameters.MinFuneral, socialParameters.MaxFuneral));
                 }
 
                 // Today's wedding, in the same way: the couple and the guests stand at the town
                 // hall through its hours.
                 if (gameData.Weddings.ContainsKey(_inProgressDay))
                 {
-                    BookWedding(gameData.Weddings[_inProgressDay], characters.Where(c => CanVisitStore(c) && !_limbos.Contains(c)).ToList(), (int)Between(socialParameters.WeddingMin, socialParameters.WeddingMax));
+                    BookWedding(gameData.Weddings[_inProgressDay], goers, (int)Between(socialParameters.WeddingMin, socialParameters.WeddingMax));
                 }
 
                 // The Lantern Festival's participants, chosen with the day, stand at the release
