@@ -32,6 +32,7 @@ public class FarmWorkJobsTests
     private const long TurnipSeeds = 9212;
     private const long Trout = 9203;
     private const long Feed = 3319;
+    private const long WateringCan = 2501;
 
     private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
 
@@ -183,9 +184,12 @@ public class FarmWorkJobsTests
             Assert.True(shop.gameObject.activeSelf);
             Button trade = shop.TradeButton.GetComponent<Button>();
 
-            // With the pad, the player's trout is selected; right is the stock's first box, the
-            // seeds, which A puts in the basket. Seeds cost 20: ten coins do not pay for them.
+            // With the pad, the player's trout is selected; right is the watering can of the
+            // starting bag, and right again the stock's first box, the seeds, which A puts in the
+            // basket. Seeds cost 20: ten coins do not pay for them.
             Assert.Same(TradeBox(shop.SellableItems, Trout).gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(Right);
+            Assert.Same(TradeBox(shop.SellableItems, WateringCan).gameObject, EventSystem.current.currentSelectedGameObject);
             PadMove(Right);
             Assert.Same(TradeBox(shop.BuyableItems, TurnipSeeds).gameObject, EventSystem.current.currentSelectedGameObject);
             PadA(run);
@@ -198,9 +202,9 @@ public class FarmWorkJobsTests
             PadA(run);
             Assert.True(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Equal(5, game.CurrentShop.CurrentNet);
-            // Right past the trout sold and along the stock to the feed: the store sells feed from
-            // the first day, at 5.
-            for (int i = 0; i < 5; i++)
+            // Right past the can, the trout sold and along the stock to the feed: the store sells
+            // feed from the first day, at 5.
+            for (int i = 0; i < 6; i++)
             {
                 PadMove(Right);
             }
@@ -372,6 +376,197 @@ public class FarmWorkJobsTests
             Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, cow.Location.Scene);
             Press(shop.CancelButtons[0].GetComponent<Button>());
             run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    private const long MilkPail = 9217;
+    private const long MillinerDoor = 206;
+    private const long Milk = 3507;
+    private static readonly PointerEventData RightClick = new PointerEventData(null) { button = PointerEventData.InputButton.Right };
+
+    // The hotbar key of the box that holds the item (boxes one to nine, then zero).
+    private static string HotbarKey(GameData game, long itemId)
+    {
+        int box = Array.FindIndex(game.InventorySlots, slot => slot.Any(stack => stack.Item1.BaseItem.Id == itemId));
+        Assert.InRange(box, 0, 9);
+        return "<Keyboard>/" + (box + 1) % 10;
+    }
+
+    // The villager's Trade choice opens the trade screen on their stock.
+    private static Shop OpenTrade(GameRun run, string villager)
+    {
+        Press(Choice(TalkTo(run, villager), "Dialog - Trade"));
+        run.RunFrames(2);
+        Shop shop = run.Game.ShopOverlay;
+        Assert.True(shop.gameObject.activeSelf);
+        return shop;
+    }
+
+    // The trade screen's cancel closes it, and the player says goodbye to the villager.
+    private static void CloseTrade(GameRun run, Shop shop)
+    {
+        Press(shop.CancelButtons[0].GetComponent<Button>());
+        run.RunFrames(1);
+        Assert.False(shop.gameObject.activeSelf);
+        SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
+        if (bubble != null)
+        {
+            Press(bubble.CloseButton);
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() == null, 100);
+            run.RunFrames(1);
+        }
+    }
+
+    // The player picks berries at the bush this many times and sells them all (a right click on
+    // their box) at the general store, whose till pays half their price: the player's first coins.
+    private static void PickAndSellBerries(GameRun run, int picks)
+    {
+        GameData game = run.Game;
+        for (int i = 0; i < picks; i++)
+        {
+            Gather(run, WorldObject(BerryBush), 9520);
+        }
+        Assert.Equal(3 * picks, Count(game, Berries));
+        Shop shop = OpenTrade(run, "Ben Marsh");
+        Assert.Equal("500", shop.ShopCoins.text);
+        TradeBox(shop.SellableItems, Berries).OnPointerClick(RightClick);
+        Assert.Equal(-15 * picks, game.CurrentShop.CurrentNet);
+        Press(shop.TradeButton.GetComponent<Button>());
+        Assert.Equal(15 * picks, Coins(game));
+        Assert.Equal(0, Count(game, Berries));
+        Assert.Equal((500 - 15 * picks).ToString(), shop.ShopCoins.text);
+        CloseTrade(run, shop);
+    }
+
+    // With nothing but the new game's bag, the player earns the coins for a tool: berries sold at
+    // the general store buy the blacksmith's milk pail, which milks the cow the next morning.
+    [Fact]
+    public void BerriesSoldAtTheStoreBuyTheBlacksmithsMilkPailWhichMilksTheCow()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Assert.Equal(0, Coins(game));
+            PickAndSellBerries(run, 4);
+
+            Shop shop = OpenTrade(run, "Cora Flint");
+            TradeBox(shop.BuyableItems, MilkPail).OnPointerClick(LeftClick);
+            Assert.Equal(60, game.CurrentShop.CurrentNet);
+            Press(shop.TradeButton.GetComponent<Button>());
+            Assert.Equal(0, Coins(game));
+            Assert.Equal(1, Count(game, MilkPail));
+            CloseTrade(run, shop);
+
+            WalkingScript animal = Cow(run, out Character cow);
+            NextMorning(run);
+            Press(HotbarKey(game, MilkPail));
+            run.RunFrames(1);
+            Assert.Equal(MilkPail, game.GetEquippedItem().BaseItem.Id);
+            ClickAnimal(run, animal);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask != null || run.Thrown.Count > 0, 100);
+            Assert.Equal(7004, game.PlayerCharacter.CurrentTask.BaseTask.Id);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            Assert.Equal(1, Count(game, Milk));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // With taxes on (hunger and energy off in the gameplay options), the player sells berries for
+    // coins; at the second week's start the mayor asks for the first tax, which the player pays
+    // him from them.
+    [Fact]
+    public void BerriesSoldAtTheStorePayTheMayorsFirstTax()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+            Press("<Keyboard>/escape");
+            run.RunFrames(1);
+            MainMenu menu = game.MainMenu;
+            Scenes.Press(menu.ButtonListParent, "Options");
+            run.RunFrames(1);
+            Press(menu.OptionsMenu.TabButtons[0]);
+            run.RunFrames(2);
+            GameplayMenu gameplay = menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
+            gameplay.HungerDropdown.value = 1;
+            gameplay.EnergyDropdown.value = 1;
+            Press(menu.OptionsMenu.CloseButtons[0]);
+            run.RunFrames(1);
+            Press("<Keyboard>/escape");
+            run.RunFrames(1);
+            Assert.True(game.HungerOff);
+            Assert.False(game.TaxesOff);
+            Assert.False(game.MenuOpen);
+
+            PickAndSellBerries(run, 10);
+            long firstDay = game.CurrentSimulation.CurrentTime.GetTotalDay();
+            do
+            {
+                RunToNextDay(run);
+            }
+            while (game.CurrentSimulation.CurrentTime.GetDay() != 0 && run.Thrown.Count == 0);
+            Assert.Equal(firstDay + 7, game.CurrentSimulation.CurrentTime.GetTotalDay());
+            Quest tax = Assert.Single(game.Quests, quest => quest.BaseId == 8);
+            Assert.Equal(QuestStatus.ACTIVE, tax.Status);
+            Assert.Equal(150, tax.Requirements[0].Amount);
+
+            // The mayor is in the square from nine.
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 9.5 * 3600 || run.Thrown.Count > 0, 3000);
+            SpeechBubble2 bubble = TalkTo(run, "Walter Hale");
+            Press(Choice(bubble, "Dialog - Turn in Quest"));
+            Press(bubble.CloseButton);
+            Assert.Equal(QuestStatus.COMPLETED, tax.Status);
+            Assert.Equal(0, Coins(game));
+            Assert.False(game.GameOver);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The day's stock that the night makes from each profession's data holds the coins that its
+    // till pays the player with, and what its trade sells: each seller's trade screen shows it.
+    [Fact]
+    public void EachShopsDailyStockHoldsCoinsAndTheGoodsOfItsTrade()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            NextMorning(run);
+            Assert.All(new[] { "Farmer", "Shopkeeper", "Blacksmith", "Fisher", "Doctor", "Butcher", "Mayor", "Witch", "Sawmill", "Tailor" }, name =>
+                Assert.Equal(500, Count(game.ProfessionData.Single(kvp => kvp.Key.ProfessionName == name).Value.Inventory, GameData.Coin.BaseItem)));
+            Dictionary<StaticItem, int> tailorStock = game.ProfessionData.Single(kvp => kvp.Key.name == "Tailor").Value.Inventory;
+            // The tailor's dye rows offer each dye she stocks.
+            Assert.All(GameData.CosmeticInks.Where(ink => ink != InkType.NONE), ink => Assert.True(Count(tailorStock, GameData.InkToItem[ink]) > 0, ink + " is not stocked"));
+
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 9.5 * 3600 || run.Thrown.Count > 0, 3000);
+            (string Seller, long[] Goods)[] sellers =
+            {
+                ("Ben Marsh", new long[] { 9600, 9601, 9603, 43, 9801, 9802, 9805 }),
+                ("Cora Flint", new long[] { 2501, MilkPail, Lantern, 25283, 2524, 9202 }),
+                ("Edgar Rickett", new long[] { 9214, 9215 }),
+                ("Walter Hale", new long[] { 3378, 4718 }),
+                ("Agnes Bramble", new long[] { 4413 }),
+            };
+            foreach ((string seller, long[] goods) in sellers)
+            {
+                Shop shop = OpenTrade(run, seller);
+                long[] shown = shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().Where(box => box.StaticItem != null).Select(box => box.StaticItem.BaseItem.Id).ToArray();
+                Assert.All(goods, item => Assert.Contains(item, shown));
+                Assert.Equal("500", shop.ShopCoins.text);
+                CloseTrade(run, shop);
+            }
+
+            // The tailor trades in her shop.
+            Click(WorldObject(MillinerDoor));
+            run.RunUntil(() => Loaded(run, "Section_01_Milliner") || run.Thrown.Count > 0, 600);
+            Shop tailor = OpenTrade(run, "Mabel Thimble");
+            long[] tailorShown = tailor.BuyableItems.GetComponentsInChildren<TradeItemBox>().Where(box => box.StaticItem != null).Select(box => box.StaticItem.BaseItem.Id).ToArray();
+            Assert.Contains(9602L, tailorShown);
+            Assert.Contains(4717L, tailorShown);
+            Assert.Equal("500", tailor.ShopCoins.text);
+            CloseTrade(run, tailor);
             Assert.Empty(run.Thrown);
         }
     }

@@ -39,7 +39,7 @@ public class FarmingJobsTests
     }
 
     [Fact]
-    public void ATilledPlantedAndWateredFarmTileGrowsATurnipThatIsHarvestedIntoTheBag()
+    public void AFarmTileTilledWithTheStartingHoePlantedAndWateredGrowsATurnipThatIsHarvestedIntoTheBag()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -48,9 +48,11 @@ public class FarmingJobsTests
             // player starts: cells two units wide, the player aiming at the first one.
             Entity tile = game.CurrentSimulation.Plots.Single(plot => plot.Base.Name == "Farm Plot").Entities[0][0];
             Assert.True(game.EntityToInteractable.ContainsKey(tile));
-            Give(run, Hoe, 1);
+            // The new game's bag holds the starting tools, the hoe and the watering can, in the
+            // hotbar's last two boxes (keys 9 and 0); the seeds go in the first.
+            Assert.Equal(Hoe, game.InventorySlots[8].Single().Item1.BaseItem.Id);
+            Assert.Equal(WateringCan, game.InventorySlots[9].Single().Item1.BaseItem.Id);
             Give(run, TurnipSeeds, 3);
-            Give(run, WateringCan, 1);
             UsePad(run);
             // The HUD over play: the clock and the date read the game's time, the coins and the
             // energy bar the player's.
@@ -63,17 +65,17 @@ public class FarmingJobsTests
             float rested = energy.rect.width;
             long restedEnergy = game.PlayerCharacter.GetStat("Energy");
 
-            Work(run, "<Keyboard>/1", () => tile.EntityState.Status["Hoed"] == 1);
+            Work(run, "<Keyboard>/9", () => tile.EntityState.Status["Hoed"] == 1);
             // The work tired the player, and the bar shows it.
             Assert.True(energy.rect.width < rested);
             Assert.Equal(rested * game.PlayerCharacter.GetStat("Energy") / restedEnergy, energy.rect.width, 1);
-            Work(run, "<Keyboard>/2", () => tile.EntityState.Status["Produce"] == Turnip);
+            Work(run, "<Keyboard>/1", () => tile.EntityState.Status["Produce"] == Turnip);
             Assert.Equal(2, Count(game, TurnipSeeds));
             // In dry soil the seed does not grow: fifteen minutes later nothing has changed.
             run.RunFrames(45);
             Assert.Equal(0, tile.EntityState.Status["Growth"]);
             Assert.Equal(0, tile.EntityState.Status["Ripe"]);
-            Work(run, "<Keyboard>/3", () => tile.EntityState.Status["Water"] > 0);
+            Work(run, "<Keyboard>/0", () => tile.EntityState.Status["Water"] > 0);
             Assert.Equal(1, Count(game, Hoe));
             Assert.Equal(1, Count(game, WateringCan));
 
@@ -81,7 +83,7 @@ public class FarmingJobsTests
             // and the tile is harvested.
             run.RunUntil(() => tile.EntityState.Status["Ripe"] == 1 || run.Thrown.Count > 0, 200);
             Assert.Equal(1, tile.EntityState.Status["Ripe"]);
-            Work(run, "<Keyboard>/3", () => Count(game, Turnip) == 1);
+            Work(run, "<Keyboard>/0", () => Count(game, Turnip) == 1);
             Assert.Null(game.GetEquippedItem());
             Assert.Equal(0, tile.EntityState.Status["Produce"]);
             Assert.Equal(1, tile.EntityState.Status["Hoed"]);
@@ -308,6 +310,71 @@ public class FarmingJobsTests
             Assert.Null(cow.Owner);
             Assert.False(screen.gameObject.activeSelf);
             run.RunFrames(1);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    private const long RottenFood = 24061;
+
+    // The catch that the answered bite has drawn (the reeling game's fish).
+    private static long Caught(GameData game)
+    {
+        return (long)typeof(GameData).GetField("_caught", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game);
+    }
+
+    // The player casts at the pond, answers the bite and sees what it is, and leaves the stick
+    // alone: the catch swims off the line, and the reeling game closes.
+    private static long CastAndLetGo(GameRun run, GameData game)
+    {
+        Click(run, PublicFishingSpot(), () => game.PlayerCharacter.CurrentTask != null);
+        AnswerBite(run, game);
+        long caught = Caught(game);
+        run.RunUntil(() => !game.FishingOverlay.gameObject.activeSelf && game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 300);
+        Assert.False(game.FishingOverlay.gameObject.activeSelf);
+        Assert.Null(game.PlayerCharacter.CurrentTask);
+        return caught;
+    }
+
+    // At night the pond's bites are trout or rotten food; with the worm lure on, the junk keeps
+    // off the hook and only trout bite.
+    [Fact]
+    public void AtNightTheWormLureKeepsTheJunkOffTheHookAndOnlyTroutBite()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, FishingRod, 1);
+            Give(run, WormLure, 1);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 20 * 3600 + 300 || run.Thrown.Count > 0, 6000);
+            ClickGround(PublicFishingSpot().transform.position + new Vector3(0f, 0f, 3f));
+            run.RunUntil(() => game.PlayerWaterSpot != null || run.Thrown.Count > 0, 300);
+            Press("<Keyboard>/1");
+            run.RunFrames(1);
+            Assert.Equal(FishingRod, game.GetEquippedItem().BaseItem.Id);
+
+            // With no lure, rotten food bites as often as trout.
+            List<long> bites = new List<long>();
+            while (bites.Count < 20 && !bites.Contains(RottenFood) && run.Thrown.Count == 0)
+            {
+                bites.Add(CastAndLetGo(run, game));
+            }
+            Assert.Contains(RottenFood, bites);
+
+            // The family tab's lure picker puts the worm lure on.
+            Press("<Keyboard>/f");
+            run.RunFrames(2);
+            FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Press(family.LureButton);
+            run.RunFrames(1);
+            game.ItemChooser.Boxes.Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == WormLure).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.Equal(WormLure, game.PlayerCharacter.GetStat("Lure"));
+            Press("<Keyboard>/f");
+            run.RunFrames(1);
+            Assert.False(game.MenuOpen);
+            for (int i = 0; i < 10; i++)
+            {
+                Assert.Equal(Trout, CastAndLetGo(run, game));
+            }
             Assert.Empty(run.Thrown);
         }
     }

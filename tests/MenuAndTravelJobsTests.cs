@@ -87,13 +87,13 @@ public class MenuAndTravelJobsTests
             Assert.Equal(1f, Time.timeScale);
 
             // The mouse wheel steps the hotbar down to the bag's next row (empty), the pad's d-pad
-            // up steps it back.
+            // up steps it back (the wheat, and the starting hoe and watering can).
             Press("<Mouse>/scroll/down");
             run.RunFrames(1);
             Assert.Equal(0, game.InventorySlots.Take(10).Sum(SlotCount));
             Press("<Gamepad>/dpad/up");
             run.RunFrames(1);
-            Assert.Equal(3 - carried, game.InventorySlots.Take(10).Sum(SlotCount));
+            Assert.Equal(3 - carried + 2, game.InventorySlots.Take(10).Sum(SlotCount));
 
             // Key 2 picks the second hotbar box.
             Press("<Keyboard>/2");
@@ -138,8 +138,9 @@ public class MenuAndTravelJobsTests
                 Assert.True(Vector2.Dot(moved, way) > 0.9f * moved.magnitude && moved.magnitude > 10f, control + " moved the player " + moved + " on screen");
             }
 
-            // More kinds than a row holds all go into the bag, past its first row.
-            long[] kinds = { 9202, 9203, 9204, 9205, 9210, 9212, 9213, 9214, 9215, 9217, 9218 };
+            // More kinds than a row holds all go into the bag, past its first row (which holds the
+            // starting hoe and watering can).
+            long[] kinds = { 9202, 9203, 9204, 9205, 9510, 9212, 9213, 9214, 9215, 9217, 9218 };
             foreach (long kind in kinds)
             {
                 Give(run, kind, 1);
@@ -228,7 +229,8 @@ public class MenuAndTravelJobsTests
             Press(screen.TakeAllButton);
             Assert.Equal(5, Count(game, Wheat));
             Assert.True(!chest.EntityState.Inventory.ContainsKey(0) || chest.EntityState.Inventory[0].Count == 0);
-            Assert.Equal(5, game.InventorySlots.Sum(SlotCount));
+            // The bag holds the wheat and the starting hoe and watering can.
+            Assert.Equal(5 + 2, game.InventorySlots.Sum(SlotCount));
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(screen.gameObject.activeSelf);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -413,5 +414,49 @@ public class ProgressJobsTests
     {
         long start = run.Game.CurrentSimulation.CurrentTime.CurrentTime;
         run.RunUntil(() => run.Game.CurrentSimulation.CurrentTime.CurrentTime > start, 300);
+    }
+
+    // The crafting contest's pieces, and the blueprints that make them.
+    private static readonly long[] ContestPieces = { 16360, 16361, 16362, 16363, 16364, 16365 };
+    private static readonly long[] ContestBlueprints = { 16370, 16371, 16372, 16373, 16374, 16375 };
+
+    // A level-up teaches its reward: five villagers talked to twice each (ten experience a talk)
+    // bring the social skill to its first level, and the next morning the skill-up dialog shows
+    // the blueprint of one of the crafting contest's pieces, which the player now knows.
+    [Fact]
+    public void TalksThatBringASkillToItsFirstLevelTeachAContestPiecesBlueprintTheNextMorning()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Assert.DoesNotContain(game.CurrentSimulation.KnownBlueprints, blueprint => ContestBlueprints.Contains(blueprint));
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 9.5 * 3600 || run.Thrown.Count > 0, 3000);
+            foreach (string name in new[] { "Ben Marsh", "Cora Flint", "Walter Hale", "Silas Crane", "Ivy Birch" })
+            {
+                SpeechBubble2 bubble = TalkTo(run, name);
+                Press(Choice(bubble, "Dialog - Talk"));
+                Press(Choice(bubble, "Dialog - Talk"));
+                run.RunFrames(1);
+                Press(bubble.CloseButton);
+                Press(bubble.DialogContinueButton);
+                run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() == null, 100);
+                run.RunFrames(1);
+            }
+            Assert.Equal(100, game.PlayerCharacter.GetSkill("Social"));
+
+            SkillUpDialog skillUp = game.SkillUpDialog;
+            RunToNextDay(run);
+            run.RunUntil(() => skillUp.gameObject.activeSelf || run.Thrown.Count > 0, 3000);
+            Assert.True(skillUp.gameObject.activeSelf);
+            Assert.True(skillUp.DefaultDialog.activeSelf);
+            Assert.True(skillUp.RecipeBox.gameObject.activeSelf);
+            long piece = skillUp.RecipeBox.StaticItem.BaseItem.Id;
+            Assert.Contains(piece, ContestPieces);
+            Assert.Contains(ContestBlueprints[Array.IndexOf(ContestPieces, piece)], game.CurrentSimulation.KnownBlueprints);
+            run.RunFrames(1);
+            Press(skillUp.ConfirmButton);
+            Assert.False(skillUp.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
+        }
     }
 }

@@ -510,12 +510,11 @@ public class SocialJobsTests
             Plot plot = game.CurrentSimulation.Plots.Single(p => p.Base.Name == "Farm Plot");
             Entity planted = plot.Entities[0][0];
             Entity bare = plot.Entities[0][1];
-            Give(run, Hoe, 1);
+            // The hoe and the can are the starting bag's, in the hotbar's last two boxes.
             Give(run, TurnipSeeds, 3);
-            Give(run, WateringCan, 1);
             UsePad(run);
-            Work(run, "<Keyboard>/1", () => planted.EntityState.Status["Hoed"] == 1);
-            Work(run, "<Keyboard>/2", () => planted.EntityState.Status["Produce"] == Turnip);
+            Work(run, "<Keyboard>/9", () => planted.EntityState.Status["Hoed"] == 1);
+            Work(run, "<Keyboard>/1", () => planted.EntityState.Status["Produce"] == Turnip);
 
             Character pip = Adopt(run);
             Profession farmhand = game.ConfigData.SocialParameters.Farmhand;
