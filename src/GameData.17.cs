@@ -21,7 +21,7 @@ public partial class GameData : MonoBehaviour
     {
         // A character counts as immune with a positive "Soapy" stat, or when the item gifted to it
         // has id 4709 or carries the "Soap" tag.
-        return (c.GetStat("Soapy") > 0) || (ItemGifted.ContainsKey(c) && (ItemGifted[c].Id == 4709 || (ItemGifted[c].Tags != null && ItemGifted[c].Tags.Contains("Soap"))));
+        return (c.GetStat("Soapy", 0) > 0) || (ItemGifted.ContainsKey(c) && (ItemGifted[c].Id == 4709 || (ItemGifted[c].Tags != null && ItemGifted[c].Tags.Contains("Soap"))));
     }
 
     /// <summary>

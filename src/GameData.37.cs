@@ -266,9 +266,13 @@ public partial class GameData : MonoBehaviour
                 _atlas.DestinationsBySceneAndName[bakedScene.Scene][destinations[i].Name] = destinations[i];
                 // DestinationIds index the other locations of the same baked scene.
                 _atlas.LocalDistances[destinations[i]] = new Dictionary<UnityDestination, float>();
+                // The pool distances (what the night's contact tracing measures people apart by)
+                // are these same baked distances, a location being 0 from itself.
+                _atlas.PoolDistances[destinations[i]] = new Dictionary<UnityDestination, Tuple<float, UnityDestination[]>> { { destinations[i], new Tuple<float, UnityDestination[]>(0f, new UnityDestination[0]) } };
                 for (int j = 0; location.DestinationIds != null && j < location.DestinationIds.Length; j++)
                 {
                     _atlas.LocalDistances[destinations[i]][destinations[location.DestinationIds[j]]] = location.Distances[j];
+                    _atlas.PoolDistances[destinations[i]][destinations[location.DestinationIds[j]]] = new Tuple<float, UnityDestination[]>(location.Distances[j], new[] { destinations[location.DestinationIds[j]] });
                 }
                 if (location.EntityIds != null && location.EntityIds.Length > 0)
                 {

@@ -227,6 +227,27 @@ public static class JobSteps
         Assert.False(run.Game.MenuOpen);
     }
 
+    // The player turns illness off in the pause menu's gameplay options, as one whose errand
+    // would be upset by a cold (a test that must find the player well on a given day).
+    public static void TurnIllnessOff(GameRun run)
+    {
+        run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
+        Press("<Keyboard>/escape");
+        run.RunFrames(1);
+        MainMenu menu = run.Game.MainMenu;
+        Scenes.Press(menu.ButtonListParent, "Options");
+        run.RunFrames(1);
+        Press(menu.OptionsMenu.TabButtons[0]);
+        run.RunFrames(2);
+        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().DiseasesDropdown.value = 2;
+        Press(menu.OptionsMenu.CloseButtons[0]);
+        run.RunFrames(1);
+        Press("<Keyboard>/escape");
+        run.RunFrames(1);
+        Assert.Equal(DiseasesMode.OFF, run.Game.DiseasesMode);
+        Assert.False(run.Game.MenuOpen);
+    }
+
     public static void Give(GameData game, long itemId, int count)
     {
         game.AddToPlayerInventory(new Tuple<StaticItem, int>(new StaticItem(BaseItem.AllItemsById[itemId]), count));

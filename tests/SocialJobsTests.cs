@@ -698,6 +698,8 @@ public class SocialJobsTests
     {
         Play((run, game) =>
         {
+            // A cold caught overnight would bring Diagnose to the bubble.
+            TurnIllnessOff(run);
             DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
             NextMorning(run);
             Give(run, GameData.Coin.BaseItem.Id, 50);
@@ -916,6 +918,131 @@ public class SocialJobsTests
             Assert.True(game.GameOverOverlay.activeSelf);
             Assert.True(game.GameOver);
             Assert.False(game.DeathDialog.gameObject.activeSelf);
+        });
+    }
+
+    // Whether the two sleep within ten paces of each other, the reach within which the night
+    // counts the ill as meeting those near them: their houses' beds, as the world places them.
+    private static bool SleepBeside(GameData game, Character one, Character other)
+    {
+        House first = game.CharacterToHouses[one];
+        House second = game.CharacterToHouses[other];
+        return first.BedScene == second.BedScene && Vector3.Distance(game._atlas.DestinationsBySceneAndName[first.BedScene][first.BedLocation].Position, game._atlas.DestinationsBySceneAndName[second.BedScene][second.BedLocation].Position) < 10f;
+    }
+
+    private static bool Ill(GameData game, Character character)
+    {
+        return game.Diseases.Any(d => d.Character == character);
+    }
+
+    // The player sleeps each night until they wake with an illness.
+    private static void SleepUntilThePlayerIsIll(GameRun run)
+    {
+        GameData game = run.Game;
+        for (int night = 0; night < 200 && !Ill(game, game.PlayerCharacter); night++)
+        {
+            SleepTheNight(run);
+            Assert.Empty(run.Thrown);
+        }
+        Assert.True(Ill(game, game.PlayerCharacter));
+    }
+
+    // I1: night after night a villager falls ill by the day's roll (on a night when none of the
+    // ill slept beside them), and one who sleeps beside them catches the cold from them.
+    [Fact]
+    public void AVillagerFallsIllByTheDailyRollAndOneSleepingBesideThemCatchesIt()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            List<Character> byTheRoll = new List<Character>();
+            Tuple<Character, Character> caught = null;
+            for (int night = 0; night < 200 && caught == null; night++)
+            {
+                Character[] before = game.Diseases.Select(d => d.Character).ToArray();
+                SleepTheNight(run);
+                Assert.Empty(run.Thrown);
+                foreach (Character fell in game.Diseases.Select(d => d.Character).Except(before).Where(c => c != game.PlayerCharacter))
+                {
+                    Character from = byTheRoll.FirstOrDefault(c => before.Contains(c) && SleepBeside(game, c, fell));
+                    if (from != null)
+                    {
+                        caught = new Tuple<Character, Character>(from, fell);
+                    }
+                    else if (!before.Any(c => SleepBeside(game, c, fell)))
+                    {
+                        byTheRoll.Add(fell);
+                    }
+                }
+            }
+            Assert.NotNull(caught);
+            Assert.Equal("Cold", game.Diseases.First(d => d.Character == caught.Item2).Disease.Name);
+        });
+    }
+
+    // I2: the player who wakes ill is offered Diagnose by the journeyman doctor, greyed while
+    // the fee is more than their coins; with the fee it is paid, the doctor tells the cold, and
+    // Diagnose is not offered again.
+    [Fact]
+    public void TheIllPlayerIsDiagnosedByTheJourneymanDoctorForTheFeeOnce()
+    {
+        Play((run, game) =>
+        {
+            DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
+            TurnHungerOff(run);
+            SleepUntilThePlayerIsIll(run);
+            string journeyman = game.ProfessionData.Single(kvp => kvp.Key.ProfessionName == "Doctor").Value.CharacterData.Single(kvp => kvp.Value.Ranking == ProfessionRanking.WORKER).Key.FullName;
+
+            Assert.True(Coins(game) < diseases.DiagnoseCost);
+            SpeechBubble2 bubble = TalkTo(run, journeyman);
+            Assert.Equal("Diagnose (10 coins)", FindChoice(bubble, "Diagnose").GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.False(FindChoice(bubble, "Diagnose").interactable);
+            Close(run, bubble);
+
+            int coins = Coins(game);
+            Give(run, GameData.Coin.BaseItem.Id, diseases.DiagnoseCost);
+            bubble = TalkTo(run, journeyman);
+            Press(FindChoice(bubble, "Diagnose"));
+            run.RunFrames(1);
+            Assert.Equal(coins, Coins(game));
+            Assert.Equal("You have a cold. Rest in bed and it will pass.", bubble.DialogText.text);
+            Assert.True(game.Diseases.Single(d => d.Character == game.PlayerCharacter).Known);
+            Assert.Null(FindChoice(bubble, "Diagnose"));
+        });
+    }
+
+    // I3: the orphan taken in is inoculated by the doctor at the player's asking, and sleeps
+    // beside the player through the nights the player is ill without catching it (uninoculated,
+    // each such night gives it about an even chance of the cold).
+    [Fact]
+    public void AVillagerInoculatedByTheDoctorDoesNotCatchTheColdFromTheIllPlayerBesideThem()
+    {
+        Play((run, game) =>
+        {
+            DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
+            TurnHungerOff(run);
+            Character pip = Adopt(run);
+            Give(run, GameData.Coin.BaseItem.Id, diseases.InnoculateCost);
+            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+            Press(FindChoice(bubble, "Inoculate"));
+            run.RunFrames(1);
+            Press(game.CharacterChooser.CharacterPrefabs[pip].Item2.Button);
+            run.RunFrames(1);
+            Assert.Equal(1, pip.GetStat("Immune" + diseases.InnoculateId));
+            Close(run, bubble);
+            Assert.True(SleepBeside(game, pip, game.PlayerCharacter));
+
+            // The player is ill two nights at least (the first day that may cure them is the
+            // second), and may be for more.
+            SleepUntilThePlayerIsIll(run);
+            int nights = 0;
+            for (; nights < 10 && Ill(game, game.PlayerCharacter); nights++)
+            {
+                SleepTheNight(run);
+                Assert.Empty(run.Thrown);
+                Assert.False(Ill(game, pip));
+            }
+            Assert.True(nights >= 2);
         });
     }
 }
