@@ -947,36 +947,33 @@ public class SocialJobsTests
         Assert.True(Ill(game, game.PlayerCharacter));
     }
 
-    // I1: night after night a villager falls ill by the day's roll (on a night when none of the
-    // ill slept beside them), and one who sleeps beside them catches the cold from them.
+    // I1: a villager falls ill by the day's roll (the first of the game, with nobody ill to
+    // catch it from), and night after night one who sleeps beside one who is ill catches it from
+    // them. The roll makes at most one ill a night, and after those who caught it that night (the
+    // ill's list holds them in that order): one who fell ill before another that night caught it.
     [Fact]
     public void AVillagerFallsIllByTheDailyRollAndOneSleepingBesideThemCatchesIt()
     {
         Play((run, game) =>
         {
             TurnHungerOff(run);
-            List<Character> byTheRoll = new List<Character>();
-            Tuple<Character, Character> caught = null;
-            for (int night = 0; night < 200 && caught == null; night++)
+            Character byTheRoll = null;
+            Character caught = null;
+            for (int night = 0; night < 200 && (byTheRoll == null || caught == null); night++)
             {
                 Character[] before = game.Diseases.Select(d => d.Character).ToArray();
                 SleepTheNight(run);
                 Assert.Empty(run.Thrown);
-                foreach (Character fell in game.Diseases.Select(d => d.Character).Except(before).Where(c => c != game.PlayerCharacter))
+                Character[] fell = game.Diseases.Select(d => d.Character).Where(c => !before.Contains(c)).ToArray();
+                if (byTheRoll == null && before.Length == 0)
                 {
-                    Character from = byTheRoll.FirstOrDefault(c => before.Contains(c) && SleepBeside(game, c, fell));
-                    if (from != null)
-                    {
-                        caught = new Tuple<Character, Character>(from, fell);
-                    }
-                    else if (!before.Any(c => SleepBeside(game, c, fell)))
-                    {
-                        byTheRoll.Add(fell);
-                    }
+                    byTheRoll = fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff);
                 }
+                caught = caught ?? fell.Take(fell.Length - 1).FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff && before.Any(ill => SleepBeside(game, ill, c)));
             }
+            Assert.NotNull(byTheRoll);
             Assert.NotNull(caught);
-            Assert.Equal("Cold", game.Diseases.First(d => d.Character == caught.Item2).Disease.Name);
+            Assert.Equal("Cold", game.Diseases.First(d => d.Character == caught).Disease.Name);
         });
     }
 
