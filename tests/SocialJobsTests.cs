@@ -1010,7 +1010,7 @@ public class SocialJobsTests
 
     // I3: the orphan taken in is inoculated by the doctor at the player's asking, and sleeps
     // beside the player through the nights the player is ill without catching it (uninoculated,
-    // each such night gives it about an even chance of the cold).
+    // it catches it on most such nights).
     [Fact]
     public void AVillagerInoculatedByTheDoctorDoesNotCatchTheColdFromTheIllPlayerBesideThem()
     {
