@@ -164,6 +164,46 @@ public class FarmWorkJobsTests
         return Count(game, GameData.Coin.BaseItem.Id);
     }
 
+    // The doctor keeps no shop, yet the next morning Trade with her lists her own day's stock:
+    // the grown villagers' bread.
+    [Fact]
+    public void TradeWithAVillagerWhoKeepsNoShopListsTheirOwnStock()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            NextMorning(run);
+            Press(Choice(TalkTo(run, "Hazel Moss"), "Dialog - Trade"));
+            run.RunFrames(2);
+            Shop shop = game.ShopOverlay;
+            Assert.True(shop.gameObject.activeSelf);
+            TradeItemBox bread = TradeBox(shop.BuyableItems, Bread);
+            Assert.Equal("1", bread.QuantityText.text);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // With the pad, Trade with the shopkeeper selects the player's wheat; A puts one of the two
+    // in the basket, and the hover shows the one left with its tag line: the wheat's kind.
+    [Fact]
+    public void AnItemsHoverShowsItsTagLine()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Wheat, 2);
+            UsePad(run);
+            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            run.RunFrames(2);
+            Assert.Same(TradeBox(game.ShopOverlay.SellableItems, Wheat).gameObject, EventSystem.current.currentSelectedGameObject);
+            PadA(run);
+            Assert.True(game.ItemInfoHover.gameObject.activeSelf);
+            Assert.Equal("Wheat", game.ItemInfoHover.Title.text);
+            Assert.Equal("Crop", game.ItemInfoHover.Tags.text);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void TradingWithTheShopkeeperBuysHisStockOnceThePlayersGoodsPayForIt()
     {

@@ -493,6 +493,23 @@ public class SocialJobsTests
         });
     }
 
+    // The adopted boy is the player's son: the family tab names the relation on his page.
+    [Fact]
+    public void TheFamilyTabNamesTheAdoptedBoyTheSon()
+    {
+        Play((run, game) =>
+        {
+            Character pip = Adopt(run);
+            Press("<Keyboard>/f");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+            Press(tab.Members[1].Button);
+            Assert.Same(pip, tab.DetailCharacter);
+            Assert.Equal("Son", tab.Relation.text);
+        });
+    }
+
     // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day;
     // the villagers tab shows the housemate among the villagers met; a farmhand's farm tasks are
     // switched on and off there, and the farmhand does those left on in its hours, on the
@@ -741,9 +758,9 @@ public class SocialJobsTests
 
     // The shopkeeper and the head doctor dead of the death cake leave the shop to the doctor's
     // journeyman, and the doctor's place open; the next boat (the Bake-Off's day) brings a new
-    // villager whom the game makes for it, who from the next morning walks through the day that
-    // the schedule gives them: at ten they are at their work's place in the square, where the
-    // player finds them.
+    // grown villager whom the game makes for it (the children born in the village meanwhile are
+    // no newcomers), who from the next morning walks through the day that the schedule gives
+    // them: at ten they are at their work's place in the square, where the player finds them.
     [Fact]
     public void TheVillagerWhomTheBoatBringsAfterADeathGoesAboutTheirDayFromTheNextMorning()
     {
@@ -760,7 +777,7 @@ public class SocialJobsTests
             }
 
             FestivalJobsTests.RunToDayOfYear(run, 34);
-            Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c));
+            Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c) && c.IsAdult());
             FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
             ScheduleSlot work = game.Scheduler.Schedule[made].Single(slot => slot.Item1 <= 10 * 3600 && 10 * 3600 < slot.Item2).Item3;
             Assert.Equal(ScheduleSlotType.PROFESSION, work.Type);
@@ -862,6 +879,50 @@ public class SocialJobsTests
                 Assert.Contains(there, walking => walking.Character == slot.Item3.Character);
             });
             Assert.All(new[] { hazel, ben }, c => Assert.Equal((int)Outfit.WEDDING_1, there.Single(walking => walking.Character == c).SpriteReferences.WeddingOverride));
+        });
+    }
+
+    // Hazel, matched with Ben by the matchmaking letter, marries him; the couple, in his house,
+    // have a baby: one of them is pregnant one morning, and three nights later the baby is born
+    // into their family and their house.
+    [Fact]
+    public void AMarriedVillagerCoupleHasABaby()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.NeedsOff(run);
+            Give(run, Matchmaking, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+            Character hazel = bubble.Character;
+            Character ben = Villager("Ben Marsh");
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
+            Press(game.CharacterChooser.CharacterPrefabs[ben].Item2.Button);
+            run.RunFrames(1);
+            Close(run, bubble);
+
+            Character pregnant = null;
+            for (int day = 0; day < 30 && pregnant == null; day++)
+            {
+                RunToNextDay(run);
+                pregnant = new[] { hazel, ben }.FirstOrDefault(c => c.HasStat("Pregnant"));
+            }
+            Assert.Empty(run.Thrown);
+            Assert.NotNull(pregnant);
+            Assert.Equal(3, pregnant.GetStat("Pregnant"));
+            Assert.DoesNotContain(game.Family[hazel], relation => relation.Item2 == "Child");
+
+            for (int night = 0; night < 3; night++)
+            {
+                RunToNextDay(run);
+            }
+            Assert.Empty(run.Thrown);
+            Assert.False(pregnant.HasStat("Pregnant"));
+            Character baby = Assert.Single(game.Family[hazel], relation => relation.Item2 == "Child").Item1;
+            Assert.True(baby.IsBaby());
+            Assert.Contains(baby, game.CurrentSimulation.Characters);
+            Assert.Contains(new Tuple<Character, string>(baby, "Child"), game.Family[ben]);
+            Assert.Contains(new Tuple<Character, string>(hazel, "Parent"), game.Family[baby]);
+            Assert.Same(game.CharacterToHouses[hazel], game.CharacterToHouses[baby]);
         });
     }
 

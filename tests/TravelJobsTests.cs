@@ -174,6 +174,27 @@ public class TravelJobsTests
         run.RunFrames(1);
     }
 
+    // The new game's player stands by the Square: the map key opens the map, where the player's
+    // head shows in the Square's area.
+    [Fact]
+    public void TheMapShowsThePlayersHeadInTheAreaWhereThePlayerIs()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+            Press("<Keyboard>/m");
+            run.RunFrames(2);
+            Assert.True(game.Map.gameObject.activeInHierarchy);
+            CharacterSpriteReferencesFlat head = game.Map.HeadsParent.GetComponentsInChildren<CharacterSpriteReferencesFlat>().Single(h => h.Character == game.PlayerCharacter);
+            Assert.True(head.gameObject.activeSelf);
+            MapInfo square = game.Map.MapInfos.Single(info => info.Name == "Square");
+            Vector3 at = head.transform.position - square.Rect.position;
+            Assert.True(PlayerScript.PointInPolygon(new Vector2(at.x / square.Rect.lossyScale.x, at.y / square.Rect.lossyScale.y), square.Polygon), "head at " + head.transform.position);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void ClickingTheSquareOnTheMapTakesThePlayerThereAtTheTimePromisedOnceTheyAgreeToTheTrip()
     {
