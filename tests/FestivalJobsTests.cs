@@ -215,8 +215,8 @@ public class FestivalJobsTests
             Assert.False(game.FishingBoard.gameObject.activeSelf);
 
             // Everyone booked for the party, the visitors whose work ends at four among them, is
-            // there through its hours.
-            Character[] booked = game.Scheduler.Schedule.Where(day => day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL)).Select(day => day.Key).ToArray();
+            // there through its hours (a villagers' meeting is a social slot too, elsewhere).
+            Character[] booked = game.Scheduler.Schedule.Where(day => day.Value.Any(slot => slot.Item3.Type == ScheduleSlotType.SOCIAL && slot.Item3.Slot.Location == "Fishing_Party")).Select(day => day.Key).ToArray();
             foreach (long timeOfDay in new[] { 16 * 3600 + 15 * 60, 17 * 3600 + 55 * 60 })
             {
                 RunToTimeOfDay(run, timeOfDay);

@@ -29,6 +29,7 @@ public class SocialJobsTests
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
     private const long TownHallDoor = 214;
+    private const long MillinerDoor = 206;
     private const long Bed = 9001;
     private const long StrawHat = 16032;
     private const long Hoe = 9210;
@@ -804,8 +805,9 @@ public class SocialJobsTests
             Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
 
             // The grown mourners are drawn in the adult funeral clothes and shoes for their
-            // outfit. No villager of the new game has come to like or dislike her, so each, her
-            // son too, shows indifference rather than the plain sadness of a graveyard visit.
+            // outfit. The new game's villagers hold plain scores for each other: none has come
+            // to like or dislike her, so her son mourns her as her kin, in sorrow, and the
+            // others show indifference.
             T Drawn<T>(object owner, string field) => (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
             WalkingScript[] mourners = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Where(walking => funeral.Any(slot => slot.Item3.Character == walking.Character)).ToArray();
             Assert.True(mourners.Length >= 2);
@@ -815,9 +817,158 @@ public class SocialJobsTests
                 Assert.Equal(walking.Character.GetOutfit() == Gender.FEMALE ? social.FuneralClothesFemaleAdult : social.FuneralClothesMaleAdult, worn[CosmeticSlots.CLOTHES].Id);
                 Assert.Equal(social.FuneralShoes, worn[CosmeticSlots.SHOES].Id);
             });
-            Assert.All(mourners, walking => Assert.True(Drawn<bool>(walking, "_graveyardMeh") && !Drawn<bool>(walking, "_graveyardSad")));
+            Assert.Contains(mourners, walking => walking.Character == tom);
+            Assert.All(mourners, walking => Assert.True(walking.Character == tom
+                ? Drawn<bool>(walking, "_graveyardSad") && !Drawn<bool>(walking, "_graveyardMeh")
+                : Drawn<bool>(walking, "_graveyardMeh") && !Drawn<bool>(walking, "_graveyardSad"), walking.Character.FullName));
             run.RunUntil(() => tom.Location.Scene != "Section_05_Graveyard" || run.Thrown.Count > 0, 6000);
             Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tom));
+        });
+    }
+
+    // The slots of today's schedule that are still to come, of this type.
+    private static List<Tuple<long, long, ScheduleSlot>> Coming(GameData game, ScheduleSlotType type)
+    {
+        long now = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
+        return game.Scheduler.Schedule.Values.SelectMany(slots => slots).Where(slot => slot.Item3.Type == type && slot.Item1 > now + 600).ToList();
+    }
+
+    // The days pass (hunger and taxes off), up to this many, until today's schedule holds what
+    // is looked for.
+    private static T DayWith<T>(GameRun run, int days, Func<T> find) where T : class
+    {
+        FestivalJobsTests.NeedsOff(run);
+        T found = null;
+        for (int day = 0; day < days && found == null; day++)
+        {
+            if (day > 0)
+            {
+                RunToNextDay(run);
+            }
+            run.RunUntil(() => !run.Game.NeedScheduleCalculate || run.Thrown.Count > 0, 100);
+            Assert.Empty(run.Thrown);
+            found = find();
+        }
+        Assert.NotNull(found);
+        return found;
+    }
+
+    // The villager walks to the slot's place and is there, no longer walking, before it ends.
+    private static void WaitThere(GameRun run, Tuple<long, long, ScheduleSlot> slot)
+    {
+        Character c = slot.Item3.Character;
+        bool There() => c.Location.First != null && c.Location.First.Name == slot.Item3.Slot.Location && c.Location.Scene == slot.Item3.Slot.Scene && !c.Location.Traveling;
+        run.RunUntil(() => There() || run.Game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= slot.Item2 || run.Thrown.Count > 0, 6000);
+        Assert.Empty(run.Thrown);
+        Assert.True(There(), c.FullName + " is at " + c.Location.First?.Name);
+        Assert.True(run.Game.CurrentSimulation.CurrentTime.GetTimeOfDay() < slot.Item2);
+    }
+
+    // Two villagers are booked for a meeting at the two places of the square's meeting group, in
+    // its hours, and walk there; the meeting is the day's social event of the kind whose range
+    // holds their compatibility, and the next morning each one's score for the other has changed
+    // by that kind's success or failure change.
+    [Fact]
+    public void TwoVillagersMeetOnTheSquareAndTheNextMorningTheirScoresForEachOtherHaveChanged()
+    {
+        Play((run, game) =>
+        {
+            SocialParameters social = game.ConfigData.SocialParameters;
+            SocialParameters.SocialLocationGroupInfo group = Assert.Single(social.SocialLocationGroups);
+            string[] places = ScheduleSlot.FindLocationGroupDestinations(group.LocationGroup).Select(place => place.Name).ToArray();
+            // A meeting of a pair who meet once today, with each one's slot.
+            Tuple<SocialEvent, Tuple<long, long, ScheduleSlot>[]> meeting = DayWith(run, 14, () =>
+            {
+                List<Tuple<long, long, ScheduleSlot>> coming = Coming(game, ScheduleSlotType.SOCIAL);
+                foreach (SocialEvent e in game.Scheduler.SocialEvents)
+                {
+                    Character[] pair = e.Characters.Select(c => c.Item1).ToArray();
+                    if (game.Scheduler.SocialEvents.Count(other => pair.All(c => other.Characters.Any(o => o.Item1 == c))) > 1)
+                    {
+                        continue;
+                    }
+                    Tuple<long, long, ScheduleSlot> first = coming.FirstOrDefault(slot => slot.Item3.Character == pair[0] && slot.Item3.Slot.Location == places[0]
+                        && coming.Any(other => other.Item3.Character == pair[1] && other.Item1 == slot.Item1 && other.Item3.Slot.Location == places[1]));
+                    if (first != null)
+                    {
+                        return Tuple.Create(e, new[] { first, coming.Single(other => other.Item3.Character == pair[1] && other.Item1 == first.Item1) });
+                    }
+                }
+                return null;
+            });
+            Character a = meeting.Item2[0].Item3.Character;
+            Character b = meeting.Item2[1].Item3.Character;
+            Assert.All(meeting.Item2, slot =>
+            {
+                Assert.Equal("Section_00", slot.Item3.Slot.Scene);
+                Assert.InRange(slot.Item1, group.StartTime, group.EndTime);
+                Assert.InRange(slot.Item2, group.StartTime, group.EndTime);
+                Assert.InRange(slot.Item2 - slot.Item1, social.MinSocialStay, social.MaxSocialStay);
+            });
+            SocialParameters.NPCSocialInteraction kind = social.NPCSocialInteractions.Single(k => k.Type == meeting.Item1.Type);
+            int compatibility = game.CalculateCompatibility(a, b);
+            Assert.InRange(compatibility, kind.MinCompatibility, kind.MaxCompatibility);
+
+            foreach (Tuple<long, long, ScheduleSlot> slot in meeting.Item2)
+            {
+                WaitThere(run, slot);
+            }
+            int ab = game.AllRelationsScore[a][b];
+            int ba = game.AllRelationsScore[b][a];
+            NextMorning(run);
+            Assert.Contains(game.AllRelationsScore[a][b] - ab, new[] { kind.SuccessChange, kind.FailureChange });
+            Assert.Contains(game.AllRelationsScore[b][a] - ba, new[] { kind.SuccessChange, kind.FailureChange });
+        });
+    }
+
+    // A villager whose work leaves part of the shop's hours free is booked at the Milliner's
+    // customer place in its opening hours, walks there, and the player going in through the
+    // door finds them there.
+    [Fact]
+    public void AVillagerVisitsTheMillinerInItsOpeningHours()
+    {
+        Play((run, game) =>
+        {
+            ShopHours.ShopHoursInfo milliner = game.ConfigData.ShopHours.All.Single(shop => shop.Name == "Milliner");
+            ShopVisitSpot spot = Assert.Single(milliner.ShopVisitSpots);
+            Tuple<long, long, ScheduleSlot> visit = DayWith(run, 28, () => Coming(game, ScheduleSlotType.VISIT_STORE).FirstOrDefault());
+            Assert.Equal(spot.VisitScene, visit.Item3.Slot.Scene);
+            Assert.Equal(spot.VisitLocation, visit.Item3.Slot.Location);
+            ShopHoursFragment hours = Assert.Single(milliner.Fragments);
+            Assert.InRange(visit.Item1, hours.Start, hours.End);
+            Assert.InRange(visit.Item2, hours.Start, hours.End);
+
+            WaitThere(run, visit);
+            Click(run, WorldObject(MillinerDoor), () => game._atlas.CurrentScene == spot.VisitScene && !game.UnloadingScene && !game.Fading);
+            run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<WalkingScript>().Any(walking => walking.Character == visit.Item3.Character) || run.Thrown.Count > 0, 100);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < visit.Item2);
+            WalkingScript visitor = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(walking => walking.Character == visit.Item3.Character);
+            // It stands at the customer's place (a villager is drawn a unit above the ground).
+            Vector3 place = game._atlas.DestinationsBySceneAndName[spot.VisitScene][spot.VisitLocation].Position;
+            Assert.True(Vector2.Distance(new Vector2(place.x, place.z), new Vector2(visitor.transform.position.x, visitor.transform.position.z)) < 1f, visitor.Character.FullName + " is at " + visitor.transform.position);
+        });
+    }
+
+    // The villager whose tags hold the painting hobby spends a stay, of the hobby's length, at
+    // its place in its hours: there from the stay's start until its end.
+    [Fact]
+    public void APainterSpendsAStayAtThePaintingPlace()
+    {
+        Play((run, game) =>
+        {
+            HobbyInfo painting = game.ConfigData.HobbyInfos.All.Single(hobby => hobby.Tag == "Painting");
+            string[] places = painting.LocationGroups.SelectMany(g => ScheduleSlot.FindLocationGroupDestinations(g)).Select(place => place.Name).ToArray();
+            Tuple<long, long, ScheduleSlot> stay = DayWith(run, 14, () => Coming(game, ScheduleSlotType.HOBBY).FirstOrDefault());
+            Assert.Contains("Painting", game.Tags[stay.Item3.Character]);
+            Assert.Contains(stay.Item3.Slot.Location, places);
+            Assert.InRange(stay.Item1, painting.StartTime, painting.EndTime);
+            Assert.InRange(stay.Item2, painting.StartTime, painting.EndTime);
+            Assert.InRange(stay.Item2 - stay.Item1, painting.MinStay, painting.MaxStay);
+
+            WaitThere(run, stay);
+            FestivalJobsTests.RunToTimeOfDay(run, stay.Item2 - 60);
+            Assert.Equal(stay.Item3.Slot.Location, stay.Item3.Character.Location.First.Name);
+            Assert.False(stay.Item3.Character.Location.Traveling);
         });
     }
 
