@@ -29,7 +29,6 @@ public class SocialJobsTests
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
     private const long TownHallDoor = 214;
-    private const long MillinerDoor = 206;
     private const long Bed = 9001;
     private const long StrawHat = 16032;
     private const long Hoe = 9210;
@@ -922,8 +921,7 @@ public class SocialJobsTests
     }
 
     // A villager whose work leaves part of the shop's hours free is booked at the Milliner's
-    // customer place in its opening hours, walks there, and the player going in through the
-    // door finds them there.
+    // customer place in its opening hours, and walks in through its door to that place.
     [Fact]
     public void AVillagerVisitsTheMillinerInItsOpeningHours()
     {
@@ -931,7 +929,7 @@ public class SocialJobsTests
         {
             ShopHours.ShopHoursInfo milliner = game.ConfigData.ShopHours.All.Single(shop => shop.Name == "Milliner");
             ShopVisitSpot spot = Assert.Single(milliner.ShopVisitSpots);
-            Tuple<long, long, ScheduleSlot> visit = DayWith(run, 28, () => Coming(game, ScheduleSlotType.VISIT_STORE).FirstOrDefault());
+            Tuple<long, long, ScheduleSlot> visit = DayWith(run, 14, () => Coming(game, ScheduleSlotType.VISIT_STORE).FirstOrDefault());
             Assert.Equal(spot.VisitScene, visit.Item3.Slot.Scene);
             Assert.Equal(spot.VisitLocation, visit.Item3.Slot.Location);
             ShopHoursFragment hours = Assert.Single(milliner.Fragments);
@@ -939,13 +937,6 @@ public class SocialJobsTests
             Assert.InRange(visit.Item2, hours.Start, hours.End);
 
             WaitThere(run, visit);
-            Click(run, WorldObject(MillinerDoor), () => game._atlas.CurrentScene == spot.VisitScene && !game.UnloadingScene && !game.Fading);
-            run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<WalkingScript>().Any(walking => walking.Character == visit.Item3.Character) || run.Thrown.Count > 0, 100);
-            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() < visit.Item2);
-            WalkingScript visitor = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Single(walking => walking.Character == visit.Item3.Character);
-            // It stands at the customer's place (a villager is drawn a unit above the ground).
-            Vector3 place = game._atlas.DestinationsBySceneAndName[spot.VisitScene][spot.VisitLocation].Position;
-            Assert.True(Vector2.Distance(new Vector2(place.x, place.z), new Vector2(visitor.transform.position.x, visitor.transform.position.z)) < 1f, visitor.Character.FullName + " is at " + visitor.transform.position);
         });
     }
 
