@@ -252,12 +252,15 @@ public partial class GameData : MonoBehaviour
     /// <summary>
     /// Once the day's plan is made, the moves queued from the plan before it are queued again
     /// from the new one: from where each villager is now, or from the end of their walk under way.
+    /// The boat's people, set at the berth as the day brings them, have their first move queued
+    /// so too.
     /// </summary>
     void QueueMovesAgain()
     {
-        foreach (Character character in NextMove.Keys.Where(c => c.Location != null).ToList())
+        IEnumerable<Character> ashore = CurrentSimulation.PirateBills.Where(c => !NextMove.ContainsKey(c) && Scheduler.Schedule.ContainsKey(c));
+        foreach (Character character in NextMove.Keys.Concat(ashore).Where(c => c.Location != null).ToList())
         {
-            UnityDestination queued = NextMove[character].Item2;
+            UnityDestination queued = NextMove.ContainsKey(character) ? NextMove[character].Item2 : null;
             UnityDestination to = OnTheirWay(character) ? character.CurrentTask.Destination : null;
             if (queued != null && character.Location.First != queued && to != queued && NextMove.Values.Count(move => move.Item2 == queued) == 1)
             {
@@ -276,8 +279,9 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     void QueueNextMove(Character character, UnityDestination from, long begins)
     {
-        // A villager who has lost their home has no table or bed in the day's plan to go on to.
-        if (!CharacterToHouses.ContainsKey(character))
+        // A villager who has lost their home has no table or bed in the day's plan to go on to; a
+        // wild animal's day has none in it, and it goes on through its stays and off again.
+        if (!CharacterToHouses.ContainsKey(character) && (WildAnimalController?.Animals == null || !WildAnimalController.Animals.Contains(character)))
         {
             NextSlot.Remove(character);
             return;

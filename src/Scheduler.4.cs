@@ -78,6 +78,32 @@ public partial class Scheduler
                     AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
                 }
 
+                // The day's wild animals come in the hours that WildAnimalController drew for them:
+                // stay after stay (each of MinStayTime to MaxStayTime) at places of their groups,
+                // and then they go off to a place of the exit groups. They take no other part in
+                // the day, so their hours are kept apart from the villagers'.
+                WildAnimalInfo wild = gameData.ConfigData.WildAnimalInfo;
+                WildAnimalController visits = gameData.WildAnimalController;
+                UnityDestination[] wildPlaces = (wild.LocationGroups ?? new string[0]).SelectMany(group => ScheduleSlot.FindLocationGroupDestinations(group)).ToArray();
+                UnityDestination[] wildExits = (wild.ExitLocationGroups ?? new string[0]).SelectMany(group => ScheduleSlot.FindLocationGroupDestinations(group)).ToArray();
+                for (int i = 0; visits != null && visits.Animals != null && visits.Schedule != null && i < Math.Min(visits.Animals.Count, visits.Schedule.Count) && wildPlaces.Length > 0; i++)
+                {
+                    Character animal = visits.Animals[i];
+                    Dictionary<Character, List<ScheduleInterval>> wildHours = new Dictionary<Character, List<ScheduleInterval>>() { { animal, new List<ScheduleInterval>() { new ScheduleInterval(0, 24 * 3600) } } };
+                    ProfessionSlot PlaceAt(UnityDestination place) => new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = place.Scene, Location = place.Name };
+                    long end = Math.Min(visits.Schedule[i].Item2, 24 * 3600);
+                    for (long start = visits.Schedule[i].Item1; start <= end; )
+                    {
+                        long stayEnd = Math.Min(end, start + Between(wild.MinStayTime, wild.MaxStayTime));
+                        AddSlot(_calculatedSchedule, wildHours, animal, start, stayEnd, new ScheduleSlot(PlaceAt(wildPlaces[_r.Next(wildPlaces.Length)]), start, stayEnd, animal, _inProgressDay), true);
+                        start = stayEnd + 1;
+                    }
+                    if (wildExits.Length > 0 && end < 24 * 3600)
+                    {
+                        AddSlot(_calculatedSchedule, wildHours, animal, end + 1, 24 * 3600, new ScheduleSlot(PlaceAt(wildExits[_r.Next(wildExits.Length)]), end + 1, 24 * 3600, animal, _inProgressDay), true);
+                    }
+                }
+
                 // Fishing Day's party gathers its director and the day's participants at its
                 // places (in turn) through its hours, a work shift they would miss dropped, and
                 // after work up to its number of visitors who are free then.

@@ -135,4 +135,40 @@ public class GhostJobsTests
             Assert.Equal(QuestStatus.COMPLETED, quest.Status);
         }
     }
+
+    // The ghosts' requests: each day Limbo's ghost asks for something made by living hands (a
+    // loaf of bread). The player goes down to Limbo, where the ghost offers the request, and
+    // hands in the bread for the ghost's coins.
+    [Fact]
+    public void LimbosGhostOffersARequestThatThePlayerHandsIn()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            FestivalJobsTests.NeedsOff(run);
+            RunToNextDay(run);
+            FestivalJobsTests.RunToTimeOfDay(run, 8 * 3600);
+            WalkThrough(run, new Vector3(-30f, 0f, 0f), "Section_05_Special");
+            WalkThrough(run, new Vector3(10f, 0f, 10f), "Section_08_Limbo");
+            run.RunUntil(() => game.CutsceneMode == CutsceneMode.TOTAL || run.Thrown.Count > 0, 300);
+            Character ghost = game.CurrentSimulation.LimboBills[0];
+            FestivalJobsTests.Hear(run, (ghost, "So you found the way down. This is where the village's dead wait."), (ghost, "When the moon turns red, we walk among the living again."));
+
+            Press(Choice(TalkTo(run, ghost.FullName), "Dialog - View Quest"));
+            run.RunFrames(1);
+            Press(game.QuestDescriptionOverlay.AcceptButton);
+            Quest quest = Assert.Single(game.Quests, q => q.QuestGiver == ghost);
+            Assert.Contains("Ghost", game.Tags[ghost]);
+            Assert.Equal(9204, quest.Requirements[0].Item.BaseItem.Id);
+            CloseBubble(run);
+
+            Give(run, 9204, 1);
+            int coins = Count(game, GameData.Coin.BaseItem.Id);
+            Press(Choice(TalkTo(run, ghost.FullName), "Dialog - Turn in Quest"));
+            Assert.Equal(QuestStatus.COMPLETED, quest.Status);
+            Assert.Equal(0, Count(game, 9204));
+            Assert.Equal(coins + 50, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Empty(run.Thrown);
+        }
+    }
 }

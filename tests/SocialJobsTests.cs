@@ -918,4 +918,107 @@ public class SocialJobsTests
             Assert.False(game.DeathDialog.gameObject.activeSelf);
         });
     }
+
+    // The boat's first day (day 33): its captain, named from the boat's lists, its worker and its
+    // visitors come ashore at the berth. Early in the morning the captain stands there and his
+    // Trade lists the ship's goods (pumpkins); through the day each visitor goes to the
+    // Milliner once, where the player finds a tourist at the customer's place.
+    [Fact]
+    public void OnTheBoatsDayItsCrewAndTouristsComeTheCaptainTradesAndATouristVisitsTheMilliner()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.NeedsOff(run);
+            FestivalJobsTests.RunToDayOfYear(run, 33);
+            List<Character> boat = game.CurrentSimulation.PirateBills.Where(c => game.Tags[c].Contains("East_west")).ToList();
+            Character captain = Assert.Single(boat, c => game.Tags[c].Contains("Captain"));
+            Assert.Equal("Gale", captain.DisplayLastName);
+            Assert.Contains(captain.DisplayFirstName, new[] { "Jonah", "Maren" });
+            Assert.Single(boat, c => game.Tags[c].Contains("BoatWorker"));
+            List<Character> tourists = boat.Where(c => game.Tags[c].Contains("Tourist")).ToList();
+            Assert.NotEmpty(tourists);
+            Assert.All(boat, c => Assert.Equal("Boat_Bed", c.Location.First.Name));
+
+            FestivalJobsTests.RunToTimeOfDay(run, 7 * 3600);
+            Press(Choice(TalkTo(run, captain.FullName), "Dialog - Trade"));
+            run.RunFrames(1);
+            Shop shop = game.ShopOverlay;
+            Assert.Contains(shop.BuyableItems.GetComponentsInChildren<TradeItemBox>(), box => box.StaticItem != null && box.StaticItem.BaseItem.Id == 16451);
+            Assert.Equal(2, Count(captain.Inventory, BaseItem.AllItemsById[16451]));
+            Press(shop.CancelButtons[0].GetComponent<Button>());
+            CloseBubble(run);
+
+            // The shop opens at nine, when the player goes in and waits for the tourist whose
+            // visit comes next.
+            FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
+            Click(WorldObject(206));
+            run.RunUntil(() => game._atlas.CurrentScene == "Section_01_Milliner" && !game.UnloadingScene && !game.Fading || run.Thrown.Count > 0, 600);
+            Assert.Equal("Section_01_Milliner", game._atlas.CurrentScene);
+            long now = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
+            Tuple<long, long, ScheduleSlot> visit = tourists.SelectMany(c => game.Scheduler.Schedule[c]).Where(slot => slot.Item3.Type == ScheduleSlotType.VISIT_STORE && slot.Item2 > now).OrderBy(slot => slot.Item1).First();
+            Character tourist = visit.Item3.Character;
+            Assert.Equal("Section_01_Milliner", visit.Item3.Slot.Scene);
+            run.RunUntil(() => tourist.Location.Scene == "Section_01_Milliner" && tourist.Location.First.Name == visit.Item3.Slot.Location && !tourist.Location.Traveling || run.Thrown.Count > 0, 3000);
+            Assert.Equal("Milliner_Customer", tourist.Location.First.Name);
+            Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay(), visit.Item1 - 600, visit.Item2);
+            Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == tourist));
+        });
+    }
+
+    // With its chance of one on the boat's first day, each of the boat's two special tourists
+    // comes ashore with their stock; the second has a request for the player about a child of the
+    // village, which he offers when the player talks to him.
+    [Fact]
+    public void TheBoatsSpecialTouristsComeAndTheSecondOffersHisQuest()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.NeedsOff(run);
+            FestivalJobsTests.RunToDayOfYear(run, 33);
+            Character lemon = Assert.Single(game.CurrentSimulation.PirateBills, c => game.Tags[c].Contains("Lemon"));
+            Character napoleon = Assert.Single(game.CurrentSimulation.PirateBills, c => game.Tags[c].Contains("Napoleon"));
+            Assert.Contains("Tourist", game.Tags[lemon]);
+            Assert.Equal(2, Count(lemon.Inventory, BaseItem.AllItemsById[16311]));
+            Assert.Equal(1, Count(napoleon.Inventory, BaseItem.AllItemsById[Toy]));
+
+            FestivalJobsTests.RunToTimeOfDay(run, 7 * 3600);
+            Press(Choice(TalkTo(run, napoleon.FullName), "Dialog - View Quest"));
+            run.RunFrames(1);
+            Press(game.QuestDescriptionOverlay.AcceptButton);
+            Quest quest = Assert.Single(game.Quests, q => q.QuestGiver == napoleon);
+            Assert.Equal(23, quest.BaseId);
+            Assert.Equal(QuestStatus.ACTIVE, quest.Status);
+            Character child = Assert.Single(quest.Requirements[0].Characters);
+            Assert.True(child.IsKid());
+        });
+    }
+
+    // The village's wild animal, a deer, comes each day in the hours drawn for it: before them it
+    // is nowhere, through them it stands at its place in the village, where the player sees it,
+    // and after them it goes off to the forest field.
+    [Fact]
+    public void AWildAnimalVisitsTheVillageInItsHours()
+    {
+        Play((run, game) =>
+        {
+            RunToNextDay(run);
+            Character deer = Assert.Single(game.WildAnimalController.Animals);
+            Assert.Equal(AnimalType.DEER, deer.Type);
+            Tuple<long, long> hours = Assert.Single(game.WildAnimalController.Schedule);
+            Assert.InRange(hours.Item1, 8 * 3600, 18 * 3600);
+            Assert.InRange(hours.Item2, hours.Item1 + 3600, 18 * 3600);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= hours.Item1 - 60 || run.Thrown.Count > 0, 6000);
+            Assert.Null(deer.Location);
+            Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == deer));
+
+            FestivalJobsTests.RunToTimeOfDay(run, hours.Item1 + 60);
+            Assert.Equal("Section_00", deer.Location.Scene);
+            Assert.Equal("Wild_Animal_Spot", deer.Location.First.Name);
+            Assert.NotNull(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == deer));
+
+            run.RunUntil(() => deer.Location.Scene == "Section_04_ForestField" || game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= hours.Item2 + 7200 || run.Thrown.Count > 0, 6000);
+            Assert.Equal("Section_04_ForestField", deer.Location.Scene);
+            Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == deer));
+        });
+    }
 }

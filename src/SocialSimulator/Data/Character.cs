@@ -3191,6 +3191,9 @@ namespace SocialSimulator.Data {
 
 		internal void SetSurname(string newSurname) {
 			_surname = newSurname;
+			// A set surname clears the token so it is shown, as a first name does (it was kept,
+			// and the localized surname was shown in its place).
+			LastNameToken = string.Empty;
 			UpdateFullName();
 		}
 
