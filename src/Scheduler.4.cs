@@ -9,10 +9,10 @@ public partial class Scheduler
     /// <summary>
     /// Takes one step of building the day set up by CalculateSchedule; _step counts the steps taken
     /// and _done is set after the last one. The fixed parts of the day come first and the free
-    /// ones fill what is left: the day's funeral, the blood moon's ghosts, Limbo's and work, sleep and
-    /// babies, meals, house chores, store visits, hobbies, meetings, and last the evening sleep,
-    /// which the earlier steps may have pushed later. Times are seconds of the day, and every
-    /// random choice comes from _r, so a seed rebuilds the day.
+    /// ones fill what is left: the day's funeral, the blood moon's ghosts, Limbo's, the wild
+    /// animals' and work, sleep and babies, meals, house chores, store visits, hobbies, meetings,
+    /// and last the evening sleep, which the earlier steps may have pushed later. Times are
+    /// seconds of the day, and every random choice comes from _r, so a seed rebuilds the day.
     /// </summary>
     private void ScheduleStep()
     {

@@ -193,7 +193,8 @@ public class ProgressJobsTests
 
             Assert.Empty(run.Thrown);
             Assert.False(request.gameObject.activeSelf);
-            Assert.Empty(game.PeopleQuests);
+            // Only the request of Limbo's ghost, down in Limbo, is still offered.
+            Assert.All(game.PeopleQuests, offered => Assert.Contains("Ghost", game.Tags[offered.Quest.QuestGiver]));
             Assert.Equal(QuestStatus.ACTIVE, Assert.Single(game.Quests, quest => quest.BaseId == 9704).Status);
             run.RunFrames(1);
             Assert.False(marker.activeSelf);

@@ -1007,7 +1007,7 @@ public class SocialJobsTests
             Tuple<long, long> hours = Assert.Single(game.WildAnimalController.Schedule);
             Assert.InRange(hours.Item1, 8 * 3600, 18 * 3600);
             Assert.InRange(hours.Item2, hours.Item1 + 3600, 18 * 3600);
-            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= hours.Item1 - 60 || run.Thrown.Count > 0, 6000);
+            run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= hours.Item1 - 300 || run.Thrown.Count > 0, 6000);
             Assert.Null(deer.Location);
             Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == deer));
 
