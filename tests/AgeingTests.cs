@@ -32,20 +32,20 @@ public class AgeingTests
         }
     }
 
-    // The adults the game makes itself (limbo's special ghost at the start, a newcomer off the
-    // boat) wear a head of their gender, and turn elderly at the year's end as the villagers do.
+    // An adult the game makes itself (a newcomer off the boat) wears a head of their gender, and
+    // turns elderly at the year's end as the villagers do. (Limbo's special ghost, made so at the
+    // start, is one of Limbo's ghosts, who do not age.)
     [Fact]
     public void TheAdultsTheGameMakesTurnElderlyWithTheElderlyHeadOfTheirGender()
     {
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            Character ghost = game.CurrentSimulation.AllCharacters.Single(c => c.FullName == "Rat");
             Character newcomer = game.CreateAdult();
             game.CurrentSimulation.Characters.Add(newcomer);
             game.CurrentSimulation.AllCharacters.Add(newcomer);
             Assert.Equal(newcomer.Gender == Gender.FEMALE ? 12001 : 12002, newcomer.Cosmetics[CosmeticSlots.HEAD].Id);
-            while (ghost.GetStat("Age") < Character.OldAge - FarmTime.TICKS_IN_DAY)
+            while (newcomer.GetStat("Age") < Character.OldAge - FarmTime.TICKS_IN_DAY)
             {
                 game.ClearDay();
             }
@@ -54,7 +54,6 @@ public class AgeingTests
             run.RunFrames(10);
 
             Assert.Empty(run.Thrown);
-            Assert.Equal(12003, ghost.Cosmetics[CosmeticSlots.HEAD].Id);
             Assert.Contains("Elderly", game.Tags[newcomer]);
             Assert.Equal(newcomer.Gender == Gender.FEMALE ? 12004 : 12003, newcomer.Cosmetics[CosmeticSlots.HEAD].Id);
         }
