@@ -522,21 +522,11 @@ public class FarmWorkJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
-            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-            Press("<Keyboard>/escape");
-            run.RunFrames(1);
-            MainMenu menu = game.MainMenu;
-            Scenes.Press(menu.ButtonListParent, "Options");
-            run.RunFrames(1);
-            Press(menu.OptionsMenu.TabButtons[0]);
-            run.RunFrames(2);
-            GameplayMenu gameplay = menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
-            gameplay.HungerDropdown.value = 1;
-            gameplay.EnergyDropdown.value = 1;
-            Press(menu.OptionsMenu.CloseButtons[0]);
-            run.RunFrames(1);
-            Press("<Keyboard>/escape");
-            run.RunFrames(1);
+            GameplayOptions(run, gameplay =>
+            {
+                gameplay.HungerDropdown.value = 1;
+                gameplay.EnergyDropdown.value = 1;
+            });
             Assert.True(game.HungerOff);
             Assert.False(game.TaxesOff);
             Assert.False(game.MenuOpen);

@@ -23,24 +23,14 @@ public class FestivalJobsTests
     // The fishing choice 2 makes a bite answered in time a catch, with no reeling game.
     internal static void NeedsOff(GameRun run, int fishing = 0)
     {
-        run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
-        Press("<Keyboard>/escape");
-        run.RunFrames(1);
-        MainMenu menu = run.Game.MainMenu;
-        Scenes.Press(menu.ButtonListParent, "Options");
-        run.RunFrames(1);
-        Press(menu.OptionsMenu.TabButtons[0]);
-        run.RunFrames(2);
-        GameplayMenu gameplay = menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>();
-        gameplay.HungerDropdown.value = 1;
-        gameplay.EnergyDropdown.value = 1;
-        gameplay.AgingDropdown.value = 3;
-        gameplay.TaxesDropdown.value = 1;
-        gameplay.FishingDropdown.value = fishing;
-        Press(menu.OptionsMenu.CloseButtons[0]);
-        run.RunFrames(1);
-        Press("<Keyboard>/escape");
-        run.RunFrames(1);
+        JobSteps.GameplayOptions(run, gameplay =>
+        {
+            gameplay.HungerDropdown.value = 1;
+            gameplay.EnergyDropdown.value = 1;
+            gameplay.AgingDropdown.value = 3;
+            gameplay.TaxesDropdown.value = 1;
+            gameplay.FishingDropdown.value = fishing;
+        });
         Assert.True(run.Game.HungerOff);
         Assert.True(run.Game.EnergyOff);
         Assert.Equal(AgingMode.OFF, run.Game.AgingMode);

@@ -231,6 +231,15 @@ public static class JobSteps
     // would be upset by a cold (a test that must find the player well on a given day).
     public static void TurnIllnessOff(GameRun run)
     {
+        GameplayOptions(run, gameplay => gameplay.DiseasesDropdown.value = 2);
+        Assert.Equal(DiseasesMode.OFF, run.Game.DiseasesMode);
+        Assert.False(run.Game.MenuOpen);
+    }
+
+    // Escape opens the pause menu, Options its gameplay tab, where the player makes these
+    // choices; the options close and Escape goes back to the game.
+    public static void GameplayOptions(GameRun run, Action<GameplayMenu> choose)
+    {
         run.RunUntil(() => !run.Game.NeedScheduleCalculate, 100);
         Press("<Keyboard>/escape");
         run.RunFrames(1);
@@ -239,13 +248,11 @@ public static class JobSteps
         run.RunFrames(1);
         Press(menu.OptionsMenu.TabButtons[0]);
         run.RunFrames(2);
-        menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>().DiseasesDropdown.value = 2;
+        choose(menu.OptionsMenu.Tabs[0].GetComponent<GameplayMenu>());
         Press(menu.OptionsMenu.CloseButtons[0]);
         run.RunFrames(1);
         Press("<Keyboard>/escape");
         run.RunFrames(1);
-        Assert.Equal(DiseasesMode.OFF, run.Game.DiseasesMode);
-        Assert.False(run.Game.MenuOpen);
     }
 
     public static void Give(GameData game, long itemId, int count)
