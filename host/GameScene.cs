@@ -1,6 +1,7 @@
 // The "Game" scene as the host places it: the Game, GameData and ConfigData components on one
-// object (with the scene's spawn tables), the player, the game's screens, the speech bubble
-// prefab and the HUD's item-gained list; and the section scenes the game loads, with the camera.
+// object (with the scene's spawn tables), the player, the game's screens, the item's menu, the
+// speech bubble prefab and the HUD's item-gained list; and the section scenes the game loads,
+// with the camera.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,6 +64,7 @@ public static partial class Scenes
             BuildHotbar(d.Hotbar);
             BuildFarmParts(d);
             BuildHud(d);
+            View<ContextMenu>("ContextMenu", ui.transform);
             BuildMarkers(d);
             // The sprite table is scene data that starts with the scene, not a screen.
             d.SpriteReferences.gameObject.SetActive(true);

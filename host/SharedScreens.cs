@@ -79,8 +79,8 @@ public static partial class Scenes
         return page.gameObject;
     }
 
-    // The bag: its rows of boxes, one for each inventory slot, each row with its lock, and its sort
-    // dropdown.
+    // The bag: its rows of boxes, one for each inventory slot (each shows its item's hover), each
+    // row with its lock, and its sort dropdown.
     private static void BuildItemTab(ItemTab tab)
     {
         Options(tab.SortDropdown, SortOptions);
@@ -96,14 +96,16 @@ public static partial class Scenes
         RectTransform rowTransform = View<RectTransform>("Row" + row, parent);
         for (int column = 0; column < BagColumns; column++)
         {
-            View<ItemBox>("Slot" + (row * BagColumns + column), rowTransform).InventorySlot = row * BagColumns + column;
+            ItemBox box = View<ItemBox>("Slot" + (row * BagColumns + column), rowTransform);
+            box.InventorySlot = row * BagColumns + column;
+            box.HoverInfo = true;
         }
         rowTransform.gameObject.SetActive(true);
         return rowTransform;
     }
 
-    // The hotbar over play: a box for each slot of the bag's first row, with its number key, shown
-    // from the start.
+    // The hotbar over play: a box for each slot of the bag's first row, with its number key and its
+    // item's hover, shown from the start.
     private static void BuildHotbar(GameObject hotbar)
     {
         for (int slot = 0; slot < BagColumns; slot++)
@@ -111,6 +113,7 @@ public static partial class Scenes
             ItemBox box = View<ItemBox>("Slot" + slot, hotbar.transform);
             box.InventorySlot = slot;
             box.HotBarShortcut = ((slot + 1) % 10).ToString();
+            box.HoverInfo = true;
         }
         hotbar.SetActive(true);
     }
@@ -144,5 +147,14 @@ public static partial class Scenes
     {
         dropdown.template.gameObject.SetActive(false);
         SceneObjects.Make<TextMeshProUGUI>("Item Label", View<Toggle>("Item", dropdown.template).transform);
+    }
+
+    // The item's menu over the screens: the parent its buttons go in, hidden until the menu opens,
+    // and the prefab of its buttons.
+    private static void BuildContextMenu(ContextMenu menu)
+    {
+        menu.ContextMenuParent.gameObject.SetActive(false);
+        Object.Destroy(menu.contextButton);
+        menu.contextButton = PrefabView<Button>("ContextButton", button => ((RectTransform)button.transform).sizeDelta = new Vector2(160f, 30f)).gameObject;
     }
 }

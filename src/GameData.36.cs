@@ -226,7 +226,7 @@ public partial class GameData : MonoBehaviour
     /// <summary>
     /// Closes the open menu: the main menu if it shows, restoring the time scale OpenMainMenu
     /// saved; otherwise the screen opened from an interactable (cooking, crafting, magic or
-    /// pillar).
+    /// pillar), or the bag whose item's menu was chosen from. An item's menu closes either way.
     /// </summary>
     public void CloseMenu(bool playSound = true)
     {
@@ -245,9 +245,12 @@ public partial class GameData : MonoBehaviour
                 MagicScreen.gameObject.SetActive(false);
             if (PillarScreen && PillarScreen.gameObject.activeInHierarchy)
                 PillarScreen.gameObject.SetActive(false);
+            if (TabbedMenu && TabbedMenu.gameObject.activeInHierarchy)
+                TabbedMenu.gameObject.SetActive(false);
             Time.timeScale = SpeedMultiplier;
             Overlay.SetActive(true);
         }
+        FindObjectOfType<ContextMenu>()?.ContextMenuParent.gameObject.SetActive(false);
         MenuOpen = false;
         if (playSound)
         {

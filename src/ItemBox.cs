@@ -186,6 +186,12 @@ public class ItemBox : AbstractItemBox
 
     protected void Update()
     {
+        // The item interact key (Space, the pad's X) on the hovered box of the player's bag opens
+        // the item's menu at the box.
+        if (ShouldBeHovered && GameInputManager.ItemInteractPressed && Entity == null && InventorySlot >= 0)
+        {
+            FindObjectOfType<PlayerScript>().OnItemClick(new PointerEventData(EventSystem.current) { position = RectTransformUtility.WorldToScreenPoint(GameData.Instance.UICamera, transform.position) }, InventorySlot);
+        }
         base.Update();
         if (GameData.Instance != null)
         {

@@ -3172,7 +3172,7 @@ public class PlayerScript : MonoBehaviour
 
     /// <summary>
     /// Builds one menu entry per item-only task that the slot's first stack fits, plus a final
-    /// Discard. The menu itself is presumably shown by the caller.
+    /// Discard, and shows them in the scene's context menu at the event's position.
     /// </summary>
     public void OnItemClick(PointerEventData eventData, int inventorySlot)
     {
@@ -3181,7 +3181,7 @@ public class PlayerScript : MonoBehaviour
         List<Tuple<BaseTask, Dictionary<int, StaticItem>>> foundTasks = new List<Tuple<BaseTask, Dictionary<int, StaticItem>>>();
         List<BaseTask> availibleTasks = GameData.Instance.PlayerCharacter.TasksWithRequirementsMet(GameData.Instance.CurrentSimulation);
         // An empty slot builds no menu.
-        if (gameData.InventorySlots[inventorySlot][0].Item1 == null) return;
+        if (gameData.InventorySlots[inventorySlot].Count == 0) return;
 
         List<Tuple<StaticItem, int>> values = gameData.InventorySlots[inventorySlot];
         foreach (var task in availibleTasks)
@@ -3236,6 +3236,7 @@ public class PlayerScript : MonoBehaviour
                     {
                         return new StaticItem(item.BaseItem, item.Status) == values[0].Item1;
                     });
+                    GameData.Instance.CloseMenu(false);
                 });
             }
             else
@@ -3251,6 +3252,15 @@ public class PlayerScript : MonoBehaviour
                         {
                             var targets= baseTask.Item2;
                             var targets2 = new Dictionary<int, Item>();
+                            // The new task replaces the current one only if the current one has
+                            // equal or higher priority; that one is cancelled first, its worked
+                            // items going back to the inventory. Otherwise the items are consumed
+                            // but the task does not start.
+                            bool replaces = GameData.Instance.PlayerCharacter.CurrentTask == null || GameData.Instance.PlayerCharacter.CurrentTask.BaseTask.Priority >= baseTask.Item1.Priority;
+                            if (replaces)
+                            {
+                                GameData.Instance.PlayerCharacter.CancelTask();
+                            }
                             // Items are removed from the inventory at selection time and moved
                             // into WorkedInventory as copies. A count going below zero throws.
                             foreach (var target in targets)
@@ -3271,17 +3281,13 @@ public class PlayerScript : MonoBehaviour
                                 };
                                 GameData.Instance.PlayerCharacter.WorkedInventory.Add(targets2[target.Key]);
                             }
-                            // The new task replaces the current one only if the current one has
-                            // equal or higher priority. Otherwise the items are consumed but the
-                            // task does not start.
-                            if (GameData.Instance.PlayerCharacter.CurrentTask == null || GameData.Instance.PlayerCharacter.CurrentTask.BaseTask.Priority >= baseTask.Item1.Priority)
+                            if (replaces)
                             {
                                 _afterTask = null;
                                 _currentTask = null;
                                 _startTalk = null;
                                 _toPet = null;
                                 _toGather = null;
-                                GameData.Instance.PlayerCharacter.CancelTask();
                                 GameData.Instance.PlayerCharacter.CurrentTask = new CurrentTask()
                                 {
                                     BaseTask = baseTask.Item1,
@@ -3294,5 +3300,6 @@ public class PlayerScript : MonoBehaviour
                 });
             }
         }
+        GameObject.FindObjectOfType<ContextMenu>().CreateContextMenu(eventData.position, displayNames, finishing);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ScriptableObjects;
 using SocialSimulator.Data;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -597,6 +598,87 @@ public class FarmWorkJobsTests
             Assert.Contains(4717L, tailorShown);
             Assert.Equal("500", tailor.ShopCoins.text);
             CloseTrade(run, tailor);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The player opens the bag (I), rests the pointer on the item's box and presses Space, as its
+    // hover says: the item's menu opens there, its entries' buttons in order.
+    private static Button[] ItemMenu(GameRun run, long itemId)
+    {
+        Press("<Keyboard>/i");
+        run.RunFrames(1);
+        Assert.True(run.Game.TabbedMenu.gameObject.activeSelf);
+        ItemBox box = run.Game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().First(b => b.GetStaticItem() != null && b.GetStaticItem().BaseItem.Id == itemId);
+        box.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Press("<Keyboard>/space");
+        run.RunFrames(1);
+        return UnityEngine.Object.FindObjectOfType<ContextMenu>().ContextMenuParent.GetComponentsInChildren<Button>();
+    }
+
+    // The player chooses Eat in the item's menu: the menu and the bag close and the player eats one.
+    private static void Eat(GameRun run, Button[] menu)
+    {
+        Press(menu[0]);
+        Assert.False(menu[0].transform.parent.gameObject.activeSelf);
+        Assert.False(run.Game.TabbedMenu.gameObject.activeSelf);
+        Assert.Equal(BaseTask.EatFood, run.Game.PlayerCharacter.CurrentTask.BaseTask);
+        run.RunUntil(() => run.Game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+        Assert.Empty(run.Game.PlayerCharacter.WorkedInventory);
+    }
+
+    // With hunger on (the new game's default), the bread's menu offers Eat and Discard; eaten, a
+    // bread is used up and the hunger stat rises by its value; discarded, the other is gone.
+    [Fact]
+    public void SpaceOnTheBreadInTheBagOpensItsMenuWhoseEatRaisesHungerByTheBreadsValue()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Assert.False(game.HungerOff);
+            Give(run, Bread, 2);
+            long value = long.Parse(BaseItem.AllItemsById[Bread].Values["Hunger"]);
+            run.RunUntil(() => game.PlayerCharacter.GetStat("Hunger") < Character.FullHunger - value || run.Thrown.Count > 0, 6000);
+            Button[] menu = ItemMenu(run, Bread);
+            Assert.Equal(new[] { "Eat Bread", "Discard" }, menu.Select(entry => entry.GetComponentInChildren<TextMeshProUGUI>().text));
+            long before = game.PlayerCharacter.GetStat("Hunger");
+            Eat(run, menu);
+            Assert.Equal(1, Count(game, Bread));
+            Assert.InRange(game.PlayerCharacter.GetStat("Hunger") - before, value - 10000, value);
+
+            Press(ItemMenu(run, Bread)[1]);
+            Assert.Equal(0, Count(game, Bread));
+            run.RunFrames(1);
+            Assert.DoesNotContain(game.InventorySlots, slot => slot.Any(stack => stack.Item1.BaseItem.Id == Bread));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // With hunger on, a player who picks berries each day and eats them from the bag lives on past
+    // the fifth morning, by which one who never eats has starved.
+    [Fact]
+    public void APlayerWhoEatsTheBerriesTheyPickLivesPastTheFifthMorning()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            long firstDay = game.CurrentSimulation.CurrentTime.GetTotalDay();
+            for (int day = 0; day < 5 && !game.GameOver && run.Thrown.Count == 0; day++)
+            {
+                for (int pick = 0; pick < 4; pick++)
+                {
+                    Gather(run, WorldObject(BerryBush), 9520);
+                }
+                while (Count(game, Berries) > 0 && run.Thrown.Count == 0)
+                {
+                    Eat(run, ItemMenu(run, Berries));
+                }
+                SleepTheNight(run);
+            }
+            Assert.Equal(firstDay + 5, game.CurrentSimulation.CurrentTime.GetTotalDay());
+            Assert.False(game.GameOver);
+            // Not starving: above a quarter of full.
+            Assert.True(game.PlayerCharacter.GetStat("Hunger") > Character.FullHunger / 4);
             Assert.Empty(run.Thrown);
         }
     }
