@@ -97,6 +97,7 @@ public partial class GameData : MonoBehaviour
     {
         MenuOpen = false;
         TabbedMenu.gameObject.SetActive(false);
+        FindObjectOfType<ContextMenu>()?.ContextMenuParent.gameObject.SetActive(false);
         Time.timeScale = SpeedMultiplier;
         Overlay.SetActive(true);
         SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.MENU_CLOSE);
