@@ -445,4 +445,50 @@ public class DressingJobsTests
         Press(game.NewYouOverlay.Tabs[1]);
         run.RunFrames(1);
     }
+
+    // A dye bought in the tailor's Trade dyes a villager's outfit in the makeover: the tailor
+    // herself, given the voucher in her shop, gets her dress dyed with it, and the dye is used up.
+    [Fact]
+    public void ADyeBoughtInTheTailorsTradeDyesAVillagersOutfitInTheMakeover()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character tailor = game.CurrentSimulation.AllCharacters.Single(c => c.GivenName == "Mabel");
+            run.RunUntil(() => tailor.Location.First != null && tailor.Location.First.Name == "Tailor_Counter" && !tailor.Location.Traveling || run.Thrown.Count > 0, 6000);
+            Click(WorldObject(MillinerDoor));
+            run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
+            Assert.True(Arrived(game, Milliner));
+            Give(run, MakeoverVoucher, 1);
+            Give(run, GameData.Coin.BaseItem.Id, 20);
+
+            Press(Choice(TalkTo(run, tailor.FullName), "Dialog - Trade"));
+            run.RunFrames(2);
+            Shop shop = game.ShopOverlay;
+            TradeItemBox dye = shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == HeartsDye);
+            Assert.Equal(20, dye.CoinValue);
+            dye.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Press(shop.TradeButton.GetComponent<UnityEngine.UI.Button>());
+            Assert.Equal(1, Count(game, HeartsDye));
+            Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+            Press(shop.CancelButtons[0].GetComponent<UnityEngine.UI.Button>());
+            run.RunFrames(1);
+            CloseBubble(run);
+
+            GiveVoucher(run, tailor);
+            NewYouTailorScreen page = game.NewYouOverlay.TailorPage;
+            page.Slots.Single(slot => slot.Slot == CosmeticSlots.CLOTHES).ItemBox.OnPointerClick(true);
+            Assert.True(page.InksChooser.activeSelf);
+            Press(page.DyeColors.Single(option => option.Dye == InkType.Hearts).Button);
+            Press(page.ItemChooserClose);
+            Press(game.NewYouOverlay.ConfirmButton);
+            run.RunFrames(1);
+            Press(game.NameOverlay.ConfirmButton);
+            run.RunUntil(() => Arrived(game, Milliner) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+            Assert.True(Arrived(game, Milliner));
+            Assert.Equal(InkType.Hearts, tailor.CosmeticInks[CosmeticSlots.CLOTHES]);
+            Assert.Equal(0, Count(game, HeartsDye));
+            Assert.Empty(run.Thrown);
+        }
+    }
 }

@@ -25,6 +25,7 @@ public class SocialJobsTests
     private const long GoldRing = 9601;
     private const long Scarf = 9602;
     private const long Toy = 9603;
+    private const long Apple = 16311;
     private const long AdoptionPapers = 3378;
     private const long DeathCake = 4413;
     private const long Matchmaking = 4718;
@@ -1292,10 +1293,11 @@ public class SocialJobsTests
     }
 
     // With its chance of one on the boat's first day, each of the boat's two special tourists
-    // comes ashore with their stock; the second has a request for the player about a child of the
-    // village, which he offers when the player talks to him.
+    // comes ashore with their stock: the first's Trade lists her apples, and the player buys one;
+    // the second has a request for the player about a child of the village, which he offers when
+    // the player talks to him.
     [Fact]
-    public void TheBoatsSpecialTouristsComeAndTheSecondOffersHisQuest()
+    public void TheBoatsSpecialTouristsComeTheFirstSellsHerApplesAndTheSecondOffersHisQuest()
     {
         Play((run, game) =>
         {
@@ -1304,10 +1306,25 @@ public class SocialJobsTests
             Character lemon = Assert.Single(game.CurrentSimulation.PirateBills, c => game.Tags[c].Contains("Lemon"));
             Character napoleon = Assert.Single(game.CurrentSimulation.PirateBills, c => game.Tags[c].Contains("Napoleon"));
             Assert.Contains("Tourist", game.Tags[lemon]);
-            Assert.Equal(2, Count(lemon.Inventory, BaseItem.AllItemsById[16311]));
+            Assert.Equal(2, Count(lemon.Inventory, BaseItem.AllItemsById[Apple]));
             Assert.Equal(1, Count(napoleon.Inventory, BaseItem.AllItemsById[Toy]));
 
             FestivalJobsTests.RunToTimeOfDay(run, 7 * 3600);
+            Give(run, GameData.Coin.BaseItem.Id, 20);
+            Press(Choice(TalkTo(run, lemon.FullName), "Dialog - Trade"));
+            run.RunFrames(1);
+            Shop shop = game.ShopOverlay;
+            TradeItemBox apples = shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == Apple);
+            Assert.Equal("2", apples.QuantityText.text);
+            Assert.Equal(20, apples.CoinValue);
+            apples.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            Press(shop.TradeButton.GetComponent<Button>());
+            Assert.Equal(1, Count(game, Apple));
+            Assert.Equal(1, Count(lemon.Inventory, BaseItem.AllItemsById[Apple]));
+            Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+            Press(shop.CancelButtons[0].GetComponent<Button>());
+            CloseBubble(run);
+
             Press(Choice(TalkTo(run, napoleon.FullName), "Dialog - View Quest"));
             run.RunFrames(1);
             Press(game.QuestDescriptionOverlay.AcceptButton);
