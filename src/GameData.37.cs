@@ -155,8 +155,9 @@ public partial class GameData : MonoBehaviour
     /// </summary>
     void Update()
     {
-        // Until Game.LoadScene has loaded the first section there is nothing to run.
-        if (CurrentSimulation == null || string.IsNullOrEmpty(_currentScene))
+        // Until Game.LoadScene has loaded the first section there is nothing to run, nor once the
+        // game is quitting (Unload) while its scenes are unloaded.
+        if (Unloading || CurrentSimulation == null || string.IsNullOrEmpty(_currentScene))
         {
             return;
         }

@@ -192,6 +192,29 @@ public class SessionJobsTests
         }
     }
 
+    // A player who quits to the title from the pause menu while creating the character (the
+    // bag already holding the new game's tools) and starts a new game again gets character
+    // creation again, and from there the village.
+    [Fact]
+    public void QuittingToTheTitleFromCharacterCreationAndStartingAgainReachesTheVillage()
+    {
+        using (GameRun run = GameRun.CharacterCreation())
+        {
+            InputSystem.PressControl("<Keyboard>/escape");
+            run.RunFrames(1);
+            Scenes.Press(run.Game.MainMenu.ButtonListParent, "Quit to Title");
+            run.RunUntil(() => SceneManager.GetSceneByName("MainMenu").isLoaded || run.Thrown.Count > 0, 1000);
+            Scenes.Press(UnityEngine.Object.FindObjectOfType<MainMenu>().ButtonListParent, "New Game");
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy && !GameFade.Instance.FadeOut || run.Thrown.Count > 0, 1000);
+            Assert.Empty(run.Thrown);
+            Assert.True(run.Game.CharacterCreationOverlay.gameObject.activeInHierarchy);
+            run.RunFrames(1);
+            Program.CreateCharacter(run.Game, "Robin", "Reed", run.RunUntil);
+            Assert.True(JobSteps.Loaded(run, Scenes.FirstSection));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     private static PlayerConfig ConfigOnDisk()
     {
         return JsonConvert.DeserializeObject<PlayerConfig>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "config.json")));
