@@ -634,9 +634,14 @@ public class WalkingScript : MonoBehaviour
                 if (_currentBubble.Talking)
                 {
                     Talking = true;
-                    // Talking keeps the destination animation but suppresses picking a new one.
+                    // Talking keeps the destination animation but suppresses picking a new one;
+                    // one with no destination (the player back from the tailor's, who says a
+                    // cutscene's line) has none to keep, as the idle branches below also check.
                     // Task 0 becomes 5, the talk pose, and task 1 also sets eyeState 1.
-                    IdleLocationAnimation(ul, ref itemOverride, ref itemOverride2, ref task, true);
+                    if (ul.First != null)
+                    {
+                        IdleLocationAnimation(ul, ref itemOverride, ref itemOverride2, ref task, true);
+                    }
                     if (task == 1)
                     {
                         eyeState = 1;

@@ -958,6 +958,25 @@ public class SocialJobsTests
         });
     }
 
+    // A player back from a makeover (the voucher given to Gus, left with Esc) has no place of
+    // their own; Ben courted, that player marries him, and says their line at the ceremony while
+    // guests from far off are still on their way: the wedding ends with no exception.
+    [Fact]
+    public void APlayerBackFromAMakeoverSaysTheirLineAtTheirWedding()
+    {
+        Play((run, game) =>
+        {
+            const long makeoverVoucher = 4717;
+            Give(run, makeoverVoucher, 1);
+            Pick(run, TalkTo(run, "Gus Hollow"), "Dialog - Gift", makeoverVoucher);
+            run.RunUntil(() => game._atlas.CurrentScene == "NewYou" && game.NewYouOverlay.gameObject.activeInHierarchy && !game.Fading || run.Thrown.Count > 0, 600);
+            Press("<Keyboard>/escape");
+            run.RunUntil(() => Loaded(run, Scenes.FirstSection) && game.CutsceneMode == CutsceneMode.NONE || run.Thrown.Count > 0, 600);
+            CloseBubble(run);
+            Marry(run);
+        });
+    }
+
     // The villager whose tags hold the painting hobby spends a stay, of the hobby's length, at
     // its place in its hours: there from the stay's start until its end.
     [Fact]
