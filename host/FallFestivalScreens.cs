@@ -9,8 +9,8 @@ public static partial class Scenes
 {
     private static void BuildGrangeScreen(GrangeScreen screen)
     {
-        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
-        screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).ToList();
+        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => box.HoverInfo = true).gameObject;
+        screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).Select(Hovering).ToList();
         Backdrop(screen);
     }
 

@@ -56,6 +56,7 @@ public static partial class Scenes
             // The canvas is drawn by the UI camera ("Screen Space - Camera"): the camera faces its
             // plane from the distance at which a unit of the canvas is a pixel, centred on it.
             d.UICamera.transform.position = new Vector3(0f, 0f, -Screen.height * 0.5f / (float)Math.Tan(d.UICamera.fieldOfView * 0.5f * Mathf.Deg2Rad));
+            d.UICanvas.worldCamera = d.UICamera;
             // The letterbox bars that a section change resets.
             FillReferences(d.Letterbox, d.Letterbox.transform, true);
             ShowItemDrops(d.ItemDropOverlay);

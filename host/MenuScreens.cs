@@ -14,11 +14,13 @@ public static partial class Scenes
 {
     // The map's areas that the player can travel to: a name, the section and the place there,
     // and the outline on the map (the map's origin lies in the pond's), and its tags text (the
-    // Square's holds the Milliner's door, so its tags tell the shop's hours: ShopHours' MapNum 1).
+    // Square's holds the Milliner's door, so its tags tell the shop's hours: ShopHours' MapNum 1);
+    // the Farm's is the farm's section, where one arrives through the village's door to it.
     private static readonly (string Name, string Scene, string Location, Vector2 At, string Tags)[] MapAreas =
     {
         ("Pond", FirstSection, "Pond", new Vector2(0f, 0f), ""),
         ("Square", FirstSection, "Square", new Vector2(60f, 40f), "Square Tags"),
+        ("Farm", "Section_02", "Section_00_Transition", new Vector2(85f, -60f), ""),
     };
     // The map's image, the view it scrolls in and its backdrop hold the whole map.
     private static readonly Vector2 MapSize = new Vector2(200f, 200f);
@@ -89,7 +91,7 @@ public static partial class Scenes
     // A chest's item boxes are made from the item box prefab; its sort dropdowns offer the sorts.
     private static void BuildChestScreen(ChestScreen screen)
     {
-        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox").gameObject;
+        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => box.HoverInfo = true).gameObject;
         Options(screen.SortDropdownLeft, SortOptions);
         Options(screen.SortDropdownRight, SortOptions);
         Backdrop(screen);

@@ -16,9 +16,9 @@ public static partial class Scenes
     private static void BuildQuestBoard(QuestBoard board)
     {
         board.QuestButtonPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
-        board.Required = Views<TradeItemBox>("Required", board.transform, QuestSlots);
+        board.Required = Views<TradeItemBox>("Required", board.transform, QuestSlots).Select(Hovering).ToArray();
         board.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", board.transform, QuestSlots);
-        board.Reward = Views<TradeItemBox>("Reward", board.transform, QuestSlots);
+        board.Reward = Views<TradeItemBox>("Reward", board.transform, QuestSlots).Select(Hovering).ToArray();
         board.RewardOr = Views<TextMeshProUGUI>("RewardOr", board.transform, QuestSlots);
         QuestParts(board.CompleteTime, board.QuestRequiresText);
         RectTransform month = View<RectTransform>("Month", board.transform);
@@ -43,9 +43,9 @@ public static partial class Scenes
         mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
         // The quest's required boxes, their "or" labels, its requirement texts and its time panel
         // are in the letter's content, the reward boxes in the reward pane on the letter.
-        mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots);
+        mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots).Select(Hovering).ToArray();
         mailbox.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", mailbox.QuestContent.transform, QuestSlots);
-        mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.RewardPane.transform, QuestSlots);
+        mailbox.Reward = Views<TradeItemBox>("Reward", mailbox.RewardPane.transform, QuestSlots).Select(Hovering).ToArray();
         mailbox.RewardOr = Views<TextMeshProUGUI>("RewardOr", mailbox.RewardPane.transform, QuestSlots);
         mailbox.CompleteTime.transform.SetParent(mailbox.QuestContent.transform);
         QuestParts(mailbox.CompleteTime, mailbox.QuestRequiresText);
@@ -86,9 +86,9 @@ public static partial class Scenes
     // A villager's quest as the speech bubble shows it.
     private static void BuildQuestDescriptionOverlay(QuestDescriptionOverlay overlay)
     {
-        overlay.Required = Views<TradeItemBox>("Required", overlay.transform, QuestSlots);
+        overlay.Required = Views<TradeItemBox>("Required", overlay.transform, QuestSlots).Select(Hovering).ToArray();
         overlay.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", overlay.transform, QuestSlots);
-        overlay.Reward = Views<TradeItemBox>("Reward", overlay.transform, QuestSlots);
+        overlay.Reward = Views<TradeItemBox>("Reward", overlay.transform, QuestSlots).Select(Hovering).ToArray();
         overlay.RewardOr = Views<TextMeshProUGUI>("RewardOr", overlay.transform, QuestSlots);
         QuestParts(overlay.CompleteTime, overlay.QuestRequiresText);
     }
@@ -97,9 +97,9 @@ public static partial class Scenes
     private static void BuildQuestOverlay(QuestOverlay log)
     {
         log.QuestListPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
-        log.Required = Views<TradeItemBox>("Required", log.transform, QuestSlots);
+        log.Required = Views<TradeItemBox>("Required", log.transform, QuestSlots).Select(Hovering).ToArray();
         log.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", log.transform, QuestSlots);
-        log.Reward = Views<TradeItemBox>("Reward", log.transform, QuestSlots);
+        log.Reward = Views<TradeItemBox>("Reward", log.transform, QuestSlots).Select(Hovering).ToArray();
         log.RewardOr = Views<TextMeshProUGUI>("RewardOr", log.transform, QuestSlots);
         View<TextMeshProUGUI>("Text", log.QuestRequiresText.transform);
     }

@@ -257,6 +257,14 @@ public static partial class Scenes
         return Enumerable.Range(0, count).Select(i => View<T>(name + i, parent)).ToArray();
     }
 
+    // An item box that shows its item's hover while the pointer rests on it or the pad selects it,
+    // as the prefabs of the lists a player reads set it.
+    public static T Hovering<T>(T box) where T : AbstractItemBox
+    {
+        box.HoverInfo = true;
+        return box;
+    }
+
     // A prefab (outside the scene, active when instantiated) holding a whole view.
     public static T PrefabView<T>(string name, Action<T> setup = null) where T : Component
     {

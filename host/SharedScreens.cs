@@ -96,20 +96,32 @@ public static partial class Scenes
         RectTransform rowTransform = View<RectTransform>("Row" + row, parent);
         for (int column = 0; column < BagColumns; column++)
         {
-            View<ItemBox>("Slot" + (row * BagColumns + column), rowTransform).InventorySlot = row * BagColumns + column;
+            ItemBox box = Hovering(View<ItemBox>("Slot" + (row * BagColumns + column), rowTransform));
+            box.InventorySlot = row * BagColumns + column;
+            box.transform.position = BoxAt(column, row);
         }
         rowTransform.gameObject.SetActive(true);
         return rowTransform;
     }
 
-    // The hotbar over play: a box for each slot of the bag's first row, with its number key, shown
+    // A box's place in a grid of boxes laid side by side, the grid centred on the screen (as the
+    // bag's fits its rows to the screen), its first row at the top.
+    private const float BoxSize = 100f;
+
+    private static Vector3 BoxAt(int column, int row)
+    {
+        return new Vector3((column - (BagColumns - 1) * 0.5f) * BoxSize, ((BagRows - 1) * 0.5f - row) * BoxSize, 0f);
+    }
+
+    // The hotbar over play, along the bottom of the screen: a box for each slot of the bag's first row, with its number key, shown
     // from the start.
     private static void BuildHotbar(GameObject hotbar)
     {
         for (int slot = 0; slot < BagColumns; slot++)
         {
-            ItemBox box = View<ItemBox>("Slot" + slot, hotbar.transform);
+            ItemBox box = Hovering(View<ItemBox>("Slot" + slot, hotbar.transform));
             box.InventorySlot = slot;
+            box.transform.position = new Vector3(BoxAt(slot, 0).x, -Screen.height * 0.5f + BoxSize, 0f);
             box.HotBarShortcut = ((slot + 1) % 10).ToString();
         }
         hotbar.SetActive(true);
@@ -121,12 +133,17 @@ public static partial class Scenes
         hover.BaseScalar = 1f;
         hover.ChineseScalar = 1f;
         hover.SteamDeckActivate.Scalars = new[] { new ScalarDiff { ToScale = hover.transform, Off = Vector3.one, On = Vector3.one, Special = Vector3.one } };
+        // The hover lies under the pointer, which passes through it to the box it tells of.
+        foreach (Graphic graphic in hover.GetComponentsInChildren<Graphic>(true))
+        {
+            graphic.raycastTarget = false;
+        }
     }
 
     // The item chooser's grid: a box for each slot of the bag.
     private static void BuildItemChooserPopup(ItemChooserPopup popup)
     {
-        popup.Boxes = Views<ItemChooserBox>("Box", popup.transform, BagRows * BagColumns);
+        popup.Boxes = Views<ItemChooserBox>("Box", popup.transform, BagRows * BagColumns).Select(Hovering).ToArray();
     }
 
     // The scrolling chooser: its first row of nine boxes, which it copies for more rows.
@@ -135,7 +152,7 @@ public static partial class Scenes
         popup.Items.SetActive(true);
         popup.Row.transform.SetParent(popup.Items.transform);
         popup.Row.SetActive(true);
-        popup.Boxes = Views<ItemChooserBox>("Box", popup.Row.transform, 9);
+        popup.Boxes = Views<ItemChooserBox>("Box", popup.Row.transform, 9).Select(Hovering).ToArray();
     }
 
     // A dropdown's list as TextMeshPro's dropdown holds it: an inactive template holding one item,

@@ -40,10 +40,12 @@ public static partial class Scenes
     private const int HouseholdRows = 6;
 
     // The family tab: the household's rows, the belt's icon with the lure's button below it, and
-    // the status bars.
+    // the status bars; a row's map button is coloured by the second colour block while its member
+    // is tracked on the map.
     private static void BuildFamilyTab(FamilyTab tab)
     {
         tab.Members = Enumerable.Range(0, HouseholdRows).Select(i => Member(tab.FamilyScrollRect.transform, i)).ToArray();
+        tab.ColorBlocks = new ColorBlock[2];
         tab.BeltIcons = new Selectable[] { View<Button>("Belt", tab.transform) };
         tab.BeltSubIcons = new Selectable[] { tab.LureButton };
         foreach (FamilyTab.StatusBar bar in new[] { tab.HappinessBar, tab.HealthBar, tab.HungerBar, tab.SleepBar })
@@ -66,8 +68,8 @@ public static partial class Scenes
         return box;
     }
 
-    // A household row: the portrait, name, relationship score and the button that shows the
-    // member's details.
+    // A household row: the portrait, name, relationship score, the button that shows the
+    // member's details and the one that tracks the member on the map.
     private static FamilyTab.VillagerUI Member(Transform parent, int i)
     {
         Transform outer = View<RectTransform>("Member" + i, parent);
@@ -78,7 +80,8 @@ public static partial class Scenes
             Name = View<TMPro.TextMeshProUGUI>("Name", outer),
             Score = View<VillagerScore>("Score", outer),
             Button = View<Button>("Button", outer),
-            Fade = View<Image>("Fade", outer)
+            Fade = View<Image>("Fade", outer),
+            MapButton = View<Button>("MapButton", outer)
         };
     }
 

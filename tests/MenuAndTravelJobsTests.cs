@@ -20,6 +20,7 @@ public class MenuAndTravelJobsTests
     private const long Bed = 9001;
     private const long Mailbox = 10308;
     private const long MillinerDoor = 206;
+    private const long Bread = 9204;
 
     private static int SlotCount(System.Collections.Generic.List<Tuple<StaticItem, int>> slot)
     {
@@ -405,6 +406,62 @@ public class MenuAndTravelJobsTests
             run.RunFrames(30);
             Assert.Equal(9107, game.PlayerCharacter.CurrentTask.BaseTask.Id);
             Assert.True(game.PlayerCharacter.TaskTime > 0);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // Tab opens the bag; the pointer moved onto the bread's box shows the bread's hover (its name
+    // and tag line), which closes when the pointer leaves the bag for a bare corner of the screen.
+    [Fact]
+    public void ThePointerOnABreadInTheBagShowsItsHoverUntilItLeaves()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Bread, 1);
+            Press("<Keyboard>/tab");
+            run.RunFrames(1);
+            ItemBox box = game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().Single(b => b.GetBaseItem() != null && b.GetBaseItem().Id == Bread);
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, box.transform.position));
+            run.RunFrames(2);
+            ItemInfoHover hover = game.ItemInfoHover;
+            Assert.True(hover.gameObject.activeSelf && hover.Child.activeSelf);
+            Assert.Equal("Bread", hover.Title.text);
+            Assert.Equal("Food", hover.Tags.text);
+            InputSystem.MovePointer(Vector2.zero);
+            run.RunFrames(1);
+            Assert.False(hover.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // The pad's B opens the bag (and closes it, and opens it again: the first opening leaves the
+    // way down to the player's clothes) and down selects its first box, the bread's, whose hover
+    // shows; right moves the selection on to the wheat, whose hover shows instead.
+    [Fact]
+    public void ThePadsSelectionInTheBagShowsTheHoverOfEachItemItMovesOnto()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Bread, 1);
+            Give(run, Wheat, 1);
+            UsePad(run);
+            for (int press = 0; press < 3; press++)
+            {
+                Press("<Gamepad>/buttonEast");
+                run.RunFrames(1);
+            }
+            PadMove(Down);
+            run.RunFrames(1);
+            ItemInfoHover hover = game.ItemInfoHover;
+            Assert.True(hover.gameObject.activeSelf && hover.Child.activeSelf);
+            Assert.Equal("Bread", hover.Title.text);
+            PadMove(Right);
+            run.RunFrames(1);
+            Assert.True(hover.gameObject.activeSelf && hover.Child.activeSelf);
+            Assert.Equal(Wheat, hover.StaticItem.BaseItem.Id);
+            Assert.Equal(BaseItem.AllItemsById[Wheat].GetDisplayName(), hover.Title.text);
             Assert.Empty(run.Thrown);
         }
     }

@@ -1347,4 +1347,29 @@ public class SocialJobsTests
             Assert.Null(UnityEngine.Object.FindObjectsOfType<WalkingScript>().SingleOrDefault(walking => walking.Character == deer));
         });
     }
+
+    // The family tab's map button on the adopted boy's row tracks him: the map then shows his head
+    // beside the player's, who has just talked to him.
+    [Fact]
+    public void TheFamilyTabsMapButtonTracksTheAdoptedBoyOnTheMap()
+    {
+        Play((run, game) =>
+        {
+            Character pip = Adopt(run);
+            Press("<Keyboard>/f");
+            run.RunFrames(2);
+            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+            Press(tab.Members[1].MapButton);
+            Assert.Contains(pip, game.Tracking);
+            Press(game.TabbedMenu.TabButtons[4]);
+            run.RunFrames(2);
+            Assert.True(game.Map.gameObject.activeInHierarchy);
+            CharacterSpriteReferencesFlat[] heads = game.Map.HeadsParent.GetComponentsInChildren<CharacterSpriteReferencesFlat>();
+            Transform head = heads.Single(h => h.Character == pip).transform;
+            Transform own = heads.Single(h => h.Character == game.PlayerCharacter).transform;
+            Assert.True(head.gameObject.activeSelf);
+            Assert.True(Vector3.Distance(head.position, own.position) < 10f, "heads at " + head.position + " and " + own.position);
+        });
+    }
 }

@@ -175,24 +175,40 @@ public class TravelJobsTests
     }
 
     // The new game's player stands by the Square: the map key opens the map, where the player's
-    // head shows in the Square's area.
+    // head shows in the Square's area; walked to the pond, in the Pond's, and through the farm's
+    // door, in the Farm's.
     [Fact]
     public void TheMapShowsThePlayersHeadInTheAreaWhereThePlayerIs()
     {
         using (GameRun run = GameRun.NewGame())
         {
-            GameData game = run.Game;
-            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
-            Press("<Keyboard>/m");
-            run.RunFrames(2);
-            Assert.True(game.Map.gameObject.activeInHierarchy);
-            CharacterSpriteReferencesFlat head = game.Map.HeadsParent.GetComponentsInChildren<CharacterSpriteReferencesFlat>().Single(h => h.Character == game.PlayerCharacter);
-            Assert.True(head.gameObject.activeSelf);
-            MapInfo square = game.Map.MapInfos.Single(info => info.Name == "Square");
-            Vector3 at = head.transform.position - square.Rect.position;
-            Assert.True(PlayerScript.PointInPolygon(new Vector2(at.x / square.Rect.lossyScale.x, at.y / square.Rect.lossyScale.y), square.Polygon), "head at " + head.transform.position);
+            HeadShownIn(run, "Square");
+            Vector3 pond = new Vector3(-21f, 0f, -38f);
+            ClickGround(pond);
+            run.RunUntil(() => Vector3.Distance(Player().transform.position, pond) < 0.5f, 300);
+            HeadShownIn(run, "Pond");
+            WalkThrough(run, new Vector3(-50f, 0f, -50f), "Section_02");
+            HeadShownIn(run, "Farm");
             Assert.Empty(run.Thrown);
         }
+    }
+
+    // The map key opens the map, where the player's head shows in the area, and closes it again.
+    private static void HeadShownIn(GameRun run, string area)
+    {
+        GameData game = run.Game;
+        run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+        Press("<Keyboard>/m");
+        run.RunFrames(2);
+        Assert.True(game.Map.gameObject.activeInHierarchy);
+        CharacterSpriteReferencesFlat head = game.Map.HeadsParent.GetComponentsInChildren<CharacterSpriteReferencesFlat>().Single(h => h.Character == game.PlayerCharacter);
+        Assert.True(head.gameObject.activeSelf);
+        MapInfo info = game.Map.MapInfos.Single(map => map.Name == area);
+        Vector3 at = head.transform.position - info.Rect.position;
+        Assert.True(PlayerScript.PointInPolygon(new Vector2(at.x / info.Rect.lossyScale.x, at.y / info.Rect.lossyScale.y), info.Polygon), "head at " + head.transform.position + " in " + area);
+        Press("<Keyboard>/m");
+        run.RunFrames(2);
+        Assert.False(game.Map.gameObject.activeInHierarchy);
     }
 
     [Fact]

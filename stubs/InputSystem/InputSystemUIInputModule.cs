@@ -1,7 +1,9 @@
 // Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
-// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object; a
-// mouse press, which hits no UI object, clears the selection.
+// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object;
+// each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes; a mouse press
+// that is not on the selected object clears the selection.
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace UnityEngine.InputSystem.UI
 {
@@ -24,14 +26,88 @@ namespace UnityEngine.InputSystem.UI
             }
         }
 
-        // Stand-in only: a mouse button is pressed. As the module does when a press hits no UI
-        // object (here none is hit-tested, so the pointer is over none), the selection is cleared.
+        // The UI object under the mouse when the module last looked.
+        private GameObject m_PointerEnter;
+
+        public override bool IsPointerOverGameObject(int pointerId)
+        {
+            return m_PointerEnter != null;
+        }
+
+        // Stand-in only: a mouse button is pressed. As the module does when a press is not on the
+        // selected object (or in it), the selection is cleared.
         internal void MousePressed()
         {
             EventSystem system = EventSystem.current;
-            if (isActiveAndEnabled && system.currentInputModule == this && !system.IsPointerOverGameObject())
+            GameObject selected = system.currentSelectedGameObject;
+            if (isActiveAndEnabled && system.currentInputModule == this && (selected == null || m_PointerEnter == null || !m_PointerEnter.transform.IsChildOf(selected.transform)))
             {
                 system.SetSelectedGameObject(null);
+            }
+        }
+
+        // The pointer's move: the objects it left get their exit (from the one it was over up to
+        // the parent shared with the one it is over now), those it came into their enter.
+        private void Update()
+        {
+            EventSystem system = EventSystem.current;
+            if (system.currentInputModule != this)
+            {
+                return;
+            }
+            Vector2 position = Mouse.current.position.ReadValue();
+            GameObject over = Raycast(position);
+            if (over == m_PointerEnter)
+            {
+                return;
+            }
+            Transform shared = over == null || m_PointerEnter == null ? null : over.transform;
+            while (shared != null && !m_PointerEnter.transform.IsChildOf(shared))
+            {
+                shared = shared.parent;
+            }
+            PointerEventData eventData = new PointerEventData(system) { position = position };
+            for (Transform t = m_PointerEnter == null ? null : m_PointerEnter.transform; t != null && t != shared; t = t.parent)
+            {
+                ExecuteEvents.Execute(t.gameObject, eventData, ExecuteEvents.pointerExitHandler);
+            }
+            m_PointerEnter = over;
+            eventData.pointerEnter = over;
+            for (Transform t = over == null ? null : over.transform; t != null && t != shared; t = t.parent)
+            {
+                ExecuteEvents.Execute(t.gameObject, eventData, ExecuteEvents.pointerEnterHandler);
+            }
+        }
+
+        // The graphic drawn topmost at this screen point, as the canvas's camera shows the UI that
+        // the canvas's root object holds: of the shown graphics that the raycast hits and whose rect
+        // holds the point, the one drawn last (later in the hierarchy).
+        private static GameObject Raycast(Vector2 position)
+        {
+            Canvas canvas = FindObjectOfType<Canvas>();
+            GameObject top = null;
+            if (canvas != null)
+            {
+                Raycast(canvas.transform.root, position, canvas.worldCamera, ref top);
+            }
+            return top;
+        }
+
+        private static void Raycast(Transform t, Vector2 position, Camera camera, ref GameObject top)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return;
+            }
+            Graphic graphic = t.GetComponent<Graphic>();
+            if (graphic != null && graphic.enabled && graphic.raycastTarget && graphic.rectTransform != null
+                && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, position, camera))
+            {
+                top = t.gameObject;
+            }
+            foreach (Transform child in t)
+            {
+                Raycast(child, position, camera, ref top);
             }
         }
 

@@ -3,5 +3,9 @@ namespace UnityEngine.EventSystems
 {
     public abstract class BaseInputModule : UIBehaviour
     {
+        public virtual bool IsPointerOverGameObject(int pointerId)
+        {
+            return false;
+        }
     }
 }

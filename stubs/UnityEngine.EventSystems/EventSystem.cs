@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems.EventSystem: always present, tracks the selected object; no pointer raycasts.
+// Stand-in for Unity's UnityEngine.EventSystems.EventSystem: always present, tracks the selected object; its input module says whether the pointer is over UI; no raycasts of its own.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -69,10 +69,10 @@ namespace UnityEngine.EventSystems
             m_SelectionGuard = false;
         }
 
-        // No pointer is tracked, so the pointer is never over a UI object.
+        // As the input module's pointer found it: over a UI object or not.
         public bool IsPointerOverGameObject()
         {
-            return false;
+            return currentInputModule != null && currentInputModule.IsPointerOverGameObject(-1);
         }
 
         // No graphics are hit-tested: the list comes back empty.

@@ -13,6 +13,16 @@ namespace UnityEngine.EventSystems
             get { return (handler, eventData) => handler.OnCancel(eventData); }
         }
 
+        internal static EventFunction<IPointerEnterHandler> pointerEnterHandler
+        {
+            get { return (handler, eventData) => handler.OnPointerEnter((PointerEventData)eventData); }
+        }
+
+        internal static EventFunction<IPointerExitHandler> pointerExitHandler
+        {
+            get { return (handler, eventData) => handler.OnPointerExit((PointerEventData)eventData); }
+        }
+
         internal static EventFunction<ISubmitHandler> submitHandler
         {
             get { return (handler, eventData) => handler.OnSubmit(eventData); }

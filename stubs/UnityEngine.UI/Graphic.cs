@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Graphic and MaskableGraphic: colour and material held; nothing is drawn.
+// Stand-in for Unity's UnityEngine.UI.Graphic and MaskableGraphic: colour, material and raycast target held; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -10,6 +10,9 @@ namespace UnityEngine.UI
         private static Material s_DefaultUI;
         private Material m_Material;
         private Color m_Color = Color.white;
+
+        // Whether the pointer's raycast hits it (the UI input module's test of the UI under the pointer).
+        public bool raycastTarget { get; set; } = true;
 
         public virtual Color color
         {

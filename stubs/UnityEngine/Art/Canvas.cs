@@ -1,8 +1,11 @@
-// Stand-in for Unity's UnityEngine.Canvas, CanvasRenderer and RectTransformUtility: colours held; screen/rect conversions are plain math on the rect's plane.
+// Stand-in for Unity's UnityEngine.Canvas, CanvasRenderer and RectTransformUtility: the canvas's camera and colours held; screen/rect conversions are plain math on the rect's plane.
 namespace UnityEngine
 {
     public sealed class Canvas : Behaviour
     {
+        // The camera that draws a "Screen Space - Camera" canvas.
+        public Camera worldCamera { get; set; }
+
         public static void ForceUpdateCanvases()
         {
         }
