@@ -53,6 +53,11 @@ public static partial class Scenes
         {
             Whole(screen);
         }
+        // A hover lies under the pointer, which passes through it to what it tells of.
+        foreach (Graphic graphic in screens.Where(screen => screen.GetType().Name.EndsWith("Hover")).SelectMany(hover => hover.GetComponentsInChildren<Graphic>(true)))
+        {
+            graphic.raycastTarget = false;
+        }
     }
 
     private static bool IsGameView(Type type)

@@ -133,11 +133,6 @@ public static partial class Scenes
         hover.BaseScalar = 1f;
         hover.ChineseScalar = 1f;
         hover.SteamDeckActivate.Scalars = new[] { new ScalarDiff { ToScale = hover.transform, Off = Vector3.one, On = Vector3.one, Special = Vector3.one } };
-        // The hover lies under the pointer, which passes through it to the box it tells of.
-        foreach (Graphic graphic in hover.GetComponentsInChildren<Graphic>(true))
-        {
-            graphic.raycastTarget = false;
-        }
     }
 
     // The item chooser's grid: a box for each slot of the bag.

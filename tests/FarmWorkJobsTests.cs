@@ -185,7 +185,8 @@ public class FarmWorkJobsTests
     }
 
     // With the pad, Trade with the shopkeeper selects the player's wheat; A puts one of the two
-    // in the basket, and the hover shows the one left with its tag line: the wheat's kind.
+    // in the basket, and the hover shows the one left with its tag line: the wheat's kind. Right
+    // moves the hover on to the watering can, and B, closing the trade, closes it.
     [Fact]
     public void AnItemsHoverShowsItsTagLine()
     {
@@ -201,6 +202,13 @@ public class FarmWorkJobsTests
             Assert.True(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Equal("Wheat", game.ItemInfoHover.Title.text);
             Assert.Equal("Crop", game.ItemInfoHover.Tags.text);
+            PadMove(Right);
+            run.RunFrames(1);
+            Assert.Equal(WateringCan, game.ItemInfoHover.StaticItem.BaseItem.Id);
+            InputSystem.PressControl("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            Assert.False(game.ShopOverlay.gameObject.activeSelf);
+            Assert.False(game.ItemInfoHover.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
         }
     }
