@@ -53,6 +53,11 @@ public static partial class Scenes
         {
             Whole(screen);
         }
+        // A hover lies under the pointer, which passes through it to what it tells of.
+        foreach (Graphic graphic in screens.Where(screen => screen.GetType().Name.EndsWith("Hover")).SelectMany(hover => hover.GetComponentsInChildren<Graphic>(true)))
+        {
+            graphic.raycastTarget = false;
+        }
     }
 
     private static bool IsGameView(Type type)
@@ -255,6 +260,14 @@ public static partial class Scenes
     public static T[] Views<T>(string name, Transform parent, int count) where T : Component
     {
         return Enumerable.Range(0, count).Select(i => View<T>(name + i, parent)).ToArray();
+    }
+
+    // An item box that shows its item's hover while the pointer rests on it or the pad selects it,
+    // as the prefabs of the lists a player reads set it.
+    public static T Hovering<T>(T box) where T : AbstractItemBox
+    {
+        box.HoverInfo = true;
+        return box;
     }
 
     // A prefab (outside the scene, active when instantiated) holding a whole view.
