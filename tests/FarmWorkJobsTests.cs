@@ -610,7 +610,7 @@ public class FarmWorkJobsTests
         }
     }
 
-    // The player opens the bag (I), rests the pointer on the item's box and presses Space, as its
+    // The player opens the bag (I), moves the pointer onto the item's box and presses Space, as its
     // hover says: the item's menu opens there, its entries' buttons in order.
     private static Button[] ItemMenu(GameRun run, long itemId)
     {
@@ -618,7 +618,8 @@ public class FarmWorkJobsTests
         run.RunFrames(1);
         Assert.True(run.Game.TabbedMenu.gameObject.activeSelf);
         ItemBox box = run.Game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().First(b => b.GetStaticItem() != null && b.GetStaticItem().BaseItem.Id == itemId);
-        box.OnPointerEnter(new PointerEventData(EventSystem.current));
+        InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(run.Game.UICamera, box.transform.position));
+        run.RunFrames(1);
         Press("<Keyboard>/space");
         run.RunFrames(1);
         return UnityEngine.Object.FindObjectOfType<ContextMenu>().ContextMenuParent.GetComponentsInChildren<Button>();
