@@ -24,7 +24,7 @@ public static partial class Scenes
     };
 
     // A villager as its prefab holds it: a character rig that takes the mouse's click (its
-    // NPCTrigger), with its quest marker.
+    // NPCTrigger), with its quest marker and the easel it sets up where it paints (blank art).
     private static GameObject VillagerRig()
     {
         GameObject rig = BuildCharacterRig("NPC");
@@ -36,6 +36,7 @@ public static partial class Scenes
         walking.QuestNotifierExclamation = BlankSprite();
         walking.QuestNotifierBackplateNormal = BlankSprite();
         walking.QuestNotifierBackplateSpecial = BlankSprite();
+        walking.EaselPrefab = Prefab(new GameObject("Easel"));
         return rig;
     }
 

@@ -190,7 +190,21 @@ public static partial class Scenes
         {
             VillagerPortrait portrait = View<VillagerPortrait>("Portrait", villager);
             portrait.Selectable = portrait.Button;
+            // The mouse over the portrait shows the villager's card (the chooser turns it off).
+            portrait.HoverInfo = true;
             View<VillagerScore>("Score", villager);
         }).gameObject;
+    }
+
+    // A villager's card: three traits and hobbies, four relatives (each a relation and a
+    // portrait) and three favourite items.
+    private static void BuildCharacterInfoHover(CharacterInfoHover hover)
+    {
+        hover.Trait = Views<TMPro.TextMeshProUGUI>("Trait", hover.transform, 3);
+        hover.Hobbies = Views<TMPro.TextMeshProUGUI>("Hobby", hover.transform, 3);
+        hover.Family = Views<RectTransform>("Relative", hover.transform, 4).Select(relative => relative.gameObject).ToArray();
+        hover.Relation = hover.Family.Select(relative => View<TMPro.TextMeshProUGUI>("Relation", relative.transform)).ToArray();
+        hover.Portrait = hover.Family.Select(relative => View<VillagerPortrait>("Portrait", relative.transform)).ToArray();
+        hover.TradeItemBoxes = Views<TradeItemBox>("Favorite", hover.transform, 3);
     }
 }

@@ -1245,6 +1245,186 @@ public class SocialJobsTests
         });
     }
 
+    private const long Soap = 4709;
+    private const long ColdRemedy = 4719;
+
+    // The player sleeps each night until a villager's illness is as asked.
+    private static DiseaseState SleepUntilAVillagerIs(GameRun run, Func<DiseaseState, bool> ill)
+    {
+        GameData game = run.Game;
+        DiseaseState found = null;
+        for (int night = 0; night < 200 && found == null; night++)
+        {
+            SleepTheNight(run);
+            Assert.Empty(run.Thrown);
+            found = game.Diseases.FirstOrDefault(d => d.Character != game.PlayerCharacter && !d.Character.LivesOff && ill(d));
+        }
+        Assert.NotNull(found);
+        return found;
+    }
+
+    // The villager's bed is in the village, where the player finds one kept in it.
+    private static bool BedInTheVillage(GameData game, Character c)
+    {
+        return game.CharacterToHouses[c].BedScene == Scenes.FirstSection;
+    }
+
+    // In her hours at the square, the journeyman doctor's Trade sells the player one of the item.
+    private static void BuyFromTheDoctor(GameRun run, long item)
+    {
+        GameData game = run.Game;
+        FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
+        Give(run, GameData.Coin.BaseItem.Id, 100);
+        SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
+        Press(Choice(bubble, "Dialog - Trade"));
+        run.RunFrames(2);
+        Shop shop = game.ShopOverlay;
+        shop.BuyableItems.GetComponentsInChildren<TradeItemBox>().First(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == item).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Press(shop.TradeButton.GetComponent<Button>());
+        Press(shop.CancelButtons[0].GetComponent<Button>());
+        run.RunFrames(1);
+        Close(run, bubble);
+        Assert.Equal(1, Count(game, item));
+    }
+
+    // I4: a villager kept in bed by the cold (the day's roll keeps half of the ill there) is not
+    // at their work through its hours that day.
+    [Fact]
+    public void AnIllVillagerKeptInBedMissesThatDaysWork()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            ProfessionSlot work = null;
+            Character kept = SleepUntilAVillagerIs(run, d => d.Bedridden && (work = WorkToday(game, d.Character)) != null).Character;
+            bool atWork = false;
+            run.RunUntil(() =>
+            {
+                atWork |= kept.Location.First != null && kept.Location.First.Name == work.Location;
+                return game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= work.EndTime || run.Thrown.Count > 0;
+            }, 6000);
+            Assert.Empty(run.Thrown);
+            Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= work.EndTime);
+            Assert.False(atWork, kept.FullName + " went to " + work.Location);
+        });
+    }
+
+    // The villager's work at a place of its own today, if any.
+    private static ProfessionSlot WorkToday(GameData game, Character c)
+    {
+        FLAGGED_DAY_OF_WEEK today = FarmTime.FlaggedDaysOfWeek[game.CurrentSimulation.CurrentTime.GetDay()];
+        return game.Professions.TryGetValue(c, out Profession job) && job.ProfessionSlots != null ? job.ProfessionSlots.FirstOrDefault(slot => slot.LocationType == SlotType.LOCATION && (slot.DaysOfWeek & today) == today) : null;
+    }
+
+    // I5: a cold remedy bought from the doctor and given to a villager on the first day of their
+    // cold (which lasts a villager three days) cures them that night.
+    [Fact]
+    public void ARemedyGivenToAnIllVillagerCuresThemThatNight()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && d.Bedridden && BedInTheVillage(game, d.Character)).Character;
+            BuyFromTheDoctor(run, ColdRemedy);
+            SpeechBubble2 bubble = TalkTo(run, ill.FullName);
+            Pick(run, bubble, "Dialog - Gift", ColdRemedy);
+            Close(run, bubble);
+            SleepTheNight(run);
+            Assert.False(Ill(game, ill));
+            Assert.Equal(1, ill.GetStat("Immune" + game.ConfigData.DiseaseInfo.InnoculateId, 0));
+        });
+    }
+
+    // I6: soap bought from the doctor and given to one who sleeps beside a villager on the first
+    // day of their cold keeps them from catching it the two nights after (without it they catch
+    // it the first).
+    [Fact]
+    public void SoapGivenToAVillagerKeepsThemWellThroughTheNextNights()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            Character beside = null;
+            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
+            BuyFromTheDoctor(run, Soap);
+            run.RunUntil(() => GameObject.Find(beside.FullName) != null, 3000);
+            SpeechBubble2 bubble = TalkTo(run, beside.FullName);
+            Pick(run, bubble, "Dialog - Gift", Soap);
+            Close(run, bubble);
+            for (int night = 0; night < 2; night++)
+            {
+                SleepTheNight(run);
+                Assert.True(Ill(game, ill));
+                Assert.False(Ill(game, beside));
+            }
+        });
+    }
+
+    // I7: a villager ill with the cold asks for the remedy; the player takes the request from
+    // their bubble, buys the remedy from the doctor and hands it in, and they are well the next
+    // morning.
+    [Fact]
+    public void ASickVillagersRequestForTheRemedyIsTakenAndHandedIn()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            Character sick = SleepUntilAVillagerIs(run, d => d.Bedridden && BedInTheVillage(game, d.Character) && game.PeopleQuests.Any(q => q.Quest.DiseaseQuest && q.Quest.QuestGiver == d.Character)).Character;
+            Quest request = game.PeopleQuests.Single(q => q.Quest.QuestGiver == sick).Quest;
+            Assert.Equal(ColdRemedy, request.Requirements.Single().Item.BaseItem.Id);
+            BuyFromTheDoctor(run, ColdRemedy);
+
+            Press(Choice(TalkTo(run, sick.FullName), "Dialog - View Quest"));
+            Assert.Equal("A Cure for My Cold", game.QuestDescriptionOverlay.QuestTitle.text);
+            run.RunFrames(1);
+            Press(game.QuestDescriptionOverlay.AcceptButton);
+            CloseBubble(run);
+            Assert.Equal(QuestStatus.ACTIVE, request.Status);
+            SpeechBubble2 bubble = TalkTo(run, sick.FullName);
+            Press(Choice(bubble, "Dialog - Turn in Quest"));
+            Close(run, bubble);
+            Assert.Equal(QuestStatus.COMPLETED, request.Status);
+            Assert.Equal(0, Count(game, ColdRemedy));
+            SleepTheNight(run);
+            Assert.False(Ill(game, sick));
+        });
+    }
+
+    // I8: the first day's inoculation makes everyone in the doctors' house immune to the cold,
+    // and no one in the other houses.
+    [Fact]
+    public void TheDoctorsHouseholdIsImmuneFromTheFirstDay()
+    {
+        Play((run, game) =>
+        {
+            House doctors = game.CharacterToHouses[Villager("Hazel Moss")];
+            Assert.Equal(4, game.CharacterToHouses.Count(kvp => kvp.Value == doctors));
+            Assert.All(game.CharacterToHouses, kvp => Assert.Equal(kvp.Value == doctors ? 1 : 0, kvp.Key.GetStat("Immune" + game.ConfigData.DiseaseInfo.InnoculateId, 0)));
+        });
+    }
+
+    // The painter Silas Crane, stopped at the bridge in his painting hours, sets up his easel, and
+    // the mouse over his portrait on the villagers page then shows his hobby.
+    [Fact]
+    public void ThePainterAtTheBridgeShowsAnEaselAndHisCardThenNamesPainting()
+    {
+        Play((run, game) =>
+        {
+            run.RunUntil(() => GameObject.Find("Silas Crane")?.GetComponent<WalkingScript>().CurrentEasel != null || run.Thrown.Count > 0, 6000);
+            WalkingScript silas = GameObject.Find("Silas Crane").GetComponent<WalkingScript>();
+            Assert.NotNull(silas.CurrentEasel);
+            Assert.Equal("Bridge", silas.Character.Location.First.Name);
+
+            Press("<Keyboard>/v");
+            run.RunFrames(2);
+            VillagerPortrait portrait = game.TabbedMenu.Tabs[3].GetComponent<VillagersTab>().CharacterPrefabs[silas.Character].Item2;
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, portrait.transform.position));
+            portrait.OnPointerEnter(new PointerEventData(EventSystem.current));
+            Assert.True(game.CharacterInfoHover.gameObject.activeSelf);
+            Assert.Equal("Painting", game.CharacterInfoHover.Hobbies[0].text);
+        });
+    }
+
     // The boat's first day (day 33): its captain, named from the boat's lists, its worker and its
     // visitors come ashore at the berth. Early in the morning the captain stands there and his
     // Trade lists the ship's goods (pumpkins); through the day each visitor goes to the

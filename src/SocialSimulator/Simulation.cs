@@ -543,9 +543,10 @@ namespace SocialSimulator
                     }
                     // Only active characters are reprogrammed: those that are idle, those whose
                     // block changed, or those forced into the next block; one on a queued walk to
-                    // its slot's place gets there first, and the player's household keeps to its
-                    // day's plan (what they own lies at their old homes).
-                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart) && !GameData.Instance.OnTheirWay(bill) && !(GameData.Instance.CharacterToHouses.ContainsKey(bill) && GameData.Instance.CharacterToHouses[bill] == GameData.Instance.PlayerHouse))
+                    // its slot's place gets there first, the player's household keeps to its
+                    // day's plan (what they own lies at their old homes), and so does one an
+                    // illness keeps in bed.
+                    if (_characters.Contains(bill) && (bill.CurrentTask == null || scheduleChanged || forceStart) && !GameData.Instance.OnTheirWay(bill) && !(GameData.Instance.CharacterToHouses.ContainsKey(bill) && GameData.Instance.CharacterToHouses[bill] == GameData.Instance.PlayerHouse) && !GameData.Instance.Diseases.Any(d => d.Character == bill && d.Bedridden))
                     {
                         bill.CancelTask();
                         List<BaseTask> tasksToUse = new List<BaseTask>();
