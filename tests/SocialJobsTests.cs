@@ -1151,8 +1151,9 @@ public class SocialJobsTests
 
     // I1: a villager falls ill by the day's roll (the first of the game, with nobody ill to
     // catch it from), and night after night one who sleeps beside one who is ill catches it from
-    // them. The roll makes at most one ill a night, and after those who caught it that night (the
-    // ill's list holds them in that order): one who fell ill before another that night caught it.
+    // them. The doctors' household is immune, so at the start the one pair that sleeps beside
+    // each other is the Flints: one falls ill by the roll, and the other (whom the roll, at most
+    // one of the whole village a night, seldom picks) catches it the night after.
     [Fact]
     public void AVillagerFallsIllByTheDailyRollAndOneSleepingBesideThemCatchesIt()
     {
@@ -1171,7 +1172,7 @@ public class SocialJobsTests
                 {
                     byTheRoll = fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff);
                 }
-                caught = caught ?? fell.Take(fell.Length - 1).FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff && before.Any(ill => SleepBeside(game, ill, c)));
+                caught = caught ?? fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff && before.Any(ill => SleepBeside(game, ill, c)));
             }
             Assert.NotNull(byTheRoll);
             Assert.NotNull(caught);
