@@ -2029,6 +2029,8 @@ public partial class GameData : MonoBehaviour
             }
 
             CharacterToHouses.Remove(dead);
+            // The day's plan drops them too: with no house, their sleep has no bed to go to.
+            Scheduler.Schedule.Remove(dead);
             if (DEVELOPER_MODE)
             {
                 if (toKillReasons.ContainsKey(dead))
