@@ -627,9 +627,9 @@ public class Quest
 				foreach (DiseaseState disease in GameData.Instance.Diseases)
 				{
 					// Sick candidates must have a curable disease, be a living adult non-player,
-					// have tags without "Doctor", have a family entry with no doctor in it, and
+					// have tags without "Apothecary" (the doctors' profession), have a family entry with no doctor in it, and
 					// have no quest already.
-					if (disease.Disease.CureCondition != 0 && disease.Character != null && disease.Character != GameData.Instance.PlayerCharacter && !disease.Character.LivesOff && !disease.Character.IsBaby() && !disease.Character.IsKid() && GameData.Instance.Tags.ContainsKey(disease.Character) && !GameData.Instance.Tags[disease.Character].Contains("Doctor") && GameData.Instance.Family.ContainsKey(disease.Character) && !GameData.Instance.Family[disease.Character].Any((Tuple<SocialSimulator.Data.Character, string> c2) => GameData.Instance.Tags.ContainsKey(c2.Item1) && GameData.Instance.Tags[c2.Item1].Contains("Doctor")) && !HasQuest(disease.Character))
+					if (disease.Disease.CureCondition != 0 && disease.Character != null && disease.Character != GameData.Instance.PlayerCharacter && !disease.Character.LivesOff && !disease.Character.IsBaby() && !disease.Character.IsKid() && GameData.Instance.Tags.ContainsKey(disease.Character) && !GameData.Instance.Tags[disease.Character].Contains("Apothecary") && GameData.Instance.Family.ContainsKey(disease.Character) && !GameData.Instance.Family[disease.Character].Any((Tuple<SocialSimulator.Data.Character, string> c2) => GameData.Instance.Tags.ContainsKey(c2.Item1) && GameData.Instance.Tags[c2.Item1].Contains("Apothecary")) && !HasQuest(disease.Character))
 					{
 						candidates.Add(disease.Character);
 					}
