@@ -160,11 +160,12 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
     }
 
     /// <summary>
-    /// Closes both popups when a hovered slot is hidden, since no exit event will arrive.
+    /// Closes both popups when a hovered slot is hidden, since no exit event will arrive; a slot
+    /// hidden as the quitting game's scenes unload (GameData gone) has none left to close.
     /// </summary>
     protected void OnDisable()
     {
-        if (ShouldBeHovered)
+        if (ShouldBeHovered && GameData.Instance != null)
         {
             ShouldBeHovered = false;
             GameData.Instance.DeactivateItemInfoHover();

@@ -23,6 +23,9 @@ public sealed class GameRun : IDisposable
         // bubble is a static kept from an earlier game: left as it is, it would read as a bubble
         // just closed and the player's clicks would be ignored.
         SpeechBubble2.LastUpdate = float.NegativeInfinity;
+        // The mouse is a static device too: each game starts with the pointer in a bare corner of
+        // the screen, not over the box where an earlier game's click left it.
+        UnityEngine.InputSystem.InputSystem.MovePointer(Vector2.zero);
         playerData = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
         Application.persistentDataPath = playerData;
         if (firstStartConfig != null)
