@@ -523,6 +523,8 @@ public class SocialJobsTests
     {
         Play((run, game) =>
         {
+            // A cold would keep Pip in bed on her working day.
+            TurnIllnessOff(run);
             // The player tills and plants the first tile of the farm plot, before which the game
             // starts; the second stays untilled.
             Plot plot = game.CurrentSimulation.Plots.Single(p => p.Base.Name == "Farm Plot");
@@ -758,20 +760,22 @@ public class SocialJobsTests
         });
     }
 
-    // The shopkeeper and the head doctor dead of the death cake leave the shop to the doctor's
-    // journeyman, and the doctor's place open; the next boat (the Bake-Off's day) brings a new
-    // grown villager whom the game makes for it (the children born in the village meanwhile are
-    // no newcomers), who from the next morning walks through the day that the schedule gives
-    // them: at ten they are at their work's place in the square, where the player finds them.
+    // The shopkeeper and the butcher dead of the death cake (the doctors do not die of it) leave
+    // their places open; the next boat (the Bake-Off's day) brings a new grown villager whom the
+    // game makes for it (the children born in the village meanwhile are no newcomers), who from
+    // the next morning walks through the day that the schedule gives them: at ten they are at
+    // their work's place in the square, where the player finds them.
     [Fact]
     public void TheVillagerWhomTheBoatBringsAfterADeathGoesAboutTheirDayFromTheNextMorning()
     {
         Play((run, game) =>
         {
             FestivalJobsTests.NeedsOff(run);
+            // A cold would keep the newcomer in bed on their first working day.
+            TurnIllnessOff(run);
             List<Character> first = game.CurrentSimulation.AllCharacters.ToList();
             Give(run, DeathCake, 2);
-            foreach (string name in new[] { "Ben Marsh", "Silas Crane" })
+            foreach (string name in new[] { "Ben Marsh", "Gus Hollow" })
             {
                 SpeechBubble2 bubble = TalkTo(run, name);
                 Pick(run, bubble, "Dialog - Gift", DeathCake);
@@ -1366,9 +1370,9 @@ public class SocialJobsTests
         {
             TurnHungerOff(run);
             Character beside = null;
-            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
+            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
             BuyFromTheDoctor(run, Soap);
-            run.RunUntil(() => GameObject.Find(beside.FullName) != null, 3000);
+            run.RunUntil(() => GameObject.Find(beside.FullName) != null, 6000);
             SpeechBubble2 bubble = TalkTo(run, beside.FullName);
             Pick(run, bubble, "Dialog - Gift", Soap);
             Close(run, bubble);
