@@ -1435,7 +1435,15 @@ public class SocialJobsTests
     {
         Play((run, game) =>
         {
-            run.RunUntil(() => GameObject.Find("Silas Crane")?.GetComponent<WalkingScript>().CurrentEasel != null || run.Thrown.Count > 0, 6000);
+            // Some evenings he meets others on the square instead.
+            for (int day = 0; day < 5 && GameObject.Find("Silas Crane")?.GetComponent<WalkingScript>().CurrentEasel == null && run.Thrown.Count == 0; day++)
+            {
+                run.RunUntil(() => GameObject.Find("Silas Crane")?.GetComponent<WalkingScript>().CurrentEasel != null || run.Thrown.Count > 0 || game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 20 * 3600, 6000);
+                if (GameObject.Find("Silas Crane")?.GetComponent<WalkingScript>().CurrentEasel == null)
+                {
+                    NextMorning(run);
+                }
+            }
             WalkingScript silas = GameObject.Find("Silas Crane").GetComponent<WalkingScript>();
             Assert.NotNull(silas.CurrentEasel);
             Assert.Equal("Bridge", silas.Character.Location.First.Name);
