@@ -9,7 +9,7 @@ public static partial class Scenes
 {
     private static void BuildGrangeScreen(GrangeScreen screen)
     {
-        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => box.HoverInfo = true).gameObject;
+        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => Hovering(box)).gameObject;
         screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).Select(Hovering).ToList();
         Backdrop(screen);
     }

@@ -43,7 +43,7 @@ public static partial class Scenes
     {
         UnityEngine.Object.Destroy(shop.TradeButton);
         shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
-        shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox", box => box.HoverInfo = true).gameObject;
+        shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox", box => Hovering(box)).gameObject;
     }
 
     // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same

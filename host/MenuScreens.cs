@@ -91,7 +91,7 @@ public static partial class Scenes
     // A chest's item boxes are made from the item box prefab; its sort dropdowns offer the sorts.
     private static void BuildChestScreen(ChestScreen screen)
     {
-        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => box.HoverInfo = true).gameObject;
+        screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => Hovering(box)).gameObject;
         Options(screen.SortDropdownLeft, SortOptions);
         Options(screen.SortDropdownRight, SortOptions);
         Backdrop(screen);

@@ -312,10 +312,7 @@ public class SocialJobsTests
             // click on the spouse's hat box opens the bag's hats, and the clothes box does not
             // offer it); the day after the wedding the player may kick the spouse out there.
             Give(run, StrawHat, 1);
-            Press("<Keyboard>/f");
-            run.RunFrames(2);
-            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
-            Assert.Equal(ben.FullName, tab.Members[1].Name.text);
+            FamilyTab tab = FamilyTabShowing(run, ben);
             Press(tab.Members[1].Button);
             tab.Cosmetics.Single(box => box.CosmeticSlot == CosmeticSlots.CLOTHES).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             run.RunFrames(1);
@@ -379,6 +376,16 @@ public class SocialJobsTests
             Assert.Equal("Wren", child.GivenName);
             Assert.False(birth.gameObject.activeSelf);
         });
+    }
+
+    // F opens the family tab, whose second row is the household's new member.
+    private static FamilyTab FamilyTabShowing(GameRun run, Character member)
+    {
+        Press("<Keyboard>/f");
+        run.RunFrames(2);
+        FamilyTab tab = run.Game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+        Assert.Equal(member.FullName, tab.Members[1].Name.text);
+        return tab;
     }
 
     // Two days' friendship with the orphan Pip, then the adoption papers: Pip's relationship
@@ -501,10 +508,7 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             Character pip = Adopt(run);
-            Press("<Keyboard>/f");
-            run.RunFrames(2);
-            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
-            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+            FamilyTab tab = FamilyTabShowing(run, pip);
             Press(tab.Members[1].Button);
             Assert.Same(pip, tab.DetailCharacter);
             Assert.Equal("Son", tab.Relation.text);
@@ -1585,10 +1589,7 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             Character pip = Adopt(run);
-            Press("<Keyboard>/f");
-            run.RunFrames(2);
-            FamilyTab tab = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
-            Assert.Equal(pip.FullName, tab.Members[1].Name.text);
+            FamilyTab tab = FamilyTabShowing(run, pip);
             Press(tab.Members[1].MapButton);
             Assert.Contains(pip, game.Tracking);
             Press(game.TabbedMenu.TabButtons[4]);
