@@ -17,9 +17,9 @@ public class FestivalJobsTests
     private const long FishingRod = 9214;
     private const long WormLure = 9215;
 
-    // The player turns hunger, sleep, ageing and taxes off in the pause menu's gameplay options, to
-    // live through the days up to a festival without eating, going to bed or paying the mayor,
-    // while the village's child stays a child.
+    // The player turns hunger, sleep, ageing, taxes and illness off in the pause menu's gameplay
+    // options, to live through the days up to a festival without eating, going to bed or paying the
+    // mayor, while the village's child stays a child and no one the day needs is kept in bed.
     // The fishing choice 2 makes a bite answered in time a catch, with no reeling game.
     internal static void NeedsOff(GameRun run, int fishing = 0)
     {
@@ -30,11 +30,13 @@ public class FestivalJobsTests
             gameplay.AgingDropdown.value = 3;
             gameplay.TaxesDropdown.value = 1;
             gameplay.FishingDropdown.value = fishing;
+            gameplay.DiseasesDropdown.value = 2;
         });
         Assert.True(run.Game.HungerOff);
         Assert.True(run.Game.EnergyOff);
         Assert.Equal(AgingMode.OFF, run.Game.AgingMode);
         Assert.True(run.Game.TaxesOff);
+        Assert.Equal(DiseasesMode.OFF, run.Game.DiseasesMode);
         Assert.False(run.Game.MenuOpen);
     }
 

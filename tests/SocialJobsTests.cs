@@ -1366,7 +1366,7 @@ public class SocialJobsTests
 
     // I6: soap bought from the doctor and given to one who sleeps beside a villager on the first
     // day of their cold keeps them from catching it the two nights after (without it they catch
-    // it the first).
+    // it the first). The boat's visitors, who sleep on board and sail on, are passed over.
     [Fact]
     public void SoapGivenToAVillagerKeepsThemWellThroughTheNextNights()
     {
@@ -1374,7 +1374,7 @@ public class SocialJobsTests
         {
             TurnHungerOff(run);
             Character beside = null;
-            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
+            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
             BuyFromTheDoctor(run, Soap);
             run.RunUntil(() => GameObject.Find(beside.FullName) != null, 6000);
             SpeechBubble2 bubble = TalkTo(run, beside.FullName);
