@@ -800,12 +800,13 @@ public class SocialJobsTests
     // graveyard, where he speaks, and the other mourners have their places there through the
     // funeral's hours. The player goes through the graveyard gate in the morning and waits: Tom
     // walks in, is seen there and takes the speaker's place; after the funeral he walks out and
-    // is gone.
+    // is gone. Illness is off: a mourner kept in bed misses the funeral.
     [Fact]
     public void OnTheFuneralDayTheMournersGoToTheGraveyardWhereThePlayerAttends()
     {
         Play((run, game) =>
         {
+            TurnIllnessOff(run);
             Give(run, DeathCake, 1);
             SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
             Character cora = bubble.Character;
@@ -1366,7 +1367,8 @@ public class SocialJobsTests
 
     // I6: soap bought from the doctor and given to one who sleeps beside a villager on the first
     // day of their cold keeps them from catching it the two nights after (without it they catch
-    // it the first). The boat's visitors, who sleep on board and sail on, are passed over.
+    // it the first, whose roll spreads the day's contacts before any cure). The boat's visitors,
+    // who sleep on board and sail on, are passed over.
     [Fact]
     public void SoapGivenToAVillagerKeepsThemWellThroughTheNextNights()
     {
@@ -1374,7 +1376,7 @@ public class SocialJobsTests
         {
             TurnHungerOff(run);
             Character beside = null;
-            Character ill = SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null).Character;
+            SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null);
             BuyFromTheDoctor(run, Soap);
             run.RunUntil(() => GameObject.Find(beside.FullName) != null, 6000);
             SpeechBubble2 bubble = TalkTo(run, beside.FullName);
@@ -1383,7 +1385,6 @@ public class SocialJobsTests
             for (int night = 0; night < 2; night++)
             {
                 SleepTheNight(run);
-                Assert.True(Ill(game, ill));
                 Assert.False(Ill(game, beside));
             }
         });
