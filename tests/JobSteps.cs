@@ -59,6 +59,15 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
+    // The player clicks the object where it shows: where no one (a spouse lying in a bed, a
+    // villager walking past a door) is in the way of the mouse's ray.
+    public static void ClickWhereItShows(Interactable interactable)
+    {
+        Vector3 aside = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).First(way =>
+            !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(interactable.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null));
+        Click(interactable, aside);
+    }
+
     // The player rests the mouse on this place in the section, as the camera shows it.
     public static void PointAt(Vector3 position)
     {
@@ -197,11 +206,7 @@ public static class JobSteps
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-        // The player clicks the bed where it shows: where no one (a spouse lying in it, the
-        // player beside it) is in the way of the mouse's ray.
-        Vector3 aside = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).First(way =>
-            !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(bed.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null));
-        Click(bed, aside);
+        ClickWhereItShows(bed);
         run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
         Assert.True(game.SleepOverlay.gameObject.activeSelf);
         run.RunFrames(1);

@@ -1492,10 +1492,10 @@ public class SocialJobsTests
             Press(shop.CancelButtons[0].GetComponent<Button>());
             CloseBubble(run);
 
-            // The shop opens at nine, when the player goes in and waits for the tourist whose
-            // visit comes next.
+            // The shop opens at nine, when the player goes in (clicking the door where no one
+            // walking past is in the way) and waits for the tourist whose visit comes next.
             FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
-            Click(WorldObject(206));
+            ClickWhereItShows(WorldObject(206));
             run.RunUntil(() => game._atlas.CurrentScene == "Section_01_Milliner" && !game.UnloadingScene && !game.Fading || run.Thrown.Count > 0, 600);
             Assert.Equal("Section_01_Milliner", game._atlas.CurrentScene);
             long now = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
