@@ -1191,6 +1191,7 @@ public class SocialJobsTests
             TurnHungerOff(run);
             Character byTheRoll = null;
             Character caught = null;
+            string caughtName = null;
             for (int night = 0; night < 200 && (byTheRoll == null || caught == null); night++)
             {
                 Character[] before = game.Diseases.Select(d => d.Character).ToArray();
@@ -1201,11 +1202,15 @@ public class SocialJobsTests
                 {
                     byTheRoll = fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff);
                 }
-                caught = caught ?? fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff && before.Any(ill => SleepBeside(game, ill, c)));
+                if (caught == null)
+                {
+                    caught = fell.FirstOrDefault(c => c != game.PlayerCharacter && !c.LivesOff && before.Any(ill => SleepBeside(game, ill, c)));
+                    caughtName = game.Diseases.FirstOrDefault(d => d.Character == caught)?.Disease.Name;
+                }
             }
             Assert.NotNull(byTheRoll);
             Assert.NotNull(caught);
-            Assert.Equal("Cold", game.Diseases.First(d => d.Character == caught).Disease.Name);
+            Assert.Equal("Cold", caughtName);
         });
     }
 
