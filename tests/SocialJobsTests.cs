@@ -1098,13 +1098,15 @@ public class SocialJobsTests
         });
     }
 
-    // E8: a player who never eats starves; the adopted kid is offered as the heir, and the game
-    // goes on as them: after the night the heir wakes in the house and walks out of it.
+    // E8: a player who never eats starves (illness off: one who dies ill dies of the illness); the
+    // adopted kid is offered as the heir, and the game goes on as them: after the night the heir
+    // wakes in the house and walks out of it.
     [Fact]
     public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
     {
         Play((run, game) =>
         {
+            TurnIllnessOff(run);
             Character player = game.PlayerCharacter;
             Character pip = Adopt(run);
             DeathDialog dialog = game.DeathDialog;
