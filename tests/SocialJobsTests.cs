@@ -212,10 +212,12 @@ public class SocialJobsTests
     // Ben courted (two talks and a scarf), asked out for the next day at the square, proposed
     // to there with the gold ring; the next day is the wedding, whose move-in dialog is
     // confirmed, and at its hour the player picks the first outfit and goes through the
-    // ceremony at the town hall.
+    // ceremony at the town hall. Illness is off: a cold's bed rest could upset the date, the
+    // wedding or the days after it.
     private static Character Marry(GameRun run)
     {
         GameData game = run.Game;
+        TurnIllnessOff(run);
         Give(run, Scarf, 1);
         Give(run, GoldRing, 1);
         SpeechBubble2 bubble = Court(run, "Ben Marsh", Scarf);
@@ -686,6 +688,7 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             TurnHungerOff(run);
+            TurnIllnessOff(run);
             Character pip = Adopt(run);
             Press(ChooseFarmhand(run, pip).Parent.CloseButtons[0]);
             run.RunFrames(1);
