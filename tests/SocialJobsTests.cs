@@ -657,6 +657,18 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             Character pip = Adopt(run);
+            // A village schoolchild may be taken on as an apprentice by chance the night before
+            // the adoption; the player then sends the child back to school in the family tab.
+            if (game.Professions[pip] != game.Student)
+            {
+                Press("<Keyboard>/f");
+                run.RunFrames(2);
+                FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+                Press(family.Members[1].Button);
+                family.Dropdown.value = family.Dropdown.options.FindIndex(option => option.text == game.Student.DisplayName);
+                Press(family.Parent.CloseButtons[0]);
+                RunToNextDay(run);
+            }
             SpeechBubble2 bubble = TalkTo(run, "Tom Flint");
             Profession smith = game.Professions[bubble.Character];
             Press(Choice(bubble, "Dialog - Apprentice"));
