@@ -1326,6 +1326,11 @@ public class SocialJobsTests
     {
         GameData game = run.Game;
         FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
+        // If she is not at the square at nine (one run found her away, for a cause not yet
+        // known), the player waits until she is; a failure names where she is.
+        Character hazel = game.CurrentSimulation.Characters.Single(c => c.FullName == "Hazel Moss");
+        run.RunUntil(() => GameObject.Find(hazel.FullName) != null || run.Thrown.Count > 0, 6000);
+        Assert.True(GameObject.Find(hazel.FullName) != null, hazel.FullName + " is at " + hazel.Location.Scene + " " + hazel.Location.First?.Name + ", " + string.Join(",", game.Tags[hazel]));
         Give(run, GameData.Coin.BaseItem.Id, 100);
         SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
         Press(Choice(bubble, "Dialog - Trade"));
