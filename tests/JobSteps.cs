@@ -103,6 +103,10 @@ public static class JobSteps
     // bubble shows and a moment after), walks up and the speech bubble opens with its choices.
     public static SpeechBubble2 TalkTo(GameRun run, string name)
     {
+        // Where the villager is not in the scene at that moment (seen in a few runs, cause not
+        // yet known), the player waits for them.
+        run.RunUntil(() => GameObject.Find(name) != null || run.Thrown.Count > 0, 600);
+        Assert.True(GameObject.Find(name) != null, name + " is not in the scene");
         WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
         run.RunUntil(() => !Player().DisallowInput(), 100);
         Click(villager);

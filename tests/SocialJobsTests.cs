@@ -1315,10 +1315,11 @@ public class SocialJobsTests
         return found;
     }
 
-    // The villager's bed is in the village, where the player finds one kept in it.
+    // The villager's bed is in the village, where the player finds one kept in it, and the
+    // villager is there (one whom the player's sleep left elsewhere stays there that day).
     private static bool BedInTheVillage(GameData game, Character c)
     {
-        return game.CharacterToHouses[c].BedScene == Scenes.FirstSection;
+        return game.CharacterToHouses[c].BedScene == Scenes.FirstSection && c.Location.Scene == Scenes.FirstSection;
     }
 
     // In her hours at the square, the journeyman doctor's Trade sells the player one of the item.
