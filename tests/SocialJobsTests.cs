@@ -661,9 +661,7 @@ public class SocialJobsTests
             // the adoption; the player then sends the child back to school in the family tab.
             if (game.Professions[pip] != game.Student)
             {
-                Press("<Keyboard>/f");
-                run.RunFrames(2);
-                FamilyTab family = game.TabbedMenu.Tabs[1].GetComponent<FamilyTab>();
+                FamilyTab family = FamilyTabShowing(run, pip);
                 Press(family.Members[1].Button);
                 family.Dropdown.value = family.Dropdown.options.FindIndex(option => option.text == game.Student.DisplayName);
                 Press(family.Parent.CloseButtons[0]);
