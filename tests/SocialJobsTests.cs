@@ -302,9 +302,11 @@ public class SocialJobsTests
 
             // E5: the spouse, the shop's head, now earns for the household overnight; the player
             // collects it from them.
+            // The coins are counted once the bubble is open: a friend may hand over a gift
+            // (coins among them) as the talk begins.
             NextMorning(run);
-            int coins = Coins(game);
             SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
+            int coins = Coins(game);
             Press(Choice(bubble, "Dialog - Collect"));
             Assert.Equal(coins + 30 * 2, Coins(game));
             Assert.False(ben.HasStat("Salary"));
@@ -1394,26 +1396,43 @@ public class SocialJobsTests
     // I6: soap bought from the doctor and given to one who sleeps beside a villager on the first
     // day of their cold keeps them from catching it the two nights after (without it they catch
     // it the first, whose roll spreads the day's contacts before any cure). The boat's visitors,
-    // who sleep on board and sail on, are passed over.
+    // who sleep on board and sail on, are passed over. Such a first day is not in every world
+    // (the ill may sleep alone, and the immune grow month by month): a world with none in its
+    // first month is left for a new game.
     [Fact]
     public void SoapGivenToAVillagerKeepsThemWellThroughTheNextNights()
     {
-        Play((run, game) =>
+        bool given = false;
+        for (int world = 0; world < 5 && !given; world++)
         {
-            TurnHungerOff(run);
-            Character beside = null;
-            SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && BedInTheVillage(game, c) && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null);
-            BuyFromTheDoctor(run, Soap);
-            run.RunUntil(() => GameObject.Find(beside.FullName) != null, 6000);
-            SpeechBubble2 bubble = TalkTo(run, beside.FullName);
-            Pick(run, bubble, "Dialog - Gift", Soap);
-            Close(run, bubble);
-            for (int night = 0; night < 2; night++)
+            Play((run, game) =>
             {
-                SleepTheNight(run);
-                Assert.False(Ill(game, beside));
-            }
-        });
+                TurnHungerOff(run);
+                Character beside = null;
+                for (int night = 0; night < 30 && beside == null; night++)
+                {
+                    SleepTheNight(run);
+                    Assert.Empty(run.Thrown);
+                    beside = game.Diseases.Where(d => d.Duration == 0 && d.Character != game.PlayerCharacter && !d.Character.LivesOff && !game.CurrentSimulation.PirateBills.Contains(d.Character)).Select(d => game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && game.CharacterToHouses[c].BedScene == Scenes.FirstSection && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)).FirstOrDefault(c => c != null);
+                }
+                if (beside == null)
+                {
+                    return;
+                }
+                BuyFromTheDoctor(run, Soap);
+                run.RunUntil(() => GameObject.Find(beside.FullName) != null, 6000);
+                SpeechBubble2 bubble = TalkTo(run, beside.FullName);
+                Pick(run, bubble, "Dialog - Gift", Soap);
+                Close(run, bubble);
+                for (int night = 0; night < 2; night++)
+                {
+                    SleepTheNight(run);
+                    Assert.False(Ill(game, beside));
+                }
+                given = true;
+            });
+        }
+        Assert.True(given);
     }
 
     // I7: a villager ill with the cold asks for the remedy; the player takes the request from
