@@ -1303,15 +1303,22 @@ public class SocialJobsTests
     // The player sleeps each night until a villager's illness is as asked.
     private static DiseaseState SleepUntilAVillagerIs(GameRun run, Func<DiseaseState, bool> ill)
     {
+        DiseaseState found = SleepUntilAVillagerIs(run, ill, 200);
+        Assert.NotNull(found);
+        return found;
+    }
+
+    // The same for up to this many nights; null where none is.
+    private static DiseaseState SleepUntilAVillagerIs(GameRun run, Func<DiseaseState, bool> ill, int nights)
+    {
         GameData game = run.Game;
         DiseaseState found = null;
-        for (int night = 0; night < 200 && found == null; night++)
+        for (int night = 0; night < nights && found == null; night++)
         {
             SleepTheNight(run);
             Assert.Empty(run.Thrown);
             found = game.Diseases.FirstOrDefault(d => d.Character != game.PlayerCharacter && !d.Character.LivesOff && ill(d));
         }
-        Assert.NotNull(found);
         return found;
     }
 
@@ -1409,13 +1416,7 @@ public class SocialJobsTests
             {
                 TurnHungerOff(run);
                 Character beside = null;
-                for (int night = 0; night < 30 && beside == null; night++)
-                {
-                    SleepTheNight(run);
-                    Assert.Empty(run.Thrown);
-                    beside = game.Diseases.Where(d => d.Duration == 0 && d.Character != game.PlayerCharacter && !d.Character.LivesOff && !game.CurrentSimulation.PirateBills.Contains(d.Character)).Select(d => game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && game.CharacterToHouses[c].BedScene == Scenes.FirstSection && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)).FirstOrDefault(c => c != null);
-                }
-                if (beside == null)
+                if (SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && game.CharacterToHouses[c].BedScene == Scenes.FirstSection && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null, 30) == null)
                 {
                     return;
                 }
