@@ -851,6 +851,11 @@ public class SocialJobsTests
             // to like or dislike her, so her son mourns her as her kin, in sorrow, and the
             // others show indifference.
             T Drawn<T>(object owner, string field) => (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+            // A mourner who walks in at that moment is given their mood and drawn in their first
+            // frames there (a new one's drawing is blank until its first frame): the player waits
+            // until each there has them.
+            run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<WalkingScript>().Where(walking => funeral.Any(slot => slot.Item3.Character == walking.Character)).All(walking => Drawn<bool>(walking, "_graveyardSet") && Drawn<Dictionary<CosmeticSlots, BaseItem>>(walking.SpriteReferences, "_oldCosmetics") != null), 30);
+            run.RunFrames(1);
             WalkingScript[] mourners = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Where(walking => funeral.Any(slot => slot.Item3.Character == walking.Character)).ToArray();
             Assert.True(mourners.Length >= 2);
             Assert.All(mourners.Where(walking => !walking.Character.IsKid()), walking =>
