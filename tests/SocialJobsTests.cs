@@ -410,6 +410,17 @@ public class SocialJobsTests
         Press(Choice(bubble, "Dialog - Adopt"));
         run.RunFrames(1);
         Close(run, bubble);
+        // A village schoolchild may be taken on as an apprentice by chance (3% a night) before
+        // the adoption; the player then sends the child back to school in the family tab.
+        GameData game = run.Game;
+        if (game.Professions[pip] != game.Student)
+        {
+            FamilyTab family = FamilyTabShowing(run, pip);
+            Press(family.Members[1].Button);
+            family.Dropdown.value = family.Dropdown.options.FindIndex(option => option.text == game.Student.DisplayName);
+            Press(family.Parent.CloseButtons[0]);
+            NextMorning(run);
+        }
         return pip;
     }
 
@@ -659,16 +670,6 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             Character pip = Adopt(run);
-            // A village schoolchild may be taken on as an apprentice by chance the night before
-            // the adoption; the player then sends the child back to school in the family tab.
-            if (game.Professions[pip] != game.Student)
-            {
-                FamilyTab family = FamilyTabShowing(run, pip);
-                Press(family.Members[1].Button);
-                family.Dropdown.value = family.Dropdown.options.FindIndex(option => option.text == game.Student.DisplayName);
-                Press(family.Parent.CloseButtons[0]);
-                RunToNextDay(run);
-            }
             SpeechBubble2 bubble = TalkTo(run, "Tom Flint");
             Profession smith = game.Professions[bubble.Character];
             Press(Choice(bubble, "Dialog - Apprentice"));
