@@ -21,7 +21,7 @@ public static partial class Scenes
                 menu.Parent = null;
                 menu.Tabs = new[]
                 {
-                    Page(View<ItemTab>("ItemsPage", menu.transform)),
+                    Page(View<PlayerTab>("ItemsPage", menu.transform)),
                     Page(View<FamilyTab>("FamilyPage", menu.transform)),
                     Page(View<QuestOverlay>("QuestsPage", menu.transform)),
                     Page(View<VillagersTab>("VillagersPage", menu.transform)),
@@ -30,7 +30,9 @@ public static partial class Scenes
                 };
                 ((ContentZoom)sceneScreensByName["Map"]).Parent = menu;
                 sceneScreensByName["Map"].transform.SetParent(menu.transform);
-                Whole(menu.Tabs[0].AddComponent<PlayerTab>());
+                // The bag on its own object in the items page, under the player's part: the page's
+                // behaviours wake first, so the bag's link down from the tabs is the one kept.
+                View<ItemTab>("Bag", menu.Tabs[0].transform);
                 Backdrop(menu);
                 break;
             case "OptionsMenu":

@@ -153,7 +153,7 @@ public class MenuAndTravelJobsTests
 
             // The sort dropdown's Alpha puts the bag's first row (the rows below are locked) in the
             // order of the items' names.
-            ItemTab bag = menu.Tabs[0].GetComponent<ItemTab>();
+            ItemTab bag = menu.Tabs[0].GetComponentInChildren<ItemTab>();
             Click(bag.SortDropdown);
             Click(ListItem(bag.SortDropdown, "Alpha"));
             run.RunFrames(1);
