@@ -46,6 +46,7 @@ public class ContextMenu : MonoBehaviour
         float totHeight = 0;
         Vector2 size = Vector2.zero;
         float lY = 0;
+        List<Button> buttons = new List<Button>();
 
         for(int i = 0;i < ButtonNames.Count;++i)
         {
@@ -67,6 +68,7 @@ public class ContextMenu : MonoBehaviour
             totHeight -= size.y + Spacing;
 
             b.GetComponent<Button>().onClick.AddListener(onClick[i]);
+            buttons.Add(b.GetComponent<Button>());
 
             var screenPoint = RectTransformUtility.WorldToScreenPoint(GameData.Instance.UICamera, b.transform.position);
             // A button past the right edge is moved one width left, on its own.
@@ -95,6 +97,25 @@ public class ContextMenu : MonoBehaviour
                     t.position = wp;
                 }
             }
+        }
+        // With a gamepad, as a dropdown's open list: each entry leads up and down to its
+        // neighbours, the menu on top keeps the pad's selection among the entries, and the first
+        // is selected for A to choose.
+        if (GameInputManager.GamepadActive)
+        {
+            SelectableMenu menu = buttons[0].gameObject.AddComponent<SelectableMenu>();
+            for (int i = 0; i < buttons.Count; i++)
+            {
+                buttons[i].navigation = new Navigation
+                {
+                    mode = Navigation.Mode.Explicit,
+                    selectOnUp = i > 0 ? buttons[i - 1] : null,
+                    selectOnDown = i + 1 < buttons.Count ? buttons[i + 1] : null
+                };
+                menu.Add(buttons[i]);
+            }
+            MenuManager.RegisterMenu(menu);
+            buttons[0].Select();
         }
     }
 
