@@ -663,6 +663,56 @@ public class FarmWorkJobsTests
         }
     }
 
+    // By the pad alone on a new game, the first B opens the bag with its tab selected, and down
+    // selects the bag's first box.
+    [Fact]
+    public void ThePadsFirstBThenDownReachesTheBagsFirstBox()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            UsePad(run);
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            PadMove(Down);
+            Assert.Same(run.Game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0).gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // By the pad alone, X on the bread's box in the bag opens its menu with Eat Bread selected,
+    // and A eats it: the bread is used up and the hunger stat rises.
+    [Fact]
+    public void PadXOnTheBreadsBoxAndAOnEatBreadEatsIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, Bread, 1);
+            long value = long.Parse(BaseItem.AllItemsById[Bread].Values["Hunger"]);
+            run.RunUntil(() => game.PlayerCharacter.GetStat("Hunger") < Character.FullHunger - value || run.Thrown.Count > 0, 6000);
+            UsePad(run);
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(1);
+            PadMove(Down);
+            int slot = game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().First(box => box.GetStaticItem() != null && box.GetStaticItem().BaseItem.Id == Bread).InventorySlot;
+            for (int move = 0; move < slot / 10 + slot % 10; move++)
+            {
+                PadMove(move < slot / 10 ? Down : Right);
+            }
+            run.RunFrames(1);
+            Press("<Gamepad>/buttonWest");
+            run.RunFrames(2);
+            Assert.Equal("Eat Bread", EventSystem.current.currentSelectedGameObject.GetComponentInChildren<TextMeshProUGUI>().text);
+            long before = game.PlayerCharacter.GetStat("Hunger");
+            PadA(run);
+            Assert.False(game.TabbedMenu.gameObject.activeSelf);
+            run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 100);
+            Assert.Equal(0, Count(game, Bread));
+            Assert.True(game.PlayerCharacter.GetStat("Hunger") > before);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // With hunger on, a player who picks berries each day and eats them from the bag lives on past
     // the fifth morning, by which one who never eats has starved.
     [Fact]
