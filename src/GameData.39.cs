@@ -292,10 +292,12 @@ public partial class GameData : MonoBehaviour
         CurrentSimulation.CurrentTime = now;
 
         // A slot of the day's plan already begun by then, other than the one arrived at (the day's
-        // plan made anew, or a late arrival), is gone to first, at once.
+        // plan made anew, or a late arrival), is gone to first, at once; so is one at a place the
+        // villager has left and is not on the way back to (a walk of their own, begun before the
+        // night's roll kept them in bed, takes them elsewhere).
         Slot begun = Scheduler.Schedule.ContainsKey(character) && GetCurrentSlot(character, begins) != null ? slots.Item1 : null;
         Slot arrived = CurrentSlot.ContainsKey(character) ? CurrentSlot[character] : null;
-        bool late = begun != null && arrived != null && (begun.Type != arrived.Type || begun.Scene != arrived.Scene || begun.Location != arrived.Location || begun.Group != arrived.Group);
+        bool late = begun != null && arrived != null && (begun.Type != arrived.Type || begun.Scene != arrived.Scene || begun.Location != arrived.Location || begun.Group != arrived.Group || from == null && arrived.Type == SlotType.LOCATION && (character.Location.First != PlaceOf(arrived) || character.CurrentTask != null && character.CurrentTask.BaseTask == BaseTask.Move));
         if (late)
         {
             slots = new Tuple<Slot, Slot, long>(arrived, begun, 0);

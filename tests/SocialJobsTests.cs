@@ -1380,6 +1380,36 @@ public class SocialJobsTests
         });
     }
 
+    // I4b: a villager whom the night's roll keeps in bed, and whom the player wakes to find out
+    // of it (a walk of their own, begun before the roll, took them elsewhere), goes to bed and
+    // lies there through the day's work hours, while one whom the roll left up keeps to the day's
+    // work.
+    [Fact]
+    public void AVillagerKeptInBedWhomTheNightLeftElsewhereLiesInBedThroughTheWorkHours()
+    {
+        Play((run, game) =>
+        {
+            TurnHungerOff(run);
+            ProfessionSlot work = null;
+            Character kept = SleepUntilAVillagerIs(run, d => d.Bedridden && (work = WorkToday(game, d.Character)) != null && BedInTheVillage(game, d.Character) && (d.Character.Location.First.Name != game.CharacterToHouses[d.Character].BedLocation || d.Character.CurrentTask != null && d.Character.CurrentTask.BaseTask == BaseTask.Move)).Character;
+            Character up = game.Professions.Keys.First(c => c != kept && c != game.PlayerCharacter && !c.LivesOff && !game.Diseases.Any(d => d.Character == c && d.Bedridden) && WorkToday(game, c) != null && BedInTheVillage(game, c));
+            ProfessionSlot upWork = WorkToday(game, up);
+            string bed = game.CharacterToHouses[kept].BedLocation;
+            bool outOfBed = false;
+            bool atWork = false;
+            run.RunUntil(() =>
+            {
+                long time = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
+                outOfBed |= time >= work.StartTime && time < work.EndTime && kept.Location.First.Name != bed;
+                atWork |= up.Location.First != null && up.Location.First.Name == upWork.Location;
+                return time >= Math.Max(work.EndTime, upWork.EndTime) || run.Thrown.Count > 0;
+            }, 6000);
+            Assert.Empty(run.Thrown);
+            Assert.False(outOfBed, kept.FullName + " left " + bed + " for " + kept.Location.First.Name);
+            Assert.True(atWork, up.FullName + " did not go to " + upWork.Location);
+        });
+    }
+
     // The villager's work at a place of its own today, if any.
     private static ProfessionSlot WorkToday(GameData game, Character c)
     {
