@@ -14,6 +14,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.AI;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 public static partial class Scenes
@@ -215,12 +216,13 @@ public static partial class Scenes
         return (Component)typeof(GameObject).GetMethod(nameof(GameObject.AddComponent)).MakeGenericMethod(type).Invoke(gameObject, null);
     }
 
-    // A section scene: the ground, the spawners of the plots that lie in it (the game places each
-    // plot's tiles from its spawner) and the camera that follows the player. The places the player
-    // arrives at are the section's destinations in the game's atlas.
+    // A section scene: the ground (its trigger hands a click to the player's), the spawners of the
+    // plots that lie in it (the game places each plot's tiles from its spawner) and the camera that
+    // follows the player. The places the player arrives at are the section's destinations in the
+    // game's atlas.
     public static void BuildSection(string section)
     {
-        SceneObjects.Make<TerrainCollider>("Terrain");
+        Trigger(SceneObjects.Add<EventTrigger>(SceneObjects.Make<TerrainCollider>("Terrain").gameObject), EventTriggerType.PointerClick, UnityEngine.Object.FindObjectOfType<PlayerScript>(), nameof(PlayerScript.OnClick));
         foreach (SpawnerInfo info in GameData.Instance.SpawnIds.Infos)
         {
             if (info.Scene == section)
@@ -239,13 +241,15 @@ public static partial class Scenes
     // The camera as the game's prefab holds it: it follows the player (looking down on them from
     // its spot, the screen's up toward the world's -z and its right toward -x, as the game's
     // walking takes them), fades what stands before the player (HideBlocking, whose camera the
-    // mouse's rays start from) and outlines the tile aimed at on a grid (Highlighter, with its
-    // border piece); its materials are blank art.
+    // mouse's rays start from), finds the world object a mouse's press is on (PhysicsRaycaster)
+    // and outlines the tile aimed at on a grid (Highlighter, with its border piece); its materials
+    // are blank art.
     private static void BuildCamera(GameObject camera)
     {
         Material blank = Addressables.LoadAssetAsync<Material>("Blank").WaitForCompletion();
         camera.transform.rotation = Quaternion.Euler(90f, 180f, 0f);
         SceneObjects.Add<CameraMagnet>(camera, magnet => magnet.MagnetLocation = cameraLocation);
+        SceneObjects.Add<PhysicsRaycaster>(camera);
         SceneObjects.Add<HideBlocking>(camera, hide =>
         {
             hide.shadowMaterial = blank;

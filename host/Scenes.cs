@@ -108,12 +108,15 @@ public static partial class Scenes
         });
     }
 
-    // The title screen: the main menu with its buttons and save lists.
+    // The title screen: the main menu with its buttons and save lists, on the scene's canvas (drawn
+    // over the screen, its centre at the screen's).
     public static MainMenu BuildMainMenu()
     {
         sceneScreens.Clear();
         sceneScreensByName.Clear();
         MainMenu menu = Whole(BuildMenu(null, false));
+        Canvas canvas = SceneObjects.Make<Canvas>("Canvas", null, c => c.gameObject.AddComponent<RectTransform>().position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+        menu.transform.SetParent(canvas.transform, false);
         menu.gameObject.SetActive(true);
         return menu;
     }
@@ -197,10 +200,10 @@ public static partial class Scenes
         return list;
     }
 
-    private static void Trigger(EventTrigger trigger, EventTriggerType id, SaveSelect target, string method)
+    private static void Trigger(EventTrigger trigger, EventTriggerType id, Component target, string method)
     {
         EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
-        entry.callback.AddPersistentListener(target, typeof(SaveSelect).GetMethod(method));
+        entry.callback.AddPersistentListener(target, target.GetType().GetMethod(method));
         trigger.triggers.Add(entry);
     }
 

@@ -82,6 +82,19 @@ public static class JobSteps
         interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
     }
 
+    // The player rests the mouse on the part (the centre of its rect, as the canvas's camera shows
+    // it) and clicks its left button: the UI input module takes the press and the release.
+    public static void MouseClick(GameRun run, Component part)
+    {
+        RectTransform rect = (RectTransform)part.transform;
+        InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(UnityEngine.Object.FindObjectOfType<Canvas>().worldCamera, rect.TransformPoint(rect.rect.center)));
+        run.RunFrames(1);
+        InputSystem.SetControl("<Mouse>/leftButton", 1f);
+        run.RunFrames(1);
+        InputSystem.SetControl("<Mouse>/leftButton", 0f);
+        run.RunFrames(1);
+    }
+
     // The player points the mouse at the villager or animal and clicks: the engine gives the click
     // to the character's own pointer handler (its NPCTrigger).
     public static void Click(WalkingScript character)

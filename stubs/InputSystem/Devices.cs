@@ -1,4 +1,4 @@
-// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control pressed, held or moved, which switches the players' control scheme to its device's and actuates the actions bound to it) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
+// Stand-in for Unity's input devices and controls (InputControl, InputDevice, Pointer, Mouse, Vector2Control), the InputSystem's onAnyButtonPress (and a control pressed, held or moved, which switches the players' control scheme to its device's and actuates the actions bound to it; a mouse button's press and release also go to the UI input module) and the Utilities' ReadOnlyArray and Observable.Call: no real devices; the mouse always exists and rests where the player points it (at (0, 0) until then).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,8 +38,8 @@ namespace UnityEngine.InputSystem
 
         // Stand-in only: the player presses and releases the device control at this path
         // ("<Keyboard>/k"), switching the control scheme as SetControl does. A started interactive
-        // rebinding takes the press; otherwise a mouse button's press goes to the UI input module,
-        // and the control is held and let go again (SetControl). Any button press is seen.
+        // rebinding takes the press; otherwise the control is held and let go again (SetControl).
+        // Any button press is seen.
         public static void PressControl(string path)
         {
             SwitchScheme(path);
@@ -48,13 +48,6 @@ namespace UnityEngine.InputSystem
             if (taken)
             {
                 return;
-            }
-            if (path.StartsWith("<Mouse>") && path.EndsWith("Button"))
-            {
-                foreach (UI.InputSystemUIInputModule module in Object.FindObjectsOfType<UI.InputSystemUIInputModule>())
-                {
-                    module.MousePressed();
-                }
             }
             SetControl(path, 1f);
             SetControl(path, 0f);
@@ -66,7 +59,8 @@ namespace UnityEngine.InputSystem
         // device's ("Gamepad" for the pad, the keyboard's for a key or the mouse). Each action of
         // the players' actions that a binding puts on the control takes the value; one whose
         // composite has it as a part (a 2D vector's up, down, left and right) takes the sum of the
-        // directions of its parts held, at most 1 long.
+        // directions of its parts held, at most 1 long. A mouse button's press and release then go
+        // to the UI input module.
         public static void SetControl(string path, object value)
         {
             SwitchScheme(path);
@@ -89,6 +83,13 @@ namespace UnityEngine.InputSystem
                     {
                         action.Trigger(value);
                     }
+                }
+            }
+            if (path == "<Mouse>/leftButton" || path == "<Mouse>/rightButton")
+            {
+                foreach (UI.InputSystemUIInputModule module in Object.FindObjectsOfType<UI.InputSystemUIInputModule>())
+                {
+                    module.MouseButton(path == "<Mouse>/leftButton" ? EventSystems.PointerEventData.InputButton.Left : EventSystems.PointerEventData.InputButton.Right, (float)value > 0f);
                 }
             }
         }

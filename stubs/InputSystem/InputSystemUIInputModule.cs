@@ -1,7 +1,8 @@
 // Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
 // sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object;
-// each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes; a mouse press
-// that is not on the selected object clears the selection.
+// each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes; a mouse button's
+// press and release send pointer down, up and click to the UI object under the mouse or, where there is none, to the
+// world object that a camera's physics raycaster hits.
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -34,16 +35,49 @@ namespace UnityEngine.InputSystem.UI
             return m_PointerEnter != null;
         }
 
-        // Stand-in only: a mouse button is pressed. As the module does when a press is not on the
-        // selected object (or in it), the selection is cleared.
-        internal void MousePressed()
+        // The objects that each mouse button (left, right, middle) pressed and would click.
+        private readonly GameObject[] m_PointerPress = new GameObject[3];
+        private readonly GameObject[] m_PointerClick = new GameObject[3];
+
+        // Stand-in only: a mouse button goes down or up. As the module does: a press that is not on
+        // the selected object (or in it) clears the selection, and the pointer down goes to the
+        // object under the mouse or its nearest parent that takes it (else the one that takes a
+        // click); the release sends the pointer up to the one pressed, and a click to it if the
+        // object under the mouse (or a parent) that takes a click is still the one pressed.
+        internal void MouseButton(PointerEventData.InputButton button, bool down)
         {
             EventSystem system = EventSystem.current;
-            GameObject selected = system.currentSelectedGameObject;
-            if (isActiveAndEnabled && system.currentInputModule == this && (selected == null || m_PointerEnter == null || !m_PointerEnter.transform.IsChildOf(selected.transform)))
+            if (!isActiveAndEnabled || system.currentInputModule != this)
             {
-                system.SetSelectedGameObject(null);
+                return;
             }
+            Vector2 position = Mouse.current.position.ReadValue();
+            GameObject over = Raycast(position);
+            foreach (PhysicsRaycaster raycaster in FindObjectsOfType<PhysicsRaycaster>())
+            {
+                over = over == null && raycaster.isActiveAndEnabled ? raycaster.Raycast(position) : over;
+            }
+            int i = (int)button;
+            PointerEventData eventData = new PointerEventData(system) { button = button, position = position, pressPosition = position, pointerEnter = over };
+            eventData.pointerCurrentRaycast = new RaycastResult { gameObject = over };
+            if (down)
+            {
+                GameObject selected = system.currentSelectedGameObject;
+                if (selected == null || over == null || !over.transform.IsChildOf(selected.transform))
+                {
+                    system.SetSelectedGameObject(null);
+                }
+                m_PointerClick[i] = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+                m_PointerPress[i] = ExecuteEvents.ExecuteHierarchy(over, eventData, ExecuteEvents.pointerDownHandler) ?? m_PointerClick[i];
+                return;
+            }
+            eventData.pointerPress = m_PointerPress[i];
+            ExecuteEvents.Execute(m_PointerPress[i], eventData, ExecuteEvents.pointerUpHandler);
+            if (m_PointerClick[i] != null && m_PointerClick[i] == ExecuteEvents.GetEventHandler<IPointerClickHandler>(over))
+            {
+                ExecuteEvents.Execute(m_PointerClick[i], eventData, ExecuteEvents.pointerClickHandler);
+            }
+            m_PointerPress[i] = m_PointerClick[i] = null;
         }
 
         // The pointer's move: the objects it left get their exit (from the one it was over up to

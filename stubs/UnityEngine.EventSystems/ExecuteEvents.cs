@@ -23,6 +23,21 @@ namespace UnityEngine.EventSystems
             get { return (handler, eventData) => handler.OnPointerExit((PointerEventData)eventData); }
         }
 
+        internal static EventFunction<IPointerDownHandler> pointerDownHandler
+        {
+            get { return (handler, eventData) => handler.OnPointerDown((PointerEventData)eventData); }
+        }
+
+        internal static EventFunction<IPointerUpHandler> pointerUpHandler
+        {
+            get { return (handler, eventData) => handler.OnPointerUp((PointerEventData)eventData); }
+        }
+
+        internal static EventFunction<IPointerClickHandler> pointerClickHandler
+        {
+            get { return (handler, eventData) => handler.OnPointerClick((PointerEventData)eventData); }
+        }
+
         internal static EventFunction<ISubmitHandler> submitHandler
         {
             get { return (handler, eventData) => handler.OnSubmit(eventData); }
@@ -44,6 +59,17 @@ namespace UnityEngine.EventSystems
             {
                 return false;
             }
+            List<T> handlers = Handlers<T>(target);
+            foreach (T handler in handlers)
+            {
+                functor(handler, eventData);
+            }
+            return handlers.Count > 0;
+        }
+
+        // The object's handlers of the event that are on and in an active object.
+        private static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
+        {
             List<T> handlers = new List<T>();
             foreach (Component component in target.components)
             {
@@ -56,11 +82,20 @@ namespace UnityEngine.EventSystems
                     }
                 }
             }
-            foreach (T handler in handlers)
+            return handlers;
+        }
+
+        // The object or its nearest parent that handles the event.
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (Transform t = root == null ? null : root.transform; t != null; t = t.parent)
             {
-                functor(handler, eventData);
+                if (Handlers<T>(t.gameObject).Count > 0)
+                {
+                    return t.gameObject;
+                }
             }
-            return handlers.Count > 0;
+            return null;
         }
 
         public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
