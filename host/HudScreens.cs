@@ -2,7 +2,7 @@
 // date, the season and year, the weather; the coins, the mana, the energy, health and hunger bars;
 // the player's conditions; the contests' countdowns; the menu button and the quest log's button
 // with its badge; and the hotbar. Each widget shows and hides what it holds by its own code; the
-// parts are the list (GameData.HUD) that cutscenes hide, and a screen opened hides them all.
+// parts are the list (GameData.HUD) that cutscenes hide, and a screen opened lies over them all.
 using System.Linq;
 using ScriptableObjects;
 using TMPro;
@@ -31,10 +31,13 @@ public static partial class Scenes
         CraftingContestUI contest = View<CraftingContestUI>("CraftingContestUI", hud);
         contest.TimerText.transform.SetParent(contest.ToActivate.transform);
         // The menu button opens the bag; the quest log's button bears the badge that counts the
-        // quests with rewards waiting or not yet read.
+        // quests with rewards waiting or not yet read. Both lie in the screen's top right corner,
+        // clear of the player and the world around them.
         Button menu = View<Button>("MenuButton", hud);
         SceneObjects.Add<MenuButton>(menu.gameObject, button => button.BackgroundImage = menu.image);
+        menu.transform.localPosition = new Vector3(Screen.width * 0.5f - 60f, Screen.height * 0.5f - 60f, 0f);
         Button quests = View<Button>("QuestButton", hud);
+        quests.transform.localPosition = new Vector3(Screen.width * 0.5f - 170f, Screen.height * 0.5f - 60f, 0f);
         quests.onClick.AddPersistentListener(data, typeof(GameData).GetMethod(nameof(GameData.OpenQuestScreen)));
         ScalePulse badge = View<ScalePulse>("QuestBadge", quests.transform);
         badge.Text.transform.SetParent(badge.Child.transform);
@@ -42,6 +45,9 @@ public static partial class Scenes
         data.MoodletContainer.gameObject.SetActive(true);
         data.Hotbar.transform.SetParent(hud);
         data.HUD = hud.Cast<Transform>().Select(part => part.gameObject).ToArray();
+        // The HUD, then the speech bubbles, lie beneath the screens that open over play.
+        hud.SetSiblingIndex(0);
+        data.SpeechBubbles.SetSiblingIndex(1);
     }
 
     // The conditions' icons: one for each condition and disease that the data names

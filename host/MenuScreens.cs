@@ -193,6 +193,14 @@ public static partial class Scenes
             MakeButton("Quit to Title", menu.ButtonListParent, () => UnityEngine.Object.FindObjectOfType<Game>().QuitToMainMenu());
         }
         quit.transform.SetAsLastSibling();
+        // The buttons lie in a column, over the menu's backdrop, and the mute control (where each
+        // one's left leads) left of them.
+        menu.Background.transform.SetSiblingIndex(0);
+        menu.MuteMusic.transform.localPosition = new Vector3(-200f, 0f, 0f);
+        foreach (Transform button in menu.ButtonListParent)
+        {
+            button.localPosition = new Vector3(0f, 330f - 110f * button.GetSiblingIndex(), 0f);
+        }
         // The menu's own options, not one of the scene's tabbed menus (one made under the menu
         // when its fields were filled is that one).
         if (!menu.OptionsMenu || menu.OptionsMenu.transform.parent != menu.transform)

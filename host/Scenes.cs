@@ -191,6 +191,9 @@ public static partial class Scenes
         list.ScrollRect.content = content.GetComponent<RectTransform>();
         list.SaveButton = MakeButton(save ? "Save" : "Load", window.transform, save ? list.OnSaveClicked : list.OnLoadClicked);
         list.DeleteButton = MakeButton("Delete", window.transform, list.OnDeleteClicked);
+        // The window's buttons lie side by side below its list.
+        list.SaveButton.transform.localPosition = new Vector3(-70f, -110f, 0f);
+        list.DeleteButton.transform.localPosition = new Vector3(70f, -110f, 0f);
         if (save)
         {
             list.NewSaveName = SceneObjects.Make<TMP_InputField2>("SaveName", window.transform);

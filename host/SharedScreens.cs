@@ -48,7 +48,7 @@ public static partial class Scenes
     // when nothing is carried).
     private static void Backdrop(Component screen)
     {
-        View<TossButton>("Backdrop", screen.transform);
+        SceneObjects.Add<Image>(View<TossButton>("Backdrop", screen.transform).gameObject, image => { image.transform.SetSiblingIndex(0); image.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height); });
     }
 
     // The screen's menu: the pad selects into its selectables when it opens, the one that does its

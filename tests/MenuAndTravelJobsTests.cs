@@ -465,4 +465,44 @@ public class MenuAndTravelJobsTests
             Assert.Empty(run.Thrown);
         }
     }
+
+    // The mouse rests on the title's New Game and clicks it: the new game's character creation
+    // opens.
+    [Fact]
+    public void TheMouseClicksNewGameOnTheTitle()
+    {
+        using (GameRun run = GameRun.TitleMenu())
+        {
+            MouseClick(run, run.Menu.ButtonListParent.Cast<Transform>().Single(button => button.gameObject.name == "New Game"));
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy || run.Thrown.Count > 0, 1000);
+            Assert.True(GameData.Instance != null && GameData.Instance.CharacterCreationOverlay.gameObject.activeInHierarchy);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // In play, Esc opens the pause menu, where the mouse clicks Save, then the save window's
+    // Save; the player starts the program again, and the mouse clicks the title's Continue: the
+    // game saved goes on in the first section.
+    [Fact]
+    public void TheMouseSavesFromThePauseMenuAndContinuesThatSaveFromTheTitle()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunUntil(() => !game.NeedScheduleCalculate, 100);
+            Press("<Keyboard>/escape");
+            run.RunFrames(1);
+            MouseClick(run, game.MainMenu.SaveButton);
+            MouseClick(run, game.MainMenu.SaveSavesList.SaveButton);
+            Assert.Single(GameData.FindSavedGames());
+            int savedDay = game.CurrentSimulation.CurrentTime.GetTotalDay();
+            run.StartAgain();
+            MouseClick(run, run.Menu.ContinueButton);
+            run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 1000);
+            Assert.True(GameData.Instance != game && Loaded(run, Scenes.FirstSection));
+            Assert.Equal("Robin Reed", GameData.Instance.PlayerCharacter.FullName);
+            Assert.Equal(savedDay, GameData.Instance.CurrentSimulation.CurrentTime.GetTotalDay());
+            Assert.Empty(run.Thrown);
+        }
+    }
 }
