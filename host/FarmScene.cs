@@ -143,8 +143,10 @@ public static partial class Scenes
         {
             GameObject spotObject = new GameObject("PondWaterSpot");
             spotObject.SetActive(false);
+            // The bank's box lies on the Ignore Raycast layer: the mouse's ray passes it to the ground.
             BoxCollider bank = SceneObjects.Make<BoxCollider>("Bank", spotObject.transform, box =>
             {
+                box.gameObject.layer = 2;
                 box.transform.position = PondBank;
                 box.transform.localScale = new Vector3(PondBankSize, PondBankSize, PondBankSize);
             });

@@ -157,6 +157,9 @@ public static partial class Scenes
     private static void BuildPlayer()
     {
         GameObject player = BuildCharacterRig("Player");
+        // Its hit box lies on the Ignore Raycast layer: the mouse's ray passes through the player
+        // to what they stand on.
+        player.GetComponent<WalkingScript>().Collider.gameObject.layer = 2;
         cameraLocation = new GameObject("CameraLocation").transform;
         cameraLocation.SetParent(player.transform);
         cameraLocation.localPosition = new Vector3(0f, 20f, 0f);

@@ -31,13 +31,10 @@ public static partial class Scenes
         CraftingContestUI contest = View<CraftingContestUI>("CraftingContestUI", hud);
         contest.TimerText.transform.SetParent(contest.ToActivate.transform);
         // The menu button opens the bag; the quest log's button bears the badge that counts the
-        // quests with rewards waiting or not yet read. Both lie in the screen's top right corner,
-        // clear of the player and the world around them.
+        // quests with rewards waiting or not yet read.
         Button menu = View<Button>("MenuButton", hud);
         SceneObjects.Add<MenuButton>(menu.gameObject, button => button.BackgroundImage = menu.image);
-        menu.transform.localPosition = new Vector3(Screen.width * 0.5f - 60f, Screen.height * 0.5f - 60f, 0f);
         Button quests = View<Button>("QuestButton", hud);
-        quests.transform.localPosition = new Vector3(Screen.width * 0.5f - 170f, Screen.height * 0.5f - 60f, 0f);
         quests.onClick.AddPersistentListener(data, typeof(GameData).GetMethod(nameof(GameData.OpenQuestScreen)));
         ScalePulse badge = View<ScalePulse>("QuestBadge", quests.transform);
         badge.Text.transform.SetParent(badge.Child.transform);
@@ -45,6 +42,12 @@ public static partial class Scenes
         data.MoodletContainer.gameObject.SetActive(true);
         data.Hotbar.transform.SetParent(hud);
         data.HUD = hud.Cast<Transform>().Select(part => part.gameObject).ToArray();
+        // The widgets lie in a row along the screen's top edge (the hotbar along its bottom), clear
+        // of the player and the world around them.
+        foreach (Transform part in hud.Cast<Transform>().Where(part => part != data.Hotbar.transform).ToArray())
+        {
+            part.localPosition = new Vector3(60f - Screen.width * 0.5f + 120f * part.GetSiblingIndex(), Screen.height * 0.5f - 60f, 0f);
+        }
         // The HUD, then the speech bubbles, lie beneath the screens that open over play.
         hud.SetSiblingIndex(0);
         data.SpeechBubbles.SetSiblingIndex(1);

@@ -149,14 +149,21 @@ public static class Program
         return frames;
     }
 
-    // Once London has loaded, the player points the mouse at its door and clicks (the ground's
-    // pointer handler takes it), and walks through it into the first section.
+    // Once London has loaded, the player points the mouse at the ground halfway to its door and
+    // clicks (the ground's pointer handler takes it from the UI input module; the hotbar lies over
+    // the door at first), walks there, then clicks the door and walks through it into the first
+    // section.
     public static int WalkThroughLondon(GameData game, Func<Func<bool>, int, Action, int> runFrames)
     {
         int frames = runFrames(() => SceneManager.GetSceneByName("Intro_London").isLoaded && !game.UnloadingScene && !game.Fading, 1000, null);
         Vector3 door = GameObject.Find("Section_00_Transition").transform.position;
+        Transform player = UnityEngine.Object.FindObjectOfType<PlayerScript>().transform;
+        Vector3 halfway = Vector3.Lerp(player.position, door, 0.5f);
+        InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(halfway));
+        InputSystem.PressControl("<Mouse>/leftButton");
+        frames += runFrames(() => Vector3.Distance(player.position, halfway) < 0.5f, 1000, null);
         InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(door));
-        UnityEngine.Object.FindObjectOfType<PlayerScript>().OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        InputSystem.PressControl("<Mouse>/leftButton");
         return frames + runFrames(GameRunning, 1000, null);
     }
 

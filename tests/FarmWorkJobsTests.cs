@@ -195,8 +195,9 @@ public class FarmWorkJobsTests
         {
             GameData game = run.Game;
             Give(run, Wheat, 2);
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
             UsePad(run);
-            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            Press(Choice(bubble, "Dialog - Trade"));
             run.RunFrames(2);
             Assert.Same(TradeBox(game.ShopOverlay.SellableItems, Wheat).gameObject, EventSystem.current.currentSelectedGameObject);
             PadA(run);
@@ -226,8 +227,9 @@ public class FarmWorkJobsTests
             int seeds = Count(store.Inventory, BaseItem.AllItemsById[TurnipSeeds]);
             Assert.True(seeds > 0);
 
+            SpeechBubble2 bubble = TalkTo(run, "Ben Marsh");
             UsePad(run);
-            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            Press(Choice(bubble, "Dialog - Trade"));
             run.RunFrames(2);
             Shop shop = game.ShopOverlay;
             Assert.True(shop.gameObject.activeSelf);
@@ -284,6 +286,27 @@ public class FarmWorkJobsTests
         }
     }
 
+    // With the mouse alone: the player clicks the shopkeeper, his Trade choice, the seeds' box
+    // in his stock (which puts them in the basket), then Trade; twenty coins pay for the seeds.
+    [Fact]
+    public void TheMouseBuysSeedsInTheShopkeepersTrade()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Give(run, GameData.Coin.BaseItem.Id, 20);
+            MouseClick(run, Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            Shop shop = game.ShopOverlay;
+            Assert.True(shop.gameObject.activeSelf);
+            MouseClick(run, TradeBox(shop.BuyableItems, TurnipSeeds));
+            Assert.Equal(20, game.CurrentShop.CurrentNet);
+            MouseClick(run, shop.TradeButton.transform);
+            Assert.Equal(0, Coins(game));
+            Assert.Equal(1, Count(game, TurnipSeeds));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void TheBlacksmithTakesAWornToolForRepairAndMailsItBackTheNextDay()
     {
@@ -301,8 +324,8 @@ public class FarmWorkJobsTests
             // With the pad: the repair screen's box is selected (Repair is greyed out), and A
             // opens the chooser, where A chooses the worn axe. The screen stays open over the
             // stopped clock, and B, its box selected again, closes it.
-            UsePad(run);
             SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
+            UsePad(run);
             RepairScreen repair = game.RepairMenu;
             ChooseWornAxe(run, bubble, repair);
             Assert.True(game.MenuOpen);

@@ -59,6 +59,20 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
+    // The player clicks the object with the mouse and takes up the pad on the way to it: what opens
+    // on arrival opens to the pad.
+    public static void ClickThenUsePad(GameRun run, Interactable interactable, Func<bool> opened)
+    {
+        Click(interactable);
+        run.RunFrames(1);
+        UsePad(run);
+        Assert.False(opened());
+        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(opened());
+        run.RunFrames(1);
+    }
+
     // The player clicks the object where it shows: where no one (a spouse lying in a bed, a
     // villager walking past a door) is in the way of the mouse's ray.
     public static void ClickWhereItShows(Interactable interactable)
@@ -74,12 +88,12 @@ public static class JobSteps
         InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(position));
     }
 
-    // The player points the mouse at the object (or this far aside on it) and clicks: the engine
-    // gives the click to the object's own pointer handler.
+    // The player points the mouse at the object (or this far aside on it) and clicks: the UI input
+    // module gives the click to the object's own pointer handler.
     public static void Click(Interactable interactable, Vector3 aside = default)
     {
         PointAt(interactable.transform.position + aside);
-        interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
+        InputSystem.PressControl("<Mouse>/leftButton");
     }
 
     // The player rests the mouse on the part (the centre of its rect, as the canvas's camera shows
@@ -95,21 +109,24 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
-    // The player points the mouse at the villager or animal and clicks: the engine gives the click
-    // to the character's own pointer handler (its NPCTrigger).
+    // The player points the mouse at the villager or animal where they show (where no one walking
+    // past or talking with them is first on the mouse's ray) and clicks: the UI input module gives
+    // the click to the character's own pointer handler (its NPCTrigger).
     public static void Click(WalkingScript character)
     {
-        PointAt(character.transform.position);
-        character.GetComponent<NPCTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = character.gameObject });
+        PointAt(new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => character.transform.position + way * 0.4f).Where(point =>
+            Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(point))).OrderBy(hit => hit.distance).First().collider.GetComponentInParent<WalkingScript>() == character)
+            .Append(character.transform.position).First());
+        InputSystem.PressControl("<Mouse>/leftButton");
     }
 
     // The player points the mouse at this place on the ground and clicks (the left button, or the
-    // one given): the engine gives the click to the ground's pointer handler, and a left click
-    // walks the player there.
+    // one given): the UI input module gives the click to the ground's pointer handler, and a left
+    // click walks the player there.
     public static void ClickGround(Vector3 at, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
     {
         PointAt(at);
-        Player().OnClick(new PointerEventData(EventSystem.current) { button = button });
+        InputSystem.PressControl(button == PointerEventData.InputButton.Left ? "<Mouse>/leftButton" : "<Mouse>/rightButton");
     }
 
     // The player clicks the villager (once the game takes clicks: it ignores them while a speech
@@ -335,6 +352,14 @@ public static class JobSteps
         Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, run.Game._atlas.CurrentScene);
     }
 
+    // The player takes up the mouse from the pad: moves it onto this place, and the game sees the
+    // mouse in use.
+    public static void UseMouse(GameRun run, Vector3 at)
+    {
+        PointAt(at);
+        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+    }
+
     // The player picks up the pad and presses one of its buttons (X, which acts only at a fish's
     // bite): the game sees the pad in use, and on the farm's grid the tile aimed at lies in front
     // of the player.
@@ -347,10 +372,9 @@ public static class JobSteps
     // The player walks up to the animal (within reach of its spots) and clicks it, with the mouse.
     public static void ClickAnimal(GameRun run, WalkingScript animal)
     {
-        InputSystem.PressControl("<Mouse>/leftButton");
-        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
         PlayerScript player = Player();
         Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
+        UseMouse(run, near);
         ClickGround(near);
         run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
         Click(animal);

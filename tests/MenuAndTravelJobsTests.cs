@@ -116,7 +116,6 @@ public class MenuAndTravelJobsTests
             // pause menu, and closes it.
             PlayerScript player = Player();
             Vector3 target = player.transform.position + new Vector3(4f, 0f, 0f);
-            InputSystem.PressControl("<Mouse>/leftButton");
             ClickGround(target);
             run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
             InputSystem.PressControl("<Keyboard>/escape");
@@ -191,14 +190,7 @@ public class MenuAndTravelJobsTests
             Entity chest = interactable.Data.Entity;
             ChestScreen screen = game.ChestScreen;
             Give(run, Wheat, 5);
-            // The player steps off the farm plot to the chest's side (on the plot, with the pad in
-            // use, a click takes the tile that the pad aims at, not the chest clicked).
-            Vector3 side = interactable.transform.position + new Vector3(-2f, 0f, 0f);
-            ClickGround(side);
-            run.RunUntil(() => Vector3.Distance(Player().transform.position, side) < 0.5f, 300);
-            UsePad(run);
-
-            Click(run, interactable, () => screen.gameObject.activeSelf);
+            ClickThenUsePad(run, interactable, () => screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
             Assert.Equal(0f, Time.timeScale);
             ItemBox chestBox = screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
@@ -288,8 +280,8 @@ public class MenuAndTravelJobsTests
     }
 
     // Esc and B close a screen as its close does, and with the pad a screen's own buttons take
-    // the selection when it opens: at night the mailbox closes on Esc, the Milliner's closed sign
-    // on B, and the bed's overlay sleeps on A.
+    // the selection when it opens (the player takes up the pad on the way): at night the mailbox
+    // closes on Esc, the Milliner's closed sign on B, and the bed's overlay sleeps on A.
     [Fact]
     public void EscClosesTheMailboxBClosesTheClosedSignAndAOnTheBedsOverlaySleeps()
     {
@@ -303,15 +295,14 @@ public class MenuAndTravelJobsTests
             Assert.False(game.MailboxOverlay.gameObject.activeSelf);
             Assert.False(game.MainMenu.gameObject.activeSelf);
 
-            UsePad(run);
-            Click(run, WorldObject(MillinerDoor), () => game.ShopHoursOverlay.gameObject.activeSelf);
+            ClickThenUsePad(run, WorldObject(MillinerDoor), () => game.ShopHoursOverlay.gameObject.activeSelf);
             InputSystem.PressControl("<Gamepad>/buttonEast");
             run.RunFrames(1);
             Assert.False(game.ShopHoursOverlay.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
             Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
-            Click(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+            ClickThenUsePad(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.False(game.SleepOverlay.gameObject.activeSelf);
             Assert.Same(BaseTask.Sleep, game.PlayerCharacter.CurrentTask.BaseTask);
@@ -337,10 +328,9 @@ public class MenuAndTravelJobsTests
             run.RunUntil(Program.GameRunning, 1000);
             Assert.True(Program.GameRunning(), "player at " + player.transform.position + " in " + game._atlas.CurrentScene);
 
-            // The mouse takes over from the pad.
-            InputSystem.PressControl("<Mouse>/leftButton");
-            run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+            // The mouse takes over from the pad: a click on the ground walks the player there.
             Vector3 target = player.transform.position + new Vector3(-6f, 0f, 4f);
+            UseMouse(run, target);
             ClickGround(target);
             run.RunUntil(() => Vector3.Distance(player.transform.position, target) < 0.5f, 100);
             Assert.InRange(Vector3.Distance(player.transform.position, target), 0f, 0.5f);

@@ -139,9 +139,8 @@ public class TravelJobsTests
     // (in a player's frames, sixty a second) until the door opens.
     private static void WalkInto(GameRun run, GameData game, Interactable door, string control, Func<bool> entered)
     {
-        InputSystem.PressControl("<Mouse>/leftButton");
-        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
         Vector3 below = door.transform.position + new Vector3(0f, 0f, 3f);
+        UseMouse(run, below);
         ClickGround(below);
         run.RunUntil(() => Vector3.Distance(Player().transform.position, below) < 0.5f || run.Thrown.Count > 0, 300);
         bool key = control.StartsWith("<Keyboard>");

@@ -102,9 +102,11 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        // Stand-in only: the player points the mouse at this screen position.
+        // Stand-in only: the player points the mouse at this screen position. As PlayerInput's
+        // automatic switch does for a device in use, each player's control scheme becomes the mouse's.
         public static void MovePointer(Vector2 position)
         {
+            SwitchScheme("<Mouse>/position");
             Mouse.current.position.value = position;
         }
 

@@ -1,8 +1,9 @@
 // Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
 // sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object;
-// each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes; a mouse button's
-// press and release send pointer down, up and click to the UI object under the mouse or, where there is none, to the
-// world object that a camera's physics raycaster hits.
+// each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes, then takes the
+// mouse buttons' presses and releases since its last frame: pointer down, up and click to the UI object under the mouse
+// or, where there is none, to the world object that a camera's physics raycaster hits.
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -39,19 +40,27 @@ namespace UnityEngine.InputSystem.UI
         private readonly GameObject[] m_PointerPress = new GameObject[3];
         private readonly GameObject[] m_PointerClick = new GameObject[3];
 
-        // Stand-in only: a mouse button goes down or up. As the module does: a press that is not on
-        // the selected object (or in it) clears the selection, and the pointer down goes to the
-        // object under the mouse or its nearest parent that takes it (else the one that takes a
-        // click); the release sends the pointer up to the one pressed, and a click to it if the
-        // object under the mouse (or a parent) that takes a click is still the one pressed.
+        // The mouse buttons' presses (true) and releases since the module's last frame, in order,
+        // each where the mouse was.
+        private readonly List<(PointerEventData.InputButton, bool, Vector2)> m_Buttons = new List<(PointerEventData.InputButton, bool, Vector2)>();
+
+        // Stand-in only: a mouse button goes down or up; the module takes it in its next frame.
         internal void MouseButton(PointerEventData.InputButton button, bool down)
         {
-            EventSystem system = EventSystem.current;
-            if (!isActiveAndEnabled || system.currentInputModule != this)
+            if (isActiveAndEnabled && EventSystem.current.currentInputModule == this)
             {
-                return;
+                m_Buttons.Add((button, down, Mouse.current.position.ReadValue()));
             }
-            Vector2 position = Mouse.current.position.ReadValue();
+        }
+
+        // As the module does with a button's press or release: a press that is not on the
+        // selected object (or in it) clears the selection, and the pointer down goes to the object
+        // under the mouse or its nearest parent that takes it (else the one that takes a click);
+        // the release sends the pointer up to the one pressed, and a click to it if the object
+        // under the mouse (or a parent) that takes a click is still the one pressed.
+        private void Press(PointerEventData.InputButton button, bool down, Vector2 position)
+        {
+            EventSystem system = EventSystem.current;
             GameObject over = Raycast(position);
             foreach (PhysicsRaycaster raycaster in FindObjectsOfType<PhysicsRaycaster>())
             {
@@ -80,8 +89,9 @@ namespace UnityEngine.InputSystem.UI
             m_PointerPress[i] = m_PointerClick[i] = null;
         }
 
-        // The pointer's move: the objects it left get their exit (from the one it was over up to
-        // the parent shared with the one it is over now), those it came into their enter.
+        // Each frame, the pointer's move: the objects it left get their exit (from the one it was
+        // over up to the parent shared with the one it is over now), those it came into their
+        // enter; then the mouse buttons' presses and releases.
         private void Update()
         {
             EventSystem system = EventSystem.current;
@@ -91,10 +101,20 @@ namespace UnityEngine.InputSystem.UI
             }
             Vector2 position = Mouse.current.position.ReadValue();
             GameObject over = Raycast(position);
-            if (over == m_PointerEnter)
+            if (over != m_PointerEnter)
             {
-                return;
+                Move(system, position, over);
             }
+            (PointerEventData.InputButton, bool, Vector2)[] buttons = m_Buttons.ToArray();
+            m_Buttons.Clear();
+            foreach ((PointerEventData.InputButton button, bool down, Vector2 at) in buttons)
+            {
+                Press(button, down, at);
+            }
+        }
+
+        private void Move(EventSystem system, Vector2 position, GameObject over)
+        {
             Transform shared = over == null || m_PointerEnter == null ? null : over.transform;
             while (shared != null && !m_PointerEnter.transform.IsChildOf(shared))
             {

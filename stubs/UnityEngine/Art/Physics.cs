@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics: Collider and its kinds, Rigidbody, CharacterController, Collision, RaycastHit and Physics. Values are held and nothing is simulated; a ray hits the enabled colliders on active objects whose world bounds it passes through, in no order (a terrain's bounds are the flat ground at its height, with no edge).
+// Stand-in for Unity's physics: Collider and its kinds, Rigidbody, CharacterController, Collision, RaycastHit and Physics. Values are held and nothing is simulated; a ray hits the enabled colliders on active objects (but those on the Ignore Raycast layer) whose world bounds it passes through, in no order (a terrain's bounds are the flat ground at its height, with no edge).
 namespace UnityEngine
 {
     public class Collider : Component
@@ -119,6 +119,9 @@ namespace UnityEngine
 
     public static class Physics
     {
+        // The Ignore Raycast layer, which Unity's default raycast layers leave out.
+        private const int IgnoreRaycast = 2;
+
         public static bool queriesHitBackfaces { get; set; }
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -129,7 +132,7 @@ namespace UnityEngine
             foreach (Collider collider in Collider.all)
             {
                 float distance;
-                if (collider.enabled && !collider.gameObject.IsAsset && collider.gameObject.activeInHierarchy && Enters(ray, collider.bounds, out distance))
+                if (collider.enabled && !collider.gameObject.IsAsset && collider.gameObject.activeInHierarchy && collider.gameObject.layer != IgnoreRaycast && Enters(ray, collider.bounds, out distance))
                 {
                     hits.Add(new RaycastHit { collider = collider, point = ray.origin + ray.direction * distance, distance = distance });
                 }
