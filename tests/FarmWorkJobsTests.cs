@@ -286,8 +286,9 @@ public class FarmWorkJobsTests
         }
     }
 
-    // With the mouse alone: the player clicks the shopkeeper, his Trade choice, the seeds' box
-    // in his stock (which puts them in the basket), then Trade; twenty coins pay for the seeds.
+    // With the mouse alone: the player walks toward the shopkeeper until he shows and clicks him,
+    // his Trade choice, the seeds' box in his stock (which puts them in the basket), then Trade;
+    // twenty coins pay for the seeds.
     [Fact]
     public void TheMouseBuysSeedsInTheShopkeepersTrade()
     {
@@ -295,7 +296,12 @@ public class FarmWorkJobsTests
         {
             GameData game = run.Game;
             Give(run, GameData.Coin.BaseItem.Id, 20);
-            MouseClick(run, Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            WalkingScript shopkeeper = GameObject.Find("Ben Marsh").GetComponent<WalkingScript>();
+            WalkUntilShown(run, () => shopkeeper.transform.position);
+            Click(shopkeeper);
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
+            run.RunFrames(1);
+            MouseClick(run, Choice(UnityEngine.Object.FindObjectOfType<SpeechBubble2>(), "Dialog - Trade"));
             Shop shop = game.ShopOverlay;
             Assert.True(shop.gameObject.activeSelf);
             MouseClick(run, TradeBox(shop.BuyableItems, TurnipSeeds));

@@ -109,14 +109,11 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
-    // The player points the mouse at the villager or animal where they show (where no one walking
-    // past or talking with them is first on the mouse's ray) and clicks: the UI input module gives
+    // The player points the mouse at the villager or animal and clicks: the UI input module gives
     // the click to the character's own pointer handler (its NPCTrigger).
     public static void Click(WalkingScript character)
     {
-        PointAt(new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => character.transform.position + way * 0.4f).Where(point =>
-            Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(point))).OrderBy(hit => hit.distance).First().collider.GetComponentInParent<WalkingScript>() == character)
-            .Append(character.transform.position).First());
+        PointAt(character.transform.position);
         InputSystem.PressControl("<Mouse>/leftButton");
     }
 
@@ -129,8 +126,31 @@ public static class JobSteps
         InputSystem.PressControl(button == PointerEventData.InputButton.Left ? "<Mouse>/leftButton" : "<Mouse>/rightButton");
     }
 
+    // The player walks toward the place, clicking the ground a few steps on at a time, until it
+    // shows on the screen clear of the HUD.
+    public static void WalkUntilShown(GameRun run, Func<Vector3> place)
+    {
+        for (int step = 0; step < 20 && !Shown(place()); step++)
+        {
+            Vector3 from = Player().transform.position;
+            Vector3 way = Vector3.Scale(place() - from, new Vector3(1f, 0f, 1f));
+            Vector3 to = from + way.normalized * Mathf.Min(way.magnitude, 5f);
+            ClickGround(to);
+            run.RunUntil(() => Vector3.Distance(Player().transform.position, to) < 0.5f || Shown(place()) || run.Thrown.Count > 0, 100);
+        }
+    }
+
+    private static bool Shown(Vector3 place)
+    {
+        Vector3 at = HideBlocking.CurrentCamera.WorldToScreenPoint(place);
+        return at.x > 100f && at.x < Screen.width - 100f && at.y > 200f && at.y < Screen.height - 150f;
+    }
+
     // The player clicks the villager (once the game takes clicks: it ignores them while a speech
     // bubble shows and a moment after), walks up and the speech bubble opens with its choices.
+    // The click is given to the villager's own pointer handler (its NPCTrigger) as the engine
+    // gives it: villagers who gather stand at one spot exactly (the stand-in agents keep no
+    // distance), where the mouse's ray cannot single one out.
     public static SpeechBubble2 TalkTo(GameRun run, string name)
     {
         // Where the villager is not in the scene at that moment (seen in a few runs, cause not
@@ -139,7 +159,8 @@ public static class JobSteps
         Assert.True(GameObject.Find(name) != null, name + " is not in the scene");
         WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
         run.RunUntil(() => !Player().DisallowInput(), 100);
-        Click(villager);
+        PointAt(villager.transform.position);
+        villager.GetComponent<NPCTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = villager.gameObject });
         run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
         run.RunFrames(1);
         SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
