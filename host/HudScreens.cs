@@ -2,7 +2,7 @@
 // date, the season and year, the weather; the coins, the mana, the energy, health and hunger bars;
 // the player's conditions; the contests' countdowns; the menu button and the quest log's button
 // with its badge; and the hotbar. Each widget shows and hides what it holds by its own code; the
-// parts are the list (GameData.HUD) that cutscenes hide, and a screen opened hides them all.
+// parts are the list (GameData.HUD) that cutscenes hide, and a screen opened lies over them all.
 using System.Linq;
 using ScriptableObjects;
 using TMPro;
@@ -42,6 +42,15 @@ public static partial class Scenes
         data.MoodletContainer.gameObject.SetActive(true);
         data.Hotbar.transform.SetParent(hud);
         data.HUD = hud.Cast<Transform>().Select(part => part.gameObject).ToArray();
+        // The widgets lie in a row along the screen's top edge (the hotbar along its bottom), clear
+        // of the player and the world around them.
+        foreach (Transform part in hud.Cast<Transform>().Where(part => part != data.Hotbar.transform).ToArray())
+        {
+            part.localPosition = new Vector3(60f - Screen.width * 0.5f + 120f * part.GetSiblingIndex(), Screen.height * 0.5f - 60f, 0f);
+        }
+        // The HUD, then the speech bubbles, lie beneath the screens that open over play.
+        hud.SetSiblingIndex(0);
+        data.SpeechBubbles.SetSiblingIndex(1);
     }
 
     // The conditions' icons: one for each condition and disease that the data names

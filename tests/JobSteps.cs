@@ -59,6 +59,20 @@ public static class JobSteps
         run.RunFrames(1);
     }
 
+    // The player clicks the object with the mouse and takes up the pad on the way to it: what opens
+    // on arrival opens to the pad.
+    public static void ClickThenUsePad(GameRun run, Interactable interactable, Func<bool> opened)
+    {
+        Click(interactable);
+        run.RunFrames(1);
+        UsePad(run);
+        Assert.False(opened());
+        run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
+        Assert.Empty(run.Thrown);
+        Assert.True(opened());
+        run.RunFrames(1);
+    }
+
     // The player clicks the object where it shows: where no one (a spouse lying in a bed, a
     // villager walking past a door) is in the way of the mouse's ray.
     public static void ClickWhereItShows(Interactable interactable)
@@ -74,33 +88,69 @@ public static class JobSteps
         InputSystem.MovePointer(HideBlocking.CurrentCamera.WorldToScreenPoint(position));
     }
 
-    // The player points the mouse at the object (or this far aside on it) and clicks: the engine
-    // gives the click to the object's own pointer handler.
+    // The player points the mouse at the object (or this far aside on it) and clicks: the UI input
+    // module gives the click to the object's own pointer handler.
     public static void Click(Interactable interactable, Vector3 aside = default)
     {
         PointAt(interactable.transform.position + aside);
-        interactable.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = interactable.gameObject });
+        InputSystem.PressControl("<Mouse>/leftButton");
     }
 
-    // The player points the mouse at the villager or animal and clicks: the engine gives the click
-    // to the character's own pointer handler (its NPCTrigger).
+    // The player rests the mouse on the part (the centre of its rect, as the canvas's camera shows
+    // it) and clicks its left button: the UI input module takes the press and the release.
+    public static void MouseClick(GameRun run, Component part)
+    {
+        RectTransform rect = (RectTransform)part.transform;
+        InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(UnityEngine.Object.FindObjectOfType<Canvas>().worldCamera, rect.TransformPoint(rect.rect.center)));
+        run.RunFrames(1);
+        InputSystem.SetControl("<Mouse>/leftButton", 1f);
+        run.RunFrames(1);
+        InputSystem.SetControl("<Mouse>/leftButton", 0f);
+        run.RunFrames(1);
+    }
+
+    // The player points the mouse at the villager or animal and clicks: the UI input module gives
+    // the click to the character's own pointer handler (its NPCTrigger).
     public static void Click(WalkingScript character)
     {
         PointAt(character.transform.position);
-        character.GetComponent<NPCTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = character.gameObject });
+        InputSystem.PressControl("<Mouse>/leftButton");
     }
 
     // The player points the mouse at this place on the ground and clicks (the left button, or the
-    // one given): the engine gives the click to the ground's pointer handler, and a left click
-    // walks the player there.
+    // one given): the UI input module gives the click to the ground's pointer handler, and a left
+    // click walks the player there.
     public static void ClickGround(Vector3 at, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
     {
         PointAt(at);
-        Player().OnClick(new PointerEventData(EventSystem.current) { button = button });
+        InputSystem.PressControl(button == PointerEventData.InputButton.Left ? "<Mouse>/leftButton" : "<Mouse>/rightButton");
+    }
+
+    // The player walks toward the place, clicking the ground a few steps on at a time, until it
+    // shows on the screen clear of the HUD.
+    public static void WalkUntilShown(GameRun run, Func<Vector3> place)
+    {
+        for (int step = 0; step < 20 && !Shown(place()); step++)
+        {
+            Vector3 from = Player().transform.position;
+            Vector3 way = Vector3.Scale(place() - from, new Vector3(1f, 0f, 1f));
+            Vector3 to = from + way.normalized * Mathf.Min(way.magnitude, 5f);
+            ClickGround(to);
+            run.RunUntil(() => Vector3.Distance(Player().transform.position, to) < 0.5f || Shown(place()) || run.Thrown.Count > 0, 100);
+        }
+    }
+
+    private static bool Shown(Vector3 place)
+    {
+        Vector3 at = HideBlocking.CurrentCamera.WorldToScreenPoint(place);
+        return at.x > 100f && at.x < Screen.width - 100f && at.y > 200f && at.y < Screen.height - 150f;
     }
 
     // The player clicks the villager (once the game takes clicks: it ignores them while a speech
     // bubble shows and a moment after), walks up and the speech bubble opens with its choices.
+    // The click is given to the villager's own pointer handler (its NPCTrigger) as the engine
+    // gives it: villagers who gather stand at one spot exactly (the stand-in agents keep no
+    // distance), where the mouse's ray cannot single one out.
     public static SpeechBubble2 TalkTo(GameRun run, string name)
     {
         // Where the villager is not in the scene at that moment (seen in a few runs, cause not
@@ -109,7 +159,8 @@ public static class JobSteps
         Assert.True(GameObject.Find(name) != null, name + " is not in the scene");
         WalkingScript villager = GameObject.Find(name).GetComponent<WalkingScript>();
         run.RunUntil(() => !Player().DisallowInput(), 100);
-        Click(villager);
+        PointAt(villager.transform.position);
+        villager.GetComponent<NPCTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = villager.gameObject });
         run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
         run.RunFrames(1);
         SpeechBubble2 bubble = UnityEngine.Object.FindObjectOfType<SpeechBubble2>();
@@ -322,6 +373,14 @@ public static class JobSteps
         Assert.Equal("Section_02_Interior_AnimalBarn_01:" + barn.UId, run.Game._atlas.CurrentScene);
     }
 
+    // The player takes up the mouse from the pad: moves it onto this place, and the game sees the
+    // mouse in use.
+    public static void UseMouse(GameRun run, Vector3 at)
+    {
+        PointAt(at);
+        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
+    }
+
     // The player picks up the pad and presses one of its buttons (X, which acts only at a fish's
     // bite): the game sees the pad in use, and on the farm's grid the tile aimed at lies in front
     // of the player.
@@ -334,10 +393,9 @@ public static class JobSteps
     // The player walks up to the animal (within reach of its spots) and clicks it, with the mouse.
     public static void ClickAnimal(GameRun run, WalkingScript animal)
     {
-        InputSystem.PressControl("<Mouse>/leftButton");
-        run.RunUntil(() => !GameInputManager.GamepadActive, 100);
         PlayerScript player = Player();
         Vector3 near = animal.transform.position + new Vector3(-2f, 0f, 0f);
+        UseMouse(run, near);
         ClickGround(near);
         run.RunUntil(() => Vector3.Distance(player.transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
         Click(animal);
