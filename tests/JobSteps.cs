@@ -261,6 +261,7 @@ public static class JobSteps
         GameData game = run.Game;
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
+        WalkUntilShown(run, () => bed.transform.position);
         ClickWhereItShows(bed);
         run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
         Assert.True(game.SleepOverlay.gameObject.activeSelf);
