@@ -78,7 +78,7 @@ public static partial class Scenes
     private static void BuildNewYouOverlay(NewYouOverlay overlay)
     {
         overlay.Pages = new NewYouPage[] { overlay.BodyPage, overlay.TailorPage };
-        overlay.Tabs = Views<Button>("Tab", overlay.transform, overlay.Pages.Length);
+        overlay.Tabs = TabRow(Views<Button>("Tab", overlay.transform, overlay.Pages.Length));
         overlay.ColorBlocks = new ColorBlock[2];
         // The tailor page fills the overlay's own menu, the one the overlay registers.
         Object.DestroyImmediate(overlay.TailorPage.Menu.gameObject);
@@ -104,7 +104,10 @@ public static partial class Scenes
 
     // The character creation overlay: its four pages behind four tabs. The tabs lie in a row at the
     // top, each page's options below them in a row of each kind (the outfit's dyes are made in
-    // their row), and Flip and Confirm side by side at the bottom.
+    // their row), and Flip and Confirm side by side at the bottom: from the screen's top left, a
+    // little closer than a box apart, so that the twelve rows fit on the screen.
+    private const float CreationStep = 90f;
+
     private static void BuildCharacterCreationOverlay(CharacterCreationOverlay overlay)
     {
         overlay.Pages = new CharacterCreationPage[] { overlay.HairPage, overlay.BodyPage, overlay.OutfitPage, overlay.ShoePage };
@@ -124,7 +127,7 @@ public static partial class Scenes
         {
             for (int i = 0; i < rows[row].Length; i++)
             {
-                rows[row][i].transform.position = new Vector3(i + 1, -1 - row, 0f);
+                rows[row][i].transform.position = new Vector3(i - 10, 5.5f - row, 0f) * CreationStep;
             }
         }
     }
@@ -152,11 +155,12 @@ public static partial class Scenes
         Options(page.PronounsDropdown, "She/her", "He/him", "They/them");
     }
 
-    // The outfits, each dyed with the dyes; a dye button is made from the prefab for each.
+    // The outfits, each dyed with the dyes; a dye button is made from the prefab for each, in a
+    // row as close as the overlay's rows.
     private static void BuildCharacterCreationOutfitPage(CharacterCreationOutfitPage page)
     {
         page.DyePrefab = PrefabView<DyeOption>("Dye").gameObject;
-        page.DyesParent.gameObject.AddComponent<HorizontalLayoutGroup>();
+        SceneObjects.Add<HorizontalLayoutGroup>(page.DyesParent.gameObject, row => row.spacing = CreationStep - BoxSize);
         page.Outfits = new[] { WorkDress, FarmOveralls }.Select(id => new InitialOutfitInfo
         {
             ItemBox = View<TradeItemBox>("Outfit" + id, page.transform),
@@ -174,14 +178,15 @@ public static partial class Scenes
     }
 
     // The name overlay's Confirm is greyed until both names are filled in. Its fields lie one below
-    // the other, each with its dice on its right, and Back and Confirm side by side below them.
+    // the other, each with its dice on its right, and Back and Confirm side by side below them, a
+    // box apart.
     private static void BuildCharacterCreationNameOverlay(CharacterCreationNameOverlay overlay)
     {
         overlay.ConfirmButton.interactable = false;
         Selectable[] rows = { overlay.FirstName, overlay.RandomizeFirst, overlay.LastName, overlay.RandomizeLast, overlay.BackButton, overlay.ConfirmButton };
         for (int i = 0; i < rows.Length; i++)
         {
-            rows[i].transform.position = new Vector3(1 + i % 2 * 2, -1 - i / 2, 0f);
+            rows[i].transform.position = new Vector3(1 + i % 2 * 2, -1 - i / 2, 0f) * BoxSize;
         }
     }
 

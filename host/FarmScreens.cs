@@ -18,6 +18,8 @@ public static partial class Scenes
         screen.CurrentIngredients = Views<IngredientBox>("Ingredient", screen.transform, 5);
         screen.RecipeItemPrefab = PrefabView<RecipeListItem>("RecipeItem", item => item.Colors = new ColorBlock[2]).gameObject;
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
+        Lays(screen.FirstColumn.transform, -800f, 400f);
+        Lays(screen.SecondColumn.transform, -700f, 400f);
     }
 
     // The recipe hover: a box and a name for each ingredient, as many as the pot holds.
@@ -38,12 +40,16 @@ public static partial class Scenes
     }
 
     // The trade screen: its Trade button, and the item box prefab its four lists
-    // (sellable, selling, buyable, buying) are made of.
+    // (sellable, selling, buyable, buying) are made of, each a grid beside the next.
     private static void BuildShop(Shop shop)
     {
         UnityEngine.Object.Destroy(shop.TradeButton);
         shop.TradeButton = View<Button>("TradeButton", shop.transform).gameObject;
         shop.ItemButtonPrefab = PrefabView<TradeItemBox>("TradeItemBox", box => Hovering(box)).gameObject;
+        Lays(shop.SellableItems.transform, -900f, 400f, 4);
+        Lays(shop.SellItems.transform, -450f, 400f, 3);
+        Lays(shop.BuyItems.transform, 250f, 400f, 3);
+        Lays(shop.BuyableItems.transform, 600f, 400f, 4);
     }
 
     // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same

@@ -88,10 +88,13 @@ public static partial class Scenes
         Menu(sign, sign.CancelButtons[0]);
     }
 
-    // A chest's item boxes are made from the item box prefab; its sort dropdowns offer the sorts.
+    // A chest's item boxes are made from the item box prefab, in a grid on each side (the chest's
+    // left, the bag's right); its sort dropdowns offer the sorts.
     private static void BuildChestScreen(ChestScreen screen)
     {
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => Hovering(box)).gameObject;
+        Lays(screen.BuyableItems.transform, -900f, 400f, 5);
+        Lays(screen.SellableItems.transform, 500f, 400f, 5);
         Options(screen.SortDropdownLeft, SortOptions);
         Options(screen.SortDropdownRight, SortOptions);
         Backdrop(screen);

@@ -16,6 +16,7 @@ public static partial class Scenes
     private static void BuildQuestBoard(QuestBoard board)
     {
         board.QuestButtonPrefab = ListRow<QuestButton>("QuestButton", row => row.Button = row.GetComponent<Button>());
+        Lays(board.QuestItems, -750f, 400f);
         board.Required = Views<TradeItemBox>("Required", board.transform, QuestSlots).Select(Hovering).ToArray();
         board.RequiredOr = Views<TextMeshProUGUI>("RequiredOr", board.transform, QuestSlots);
         board.Reward = Views<TradeItemBox>("Reward", board.transform, QuestSlots).Select(Hovering).ToArray();
@@ -41,6 +42,7 @@ public static partial class Scenes
     private static void BuildMailboxOverlay(MailboxOverlay mailbox)
     {
         mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
+        Lays(mailbox.QuestItems, -750f, 400f);
         // The quest's required boxes, their "or" labels, its requirement texts and its time panel
         // are in the letter's content, the reward boxes in the reward pane on the letter.
         mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots).Select(Hovering).ToArray();

@@ -183,6 +183,7 @@ public static partial class Scenes
         list.MainMenu = menu;
         list.IsSaveGameMenu = save;
         list.SelectableMenu = SceneObjects.Add<SelectableMenu>(content);
+        Lays(list, -600f, 300f);
         list.ScrollRect = SceneObjects.Make<ScrollRect>("Scroll", window.transform);
         list.ScrollRect.viewport = SceneObjects.Make<RectTransform>("Viewport", list.ScrollRect.transform);
         list.ScrollRect.content = content.GetComponent<RectTransform>();

@@ -270,6 +270,21 @@ public static partial class Scenes
         return box;
     }
 
+    // A list that the game's code fills, at its place on its screen, laid out by the layout group
+    // its prefab holds: a column, or a grid of the given columns.
+    public static void Lays(Component list, float x, float y, int columns = 0)
+    {
+        list.transform.localPosition = new Vector3(x, y, 0f);
+        if (columns > 0)
+        {
+            SceneObjects.Add<GridLayoutGroup>(list.gameObject, grid => grid.constraintCount = columns);
+        }
+        else
+        {
+            SceneObjects.Add<VerticalLayoutGroup>(list.gameObject);
+        }
+    }
+
     // A prefab (outside the scene, active when instantiated) holding a whole view.
     public static T PrefabView<T>(string name, Action<T> setup = null) where T : Component
     {

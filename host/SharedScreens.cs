@@ -40,7 +40,7 @@ public static partial class Scenes
                 BuildBuildingTabs(menu);
                 break;
         }
-        menu.TabButtons = Views<Button>("Tab", menu.transform, menu.Tabs.Length);
+        menu.TabButtons = TabRow(Views<Button>("Tab", menu.transform, menu.Tabs.Length));
         menu.ColorBlocks = new ColorBlock[2];
     }
 
@@ -51,25 +51,37 @@ public static partial class Scenes
         View<TossButton>("Backdrop", screen.transform);
     }
 
+    // A screen's tabs in a row above its pages (above the bag's rows), side by side.
+    private static T[] TabRow<T>(T[] tabs) where T : Component
+    {
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            tabs[i].transform.position = BoxAt(i, -1);
+        }
+        return tabs;
+    }
+
     // The screen's menu: the pad selects into its selectables when it opens, the one that does its
     // main job first. They lie in their order, each right of and below the one before (clear of
-    // the screens laid at the origin), so that the engine's automatic navigation moves right or
-    // down to the next one shown, left or up to the one before.
+    // the screens laid at the origin, a box apart where four fit on the screen, closer where more
+    // must, each with a corner of its own), so that the engine's automatic navigation moves right
+    // or down to the next one shown, left or up to the one before.
     private static void Menu(Component screen, params Selectable[] selectables)
     {
+        float step = Mathf.Min(BoxSize, 4f * BoxSize / selectables.Length);
         for (int i = 0; i < selectables.Length; i++)
         {
-            selectables[i].transform.position = new Vector3(i + 1, -i - 1, 0f);
+            selectables[i].transform.position = new Vector3(BoxSize + i * step, -BoxSize - i * step, 0f);
         }
         SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
     }
 
     // A question's Yes and No lie side by side, No right of Yes (above the screens laid at the
-    // origin), so that a move right from Yes selects No and a move left goes back.
+    // origin, a box apart), so that a move right from Yes selects No and a move left goes back.
     private static void BuildYesNoDialog(YesNoDialog dialog)
     {
-        dialog.YesButton.transform.position = new Vector3(0f, 1f, 0f);
-        dialog.NoButton.transform.position = new Vector3(1f, 1f, 0f);
+        dialog.YesButton.transform.position = new Vector3(0f, BoxSize, 0f);
+        dialog.NoButton.transform.position = new Vector3(BoxSize, BoxSize, 0f);
     }
 
     // A tab's page: shown when its tab is opened.

@@ -46,6 +46,7 @@ public static partial class Scenes
     {
         tab.Members = Enumerable.Range(0, HouseholdRows).Select(i => Member(tab.FamilyScrollRect.transform, i)).ToArray();
         tab.ColorBlocks = new ColorBlock[2];
+        Lays(tab.FarmTasksContent.transform, 700f, 200f);
         tab.BeltIcons = new Selectable[] { View<Button>("Belt", tab.transform) };
         tab.BeltSubIcons = new Selectable[] { tab.LureButton };
         foreach (FamilyTab.StatusBar bar in new[] { tab.HappinessBar, tab.HealthBar, tab.HungerBar, tab.SleepBar })
@@ -171,6 +172,8 @@ public static partial class Scenes
         chooser.VillagerContainer = View<RectTransform>("CharacterChooserVillagers", null);
         chooser.VillagerGridLeft = View<RectTransform>("Left", chooser.VillagerContainer);
         chooser.VillagerGridRight = View<RectTransform>("Right", chooser.VillagerContainer);
+        Lays(chooser.VillagerGridLeft, -800f, 200f, 3);
+        Lays(chooser.VillagerGridRight, -500f, 200f, 3);
         chooser.ScrollRect.content = chooser.VillagerContainer;
         chooser.PerRow = 6;
         chooser.RowSize = 200;
@@ -178,9 +181,11 @@ public static partial class Scenes
     }
 
     // The villagers tab: the villagers the player has met, in a grid of portraits with their
-    // relationship scores.
+    // relationship scores (three a row in each of its two grids, side by side).
     private static void BuildVillagersTab(VillagersTab tab)
     {
+        Lays(tab.VillagerGridLeft, -800f, 200f, 3);
+        Lays(tab.VillagerGridRight, -500f, 200f, 3);
         tab.PerRow = 6;
         tab.RowSize = 200;
         tab.VillagerPrefab = VillagerCell();
@@ -192,7 +197,9 @@ public static partial class Scenes
         return PrefabView<RectTransform>("Villager", villager =>
         {
             VillagerPortrait portrait = View<VillagerPortrait>("Portrait", villager);
-            portrait.Selectable = portrait.Button;
+            // The portrait is its own button, which the pad selects (its card shows while it is).
+            Object.DestroyImmediate(portrait.Button.gameObject);
+            portrait.Selectable = portrait.Button = SceneObjects.Add<Button>(portrait.gameObject, button => button.image = SceneObjects.Add<Image>(portrait.gameObject));
             // The mouse over the portrait shows the villager's card (the chooser turns it off).
             portrait.HoverInfo = true;
             View<VillagerScore>("Score", villager);

@@ -1509,9 +1509,32 @@ public class SocialJobsTests
             run.RunFrames(2);
             VillagerPortrait portrait = game.TabbedMenu.Tabs[3].GetComponent<VillagersTab>().CharacterPrefabs[silas.Character].Item2;
             InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, portrait.transform.position));
-            portrait.OnPointerEnter(new PointerEventData(EventSystem.current));
+            run.RunFrames(1);
             Assert.True(game.CharacterInfoHover.gameObject.activeSelf);
             Assert.Equal("Painting", game.CharacterInfoHover.Hobbies[0].text);
+        });
+    }
+
+    // With the pad, the menu's villagers page (LB, then the right trigger past the quests) and a
+    // move down from its tab select a portrait, which shows that villager's card.
+    [Fact]
+    public void APortraitSelectedByThePadShowsItsVillagersCard()
+    {
+        Play((run, game) =>
+        {
+            UsePad(run);
+            Press("<Gamepad>/leftShoulder");
+            run.RunFrames(1);
+            InputSystem.PressControl("<Gamepad>/rightTrigger");
+            run.RunFrames(1);
+            InputSystem.PressControl("<Gamepad>/rightTrigger");
+            run.RunFrames(1);
+            Assert.Same(game.TabbedMenu.TabButtons[3].gameObject, EventSystem.current.currentSelectedGameObject);
+            PadMove(Down);
+            run.RunFrames(1);
+            VillagerPortrait portrait = EventSystem.current.currentSelectedGameObject.GetComponent<VillagerPortrait>();
+            Assert.True(game.CharacterInfoHover.gameObject.activeSelf);
+            Assert.Same(portrait.Character, game.CharacterInfoHover.CurrentCharacter);
         });
     }
 
