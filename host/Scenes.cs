@@ -108,12 +108,15 @@ public static partial class Scenes
         });
     }
 
-    // The title screen: the main menu with its buttons and save lists.
+    // The title screen: the main menu with its buttons and save lists, on the scene's canvas (drawn
+    // over the screen, its centre at the screen's).
     public static MainMenu BuildMainMenu()
     {
         sceneScreens.Clear();
         sceneScreensByName.Clear();
         MainMenu menu = Whole(BuildMenu(null, false));
+        Canvas canvas = SceneObjects.Make<Canvas>("Canvas", null, c => c.gameObject.AddComponent<RectTransform>().position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+        menu.transform.SetParent(canvas.transform, false);
         menu.gameObject.SetActive(true);
         return menu;
     }
@@ -189,6 +192,9 @@ public static partial class Scenes
         list.ScrollRect.content = content.GetComponent<RectTransform>();
         list.SaveButton = MakeButton(save ? "Save" : "Load", window.transform, save ? list.OnSaveClicked : list.OnLoadClicked);
         list.DeleteButton = MakeButton("Delete", window.transform, list.OnDeleteClicked);
+        // The window's buttons lie side by side below its list.
+        list.SaveButton.transform.localPosition = new Vector3(-70f, -110f, 0f);
+        list.DeleteButton.transform.localPosition = new Vector3(70f, -110f, 0f);
         if (save)
         {
             list.NewSaveName = SceneObjects.Make<TMP_InputField2>("SaveName", window.transform);
@@ -198,10 +204,10 @@ public static partial class Scenes
         return list;
     }
 
-    private static void Trigger(EventTrigger trigger, EventTriggerType id, SaveSelect target, string method)
+    private static void Trigger(EventTrigger trigger, EventTriggerType id, Component target, string method)
     {
         EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
-        entry.callback.AddPersistentListener(target, typeof(SaveSelect).GetMethod(method));
+        entry.callback.AddPersistentListener(target, target.GetType().GetMethod(method));
         trigger.triggers.Add(entry);
     }
 

@@ -48,7 +48,7 @@ public static partial class Scenes
     // when nothing is carried).
     private static void Backdrop(Component screen)
     {
-        View<TossButton>("Backdrop", screen.transform);
+        SceneObjects.Add<Image>(View<TossButton>("Backdrop", screen.transform).gameObject, image => { image.transform.SetSiblingIndex(0); image.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height); });
     }
 
     // A screen's tabs in a row above its pages (above the bag's rows), side by side.
