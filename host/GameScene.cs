@@ -116,8 +116,8 @@ public static partial class Scenes
             bubble.NameText = SceneObjects.Make<TextMeshProUGUI>("Name", root.transform);
             bubble.DialogText = SceneObjects.Make<TextMeshProUGUI>("Text", root.transform);
             bubble.ButtonList = SceneObjects.Make<RectTransform>("Buttons", root.transform);
-            // Its choices in a column right of its text.
-            Lays(bubble.ButtonList, 150f, 0f);
+            // Its choices in a column left of its text.
+            Lays(bubble.ButtonList, -150f, 0f);
             bubble.VerticalLayoutGroup = bubble.ButtonList.GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
             bubble.ButtonBackplate = new GameObject("ButtonBackplate");
             bubble.ButtonBackplate.transform.SetParent(root.transform);

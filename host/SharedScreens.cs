@@ -51,12 +51,15 @@ public static partial class Scenes
         SceneObjects.Add<Image>(View<TossButton>("Backdrop", screen.transform).gameObject, image => { image.transform.SetSiblingIndex(0); image.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height); });
     }
 
-    // A screen's tabs in a row above its pages (above the bag's rows), side by side.
+    // A screen's tabs in a row above its pages (above the bag's rows), side by side: each in a
+    // place of its own, in which the game raises the open one's.
     private static T[] TabRow<T>(T[] tabs) where T : Component
     {
         for (int i = 0; i < tabs.Length; i++)
         {
-            tabs[i].transform.position = BoxAt(i, -1);
+            Transform place = View<RectTransform>("TabPlace" + i, tabs[i].transform.parent);
+            place.position = BoxAt(i, -1);
+            tabs[i].transform.SetParent(place, false);
         }
         return tabs;
     }

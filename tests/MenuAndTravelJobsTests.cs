@@ -505,4 +505,45 @@ public class MenuAndTravelJobsTests
             Assert.Empty(run.Thrown);
         }
     }
+
+    // With the mouse alone: the HUD's menu button opens the game's menu on the bag, and a click
+    // on the villagers' tab button opens that page.
+    [Fact]
+    public void TheMouseOpensTheMenuAndATabByItsButton()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            MouseClick(run, game.Overlay.GetComponentInChildren<MenuButton>());
+            Assert.True(game.TabbedMenu.Tabs[0].activeSelf);
+            MouseClick(run, game.TabbedMenu.TabButtons[3]);
+            Assert.True(game.TabbedMenu.Tabs[3].activeSelf);
+            Assert.False(game.TabbedMenu.Tabs[0].activeSelf);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
+    // In an open chest the mouse clicks the bag's box of wheat, whose stack goes into the chest,
+    // then the chest's box, which takes it back.
+    [Fact]
+    public void TheMouseTakesAnItemFromAChestByItsBox()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Interactable interactable = WorldObject(Chest);
+            Entity chest = interactable.Data.Entity;
+            ChestScreen screen = game.ChestScreen;
+            Give(run, Wheat, 5);
+            Click(run, interactable, () => screen.gameObject.activeSelf);
+            MouseClick(run, screen.SellableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0));
+            Assert.Equal(5, SlotCount(chest.EntityState.Inventory[0].ToList()));
+            Assert.Equal(0, Count(game, Wheat));
+            MouseClick(run, screen.BuyableItems.GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0));
+            Assert.Equal(5, Count(game, Wheat));
+            Assert.Empty(run.Thrown);
+        }
+    }
 }
