@@ -191,7 +191,7 @@ public static partial class Scenes
         tab.VillagerPrefab = VillagerCell();
     }
 
-    // A villager's cell in a grid: the portrait with its button, and the relationship score.
+    // A villager's cell in a grid: the portrait (its own button), and the relationship score.
     private static GameObject VillagerCell()
     {
         return PrefabView<RectTransform>("Villager", villager =>
