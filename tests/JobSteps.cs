@@ -49,9 +49,12 @@ public static class JobSteps
         return found;
     }
 
-    // The player clicks the object: walks to it, and on arrival the object's action runs.
+    // The player takes up the mouse and clicks the object (first walking until it shows clear of
+    // the HUD): walks to it, and on arrival the object's action runs.
     public static void Click(GameRun run, Interactable interactable, Func<bool> opened)
     {
+        UseMouse(run, interactable.transform.position);
+        WalkUntilShown(run, () => interactable.transform.position);
         Click(interactable);
         run.RunUntil(() => opened() || run.Thrown.Count > 0, 300);
         Assert.Empty(run.Thrown);
@@ -63,6 +66,7 @@ public static class JobSteps
     // on arrival opens to the pad.
     public static void ClickThenUsePad(GameRun run, Interactable interactable, Func<bool> opened)
     {
+        WalkUntilShown(run, () => interactable.transform.position);
         Click(interactable);
         run.RunFrames(1);
         UsePad(run);
@@ -74,12 +78,14 @@ public static class JobSteps
     }
 
     // The player clicks the object where it shows: where no one (a spouse lying in a bed, a
-    // villager walking past a door) is in the way of the mouse's ray.
-    public static void ClickWhereItShows(Interactable interactable)
+    // villager walking past a door) is in the way of the mouse's ray, once one walking past it
+    // has gone by.
+    public static void ClickWhereItShows(GameRun run, Interactable interactable)
     {
-        Vector3 aside = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).First(way =>
-            !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(interactable.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null));
-        Click(interactable, aside);
+        Vector3[] asides = new[] { Vector3.zero, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(way => way * 0.6f).ToArray();
+        bool Clear(Vector3 way) => !Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(interactable.transform.position + way))).Any(hit => hit.collider.GetComponentInParent<WalkingScript>() != null);
+        run.RunUntil(() => asides.Any(Clear) || run.Thrown.Count > 0, 300);
+        Click(interactable, asides.First(Clear));
     }
 
     // The player rests the mouse on this place in the section, as the camera shows it.
@@ -126,15 +132,17 @@ public static class JobSteps
         InputSystem.PressControl(button == PointerEventData.InputButton.Left ? "<Mouse>/leftButton" : "<Mouse>/rightButton");
     }
 
-    // The player walks toward the place, clicking the ground a few steps on at a time, until it
-    // shows on the screen clear of the HUD.
+    // The player walks toward the place, clicking the ground a few steps on at a time (where the
+    // mouse's ray meets the ground alone, not an object that a click would go to), until it shows
+    // on the screen clear of the HUD.
     public static void WalkUntilShown(GameRun run, Func<Vector3> place)
     {
         for (int step = 0; step < 20 && !Shown(place()); step++)
         {
             Vector3 from = Player().transform.position;
             Vector3 way = Vector3.Scale(place() - from, new Vector3(1f, 0f, 1f));
-            Vector3 to = from + way.normalized * Mathf.Min(way.magnitude, 5f);
+            Vector3[] steps = new[] { 5f, 4f, 3f, 2f, 1f }.Select(length => from + way.normalized * Mathf.Min(way.magnitude, length)).ToArray();
+            Vector3 to = steps.FirstOrDefault(at => Physics.RaycastAll(HideBlocking.CurrentCamera.ScreenPointToRay(HideBlocking.CurrentCamera.WorldToScreenPoint(at))).All(hit => hit.collider is TerrainCollider), steps[0]);
             ClickGround(to);
             run.RunUntil(() => Vector3.Distance(Player().transform.position, to) < 0.5f || Shown(place()) || run.Thrown.Count > 0, 100);
         }
@@ -262,7 +270,7 @@ public static class JobSteps
         run.RunUntil(() => game.CurrentSimulation.CurrentTime.GetTimeOfDay() >= 22 * 3600 || run.Thrown.Count > 0, 6000);
         Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == 9001 && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
         WalkUntilShown(run, () => bed.transform.position);
-        ClickWhereItShows(bed);
+        ClickWhereItShows(run, bed);
         run.RunUntil(() => game.SleepOverlay.gameObject.activeSelf || run.Thrown.Count > 0, 300);
         Assert.True(game.SleepOverlay.gameObject.activeSelf);
         run.RunFrames(1);

@@ -1340,10 +1340,11 @@ public class SocialJobsTests
     {
         GameData game = run.Game;
         FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
-        // If she is not at the square at nine (one run found her away, for a cause not yet
-        // known), the player waits until she is; a failure names where she is.
+        // If she is not at the square at nine (a guest of a villager's wedding is at the town
+        // hall, and walks through the square on the way), the player waits until she stands
+        // there; a failure names where she is.
         Character hazel = game.CurrentSimulation.Characters.Single(c => c.FullName == "Hazel Moss");
-        run.RunUntil(() => GameObject.Find(hazel.FullName) != null || run.Thrown.Count > 0, 6000);
+        run.RunUntil(() => GameObject.Find(hazel.FullName) != null && (hazel.CurrentTask == null || hazel.CurrentTask.BaseTask != BaseTask.Move) || run.Thrown.Count > 0, 6000);
         Assert.True(GameObject.Find(hazel.FullName) != null, hazel.FullName + " is at " + hazel.Location.Scene + " " + hazel.Location.First?.Name + ", " + string.Join(",", game.Tags[hazel]));
         Give(run, GameData.Coin.BaseItem.Id, 100);
         SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
@@ -1600,7 +1601,7 @@ public class SocialJobsTests
             // The shop opens at nine, when the player goes in (clicking the door where no one
             // walking past is in the way) and waits for the tourist whose visit comes next.
             FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
-            ClickWhereItShows(WorldObject(206));
+            ClickWhereItShows(run, WorldObject(206));
             run.RunUntil(() => game._atlas.CurrentScene == "Section_01_Milliner" && !game.UnloadingScene && !game.Fading || run.Thrown.Count > 0, 600);
             Assert.Equal("Section_01_Milliner", game._atlas.CurrentScene);
             long now = game.CurrentSimulation.CurrentTime.GetTimeOfDay();
