@@ -181,8 +181,10 @@ public class ProgressJobsTests
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping, 3000);
             QuestDescriptionOverlay request = game.QuestDescriptionOverlay;
-            // His marker shows over him while his request waits, and hides once it is taken.
+            // His marker shows over him while his request waits (from his next frame after the
+            // new day's requests are made), and hides once it is taken.
             GameObject marker = GameObject.Find("Edgar Rickett").GetComponent<WalkingScript>().QuestNotifier.gameObject;
+            run.RunFrames(1);
             Assert.True(marker.activeSelf);
 
             Press(Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
