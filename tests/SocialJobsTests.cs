@@ -1395,7 +1395,9 @@ public class SocialJobsTests
             Character kept = SleepUntilAVillagerIs(run, d => d.Bedridden && (work = WorkToday(game, d.Character)) != null && BedInTheVillage(game, d.Character) && (d.Character.Location.First.Name != game.CharacterToHouses[d.Character].BedLocation || d.Character.CurrentTask != null && d.Character.CurrentTask.BaseTask == BaseTask.Move)).Character;
             Character up = game.Professions.Keys.First(c => c != kept && c != game.PlayerCharacter && !c.LivesOff && !game.Diseases.Any(d => d.Character == c && d.Bedridden) && WorkToday(game, c) != null && BedInTheVillage(game, c));
             ProfessionSlot upWork = WorkToday(game, up);
-            string bed = game.CharacterToHouses[kept].BedLocation;
+            // The bed of last night's house, where the day's plan keeps them (one moving in with
+            // another household sleeps there).
+            string bed = ScheduleSlot.GetCharacterHouse(kept, game.CurrentSimulation.CurrentTime.CurrentTime / 86400, true).BedLocation;
             bool outOfBed = false;
             bool atWork = false;
             run.RunUntil(() =>
