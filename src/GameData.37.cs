@@ -217,7 +217,12 @@ public partial class GameData : MonoBehaviour
         UpdateLantern();
         UpdateWedding();
         UpdateItemChange();
-        UpdatePlayerInventory();
+        // A stack carried from the bag is still counted in the inventory while its box stands
+        // empty, so the bag is laid out again only once ItemBoxClick has put it down.
+        if (!CarriedInInventory || CarriedItems.Count == 0)
+        {
+            UpdatePlayerInventory();
+        }
         OpenFlaggedDialogs();
         ReadInput();
     }

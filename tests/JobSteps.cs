@@ -103,15 +103,16 @@ public static class JobSteps
     }
 
     // The player rests the mouse on the part (the centre of its rect, as the canvas's camera shows
-    // it) and clicks its left button: the UI input module takes the press and the release.
-    public static void MouseClick(GameRun run, Component part)
+    // it) and clicks its left button (or the one given): the UI input module takes the press and
+    // the release.
+    public static void MouseClick(GameRun run, Component part, string button = "<Mouse>/leftButton")
     {
         RectTransform rect = (RectTransform)part.transform;
         InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(UnityEngine.Object.FindObjectOfType<Canvas>().worldCamera, rect.TransformPoint(rect.rect.center)));
         run.RunFrames(1);
-        InputSystem.SetControl("<Mouse>/leftButton", 1f);
+        InputSystem.SetControl(button, 1f);
         run.RunFrames(1);
-        InputSystem.SetControl("<Mouse>/leftButton", 0f);
+        InputSystem.SetControl(button, 0f);
         run.RunFrames(1);
     }
 

@@ -179,6 +179,40 @@ public class MenuAndTravelJobsTests
         }
     }
 
+    // With the bag opened by the HUD's menu button, the mouse picks the wheat's stack up from its
+    // box and, frames later as a player clicks, puts it down whole on an empty box past the
+    // hotbar; a right click there takes up the larger half, put down on another empty box.
+    [Fact]
+    public void TheMouseMovesAStackInTheBagPastTheHotbarAndSplitsIt()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Give(run, Wheat, 7);
+            int from = Array.FindIndex(game.InventorySlots, slot => slot.Any(stack => stack.Item1.BaseItem.Id == Wheat));
+            MouseClick(run, game.Overlay.GetComponentInChildren<MenuButton>());
+            ItemBox[] empty = game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>()
+                .Where(box => box.InventorySlot >= 10 && game.InventorySlots[box.InventorySlot].Count == 0).OrderBy(box => box.InventorySlot).ToArray();
+
+            MouseClick(run, game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == from));
+            Assert.Equal(7, SlotCount(game.CarriedItems));
+            MouseClick(run, empty[0]);
+            Assert.Empty(game.CarriedItems);
+            Assert.Empty(game.InventorySlots[from]);
+            Assert.Equal(7, SlotCount(game.InventorySlots[empty[0].InventorySlot]));
+
+            MouseClick(run, empty[0], "<Mouse>/rightButton");
+            Assert.Equal(4, SlotCount(game.CarriedItems));
+            MouseClick(run, empty[1]);
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(3, SlotCount(game.InventorySlots[empty[0].InventorySlot]));
+            Assert.Equal(4, SlotCount(game.InventorySlots[empty[1].InventorySlot]));
+            Assert.Equal(7, Count(game, Wheat));
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void ClickingAChestOpensItWhereBoxesMoveStacksInAndOut()
     {
