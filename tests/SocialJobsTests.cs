@@ -1119,6 +1119,62 @@ public class SocialJobsTests
         });
     }
 
+    // The adopted Pip grows up in the player's house (ageing left on), is matched by the
+    // matchmaking letter with the youngest the chooser offers, who moves in; the couple have a
+    // baby there: the night it is born passes, and the baby lives in the player's house, its crib
+    // at the house's place for a baby, by its bed.
+    [Fact]
+    public void TheGrownSonMarriedInThePlayersHouseHasABabyThereWithItsCribByTheBed()
+    {
+        Play((run, game) =>
+        {
+            GameplayOptions(run, gameplay =>
+            {
+                gameplay.HungerDropdown.value = 1;
+                gameplay.EnergyDropdown.value = 1;
+                gameplay.TaxesDropdown.value = 1;
+                gameplay.DiseasesDropdown.value = 2;
+            });
+            Character pip = Adopt(run);
+            for (int day = 0; day < 40 && !pip.IsAdult(); day++)
+            {
+                RunToNextDay(run);
+            }
+            Assert.True(pip.IsAdult());
+
+            Give(run, Matchmaking, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Pip Wren");
+            Pick(run, bubble, "Dialog - Gift", Matchmaking);
+            Character spouse = game.CharacterChooser.CharacterPrefabs.Keys.OrderBy(c => c.GetStat("Age")).First();
+            Press(game.CharacterChooser.CharacterPrefabs[spouse].Item2.Button);
+            run.RunFrames(1);
+            Close(run, bubble);
+
+            Character pregnant = null;
+            for (int day = 0; day < 30 && pregnant == null; day++)
+            {
+                RunToNextDay(run);
+                pregnant = new[] { pip, spouse }.FirstOrDefault(c => c.HasStat("Pregnant"));
+            }
+            Assert.NotNull(pregnant);
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[pip]);
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[spouse]);
+
+            for (int night = 0; night < 3; night++)
+            {
+                RunToNextDay(run);
+            }
+            run.RunFrames(100);
+            Assert.Empty(run.Thrown);
+            Character baby = Assert.Single(game.Family[pip], relation => relation.Item2 == "Child").Item1;
+            Assert.True(baby.IsBaby());
+            Assert.Contains(baby, game.CurrentSimulation.Characters);
+            Assert.Same(game.PlayerHouse, game.CharacterToHouses[baby]);
+            IEnumerable<Entity> cribs = game.CurrentSimulation.EntitiesByEntityState.Where(kvp => kvp.Key.Base.Id == 22).SelectMany(kvp => kvp.Value);
+            Assert.Contains(cribs, crib => crib.Destination.Scene == game.PlayerHouse.BedScene && crib.Destination.Name == game.PlayerHouse.BedLocation);
+        });
+    }
+
     // E8: a player who never eats starves (illness off: one who dies ill dies of the illness); the
     // adopted kid is offered as the heir, and the game goes on as them: after the night the heir
     // wakes in the house and walks out of it.
