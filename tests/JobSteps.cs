@@ -220,11 +220,14 @@ public static class JobSteps
     public static readonly Vector2 Up = new Vector2(0f, 1f);
     public static readonly Vector2 Down = new Vector2(0f, -1f);
 
-    // The pad's d-pad: the UI's move goes to the selected object, which passes the selection on
-    // along its navigation.
+    // The pad's d-pad pressed this way, held for the frame that a press takes and let go: the UI's
+    // move goes to the selected object, which passes the selection on along its navigation.
     public static void PadMove(Vector2 direction)
     {
-        EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>().OnMove(new AxisEventData(EventSystem.current) { moveVector = direction });
+        string control = "<Gamepad>/dpad/" + (direction.x > 0f ? "right" : direction.x < 0f ? "left" : direction.y > 0f ? "up" : "down");
+        InputSystem.SetControl(control, 1f);
+        EngineLoop.RunFrame(Program.FrameTime);
+        InputSystem.SetControl(control, 0f);
     }
 
     // The items of the dropdown's open list, in order.

@@ -1,5 +1,6 @@
 // Stand-in for Unity's InputSystemUIInputModule: the UI input module of the Input System; holds its settings, and
-// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object;
+// sends the UI's submit and cancel (its actions asset's "Submit" and "Cancel" actions) to the EventSystem's selected object,
+// and its moves ("Navigate") when the move is made and again while it is held (after a delay, then at a rate);
 // each frame it finds the UI object under the mouse and sends pointer exit and enter as that changes, then takes the
 // mouse buttons' presses and releases since its last frame: pointer down, up and click to the UI object under the mouse
 // or, where there is none, to the world object that a camera's physics raycaster hits.
@@ -25,6 +26,40 @@ namespace UnityEngine.InputSystem.UI
                 m_ActionsAsset = value;
                 value["Submit"].performed += context => Send(ExecuteEvents.submitHandler);
                 value["Cancel"].performed += context => Send(ExecuteEvents.cancelHandler);
+                value["Navigate"].performed += context => Navigate(context.ReadValue<Vector2>());
+                value["Navigate"].canceled += context => Navigate(Vector2.zero);
+            }
+        }
+
+        // The engine's defaults: a move held is sent again after half a second, then every tenth.
+        private float m_MoveRepeatDelay = 0.5f;
+        private float m_MoveRepeatRate = 0.1f;
+
+        // The way of the last move sent (the larger of its axes), how many were sent that way in
+        // a row, and when the last was (in unscaled time, which a paused game's menus still have).
+        private Vector2 m_LastMoveWay;
+        private int m_ConsecutiveMoves;
+        private float m_LastMoveTime;
+
+        // As the engine's module does with its move action's value, when the move is made and each
+        // frame while it is held: a move a new way goes to the selected object at once, the same
+        // way again after the repeat delay and then at the repeat rate; a move let go starts afresh.
+        private void Navigate(Vector2 move)
+        {
+            Vector2 way = Mathf.Abs(move.x) > Mathf.Abs(move.y) ? new Vector2(Mathf.Sign(move.x), 0f) : move.y != 0f ? new Vector2(0f, Mathf.Sign(move.y)) : Vector2.zero;
+            if (way != m_LastMoveWay || way == Vector2.zero)
+            {
+                m_ConsecutiveMoves = 0;
+            }
+            float wait = m_ConsecutiveMoves > 1 ? m_MoveRepeatRate : m_MoveRepeatDelay;
+            EventSystem system = EventSystem.current;
+            if (way != Vector2.zero && (m_ConsecutiveMoves == 0 || Time.unscaledTime > m_LastMoveTime + wait)
+                && this != null && isActiveAndEnabled && system.currentInputModule == this)
+            {
+                ExecuteEvents.Execute(system.currentSelectedGameObject, new AxisEventData(system) { moveVector = move }, ExecuteEvents.moveHandler);
+                m_ConsecutiveMoves++;
+                m_LastMoveTime = Time.unscaledTime;
+                m_LastMoveWay = way;
             }
         }
 
@@ -89,7 +124,7 @@ namespace UnityEngine.InputSystem.UI
             m_PointerPress[i] = m_PointerClick[i] = null;
         }
 
-        // Each frame, the pointer's move: the objects it left get their exit (from the one it was
+        // Each frame, a move held; then the pointer's move: the objects it left get their exit (from the one it was
         // over up to the parent shared with the one it is over now), those it came into their
         // enter; then the mouse buttons' presses and releases.
         private void Update()
@@ -99,6 +134,7 @@ namespace UnityEngine.InputSystem.UI
             {
                 return;
             }
+            Navigate(m_ActionsAsset["Navigate"].ReadValue<Vector2>());
             Vector2 position = Mouse.current.position.ReadValue();
             GameObject over = Raycast(position);
             if (over != m_PointerEnter)

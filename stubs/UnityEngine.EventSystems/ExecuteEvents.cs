@@ -43,6 +43,11 @@ namespace UnityEngine.EventSystems
             get { return (handler, eventData) => handler.OnSubmit(eventData); }
         }
 
+        internal static EventFunction<IMoveHandler> moveHandler
+        {
+            get { return (handler, eventData) => handler.OnMove((AxisEventData)eventData); }
+        }
+
         internal static EventFunction<ISelectHandler> selectHandler
         {
             get { return (handler, eventData) => handler.OnSelect(eventData); }
