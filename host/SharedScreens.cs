@@ -67,16 +67,18 @@ public static partial class Scenes
     }
 
     // The screen's menu: the pad selects into its selectables when it opens, the one that does its
-    // main job first. They lie in their order, each right of and below the one before (clear of
-    // the screens laid at the origin, a box apart where four fit on the screen, closer where more
-    // must, each with a corner of its own), so that the engine's automatic navigation moves right
-    // or down to the next one shown, left or up to the one before.
+    // main job first. They lie in their order in one row, each right of the one before (clear of
+    // the screens laid at the origin, a box below them, far from the HUD's buttons along the
+    // screen's top and the hotbar along its bottom; a box apart where eight fit, closer where more
+    // must), and navigate along it alone: the engine's automatic navigation moves right to the
+    // next one shown, left to the one before, and not up or down out of the menu.
     private static void Menu(Component screen, params Selectable[] selectables)
     {
-        float step = Mathf.Min(BoxSize, 4f * BoxSize / selectables.Length);
+        float step = Mathf.Min(BoxSize, 8f * BoxSize / selectables.Length);
         for (int i = 0; i < selectables.Length; i++)
         {
-            selectables[i].transform.position = new Vector3(BoxSize + i * step, -BoxSize - i * step, 0f);
+            selectables[i].transform.position = new Vector3(BoxSize + i * step, -BoxSize, 0f);
+            selectables[i].navigation = new Navigation { mode = Navigation.Mode.Horizontal };
         }
         SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
     }

@@ -341,11 +341,11 @@ public class FarmWorkJobsTests
             Assert.False(repair.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
 
-            // Opened again, the axe is chosen; up is Repair, which A presses.
+            // Opened again, the axe is chosen; left is Repair, which A presses.
             ChooseWornAxe(run, bubble, repair);
             // Half the price of the missing durability: 100 * 10 / 50 / 2.
             Assert.Equal("10", repair.TradeCostText.text);
-            PadMove(Up);
+            PadMove(Left);
             Assert.Same(repair.TradeButton.gameObject, EventSystem.current.currentSelectedGameObject);
             PadA(run);
 
@@ -692,18 +692,28 @@ public class FarmWorkJobsTests
         }
     }
 
-    // By the pad alone on a new game, the first B opens the bag with its tab selected, and down
-    // selects the bag's first box.
+    // By the pad alone on a new game (a bread given, in the first box), the first B opens the bag
+    // with its tab selected, and down selects the bag's first box; X there opens the bread's menu
+    // on Eat Bread, down selects Discard and A discards the bread.
     [Fact]
-    public void ThePadsFirstBThenDownReachesTheBagsFirstBox()
+    public void ThePadsFirstBThenDownReachesTheBagsFirstBoxWhereXDownAndADiscardTheBread()
     {
         using (GameRun run = GameRun.NewGame())
         {
+            Give(run, Bread, 1);
             UsePad(run);
             Press("<Gamepad>/buttonEast");
             run.RunFrames(1);
             PadMove(Down);
-            Assert.Same(run.Game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0).gameObject, EventSystem.current.currentSelectedGameObject);
+            ItemBox first = run.Game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().Single(box => box.InventorySlot == 0);
+            Assert.Same(first.gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Equal(Bread, first.GetStaticItem().BaseItem.Id);
+            Press("<Gamepad>/buttonWest");
+            run.RunFrames(2);
+            PadMove(Down);
+            Assert.Equal("Discard", EventSystem.current.currentSelectedGameObject.GetComponentInChildren<TextMeshProUGUI>().text);
+            PadA(run);
+            Assert.Equal(0, Count(run.Game, Bread));
             Assert.Empty(run.Thrown);
         }
     }

@@ -470,6 +470,24 @@ public class MenuAndTravelJobsTests
         }
     }
 
+    // With the title's New Game selected by the pad (its first), the keyboard's down arrow moves
+    // the selection to the next button.
+    [Fact]
+    public void TheArrowKeysOnTheTitleMoveFromNewGameToTheNextButton()
+    {
+        using (GameRun run = GameRun.TitleMenu())
+        {
+            UsePad(run);
+            run.RunFrames(1);
+            Transform newGame = run.Menu.ButtonListParent.Cast<Transform>().Single(button => button.gameObject.name == "New Game");
+            Assert.Same(newGame.gameObject, EventSystem.current.currentSelectedGameObject);
+            Press("<Keyboard>/downArrow");
+            run.RunFrames(1);
+            Assert.Same(run.Menu.ButtonListParent.Cast<Transform>().First(button => button.GetSiblingIndex() > newGame.GetSiblingIndex() && button.gameObject.activeSelf && button.GetComponent<Selectable>().interactable).gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // In play, Esc opens the pause menu, where the mouse clicks Save, then the save window's
     // Save; the player starts the program again, and the mouse clicks the title's Continue: the
     // game saved goes on in the first section.

@@ -1120,8 +1120,9 @@ public class SocialJobsTests
     }
 
     // E8: a player who never eats starves (illness off: one who dies ill dies of the illness); the
-    // adopted kid is offered as the heir, and the game goes on as them: after the night the heir
-    // wakes in the house and walks out of it.
+    // adopted kid is offered as the heir, chosen by the pad (A on the heir's row, selected first,
+    // then right to Yes and A), and the game goes on as them: after the night the heir wakes in
+    // the house and walks out of it.
     [Fact]
     public void WhenThePlayerDiesTheGameGoesOnAsTheChosenHeir()
     {
@@ -1137,8 +1138,14 @@ public class SocialJobsTests
             Assert.True(dialog.gameObject.activeSelf);
             Assert.Equal((long)DeathReason.HUNGER, player.GetStat("DeathReason"));
             Assert.Same(pip, dialog.Choices[0].Character);
-            Press(dialog.Choices[0].Button);
-            Press(dialog.YesButton);
+            UsePad(run);
+            run.RunFrames(1);
+            Assert.Same(dialog.Choices[0].Selectable.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            PadMove(Right);
+            Assert.Same(dialog.YesButton.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
 
             Assert.False(dialog.gameObject.activeSelf);

@@ -124,9 +124,9 @@ namespace UnityEngine.InputSystem.UI
             m_PointerPress[i] = m_PointerClick[i] = null;
         }
 
-        // Each frame, a move held; then the pointer's move: the objects it left get their exit (from the one it was
-        // over up to the parent shared with the one it is over now), those it came into their
-        // enter; then the mouse buttons' presses and releases.
+        // Each frame, a move held; then the pointer's move: the objects it left get their exit
+        // (from the one it was over up to the parent shared with the one it is over now), those it
+        // came into their enter; then the mouse buttons' presses and releases.
         private void Update()
         {
             EventSystem system = EventSystem.current;
