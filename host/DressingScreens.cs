@@ -58,6 +58,16 @@ public static partial class Scenes
         Menu(screen, screen.Slots.Select(slot => (Selectable)slot.ItemBox.ThisButton).Concat(screen.HairColors.Select(color => color.SelectButton)).Concat(screen.DyeColors.Select(dye => dye.Button))
             .Concat(screen.SkinTones.Select(tone => tone.Button)).Concat(screen.Eyes.Concat(screen.Noses).Select(box => box.ThisButton)).Concat(screen.Tabs)
             .Concat(new Selectable[] { screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton, screen.ItemChooserClose }).ToArray());
+        // Each at a place of its own: the tabs at the top left, each page's rows below them, the
+        // stage's controls in a row at the bottom, and the chooser on the right.
+        Grid(-850f, 400f, 2, screen.Tabs);
+        Grid(-850f, 300f, 4, screen.Slots.Select(slot => slot.ItemBox).ToArray());
+        Grid(-850f, 200f, 5, screen.HairColors.Select(color => color.SelectButton).ToArray());
+        Grid(-850f, 100f, 6, screen.DyeColors.Select(dye => dye.Button).ToArray());
+        Grid(-850f, -100f, 7, screen.SkinTones.Select(tone => tone.Button).ToArray());
+        Grid(-850f, -300f, 5, screen.Eyes.Concat(screen.Noses).ToArray());
+        Grid(-850f, -400f, 9, screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton);
+        ItemChooser(screen.ItemChooserContent, screen.ItemChooserClose);
     }
 
     // The tailor's screen: the eight slots, the dyes, a tab for each housemate (with a portrait).
@@ -72,6 +82,13 @@ public static partial class Scenes
             Tab = View<Button>("Tab" + i, screen.transform),
             Portrait = View<CharacterSpriteReferencesFlat>("Portrait" + i, screen.transform),
         }).ToArray();
+        // The tabs a row each on the left, each with its portrait; the slots in their two rows,
+        // the dyes below, then Flip and Apply.
+        Grid(-850f, 300f, 2, screen.Tabs.SelectMany(tab => new Component[] { tab.Tab, tab.Portrait }).ToArray());
+        Grid(-450f, 300f, 4, screen.Slots.Select(slot => slot.ItemBox).ToArray());
+        Grid(-450f, -150f, 6, screen.DyeColors.Select(dye => dye.Button).ToArray());
+        Grid(-450f, -400f, 2, screen.FlipButton, screen.ApplyButton);
+        ItemChooser(screen.ItemChooserContent, screen.ItemChooserClose);
     }
 
     // The makeover overlay: its body and tailor pages behind two tabs.
@@ -83,6 +100,7 @@ public static partial class Scenes
         // The tailor page fills the overlay's own menu, the one the overlay registers.
         Object.DestroyImmediate(overlay.TailorPage.Menu.gameObject);
         overlay.TailorPage.Menu = overlay.SelectableMenu;
+        Grid(-450f, -400f, 2, overlay.FlipButton, overlay.ConfirmButton);
     }
 
     private static void BuildNewYouBodyPage(NewYouBodyPage page)
@@ -91,6 +109,9 @@ public static partial class Scenes
         page.Noses = Views<TradeItemBox>("Nose", page.transform, NoseIds.Length);
         page.NoseIds = NoseIds;
         Options(page.PronounsDropdown, "They/them", "He/him", "She/her");
+        Grid(-850f, 200f, 3, page.PronounsDropdown, page.FemaleEyes, page.MaleEyes);
+        Grid(-850f, 100f, 7, page.SkinTones.Select(tone => tone.Button).ToArray());
+        Grid(-850f, -100f, 3, page.Noses);
     }
 
     private static void BuildNewYouTailorScreen(NewYouTailorScreen page)
@@ -100,6 +121,18 @@ public static partial class Scenes
         page.HairColors = DyeColors(page.HairColorChooser.transform, HairInks);
         page.ItemBoxPrefab = PrefabView<GenericItemBox>("ItemBox");
         page.ItemChooserContent.transform.SetParent(page.ItemChooserTab.transform);
+        Grid(-850f, 200f, 4, page.Slots.Select(slot => slot.ItemBox).ToArray());
+        Grid(-850f, 0f, 6, page.DyeColors.Select(dye => dye.Button).ToArray());
+        Grid(-850f, -200f, 5, page.HairColors.Select(color => color.Button).ToArray());
+        Grid(-850f, -300f, 1, page.AcceptButton.transform);
+        ItemChooser(page.ItemChooserContent, page.ItemChooserClose);
+    }
+
+    // A looks screen's chooser of items on the right: its boxes in a grid, its close above them.
+    private static void ItemChooser(GameObject content, Button close)
+    {
+        Lays(content.transform, 300f, 300f, 5);
+        Grid(860f, 300f, 1, close);
     }
 
     // The character creation overlay: its four pages behind four tabs. The tabs lie in a row at the

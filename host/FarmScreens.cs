@@ -20,6 +20,11 @@ public static partial class Scenes
         screen.RecipeItemSeperatorPrefab = PrefabView<RectTransform>("RecipeSeparator").gameObject;
         Lays(screen.FirstColumn.transform, -800f, 400f);
         Lays(screen.SecondColumn.transform, -700f, 400f);
+        // Right of the recipes: the list's dropdown, the pot's five boxes, and the result with
+        // its amount and Cook.
+        Grid(-200f, 300f, 1, screen.Dropdown);
+        Grid(-200f, 150f, 5, screen.CurrentIngredients);
+        Grid(-200f, -150f, 4, screen.ResultBox, screen.MinusButton, screen.PlusButton, screen.CookButton);
     }
 
     // The recipe hover: a box and a name for each ingredient, as many as the pot holds.
@@ -111,8 +116,15 @@ public static partial class Scenes
 
     private static void BuildBuildingsTab(BuildingsTab tab)
     {
-        tab.PanelPrefab = PrefabView<BuildingPanel>("BuildingPanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
+        // A panel a column, side by side: its ingredients, then Build; the scrollbar below them.
+        tab.PanelPrefab = PrefabView<BuildingPanel>("BuildingPanel", panel =>
+        {
+            panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4);
+            Grid(0f, 0f, 1, panel.ItemPanels.Append<Component>(panel.BuildButton).ToArray());
+        }).gameObject;
+        Lays(tab.Content, -450f, 200f, 10);
         tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
+        Grid(0f, -350f, 1, tab.ScrollRect.horizontalScrollbar);
     }
 
     private static void BuildUpgradesTab(UpgradesTab tab)

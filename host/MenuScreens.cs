@@ -97,6 +97,9 @@ public static partial class Scenes
         Lays(screen.SellableItems.transform, 500f, 400f, 5);
         Options(screen.SortDropdownLeft, SortOptions);
         Options(screen.SortDropdownRight, SortOptions);
+        // Between the two grids: each side's sort, the chest's name, and its buttons below.
+        Grid(-200f, 300f, 3, screen.SortDropdownLeft, screen.ChestName, screen.SortDropdownRight);
+        Grid(-200f, 200f, 5, screen.RenameButton, screen.GiveEqualButton, screen.TakeAllButton, screen.TakeEqualButton, screen.IceButton);
         Backdrop(screen);
     }
 
@@ -113,6 +116,12 @@ public static partial class Scenes
         tab.SkillsTwo = Views<Button>("SkillTwo", tab.transform, 4);
         // The bag page's trash can, which takes the carried stack.
         View<TrashButton>("Trash", tab.transform);
+        // Left of the bag: the clothes and the two skill columns, the lantern with its book beside
+        // it and its second button below.
+        Grid(-850f, 200f, 1, tab.ClothingColumn);
+        Grid(-750f, 200f, 1, tab.SkillsOne);
+        Grid(-650f, 200f, 1, tab.SkillsTwo);
+        Grid(-850f, -200f, 2, tab.Lantern, tab.CollectionBook, tab.LanternSub);
         // The collection book's button opens the book.
         tab.CollectionBook.onClick.AddPersistentListener(sceneGame, typeof(GameData).GetMethod(nameof(GameData.OpenCollectionScreen)));
     }
@@ -253,6 +262,9 @@ public static partial class Scenes
         MakeButton("Graphics", options.ButtonListParent, options.GraphicsClick);
         options.LeftColumn = new Selectable[] { options.MasterSlider, options.MusicSlider };
         options.RightColumn = new Selectable[] { options.SoundEffectSlider, options.AmbientSlider };
+        // The sliders in their two columns, the music switch and the graphics button below.
+        Grid(-300f, 200f, 2, options.MasterSlider, options.SoundEffectSlider, options.MusicSlider, options.AmbientSlider);
+        Grid(-300f, 0f, 2, options.ButtonListParent.Cast<Transform>().Skip(4).ToArray());
     }
 
     // The graphics page: each choice list with its options, and its two columns.
@@ -268,6 +280,7 @@ public static partial class Scenes
         MakeButton("Unstuck", graphics.ButtonListParent, graphics.UnstuckClicked);
         graphics.LeftColumn = new Selectable[] { graphics.ModeDropdown, graphics.ResolutionDropdown, graphics.VSyncDropdown };
         graphics.RightColumn = new Selectable[] { graphics.CaveBrightness, graphics.SnowDropdown, graphics.WaterDropdown, graphics.AntiAliasingDropdown };
+        Columns(-700f, graphics.LeftColumn, graphics.RightColumn, graphics.ButtonListParent.Cast<Transform>().ToArray());
     }
 
     // The gameplay page: each choice list with its options (in the order the code maps them),
@@ -295,6 +308,17 @@ public static partial class Scenes
         gameplay.TopLeftColumn = new Selectable[] { gameplay.Clock24Dropdown, gameplay.FishingDropdown, gameplay.LanguageDropdown };
         gameplay.LeftColumn = new Selectable[] { gameplay.AgingDropdown, gameplay.PlayerAgingDropdown, gameplay.HungerDropdown, gameplay.EnergyDropdown, gameplay.DiseasesDropdown, gameplay.ToolDurabilityDropdown, gameplay.CreditsButton };
         gameplay.RightColumn = new Selectable[] { gameplay.TaxesDropdown, gameplay.ItemDecayDropdown, gameplay.VisiblePregnancyDropdown, gameplay.BackerContentDropdown, gameplay.PetMenuDropdown, gameplay.SmallpoxVisibleDropdown, gameplay.RedeemCode };
+        Columns(-700f, gameplay.TopLeftColumn, gameplay.LeftColumn, gameplay.RightColumn);
+    }
+
+    // An options page's columns side by side below its tabs, from this place, two boxes apart (a
+    // dropdown's label is long).
+    private static void Columns(float x, params Component[][] columns)
+    {
+        for (int i = 0; i < columns.Length; i++)
+        {
+            Grid(x + i * 2f * BoxSize, 200f, 1, columns[i]);
+        }
     }
 
     private static void Options(TMP_Dropdown2 dropdown, params string[] texts)

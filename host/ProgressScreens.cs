@@ -30,6 +30,9 @@ public static partial class Scenes
             // A week a row, its seven days side by side (a box is 100 wide).
             ((RectTransform)box.transform).anchoredPosition = new Vector2((day % 7 - 3) * 100f, (1 - day / 7) * 100f);
         }
+        // Below the month: the request's boxes, its giver, Accept and Reject.
+        Grid(-300f, -250f, 6, board.Required.Concat(board.Reward).ToArray());
+        Grid(-300f, -400f, 3, board.Portrait, board.AcceptButton, board.RejectButton);
         if (board.gameObject.name == "CalenderOverlay")
         {
             board.IsCalenderOverlay = true;
@@ -43,6 +46,7 @@ public static partial class Scenes
     {
         mailbox.QuestButtonPrefab = ListRow<MailButton>("MailButton", row => row.Button = row.GetComponent<Button>());
         Lays(mailbox.QuestItems, -750f, 400f);
+        Grid(-550f, 400f, 2, mailbox.UnreadTab, mailbox.ReadTab);
         // The quest's required boxes, their "or" labels, its requirement texts and its time panel
         // are in the letter's content, the reward boxes in the reward pane on the letter.
         mailbox.Required = Views<TradeItemBox>("Required", mailbox.QuestContent.transform, QuestSlots).Select(Hovering).ToArray();
@@ -83,6 +87,13 @@ public static partial class Scenes
         {
             page.transform.SetParent(mailbox.QuestDetails.transform);
         }
+        // Each page's parts in a row of their own below the letter's text, Accept and Reject right of them.
+        Grid(-300f, -250f, 7, mailbox.Required.Concat(mailbox.Reward).Append<Component>(mailbox.Portrait).ToArray());
+        Grid(-300f, -250f, 3, mailbox.FuneralInvitation.VillagerPortrait, mailbox.FuneralInvitation.YesButton, mailbox.FuneralInvitation.NoButton);
+        Grid(-300f, -250f, 4, mailbox.WeddingInvitation.VillagerPortrait1, mailbox.WeddingInvitation.VillagerPortrait2, mailbox.WeddingInvitation.YesButton, mailbox.WeddingInvitation.NoButton);
+        Grid(-300f, -250f, 1, mailbox.WinterGalaAcceptButton);
+        Grid(-300f, -250f, 1, mailbox.RickettGift);
+        Grid(500f, -400f, 2, mailbox.AcceptButton, mailbox.RejectButton);
     }
 
     // A villager's quest as the speech bubble shows it.
@@ -104,6 +115,10 @@ public static partial class Scenes
         log.Reward = Views<TradeItemBox>("Reward", log.transform, QuestSlots).Select(Hovering).ToArray();
         log.RewardOr = Views<TextMeshProUGUI>("RewardOr", log.transform, QuestSlots);
         View<TextMeshProUGUI>("Text", log.QuestRequiresText.transform);
+        // Its tabs above the list on its left; the quest's giver, boxes and mail button below.
+        Grid(-800f, 200f, 2, log.ActiveTab, log.CompletedTab);
+        Grid(-300f, -250f, 6, log.Required.Concat(log.Reward).ToArray());
+        Grid(-300f, -400f, 2, log.Portrait, log.MailQuestButton);
     }
 
     // The level-up dialog: its two perk choices.
@@ -152,6 +167,8 @@ public static partial class Scenes
                 Boxes = Enumerable.Range(0, 2).Select(level => PerkBox(row, skill, level)).ToArray()
             };
         }).ToArray();
+        // A skill a row, its two perk boxes side by side.
+        Grid(200f, 300f, 2, page.Infos.SelectMany(info => info.Boxes).ToArray());
     }
 
     private static SkillPerkBox PerkBox(Transform row, int skill, int level)
@@ -201,6 +218,8 @@ public static partial class Scenes
             Button = View<Button>(name + "Button", tab.ButtonsScroll.transform),
             Section = View<RectTransform>(name, tab.Scroll.transform).gameObject
         }).ToArray();
+        // The section buttons in a column on the page's left.
+        Grid(-800f, 200f, 1, tab.Sections.Select(section => section.Button).ToArray());
     }
 
     // The time-to-complete line sits in a panel that the screen hides; a requirement's line of

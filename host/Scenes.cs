@@ -197,7 +197,9 @@ public static partial class Scenes
         list.DeleteButton.transform.localPosition = new Vector3(70f, -110f, 0f);
         if (save)
         {
-            list.NewSaveName = SceneObjects.Make<TMP_InputField2>("SaveName", window.transform);
+            // The name field above the list, its backplate taking the pointer.
+            list.NewSaveName = SceneObjects.Make<TMP_InputField2>("SaveName", window.transform, field => field.image = SceneObjects.Add<Image>(field.gameObject));
+            list.NewSaveName.transform.localPosition = new Vector3(-600f, 400f, 0f);
         }
         list.ItemPrefab = MakeSaveRowPrefab();
         content.SetActive(true);

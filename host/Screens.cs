@@ -136,6 +136,12 @@ public static partial class Scenes
             buttons.SetValue(element == typeof(GameObject) ? (object)button.gameObject : button, 0);
             field.SetValue(view, buttons);
         }
+        // Its close and cancel buttons lie side by side in its top right corner, clear of its other parts.
+        Component[] closes = view.GetType().GetFields().Where(f => f.Name.StartsWith("Close") || f.Name.StartsWith("Cancel"))
+            .SelectMany(f => f.GetValue(view) is Array array ? array.Cast<object>() : new[] { f.GetValue(view) })
+            .Select(close => close is GameObject gameObject ? gameObject.transform : (close as Button)?.transform)
+            .Where(close => close != null && close.IsChildOf(view.transform)).Distinct().ToArray();
+        Grid(Screen.width * 0.5f - BoxSize * closes.Length, Screen.height * 0.5f - BoxSize, closes.Length, closes);
         FieldInfo[] scrolls = view.GetType().GetFields().Where(f => f.FieldType == typeof(ScrollRect)).ToArray();
         Transform content = view.GetType().GetField("Content")?.GetValue(view) as Transform;
         foreach (FieldInfo field in scrolls)
@@ -282,6 +288,17 @@ public static partial class Scenes
         else
         {
             SceneObjects.Add<VerticalLayoutGroup>(list.gameObject);
+        }
+    }
+
+    // Parts that a screen's prefab lays side by side, each at a place of its own on the screen:
+    // from this place, in rows of the given length, a box apart, so that the engine's automatic
+    // navigation moves along the rows and columns.
+    public static void Grid(float x, float y, int columns, params Component[] parts)
+    {
+        for (int i = 0; i < parts.Length; i++)
+        {
+            parts[i].transform.position = new Vector3(x + i % columns * BoxSize, y - i / columns * BoxSize, 0f);
         }
     }
 

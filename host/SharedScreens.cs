@@ -106,6 +106,9 @@ public static partial class Scenes
         tab.Rows.Rows = Enumerable.Range(0, BagRows).Select(row => BagRow(row, tab.Rows.transform)).ToArray();
         tab.LockButtons = Views<Button>("Lock", tab.transform, BagRows);
         tab.LockImages = tab.LockButtons.Select(button => button.image).ToArray();
+        // Each row's lock on its right; the sort and the garbage can below the rows.
+        Grid(BoxAt(BagColumns, 0).x, BoxAt(0, 0).y, 1, tab.LockButtons);
+        Grid(BoxAt(0, BagRows).x, BoxAt(0, BagRows).y, 2, tab.SortDropdown, tab.GarbageCan);
     }
 
     private static RectTransform BagRow(int row, Transform parent)
@@ -152,10 +155,11 @@ public static partial class Scenes
         hover.SteamDeckActivate.Scalars = new[] { new ScalarDiff { ToScale = hover.transform, Off = Vector3.one, On = Vector3.one, Special = Vector3.one } };
     }
 
-    // The item chooser's grid: a box for each slot of the bag.
+    // The item chooser's grid: a box for each slot of the bag, laid as the bag's.
     private static void BuildItemChooserPopup(ItemChooserPopup popup)
     {
         popup.Boxes = Views<ItemChooserBox>("Box", popup.transform, BagRows * BagColumns).Select(Hovering).ToArray();
+        Grid(BoxAt(0, 0).x, BoxAt(0, 0).y, BagColumns, popup.Boxes);
     }
 
     // The scrolling chooser: its first row of nine boxes, which it copies for more rows.

@@ -59,6 +59,11 @@ public static partial class Scenes
         // glasses, earrings and necklace (the hat and these may be taken off).
         tab.Cosmetics = new[] { Wardrobe(tab, CosmeticSlots.HAT, true), Wardrobe(tab, CosmeticSlots.CLOTHES, false), Wardrobe(tab, CosmeticSlots.SHOES, false) };
         tab.Cosmetics2 = new[] { Wardrobe(tab, CosmeticSlots.GLASSES, true), Wardrobe(tab, CosmeticSlots.EARRINGS, true), Wardrobe(tab, CosmeticSlots.NECKLACE, true) };
+        // The household a row each on the page's left (portrait, details, map); below the page
+        // the member's job and buttons in a row, and the belt, its lure and the wardrobe under it.
+        Grid(-850f, 300f, 3, tab.Members.SelectMany(member => new Component[] { member.Portrait, member.Button, member.MapButton }).ToArray());
+        Grid(-450f, -300f, 5, tab.Dropdown, tab.SkillButton, tab.CalenderButton, tab.KickOutButton, tab.FamilyTreeButton);
+        Grid(-450f, -400f, 8, new Component[] { tab.BeltIcons[0], tab.LureButton }.Concat(tab.Cosmetics).Concat(tab.Cosmetics2).ToArray());
     }
 
     private static CosmeticItemBox Wardrobe(FamilyTab tab, CosmeticSlots slot, bool removable)
@@ -100,6 +105,8 @@ public static partial class Scenes
     {
         dialog.Choices = Enumerable.Range(0, HouseholdRows).Select(i => GridEntry("Choice" + i, dialog.transform)).ToArray();
         Menu(dialog, dialog.Choices.Select(choice => choice.Selectable).Append(dialog.YesButton).ToArray());
+        // The heirs' portraits in a row above.
+        Grid(-850f, 300f, HouseholdRows, dialog.Choices.Select(choice => choice.VillagerPortrait).ToArray());
     }
 
     // The birth dialog: its confirm, the baby's name and the name's dice.
@@ -126,6 +133,9 @@ public static partial class Scenes
     private static void BuildWeddingDressOverlay(WeddingDressOverlay overlay)
     {
         Menu(overlay, SceneObjects.Add<Selectable>(overlay.Left.gameObject), SceneObjects.Add<Selectable>(overlay.Right.gameObject));
+        // The arrows left and right of the two portraits.
+        Grid(-100f, -150f, 1, overlay.LeftButton);
+        Grid(400f, -150f, 1, overlay.RightButton);
     }
 
     // A villager in a grid: the portrait, the name, the fade over an unchosen one and the button
@@ -160,16 +170,16 @@ public static partial class Scenes
         Menu(tree, tree.CloseButtons[0]);
     }
 
-    // The character chooser lies in a panel of its overlay, which the game shows and hides. Its
-    // grids are filled before the overlay shows, and a hidden object's parts are not found, so
-    // they lie outside it.
+    // The character chooser lies in a panel of its overlay, which the game shows and hides, with
+    // its grids. They are filled before the overlay shows, and a hidden object's parts are not
+    // found: a cell is its portrait (its own button), which holds its score too.
     private static void BuildCharacterChooser(CharacterChooser chooser)
     {
         Transform overlay = View<RectTransform>("CharacterChooserOverlay", chooser.transform.parent);
         overlay.gameObject.SetActive(false);
         chooser.transform.SetParent(View<RectTransform>("Panel", overlay));
         chooser.gameObject.SetActive(true);
-        chooser.VillagerContainer = View<RectTransform>("CharacterChooserVillagers", null);
+        chooser.VillagerContainer = View<RectTransform>("CharacterChooserVillagers", chooser.transform);
         chooser.VillagerGridLeft = View<RectTransform>("Left", chooser.VillagerContainer);
         chooser.VillagerGridRight = View<RectTransform>("Right", chooser.VillagerContainer);
         Lays(chooser.VillagerGridLeft, -800f, 200f, 3);
@@ -177,7 +187,11 @@ public static partial class Scenes
         chooser.ScrollRect.content = chooser.VillagerContainer;
         chooser.PerRow = 6;
         chooser.RowSize = 200;
-        chooser.VillagerPrefab = VillagerCell();
+        chooser.VillagerPrefab = PrefabView<VillagerPortrait>("Villager", portrait =>
+        {
+            OwnButton(portrait);
+            Whole(SceneObjects.Add<VillagerScore>(portrait.gameObject));
+        }).gameObject;
     }
 
     // The villagers tab: the villagers the player has met, in a grid of portraits with their
@@ -196,14 +210,18 @@ public static partial class Scenes
     {
         return PrefabView<RectTransform>("Villager", villager =>
         {
-            VillagerPortrait portrait = View<VillagerPortrait>("Portrait", villager);
-            // The portrait is its own button, which the pad selects (its card shows while it is).
-            Object.DestroyImmediate(portrait.Button.gameObject);
-            portrait.Selectable = portrait.Button = SceneObjects.Add<Button>(portrait.gameObject, button => button.image = SceneObjects.Add<Image>(portrait.gameObject));
-            // The mouse over the portrait shows the villager's card (the chooser turns it off).
-            portrait.HoverInfo = true;
+            OwnButton(View<VillagerPortrait>("Portrait", villager));
             View<VillagerScore>("Score", villager);
         }).gameObject;
+    }
+
+    // The portrait is its own button, which the pad selects (its card shows while it is). The
+    // mouse over the portrait shows the villager's card (the chooser turns it off).
+    private static void OwnButton(VillagerPortrait portrait)
+    {
+        Object.DestroyImmediate(portrait.Button.gameObject);
+        portrait.Selectable = portrait.Button = SceneObjects.Add<Button>(portrait.gameObject, button => button.image = SceneObjects.Add<Image>(portrait.gameObject));
+        portrait.HoverInfo = true;
     }
 
     // A villager's card: three traits and hobbies, four relatives (each a relation and a

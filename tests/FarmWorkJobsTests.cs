@@ -289,6 +289,29 @@ public class FarmWorkJobsTests
     // With the mouse alone: the player walks toward the shopkeeper until he shows and clicks him,
     // his Trade choice, the seeds' box in his stock (which puts them in the basket), then Trade;
     // twenty coins pay for the seeds.
+    // With the mouse alone: bread's recipe row, Cook, and the pot's Close.
+    [Fact]
+    public void TheMouseCooksBreadAtThePot()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Interactable pot = WorldObject(CookingPot);
+            CookingScreen2 screen = game.CookingScreen;
+            Give(run, Wheat, 5);
+            Click(run, pot, () => screen.gameObject.activeSelf);
+            MouseClick(run, screen.FirstColumn.GetComponentsInChildren<RecipeListItem>().Single(item => item.ThisRecipe.Id == 9301));
+            Assert.Equal(Bread, screen.ResultBox.BaseItem.Id);
+            MouseClick(run, screen.CookButton);
+            Assert.Equal(3, Count(game, Wheat));
+            Assert.Equal(1, pot.Data.Entity.EntityState.Status["Cooking"]);
+            MouseClick(run, screen.CloseButton);
+            Assert.False(screen.gameObject.activeSelf);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void TheMouseBuysSeedsInTheShopkeepersTrade()
     {

@@ -514,6 +514,23 @@ public class MenuAndTravelJobsTests
         }
     }
 
+    // The mouse opens the menu by its button and closes it by its Close.
+    [Fact]
+    public void TheMouseClosesTheMenuByItsClose()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            MouseClick(run, game.Overlay.GetComponentInChildren<MenuButton>());
+            Assert.True(game.TabbedMenu.gameObject.activeSelf);
+            MouseClick(run, game.TabbedMenu.CloseButtons[0]);
+            Assert.False(game.TabbedMenu.gameObject.activeSelf);
+            Assert.False(game.MenuOpen);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // In an open chest the mouse clicks the bag's box of wheat, whose stack goes into the chest,
     // then the chest's box, which takes it back.
     [Fact]

@@ -17,6 +17,24 @@ public class ProgressJobsTests
     private const long Nails = 9202;
     private const long BlastingPowder = 25283;
 
+    // With the mouse alone, the player takes a request at the quest board: its row, then Accept.
+    [Fact]
+    public void TheMouseAcceptsARequestOnTheQuestBoard()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            RunToNextDay(run);
+            run.RunUntil(() => !game.Sleeping, 3000);
+            QuestBoard board = game.QuestBoard;
+            Click(run, WorldObject(25), () => board.gameObject.activeSelf);
+            MouseClick(run, QuestRow(board.QuestItems, "Bread for the Shop"));
+            MouseClick(run, board.AcceptButton);
+            Assert.Single(game.Quests, quest => quest.BaseId == 9701);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // The night posts the data's board quests; the player takes one at the quest board, turns
     // another down, and brings the first one's bread to its giver for the reward. Its experience
     // brings the social skill to level five: the next morning the skill-up dialog offers two

@@ -122,6 +122,23 @@ public class SocialJobsTests
         }
     }
 
+    // With the mouse alone, a gift through the bubble's Gift and the chooser's box of the scarf.
+    [Fact]
+    public void TheMouseGivesAGiftByTheBubblesGiftAndTheChoosersBox()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Scarf, 1);
+            SpeechBubble2 bubble = TalkTo(run, "Cora Flint");
+            MouseClick(run, Choice(bubble, "Dialog - Gift"));
+            ItemChooserPopup chooser = game.ItemChooser;
+            Assert.True(chooser.gameObject.activeSelf);
+            MouseClick(run, chooser.Boxes.First(box => box.gameObject.activeSelf && box.StaticItem != null && box.StaticItem.BaseItem.Id == Scarf));
+            Assert.False(chooser.gameObject.activeSelf);
+            Assert.Equal(0, Count(game, Scarf));
+        });
+    }
+
     // E1: talking and a gift priced over 100 raise the relationship; an insult lowers it and
     // greys out the friendly choices; the matchmaking letter pairs its receiver with a villager.
     [Fact]
