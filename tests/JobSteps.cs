@@ -157,8 +157,7 @@ public static class JobSteps
     // The player clicks the villager (once the game takes clicks: it ignores them while a speech
     // bubble shows and a moment after), walks up and the speech bubble opens with its choices.
     // The click is given to the villager's own pointer handler (its NPCTrigger) as the engine
-    // gives it: villagers who gather stand at one spot exactly (the stand-in agents keep no
-    // distance), where the mouse's ray cannot single one out.
+    // gives it.
     public static SpeechBubble2 TalkTo(GameRun run, string name)
     {
         // Where the villager is not in the scene at that moment (seen in a few runs, cause not

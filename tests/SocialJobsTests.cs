@@ -692,6 +692,31 @@ public class SocialJobsTests
         });
     }
 
+    // With the mouse alone: Tom Flint stands at the forge with his mother Cora, who works there in
+    // the morning; the player walks up and clicks him, and Tom, not Cora, answers.
+    [Fact]
+    public void TheMouseTalksToTomWhileHeStandsAtTheForgeWithCora()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.RunToTimeOfDay(run, 9 * 3600);
+            WalkingScript[] smiths = new[] { "Tom Flint", "Cora Flint" }.Select(name => GameObject.Find(name).GetComponent<WalkingScript>()).ToArray();
+            Func<bool> atTheForge = () => smiths.All(w => w.Character.Location.First?.Name == "Forge" && !w._agent.hasPath);
+            run.RunUntil(() => atTheForge() || run.Thrown.Count > 0, 3000);
+            Assert.True(atTheForge(), "Tom and Cora are at " + string.Join(", ", smiths.Select(w => w.Character.Location.First?.Name)));
+            Vector3 near = smiths[0].transform.position + new Vector3(0f, 0f, -2f);
+            UseMouse(run, near);
+            WalkUntilShown(run, () => near);
+            ClickGround(near);
+            run.RunUntil(() => Vector3.Distance(Player().transform.position, near) < 0.5f || run.Thrown.Count > 0, 300);
+            Assert.True(atTheForge());
+            Assert.True(Vector3.Distance(smiths[0].transform.position, smiths[1].transform.position) < 1.5f, "Tom stands apart from Cora");
+            Click(smiths[0]);
+            run.RunUntil(() => UnityEngine.Object.FindObjectOfType<SpeechBubble2>() != null || run.Thrown.Count > 0, 3000);
+            Assert.Same(smiths[0].Character, UnityEngine.Object.FindObjectOfType<SpeechBubble2>()?.Character);
+        });
+    }
+
     // E5: the farmhouse's chores go to the household: the adopted child, made Farmhand in the
     // family tab, is given the day's chore at the pasture. On mornings when it comes before her
     // shift, she is there at its time and stays there until her move out of it.

@@ -1,9 +1,12 @@
 // Stand-in for Unity's UnityEngine.AI.NavMeshAgent: each Update walks the transform straight to the destination at `speed` (scaled time).
+using System.Collections.Generic;
+
 namespace UnityEngine.AI
 {
     // The agent's own point is on the ground, baseOffset below its transform. Paths are computed at once
     // (pathPending is always false) and always complete. Arriving within stoppingDistance ends the path;
-    // velocity written by a caller moves the agent while it is not walking a path.
+    // velocity written by a caller moves the agent while it is not walking a path. Agents that stand keep
+    // their radius (the engine's default, 0.5) apart, as the engine's avoidance keeps them.
     // Unity's NavMeshAgent is a Behaviour; this one is a MonoBehaviour so that the stand-in player loop runs its Update.
     public class NavMeshAgent : MonoBehaviour
     {
@@ -13,6 +16,8 @@ namespace UnityEngine.AI
         private float remaining;
         private Vector3 currentVelocity;
         private bool velocityWritten;
+        private const float Radius = 0.5f;
+        private static readonly List<NavMeshAgent> enabledAgents = new List<NavMeshAgent>();
 
         public float speed { get; set; } = 3.5f;
         public float acceleration { get; set; } = 8f;
@@ -149,14 +154,46 @@ namespace UnityEngine.AI
             {
                 currentVelocity = Vector3.zero;
             }
+            if (currentVelocity == Vector3.zero)
+            {
+                KeepApart();
+            }
             if (walking)
             {
                 remaining = Vector3.Distance(Position, target);
             }
         }
 
+        // A standing agent within two radii of another that stands (one that arrived where it stood,
+        // or was placed on its spot) steps straight away from it until they touch; from one spot
+        // each steps its own way, so a gathering stands round its spot.
+        private void KeepApart()
+        {
+            foreach (NavMeshAgent other in enabledAgents)
+            {
+                Vector3 apart = Position - other.Position;
+                apart.y = 0f;
+                if (other != this && !(other.walking && !other.isStopped) && other.currentVelocity == Vector3.zero && apart.magnitude < 2f * Radius - 0.01f)
+                {
+                    float turn = enabledAgents.IndexOf(this) * 2.4f;
+                    Vector3 away = apart.magnitude > 0.01f ? apart.normalized : new Vector3(Mathf.Cos(turn), 0f, Mathf.Sin(turn));
+                    Vector3 step = away * (2f * Radius - apart.magnitude);
+                    if (!NavMeshObstacle.Carves(Position + step))
+                    {
+                        transform.position += step;
+                    }
+                }
+            }
+        }
+
+        private void OnEnable()
+        {
+            enabledAgents.Add(this);
+        }
+
         private void OnDisable()
         {
+            enabledAgents.Remove(this);
             hasTarget = false;
             walking = false;
             remaining = 0f;
