@@ -17,6 +17,7 @@ namespace UnityEngine.AI
         private Vector3 currentVelocity;
         private bool velocityWritten;
         private const float Radius = 0.5f;
+        private Vector3 aside;
         private static readonly List<NavMeshAgent> enabledAgents = new List<NavMeshAgent>();
 
         public float speed { get; set; } = 3.5f;
@@ -98,6 +99,7 @@ namespace UnityEngine.AI
         public bool Warp(Vector3 newPosition)
         {
             transform.position = newPosition;
+            aside = Vector3.zero;
             hasTarget = false;
             walking = false;
             remaining = 0f;
@@ -139,6 +141,7 @@ namespace UnityEngine.AI
                     remaining = distance - step;
                     currentVelocity = direction * speed;
                 }
+                aside = Vector3.zero;
                 return;
             }
             if (velocityWritten)
@@ -158,15 +161,20 @@ namespace UnityEngine.AI
             {
                 KeepApart();
             }
+            else
+            {
+                aside = Vector3.zero;
+            }
             if (walking)
             {
                 remaining = Vector3.Distance(Position, target);
             }
         }
 
-        // A standing agent within two radii of another that stands (one that arrived where it stood,
-        // or was placed on its spot) steps straight away from it until they touch; from one spot
-        // each steps its own way, so a gathering stands round its spot.
+        // A standing agent within two radii of another that stands (both arrived at one spot, or were
+        // placed there) steps straight away from it by half the overlap, as the other does, until they
+        // touch; from one spot each steps its own way, so a gathering stands round its spot. It stays
+        // within its radius of where it stopped, so it still stands where it was going.
         private void KeepApart()
         {
             foreach (NavMeshAgent other in enabledAgents)
@@ -177,17 +185,20 @@ namespace UnityEngine.AI
                 {
                     float turn = enabledAgents.IndexOf(this) * 2.4f;
                     Vector3 away = apart.magnitude > 0.01f ? apart.normalized : new Vector3(Mathf.Cos(turn), 0f, Mathf.Sin(turn));
-                    Vector3 step = away * (2f * Radius - apart.magnitude);
-                    if (!NavMeshObstacle.Carves(Position + step))
+                    Vector3 moved = aside + away * (Radius - apart.magnitude / 2f);
+                    if (moved.magnitude > Radius - 0.01f)
                     {
-                        transform.position += step;
+                        moved = moved.normalized * (Radius - 0.01f);
                     }
+                    transform.position += moved - aside;
+                    aside = moved;
                 }
             }
         }
 
         private void OnEnable()
         {
+            aside = Vector3.zero;
             enabledAgents.Add(this);
         }
 
