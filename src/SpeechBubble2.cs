@@ -84,6 +84,9 @@ public class SpeechBubble2 : MonoBehaviour
         });
 
         UpdateButtons();
+        // The bubble's choices are a menu like the screens': a screen opened over it and closed
+        // gives the pad's focus back to them.
+        MenuManager.RegisterMenu(Menu);
     }
 
     private bool _refocus = false;

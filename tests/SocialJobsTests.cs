@@ -139,6 +139,28 @@ public class SocialJobsTests
         });
     }
 
+    // With the pad, B in a talk opens the bag and B again closes it: the pad's focus is back on the
+    // bubble's choices, where down and A choose Gift.
+    [Fact]
+    public void ThePadsFocusComesBackToTheBubbleWhenTheBagOpenedInATalkCloses()
+    {
+        Play((run, game) =>
+        {
+            Give(run, Scarf, 1);
+            TalkTo(run, "Cora Flint");
+            UsePad(run);
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(3);
+            Assert.True(game.TabbedMenu.gameObject.activeInHierarchy);
+            Press("<Gamepad>/buttonEast");
+            run.RunFrames(3);
+            PadMove(Down);
+            Press("<Gamepad>/buttonSouth");
+            run.RunFrames(3);
+            Assert.True(game.ItemChooser.gameObject.activeSelf);
+        });
+    }
+
     // E1: talking and a gift priced over 100 raise the relationship; an insult lowers it and
     // greys out the friendly choices; the matchmaking letter pairs its receiver with a villager.
     [Fact]
