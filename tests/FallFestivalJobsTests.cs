@@ -68,7 +68,8 @@ public class FallFestivalJobsTests
             // The butcher takes the player's cow for the animal show, at the pen in town. The
             // chooser is the butcher's own: it offers only the animals whose butchering the
             // player could pay for (fifty coins for a cow), though entering one costs nothing.
-            Give(run, Coin, 50);
+            // Coins are counted, never shown in a box: the bag is not waited for.
+            Give(game, Coin, 50);
             bubble = TalkTo(run, festival.AnimalJudge.FullName);
             Press(Choice(bubble, "Dialog - Submit Animal"));
             run.RunFrames(1);
