@@ -548,27 +548,10 @@ public class MenuAndTravelJobsTests
         }
     }
 
-    // With the mouse alone: the HUD's menu button opens the game's menu on the bag, and a click
-    // on the villagers' tab button opens that page.
+    // With the mouse alone: the HUD's menu button opens the game's menu on the bag, a click on the
+    // villagers' tab button opens that page, and its Close closes the menu.
     [Fact]
-    public void TheMouseOpensTheMenuAndATabByItsButton()
-    {
-        using (GameRun run = GameRun.NewGame())
-        {
-            GameData game = run.Game;
-            run.RunFrames(1);
-            MouseClick(run, game.Overlay.GetComponentInChildren<MenuButton>());
-            Assert.True(game.TabbedMenu.Tabs[0].activeSelf);
-            MouseClick(run, game.TabbedMenu.TabButtons[3]);
-            Assert.True(game.TabbedMenu.Tabs[3].activeSelf);
-            Assert.False(game.TabbedMenu.Tabs[0].activeSelf);
-            Assert.Empty(run.Thrown);
-        }
-    }
-
-    // The mouse opens the menu by its button and closes it by its Close.
-    [Fact]
-    public void TheMouseClosesTheMenuByItsClose()
+    public void TheMouseOpensTheMenuAndATabByItsButtonAndClosesItByItsClose()
     {
         using (GameRun run = GameRun.NewGame())
         {
@@ -576,6 +559,10 @@ public class MenuAndTravelJobsTests
             run.RunFrames(1);
             MouseClick(run, game.Overlay.GetComponentInChildren<MenuButton>());
             Assert.True(game.TabbedMenu.gameObject.activeSelf);
+            Assert.True(game.TabbedMenu.Tabs[0].activeSelf);
+            MouseClick(run, game.TabbedMenu.TabButtons[3]);
+            Assert.True(game.TabbedMenu.Tabs[3].activeSelf);
+            Assert.False(game.TabbedMenu.Tabs[0].activeSelf);
             MouseClick(run, game.TabbedMenu.CloseButtons[0]);
             Assert.False(game.TabbedMenu.gameObject.activeSelf);
             Assert.False(game.MenuOpen);

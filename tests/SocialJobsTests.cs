@@ -113,6 +113,28 @@ public class SocialJobsTests
         Assert.Equal(section, game._atlas.CurrentScene);
     }
 
+    // The matchmaking letter given to the villager in a talk pairs them with the one chosen from
+    // those its chooser offers; the days pass (thirty at most) until one of the couple is pregnant,
+    // who is returned (null if neither is).
+    private static Character MatchUntilPregnant(GameRun run, string name, Func<IEnumerable<Character>, Character> choose, out Character spouse)
+    {
+        Give(run, Matchmaking, 1);
+        SpeechBubble2 bubble = TalkTo(run, name);
+        Pick(run, bubble, "Dialog - Gift", Matchmaking);
+        spouse = choose(run.Game.CharacterChooser.CharacterPrefabs.Keys);
+        Press(run.Game.CharacterChooser.CharacterPrefabs[spouse].Item2.Button);
+        run.RunFrames(1);
+        Close(run, bubble);
+        Character[] couple = { bubble.Character, spouse };
+        Character pregnant = null;
+        for (int day = 0; day < 30 && pregnant == null; day++)
+        {
+            RunToNextDay(run);
+            pregnant = couple.FirstOrDefault(c => c.HasStat("Pregnant"));
+        }
+        return pregnant;
+    }
+
     private static void Play(Action<GameRun, GameData> test)
     {
         using (GameRun run = GameRun.NewGame())
@@ -1148,21 +1170,9 @@ public class SocialJobsTests
         Play((run, game) =>
         {
             FestivalJobsTests.NeedsOff(run);
-            Give(run, Matchmaking, 1);
-            SpeechBubble2 bubble = TalkTo(run, "Hazel Moss");
-            Character hazel = bubble.Character;
+            Character hazel = Villager("Hazel Moss");
             Character ben = Villager("Ben Marsh");
-            Pick(run, bubble, "Dialog - Gift", Matchmaking);
-            Press(game.CharacterChooser.CharacterPrefabs[ben].Item2.Button);
-            run.RunFrames(1);
-            Close(run, bubble);
-
-            Character pregnant = null;
-            for (int day = 0; day < 30 && pregnant == null; day++)
-            {
-                RunToNextDay(run);
-                pregnant = new[] { hazel, ben }.FirstOrDefault(c => c.HasStat("Pregnant"));
-            }
+            Character pregnant = MatchUntilPregnant(run, "Hazel Moss", offered => ben, out _);
             Assert.Empty(run.Thrown);
             Assert.NotNull(pregnant);
             Assert.Equal(3, pregnant.GetStat("Pregnant"));
@@ -1206,20 +1216,7 @@ public class SocialJobsTests
             }
             Assert.True(pip.IsAdult());
 
-            Give(run, Matchmaking, 1);
-            SpeechBubble2 bubble = TalkTo(run, "Pip Wren");
-            Pick(run, bubble, "Dialog - Gift", Matchmaking);
-            Character spouse = game.CharacterChooser.CharacterPrefabs.Keys.OrderBy(c => c.GetStat("Age")).First();
-            Press(game.CharacterChooser.CharacterPrefabs[spouse].Item2.Button);
-            run.RunFrames(1);
-            Close(run, bubble);
-
-            Character pregnant = null;
-            for (int day = 0; day < 30 && pregnant == null; day++)
-            {
-                RunToNextDay(run);
-                pregnant = new[] { pip, spouse }.FirstOrDefault(c => c.HasStat("Pregnant"));
-            }
+            Character pregnant = MatchUntilPregnant(run, "Pip Wren", offered => offered.OrderBy(c => c.GetStat("Age")).First(), out Character spouse);
             Assert.NotNull(pregnant);
             Assert.Same(game.PlayerHouse, game.CharacterToHouses[pip]);
             Assert.Same(game.PlayerHouse, game.CharacterToHouses[spouse]);
