@@ -200,9 +200,10 @@ public class ProgressJobsTests
             run.RunUntil(() => !game.Sleeping, 3000);
             QuestDescriptionOverlay request = game.QuestDescriptionOverlay;
             // His marker shows over him while his request waits (from his next frame after the
-            // new day's requests are made), and hides once it is taken.
+            // new day's requests are made, which may come a few frames after the player wakes),
+            // and hides once it is taken.
             GameObject marker = GameObject.Find("Edgar Rickett").GetComponent<WalkingScript>().QuestNotifier.gameObject;
-            run.RunFrames(1);
+            run.RunUntil(() => marker.activeSelf, 30);
             Assert.True(marker.activeSelf);
 
             Press(Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
