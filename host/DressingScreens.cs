@@ -55,11 +55,12 @@ public static partial class Scenes
         // Its developer controls, which its DisableNotDeveloper shows only in developer mode.
         View<DisableNotDeveloper>("DisableNotDeveloper", screen.transform).ToDisable = new Component[] { screen.CharacterDropdown, screen.AnimationPreset, screen.ToggleButton, screen.InputFieldR, screen.InputFieldG, screen.InputFieldB,
             screen.Idle, screen.Animation, screen.FaceState, screen.WalkState, screen.Item1, screen.Item2, screen.Talking, screen.Walking, screen.InputFieldLightR, screen.InputFieldLightG, screen.InputFieldLightB }.Select(control => control.gameObject).ToArray();
-        Menu(screen, screen.Slots.Select(slot => (Selectable)slot.ItemBox.ThisButton).Concat(screen.HairColors.Select(color => color.SelectButton)).Concat(screen.DyeColors.Select(dye => dye.Button))
+        Selects(screen, screen.Slots.Select(slot => (Selectable)slot.ItemBox.ThisButton).Concat(screen.HairColors.Select(color => color.SelectButton)).Concat(screen.DyeColors.Select(dye => dye.Button))
             .Concat(screen.SkinTones.Select(tone => tone.Button)).Concat(screen.Eyes.Concat(screen.Noses).Select(box => box.ThisButton)).Concat(screen.Tabs)
             .Concat(new Selectable[] { screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton, screen.ItemChooserClose }).ToArray());
         // Each at a place of its own: the tabs at the top left, each page's rows below them, the
-        // stage's controls in a row at the bottom, and the chooser on the right.
+        // stage's controls in a row at the bottom, and the chooser on the right (the engine's
+        // automatic navigation moves along the rows and up and down them).
         Grid(-850f, 400f, 2, screen.Tabs);
         Grid(-850f, 300f, 4, screen.Slots.Select(slot => slot.ItemBox).ToArray());
         Grid(-850f, 200f, 5, screen.HairColors.Select(color => color.SelectButton).ToArray());

@@ -50,9 +50,11 @@ public static partial class Scenes
         map.ImageRect.sizeDelta = MapSize;
         map.ScrollRect.viewport.sizeDelta = MapSize;
         map.ParentRect.sizeDelta = MapSize;
-        // The map's button is the selectable that the pad selects, so submit presses it.
+        // The map's button is the selectable that the pad selects, so submit presses it; it takes
+        // no move (the stick moves the map's cursor).
         Object.DestroyImmediate(map.Selectable.gameObject);
         map.Selectable = map.ThisButton;
+        map.ThisButton.navigation = new Navigation { mode = Navigation.Mode.Explicit };
         // One head waits in the pool; more are made from the head prefab.
         map.Heads = new List<CharacterSpriteReferencesFlat> { View<CharacterSpriteReferencesFlat>("Head", map.HeadsParent) };
     }

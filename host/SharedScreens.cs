@@ -71,15 +71,29 @@ public static partial class Scenes
     // the screens laid at the origin, a box below them, far from the HUD's buttons along the
     // screen's top and the hotbar along its bottom; a box apart where eight fit, closer where more
     // must), and navigate along it alone: the engine's automatic navigation moves right to the
-    // next one shown, left to the one before, and not up or down out of the menu.
+    // next one shown, left to the one before, and not up or down out of the menu. A slider takes
+    // left and right for its value: it lies in a row of its own, below the ones before it and above
+    // the ones after, and its menu navigates up and down as well.
     private static void Menu(Component screen, params Selectable[] selectables)
     {
         float step = Mathf.Min(BoxSize, 8f * BoxSize / selectables.Length);
-        for (int i = 0; i < selectables.Length; i++)
+        Navigation.Mode mode = selectables.Any(selectable => selectable is Slider) ? Navigation.Mode.Automatic : Navigation.Mode.Horizontal;
+        for (int i = 0, row = 0, column = 0; i < selectables.Length; i++, column++)
         {
-            selectables[i].transform.position = new Vector3(BoxSize + i * step, -BoxSize, 0f);
-            selectables[i].navigation = new Navigation { mode = Navigation.Mode.Horizontal };
+            if (i > 0 && (selectables[i] is Slider || selectables[i - 1] is Slider))
+            {
+                row++;
+                column = 0;
+            }
+            selectables[i].transform.position = new Vector3(BoxSize + column * step, -BoxSize * (1 + row), 0f);
+            selectables[i].navigation = new Navigation { mode = mode };
         }
+        Selects(screen, selectables);
+    }
+
+    // The screen's menu alone, its selectables laid and navigating as they are.
+    private static void Selects(Component screen, params Selectable[] selectables)
+    {
         SceneObjects.Add<SimpleSelectableMenu>(screen.gameObject, menu => menu.Selectables = selectables);
     }
 

@@ -69,6 +69,20 @@ public class DressingJobsTests
             run.RunFrames(1);
             Assert.False(game.YesNoDialog.gameObject.activeSelf);
             Assert.True(screen.gameObject.activeSelf);
+            // Down the rows the d-pad reaches the dyes' second row, whose first dye A puts on the
+            // clothes; back up the rows, it reaches the tabs, the body tab right of the outfit's.
+            run.RunFrames(1);
+            foreach (Vector2 way in new[] { Down, Down, Down })
+            {
+                PadMove(way);
+            }
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.Equal(InkType.Carrots, player.CosmeticInks[CosmeticSlots.CLOTHES]);
+            foreach (Vector2 way in new[] { Up, Up, Up, Up, Right })
+            {
+                PadMove(way);
+            }
+            Assert.Same(screen.Tabs[1].gameObject, EventSystem.current.currentSelectedGameObject);
 
             // Red default hair: the hair box shows the red ink.
             PickHair(screen, DefaultHair);

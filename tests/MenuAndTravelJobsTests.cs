@@ -315,7 +315,8 @@ public class MenuAndTravelJobsTests
 
     // Esc and B close a screen as its close does, and with the pad a screen's own buttons take
     // the selection when it opens (the player takes up the pad on the way): at night the mailbox
-    // closes on Esc, the Milliner's closed sign on B, and the bed's overlay sleeps on A.
+    // closes on Esc, the Milliner's closed sign on B, and the bed's overlay sleeps on A (until dawn,
+    // chosen by the d-pad).
     [Fact]
     public void EscClosesTheMailboxBClosesTheClosedSignAndAOnTheBedsOverlaySleeps()
     {
@@ -337,6 +338,15 @@ public class MenuAndTravelJobsTests
 
             Interactable bed = UnityEngine.Object.FindObjectsOfType<Interactable>().Single(i => i.Data.BaseId == Bed && i.Data.Entity.EntityState.Owner == game.PlayerCharacter);
             ClickThenUsePad(run, bed, () => game.SleepOverlay.gameObject.activeSelf);
+            // The d-pad goes down past the slider to Dawn, whose A sets the wake-up to dawn, and
+            // back up to Sleep.
+            PadMove(Down);
+            PadMove(Down);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.Matches(@"^Wake up at 6:\d\d AM$", game.SleepOverlay.Wakeup.text);
+            PadMove(Up);
+            PadMove(Up);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             Assert.False(game.SleepOverlay.gameObject.activeSelf);
             Assert.Same(BaseTask.Sleep, game.PlayerCharacter.CurrentTask.BaseTask);

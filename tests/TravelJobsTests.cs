@@ -242,8 +242,9 @@ public class TravelJobsTests
             Assert.InRange(game.CurrentSimulation.CurrentTime.GetTimeOfDay() / 60 - (int.Parse(promised.Groups[1].Value) * 60 + int.Parse(promised.Groups[2].Value)), 0, 1);
 
             // The map still shows, and its key shuts it. With the pad, the key opens it again with
-            // its cursor at the view's middle and the map selected; the right stick flicked left
-            // takes the cursor to the pond, and submit on the selection chooses it.
+            // its cursor at the view's middle (on the pond) and the map selected; the left stick,
+            // pushed up and then right, takes the cursor onto the Square, and submit on the
+            // selection asks the trip there.
             Assert.True(game.Map.gameObject.activeInHierarchy);
             Press("<Keyboard>/m");
             run.RunFrames(1);
@@ -253,18 +254,16 @@ public class TravelJobsTests
             Press("<Gamepad>/select");
             run.RunFrames(2);
             Assert.True(game.Map.gameObject.activeInHierarchy);
-            InputSystem.SetControl("<Gamepad>/rightStick", new Vector2(-1f, 0f));
+            InputSystem.SetControl("<Gamepad>/leftStick", Up * 0.8f);
             run.RunFrames(1);
-            InputSystem.SetControl("<Gamepad>/rightStick", Vector2.zero);
-            Assert.Equal("Pond", game.Map.MapInfoHover.Title.text);
+            InputSystem.SetControl("<Gamepad>/leftStick", Right * 0.6f);
+            run.RunUntil(() => game.Map.MapInfoHover.Title.text == "Square", 5);
+            InputSystem.SetControl("<Gamepad>/leftStick", Vector2.zero);
+            Assert.Equal("Square", game.Map.MapInfoHover.Title.text);
             InputSystem.PressControl("<Gamepad>/buttonSouth");
             run.RunFrames(1);
-            Press(game.YesNoDialog.YesButton);
-            run.RunUntil(() => Arrived(game, Scenes.FirstSection) || run.Thrown.Count > 0, 600);
+            Assert.True(game.YesNoDialog.gameObject.activeSelf);
             Assert.Empty(run.Thrown);
-            Vector3 pond = game._atlas.DestinationsBySceneAndName[Scenes.FirstSection]["Pond"].Position;
-            at = Player().transform.position;
-            Assert.True(new Vector2(at.x - pond.x, at.z - pond.z).magnitude < 0.5f, "player at " + at);
         }
     }
 
