@@ -123,6 +123,8 @@ public static partial class Scenes
             bubble.ButtonBackplate.transform.SetParent(root.transform);
             bubble.CloseButton = MakeButton("Close", bubble.ButtonList, () => { });
             bubble.DialogContinueButton = MakeButton("Continue", root.transform, () => { });
+            // Continue right of its text, clear of the dialog area over the text.
+            bubble.DialogContinueButton.transform.localPosition = new Vector3(BoxSize, 0f, 0f);
             bubble.DialogButton = Prefab(MakeButton("DialogButton", null, () => { }).gameObject);
             bubble.EventButton = Prefab(MakeButton("EventButton", null, () => { }).gameObject);
             bubble.TreatButton = Prefab(MakeButton("TreatButton", null, () => { }).gameObject);

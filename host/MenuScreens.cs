@@ -114,14 +114,15 @@ public static partial class Scenes
         tab.ClothingColumn = Views<Button>("Clothing", tab.transform, 4);
         tab.SkillsOne = Views<Button>("SkillOne", tab.transform, 4);
         tab.SkillsTwo = Views<Button>("SkillTwo", tab.transform, 4);
-        // The bag page's trash can, which takes the carried stack.
-        View<TrashButton>("Trash", tab.transform);
+        // The bag page's trash can, which takes the carried stack (its picture takes the pointer).
+        TrashButton trash = View<TrashButton>("Trash", tab.transform);
+        SceneObjects.Add<Image>(trash.gameObject);
         // Left of the bag: the clothes and the two skill columns, the lantern with its book beside
-        // it and its second button below.
+        // it and its second button and the trash below.
         Grid(-850f, 200f, 1, tab.ClothingColumn);
         Grid(-750f, 200f, 1, tab.SkillsOne);
         Grid(-650f, 200f, 1, tab.SkillsTwo);
-        Grid(-850f, -200f, 2, tab.Lantern, tab.CollectionBook, tab.LanternSub);
+        Grid(-850f, -200f, 2, tab.Lantern, tab.CollectionBook, tab.LanternSub, trash);
         // The collection book's button opens the book.
         tab.CollectionBook.onClick.AddPersistentListener(sceneGame, typeof(GameData).GetMethod(nameof(GameData.OpenCollectionScreen)));
     }
@@ -361,5 +362,16 @@ public static partial class Scenes
             IndexGamepad = 0,
         }).ToArray();
         controls.ResetBindingsButton.transform.SetParent(controls.transform);
+        // Reset Bindings left of the tabs, the rows in a column below it.
+        Grid(-600f, 300f, 1, controls.ResetBindingsButton);
+        Lays(controls.ButtonListParent, 0f, 200f);
+    }
+
+    // A controls row: the action's name, then each binding's key with its rebind, clear and reset
+    // buttons, side by side.
+    private static void BuildRebindControl(RebindControl row)
+    {
+        Grid(-600f, 0f, 13, row.Title, row.ButtonKeyboard0Text, row.ButtonKeyboard0Rebind, row.ButtonKeyboard0Clear, row.ButtonKeyboard0Reset,
+            row.ButtonKeyboard1Text, row.ButtonKeyboard1Rebind, row.ButtonKeyboard1Clear, row.ButtonKeyboard1Reset, row.ButtonGamepadText, row.ButtonGamepadRebind, row.ButtonGamepadClear, row.ButtonGamepadReset);
     }
 }

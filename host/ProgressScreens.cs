@@ -104,6 +104,9 @@ public static partial class Scenes
         overlay.Reward = Views<TradeItemBox>("Reward", overlay.transform, QuestSlots).Select(Hovering).ToArray();
         overlay.RewardOr = Views<TextMeshProUGUI>("RewardOr", overlay.transform, QuestSlots);
         QuestParts(overlay.CompleteTime, overlay.QuestRequiresText);
+        // Below its text: the request's boxes, its giver, Accept and Reject.
+        Grid(-300f, -250f, 6, overlay.Required.Concat(overlay.Reward).ToArray());
+        Grid(-300f, -400f, 3, overlay.Portrait, overlay.AcceptButton, overlay.RejectButton);
     }
 
     // The quest log, the tabbed menu's quests page.

@@ -129,6 +129,13 @@ public static partial class Scenes
         Menu(dialog, buttons);
     }
 
+    // The date planner: the day between its - and +, the place below it between its own, Accept
+    // below them (its code sets their navigation).
+    private static void BuildDateOverlay(DateOverlay overlay)
+    {
+        Grid(-100f, 100f, 3, overlay.DateMinus, overlay.Date, overlay.DatePlus, overlay.LocationMinus, overlay.Location, overlay.LocationPlus, overlay.AcceptButton);
+    }
+
     // The wedding outfits: the pad selects a portrait, which A picks.
     private static void BuildWeddingDressOverlay(WeddingDressOverlay overlay)
     {

@@ -53,9 +53,9 @@ public class MenuAndTravelJobsTests
             Assert.Equal(3, SlotCount(game.InventorySlots[1]));
             Assert.Equal(5, Count(game, Wheat));
 
-            // The trash can takes what is carried: two of the three moved.
-            boxes[1].OnPointerClick(false);
-            menu.Tabs[0].GetComponentInChildren<TrashButton>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            // The trash can takes what is carried (by the mouse): two of the three moved.
+            MouseClick(run, boxes[1], "<Mouse>/rightButton");
+            MouseClick(run, menu.Tabs[0].GetComponentInChildren<TrashButton>());
             Assert.Empty(game.CarriedItems);
             Assert.Equal(3, Count(game, Wheat));
 

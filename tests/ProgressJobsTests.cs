@@ -189,7 +189,8 @@ public class ProgressJobsTests
         }
     }
 
-    // A villager with a request shows it from the speech bubble; the player takes it there.
+    // A villager with a request shows it from the speech bubble; the player takes it there (by
+    // the mouse).
     [Fact]
     public void AVillagersRequestViewedFromTheSpeechBubbleIsAccepted()
     {
@@ -206,12 +207,11 @@ public class ProgressJobsTests
             run.RunUntil(() => marker.activeSelf, 30);
             Assert.True(marker.activeSelf);
 
-            Press(Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
+            MouseClick(run, Choice(TalkTo(run, "Edgar Rickett"), "Dialog - View Quest"));
             Assert.True(request.gameObject.activeSelf);
             Assert.Equal("A Trout for Supper", request.QuestTitle.text);
             Assert.Equal("0/1", request.Required[0].QuantityText.text);
-            run.RunFrames(1);
-            Press(request.AcceptButton);
+            MouseClick(run, request.AcceptButton);
 
             Assert.Empty(run.Thrown);
             Assert.False(request.gameObject.activeSelf);

@@ -484,9 +484,10 @@ public class SessionJobsTests
         }
     }
 
-    // A rebind takes the next key pressed: the Inventory action's first key becomes K, the row
-    // shows it, and the controls file keeps it, from which the program started again reads it
-    // back. Reset (here on the title menu's options) puts the defaults back.
+    // A rebind (its button clicked by the mouse) takes the next key pressed: the Inventory
+    // action's first key becomes K, the row shows it, and the controls file keeps it, from which
+    // the program started again reads it back. Reset (here on the title menu's options) puts the
+    // defaults back.
     [Fact]
     public void ARebindTakesTheNextKeyPressedAndIsKeptInTheControlsFile()
     {
@@ -499,7 +500,7 @@ public class SessionJobsTests
             Assert.Equal("Inventory", row.Title.text);
             Assert.Equal("<Keyboard>/tab", inventory.bindings[0].effectivePath);
 
-            JobSteps.Press(row.ButtonKeyboard0Rebind);
+            JobSteps.MouseClick(run, row.ButtonKeyboard0Rebind);
             InputSystem.PressControl("<Keyboard>/k");
 
             Assert.Equal("<Keyboard>/k", inventory.bindings[0].effectivePath);

@@ -242,7 +242,7 @@ public class SocialJobsTests
     }
 
     // E2: once the relationship passes the proposal threshold, Date opens the date planner;
-    // the day and place chosen there are booked.
+    // the day and place chosen there by the mouse are booked.
     [Fact]
     public void AskingAVillagerOutBooksTheDateOnTheChosenDayAndPlace()
     {
@@ -253,15 +253,13 @@ public class SocialJobsTests
             Character ben = bubble.Character;
             run.RunFrames(1);
 
-            Press(Choice(bubble, "Dialog - Date"));
-            run.RunFrames(1);
+            MouseClick(run, Choice(bubble, "Dialog - Date"));
             DateOverlay overlay = game.DateOverlay;
             Assert.True(overlay.gameObject.activeSelf);
-            Press(overlay.DatePlus);
-            Press(overlay.LocationPlus);
+            MouseClick(run, overlay.DatePlus);
+            MouseClick(run, overlay.LocationPlus);
             Assert.False(overlay.LocationPlus.interactable);
-            Press(overlay.AcceptButton);
-            run.RunFrames(1);
+            MouseClick(run, overlay.AcceptButton);
 
             long day = game.CurrentSimulation.CurrentTime.GetTotalDay() + 2;
             Assert.Equal(new Tuple<Character, int>(ben, 1), game.Dates[day]);
