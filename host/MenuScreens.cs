@@ -110,21 +110,18 @@ public static partial class Scenes
     private static readonly string[] SortOptions = { "Sort", "Tag", "Freshness", "Alpha", "Id" };
 
     // The bag's player page: its column of worn clothes (hat, top, bottom, shoes), its two
-    // columns of skill buttons, and the trash can.
+    // columns of skill buttons.
     private static void BuildPlayerTab(PlayerTab tab)
     {
         tab.ClothingColumn = Views<Button>("Clothing", tab.transform, 4);
         tab.SkillsOne = Views<Button>("SkillOne", tab.transform, 4);
         tab.SkillsTwo = Views<Button>("SkillTwo", tab.transform, 4);
-        // The bag page's trash can, which takes the carried stack (its picture takes the pointer).
-        TrashButton trash = View<TrashButton>("Trash", tab.transform);
-        SceneObjects.Add<Image>(trash.gameObject);
         // Left of the bag: the clothes and the two skill columns, the lantern with its book beside
-        // it and its second button and the trash below.
+        // it and its second button below.
         Grid(-850f, 200f, 1, tab.ClothingColumn);
         Grid(-750f, 200f, 1, tab.SkillsOne);
         Grid(-650f, 200f, 1, tab.SkillsTwo);
-        Grid(-850f, -200f, 2, tab.Lantern, tab.CollectionBook, tab.LanternSub, trash);
+        Grid(-850f, -200f, 2, tab.Lantern, tab.CollectionBook, tab.LanternSub);
         // The collection book's button opens the book.
         tab.CollectionBook.onClick.AddPersistentListener(sceneGame, typeof(GameData).GetMethod(nameof(GameData.OpenCollectionScreen)));
     }

@@ -122,7 +122,9 @@ public static partial class Scenes
         tab.Rows.Rows = Enumerable.Range(0, BagRows).Select(row => BagRow(row, tab.Rows.transform)).ToArray();
         tab.LockButtons = Views<Button>("Lock", tab.transform, BagRows);
         tab.LockImages = tab.LockButtons.Select(button => button.image).ToArray();
-        // Each row's lock on its right; the sort and the garbage can below the rows.
+        // Each row's lock on its right; the sort and the garbage can below the rows (the trash,
+        // which takes the carried stack by the pointer or submit).
+        SceneObjects.Add<TrashButton>(tab.GarbageCan.gameObject);
         Grid(BoxAt(BagColumns, 0).x, BoxAt(0, 0).y, 1, tab.LockButtons);
         Grid(BoxAt(0, BagRows).x, BoxAt(0, BagRows).y, 2, tab.SortDropdown, tab.GarbageCan);
     }

@@ -471,7 +471,8 @@ public class MenuAndTravelJobsTests
 
     // The pad's B opens the bag (and closes it, and opens it again: the first opening leaves the
     // way down to the player's clothes) and down selects its first box, the bread's, whose hover
-    // shows; right moves the selection on to the wheat, whose hover shows instead.
+    // shows; right moves the selection on to the wheat, whose hover shows instead, and on to the
+    // garbage can, which throws the wheat taken up away.
     [Fact]
     public void ThePadsSelectionInTheBagShowsTheHoverOfEachItemItMovesOnto()
     {
@@ -496,6 +497,20 @@ public class MenuAndTravelJobsTests
             Assert.True(hover.gameObject.activeSelf && hover.Child.activeSelf);
             Assert.Equal(Wheat, hover.StaticItem.BaseItem.Id);
             Assert.Equal(BaseItem.AllItemsById[Wheat].GetDisplayName(), hover.Title.text);
+
+            // A takes the wheat up; right past the row's last box reaches the garbage can, where A
+            // throws it away.
+            Press("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            for (int move = 0; move < 9; move++)
+            {
+                PadMove(Right);
+                run.RunFrames(1);
+            }
+            Press("<Gamepad>/buttonSouth");
+            run.RunFrames(1);
+            Assert.Empty(game.CarriedItems);
+            Assert.Equal(0, Count(game, Wheat));
             Assert.Empty(run.Thrown);
         }
     }
