@@ -11,6 +11,11 @@ public static partial class Scenes
     {
         screen.ItemButtonPrefab = PrefabView<ItemBox>("ItemBox", box => Hovering(box)).gameObject;
         screen.BuyableButtons = Views<ItemBox>("StallBox", screen.transform, 9).Select(Hovering).ToList();
+        // The bag's boxes four to a row on the left (its rows closer, so that all fit on the
+        // screen), the stall's boxes three to a row on the right.
+        Lays(screen.SellableItems.transform, -850f, 480f, 4);
+        screen.SellableItems.GetComponent<GridLayoutGroup>().cellSize = new Vector2(BoxSize, 80f);
+        Grid(300f, 300f, 3, screen.BuyableButtons.ToArray());
         Backdrop(screen);
     }
 
@@ -18,7 +23,7 @@ public static partial class Scenes
     private static void BuildAnimalChooserOverlay(AnimalChooserOverlay overlay)
     {
         Object.Destroy(overlay.AnimalPanel);
-        overlay.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
+        overlay.AnimalPanel = AnimalPanelPrefab(overlay.Scroll);
     }
 
     // The wheel turns three times in three seconds, rests a second on its prize and closes: a

@@ -66,13 +66,33 @@ public static partial class Scenes
         screen.OptionLabels = new[] { new OptionLabel { Label = "All", Tags = string.Empty } };
         screen.BlueprintItemPrefab = PrefabView<BlueprintListItem>("BlueprintItem").gameObject;
         screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
+        // The blueprints three to a row on the left, the list's dropdown above them; right of
+        // them the result with Craft, and the ingredients it takes below.
+        Grid(-800f, 400f, 1, screen.Dropdown);
+        Lays(screen.BlueprintsContainer.transform, -800f, 300f, 3);
+        Grid(-200f, 300f, 2, screen.ResultBox, screen.CraftButton);
+        Lays(screen.ResourcesContainer.transform, -200f, 150f);
     }
 
     // The butcher's screen: the panel prefab it lists each animal with (a box for each product).
     private static void BuildButcherScreen(ButcherScreen screen)
     {
         UnityEngine.Object.Destroy(screen.AnimalPanel);
-        screen.AnimalPanel = PrefabView<AnimalPanel>("AnimalPanel", panel => panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1)).gameObject;
+        screen.AnimalPanel = AnimalPanelPrefab(screen.Scroll);
+    }
+
+    // An animal's panel: the box for its product, and its button below it; the panels side by
+    // side in the list, which its viewport shows whole (the screen scrolls the panel whose
+    // button is selected into view).
+    private static GameObject AnimalPanelPrefab(ScrollRect scroll)
+    {
+        Lays(scroll.content, -450f, 200f, 10);
+        scroll.viewport.sizeDelta = new Vector2(Screen.width, Screen.height);
+        return PrefabView<AnimalPanel>("AnimalPanel", panel =>
+        {
+            panel.ItemPanels = Views<ItemPanel>("Product", panel.transform, 1);
+            Grid(0f, 0f, 1, panel.ItemPanels[0], panel.ButcherButton);
+        }).gameObject;
     }
 
     // The repair screen: Repair, the box that chooses what to repair, and the close.
@@ -123,25 +143,41 @@ public static partial class Scenes
             Grid(0f, 0f, 1, panel.ItemPanels.Append<Component>(panel.BuildButton).ToArray());
         }).gameObject;
         Lays(tab.Content, -450f, 200f, 10);
-        tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
-        Grid(0f, -350f, 1, tab.ScrollRect.horizontalScrollbar);
+        tab.ScrollRect.horizontalScrollbar = PanelScrollbar(tab.ScrollRect);
     }
 
     private static void BuildUpgradesTab(UpgradesTab tab)
     {
-        tab.PanelPrefab = UpgradePanelPrefab();
-        tab.ScrollRect.horizontalScrollbar = View<Scrollbar>("Scrollbar", tab.ScrollRect.transform);
+        tab.PanelPrefab = UpgradePanelPrefab(tab.Content);
+        tab.ScrollRect.horizontalScrollbar = PanelScrollbar(tab.ScrollRect);
+    }
+
+    // A page's scrollbar below its panels, its backplate taking the pointer.
+    private static Scrollbar PanelScrollbar(ScrollRect scroll)
+    {
+        Scrollbar scrollbar = View<Scrollbar>("Scrollbar", scroll.transform);
+        SceneObjects.Add<Image>(scrollbar.gameObject);
+        Grid(0f, -350f, 1, scrollbar);
+        return scrollbar;
     }
 
     // The chooser of an animal's house (the animal panel's house button): a panel for each
     // building of the animal's house type, as the buildings page shows them.
     private static void BuildBuildingChooser(BuildingChooser chooser)
     {
-        chooser.PanelPrefab = UpgradePanelPrefab();
+        chooser.PanelPrefab = UpgradePanelPrefab(chooser.Content);
     }
 
-    private static GameObject UpgradePanelPrefab()
+    // A building's panel, two boxes wide: its ingredients in two rows, then its name and Rename,
+    // the arrows that pick the upgrade, Move and the action; the panels side by side in the list.
+    private static GameObject UpgradePanelPrefab(Transform content)
     {
-        return PrefabView<UpgradePanel>("UpgradePanel", panel => panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4)).gameObject;
+        Lays(content, -450f, 200f, 10);
+        content.GetComponent<GridLayoutGroup>().cellSize = new Vector2(2f * BoxSize, BoxSize);
+        return PrefabView<UpgradePanel>("UpgradePanel", panel =>
+        {
+            panel.ItemPanels = Views<ItemPanel>("Ingredient", panel.transform, 4);
+            Grid(0f, 0f, 2, panel.ItemPanels.Concat(new Component[] { panel.TitleInput, panel.RenameButton, panel.LeftButton, panel.RightButton, panel.MoveButton, panel.ActionButton }).ToArray());
+        }).gameObject;
     }
 }

@@ -57,13 +57,13 @@ public class CovenJobsTests
             Assert.Contains("Section_04_WitchCoven_Middle", game.PlayedCutscenes);
             Assert.Contains("AttendedWitchCoven", game.Tags[game.PlayerCharacter]);
 
-            // The magic book makes the moon draught from five mana.
+            // The magic book makes the moon draught from five mana (its row and Craft by the mouse).
             CraftingScreen book = game.MagicScreen;
             Click(run, WorldObject(36), () => book.gameObject.activeSelf);
             BlueprintListItem draught = book.BlueprintsContainer.GetComponentsInChildren<BlueprintListItem>().Single();
-            draught.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            MouseClick(run, draught);
             Assert.Equal(MoonDraught, book.ResultBox.BaseItem.Id);
-            Press(book.CraftButton);
+            MouseClick(run, book.CraftButton);
             run.RunUntil(() => game.PlayerCharacter.CurrentTask == null || run.Thrown.Count > 0, 200);
             Assert.Equal(0, Count(game, Mana));
             Assert.Equal(1, Count(game, MoonDraught));

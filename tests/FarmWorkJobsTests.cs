@@ -429,11 +429,12 @@ public class FarmWorkJobsTests
             Give(run, Wood, 3);
             CraftingScreen screen = game.CraftingScreen;
 
+            // With the mouse alone: the crate's blueprint row, then Craft.
             Click(run, WorldObject(Workbench), () => screen.gameObject.activeSelf);
             BlueprintListItem crate = screen.BlueprintsContainer.GetComponentsInChildren<BlueprintListItem>().Single(item => item.ThisBlueprint.Id == 9530);
-            crate.OnPointerClick(LeftClick);
+            MouseClick(run, crate);
             Assert.Equal(WoodenCrate, screen.ResultBox.BaseItem.Id);
-            Press(screen.CraftButton);
+            MouseClick(run, screen.CraftButton);
             Assert.False(screen.gameObject.activeSelf);
             Assert.False(game.MenuOpen);
             Assert.Equal(CraftingScreen.CraftingTaskId, game.PlayerCharacter.CurrentTask.BaseTask.Id);

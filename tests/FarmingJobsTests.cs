@@ -289,9 +289,9 @@ public class FarmingJobsTests
             AnimalPrefab info = game.AnimalTypeToInfo[AnimalType.COW];
             Give(run, GameData.Coin.BaseItem.Id, 100);
 
-            // The butcher's "Butcher" choice opens the screen, listing the adult cow.
-            Press(Choice(TalkTo(run, "Gus Hollow"), "Dialog - Butcher"));
-            run.RunFrames(1);
+            // With the mouse alone: the butcher's "Butcher" choice opens the screen, listing the
+            // adult cow.
+            MouseClick(run, Choice(TalkTo(run, "Gus Hollow"), "Dialog - Butcher"));
             ButcherScreen screen = game.ButcherMenu;
             Assert.True(screen.gameObject.activeSelf);
             Assert.True(game.MenuOpen);
@@ -300,10 +300,9 @@ public class FarmingJobsTests
             Assert.Equal("x3", cowPanel.ItemPanels[0].AmountText.text);
 
             // The butcher asks first; the player says yes.
-            Press(cowPanel.ButcherButton);
-            run.RunFrames(1);
+            MouseClick(run, cowPanel.ButcherButton);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
-            Press(game.YesNoDialog.YesButton);
+            MouseClick(run, game.YesNoDialog.YesButton);
             Assert.Equal(100 - info.ButcherCost, Count(game, GameData.Coin.BaseItem.Id));
             Assert.Equal(3, Count(game, Beef));
             Assert.DoesNotContain(cow, game.CurrentSimulation.Characters);
