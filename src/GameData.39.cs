@@ -322,12 +322,13 @@ public partial class GameData : MonoBehaviour
 
     /// <summary>
     /// Whether the day books the villager where others gather (a meeting, a festival, a funeral,
-    /// a wedding) for its hours now, or for its next ones when it has none now: it keeps to them
-    /// and takes up nothing else.
+    /// a wedding), or for a shop visit or a hobby, for its hours now, or for its next ones when it
+    /// has none now: it keeps to them and takes up nothing else.
     /// </summary>
     internal bool Booked(Character character, long time)
     {
-        return Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) && Gathering(GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2) != null;
+        ScheduleSlot hours = Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2 : null;
+        return Gathering(hours) != null || hours != null && (hours.Type == ScheduleSlotType.VISIT_STORE || hours.Type == ScheduleSlotType.HOBBY);
     }
 
     /// <summary>

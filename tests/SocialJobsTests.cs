@@ -778,6 +778,23 @@ public class SocialJobsTests
         });
     }
 
+    // At three on the first afternoon the villagers at the square (its shopkeepers, the doctors,
+    // the schoolchild) stand round its one spot, and keep their places over a second of frames
+    // (three).
+    [Fact]
+    public void TheVillagersStandingAtTheSquareKeepTheirPlaces()
+    {
+        Play((run, game) =>
+        {
+            FestivalJobsTests.RunToTimeOfDay(run, 15 * 3600);
+            WalkingScript[] standing = UnityEngine.Object.FindObjectsOfType<WalkingScript>().Where(w => w.Character.Location.First?.Name == "Square" && !w.Character.Location.Traveling).ToArray();
+            Vector3[] places = standing.Select(w => w.transform.position).ToArray();
+            run.RunFrames(3);
+            Assert.True(standing.Length > 2, standing.Length + " stand at the square");
+            Assert.All(standing.Zip(places), w => Assert.True(Vector3.Distance(w.First.transform.position, w.Second) < 0.001f, w.First.Character.FullName + " moved"));
+        });
+    }
+
     // E5: the farmhouse's chores go to the household: the adopted child, made Farmhand in the
     // family tab, is given the day's chore at the pasture. On mornings when it comes before her
     // shift, she is there at its time and stays there until her move out of it.
@@ -1055,8 +1072,10 @@ public class SocialJobsTests
         });
     }
 
-    // A villager whose work leaves part of the shop's hours free is booked at the Milliner's
-    // customer place in its opening hours, and walks in through its door to that place.
+    // A villager whose work leaves part of the shop's hours free (Hazel, whom the weekly program
+    // sets to mind her counter where her day's plan leaves her free) is booked at the Milliner's
+    // customer place in its opening hours, walks in through its door to that place, and still
+    // stands there halfway through her visit.
     [Fact]
     public void AVillagerVisitsTheMillinerInItsOpeningHours()
     {
@@ -1064,7 +1083,7 @@ public class SocialJobsTests
         {
             ShopHours.ShopHoursInfo milliner = game.ConfigData.ShopHours.All.Single(shop => shop.Name == "Milliner");
             ShopVisitSpot spot = Assert.Single(milliner.ShopVisitSpots);
-            Tuple<long, long, ScheduleSlot> visit = DayWith(run, 14, () => Coming(game, ScheduleSlotType.VISIT_STORE).FirstOrDefault());
+            Tuple<long, long, ScheduleSlot> visit = DayWith(run, 14, () => Coming(game, ScheduleSlotType.VISIT_STORE).FirstOrDefault(slot => slot.Item3.Character.FullName == "Hazel Moss"));
             Assert.Equal(spot.VisitScene, visit.Item3.Slot.Scene);
             Assert.Equal(spot.VisitLocation, visit.Item3.Slot.Location);
             ShopHoursFragment hours = Assert.Single(milliner.Fragments);
@@ -1072,6 +1091,9 @@ public class SocialJobsTests
             Assert.InRange(visit.Item2, hours.Start, hours.End);
 
             WaitThere(run, visit);
+            FestivalJobsTests.RunToTimeOfDay(run, (visit.Item1 + visit.Item2) / 2);
+            Assert.Equal(spot.VisitLocation, visit.Item3.Character.Location.First.Name);
+            Assert.False(visit.Item3.Character.Location.Traveling);
         });
     }
 

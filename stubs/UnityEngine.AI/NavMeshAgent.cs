@@ -18,6 +18,8 @@ namespace UnityEngine.AI
         private bool velocityWritten;
         private const float Radius = 0.5f;
         private Vector3 aside;
+        private float turn;
+        private static int enablings;
         private static readonly List<NavMeshAgent> enabledAgents = new List<NavMeshAgent>();
 
         public float speed { get; set; } = 3.5f;
@@ -173,32 +175,35 @@ namespace UnityEngine.AI
 
         // A standing agent within two radii of another that stands (both arrived at one spot, or were
         // placed there) steps straight away from it by half the overlap, as the other does, until they
-        // touch; from one spot each steps its own way, so a gathering stands round its spot. It stays
-        // within its radius of where it stopped, so it still stands where it was going.
+        // touch; from one spot each steps its own way (its own since it was enabled), so a gathering
+        // stands round its spot. It stays within its radius of where it stopped, so it still stands
+        // where it was going: one that has stepped as far as that stays where it is (a crowd may
+        // overlap a little).
         private void KeepApart()
         {
+            Vector3 moved = aside;
             foreach (NavMeshAgent other in enabledAgents)
             {
                 Vector3 apart = Position - other.Position;
                 apart.y = 0f;
                 if (other != this && !(other.walking && !other.isStopped) && other.currentVelocity == Vector3.zero && apart.magnitude < 2f * Radius - 0.01f)
                 {
-                    float turn = enabledAgents.IndexOf(this) * 2.4f;
                     Vector3 away = apart.magnitude > 0.01f ? apart.normalized : new Vector3(Mathf.Cos(turn), 0f, Mathf.Sin(turn));
-                    Vector3 moved = aside + away * (Radius - apart.magnitude / 2f);
-                    if (moved.magnitude > Radius - 0.01f)
-                    {
-                        moved = moved.normalized * (Radius - 0.01f);
-                    }
-                    transform.position += moved - aside;
-                    aside = moved;
+                    moved += away * (Radius - apart.magnitude / 2f);
                 }
             }
+            if (moved.magnitude > Radius - 0.01f)
+            {
+                moved = aside.magnitude < Radius - 0.02f ? moved.normalized * (Radius - 0.01f) : aside;
+            }
+            transform.position += moved - aside;
+            aside = moved;
         }
 
         private void OnEnable()
         {
             aside = Vector3.zero;
+            turn = enablings++ * 2.4f;
             enabledAgents.Add(this);
         }
 
