@@ -322,13 +322,15 @@ public partial class GameData : MonoBehaviour
 
     /// <summary>
     /// Whether the day books the villager where others gather (a meeting, a festival, a funeral,
-    /// a wedding), or for a shop visit or a hobby, for its hours now, or for its next ones when it
-    /// has none now: it keeps to them and takes up nothing else.
+    /// a wedding) for its hours now, or for its next ones when it has none now, or for a shop visit
+    /// or a hobby now: it keeps to them and takes up nothing else.
     /// </summary>
     internal bool Booked(Character character, long time)
     {
-        ScheduleSlot hours = Scheduler?.Schedule != null && Scheduler.Schedule.ContainsKey(character) ? GetCurrentSlot(character, time) ?? GetNextSlot(character, time).Item2 : null;
-        return Gathering(hours) != null || hours != null && (hours.Type == ScheduleSlotType.VISIT_STORE || hours.Type == ScheduleSlotType.HOBBY);
+        if (Scheduler?.Schedule == null || !Scheduler.Schedule.ContainsKey(character))
+            return false;
+        ScheduleSlot now = GetCurrentSlot(character, time);
+        return Gathering(now ?? GetNextSlot(character, time).Item2) != null || now != null && (now.Type == ScheduleSlotType.VISIT_STORE || now.Type == ScheduleSlotType.HOBBY);
     }
 
     /// <summary>
