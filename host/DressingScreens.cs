@@ -69,6 +69,9 @@ public static partial class Scenes
         Grid(-850f, -300f, 5, screen.Eyes.Concat(screen.Noses).ToArray());
         Grid(-850f, -400f, 9, screen.PronounsDropdown, screen.AgeDropdown, screen.FlipButton, screen.HumanButton, screen.GhostButton, screen.ChildButton, screen.ImportButton, screen.ExportButton, screen.MenuButton);
         ItemChooser(screen.ItemChooserContent, screen.ItemChooserClose);
+        // The open chooser's menu, over the screen's: its boxes are made as it opens, so it lists
+        // no part and leaves the selection where the d-pad takes it (its boxes, its close).
+        Selects(screen.ItemChooserTab.transform);
     }
 
     // The tailor's screen: the eight slots, the dyes, a tab for each housemate (with a portrait).

@@ -83,6 +83,28 @@ public class DressingJobsTests
                 PadMove(way);
             }
             Assert.Same(screen.Tabs[1].gameObject, EventSystem.current.currentSelectedGameObject);
+            // A on the hair box opens its chooser; right along the hair colours, the d-pad goes on
+            // to the chooser's boxes, the long hair worn and then the default hair, whose A wears
+            // it; right of the boxes, the chooser's close, whose A closes the chooser.
+            foreach (Vector2 way in new[] { Left, Down })
+            {
+                PadMove(way);
+            }
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.True(screen.ItemChooserTab.activeSelf);
+            Assert.Equal(LongHair, player.Cosmetics[CosmeticSlots.HAIR].Id);
+            foreach (Vector2 way in new[] { Down, Right, Right, Right, Right, Right, Right })
+            {
+                PadMove(way);
+            }
+            Assert.Same(screen.ItemChooserContent.transform, EventSystem.current.currentSelectedGameObject.transform.parent);
+            Assert.Equal(DefaultHair, EventSystem.current.currentSelectedGameObject.GetComponent<GenericItemBox>().BaseItem.Id);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.Equal(DefaultHair, player.Cosmetics[CosmeticSlots.HAIR].Id);
+            PadMove(Right);
+            Assert.Same(screen.ItemChooserClose.gameObject, EventSystem.current.currentSelectedGameObject);
+            InputSystem.PressControl("<Gamepad>/buttonSouth");
+            Assert.False(screen.ItemChooserTab.activeSelf);
 
             // Red default hair: the hair box shows the red ink.
             PickHair(screen, DefaultHair);
