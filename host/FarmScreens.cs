@@ -58,14 +58,19 @@ public static partial class Scenes
     }
 
     // The workbench's crafting screen and the magic book's (GameData.MagicScreen, the same
-    // prefab): one blueprint list ("All"), the blueprint row and the ingredient row prefabs. The
-    // book lists the blueprints of magic items, the workbench all others.
+    // prefab): one blueprint list ("All"), the blueprint row and the ingredient row prefabs (an
+    // ingredient's box shows its item's hover, its name beside it). The book lists the blueprints
+    // of magic items, the workbench all others.
     private static void BuildCraftingScreen(CraftingScreen screen)
     {
         screen.Tags = new[] { screen.name == nameof(GameData.MagicScreen) ? "Magic" : "!Magic" };
         screen.OptionLabels = new[] { new OptionLabel { Label = "All", Tags = string.Empty } };
         screen.BlueprintItemPrefab = PrefabView<BlueprintListItem>("BlueprintItem").gameObject;
-        screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource").gameObject;
+        screen.ResourcePrefab = PrefabView<ResourceTemplate>("Resource", resource =>
+        {
+            Hovering(resource.ItemBox);
+            resource.NameText.transform.localPosition = new Vector3(BoxSize, 0f, 0f);
+        }).gameObject;
         // The blueprints three to a row on the left, the list's dropdown above them; right of
         // them the result with Craft, and the ingredients it takes below.
         Grid(-800f, 400f, 1, screen.Dropdown);

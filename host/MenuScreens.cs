@@ -206,9 +206,16 @@ public static partial class Scenes
         }
         quit.transform.SetAsLastSibling();
         // The buttons lie in a column, over the menu's backdrop, and the mute control (where each
-        // one's left leads) left of them.
+        // one's left leads) left of them, at the screen's left edge clear of the options' pages: a
+        // button whose MuteButton switches the music off and on.
         menu.Background.transform.SetSiblingIndex(0);
-        menu.MuteMusic.transform.localPosition = new Vector3(-200f, 0f, 0f);
+        int muteIndex = menu.MuteMusic.transform.GetSiblingIndex();
+        Object.DestroyImmediate(menu.MuteMusic.gameObject);
+        Button mute = View<Button>("MuteMusic", menu.transform);
+        mute.onClick.AddListener(SceneObjects.Add<MuteButton>(mute.gameObject, m => m.MuteSymbol = View<Image>("MuteSymbol", mute.transform).gameObject).OnClick);
+        mute.transform.SetSiblingIndex(muteIndex);
+        mute.transform.localPosition = new Vector3(-850f, 0f, 0f);
+        menu.MuteMusic = mute;
         foreach (Transform button in menu.ButtonListParent)
         {
             button.localPosition = new Vector3(0f, 330f - 110f * button.GetSiblingIndex(), 0f);

@@ -132,8 +132,10 @@ public static partial class Scenes
         Menu(dialog, dialog.Perks[0].Button, dialog.Perks[1].Button, dialog.ConfirmButton);
     }
 
+    // The perk dialog: its two perk choices, over its backdrop (a click beside it closes it).
     private static void BuildSkillPerkDialog(SkillPerkDialog dialog)
     {
+        DialogBackdrop(dialog.BackgroundButton);
         dialog.Perks = PerkChoices(dialog.transform);
         dialog.Colors = new ColorBlock[2];
         Menu(dialog, dialog.Perks[0].Button, dialog.Perks[1].Button, dialog.YesButton);

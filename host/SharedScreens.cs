@@ -101,8 +101,17 @@ public static partial class Scenes
     // origin, a box apart), so that a move right from Yes selects No and a move left goes back.
     private static void BuildYesNoDialog(YesNoDialog dialog)
     {
+        DialogBackdrop(dialog.BackgroundButton);
         dialog.YesButton.transform.position = new Vector3(0f, BoxSize, 0f);
         dialog.NoButton.transform.position = new Vector3(BoxSize, BoxSize, 0f);
+    }
+
+    // A dialog's background button: the backdrop behind its text and buttons (its first child),
+    // reaching the screen's edges, so that a click beside the dialog presses it.
+    private static void DialogBackdrop(Button background)
+    {
+        background.transform.SetSiblingIndex(0);
+        background.image.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
     }
 
     // A tab's page: shown when its tab is opened.

@@ -429,11 +429,16 @@ public class FarmWorkJobsTests
             Give(run, Wood, 3);
             CraftingScreen screen = game.CraftingScreen;
 
-            // With the mouse alone: the crate's blueprint row, then Craft.
+            // With the mouse alone: the crate's blueprint row (the pointer on its ingredient's box
+            // shows the wood's hover), then Craft.
             Click(run, WorldObject(Workbench), () => screen.gameObject.activeSelf);
             BlueprintListItem crate = screen.BlueprintsContainer.GetComponentsInChildren<BlueprintListItem>().Single(item => item.ThisBlueprint.Id == 9530);
             MouseClick(run, crate);
             Assert.Equal(WoodenCrate, screen.ResultBox.BaseItem.Id);
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, screen.ResourcesContainer.GetComponentInChildren<ResourceTemplate>().ItemBox.transform.position));
+            run.RunFrames(1);
+            Assert.True(game.ItemInfoHover.gameObject.activeSelf);
+            Assert.Equal(Wood, game.ItemInfoHover.StaticItem.BaseItem.Id);
             MouseClick(run, screen.CraftButton);
             Assert.False(screen.gameObject.activeSelf);
             Assert.False(game.MenuOpen);

@@ -529,6 +529,27 @@ public class MenuAndTravelJobsTests
         }
     }
 
+    // On the title the mouse clicks the music switch left of the buttons: the music goes off, and
+    // a second click turns it on. In the title's options, on the audio page, Graphics clicked
+    // opens the graphics page.
+    [Fact]
+    public void TheMouseSwitchesTheMusicOnTheTitleAndOpensTheGraphicsPageFromItsAudioPage()
+    {
+        using (GameRun run = GameRun.TitleMenu())
+        {
+            Assert.True(MusicManager.Instance._on);
+            MouseClick(run, run.Menu.MuteMusic);
+            Assert.False(MusicManager.Instance._on);
+            MouseClick(run, run.Menu.MuteMusic);
+            Assert.True(MusicManager.Instance._on);
+            MouseClick(run, run.Menu.ButtonListParent.Cast<Transform>().Single(button => button.gameObject.name == "Options"));
+            MouseClick(run, run.Menu.OptionsMenu.TabButtons[2]);
+            MouseClick(run, run.Menu.OptionsMenu.Tabs[2].GetComponent<OptionsMenu>().ButtonListParent.Cast<Transform>().Single(button => button.gameObject.name == "Graphics"));
+            Assert.True(run.Menu.OptionsMenu.Tabs[1].activeInHierarchy);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // With the title's New Game selected by the pad (its first), the keyboard's down arrow moves
     // the selection to the next button.
     [Fact]

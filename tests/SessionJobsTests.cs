@@ -139,10 +139,16 @@ public class SessionJobsTests
             Assert.True(menu.gameObject.activeSelf);
             Assert.Equal(pausedAt, game.CurrentSimulation.CurrentTime.CurrentTime);
 
-            // Quit asks first; Esc closes the question as a click beside it does, and the pause
-            // menu stays with the clock stopped. Esc again closes the pause menu.
-            JobSteps.Press(menu.QuitButton);
+            // Quit (clicked) asks first; a click beside the question closes it as No, and so does
+            // Esc: the pause menu stays with the clock stopped. Esc again closes the pause menu.
+            JobSteps.MouseClick(run, menu.QuitButton);
             Assert.True(game.YesNoDialog.gameObject.activeSelf);
+            InputSystem.MovePointer(RectTransformUtility.WorldToScreenPoint(game.UICamera, game.YesNoDialog.DialogText.transform.position) + new Vector2(-400f, 0f));
+            InputSystem.PressControl("<Mouse>/leftButton");
+            run.RunFrames(1);
+            Assert.False(game.YesNoDialog.gameObject.activeSelf);
+            Assert.True(menu.gameObject.activeSelf);
+            JobSteps.Press(menu.QuitButton);
             InputSystem.PressControl("<Keyboard>/escape");
             run.RunFrames(1);
             Assert.False(game.YesNoDialog.gameObject.activeSelf);
