@@ -182,6 +182,10 @@ public static partial class Scenes
         box.SkillIndex = skill;
         box.PerkLevel = level;
         box.RectTransform = (RectTransform)box.transform;
+        // The box is its own button, so that a click on it (or A, while it is selected) reaches
+        // the box's own handlers too.
+        Object.DestroyImmediate(box.Button.gameObject);
+        box.Button = SceneObjects.Add<Button>(box.gameObject, button => button.image = SceneObjects.Add<Image>(box.gameObject));
         return box;
     }
 

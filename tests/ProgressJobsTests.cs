@@ -92,7 +92,7 @@ public class ProgressJobsTests
             // The family page's skills, opened with the pad (down from its tab through the
             // wardrobe, the belt and the lure's button below it to the skills button, right to the
             // calendar button and back, and A), show the social level; its first perk box, whose
-            // perk is still to be taken, opens the perk dialog with the same two perks, and the one
+            // perk is still to be taken, clicked, opens the perk dialog with the same two perks, and the one
             // picked is kept.
             UsePad(run);
             Press("<Keyboard>/f");
@@ -113,10 +113,10 @@ public class ProgressJobsTests
             Assert.True(family.SkillOverlay.activeSelf);
             SkillPageInfo social = family.SkillsPage.Infos.Single(info => info.SkillName == "Social");
             Assert.Equal(0.5f, social.SkillLevel.localScale.y);
-            social.Boxes[1].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            MouseClick(run, social.Boxes[1]);
             SkillPerkDialog dialog = game.SkillPerkDialog;
             Assert.False(dialog.gameObject.activeSelf);
-            social.Boxes[0].OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            MouseClick(run, social.Boxes[0]);
             Assert.True(dialog.gameObject.activeSelf);
             // With the pad, the first perk is selected; a move right goes to the second, which A
             // picks, and another to Yes, which A presses.
