@@ -380,6 +380,12 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                 // Old sprite handles are released before new ones are loaded, so SpriteHandles
                 // only ever holds the handles of the current item's layers.
                 ClearSprites();
+                foreach (var entry in MaterialHandles)
+                {
+                    Addressables.Release(entry.Item2);
+                    Destroy(entry.Item3);
+                }
+                MaterialHandles.Clear();
 
                 if (BaseContainsKey(baseItem, "Image", inkKey))
                 {
@@ -450,12 +456,12 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                             _oldMaterial.SetTexture(_oldMaterialSkinName, _oldMaterialBaseSkinTexture);
                         }
 
-                        if (_oldBackMaterial != null && _oldBackMaterialSkinName != string.Empty)
+                        if (_oldBackMaterial != null && !string.IsNullOrEmpty(_oldBackMaterialSkinName))
                         {
                             _oldBackMaterial.SetTexture(_oldBackMaterialSkinName, _oldBackMaterialBaseSkinTexture);
                         }
 
-                        if (_oldFrontMaterial != null && _oldFrontMaterialSkinName != string.Empty)
+                        if (_oldFrontMaterial != null && !string.IsNullOrEmpty(_oldFrontMaterialSkinName))
                         {
                             _oldFrontMaterial.SetTexture(_oldFrontMaterialSkinName, _oldFrontMaterialBaseSkinTexture);
                         }
@@ -465,16 +471,16 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                         var tex = LoadTexture(skin.Values["CosmeticSkin"]);
                         if (tex != null)
                         {
-                            if (_oldMaterial != null && _oldMaterialSkinName != string.Empty)
+                            if (_oldMaterial != null && !string.IsNullOrEmpty(_oldMaterialSkinName))
                             {
                                 _oldMaterial.SetTexture(_oldMaterialSkinName, tex);
                             }
-                            if (_oldBackMaterial != null && _oldBackMaterialSkinName != string.Empty)
+                            if (_oldBackMaterial != null && !string.IsNullOrEmpty(_oldBackMaterialSkinName))
                             {
                                 _oldBackMaterial.SetTexture(_oldBackMaterialSkinName, tex);
                             }
                                 
-                            if (_oldFrontMaterial != null && _oldFrontMaterialSkinName != string.Empty)
+                            if (_oldFrontMaterial != null && !string.IsNullOrEmpty(_oldFrontMaterialSkinName))
                             {
                                 _oldFrontMaterial.SetTexture(_oldFrontMaterialSkinName, tex);
                             }
@@ -551,6 +557,10 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
         {
             // Handles are keyed by the loaded texture, so loading the same texture again replaces
             // the stored handle rather than adding another.
+            if (TextureHandles.TryGetValue(handle.Result, out var oldHandle))
+            {
+                Addressables.Release(oldHandle);
+            }
             TextureHandles[handle.Result] = handle;
             return handle.Result;
         }
@@ -621,8 +631,8 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                     if (materialHandle.Status == AsyncOperationStatus.Succeeded)
                     {
                         // The material is instantiated so skin and mask textures set here change
-                        // only this slot. The copy is destroyed and the loaded asset released in
-                        // OnDestroy.
+                        // only this slot. The copy is destroyed and the loaded asset released on
+                        // the next rebuild or in OnDestroy.
                         imageMaterial = Instantiate(materialHandle.Result);
                         image.material = imageMaterial;
 
@@ -644,7 +654,7 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                             // The material's default skin texture is saved under the skin property
                             // name so it can be restored when the player removes their skin
                             // cosmetic.
-                            oldBaseSkinTexture = imageMaterial.GetTexture(baseItem.Values[imageSkinKey]);
+                            oldBaseSkinTexture = imageMaterial.GetTexture(BaseValue(baseItem, imageSkinKey, inkKey));
                             oldSkinName = BaseValue(baseItem, imageSkinKey, inkKey);
 
                             if (GameData.Instance && GameData.Instance.PlayerCharacter.Cosmetics.ContainsKey(CosmeticSlots.SKIN))
@@ -674,6 +684,10 @@ public abstract class AbstractItemBox : MonoBehaviour, IPointerClickHandler, IEv
                                 if (texHandle.Status == AsyncOperationStatus.Succeeded)
                                 {
                                     imageMaterial.SetTexture(BaseValue(baseItem, imageAltTexNamesPrefix, inkKey), texHandle.Result);
+                                    if (Texture3DHandles.TryGetValue(texHandle.Result, out var oldTexHandle))
+                                    {
+                                        Addressables.Release(oldTexHandle);
+                                    }
                                     Texture3DHandles[texHandle.Result] = texHandle;
                                 }
                                 else
