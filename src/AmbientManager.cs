@@ -71,6 +71,11 @@ public class AmbientManager : MonoBehaviour
 		FarmSceneManager.PlayerConfigChanged += FarmSceneManager_ConfigLoaded;
 	}
 
+	void OnDestroy()
+	{
+		FarmSceneManager.PlayerConfigChanged -= FarmSceneManager_ConfigLoaded;
+	}
+
     private void FarmSceneManager_ConfigLoaded(object sender, EventArgs e)
     {
 		var audioSettings = FarmSceneManager.PlayerConfig;
@@ -494,7 +499,7 @@ public class AmbientManager : MonoBehaviour
 											float newVol = details.Key.Volume;
 											if (details.Value.FadeTime > 0)
 											{
-												details.Value.FadeTime = Mathf.Clamp(details.Value.FadeTime + Time.unscaledDeltaTime, 0, details.Key.FadeTime);
+												details.Value.FadeTime = Mathf.Clamp(details.Value.FadeTime, 0, details.Key.FadeTime);
 												// The curve runs from 1 down to 0 as the fade
 												// advances. With FadeTime 5 and 2.5 s elapsed, it
 												// evaluates Curve(0.5).
@@ -565,7 +570,12 @@ public class AmbientManager : MonoBehaviour
                                         {
 											if(details.Key.PlayOncePerDay)
                                             {
-												lastDay[index] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400;
+												int dayIndex = Array.IndexOf(Channels[q].Infos, details.Key);
+												if (lastDay == null || lastDay.Length <= dayIndex)
+												{
+													Array.Resize(ref lastDay, dayIndex + 1);
+												}
+												lastDay[dayIndex] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400;
  											}
 											if (removeTracks == null)
 											{
