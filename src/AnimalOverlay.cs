@@ -62,6 +62,17 @@ public class AnimalOverlay : MonoBehaviour
 		GameData.Instance.CloseAnimalOverlay();
 	}
 
+	private void OnNameValueChanged(string value)
+	{
+		// Empty text is ignored so clearing the field never blanks the name, and the token is
+		// cleared so the typed name replaces the localized one.
+		if (!string.IsNullOrEmpty(value) && _animal != null && _animal.DisplayFirstName != value)
+		{
+			_animal.FirstNameToken = string.Empty;
+			_animal.SetFirstName(value);
+		}
+	}
+
 	#endregion
 
 	//=================================================
@@ -72,18 +83,9 @@ public class AnimalOverlay : MonoBehaviour
 		_animal = c;
 		NameInput.text = c.DisplayFirstName;
 		NameInput.interactable = true;
-		// A listener is added on every call, so repeated calls stack handlers; each one writes to
-		// whatever _animal is at that moment.
-		NameInput.onValueChanged.AddListener((value) =>
-		{
-			// Empty text is ignored so clearing the field never blanks the name, and the token is
-			// cleared so the typed name replaces the localized one.
-			if (!string.IsNullOrEmpty(value) && _animal != null && _animal.DisplayFirstName != value)
-			{
-				_animal.FirstNameToken = string.Empty;
-				_animal.SetFirstName(value);
-			}
-		});
+		// The same handler is registered once; it writes to whatever _animal is at that moment.
+		NameInput.onValueChanged.RemoveListener(OnNameValueChanged);
+		NameInput.onValueChanged.AddListener(OnNameValueChanged);
 		CoinValue.text = Shop.SellPrice(new ItemOrAnimal(c)).ToString();
 		var a = GameData.Instance.AnimalTypeToInfo[c.Type];
 		// Love picks the star: below LoveSilver is index 0, below LoveGold is 1, anything else is

@@ -79,6 +79,11 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            listeners.Remove(call);
+        }
+
         public void Invoke(T0 arg0)
         {
             foreach (Delegate call in listeners.ToArray())
