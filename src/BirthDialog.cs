@@ -83,6 +83,7 @@ public class BirthDialog : MonoBehaviour
 		if (_texture3DHandle != null)
 		{
 			Addressables.Release(_texture3DHandle.Value);
+			_texture3DHandle = null;
 		}
 		// Without a CosmeticSkin entry, or if its load fails, DefaultSkinTone is used.
 		if (c.Cosmetics.ContainsKey(CosmeticSlots.SKIN) && c.Cosmetics[CosmeticSlots.SKIN].Values.ContainsKey("CosmeticSkin"))
@@ -99,8 +100,12 @@ public class BirthDialog : MonoBehaviour
 			}
 		}
 		
-		newMaterial.SetTexture("_Mask", BabyMask);
-		newMaterial.SetTexture("_Palette", skinTexture);
+		// Without the material the baby is shown untinted.
+		if (newMaterial != null)
+		{
+			newMaterial.SetTexture("_Mask", BabyMask);
+			newMaterial.SetTexture("_Palette", skinTexture);
+		}
 		BabyImage.material = newMaterial;
 		BabyImage.color = Color.white;
 	}
