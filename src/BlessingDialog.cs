@@ -62,12 +62,13 @@ public class BlessingDialog : MonoBehaviour
         }
 
         System.Random r = GameData.Instance.r;
-        // Cards and options are taken in order by index, so at least three options and three cards
-        // are needed.
+        // Cards are filled in order and options are drawn at random without repeats, so at least
+        // three options and three cards are needed.
         for (int i = 0; i < 3; i++)
         {
             var rInt = GameData.Instance.r.Next(options.Count);
-            var opt = options[i];
+            var opt = options[rInt];
+            options.RemoveAt(rInt);
             Cards[i].Text.text = GameData.GetLocalizedString(opt.Description, StringTableId.BLESSINGS);
             Cards[i].Id = opt.Id;
             if (opt.Curse)

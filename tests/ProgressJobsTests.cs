@@ -347,8 +347,7 @@ public class ProgressJobsTests
             BlessingDialog blessings = game.BlessingDialog;
             Assert.True(blessings.gameObject.activeSelf);
             run.RunFrames(1);
-            Assert.Equal("Harvest: a blessing on the harvest.", blessings.Cards[1].Text.text);
-            Press(blessings.Cards[1].Button);
+            Press(blessings.Cards.Single(card => card.Text.text == "Harvest: a blessing on the harvest.").Button);
             Assert.False(blessings.gameObject.activeSelf);
             Assert.Equal(21, game.GetBlessing(2).Duration);
             Assert.Equal(1.5f, game.GetBlessingMultiplier(2));
