@@ -91,8 +91,8 @@ public class BlueprintInfoHover : MonoBehaviour
             for (int q = 0; q < Blueprint.IngredientIdAndAmounts.Count && q < IngredientBoxes.Length; q++)
             {
                 BaseItem ingredient = BaseItem.AllItemsById[Blueprint.IngredientIdAndAmounts[q].Item1];
-                // Only the first matching inventory entry is counted. With stacks of 3 and 2, the
-                // tooltip shows 3.
+                // All matching inventory entries are counted. With stacks of 3 and 2, the
+                // tooltip shows 5.
                 var me = GameData.Instance.PlayerCharacter.Inventory.Where((item) => item.Key.BaseItem == ingredient).ToArray();
 
                 Children[q].SetActive(true);
@@ -102,9 +102,9 @@ public class BlueprintInfoHover : MonoBehaviour
                 IngredientBoxes[q].StaticItem = new StaticItem(ingredient);
 
                 // For example, "3 / 5" with the quantity text shown in NeedMoreTextColor.
-                IngredientQuantities[q].text = $"{(me.Length == 0 ? 0 : me[0].Value)} / {Blueprint.IngredientIdAndAmounts[q].Item2}";
+                IngredientQuantities[q].text = $"{me.Sum((item) => item.Value)} / {Blueprint.IngredientIdAndAmounts[q].Item2}";
 
-                if ((me.Length == 0 ? 0 : me[0].Value) >= Blueprint.IngredientIdAndAmounts[q].Item2)
+                if (me.Sum((item) => item.Value) >= Blueprint.IngredientIdAndAmounts[q].Item2)
                 {
                     IngredientBoxes[q].QuantityText.color = HaveEnoughTextColor;
                 }

@@ -88,7 +88,7 @@ public class RecipeInfoHover : MonoBehaviour
             for (int i = 0; i < Recipe.IngredientIds.Count && i < IngredientBoxes.Length; ++i)
             {
                 var ingredient = BaseItem.AllItemsById[Recipe.IngredientIds[i]];
-                // Only the first matching inventory stack is counted for the quantity shown.
+                // All matching inventory stacks are counted for the quantity shown.
                 var items = GameData.Instance.PlayerCharacter.Inventory.Where(item => item.Key.BaseItem == ingredient).ToArray();
 
                 IngredientBoxes[i].gameObject.SetActive(true);
@@ -97,7 +97,7 @@ public class RecipeInfoHover : MonoBehaviour
                 IngredientNames[i].text = ingredient.GetDisplayName();
 
                 IngredientBoxes[i].StaticItem = new StaticItem(ingredient);
-                IngredientBoxes[i].QuantityText.text = items.Length > 0 ? items[0].Value.ToString() : string.Empty;
+                IngredientBoxes[i].QuantityText.text = items.Length > 0 ? items.Sum(item => item.Value).ToString() : string.Empty;
                 IngredientBoxes[i].ThisButton.interactable = items.Length > 0;
                 // Half-transparent icon marks an ingredient the player lacks.
                 IngredientBoxes[i].ItemImage.color = items.Length > 0 ? Color.white : new Color(1, 1, 1, 0.5f);
