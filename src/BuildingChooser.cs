@@ -141,6 +141,7 @@ public class BuildingChooser : MonoBehaviour
             if (!string.IsNullOrEmpty(value))
             {
                 GameData.Instance.BuildingInfos[panelAndData.Entity].Name = value;
+                GameData.Instance.BuildingInfos[panelAndData.Entity].IsStringId = false;
             }
         });
 

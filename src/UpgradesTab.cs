@@ -273,6 +273,7 @@ public class UpgradesTab : MonoBehaviour
 				if (!string.IsNullOrEmpty(value))
 				{
 					GameData.Instance.BuildingInfos[panelAndData.Entity].Name = value;
+					GameData.Instance.BuildingInfos[panelAndData.Entity].IsStringId = false;
 				}
 			});
 			// When editing ends, the typed text replaces the stored name. IsStringId is also
