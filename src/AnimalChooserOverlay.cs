@@ -142,7 +142,7 @@ public class AnimalChooserOverlay : MonoBehaviour
                     {
                         panel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_YOUNG"));
                     }
-                    else if (info.OldAge > 0 && character.GetStat("Age") < (int)info.OldAge * 86400)
+                    else if (info.OldAge <= 0 || character.GetStat("Age") < (int)info.OldAge * 86400)
                     {
                         panel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_ADULT"));
                     }

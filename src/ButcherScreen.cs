@@ -211,7 +211,7 @@ public class ButcherScreen : MonoBehaviour
                             {
                                 animalPanel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_YOUNG"));
                             }
-                            else if (animalInfo.OldAge > 0 && house.GetStat("Age") < animalInfo.OldAge * 86400)
+                            else if (animalInfo.OldAge <= 0 || house.GetStat("Age") < animalInfo.OldAge * 86400)
                             {
                                 animalPanel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_ADULT"));
                             }

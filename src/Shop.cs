@@ -1121,7 +1121,7 @@ public class Shop : MonoBehaviour
                 return animalInfo.ChildCost;
             }
 
-            if (itemOrAnimal.Animal.GetStat("Age") < animalInfo.OldAge * 24 * 60 * 60)
+            if (animalInfo.OldAge <= 0 || itemOrAnimal.Animal.GetStat("Age") < animalInfo.OldAge * 24 * 60 * 60)
             {
                 return animalInfo.AdultCost;
             }
