@@ -111,10 +111,10 @@ public class CameraMagnet : MonoBehaviour
                             //Calculate where its
                             Vector3 newClampedLocalPos;
                             // The axis nearest its face is chosen so the push is the shortest; for
-                            // a 10-wide zone at 0.4 out, the distance is 6.
-                            var xDist = (1 - Mathf.Abs(distOutOfScale.x)) * zone.transform.localScale.x;
-                            var yDist = (1 - Mathf.Abs(distOutOfScale.y)) * zone.transform.localScale.y;
-                            var zDist = (1 - Mathf.Abs(distOutOfScale.z)) * zone.transform.localScale.z;
+                            // a 10-wide zone at 0.4 out, the distance is 1.
+                            var xDist = (0.5f - Mathf.Abs(distOutOfScale.x)) * zone.transform.localScale.x;
+                            var yDist = (0.5f - Mathf.Abs(distOutOfScale.y)) * zone.transform.localScale.y;
+                            var zDist = (0.5f - Mathf.Abs(distOutOfScale.z)) * zone.transform.localScale.z;
                             if (xDist < yDist && xDist < zDist)
                             {
                                 //Clamp x
