@@ -71,9 +71,9 @@ public class ChangeTextureToHouseStatus : MonoBehaviour
                     GameData.Instance.CurrentSimulation.EntitiesById[_cachedEntity].EntityState.Status[PlotName]];
                 // The material is reloaded only when the item's material path changes, so each
                 // path is loaded once.
-                if (item.Values["Material"] != _old)
+                if (item.Values[string.IsNullOrEmpty(Key) ? "Material" : Key] != _old)
                 {
-                    _old = item.Values["Material"];
+                    _old = item.Values[string.IsNullOrEmpty(Key) ? "Material" : Key];
                     // The renderer drops the material before the old handle is released, so it
                     // never points at a released asset.
                     Renderer.material = null;
