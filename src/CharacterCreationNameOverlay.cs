@@ -217,7 +217,7 @@ public class CharacterCreationNameOverlay : MonoBehaviour
 
     void OnLastNameChange(string name)
     {
-        if (!string.IsNullOrEmpty(_lastNameToken) && LastName.text != GameData.GetLocalizedString(_lastNameToken, StringTableId.LAST_NAMES))
+        if (!string.IsNullOrEmpty(_lastNameToken) && LastName.text != GameData.GetLocalizedString(_lastNameToken, _lastNameTable))
             _lastNameToken = string.Empty;
         ValidateInput();
     }
