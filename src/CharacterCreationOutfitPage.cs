@@ -158,6 +158,10 @@ public class CharacterCreationOutfitPage : CharacterCreationPage
 
 		// Every outfit preview is redrawn in the chosen dye, not just the worn one.
 		for (int j = 0; j < Outfits.Length; j++) {
+			if (!BaseItem.AllItemsById.ContainsKey(Outfits[j].OutfitId)) {
+				continue;
+			}
+
 			Dictionary<string, long> extraValues = new Dictionary<string, long>();
 			extraValues["Dye"] = GameData.InkToItem[dyes[index].Dye].Id;
 			BaseItem baseItem = BaseItem.AllItemsById[Outfits[j].OutfitId];
