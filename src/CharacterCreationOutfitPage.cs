@@ -89,7 +89,7 @@ public class CharacterCreationOutfitPage : CharacterCreationPage
 
 	public void UpdateSelectedOutfit() {
 		for (int i = 0; i < Outfits.Length; i++) {
-			if (GameData.Instance.PlayerCharacter.Cosmetics[CosmeticSlots.CLOTHES] == Outfits[i].ItemBox.StaticItem.BaseItem) {
+			if (Outfits[i].ItemBox.StaticItem != null && GameData.Instance.PlayerCharacter.Cosmetics[CosmeticSlots.CLOTHES] == Outfits[i].ItemBox.StaticItem.BaseItem) {
 				Outfits[i].ItemBox.State = TradeItemBoxState.ACTIVE;
 			}
 			else {

@@ -97,7 +97,7 @@ public class CharacterCreationShoePage : CharacterCreationPage
 
 	public void UpdateSelectedShoe() {
 		for (int i = 0; i < Shoes.Length; i++) {
-			if (GameData.Instance.PlayerCharacter.Cosmetics[CosmeticSlots.SHOES] == Shoes[i].ItemBox.StaticItem.BaseItem) {
+			if (Shoes[i].ItemBox.StaticItem != null && GameData.Instance.PlayerCharacter.Cosmetics[CosmeticSlots.SHOES] == Shoes[i].ItemBox.StaticItem.BaseItem) {
 				Shoes[i].ItemBox.State = TradeItemBoxState.ACTIVE;
 			}
 			else {
