@@ -68,7 +68,7 @@ public class CharacterInfoHover : MonoBehaviour
             WaitTime += Time.unscaledDeltaTime;
             // The panel stays hidden until the hover has lasted longer than ItemInfoWaitTime;
             // unscaled time keeps the delay working while the game is paused or time-scaled.
-            if (WaitTime > GameData.Instance.ItemInfoWaitTime)
+            if (GameData.Instance != null && WaitTime > GameData.Instance.ItemInfoWaitTime)
             {
                 Child.SetActive(true);
             }
@@ -102,7 +102,7 @@ public class CharacterInfoHover : MonoBehaviour
             }
 
             WaitTime += Time.unscaledDeltaTime;
-            if (WaitTime > GameData.Instance.ItemInfoWaitTime)
+            if (GameData.Instance != null && WaitTime > GameData.Instance.ItemInfoWaitTime)
             {
                 Child.SetActive(true);
             }
@@ -141,7 +141,7 @@ public class CharacterInfoHover : MonoBehaviour
 
                 AgeFill.localScale = new Vector3(ageRat, 1, 1);
 
-                AgeBar.SetActive(GameData.Instance.AgingMode != AgingMode.OFF);
+                AgeBar.SetActive(GameData.Instance != null && GameData.Instance.AgingMode != AgingMode.OFF);
             }
             else if (CurrentCharacter.IsKid())
             {
@@ -150,7 +150,7 @@ public class CharacterInfoHover : MonoBehaviour
 
                 AgeFill.localScale = new Vector3(ageRat, 1, 1);
 
-                AgeBar.SetActive(GameData.Instance.AgingMode != AgingMode.OFF);
+                AgeBar.SetActive(GameData.Instance != null && GameData.Instance.AgingMode != AgingMode.OFF);
             }
             else if (CurrentCharacter.IsAdult())
             {
@@ -159,7 +159,7 @@ public class CharacterInfoHover : MonoBehaviour
 
                 AgeFill.localScale = new Vector3(ageRat, 1, 1);
 
-                AgeBar.SetActive(GameData.Instance.AgingMode != AgingMode.OFF);
+                AgeBar.SetActive(GameData.Instance != null && GameData.Instance.AgingMode != AgingMode.OFF);
             }
             else if (CurrentCharacter.IsElder())
             {
@@ -171,7 +171,7 @@ public class CharacterInfoHover : MonoBehaviour
             AgeGroup.text = ageGroup;
 
             // Retired counts as having no job, so its title is not shown.
-            if (GameData.Instance.Professions.ContainsKey(CurrentCharacter) && GameData.Instance.Professions[CurrentCharacter] != GameData.Instance.Retired)
+            if (GameData.Instance != null && GameData.Instance.Professions.ContainsKey(CurrentCharacter) && GameData.Instance.Professions[CurrentCharacter] != GameData.Instance.Retired)
             {
                 // Falls back to the asset name when no localisable profession name is set.
                 Profession.text = string.IsNullOrWhiteSpace(GameData.Instance.Professions[CurrentCharacter].ProfessionName) ? GameData.Instance.Professions[CurrentCharacter].name : GameData.GetLocalizedProfession(GameData.Instance.Professions[CurrentCharacter].ProfessionName, CurrentCharacter.Gender);
