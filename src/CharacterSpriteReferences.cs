@@ -272,6 +272,18 @@ public class CharacterSpriteReferences : MonoBehaviour
         }
     }
 
+    private static void TrackHandle<T>(Dictionary<T, AsyncOperationHandle<T>> handles, AsyncOperationHandle<T> handle)
+    {
+        if (handles.ContainsKey(handle.Result))
+        {
+            Addressables.Release(handle);
+        }
+        else
+        {
+            handles[handle.Result] = handle;
+        }
+    }
+
     public void UpdateWithCosmetics(Dictionary<CosmeticSlots, BaseItem> newCosmetics, Dictionary<CosmeticSlots, InkType> newInks, bool forceUpdate = false)
     {
         // Switching ghost state must rebuild materials because every material path carries a
@@ -528,7 +540,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                 var skinHandle = LoadResource<Texture3D>(sprites["CosmeticSkin"].Item1);
                 if (skinHandle.Status == AsyncOperationStatus.Succeeded)
                 {
-                    Texture3DHandles[skinHandle.Result] = skinHandle;
+                    TrackHandle(Texture3DHandles, skinHandle);
                     SkinTone = skinHandle.Result;
                 }
                 else
@@ -569,7 +581,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         var matHandle = LoadResource<Material>(matTemp + unlitSuffix + ghostSuffix + skinEffectSuffix + ".mat");
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
-                            MaterialHandles[matHandle.Result] = matHandle;
+                            TrackHandle(MaterialHandles, matHandle);
                             kvp.Value.material = matHandle.Result;
 
                             var property = _propertiesByRender[kvp.Value];
@@ -657,7 +669,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                                     {
                                         property.SetTexture(sprites[alt0TexKey].Item1, texHandle.Result);
                                         _currentTexture[kvp.Value][sprites[alt0TexKey].Item1] = texHandle.Result;
-                                        Texture3DHandles[texHandle.Result] = texHandle;
+                                        TrackHandle(Texture3DHandles, texHandle);
                                     }
                                     else
                                     {
@@ -699,7 +711,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
                             kvp.Value.material = matHandle.Result;
-                            MaterialHandles[matHandle.Result] = matHandle;
+                            TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -743,7 +755,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
                             kvp.Value.material = matHandle.Result;
-                            MaterialHandles[matHandle.Result] = matHandle;
+                            TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -888,7 +900,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                                 var skinHandle = CharacterSpriteReferencesFlat.LoadResource<Texture3D>(baby.Cosmetics[CosmeticSlots.SKIN].Values["CosmeticSkin"]);
                                 if (skinHandle.Status == AsyncOperationStatus.Succeeded)
                                 {
-                                    Texture3DHandles[skinHandle.Result] = skinHandle;
+                                    TrackHandle(Texture3DHandles, skinHandle);
                                     skin = skinHandle.Result;
                                 }
                                 else
@@ -919,7 +931,7 @@ public class CharacterSpriteReferences : MonoBehaviour
 
                             if (matHandle.Status == AsyncOperationStatus.Succeeded)
                             {
-                                MaterialHandles[matHandle.Result] = matHandle;
+                                TrackHandle(MaterialHandles, matHandle);
                             }
                             else
                             {
@@ -948,7 +960,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         {
                             _renderersByName["FrontHeld"].material = matHandle.Result;
                             _renderersByName["BackHeld"].material = matHandle.Result;
-                            MaterialHandles[matHandle.Result] = matHandle;
+                            TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -1125,9 +1137,9 @@ public class CharacterSpriteReferences : MonoBehaviour
         var texHandle = LoadResource<Texture>(path);
         if (texHandle.Status == AsyncOperationStatus.Succeeded)
         {
-            // Keyed by the loaded asset: reloading the same asset overwrites the earlier handle,
-            // which is then never released in OnDestroy.
-            TextureHandles[texHandle.Result] = texHandle;
+            // Keyed by the loaded asset: reloading the same asset releases the new handle and
+            // keeps the earlier one for OnDestroy.
+            TrackHandle(TextureHandles, texHandle);
             return texHandle.Result;
         }
         else
@@ -1226,7 +1238,7 @@ public class CharacterSpriteReferences : MonoBehaviour
             // for release; one without a handle is already held elsewhere.
             if (tuple.Item2.Value.Status == AsyncOperationStatus.Succeeded)
             {
-                SpriteHandles[tuple.Item2.Value.Result] = tuple.Item2.Value;
+                TrackHandle(SpriteHandles, tuple.Item2.Value);
                 return tuple.Item2.Value.Result;
             }
             else

@@ -188,6 +188,29 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
         return s.Substring(0, s.Length - ".mat".Length);
     }
 
+    private static void TrackHandle<T>(Dictionary<T, AsyncOperationHandle<T>> handles, AsyncOperationHandle<T> handle)
+    {
+        if (handles.ContainsKey(handle.Result))
+        {
+            Addressables.Release(handle);
+        }
+        else
+        {
+            handles[handle.Result] = handle;
+        }
+    }
+
+    private void ReleaseMaterial(Material copy)
+    {
+        var entry = MaterialHandles.Find(t => t.Item3 == copy);
+        if (entry != null)
+        {
+            MaterialHandles.Remove(entry);
+            Addressables.Release(entry.Item2);
+            Destroy(entry.Item3);
+        }
+    }
+
     /// <summary>
     /// Prefers the shared GameData texture cache. Otherwise the texture is loaded synchronously and
     /// its handle kept until destroy. Returns null on failure.
@@ -201,7 +224,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
         AsyncOperationHandle<Texture> handle = LoadResource<Texture>(path);
         if (handle.Status == AsyncOperationStatus.Succeeded)
         {
-            TextureHandles[handle.Result] = handle;
+            TrackHandle(TextureHandles, handle);
             return handle.Result;
         }
         else
@@ -299,6 +322,10 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                 // mention then stay at their default art.
                 foreach (var kvp in _defaultSprites)
                 {
+                    if (kvp.Key.sprite == null && !kvp.Key.enabled && kvp.Value != null)
+                    {
+                        kvp.Key.enabled = true;
+                    }
                     kvp.Key.sprite = kvp.Value;
                 }
 
@@ -308,6 +335,16 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                 _oldInks = new Dictionary<CosmeticSlots, InkType>();
                 foreach (var slot in BaseItem.CosmeticNames.Keys)
                 {
+                    // Only worn items are recorded for change detection, never default
+                    // clothing.
+                    if (Character.Cosmetics.ContainsKey(slot))
+                    {
+                        _oldCosmetics[slot] = Character.Cosmetics[slot];
+                    }
+                    if (Character.CosmeticInks.ContainsKey(slot))
+                    {
+                        _oldInks[slot] = Character.CosmeticInks[slot];
+                    }
                     if (NoHat && slot == CosmeticSlots.HAT)
                     {
                         continue;
@@ -315,19 +352,13 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                     BaseItem item = null;
                     if (cosmetics.ContainsKey(slot))
                     {
-                        // Only worn items are recorded for change detection, never default
-                        // clothing.
-                        item = _oldCosmetics[slot] = cosmetics[slot];
+                        item = cosmetics[slot];
                     }
                     else if (GameData.DefaultClothing != null && GameData.DefaultClothing.ContainsKey(slot))
                     {
                         item = GameData.DefaultClothing[slot];
                     }
 
-                    if (Character.CosmeticInks.ContainsKey(slot))
-                    {
-                        _oldInks[slot] = Character.CosmeticInks[slot];
-                    }
                     if (item != null)
                     {
                         foreach (var kvp in item.Values.Where(kvp => kvp.Key.StartsWith("Cosmetic")))
@@ -418,7 +449,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                     var handle = LoadResource<Texture3D>(data["CosmeticSkin"].Item1);
                     if (handle.Status == AsyncOperationStatus.Succeeded)
                     {
-                        Texture3DHandles[handle.Result] = handle;
+                        TrackHandle(Texture3DHandles, handle);
                         SkinTone = handle.Result;
                     }
                     else
@@ -447,7 +478,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                             {
                                 // Each image gets its own material instance, so per-layer textures
                                 // and grayscale don't leak between layers. The instance is
-                                // destroyed in OnDestroy.
+                                // destroyed when the layer is rebuilt or in OnDestroy.
                                 material = new Material(handle.Result);
                                 MaterialHandles.Add(new Tuple<Material, AsyncOperationHandle<Material>, Material>(handle.Result, handle, material));
                             }
@@ -518,7 +549,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
                                     if (handle.Status == AsyncOperationStatus.Succeeded)
                                     {
                                         material.SetTexture(data[alt0TextureKey].Item1, handle.Result);
-                                        Texture3DHandles[handle.Result] = handle;
+                                        TrackHandle(Texture3DHandles, handle);
                                     }
                                     else
                                     {
@@ -533,6 +564,10 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
 
                             material.SetFloat("_Grayscale", needsDesaturation ? 1 : 0);
 
+                            if (_imageMaterials.ContainsKey(kvp.Value))
+                            {
+                                ReleaseMaterial(_imageMaterials[kvp.Value]);
+                            }
                             _imageMaterials[kvp.Value] = material;
                             kvp.Value.material = material;
                         }
@@ -641,7 +676,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
             }
             if (result.Item2.Value.Status == AsyncOperationStatus.Succeeded)
             {
-                SpriteHandles[result.Item2.Value.Result] = result.Item2.Value;
+                TrackHandle(SpriteHandles, result.Item2.Value);
                 return result.Item2.Value.Result;
             }
             else
