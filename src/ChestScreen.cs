@@ -434,6 +434,10 @@ public class ChestScreen : MonoBehaviour, ICancelHandler
         {
             foreach (var kvp in ChestEntity.EntityState.Inventory)
             {
+                if (kvp.Value == null || kvp.Value.Count == 0)
+                {
+                    continue;
+                }
                 var o = Instantiate(ItemButtonPrefab, BuyableItems.transform);
 
                 var itemBox = o.GetComponent<ItemBox>();
