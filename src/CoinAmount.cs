@@ -38,8 +38,9 @@ public class CoinAmount : MonoBehaviour
         }
         else
         {
-            // With no coin entry this is set every frame and the cached amount stays as it was.
+            // With no coin entry this is set every frame and the cached amount is reset to match.
             _text.text = "0";
+            _oldCoin = 0;
         }
     }
 }
