@@ -293,7 +293,7 @@ public class CollectionOverlay : MonoBehaviour, ICancelHandler
 
     /// <summary>
     /// Builds explicit gamepad links: category buttons in a row, then the dropdown, then the grid.
-    /// This reads _boxes[0], so an empty category would throw here.
+    /// An empty category leaves the links down into the grid empty.
     /// </summary>
     private void UpdateNavigation()
     {
@@ -306,7 +306,7 @@ public class CollectionOverlay : MonoBehaviour, ICancelHandler
             cat.Button.navigation = new Navigation()
             {
                 mode = Navigation.Mode.Explicit,
-                selectOnDown = Dropdown.gameObject.activeInHierarchy ? Dropdown : _boxes[0].ThisButton,
+                selectOnDown = Dropdown.gameObject.activeInHierarchy ? Dropdown : (_boxes.Count > 0 ? _boxes[0].ThisButton : null),
                 selectOnLeft = i == 0 ? null : CategoryInfo[i-1].Button,
                 selectOnRight = i + 1 < CategoryInfo.Length ? CategoryInfo[i+1].Button : null,
             };
@@ -318,7 +318,7 @@ public class CollectionOverlay : MonoBehaviour, ICancelHandler
         {
             mode = Navigation.Mode.Explicit,
             selectOnUp = CategoryInfo[_category].Button,
-            selectOnDown = _boxes[0].ThisButton,
+            selectOnDown = _boxes.Count > 0 ? _boxes[0].ThisButton : null,
         };
 
         for (int i = 0; i < _boxes.Count; i++)
