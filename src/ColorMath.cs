@@ -109,9 +109,9 @@ public class ColorMath
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static double ReverseGammaCorrection (double u)
     {
-        // Expects input in the 0..100 range; the threshold is compared before dividing, which
-        // makes it far smaller than the 0..1 sRGB threshold.
-        if (u <= 0.0031308) {
+        // Expects input in the 0..100 range; it is scaled to 0..1 before the threshold is
+        // compared, matching the 0..1 sRGB threshold.
+        if (u / 100.0 <= 0.0031308) {
             return (u / 100.0 * 12.920000076293945);
         }
         return (1.0549999475479126 * Math.Pow (u / 100.0, 0.4166666567325592) - 0.054999999701976776);
