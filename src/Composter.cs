@@ -56,9 +56,9 @@ public class Composter : MonoBehaviour
                 Fill.SetActive(true);
             }
             // Linear interpolation from MinFill at rot 1 to MaxFill at RotForMaxFill. Example:
-            // RotForMaxFill 5 and rot 3 gives (MinFill*2 + MaxFill*3)/4. RotForMaxFill must be
+            // RotForMaxFill 5 and rot 3 gives (MinFill*2 + MaxFill*2)/4. RotForMaxFill must be
             // greater than 1.
-            Fill.transform.localPosition = new Vector3(0, (MinFill * (RotForMaxFill - rot) / (RotForMaxFill - 1)) + (MaxFill * rot / (RotForMaxFill - 1)), 0);
+            Fill.transform.localPosition = new Vector3(0, (MinFill * (RotForMaxFill - rot) / (RotForMaxFill - 1)) + (MaxFill * (rot - 1) / (RotForMaxFill - 1)), 0);
         }
     }
 }
