@@ -501,7 +501,7 @@ public class ContentZoom : MonoBehaviour
                         MapInfoHover.SetPosition(Cursor.transform.position);
                         map.Image.enabled = true;
                         found = true;
-                        MapInfoHover.Description.text = FarmSceneManager.Singleton.DemoMode && !string.IsNullOrEmpty(map.DemoName) ? map.DemoDescription : GameData.GetLocalizedMapString(map.Description); //FARM SIM
+                        MapInfoHover.Description.text = FarmSceneManager.Singleton.DemoMode && !string.IsNullOrEmpty(map.DemoDescription) ? map.DemoDescription : GameData.GetLocalizedMapString(map.Description); //FARM SIM
                         MapInfoHover.Title.text = FarmSceneManager.Singleton.DemoMode && !string.IsNullOrEmpty(map.DemoName) ? GameData.GetLocalizedMapString(map.DemoName) : GameData.GetLocalizedMapString(map.Name); //FARM SIM
                         // index is passed alongside the tags and counts every MapInfo, hit or not,
                         // so it tracks the MapInfos array order.
