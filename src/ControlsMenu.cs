@@ -906,13 +906,15 @@ public class ControlsMenu : MonoBehaviour
 
 	private void RebindCompleted(RebindButtonInfo info)
 	{
+		InputAction disabledAction = info.InputActionKeyboard0;
 		if (rebindOperation != null)
 		{
+			disabledAction = rebindOperation.action ?? disabledAction;
 			rebindOperation.Dispose();
 			rebindOperation = null;
 		}
 
-		info.InputActionKeyboard0.Enable();
+		disabledAction.Enable();
 		UpdateDisplay(info);
 		// Saving happens on every completed rebind. A cancelled rebind leaves the overrides
 		// unchanged, so nothing is saved then.
@@ -922,13 +924,15 @@ public class ControlsMenu : MonoBehaviour
 
 	private void CancelRebind(RebindButtonInfo info)
 	{
+		InputAction disabledAction = info.InputActionKeyboard0;
 		if (rebindOperation != null)
 		{
+			disabledAction = rebindOperation.action ?? disabledAction;
 			rebindOperation.Dispose();
 			rebindOperation = null;
 		}
 
-		info.InputActionKeyboard0.Enable();
+		disabledAction.Enable();
 		GameInputManager.IsRebinding = false;
 	}
 

@@ -81,7 +81,7 @@ namespace UnityEngine.InputSystem
         {
             // The operations waiting for a control.
             private static readonly List<RebindingOperation> waiting = new List<RebindingOperation>();
-            private readonly InputAction action;
+            public InputAction action { get; }
             private readonly int bindingIndex;
             private readonly List<string> excluded = new List<string>();
             private Action<RebindingOperation> onComplete;
