@@ -357,12 +357,14 @@ public class CookingScreen2 : MonoBehaviour, ICancelHandler
             {
                 // Fill width = elapsed fraction times full width. With TotalCookTime 60, CookTime
                 // 15 remaining and a full width of 200, the fill is (60 - 15) * 200 / 60 = 150.
-                _progressFillRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 
-                    (_kitchen.EntityState.Status["TotalCookTime"] - _kitchen.EntityState.Status["CookTime"]) * _fullProgressWidth / _kitchen.EntityState.Status["TotalCookTime"]);
+                if (_progressFillRect != null)
+                    _progressFillRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 
+                        (_kitchen.EntityState.Status["TotalCookTime"] - _kitchen.EntityState.Status["CookTime"]) * _fullProgressWidth / _kitchen.EntityState.Status["TotalCookTime"]);
             }
             else
             {
-                _progressFillRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
+                if (_progressFillRect != null)
+                    _progressFillRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
                 foreach (var box in CurrentIngredients)
                 {
                     box.BaseItem = null;
