@@ -435,14 +435,12 @@ public class CraftingScreen : MonoBehaviour, ICancelHandler
         if (GameData.Instance.CurrentCraftingData.Blueprint == null && 
             GameData.Instance.CurrentSimulation.KnownBlueprints.Count > 0)
         {
-            // If no known recipe matches, FirstOrDefault gives 0 and the BlueprintsById lookup
-            // must contain that key.
+            // If no known recipe matches, the blueprint stays null.
             GameData.Instance.CurrentCraftingData.Blueprint = 
-                Blueprint.BlueprintsById[
-                    GameData.Instance.CurrentSimulation.KnownBlueprints.FirstOrDefault(
-                        blueprint => MatchTags(BaseItem.AllItemsById[Blueprint.BlueprintsById[blueprint].ProductId], Tags)
-                    )
-                ];
+                GameData.Instance.CurrentSimulation.KnownBlueprints
+                    .Where(blueprint => MatchTags(BaseItem.AllItemsById[Blueprint.BlueprintsById[blueprint].ProductId], Tags))
+                    .Select(blueprint => Blueprint.BlueprintsById[blueprint])
+                    .FirstOrDefault();
         }
 
         if (GameData.Instance && GameData.Instance.CurrentCraftingData.Blueprint != null)
@@ -457,11 +455,13 @@ public class CraftingScreen : MonoBehaviour, ICancelHandler
         }
 
         UpdateCraftButton();
-        // Listeners are added on each enable and never removed here, so repeated opens stack
-        // handlers.
+        // Listeners are removed before being added on each enable, so repeated opens do not
+        // stack handlers.
+        CraftButton.onClick.RemoveListener(OnCraftClick);
         CraftButton.onClick.AddListener(OnCraftClick);
 
         CancelButton.interactable = GameData.Instance.CurrentCraftingData.Started;
+        CancelButton.onClick.RemoveListener(OnCancelClick);
         CancelButton.onClick.AddListener(OnCancelClick);
 
         UpdateKnownBlueprints();

@@ -61,6 +61,11 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
+        public void RemoveListener(UnityAction call)
+        {
+            listeners.Remove(call);
+        }
+
         public void Invoke()
         {
             foreach (Delegate call in listeners.ToArray())
