@@ -18,6 +18,7 @@ public class CreateRadialNormals : MonoBehaviour
     public Vector2 Center = new(0.5f, 0.5f);
 
     private Vector2 _oldCenter;
+    private Mesh _mesh;
 
     private void Start()
     {
@@ -40,7 +41,13 @@ public class CreateRadialNormals : MonoBehaviour
 
     private void UpdateMesh()
     {
+        if (_mesh != null)
+        {
+            Destroy(_mesh);
+        }
+
         Mesh m = new();
+        _mesh = m;
         m.vertices = FromMesh.vertices.ToArray();
         m.triangles = FromMesh.triangles.ToArray();
 
@@ -55,11 +62,11 @@ public class CreateRadialNormals : MonoBehaviour
             float maxY = m.vertices.Max(v => v.y);
             float maxZ = m.vertices.Max(v => v.z);
 
-            // Scales the bounds sum, so Center (0.5, 0.5) gives the bounds midpoint. For x in
-            // 0..4, c.x = 4 * 0.5 = 2. Z is dropped.
+            // Interpolates between the bounds, so Center (0.5, 0.5) gives the bounds midpoint. For x in
+            // 0..4, c.x = 0 + 4 * 0.5 = 2. Z is dropped.
             Vector3 c = new(
-                (maxX + minX) * Center.x,
-                (maxY + minY) * Center.y,
+                minX + (maxX - minX) * Center.x,
+                minY + (maxY - minY) * Center.y,
                 0
             );
             Vector2 cv2 = c;
@@ -126,10 +133,16 @@ public class CreateRadialNormals : MonoBehaviour
                     index = j;
                 }
 
-                // A vertex exactly at c has no direction, so every edge reports parallel and this
-                // throws.
+                // A vertex exactly at c has no direction, so every edge reports parallel; it maps to
+                // the circle centre.
                 if (index == -1)
                 {
+                    if ((p - c).sqrMagnitude == 0)
+                    {
+                        uvs[i] = GetUVFromCircle(0, Vector2.zero);
+                        continue;
+                    }
+
                     throw new Exception();
                 }
 
@@ -163,7 +176,7 @@ public class CreateRadialNormals : MonoBehaviour
 
     /// <summary>
     /// Intersects the infinite line p0-p1 with the segment p2-p3 using x and y only. It misses when
-    /// they are parallel, when the hit is off the segment, or when the hit is behind p0 along x.
+    /// they are parallel, when the hit is off the segment, or when the hit is behind p0 along the line.
     /// </summary>
     private Tuple<bool, Vector2> FindIntersection(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
     {
@@ -183,7 +196,7 @@ public class CreateRadialNormals : MonoBehaviour
         if ((p2.x <= p.x && p.x <= p3.x || p3.x <= p.x && p.x <= p2.x) &&
             (p2.y <= p.y && p.y <= p3.y || p3.y <= p.y && p.y <= p2.y))
         {
-            if (Mathf.Sign(p.x - p0.x) != Mathf.Sign(p1.x - p0.x))
+            if (Vector2.Dot(p - new Vector2(p0.x, p0.y), new Vector2(p1.x - p0.x, p1.y - p0.y)) < 0)
             {
                 return new Tuple<bool, Vector2>(false, Vector2.zero);
             }
