@@ -87,7 +87,7 @@ public class Crop : MonoBehaviour
         }
         
         // Compares with the last applied state so the visuals rebuild only on change.
-        if (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState))
+        if (EntityData.Entity != null && (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState)))
         {
             _oldState = EntityData.Entity.EntityState;
             // Reads Hoed without a key check, so the state must always contain it.

@@ -72,9 +72,8 @@ public class Crop2 : MonoBehaviour
     /// </summary>
     public void SingleUpdate()
     {
-        // The state is read before Entity is null-checked on the next line, so a null Entity
-        // throws here first.
-        if (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState))
+        // A frame with no entity yet leaves the plot as it is.
+        if (EntityData.Entity != null && (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState)))
         {
             // A new base id means a different entity reuses this object, so the old sprite is
             // hidden and cleared to force a reload.
