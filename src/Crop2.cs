@@ -143,11 +143,12 @@ public class Crop2 : MonoBehaviour
                         
                         if (CurrentSprite != newSprite)
                         {
-                            // An empty sprite name hides the crop but leaves CurrentSprite
-                            // unchanged, so the same empty value is tested again next time.
+                            // An empty sprite name hides the crop and records the empty name, so
+                            // a later non-empty name is loaded and shown again.
                             if (string.IsNullOrEmpty(newSprite))
                             {
                                 CropRenderer.enabled = false;
+                                CurrentSprite = newSprite;
                             }
                             else
                             {
@@ -193,7 +194,7 @@ public class Crop2 : MonoBehaviour
                                 
                                     // Collider bounds come from the first physics shape only;
                                     // sprites without one keep the previous box.
-                                    if (CropRenderer.sprite.GetPhysicsShapeCount() > 0)
+                                    if (CropRenderer.sprite != null && CropRenderer.sprite.GetPhysicsShapeCount() > 0)
                                     {
                                         List<Vector2> physicsShape = new List<Vector2>();
                                         CropRenderer.sprite.GetPhysicsShape(0, physicsShape);
