@@ -89,7 +89,7 @@ public class FrenchVocabulary : CustomVocabulary
         // FormD splits accented letters into a base letter plus a combining mark, so "école"
         // starts with a plain 'e'.
         str = str.Normalize(NormalizationForm.FormD);
-        if (str[0] == 'a' || str[0] == 'e' || str[0] == 'i' || str[0] == 'o' || str[0] == 'u' || str[0] == 'y')
+        if (str[0] == 'a' || str[0] == 'e' || str[0] == 'i' || str[0] == 'o' || str[0] == 'u' || str[0] == 'y' || str[0] == 'œ')
         {
             return true;
         }
