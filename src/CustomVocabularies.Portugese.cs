@@ -10,7 +10,7 @@ public class PortugeseVocabulary : CustomVocabulary
     /// </summary>
     private static string PORTUGUESE_CIRCUMFLEX_VOWELS = "êô";
     private static string PORTUGUESE_TILDE_VOWELS = "ãõ";
-    private static string PORTUGUESE_ACUTE_VOWELS = "áéíó";
+    private static string PORTUGUESE_ACUTE_VOWELS = "áéíóú";
     private static string PORTUGUESE_ACCENTED_VOWELS = PORTUGUESE_ACUTE_VOWELS + PORTUGUESE_CIRCUMFLEX_VOWELS + PORTUGUESE_TILDE_VOWELS;
     private static string PORTUGUESE_NON_ACCENTED_VOWELS = "aeiou";
     private static string PORTUGUESE_VOWELS = PORTUGUESE_NON_ACCENTED_VOWELS + PORTUGUESE_ACCENTED_VOWELS;
@@ -69,9 +69,9 @@ public class PortugeseVocabulary : CustomVocabulary
         Match match;
         // the general rule is adding "s" at the end of the word if this ends in a vowel or vowel + "n":
         string regex = "\\w*[[" + PORTUGUESE_VOWELS + "]n?$";
-        // A final vowel or vowel+n takes "s": "casa" gives "casas". Because this runs first, "ão"
-        // endings also end up here.
-        if (Regex.IsMatch(s, regex, RegexOptions.IgnoreCase))
+        // A final vowel or vowel+n takes "s": "casa" gives "casas". "são" and "ção" endings are
+        // left to the "ões" rule below.
+        if (Regex.IsMatch(s, regex, RegexOptions.IgnoreCase) && !Regex.IsMatch(s, "\\w*[çs]ão$", RegexOptions.IgnoreCase))
         {
             return s + "s";
         }
@@ -93,10 +93,10 @@ public class PortugeseVocabulary : CustomVocabulary
 
         // In words that ends in "ão" or "ção" the general rule is changing the ending to "ões":
         string lxao = "\\w*[çs]ão$";
-        // Only "são"/"ção" are rewritten, and the match includes the ç or s before "ão".
+        // Only "são"/"ção" are rewritten, and only the final "ão" is replaced.
         if (Regex.IsMatch(s, lxao, RegexOptions.IgnoreCase))
         {
-            return Regex.Replace(s, lxao, "ões", RegexOptions.IgnoreCase);
+            return Regex.Replace(s, "ão$", "ões", RegexOptions.IgnoreCase);
         }
 
         // In words that ends in "r", "s", "x", or "z", normally the plural is add "es" at the end of the word (this letters on plural don’t change), except in words that ends in "s" of "x" and that the last syllable is stressed and it ends in a vowel + consonant:
