@@ -237,6 +237,6 @@ public class SpanishVocabulary : CustomVocabulary
             return s + "es"; // imagining
         }
         else
-            return s;
+            return s + "s";
     }
 }
