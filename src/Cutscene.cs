@@ -83,6 +83,7 @@ public class Cutscene : MonoBehaviour
                 }
             }
 
+            Director.Play();
             _started = true;
         }
     }

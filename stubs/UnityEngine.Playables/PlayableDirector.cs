@@ -9,5 +9,9 @@ namespace UnityEngine.Playables
     public class PlayableDirector : Behaviour
     {
         public PlayState state { get; internal set; } = PlayState.Paused;
+
+        public void Play()
+        {
+        }
     }
 }
