@@ -68,6 +68,7 @@ public class DeathDialog : MonoBehaviour
             {
                 Choices[i].Fade.SetActive(true);
             }
+            Choices[i].VillagerGridPrefab.SetActive(true);
             Choices[i].Character = choices[i];
             Choices[i].VillagerPortrait.Character = choices[i];
             Choices[i].Name.text = choices[i].FullName;
