@@ -214,7 +214,7 @@ public class DressUpScreen : MonoBehaviour
             }
             else
             {
-                GreyHair.gameObject.SetActive(true);
+                GreyHair.gameObject.SetActive(Elder);
             }
             
             if (headItemId is 12001 or 12004)
@@ -970,22 +970,22 @@ public class DressUpScreen : MonoBehaviour
                 throw new Exception("Eyes out of range");
             }
 
-            if (AlphaNumCodeToInt(code[5]) > NoseIds.Length)
+            if (AlphaNumCodeToInt(code[5]) >= NoseIds.Length)
             {
                 throw new Exception("Noses out of range");
             }
 
-            if (AlphaNumCodeToInt(code[6]) > SkinTones.Length)
+            if (AlphaNumCodeToInt(code[6]) >= SkinTones.Length)
             {
                 throw new Exception("Skin tone out of range");
             }
 
-            if (AlphaNumCodeToInt(code[7]) > HairColors.Length)
+            if (AlphaNumCodeToInt(code[7]) >= HairColors.Length)
             {
                 throw new Exception("Hair out of range");
             }
 
-            if (AlphaNumCodeToInt(code[8]) > DyeColors.Length)
+            if (AlphaNumCodeToInt(code[8]) >= DyeColors.Length)
             {
                 throw new Exception("Clothes out of range");
             }
@@ -1047,7 +1047,7 @@ public class DressUpScreen : MonoBehaviour
                     }
                 }
 
-                if (AlphaNumCodeToInt(code[9 + i]) > itemsInSlot.Count)
+                if (AlphaNumCodeToInt(code[9 + i]) >= itemsInSlot.Count)
                 {
                     throw new Exception($"Slot {i} out of range");
                 }
