@@ -1084,6 +1084,7 @@ public class FamilyTab : MonoBehaviour
 			if (_texture3DHandle.HasValue)
 			{
 				Addressables.Release(_texture3DHandle.Value);
+				_texture3DHandle = null;
 			}
 			if (c.Cosmetics.ContainsKey(CosmeticSlots.SKIN) && c.Cosmetics[CosmeticSlots.SKIN].Values.ContainsKey("CosmeticSkin"))
 			{
