@@ -388,7 +388,7 @@ public class FamilyTreeOverlay : MonoBehaviour
 
         // Redrawing around the person already shown is skipped. Interact is cleared so the same
         // press does not fire again next frame.
-        if(HoverCharacter != null && GameInputManager.InteractPressed && HoverCharacter != _current){
+        if(HoverCharacter != null && GameInputManager.InteractPressed && HoverCharacter != _current && GameData.Instance.CurrentSimulation.MeetCharacters.Contains(HoverCharacter)){
             Initialize(HoverCharacter);
             GameInputManager.Instance.ClearInteract();
         } 
@@ -755,7 +755,7 @@ public class FamilyTreeOverlay : MonoBehaviour
                 var minleft = workingsecondpath.mySourcesOffsets.Max();
                 var maxright = workingfirstpath.mySourcesOffsets.Min();
                 for(int j = 0; j < workingsecondpath.mySourcesOffsets.Count; j++){
-                    workingsecondpath.mySourcesOffsets[j] -= maxright - minleft + splitGap;
+                    workingsecondpath.mySourcesOffsets[j] += maxright - minleft - splitGap;
                 }
             }
             workingfirstpath.mySourcesOffsets.AddRange(workingsecondpath.mySourcesOffsets);
