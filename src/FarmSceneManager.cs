@@ -338,6 +338,10 @@ public class FarmSceneManager : MonoBehaviour
             {
                 SetLocale(LocalizationSettings.AvailableLocales.Locales[PlayerConfig.Language]);
             }
+            // The saved backer choice stands, as the player may have turned it back on.
+            var backerContent = _cachedPlayerConfig.BackerContent;
+            UpdateConfigBasedOnLanguage(_cachedPlayerConfig);
+            _cachedPlayerConfig.BackerContent = backerContent;
         }
 
         QualitySettings.vSyncCount = _cachedPlayerConfig != null ? _cachedPlayerConfig.VSyncCount : 1;
