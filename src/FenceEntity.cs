@@ -367,6 +367,10 @@ public class FenceEntityManager
 					Obstacles[entity].ObstacleZ = navMeshObstacle;
 					Obstacles[border1].ObstacleZ = navMeshObstacle;
 				}
+				if (Obstacles[border1].Obstacle != null)
+				{
+					Object.DestroyImmediate(Obstacles[border1].Obstacle.gameObject);
+				}
 				Obstacles[border1].Obstacle = null;
 			}
 			else if (navMeshObstacle1 != null)
@@ -383,6 +387,10 @@ public class FenceEntityManager
 				{
 					Obstacles[entity].ObstacleZ = navMeshObstacle;
 					Obstacles[border0].ObstacleZ = navMeshObstacle;
+				}
+				if (Obstacles[border0].Obstacle != null)
+				{
+					Object.DestroyImmediate(Obstacles[border0].Obstacle.gameObject);
 				}
 				Obstacles[border0].Obstacle = null;
 			}
