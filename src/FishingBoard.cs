@@ -48,9 +48,9 @@ public class FishingBoard : MonoBehaviour
 
     private void UpdateButtons()
     {
-        // Before hour 14 the board shows zero tokens, so every reward with a positive cost is
+        // Before hour 16 the board shows zero tokens, so every reward with a positive cost is
         // disabled until then.
-        long tokens = GameData.Instance.CurrentSimulation.CurrentTime.GetHour() < 14 ? 0 : GameData.Instance.FishingData.Credits;
+        long tokens = GameData.Instance.CurrentSimulation.CurrentTime.GetHour() < 16 ? 0 : GameData.Instance.FishingData.Credits;
 
         foreach (FishingBoardItem item in Items)
         {
