@@ -133,7 +133,7 @@ public class FishingOverlay : MonoBehaviour
                 else if (angleToPoint < MaxAngle)
                 {
                     float x = Slowdown.Evaluate((angleToPoint - MinAngle) / (MaxAngle - MinAngle)) * SpeedMax;
-                    if (x - _speed < speedChange)
+                    if (Mathf.Abs(x - _speed) < speedChange)
                     {
                         _speed = x;
                     }
@@ -317,7 +317,7 @@ public class FishingOverlay : MonoBehaviour
 
             points[i] = start;
 
-            if (i == 1)
+            if (i == 0)
                 _startPos = points[i];
 
             int collide = HitsBoundry(_direction, VectorDistance, _difficulty.MaxAngularSpeed, _currentAngularSpeed, _difficulty.AngularAcceleration, start.x, Bounds[2].x, Bounds[3].x);
