@@ -69,7 +69,7 @@ public class FitItemsToScreen : MonoBehaviour
                     button.localScale = new Vector3(minSize / ButtonOriginalSize, minSize / ButtonOriginalSize, 1);
                     // Centres each row; buttons in the right half get half of MiddleMargin added
                     // to the shift, opening a gap in the middle.
-                    button.localPosition = new Vector3((j * (minSize + Margin.x)) - ((minSize + Margin.x) * ButtonsX - Margin.x + (j >= ButtonsX / 2 ? MiddleMargin : 0)) / 2 + minSize / 2, 0, 0);
+                    button.localPosition = new Vector3((j * (minSize + Margin.x)) - ((minSize + Margin.x) * ButtonsX - Margin.x + MiddleMargin) / 2 + minSize / 2 + (j >= ButtonsX / 2 ? MiddleMargin : 0), 0, 0);
                 }
             }
 
