@@ -46,6 +46,22 @@ public class Game : MonoBehaviour
     {
         string sceneToLoad = InitialSceneName;
 
+        //Farm Loading
+        if (FarmSceneManager.Singleton && FarmSceneManager.Singleton.SaveDescription != null && !FarmSceneManager.Singleton.SaveDescription.IsNew)
+        {
+            // A saved game resumes in the scene the player was last in, not the initial scene.
+            sceneToLoad = FarmSceneManager.Singleton.SaveDescription.SaveData.PlayerLocation.Scene;
+            // The farmhouse name is a placeholder for whichever house scene the save records.
+            if (sceneToLoad == "Section_02_Interior_Farmhouse")
+            {
+                sceneToLoad = FarmSceneManager.Singleton.SaveDescription.SaveData.HouseScene;
+            }
+        }
+        else if(FarmSceneManager.Singleton && FarmSceneManager.Singleton.SaveDescription != null && FarmSceneManager.Singleton.SaveDescription.IsDressUp)
+        {
+            sceneToLoad = "KS_DressUp";
+        }
+
         //Load only the scene we need, so we'll unload all the other scenes first
         List<Scene> scenesToUnload = new List<Scene>();
         for(int i=0;i<SceneManager.sceneCount;i++)
@@ -53,7 +69,7 @@ public class Game : MonoBehaviour
             Scene s = SceneManager.GetSceneAt(i);
             // A scene already open under the target name is kept, so it is not unloaded and loaded
             // again.
-            bool keep = s.name == sceneToLoad;
+            bool keep = s.name == sceneToLoad.Split(':')[0];
             if (!keep)
             {
                 for(int j=0;j<otherScenes.Length;j++)
@@ -111,23 +127,7 @@ public class Game : MonoBehaviour
             FarmSceneManager.Singleton.UnloadSceneAsync(unloadScene.name);
         }
 
-        //Farm Loading
-        if (FarmSceneManager.Singleton && FarmSceneManager.Singleton.SaveDescription != null && !FarmSceneManager.Singleton.SaveDescription.IsNew)
-        {
-            // A saved game resumes in the scene the player was last in, not the initial scene.
-            sceneToLoad = FarmSceneManager.Singleton.SaveDescription.SaveData.PlayerLocation.Scene;
-            // The farmhouse name is a placeholder for whichever house scene the save records.
-            if (sceneToLoad == "Section_02_Interior_Farmhouse")
-            {
-                sceneToLoad = FarmSceneManager.Singleton.SaveDescription.SaveData.HouseScene;
-            }
-        }
-        else if(FarmSceneManager.Singleton && FarmSceneManager.Singleton.SaveDescription != null && FarmSceneManager.Singleton.SaveDescription.IsDressUp)
-        {
-            sceneToLoad = "KS_DressUp";
-        }
-
-        Scene sectionScene = SceneManager.GetSceneByName(sceneToLoad);
+        Scene sectionScene = SceneManager.GetSceneByName(sceneToLoad.Split(':')[0]);
         if (sectionScene.isLoaded)
         {
             yield return null;
