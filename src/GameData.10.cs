@@ -227,12 +227,12 @@ public partial class GameData : MonoBehaviour
                     };
                 }
 
-                // Location is set to the scene name here, not to a destination name.
+                // Location is set to the first chore slot's destination name.
                 return new Slot
                 {
                     Type = SlotType.LOCATION,
                     Scene = foundHouse.ChoreSlots[0].Scene,
-                    Location = foundHouse.ChoreSlots[0].Scene
+                    Location = foundHouse.ChoreSlots[0].Location
                 };
             }
             else
@@ -556,7 +556,7 @@ public partial class GameData : MonoBehaviour
                                         }
                                     }
                                 }
-                                else if (hours.OpenOnHoliday || !string.IsNullOrEmpty(hours.Holiday) || holiday == hours.Holiday)
+                                else if (hours.OpenOnHoliday || string.IsNullOrEmpty(holiday) || holiday == hours.Holiday)
                                 {
                                     foreach (var segment in hours.Fragments)
                                     {
