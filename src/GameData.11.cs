@@ -302,7 +302,7 @@ public partial class GameData : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the disease's own conditions, the conditions of phases whose MinDuration is at least
+    /// Removes the disease's own conditions, the conditions of phases whose MinDuration is at most
     /// the current duration, and the cure cooldown condition. Each removal is checked with
     /// HasCondition first, and ids missing from ConditionsById throw.
     /// </summary>
@@ -318,7 +318,7 @@ public partial class GameData : MonoBehaviour
         
         foreach(DiseaseInfoPhase phase in disease.Disease.Phases)
         {
-            if (phase.MinDuration >= disease.Duration)
+            if (phase.MinDuration <= disease.Duration)
             {
                 foreach (long conditionId in phase.Conditions)
                 {
@@ -883,7 +883,7 @@ public partial class GameData : MonoBehaviour
                 {
                     if (InventorySlots[i].Count > 0 && InventorySlots[i][0].Item1.Equals(kvp.Value))
                     {
-                        _fishingRod = EquippedItem;
+                        _fishingRod = i;
                     }
                 }
             }
