@@ -859,9 +859,9 @@ public partial class GameData : MonoBehaviour
 
         foreach (KeyValuePair<int, Item> targ in oldTargets)
         {
-            // The key is always 1, so with several old targets each one overwrites the last in
-            // newTargets, while every target is still deducted and added to WorkedInventory.
-            KeyValuePair<int, StaticItem> kvp = new KeyValuePair<int, StaticItem>(1, new StaticItem(targ.Value.BaseItem, targ.Value.Status));
+            // Each target keeps its key, so every target moves to newTargets and is deducted and
+            // added to WorkedInventory.
+            KeyValuePair<int, StaticItem> kvp = new KeyValuePair<int, StaticItem>(targ.Key, new StaticItem(targ.Value.BaseItem, targ.Value.Status));
 
             Instance.PlayerCharacter.Inventory[kvp.Value]--;
             if (Instance.PlayerCharacter.Inventory[kvp.Value] < 0)

@@ -65,7 +65,7 @@ public partial class GameData : MonoBehaviour {
                             // count going negative throws, and a count of exactly zero removes the
                             // key so no empty stacks remain.
                             foreach (var k in targets) {
-                                var i = new KeyValuePair<int, StaticItem>(1, new StaticItem(k.Value.BaseItem, k.Value.Status));
+                                var i = new KeyValuePair<int, StaticItem>(k.Key, new StaticItem(k.Value.BaseItem, k.Value.Status));
                                 Instance.PlayerCharacter.Inventory[i.Value]--;
                                 if (Instance.PlayerCharacter.Inventory[i.Value] < 0) throw new Exception("Targetting item character does not have");
                                 if (Instance.PlayerCharacter.Inventory[i.Value] == 0) Instance.PlayerCharacter.Inventory.Remove(i.Value);
@@ -120,7 +120,7 @@ public partial class GameData : MonoBehaviour {
                         Vector3? pos = null;
                         // The drop lands five units to the side the character faces. With no
                         // walking script the position stays null.
-                        if (playerScript != null) pos = playerScript.transform.position + (playerScript.FrontCharacterScale.flip ? Vector3.left * 5 : Vector3.right * -5);
+                        if (playerScript != null) pos = playerScript.transform.position + (playerScript.FrontCharacterScale.flip ? Vector3.left * 5 : Vector3.right * 5);
                         Debug.Log(pos);
                         CreateDrop(new StaticItem(caughtItem, baseStats), num, pos);
                         PlayerCharacter.AddSkill(caughtItem.Values["TrainSkill"], long.Parse(caughtItem.Values["TrainExp"]));
