@@ -495,7 +495,8 @@ public partial class GameData : MonoBehaviour
                                 {
                                     // simple case, all of these could be placed
                                     // place all of these
-                                    unstackInventory[semiL].Add(looseItems[a][0]);
+                                    unstackInventory[semiL].Add(new KeyValuePair<StaticItem, int>(
+                                        looseItems[a][0].Key, countLeft));
                                     countLeft = 0;
                                     break;
                                 }
