@@ -595,8 +595,7 @@ public partial class GameData : MonoBehaviour
 								this._atlas.LocalDistances[destination][kvp.Value] = distance;
 								this._atlas.LocalDistances[kvp.Value][destination] = distance;
 							}
-
-							if (destination != kvp.Value) 
+							else if (destination != kvp.Value) 
 							{
 								this._atlas.LocalDistances[destination][kvp.Value] = 0f;
 								this._atlas.LocalDistances[kvp.Value][destination] = 0f;
