@@ -387,7 +387,7 @@ public partial class GameData : MonoBehaviour
                                                                 // precomputed pool distance. This branch has no
                                                                 // break, so each matching destination pair adds its
                                                                 // overlap again.
-                                                                if (entry2.Item1 < entry.Item2 && entry.Item1 < entry2.Item2)
+                                                                if (entry2.Item1 < entry.Item2 && entry.Item1 < entry2.Item2 && CurrentSimulation.CurrentTime.GetTimeOfDay() < entry2.Item2 && CurrentSimulation.CurrentTime.GetTimeOfDay() + nextTick > entry2.Item1)
                                                                 {
                                                                     foreach (var a in entry.Item3.Destinations(c).Item1)
                                                                     {
