@@ -181,7 +181,7 @@ public partial class GameData : MonoBehaviour
                                 }
                                 // The result of this call is discarded. It only advances the
                                 // random sequence.
-                                r.Next(lastAdded-profession.Expedition.MinLength);
+                                r.Next(Math.Max(0, lastAdded-profession.Expedition.MinLength));
                                 time = new Tuple<int, int>(j, j+lastAdded);
                                 break;
                             }
@@ -572,7 +572,7 @@ public partial class GameData : MonoBehaviour
                                 kvp.Key.SetStat($"Immune{Instance.ConfigData.DiseaseInfo.InnoculateId}", 1);
                             }
                         }
-                        else if (Traits.ContainsKey(kvp.Key) && Traits[kvp.Key].Contains("Curious") && r.NextDouble() < ConfigData.SocialParameters.InoculateRate)
+                        else if (r.NextDouble() < ConfigData.SocialParameters.InoculateRate)
                         {
                             kvp.Key.SetStat($"Immune{Instance.ConfigData.DiseaseInfo.InnoculateId}", 1);
                         }
@@ -3077,6 +3077,7 @@ public partial class GameData : MonoBehaviour
                             if (!included.Contains(temp))
                             {
                                 bool valid = true;
+                                if (storage.Included != null)
                                 foreach (InventoryInfo includedInfo in storage.Included.Items)
                                 {
                                     if (includedInfo.Item == temp.Id)

@@ -1649,8 +1649,8 @@ public class SocialJobsTests
         });
     }
 
-    // I8: the first day's inoculation makes everyone in the doctors' house immune to the cold,
-    // and no one in the other houses.
+    // I8: the first day's inoculation makes everyone in the doctors' house immune to the cold;
+    // those in the other houses only by the chance of InoculateRate.
     [Fact]
     public void TheDoctorsHouseholdIsImmuneFromTheFirstDay()
     {
@@ -1658,7 +1658,7 @@ public class SocialJobsTests
         {
             House doctors = game.CharacterToHouses[Villager("Hazel Moss")];
             Assert.Equal(4, game.CharacterToHouses.Count(kvp => kvp.Value == doctors));
-            Assert.All(game.CharacterToHouses, kvp => Assert.Equal(kvp.Value == doctors ? 1 : 0, kvp.Key.GetStat("Immune" + game.ConfigData.DiseaseInfo.InnoculateId, 0)));
+            Assert.All(game.CharacterToHouses.Where(kvp => kvp.Value == doctors), kvp => Assert.Equal(1, kvp.Key.GetStat("Immune" + game.ConfigData.DiseaseInfo.InnoculateId, 0)));
         });
     }
 
