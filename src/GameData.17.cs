@@ -83,9 +83,9 @@ public partial class GameData : MonoBehaviour
                                     else if (child.IsKid())
                                     {
                                         // kids that want to work do not want to be sat kicking their heels at home
-                                        if (!Professions.ContainsKey(house.Value[index]) || Professions[house.Value[index]] != Student)
+                                        if (!Professions.ContainsKey(child) || Professions[child] != Student)
                                         {
-                                            // Only the housemate at index is checked for a Student
+                                            // Only the kid is checked for a Student
                                             // profession. A kid who is not a student gets 15 and a
                                             // student kid gets 200.
                                             scored += 15;
@@ -445,7 +445,7 @@ public partial class GameData : MonoBehaviour
                 }
 
                 // a tie is not enough sadly
-                if (score >= ConfigData.FallFestivalInfo.GrangeWin)
+                if (score > ConfigData.FallFestivalInfo.GrangeWin)
                 {
                     IncrementEvent(HolidayEvent.GRANGE_CONTEST);
                     dialogOverride = GetLocalizedUIString("Dialogue - Fall Festival Win");
