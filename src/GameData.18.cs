@@ -564,7 +564,7 @@ public partial class GameData : MonoBehaviour
                         case DIALOG_TAGS.TARGET_FAVORITE_FOOD:
                             // The target's favourites must contain at least one item tagged
                             // "Food". The loop stops at the first one found.
-                            if(Favorites.ContainsKey(target))
+                            if(target != null && Favorites.ContainsKey(target))
                             {
                                 var favorites = Favorites[target];
                                 List<BaseItem> availableFoods = new();
@@ -589,7 +589,7 @@ public partial class GameData : MonoBehaviour
                         case DIALOG_TAGS.TARGET_FAVORITE:
                             // Same as above, but the favourites must contain at least one non-food
                             // item.
-                            if (Favorites.ContainsKey(target))
+                            if (target != null && Favorites.ContainsKey(target))
                             {
                                 var favorites = Favorites[target];
                                 List<BaseItem> availableFoods = new();
@@ -612,7 +612,7 @@ public partial class GameData : MonoBehaviour
                             }
                             break;
                         case DIALOG_TAGS.TARGET_STORE:
-                            if (!Professions.ContainsKey(target) || string.IsNullOrEmpty(Professions[target].StoreName))
+                            if (target == null || !Professions.ContainsKey(target) || string.IsNullOrEmpty(Professions[target].StoreName))
                             {
                                 valid = false;
                             }
@@ -704,7 +704,7 @@ public partial class GameData : MonoBehaviour
                         case DIALOG_TAGS.TARGET_RELATIONSHIP_REVERSE:
                             {
                                 bool match = false;
-                                if (Family.ContainsKey(target))
+                                if (target != null && Family.ContainsKey(target))
                                 {
                                     for (int i2 = 0; i2 < Family[target].Count; ++i2)
                                     {
@@ -769,7 +769,7 @@ public partial class GameData : MonoBehaviour
                             }
                             break;
                         case DIALOG_TAGS.TARGET_OCCUPATION:
-                            var targetTags = Tags.ContainsKey(target) ? Tags[target] : new List<string>();
+                            var targetTags = target != null && Tags.ContainsKey(target) ? Tags[target] : new List<string>();
                             var targetOccupations = targetTags.Intersect(OccupationStrings);
                             if (targetOccupations.Count() != 1)
                             {
@@ -1096,7 +1096,7 @@ public partial class GameData : MonoBehaviour
                                     else if (substr == "Sick")
                                     {
                                     }
-                                    else if (Tags.ContainsKey(selectedTarget) && Tags[selectedTarget].Contains(substr))
+                                    else if (selectedTarget != null && Tags.ContainsKey(selectedTarget) && Tags[selectedTarget].Contains(substr))
                                     {
                                         // A tag reveals a hobby only if it is a known hobby tag.
                                         // Each set avoids duplicates.
