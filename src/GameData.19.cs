@@ -67,6 +67,7 @@ public partial class GameData : MonoBehaviour {
         // is returned.
         if(LocalizationSettings.SelectedLocale.Identifier.Code == "fr-FR") {
             var tags = entry.SharedEntry.Metadata.GetMetadata<ItemTagsMetadata>();
+            if(tags == null) return ItemGender.FEMALE;
             var result = ItemGender.NONE;
 
             if(tags.Tags.Contains(ITEM_TAGS.FRENCH_MALE))
@@ -81,6 +82,7 @@ public partial class GameData : MonoBehaviour {
             // Every other locale sees only the SPANISH_MALE tag. Anything without it is treated as
             // FEMALE.
             var tags = entry.SharedEntry.Metadata.GetMetadata<ItemTagsMetadata>();
+            if(tags == null) return ItemGender.FEMALE;
 
             if(tags.Tags.Contains(ITEM_TAGS.SPANISH_MALE))
                 return ItemGender.MALE;
