@@ -183,7 +183,7 @@ public partial class GameData : MonoBehaviour
             {
                 // The footprint is shifted so that the 'P' cell lands on the given index.
                 var idx = index + x - targetX;
-                if (p.Walls[idx] != null || p.Base.RemovedCoordinatesWall.Contains(idx))
+                if (idx < 0 || idx >= p.Walls.Count() || p.Walls[idx] != null || p.Base.RemovedCoordinatesWall.Contains(idx))
                 {
                     placeable = false;
                     break;
@@ -288,7 +288,7 @@ public partial class GameData : MonoBehaviour
         BaseItem equippedItem = EquippedItem > 0 && InventorySlots[EquippedItem][0].Item1 != null ? InventorySlots[EquippedItem][0].Item1.BaseItem : null;
         // Slot 1 of the placement task carries the equipped item, or null when no slot is equipped
         // or the slot is empty.
-        playerScript.GotoPoint(EntityToInteractable[p.Entities[x][z]].transform.position, EntityToInteractable[p.Entities[x][z]].GetComponent<Interactable>(), new Tuple<BaseTask, Dictionary<int, StaticItem>, Dictionary<string, string>>(_placementTask, new Dictionary<int, StaticItem> { { 1, new StaticItem(equippedItem, null) } }, null));
+        playerScript.GotoPoint(EntityToInteractable[p.Entities[z][x]].transform.position, EntityToInteractable[p.Entities[z][x]].GetComponent<Interactable>(), new Tuple<BaseTask, Dictionary<int, StaticItem>, Dictionary<string, string>>(_placementTask, new Dictionary<int, StaticItem> { { 1, new StaticItem(equippedItem, null) } }, null));
         // The stopping distance scales with PlotOffset, so the player stops within half a plot
         // cell of the target.
         playerScript.GetComponent<NavMeshAgent>().stoppingDistance = 0.5f * PlotOffset;
