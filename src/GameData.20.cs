@@ -47,6 +47,7 @@ public partial class GameData : MonoBehaviour
                 case DIALOG_TAGS.FAVORITE_FOOD:
                     fetchedFavorite = true;
                     break;
+                case DIALOG_TAGS.FAVORITE:
                 case DIALOG_TAGS.FAVORITE_DEFINITE:
                 case DIALOG_TAGS.FAVORITE_ADJETIVE:
                 case DIALOG_TAGS.FAVORITE_INDEFINITE:
