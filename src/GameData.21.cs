@@ -241,17 +241,17 @@ public partial class GameData : MonoBehaviour {
                     UnityDestination place = null;
                     foreach (var kvp in _atlas.DestinationsBySceneAndName[_currentScene]) {
                         if (kvp.Value.IsTransition) {
+                            NavMesh.SamplePosition(kvp.Value.Position, out var temp, 5f, NavMesh.AllAreas);
+                            // A transition point that is itself off the navmesh is skipped and
+                            // the next transition is tried.
+                            if (!temp.hit) {
+                                continue;
+                            }
+
                             NextSlot[character] = CurrentSlot[character];
                             NextMove[character] = new Tuple<long, UnityDestination, int, float>(CurrentSimulation.CurrentTime.CurrentTime + 60, character.Location.First, 0, 0);
                             place = kvp.Value;
                             character.Location = new UnityLocation {First = place, Allowances = character.Allowances, DistanceFromFirst = 0f, Scene = _currentScene, LastKnownLocation = new SerializableVector3(place.Position)};
-                            NavMesh.SamplePosition(kvp.Value.Position, out var temp, 5f, NavMesh.AllAreas);
-                            // If the transition point is itself off the navmesh, the location is
-                            // still replaced but newPos keeps its earlier value.
-                            if (!temp.hit) {
-                                break;
-                            }
-
                             newPos = temp.position + Vector3.up;
                             navmeshSampled = true;
                             break;
