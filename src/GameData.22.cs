@@ -181,7 +181,7 @@ public partial class GameData : MonoBehaviour
                         spawnLocation = onCollide.SpawnPoint.transform.position;
                     }
                 }
-                else if (_atlas.DestinationsBySceneAndName[currentScene].ContainsKey(_newSceneLocation))
+                else if (_atlas.DestinationsBySceneAndName.ContainsKey(currentScene) && _atlas.DestinationsBySceneAndName[currentScene].ContainsKey(_newSceneLocation))
                 {
                     spawnFacing = _atlas.DestinationsBySceneAndName[currentScene][_newSceneLocation].Facing;
                 }
@@ -200,7 +200,7 @@ public partial class GameData : MonoBehaviour
                 if (ws)
                 {
                     // Two separate switches: left-facing spawns flip the sprites, and back-facing
-                    // spawns show the back walk cycle. LEFT_BACK flips but keeps the front walk,
+                    // spawns show the back walk cycle. LEFT_BACK flips and uses the back walk,
                     // and RIGHT_BACK uses the back walk without a flip.
                     switch (spawnFacing)
                     {
@@ -215,7 +215,7 @@ public partial class GameData : MonoBehaviour
                     {
                         case Facing.BACK:
                         case Facing.RIGHT_BACK:
-                        case Facing.RIGHT_FRONT:
+                        case Facing.LEFT_BACK:
                             ws.BackWalk.SetActive(true);
                             ws.FrontWalk.SetActive(false);
                             break;
