@@ -496,11 +496,12 @@ public partial class GameData : MonoBehaviour
                 {
                     location.DistanceFromFirst = PathDistance(location.First.Position, location.LastKnownLocation.ToVector3());
                     location.DistanceToNextPoint = PathDistance(location.LastKnownLocation.ToVector3(), location.TravelingTo[location.PathIndex].Position);
-                    // Unreachable or unsampled points give infinity. In that case only
-                    // DistanceFromFirst is reset, and DistanceToNextPoint is left as computed.
+                    // Unreachable or unsampled points give infinity. In that case both
+                    // distances are reset.
                     if (float.IsInfinity(location.DistanceFromFirst) || float.IsInfinity(location.DistanceToNextPoint))
                     {
                         location.DistanceFromFirst = 0;
+                        location.DistanceToNextPoint = 0;
                     }
                 }
                 else
