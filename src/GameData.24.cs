@@ -189,6 +189,7 @@ public partial class GameData : MonoBehaviour
                 // or holiday, so the player's wedding can take this date.
                 for (i = weddingDate; Weddings.ContainsKey(i) || Funerals.ContainsKey(i) || !string.IsNullOrEmpty(IsHoliday(i % 84)); i++);
                 Funerals[i] = Funerals[weddingDate];
+                Funerals.Remove(weddingDate);
             }
 
             Weddings[weddingDate] = new Tuple<Character, Character>(Instance.PlayerCharacter, character);
@@ -415,8 +416,8 @@ public partial class GameData : MonoBehaviour
         if (!passed)
         {
             nextStart = 86400 + tomorrow - 1 - time;
-            // With no later slot today, the next slot is sleep, dated by nextStart / 86400.
-            nextSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, nextStart / 86400);
+            // With no later slot today, the next slot is sleep, dated by the absolute day it starts on.
+            nextSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, (currentTime + nextStart) / 86400);
         }
 
         return new Tuple<long, ScheduleSlot>(nextStart, nextSlot);
@@ -551,7 +552,7 @@ public partial class GameData : MonoBehaviour
         {
             if (!CraftingContestData.Accepted)
             {
-                if (CraftingContestData.Contestants.Length == 0)
+                if (CraftingContestData.Contestants.Length <= 3)
                     return null;
                 return CraftingContestData.Contestants[3];
             }
