@@ -126,7 +126,7 @@ public partial class GameData : MonoBehaviour
         }
         foreach (var kvp in BuildingInfos)
         {
-            if (kvp.Key != original && kvp.Value.Animals != null && kvp.Value.Animals.Contains(parent))
+            if (parent != null && kvp.Key != original && kvp.Value.Animals != null && kvp.Value.Animals.Contains(parent))
             {
 
                 // Only non-null entries count as occupied, because removed animals leave null
@@ -241,9 +241,12 @@ public partial class GameData : MonoBehaviour
         }
         if (toEntity == null)
         {
-            foreach (var animal in list)
+            foreach (var animal in list.ToList())
             {
-                AddAnimalSpot(animal, null, null);
+                if (animal is not null)
+                {
+                    AddAnimalSpot(animal, null, null);
+                }
             }
         }
         else if(BuildingInfos.ContainsKey(toEntity))
@@ -254,6 +257,7 @@ public partial class GameData : MonoBehaviour
             int houseType = int.Parse(toEntity.EntityState.Base.Values["HouseType"]);
             foreach (var animal in list)
             {
+                if (animal is null) continue;
                 UnityDestination newLocation;
                 // IndexOf gives the animal's slot, which is also its spot number. This relies on
                 // each animal appearing only once in the list.
@@ -449,7 +453,7 @@ public partial class GameData : MonoBehaviour
                     }
                     else
                     {
-                        Addressables.Release(res);
+                        Addressables.Release(res.Item2.Value);
                     }
                 }
                 else
