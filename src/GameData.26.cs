@@ -321,9 +321,10 @@ public partial class GameData {
                         } else {
                             toHold -= allItems[i].Item2;
                             CarriedItems.Add(allItems[i]);
-                            // i is not decremented after RemoveAt, so the pair that shifts into
-                            // index i is skipped on this pass.
+                            // i is stepped back after RemoveAt, so the pair that shifts into
+                            // index i is taken next.
                             allItems.RemoveAt(i);
+                            i--;
                         }
                     }
                 }
@@ -400,8 +401,9 @@ public partial class GameData {
                                                         PlayerCharacter.Inventory[CarriedItems[i].Item1] += toAdd;
                                                     }
                                                     // After RemoveAt(i), the next pair shifts into index
-                                                    // i, which the loop's i++ then steps past.
+                                                    // i, so i is stepped back to process it next.
                                                     CarriedItems.RemoveAt(i);
+                                                    --i;
                                                     break;
                                                 } else {
                                                     InventorySlots[inventorySlot][j] = new Tuple<StaticItem, int>(CarriedItems[i].Item1, InventorySlots[inventorySlot][j].Item2 + toAdd);
@@ -422,6 +424,7 @@ public partial class GameData {
                                                         PlayerCharacter.Inventory[CarriedItems[i].Item1] += CarriedItems[i].Item2;
                                                     }
                                                     CarriedItems.RemoveAt(i);
+                                                    --i;
                                                     break;
                                                 } else {
                                                     InventorySlots[inventorySlot].Insert(j, new Tuple<StaticItem, int>(CarriedItems[i].Item1, toAdd));
@@ -459,7 +462,7 @@ public partial class GameData {
                                                 }
                                                 CarriedItems[i] = new Tuple<StaticItem, int>(CarriedItems[i].Item1, CarriedItems[i].Item2 - toAdd);
                                             }
-                                            // Only on the append path is i decremented, so after a
+                                            // As on the other paths, i is decremented, so after a
                                             // removal the pair that moves into index i is
                                             // processed next.
                                             --i;
@@ -643,6 +646,7 @@ public partial class GameData {
                         var tmp = InventorySlots[inventorySlot];
                         InventorySlots[inventorySlot] = CarriedItems;
                         CarriedItems = tmp;
+                        CarriedInInventory = entity == null;
                     }
                 }
             } else {
@@ -712,6 +716,7 @@ public partial class GameData {
                                                             PlayerCharacter.Inventory.Remove(CarriedItems[i].Item1);
                                                     }
                                                     CarriedItems.RemoveAt(i);
+                                                    --i;
                                                     break;
                                                 } else {
                                                     allItems[j] = new Tuple<StaticItem, int>(CarriedItems[i].Item1, allItems[j].Item2 + toAdd);
@@ -733,6 +738,7 @@ public partial class GameData {
                                                             PlayerCharacter.Inventory.Remove(CarriedItems[i].Item1);
                                                     }
                                                     CarriedItems.RemoveAt(i);
+                                                    --i;
                                                     break;
                                                 } else {
                                                     allItems.Insert(j, new Tuple<StaticItem, int>(CarriedItems[i].Item1, toAdd));
@@ -925,6 +931,7 @@ public partial class GameData {
                             var tmp = allItems;
                             allItems = CarriedItems;
                             CarriedItems = tmp;
+                            CarriedInInventory = entity == null;
                         }
                     }
 
