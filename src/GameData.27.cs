@@ -991,6 +991,7 @@ public partial class GameData : MonoBehaviour
             // The player's source slot receives what was not placed plus what stayed behind; with
             // everything placed it becomes empty.
             InventorySlots[inventorySlot] = to;
+            DisplayInventorySlots[inventorySlot] = InventorySlots[inventorySlot];
 
         }
         else
