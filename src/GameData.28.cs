@@ -744,7 +744,7 @@ public partial class GameData : MonoBehaviour
                 {
                     First = _atlas.DestinationsBySceneAndName["Section_04_WitchCoven"]["Witch_Entrance_Spot"],
                     Scene = "Section_04_WitchCoven",
-                    LastKnownLocation = new SerializableVector3(_atlas.DestinationsBySceneAndName["Section_04_WitchCoven"]["Your_Entrance_Spot"].Position),
+                    LastKnownLocation = new SerializableVector3(_atlas.DestinationsBySceneAndName["Section_04_WitchCoven"]["Witch_Entrance_Spot"].Position),
                 };
             };
         }
