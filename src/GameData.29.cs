@@ -449,9 +449,9 @@ public partial class GameData : MonoBehaviour
                             }
                         }
                         
-                        if (valid && piece.MinPlayerScore != piece.MaxTargetScore)
+                        if (valid && piece.MinPlayerScore != piece.MaxPlayerScore)
                         {
-                            if (oScore < piece.MinPlayerScore || piece.MaxTargetScore < oScore)
+                            if (oScore < piece.MinPlayerScore || piece.MaxPlayerScore < oScore)
                             {
                                 valid = false;
                             }
