@@ -327,7 +327,7 @@ public partial class GameData : MonoBehaviour
             updatedList.AddRange(new PillarData[ConfigData.PillarInfos.All.Length - PillarsData.All.Length]);
             PillarsData.All = updatedList.ToArray();
         }
-        for (int i = 0; i < PillarsData.All.Length; i++)
+        for (int i = 0; i < Math.Min(PillarsData.All.Length, ConfigData.PillarInfos.All.Length); i++)
         {
             if (PillarsData.All[i] == null)
                 PillarsData.All[i] = new PillarData { Requirements = new PillarRequirementData[ConfigData.PillarInfos.All[i].Requirements.Length] };
@@ -640,7 +640,8 @@ public partial class GameData : MonoBehaviour
     public void CloseDateOverlay(bool playSound = true)
     {
         DateOverlay.gameObject.SetActive(false);
-        SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.MENU_CLOSE);
+        if (playSound)
+            SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.MENU_CLOSE);
     }
 
     internal void OpenSleepOverlay()
