@@ -143,7 +143,7 @@ public partial class GameData : MonoBehaviour
         {
             // Characters with no schedule of either kind, and not in PirateBills, are left
             // untouched.
-            if (!Schedules.ContainsKey(character) && !Scheduler.Schedule.ContainsKey(character) && !CurrentSimulation.PirateBills.Contains(character))
+            if (!Schedules.ContainsKey(character) && (Scheduler == null || !Scheduler.Schedule.ContainsKey(character)) && !CurrentSimulation.PirateBills.Contains(character))
                 continue;
 
             var currentTime2 = CurrentSimulation.CurrentTime;
@@ -238,6 +238,8 @@ public partial class GameData : MonoBehaviour
                 if (nextSlot != null)
                 {
                     UnityDestination moveDestination = null;
+                    // Every queued move to the next slot carries that slot's walk override.
+                    walkTypeOverride = nextSlot.WalkOverride;
 
                     long nextSoonness = 0;
                     try
@@ -446,7 +448,7 @@ public partial class GameData : MonoBehaviour
                                 }
 
                                 var offToInsideTime = (long)(_atlas.Distance(character.Location, insideDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
-                                var insideToNextLocationTime = (long)(_atlas.Distance(insideDestination, spawn, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
+                                var insideToNextLocationTime = (long)(_atlas.Distance(insideDestination, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
                                 // A move inside the group is queued only if the character can walk
                                 // there, linger, and still reach the next slot's spot before the
                                 // current slot ends. Otherwise the move goes straight to the next
@@ -465,10 +467,6 @@ public partial class GameData : MonoBehaviour
                                     NextMove[character] = new Tuple<long, UnityDestination, int, float>(next - toSpawnTravelTime + CurrentSimulation.CurrentTime.CurrentTime, moveDestination, walkTypeOverride, 0);
                                     ReservedLocations.Add(moveDestination);
                                 }
-                                // The next slot's walk override is stored after the NextMove
-                                // tuples were built. Those tuples have already copied the earlier
-                                // value.
-                                walkTypeOverride = nextSlot.WalkOverride;
                             }
                             else
                             {
