@@ -618,7 +618,7 @@ public partial class GameData : MonoBehaviour
         { "Very Curious", "Sick of Summer" },
         { "Appears Shy At First", "Public Speaker" },
         { "Caring", "Narcissist" },
-        { "Miser", "Storyteller"},
+        { "Miser", "Story Teller"},
         { "Top Quality" , "Rags to Riches" },
         { "Worldly" , "Humble" },
         { "Stylish" , "Authentic" },
