@@ -35,9 +35,9 @@ public class GenericGatherable : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Runs only once, on the first frame GameData.Instance exists. Start calls it directly so
+        // Runs only once, on the first frame GameData.Instance and EntityData both exist. Start calls it directly so
         // setup can happen before the first frame.
-        if (!_initialized && GameData.Instance) {
+        if (!_initialized && EntityData != null && GameData.Instance) {
             _initialized = true;
 
             // A CollectItem string in the base values takes precedence over the status value.
