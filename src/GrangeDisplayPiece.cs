@@ -112,7 +112,10 @@ public class GrangeDisplayPiece : MonoBehaviour
                 }
             }
             // Recorded even when loading failed, so a failed load is not retried every frame.
-            _oldItem = baseItem;
+            if (GameData.Instance)
+            {
+                _oldItem = baseItem;
+            }
             return;
         }
         ItemSprite.enabled = false;
