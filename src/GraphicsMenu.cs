@@ -169,7 +169,7 @@ public class GraphicsMenu : MonoBehaviour
             {
                 mode = Navigation.Mode.Explicit,
                 selectOnUp = i == 0 ? Parent.TabButtons[0] : rightSelectables[i - 1],
-                selectOnLeft = leftSelectables[Math.Min(leftSelectables.Count - 1, i + 1)],
+                selectOnLeft = leftSelectables.Count > 0 ? leftSelectables[Math.Min(leftSelectables.Count - 1, i + 1)] : null,
                 selectOnDown = i == rightSelectables.Count - 1 ? null : rightSelectables[i + 1],
                 selectOnRight = null
             };
