@@ -150,7 +150,10 @@ public class HideBlocking : MonoBehaviour
                                     }
                                     toMakeTransparent.Add(r);
                                 }
-                                toMakeInvisible.Add(r);
+                                if (!toMakeInvisible.Contains(r))
+                                {
+                                    toMakeInvisible.Add(r);
+                                }
                             }
                         }
                     }
