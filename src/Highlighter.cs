@@ -386,7 +386,7 @@ public class Highlighter : MonoBehaviour
             var box = GameData.Instance.GetComponent<SpawnIds>();
             foreach (var bus in box.Infos)
             {
-                if (GameData.Instance._atlas.CurrentScene == bus.Scene)
+                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == bus.Scene)
                 {
                     if (GameData.Instance.PlayerCharacter.Location.LastKnownLocation != null)
                     {
@@ -627,7 +627,7 @@ public class Highlighter : MonoBehaviour
             // way the player faces.
             foreach (var bus in box.Infos)
             {
-                if (GameData.Instance._atlas.CurrentScene == bus.Scene)
+                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == bus.Scene)
                 {
                     if (GameData.Instance.PlayerCharacter.Location.LastKnownLocation != null)
                     {
@@ -1012,6 +1012,22 @@ public class Highlighter : MonoBehaviour
                                 HighlightBox = Instantiate(new GameObject("HighlightBox"));
                             }
 
+                            foreach (var oldMaterial in _materials)
+                            {
+                                Destroy(oldMaterial);
+                            }
+                            _materials.Clear();
+                            if (_renderers != null)
+                            {
+                                foreach (var oldRenderer in _renderers)
+                                {
+                                    if (oldRenderer != null)
+                                    {
+                                        Destroy(oldRenderer.sharedMaterial);
+                                    }
+                                }
+                            }
+
                             // Destroy takes effect at the end of the frame, so old children may
                             // still exist this frame. The references to them are dropped right
                             // away.
@@ -1099,6 +1115,7 @@ public class Highlighter : MonoBehaviour
                                             {
                                                 previewRenderer.material.SetFloat("_Saturation", originalMaterial.GetFloat("_Saturation"));
                                             }
+                                            Destroy(originalMaterial);
 
                                             // The per-renderer preview materials are kept so they
                                             // can be tinted yes or no without being fetched again.
@@ -1187,7 +1204,7 @@ public class Highlighter : MonoBehaviour
                             if (_oldEntity != hoverOn && GameData.Instance.EntityToInteractable.ContainsKey(hoverOn))
                             {
                                 var focus = GameData.Instance.EntityToInteractable[hoverOn].GetComponentInChildren<InteractableSurface>();
-                                if (focus)
+                                if (focus && EntityPreview)
                                 {
                                     EntityPreview.parent.localPosition = focus.Offset;
                                 }
@@ -1324,6 +1341,14 @@ public class Highlighter : MonoBehaviour
                     }
                     else if (HighlightBox && HighlightBox.activeInHierarchy)
                     {
+                        foreach (var highlight_ in _highlighted)
+                        {
+                            if (highlight_ != null)
+                            {
+                                highlight_.ClearHighlight();
+                            }
+                        }
+                        _highlighted.Clear();
                         HighlightBox.SetActive(false);
                         return;
                     }
@@ -1333,6 +1358,14 @@ public class Highlighter : MonoBehaviour
 
             // This is reached when a menu, scene unload, fade or blocking cutscene is active, and
             // the box is hidden then.
+            foreach (var highlight_ in _highlighted)
+            {
+                if (highlight_ != null)
+                {
+                    highlight_.ClearHighlight();
+                }
+            }
+            _highlighted.Clear();
             if (HighlightBox && HighlightBox.activeInHierarchy)
             {
                 HighlightBox.SetActive(false);

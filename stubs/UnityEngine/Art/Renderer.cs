@@ -28,6 +28,11 @@ namespace UnityEngine
             }
         }
 
+        public Material sharedMaterial
+        {
+            get { return shared; }
+        }
+
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.CopyFrom(block);
