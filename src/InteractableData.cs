@@ -35,6 +35,8 @@ public class InteractableData : MonoBehaviour
 
     private GameData _gameData;
     private bool _initialized;
+    private Quaternion _appliedRotation = Quaternion.identity;
+    private Vector3 _appliedOffset = Vector3.zero;
 
     public CurrentTask CurrentTask;
     public event EventHandler CurrentTaskChanged;
@@ -193,6 +195,10 @@ public class InteractableData : MonoBehaviour
         }
         if (GameData.Instance && currentPrefab == null && GameData.Instance.PrefabDictionary != null &&  GameData.Instance.PrefabDictionary.ContainsKey(BaseId))
         {
+            transform.localRotation *= Quaternion.Inverse(_appliedRotation);
+            transform.localPosition -= _appliedOffset;
+            Quaternion rotationBefore = transform.localRotation;
+            Vector3 positionBefore = transform.localPosition;
             // Fix rotation:
             if (Entity.EntityState.Status.ContainsKey("Rotation"))
             {
@@ -240,6 +246,8 @@ public class InteractableData : MonoBehaviour
                     }
                 }
             }
+            _appliedRotation = Quaternion.Inverse(rotationBefore) * transform.localRotation;
+            _appliedOffset = transform.localPosition - positionBefore;
             // Instantiate runs only while currentPrefab is null, so repeat calls do not stack
             // prefabs; the rotation and offset above are still applied before it.
             currentPrefab = Instantiate(GameData.Instance.PrefabDictionary[BaseId].Prefab, transform, false);
