@@ -64,6 +64,7 @@ public class InteractableUpdater : MonoBehaviour
         // after one enables.
         if (_instance == null || _instance._updating)
         {
+            _toUnregister.Remove(interactable);
             _toRegister.Add(interactable);
         } else
         {
@@ -75,6 +76,7 @@ public class InteractableUpdater : MonoBehaviour
     {
         if (_instance == null || _instance._updating)
         {
+            _toRegister.Remove(interactable);
             _toUnregister.Add(interactable);
         } else
         {
