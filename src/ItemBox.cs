@@ -355,6 +355,7 @@ public class ItemBox : AbstractItemBox
                         BarBackground.SetActive(false);
                     }
                     _oldQuantity = 0;
+                    QuantityText.text = string.Empty;
                     if (BackgroundImage != null)
                     {
                         BackgroundImage.color = Color.white;
@@ -451,7 +452,7 @@ public class ItemBox : AbstractItemBox
     {
         // Only slots 0 to 9 can be equipped, and only when not empty. Clicking the equipped slot
         // unequips it (-1).
-        if (_enabled && InventorySlot < 10 && GameData.Instance.InventorySlots[InventorySlot] != null && GameData.Instance.InventorySlots[InventorySlot].Count > 0)
+        if (_enabled && InventorySlot >= 0 && InventorySlot < 10 && GameData.Instance.InventorySlots[InventorySlot] != null && GameData.Instance.InventorySlots[InventorySlot].Count > 0)
         {
             if (GameData.Instance.EquippedItem != InventorySlot)
             {
