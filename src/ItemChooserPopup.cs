@@ -79,11 +79,15 @@ public class ItemChooserPopup : MonoBehaviour
                 ink = dyes[i];
             }
             Boxes[i].Ink = ink;
-            // A box gets a coin value only when the list covers its index; otherwise it keeps any
-            // value from an earlier opening.
+            // A box gets a coin value only when the list covers its index; otherwise its value is
+            // cleared.
             if (values != null && i < values.Count)
             {
                 Boxes[i].CoinValue = values[i];
+            }
+            else
+            {
+                Boxes[i].CoinValue = null;
             }
             Boxes[i].UpdateCoinLabel();
             Boxes[i].Update();
