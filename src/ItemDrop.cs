@@ -190,8 +190,8 @@ public class ItemDrop : MonoBehaviour
                 if (WaitForClose)
                 {
                     // Compares against LastPosition, which is only set when LimitDistance is on;
-                    // otherwise it stays at its default.
-                    shouldStart = (Magnet.position - LastPosition).sqrMagnitude < (CollectRadius * CollectRadius);
+                    // otherwise the current position is used.
+                    shouldStart = (Magnet.position - (LimitDistance ? LastPosition : transform.position)).sqrMagnitude < (CollectRadius * CollectRadius);
                 }
                 if (shouldStart)
                 {
