@@ -90,6 +90,11 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
             {
                 ItemBox originalItem = eventData.pointerDrag.GetComponent<ItemBox>();
 
+                if (originalItem == null)
+                {
+                    return;
+                }
+
                 GameData gameData = GameData.Instance;
                 // The trash check comes first, so a drop on the trash icon destroys the stack even
                 // though the icon may lie inside the menu background.
@@ -270,6 +275,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                             {
                                                                 gameData.InventorySlots[button.InventorySlot][j] = new System.Tuple<StaticItem, int>(gameData.InventorySlots[button.InventorySlot][j].Item1, gameData.InventorySlots[button.InventorySlot][j].Item2 + moving);
                                                                 gameData.InventorySlots[originalItem.InventorySlot].RemoveAt(i);
+                                                                i--;
                                                             }
                                                             else
                                                             {
@@ -290,6 +296,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                             {
                                                                 gameData.InventorySlots[button.InventorySlot].Insert(j, new System.Tuple<StaticItem, int>(gameData.InventorySlots[originalItem.InventorySlot][i].Item1, gameData.InventorySlots[originalItem.InventorySlot][i].Item2));
                                                                 gameData.InventorySlots[originalItem.InventorySlot].RemoveAt(i);
+                                                                i--;
                                                             }
                                                             else
                                                             {
@@ -422,7 +429,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
             // player's slot 3 and a chest's slot 3.
             if (originalItem.InventorySlot != button.InventorySlot || originalItem.Entity != button.Entity)
             {
-                if (gameData.EquippedItem == button.InventorySlot)
+                if (gameData.EquippedItem == button.InventorySlot && button.Entity == null)
                 {
                     // The equipped marker only refers to the player's own slots below 10, so it
                     // moves only when both ends belong to the player.
@@ -431,7 +438,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                         gameData.EquippedItem = originalItem.InventorySlot;
                     }
                 }
-                else if (gameData.EquippedItem == originalItem.InventorySlot && button.Entity == null && button.InventorySlot < 10)
+                else if (gameData.EquippedItem == originalItem.InventorySlot && originalItem.Entity == null && button.Entity == null && button.InventorySlot < 10)
                 {
                     gameData.EquippedItem = button.InventorySlot;
                 }
@@ -489,6 +496,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                     {
                                                         originalBox[j] = new System.Tuple<StaticItem, int>(originalBox[j].Item1, originalBox[j].Item2 + moving);
                                                         oldBox.RemoveAt(i);
+                                                        i--;
                                                     }
                                                     else
                                                     {
@@ -506,6 +514,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                     {
                                                         originalBox.Insert(j, new System.Tuple<StaticItem, int>(oldBox[i].Item1, oldBox[i].Item2));
                                                         oldBox.RemoveAt(i);
+                                                        i--;
                                                     }
                                                     else
                                                     {
@@ -630,14 +639,14 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
 
             if (originalItem.InventorySlot != button.InventorySlot || originalItem.Entity != button.Entity)
             {
-                if (gameData.EquippedItem == button.InventorySlot)
+                if (gameData.EquippedItem == button.InventorySlot && button.Entity == null)
                 {
                     if (originalItem.Entity == null && originalItem.InventorySlot < 10)
                     {
                         gameData.EquippedItem = originalItem.InventorySlot;
                     }
                 }
-                else if (gameData.EquippedItem == originalItem.InventorySlot && button.Entity == null && button.InventorySlot < 10)
+                else if (gameData.EquippedItem == originalItem.InventorySlot && originalItem.Entity == null && button.Entity == null && button.InventorySlot < 10)
                 {
                     gameData.EquippedItem = button.InventorySlot;
                 }
@@ -697,6 +706,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                         {
                                                             originalBox[j] = new System.Tuple<StaticItem, int>(originalBox[j].Item1, originalBox[j].Item2 + moving);
                                                             oldBox.RemoveAt(i);
+                                                            i--;
                                                         }
                                                         else
                                                         {
@@ -714,6 +724,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                         {
                                                             originalBox.Insert(j, new System.Tuple<StaticItem, int>(oldBox[i].Item1, oldBox[i].Item2));
                                                             oldBox.RemoveAt(i);
+                                                            i--;
                                                         }
                                                         else
                                                         {
@@ -837,6 +848,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                         {
                                                             originalBox[j] = new System.Tuple<StaticItem, int>(originalBox[j].Item1, originalBox[j].Item2 + moving);
                                                             oldBox.RemoveAt(i);
+                                                            i--;
                                                         }
                                                         else
                                                         {
@@ -854,6 +866,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                                                         {
                                                             originalBox.Insert(j, new System.Tuple<StaticItem, int>(oldBox[i].Item1, oldBox[i].Item2));
                                                             oldBox.RemoveAt(i);
+                                                            i--;
                                                         }
                                                         else
                                                         {
@@ -916,7 +929,7 @@ public class ItemDropHandler : MonoBehaviour, IDropHandler
                         SetBox(originalItem, originalBox);
                     }
                 }
-                else
+                else if (originalTotal > 1)
                 {
                     // The player drags a stack of more than one onto a stall entity. Only a single
                     // unit is placed, and only into an empty stall slot. oldBox is the player's
