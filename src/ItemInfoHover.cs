@@ -132,10 +132,10 @@ public class ItemInfoHover : MonoBehaviour
         if (flip != IsFlipped)
         {
           IsFlipped = flip;
-          // The horizontal flip also writes Y back to 1, which clears any vertical flip from this
-          // frame's earlier state, so the vertical check below must run after it.
-          Flip.localScale = new Vector3(Flip.localScale.x * -1, 1, 1);
-          SecondFlip.localScale = new Vector3(SecondFlip.localScale.x * -1, 1, 1);
+          // The horizontal flip keeps the current Y scale, so any vertical flip from earlier
+          // frames survives, and the vertical check below only adjusts Y.
+          Flip.localScale = new Vector3(Flip.localScale.x * -1, Flip.localScale.y, 1);
+          SecondFlip.localScale = new Vector3(SecondFlip.localScale.x * -1, SecondFlip.localScale.y, 1);
         }
         if (flipVert != IsFlippedVert)
         {
@@ -204,8 +204,8 @@ public class ItemInfoHover : MonoBehaviour
         if (flip != IsFlipped)
         {
           IsFlipped = flip;
-          Flip.localScale = new Vector3(Flip.localScale.x * -1, 1, 1);
-          SecondFlip.localScale = new Vector3(SecondFlip.localScale.x * -1, 1, 1);
+          Flip.localScale = new Vector3(Flip.localScale.x * -1, Flip.localScale.y, 1);
+          SecondFlip.localScale = new Vector3(SecondFlip.localScale.x * -1, SecondFlip.localScale.y, 1);
         }
         if (flipVert != IsFlippedVert)
         {
