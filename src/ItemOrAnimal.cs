@@ -53,7 +53,7 @@ public class ItemOrAnimalComparer : IEqualityComparer<ItemOrAnimal>
         // The sum over status entries does not depend on order, which keeps it consistent with the
         // set-based Equals below.
         return i.Item.BaseItem.GetHashCode() +
-            i.Item.Status.Sum(kvp => kvp.Key.GetHashCode() | kvp.Value.GetHashCode());
+            i.Item.Status.Aggregate(0, (acc, kvp) => unchecked(acc + (kvp.Key.GetHashCode() | kvp.Value.GetHashCode())));
     }
 
     public bool Equals(ItemOrAnimal x, ItemOrAnimal y)
