@@ -161,6 +161,11 @@ public class ItemTab : MonoBehaviour
       Parent.Menu.Remove(i.ThisButton);
     }
     Parent.Menu.Remove(GarbageCan);
+    Parent.Menu.Remove(SortDropdown);
+    foreach (var i in LockButtons)
+    {
+      Parent.Menu.Remove(i);
+    }
     GameData.Instance.DeactivateItemInfoHover();
   }
 
@@ -180,7 +185,8 @@ public class ItemTab : MonoBehaviour
   /// </summary>
   private void Update()
   {
-    if (_lastSelected != UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject)
+    var selectionChanged = _lastSelected != UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+    if (selectionChanged)
     {
       _lastSelected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
       for (int i = 0; i < _items.Length; i++)
@@ -198,8 +204,8 @@ public class ItemTab : MonoBehaviour
 
     if (GameInputManager.GamepadActive)
     {
-      // _lastSelected was updated above, so this condition never holds as things stand.
-      if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject && _lastSelected != UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject)
+      // Only checked on the frame the selection changed.
+      if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject && selectionChanged)
       {
         if (!_selectables.ContainsKey(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject) || _selectables[UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject].GetStaticItem() == null)
         {
