@@ -30,6 +30,7 @@ public class LightningGenerator2 : MonoBehaviour
             {
                 if (!lightning.LightningCreated)
                 {
+                    Lightning.gameObject.SetActive(false);
                     Lightning.gameObject.SetActive(true);
 
                     // 1 at MinDistance and 0 at MaxDistance, so nearer hits look larger; with
