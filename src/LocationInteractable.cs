@@ -128,6 +128,8 @@ public class LocationInteractable : MonoBehaviour
                                     if (!GameData.Instance._atlas.LocalDistances.ContainsKey(destinations[i]))
                                         GameData.Instance._atlas.LocalDistances[destinations[i]] = new Dictionary<UnityDestination, float>();
                                     GameData.Instance._atlas.LocalDistances[destinations[i]][kp.Value] = total;
+                                    if (!GameData.Instance._atlas.LocalDistances.ContainsKey(kp.Value))
+                                        GameData.Instance._atlas.LocalDistances[kp.Value] = new Dictionary<UnityDestination, float>();
                                     GameData.Instance._atlas.LocalDistances[kp.Value][destinations[i]] = total;
                                 }
                                 else

@@ -64,9 +64,9 @@ public class LocationUpdater : MonoBehaviour
                 
                 
                 if(NavMesh.SamplePosition(Locations[i].transform.position, out var hit, 5, NavMesh.AllAreas)) {
-                    // 0.01 squared distance is 0.1 units; smaller moves skip the costly path
+                    // 0.01 squared distance is 0.1 units; smaller moves of a known spot skip the costly path
                     // recalculation.
-                    if((d.Position - hit.position).sqrMagnitude > 0.01f) {
+                    if((d.Position - hit.position).sqrMagnitude > 0.01f || !GameData.Instance._atlas.DestinationsBySceneAndName[GameData.Instance._atlas.CurrentScene].ContainsKey(Locations[i].name)) {
                         d.Position = hit.position;
 
                         var path = new NavMeshPath();
@@ -88,6 +88,8 @@ public class LocationUpdater : MonoBehaviour
                                 if(!GameData.Instance._atlas.LocalDistances.ContainsKey(d))
                                     GameData.Instance._atlas.LocalDistances[d] = new Dictionary<UnityDestination, float>();
                                 GameData.Instance._atlas.LocalDistances[d][kp.Value] = total;
+                                if(!GameData.Instance._atlas.LocalDistances.ContainsKey(kp.Value))
+                                    GameData.Instance._atlas.LocalDistances[kp.Value] = new Dictionary<UnityDestination, float>();
                                 GameData.Instance._atlas.LocalDistances[kp.Value][d] = total;
 
                             } else {

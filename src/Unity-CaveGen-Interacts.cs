@@ -139,8 +139,8 @@ public class BuildInteractable : MonoBehaviour
                                             if(!GameData.Instance._atlas.LocalDistances.ContainsKey(destinations[i]))
                                                 GameData.Instance._atlas.LocalDistances[destinations[i]] = new Dictionary<UnityDestination, float>();
                                             GameData.Instance._atlas.LocalDistances[destinations[i]][kp.Value] = total;
-                                            // Assumes the other destination already has a distance
-                                            // table; a missing entry throws here.
+                                            if(!GameData.Instance._atlas.LocalDistances.ContainsKey(kp.Value))
+                                                GameData.Instance._atlas.LocalDistances[kp.Value] = new Dictionary<UnityDestination, float>();
                                             GameData.Instance._atlas.LocalDistances[kp.Value][destinations[i]] = total;
                                         }
 
