@@ -48,7 +48,7 @@ public class Mail
         // A sender index of -1 means no sender; any other value must be a valid position in
         // allCharacters, or the indexer throws.
         this.Sender = (save.Sender == -1 ? null : allCharacters[save.Sender]);
-        this.Concerns = (save.Concerns == null ? null : save.Concerns.Select(c => allCharacters[c]).ToArray());
+        this.Concerns = (save.Concerns == null ? null : save.Concerns.Select(c => c == -1 ? null : allCharacters[c]).ToArray());
         this.Read = save.Read;
         // Null saved items load as an empty array, never null, so a mail that round-trips always
         // has an Items array.
@@ -91,7 +91,7 @@ public class MailSave
         // sender absent from the list loads back as null.
         this.Sender = mail.Sender == null ? -1 : allCharacters.IndexOf(mail.Sender);
         // A concerned character missing from allCharacters is stored as -1, which the loading
-        // constructor indexes without a check and so fails on load.
+        // constructor loads as null, as it does a missing sender.
         this.Concerns = mail.Concerns == null ? null : mail.Concerns.Select(c => allCharacters.IndexOf(c)).ToArray();
         this.Read = mail.Read;
         this.Items = new Tuple<ItemSave, int, bool>[mail.Items == null ? 0 : mail.Items.Length];
