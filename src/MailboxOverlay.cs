@@ -1159,8 +1159,8 @@ public class MailboxOverlay : MonoBehaviour
             long days = (mail.Date % 1814400L) / FarmTime.TICKS_IN_DAY + 1;
             QuestDate.text = string.Format("{0} {1} - {2}", seasons, days, year);
             // The message text takes the player's full name as {0} and the sender's full name as
-            // {1}, and needs a non-null Sender.
-            QuestDescription.text = string.Format(GameData.GetLocalizedMail(mail.Message), GameData.Instance.PlayerCharacter.FullName, mail.Sender.FullName);
+            // {1}, or an empty string when there is no Sender.
+            QuestDescription.text = string.Format(GameData.GetLocalizedMail(mail.Message), GameData.Instance.PlayerCharacter.FullName, mail.Sender == null ? string.Empty : mail.Sender.FullName);
             SetQuestLines();
             Portrait.Character = mail.Sender;
             ItemRequires.SetActive(false);
@@ -1212,7 +1212,8 @@ public class MailboxOverlay : MonoBehaviour
                         // k is a copy of j so each listener keeps its own index. Capturing j
                         // directly would give every listener the value j has after the loop.
                         int k = j;
-                        Reward[j].ThisButton.onClick.AddListener(delegate { CollectItem(k); });
+                        Reward[j].ThisButton.onClick.RemoveAllListeners();
+                        Reward[j].ThisButton.onClick.AddListener(delegate { if (_currentMail == mail) CollectItem(k); });
                     }
                     else
                         break;
