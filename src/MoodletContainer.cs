@@ -143,9 +143,10 @@ public class MoodletContainer : MonoBehaviour
 
                                 freshMoodlet.Icon.sprite = Moodlets.items[i].Image;
 
-                                // No flag is added to markedForDeath here, so the new icon sits
-                                // past the end of the flag list and survives the removal loop.
+                                // A flag is added to markedForDeath here, so the new icon keeps
+                                // a matching entry and survives the removal loop.
                                 CurrentMoodlets.Add(new Tuple<long, MoodletIcon, Moodlet>(disease.Disease.Id, freshMoodlet, Moodlets.items[i]));
+                                markedForDeath.Add(true);
                                 break;
                             }
                         }
@@ -313,7 +314,7 @@ public class MoodletContainer : MonoBehaviour
             // Without game data every icon is dropped and the tooltip hidden.
             foreach (var status in CurrentMoodlets)
             {
-                Destroy(status.Item2);
+                Destroy(status.Item2.gameObject);
                 MoodletHover.gameObject.SetActive(false);
             }
 
