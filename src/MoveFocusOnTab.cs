@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 public class MoveFocusOnTab : MonoBehaviour
 {
 	private EventSystem m_EventSystem;
+	private static int s_LastTabFrame = -1;
 
 	public GameObject FocusBefore;
 	public GameObject FocusAfter;
@@ -22,8 +23,9 @@ public class MoveFocusOnTab : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		if (GameInputManager.Tab && m_EventSystem.currentSelectedGameObject == gameObject)
+		if (GameInputManager.Tab && Time.frameCount != s_LastTabFrame && m_EventSystem.currentSelectedGameObject == gameObject)
 		{
+			s_LastTabFrame = Time.frameCount;
 			if (GameInputManager.Shift)
 			{
 				if (FocusBefore)
