@@ -125,7 +125,7 @@ public class NewYouBodyPage : NewYouPage
         Noses[2].ThisButton.navigation = new Navigation()
         {
             mode = Navigation.Mode.Explicit,
-            selectOnUp = SkinTones[10].Button,
+            selectOnUp = SkinTones[11].Button,
             selectOnLeft = Noses[1].ThisButton,
             selectOnRight = Parent.ConfirmButton
         };
