@@ -18,6 +18,7 @@ public class NewYouOverlay : MonoBehaviour
     public ColorBlock[] ColorBlocks;
 
     bool init;
+    bool tabListenersAdded;
 
     void Start()
     {
@@ -38,8 +39,9 @@ public class NewYouOverlay : MonoBehaviour
         MenuManager.RegisterMenu(SelectableMenu);
         ShowTab(0);
 
-        // OnEnable runs on every activation, so each time the overlay is re-enabled, every tab
-        // gets one more click listener.
+        // OnEnable runs on every activation, so the tab click listeners are only added on the
+        // first one.
+        if (!tabListenersAdded)
         for (int i = 0; i < Tabs.Length; i++)
         {
             int j = i;
@@ -49,6 +51,7 @@ public class NewYouOverlay : MonoBehaviour
                 ShowTab(j);
             });
         }
+        tabListenersAdded = true;
 
         InitWithGameData();
     }
