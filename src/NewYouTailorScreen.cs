@@ -718,8 +718,8 @@ public class NewYouTailorScreen : NewYouPage
                 if (_originalCosmetics.ContainsKey(slot) && _originalCosmetics[slot] == _character.Cosmetics[slot])
                 {
                     // Same item, and the ink differs from the snapshot. A dye is charged below,
-                    // but the check reads CLOTHES ink and CLOTHES defaults.
-                    if (_character.CosmeticInks.ContainsKey(slot) && _character.CosmeticInks[slot] != InkType.NONE)
+                    // only for the CLOTHES slot.
+                    if (slot == CosmeticSlots.CLOTHES && _character.CosmeticInks.ContainsKey(slot) && _character.CosmeticInks[slot] != InkType.NONE)
                     {
                         if (!_originalInks.ContainsKey(slot) || _originalInks[slot] != _character.CosmeticInks[slot])
                         {
