@@ -42,7 +42,7 @@ public class NpcScript : MonoBehaviour
 		{
 			// A point counts as reached within stoppingDistance; the proportion constant scales
 			// that distance.
-			if (_agent.remainingDistance <= _agent.stoppingDistance * stopDistanceProportion)
+			if (!_agent.pathPending && _agent.remainingDistance <= _agent.stoppingDistance * stopDistanceProportion)
 			{
 				_moving = false;
 			}
