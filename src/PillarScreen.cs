@@ -117,7 +117,7 @@ public class PillarScreen : MonoBehaviour
                             {
                                 // A stack with no Quality status counts as a duplicate of any
                                 // entry already listed with the same id.
-                                if (!item.Key.Status.ContainsKey("Quality") || item.Key.Status["Quality"] == items[i].Status["Quality"])
+                                if (!item.Key.Status.ContainsKey("Quality") || (items[i].Status.ContainsKey("Quality") && item.Key.Status["Quality"] == items[i].Status["Quality"]))
                                 {
                                     success = true;
                                     break;
@@ -146,7 +146,7 @@ public class PillarScreen : MonoBehaviour
                         {
                             if (items[i].BaseItem.Id == item.Key.BaseItem.Id)
                             {
-                                if (!item.Key.Status.ContainsKey("Quality") || item.Key.Status["Quality"] == items[i].Status["Quality"])
+                                if (!item.Key.Status.ContainsKey("Quality") || (items[i].Status.ContainsKey("Quality") && item.Key.Status["Quality"] == items[i].Status["Quality"]))
                                 {
                                     success = true;
                                     break;
@@ -186,7 +186,7 @@ public class PillarScreen : MonoBehaviour
             {
                 // Stacks without a Quality status on the chosen item match any quality of the same
                 // id.
-                if (!item.Status.ContainsKey("Quality") || item.Status["Quality"] == key.Key.Status["Quality"])
+                if (!item.Status.ContainsKey("Quality") || (key.Key.Status.ContainsKey("Quality") && item.Status["Quality"] == key.Key.Status["Quality"]))
                 {
                     // A stack smaller than cap is taken whole. Otherwise only cap is taken and the
                     // goal is set to exactly its total.
