@@ -15,11 +15,12 @@ public class PlacePreviewOnTerrain : MonoBehaviour
     public Color BorderYes;
     public Color BorderNo;
     public float BorderSize;
-    private MeshRenderer[] _renderers;
+    private MeshRenderer[] _renderers = new MeshRenderer[0];
 
     private Camera _camera;
     private TerrainCollider _terrainCollider;
     private bool _canPlace = false;
+    private bool _previewEnabled = false;
     private Tuple<int, int> _coords;
     private Plot _currentPlot;
     private PlotSpawner _currentPlotSpawner;
@@ -135,7 +136,7 @@ public class PlacePreviewOnTerrain : MonoBehaviour
                         }
                     }
 
-                    if (!inPlot)
+                    if (!inPlot || !_previewEnabled)
                     {
                         _canPlace = false;
                         previewObject.SetActive(false);
@@ -151,6 +152,7 @@ public class PlacePreviewOnTerrain : MonoBehaviour
 
     public void EnablePreview(BaseItem baseItem)
     {
+        _previewEnabled = true;
         // Snap indices are reset so the offset applied to children below is zero.
         snapTileX = 0;
         snapTileZ = 0;
@@ -176,8 +178,8 @@ public class PlacePreviewOnTerrain : MonoBehaviour
         string rotationXString = rotationIndex == 0 ? "Rotation0X" : $"Rotation{rotationIndex}X";
         string rotationZString = rotationIndex == 0 ? "Rotation0Z" : $"Rotation{rotationIndex}Z";
         
-        int sizex = entity.Values.ContainsKey(rotationXString) ? int.Parse(entity.Values[rotationXString]) : 1;
-        int sizez = entity.Values.ContainsKey(rotationZString) ? int.Parse(entity.Values[rotationZString]) : 1;
+        int sizex = entity != null && entity.Values.ContainsKey(rotationXString) ? int.Parse(entity.Values[rotationXString]) : 1;
+        int sizez = entity != null && entity.Values.ContainsKey(rotationZString) ? int.Parse(entity.Values[rotationZString]) : 1;
         
         foreach (Transform child in previewObject.transform)
         {
@@ -219,7 +221,7 @@ public class PlacePreviewOnTerrain : MonoBehaviour
 
         GameObject left = Instantiate(PreviewBorder, previewObject.transform);
         left.transform.Rotate(0f, 270f, 0f);
-        left.transform.position += new Vector3(-GameData.Instance.PlotOffset / 2f * (sizex + BorderSize) / 1f, 0f, 0f);
+        left.transform.position += new Vector3(-GameData.Instance.PlotOffset / 2f * sizex / 1f, 0f, 0f);
         left.transform.localScale = new Vector3(GameData.Instance.PlotOffset * (sizez + BorderSize) / (1f + BorderSize), GameData.Instance.PlotOffset, GameData.Instance.PlotOffset);
         _renderers[3] = left.GetComponentInChildren<MeshRenderer>();
 
@@ -231,6 +233,8 @@ public class PlacePreviewOnTerrain : MonoBehaviour
 
     public void DisablePreview()
     {
+        _previewEnabled = false;
+        _canPlace = false;
         previewObject.SetActive(false);
     }
 
