@@ -175,14 +175,14 @@ public class PlayerScript : MonoBehaviour
             float clampedZ = Mathf.Clamp(transform.position.z, plotPosition.z + PlacementMinZ * plotOffset, plotPosition.z + d2.z * plotOffset);
             transform.position = new Vector3(clampedX, transform.position.y, clampedZ);
             var equippedItem = GameData.Instance.GetEquippedItem();
-            // Parsed before the null check on the next line, so placement mode needs an equipped
-            // item whose values contain EntityId.
-            long EntityId = long.Parse(equippedItem.BaseItem.Values["EntityId"]);
+            // With no equipped item the id stays -1 and nothing is placeable. An equipped item
+            // needs values that contain EntityId.
+            long EntityId = equippedItem != null ? long.Parse(equippedItem.BaseItem.Values["EntityId"]) : -1L;
             // Wall-placeable items look for wall slots rather than floor tiles.
             HoverPlotData placementHover = Highlighter.FindHoverPlot(equippedItem != null && equippedItem.BaseItem.Tags != null && equippedItem.BaseItem.Tags.Contains("WallPlaceable"), false);
             // The cursor texture and highlighter show whether the equipped entity fits the hovered
             // tile and wall facing.
-            if (placementHover != null && GameData.Instance.CanPlaceable(BaseEntity.BaseEntityById[EntityId], placementHover.Plot, placementHover.Z, placementHover.X, placementHover.WallFacing))
+            if (placementHover != null && EntityId != -1 && GameData.Instance.CanPlaceable(BaseEntity.BaseEntityById[EntityId], placementHover.Plot, placementHover.Z, placementHover.X, placementHover.WallFacing))
             {
                 SetCursorTexture.SetEnabled(true);
                 if (HideBlocking.Current && HideBlocking.Current.Highlighter)
@@ -711,9 +711,8 @@ public class PlayerScript : MonoBehaviour
                         }
                     }
                     
-                }
-                else if (GameData.Instance._atlas.CurrentScene != "Section_03")
-                {
+                    else if (GameData.Instance._atlas.CurrentScene != "Section_03")
+                    {
                     var hoverHits = FindFirstHiddenAndNonHiddenInteractable(mouseXZHits);
                     // An NPC under the cursor is always actionable. Otherwise a visible
                     // interactable wins over a hidden one.
@@ -728,6 +727,7 @@ public class PlayerScript : MonoBehaviour
                     else if (hoverHits.Item1 != null)
                     {
                         foundHover = EntityHasAction(hoverHits.Item1.Data.Entity);
+                    }
                     }
                 }
                 if (HideBlocking.Current && HideBlocking.Current.Highlighter)
@@ -826,7 +826,7 @@ public class PlayerScript : MonoBehaviour
 
                         // Only base item ids are compared here, not statuses, so items of the same
                         // kind count as matching.
-                        if (!currentTask.Item2.ContainsKey(val.Key) || val.Value.BaseItem.Id != currentTask.Item2[val.Key].BaseItem.Id)
+                        if (currentTask.Item2 == null || !currentTask.Item2.ContainsKey(val.Key) || val.Value.BaseItem.Id != currentTask.Item2[val.Key].BaseItem.Id)
                         {
                             any = false;
                         }
@@ -2148,12 +2148,10 @@ public class PlayerScript : MonoBehaviour
                             continue;
                         }
                         hasItem = true;
-                        break;
                     }
-                    if (_equippedItem.BaseItem.Tags.Contains(req.Tag) && task.Item2 != null && task.Item2.ContainsKey(req.Target) && task.Item2[req.Target].Equals(_equippedItem))
+                    else if (_equippedItem.BaseItem.Tags.Contains(req.Tag) && task.Item2 != null && task.Item2.ContainsKey(req.Target) && task.Item2[req.Target].Equals(_equippedItem))
                     {
                         hasItem = true;
-                        break;
                     }
 
                     if (hasItem && req.Requirements != null)
@@ -2263,6 +2261,8 @@ public class PlayerScript : MonoBehaviour
                             }
                         }
                     }
+                    if (hasItem)
+                        break;
                 }
             }
             return additive + (hasItem ? 1000 : 0);
@@ -2292,7 +2292,8 @@ public class PlayerScript : MonoBehaviour
     public bool OnInteractableClick(Interactable interactable, PointerEventData pData = null, HoverPlotData hoverPlotData = null, bool wasFarmClick = false)
     {
         if (DisallowInput() || interactable.Data.Entity == null) { return false; }
-        if(!wasFarmClick && GameData.Instance.SceneInfos.ContainsKey(GameData.Instance._atlas.CurrentScene) && GameData.Instance.SceneInfos[GameData.Instance._atlas.CurrentScene].Tags.Contains("Grid") && pData != null) { return OnFarmClick(pData); }
+        string currentScene = GameData.Instance._atlas.CurrentScene.Split(':')[0];
+        if(!wasFarmClick && GameData.Instance.SceneInfos.ContainsKey(currentScene) && GameData.Instance.SceneInfos[currentScene].Tags.Contains("Grid") && pData != null) { return OnFarmClick(pData); }
         PointerEventData.InputButton button = PointerEventData.InputButton.Left;
         if (pData != null)
         {
@@ -2525,7 +2526,7 @@ public class PlayerScript : MonoBehaviour
             // excluded tool and item cases match the click logic.
             if (foundTasks.Count == 0 && entity != null && entity.EntityState.Base.Tags != null && entity.EntityState.Base.Tags.Contains("Chest"))
             {
-                if (_equippedItem == null || _equippedItem.BaseItem.Id != 2524L && (_equippedItem.BaseItem.Tags == null || entity.EntityState.Base.Tags.Contains("Surface") && !_equippedItem.BaseItem.Tags.Contains("TablePlacable")))
+                if (_equippedItem == null || _equippedItem.BaseItem.Id != 2524L && (_equippedItem.BaseItem.Tags == null || entity.EntityState.Base.Tags.Contains("Surface") && !_equippedItem.BaseItem.Tags.Contains("TablePlaceable")))
                 {
                     return true;
                 }
@@ -3112,7 +3113,8 @@ public class PlayerScript : MonoBehaviour
     {
         if (DisallowInput()) { return; }
         PointerEventData pData = (PointerEventData)data;
-        if((GameData.Instance.SceneInfos.ContainsKey(GameData.Instance._atlas.CurrentScene) && GameData.Instance.SceneInfos[GameData.Instance._atlas.CurrentScene].Tags.Contains("Grid")))
+        string currentScene = GameData.Instance._atlas.CurrentScene.Split(':')[0];
+        if((GameData.Instance.SceneInfos.ContainsKey(currentScene) && GameData.Instance.SceneInfos[currentScene].Tags.Contains("Grid")))
         {
             OnFarmClick(pData);
             return;
@@ -3248,7 +3250,7 @@ public class PlayerScript : MonoBehaviour
                         GameData.Instance.PlayerCharacter.TaskTime = 0;
                         // Requirements are checked again when the entry is chosen, since state may
                         // have changed while the menu was open. The menu closes either way.
-                        if (GameData.Instance.PlayerCharacter.TasksWithRequirementsMet(GameData.Instance.CurrentSimulation).Contains(baseTask.Item1))
+                        if (GameData.Instance.PlayerCharacter.TasksWithRequirementsMet(GameData.Instance.CurrentSimulation).Contains(baseTask.Item1) && baseTask.Item2 != null)
                         {
                             var targets= baseTask.Item2;
                             var targets2 = new Dictionary<int, Item>();
