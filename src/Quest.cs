@@ -1411,11 +1411,11 @@ public class Quest
 			List<SocialSimulator.Data.Character> characters = new List<SocialSimulator.Data.Character>();
 			foreach (StartingCharacter characterInfo in requirementInfo.Characters)
 			{
-				// Each configured character that exists adds the quest giver, not the character
-				// found, so the list holds copies of the giver.
-				if (GameData.Instance.FindCharacter(characterInfo) != null)
+				// Each configured character that exists is added to the target list.
+				SocialSimulator.Data.Character found = GameData.Instance.FindCharacter(characterInfo);
+				if (found != null)
 				{
-					characters.Add(character);
+					characters.Add(found);
 				}
 			}
 			return new QuestRequirement
@@ -1436,9 +1436,10 @@ public class Quest
 			List<SocialSimulator.Data.Character> characters = new List<SocialSimulator.Data.Character>();
 			foreach (StartingCharacter characterInfo in requirementInfo.Characters)
 			{
-				if (GameData.Instance.FindCharacter(characterInfo) != null)
+				SocialSimulator.Data.Character found = GameData.Instance.FindCharacter(characterInfo);
+				if (found != null)
 				{
-					characters.Add(character);
+					characters.Add(found);
 				}
 			}
 			List<SocialSimulator.Data.Character> metCharacters = new List<SocialSimulator.Data.Character>();
