@@ -743,7 +743,7 @@ public class MailboxOverlay : MonoBehaviour
             }
             if (bq.Quest.AlternateRequirements != null && !identical)
             {
-                for (int i = 0; i < bq.Quest.AlternateRequirements.Count; i++)
+                for (int i = 0; i < bq.Quest.AlternateRequirements.Count && itemsFilled < Required.Length; i++)
                 {
                     // The "or" label attached to the last filled box separates the previous set
                     // from this alternate.
@@ -751,12 +751,12 @@ public class MailboxOverlay : MonoBehaviour
                     {
                         RequiredOr[itemsFilled - 1].gameObject.SetActive(true);
                     }
-                    for (int k = 0; k < bq.Quest.AlternateRequirements[i].Requirements.Count; k++)
+                    for (int k = 0; k < bq.Quest.AlternateRequirements[i].Requirements.Count && itemsFilled < Required.Length; k++)
                     {
                         if (bq.Quest.AlternateRequirements[i].Requirements[k].Type == QuestRequirementType.ITEM)
                         {
-                            // Alternates share the Required boxes with the main set, so the total
-                            // item count across all sets must fit within Required.Length.
+                            // Alternates share the Required boxes with the main set and stop once
+                            // every box is filled.
                             Required[itemsFilled].gameObject.SetActive(true);
                             Required[itemsFilled].StaticItem = new StaticItem(bq.Quest.AlternateRequirements[i].Requirements[k].Item == null ? null : bq.Quest.AlternateRequirements[i].Requirements[k].Item.BaseItem);
                             if (bq.Quest.Status != QuestStatus.ACTIVE)

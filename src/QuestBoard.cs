@@ -708,8 +708,8 @@ public class QuestBoard : MonoBehaviour
                     }
                 }
                 // Only ITEM requirements take a slot, so itemIndex can lag behind i. The i <
-                // Required.Length check limits the main list, but the alternate loop below has no
-                // such bound.
+                // Required.Length check limits the main list, and the alternate loop below stops
+                // once every slot is filled.
                 for (int i = 0; i < q.Quest.Requirements.Count && i < Required.Length; i++)
                 {
                     if(q.Quest.Requirements[i].Type == QuestRequirementType.ITEM)
@@ -736,7 +736,7 @@ public class QuestBoard : MonoBehaviour
                 // Add or separated by
                 if(q.Quest.AlternateRequirements != null && ! isItemSame)
                 {
-                    for(int i = 0; i < q.Quest.AlternateRequirements.Count; i++)
+                    for(int i = 0; i < q.Quest.AlternateRequirements.Count && itemIndex < Required.Length; i++)
                     {
                         if (itemIndex > 0)
                         {
@@ -744,7 +744,7 @@ public class QuestBoard : MonoBehaviour
                             // requirement set and the next.
                             RequiredOr[itemIndex-1].gameObject.SetActive(true);
                         }
-                        for (int k = 0; k < q.Quest.AlternateRequirements[i].Requirements.Count; k++)
+                        for (int k = 0; k < q.Quest.AlternateRequirements[i].Requirements.Count && itemIndex < Required.Length; k++)
                         {
                             if (q.Quest.AlternateRequirements[i].Requirements[k].Type == QuestRequirementType.ITEM)
                             {

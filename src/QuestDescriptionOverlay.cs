@@ -284,7 +284,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
         if (q.Quest.AlternateRequirements != null && !canUseOr)
         {
 
-            for (int i = 0; i < q.Quest.AlternateRequirements.Count; i++)
+            for (int i = 0; i < q.Quest.AlternateRequirements.Count && i2 < Required.Length; i++)
             {
                 var alternate = q.Quest.AlternateRequirements[i].Requirements;
                 //add or between previous and next
@@ -295,12 +295,11 @@ public class QuestDescriptionOverlay : MonoBehaviour
                     // alternate from the boxes before it.
                     RequiredOr[i2 - 1].gameObject.SetActive(true);
                 }
-                for (int r = 0; r < alternate.Count; r++)
+                for (int r = 0; r < alternate.Count && i2 < Required.Length; r++)
                 {
                     if (alternate[r].Type == QuestRequirementType.ITEM)
                     {
-                        // Alternates are not bounded by Required.Length, so the main requirements
-                        // and all alternates together must fit in the boxes.
+                        // Alternates stop once every box is filled.
                         Required[i2].gameObject.SetActive(true);
                         Required[i2].StaticItem = new StaticItem(alternate[r].Item != null ? alternate[r].Item.BaseItem : null, null);
                         if (q.Quest.Status != QuestStatus.ACTIVE)

@@ -586,12 +586,12 @@ public class QuestOverlay : MonoBehaviour
 
         if (q.AlternateRequirements != null && !diffAlternates)
         {
-            for (int i = 0; i < q.AlternateRequirements.Count; i++)
+            for (int i = 0; i < q.AlternateRequirements.Count && j < Required.Length; i++)
             {
                 // The "or" label after the last filled slot separates each alternate set.
                 if (j > 0)
                     RequiredOr[j-1].gameObject.SetActive(true);
-                for (int k = 0; k < q.AlternateRequirements[i].Requirements.Count; k++)
+                for (int k = 0; k < q.AlternateRequirements[i].Requirements.Count && j < Required.Length; k++)
                 {
                     if (q.AlternateRequirements[i].Requirements[k].Type == QuestRequirementType.ITEM)
                     {
