@@ -33,7 +33,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
     public RectTransform QuestLinesContainer;
     public Image QuestLines;
     public float bottomQuestDescriptionPadding = 10f;
-    List<Image> _questLines;
+    List<Image> _questLines = new List<Image>();
 
     public VillagerPortrait Portrait;
     public TradeItemBox[] Required;
@@ -76,9 +76,8 @@ public class QuestDescriptionOverlay : MonoBehaviour
         if (GameInputManager.GamepadActive)
         {
             // Keeps the gamepad-selected element in view when it sits inside the description
-            // scroll. This assumes something is selected, or the selected object's transform is
-            // read from null.
-            if (EventSystem.current.currentSelectedGameObject.transform.IsChildOf(DescriptionScroll.transform))
+            // scroll, when something is selected.
+            if (EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.transform.IsChildOf(DescriptionScroll.transform))
             {
                 GameData.PutItemInContentInView(EventSystem.current.currentSelectedGameObject.GetComponent<RectTransform>(), DescriptionScroll.content, DescriptionScroll.viewport);
             }
