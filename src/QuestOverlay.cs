@@ -104,8 +104,12 @@ public class QuestOverlay : MonoBehaviour
         // the click.
         if (_currentQuest.Status != QuestStatus.REWARDS) return;
         int index = 0;
-        for (int i = 0; i < _currentQuest.Rewards.Count && i < Reward.Length; i++) {
-            if (_currentQuest.Rewards[i].Type != QuestRewardType.ITEM)
+        List<QuestReward> rewards = _currentQuest.Rewards;
+        var altIndex = _currentQuest.RequirementSatisfied - 1;
+        if (_currentQuest.RequirementSatisfied > 0 && _currentQuest.AlternateRewards.Length > altIndex)
+            rewards = _currentQuest.AlternateRewards[altIndex];
+        for (int i = 0; i < rewards.Count && i < Reward.Length; i++) {
+            if (rewards[i].Type != QuestRewardType.ITEM)
                 continue;
             // Already collected rewards still advance the slot counter, so later slots keep their
             // position.
@@ -119,22 +123,22 @@ public class QuestOverlay : MonoBehaviour
             // Marked collected before adding items, so a second click on the same slot does
             // nothing.
             _currentQuest.RewardCollected[i] = true;
-            if (_currentQuest.Rewards[i].Item != null) {
+            if (rewards[i].Item != null) {
                 var inventory = GameData.Instance.PlayerCharacter.Inventory;
                 // Adds to an existing stack, or creates the inventory entry for the first copy.
-                if (inventory.ContainsKey(_currentQuest.Rewards[i].Item)) 
-                    inventory[_currentQuest.Rewards[i].Item] += _currentQuest.Rewards[i].Amount;
+                if (inventory.ContainsKey(rewards[i].Item)) 
+                    inventory[rewards[i].Item] += rewards[i].Amount;
                 else 
-                    inventory[_currentQuest.Rewards[i].Item] = _currentQuest.Rewards[i].Amount;
+                    inventory[rewards[i].Item] = rewards[i].Amount;
                 GameData.Instance.UpdatePlayerInventory();
             }
 
             // Refreshes every item slot, because the inventory has changed and other rewards may
             // no longer fit.
             var rewardSlot = 0;
-            for (int j = 0; j < _currentQuest.Rewards.Count && j < Reward.Length; j++)
+            for (int j = 0; j < rewards.Count && j < Reward.Length; j++)
             {
-                if (_currentQuest.Rewards[j].Type != QuestRewardType.ITEM)
+                if (rewards[j].Type != QuestRewardType.ITEM)
                     continue;
                 if (_currentQuest.Status == QuestStatus.REWARDS)
                 {
@@ -142,7 +146,7 @@ public class QuestOverlay : MonoBehaviour
                         !_currentQuest.RewardCollected[j] &&
                         GameData.Instance.CanAddAll(new List<Tuple<StaticItem, int>>()
                         {
-                            new(Reward[rewardSlot].StaticItem, _currentQuest.Rewards[j].Amount)
+                            new(Reward[rewardSlot].StaticItem, rewards[j].Amount)
                         }));
                 }
                 Reward[rewardSlot].Update();
@@ -151,8 +155,8 @@ public class QuestOverlay : MonoBehaviour
 
             // Only unclaimed item rewards block completion; non-item rewards are ignored here.
             bool complete = true;
-            for (int l = 0; l < _currentQuest.RewardCollected.Count; l++) {
-                if (!_currentQuest.RewardCollected[l] && _currentQuest.Rewards[l].Type == QuestRewardType.ITEM) {
+            for (int l = 0; l < _currentQuest.RewardCollected.Count && l < rewards.Count; l++) {
+                if (!_currentQuest.RewardCollected[l] && rewards[l].Type == QuestRewardType.ITEM) {
                     complete = false;
                 }
             }
@@ -177,6 +181,8 @@ public class QuestOverlay : MonoBehaviour
     private readonly Dictionary<GameObject, Selectable> _selectables = new();
     private void UpdateNavigation()
     {
+        foreach (var pair in _selectables)
+            Parent.Menu.Remove(pair.Value);
         _selectables.Clear();
         // Without any quest buttons, down from the tabs leads nowhere.
         var first = buttons.Length > 0 ? buttons[0].Button : null;
@@ -607,7 +613,10 @@ public class QuestOverlay : MonoBehaviour
                             var have = q.AlternateRequirements[i].Requirements[k].Unlimited ? q.AlternateRequirements[i].Requirements[k].CurrentAmount : q.CheckItemRequirement(q.AlternateRequirements[i].Requirements[k]);
                             var of = q.AlternateRequirements[i].Requirements[k].Unlimited ? "???" : q.AlternateRequirements[i].Requirements[k].Amount.ToString();
                             Required[j].QuantityText.text = $"{have}/{of}";
-                            Required[j].SetEnabled(have >= q.AlternateRequirements[i].Requirements[k].Amount);
+                            if (q.AlternateRequirements[i].Requirements[k].Unlimited)
+                                Required[j].SetEnabled(have > 0);
+                            else
+                                Required[j].SetEnabled(have >= q.AlternateRequirements[i].Requirements[k].Amount);
                         }
                         Required[j].ThisButton.interactable = true;
                         Required[j].Update();
