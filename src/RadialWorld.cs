@@ -70,6 +70,7 @@ public class RadialWorld : MonoBehaviour
         if (UnusedQuads.Count > 0)
         { 
             ret = UnusedQuads.Pop();
+            Destroy(ret.sharedMesh);
         }
         else
         {
@@ -127,8 +128,8 @@ public class RadialWorld : MonoBehaviour
             player.transform.position = new Vector3(player.transform.position.x, position.magnitude, 0);
         }
 
-        Vector2Int coordinate = new Vector2Int((int)((player.transform.position.x / widthStep)),
-                (int)(totalAngle / Mathf.Rad2Deg / rotationStep));
+        Vector2Int coordinate = new Vector2Int(Mathf.FloorToInt(player.transform.position.x / widthStep),
+                Mathf.FloorToInt(totalAngle / Mathf.Rad2Deg / rotationStep));
 
         squareText.text = coordinate.ToString() + " angle:" + totalAngle;
 

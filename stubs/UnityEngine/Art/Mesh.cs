@@ -39,6 +39,11 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
+
+        public Mesh sharedMesh
+        {
+            get { return mesh; }
+        }
     }
 
     public class LineRenderer : Renderer
