@@ -34,12 +34,6 @@ public class RecipeList : MonoBehaviour
         if (GameData.Instance != null && !initialized)
         {
             var allRecipes = Recipe.All.ToList();
-            allRecipes.AddRange(allRecipes.ToArray());
-            allRecipes.AddRange(allRecipes.ToArray());
-            allRecipes.AddRange(allRecipes.ToArray());
-            
-            GameData.Instance.CurrentSimulation.KnownRecipes.Add(allRecipes[3].Id);
-            GameData.Instance.CurrentSimulation.KnownRecipes.Add(allRecipes[4].Id);
             
             // Height fits two entries per row, rounded up. For example, 5 recipes give 3 rows.
             ContentContainer.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, ((allRecipes.Count + 1) / 2) * RowHeight);
