@@ -114,7 +114,7 @@ public class RecipeListItem : MonoBehaviour, IPointerClickHandler, IPointerEnter
         // object every frame.
         if (GameInputManager.GamepadActive)
         {
-            if (EventSystem.current.currentSelectedGameObject == gameObject)
+            if (KnownRecipe && EventSystem.current.currentSelectedGameObject == gameObject)
             {
                 GameData.Instance.ActivateRecipeInfoHover(ThisRecipe, this);
             }
