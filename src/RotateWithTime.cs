@@ -36,6 +36,5 @@ public class RotateWithTime : MonoBehaviour
             );
         }
 
-        Physics.gravity = Vector3.left;
     }
 }
