@@ -330,13 +330,13 @@ public partial class Scheduler
                             List<Tuple<int, int, long, long, ScheduleInterval>> ties = new List<Tuple<int, int, long, long, ScheduleInterval>>();
                             for (int t1Calc = 0; t1Calc < valid[picked].Count; t1Calc++)
                             {
-                                // EarliestStart is never updated in this loop, so every entry
-                                // compares less than MaxValue and ends up as the only tie. In
-                                // effect the last entry is picked.
+                                // EarliestStart tracks the smallest start seen so far, and the
+                                // entries matching it are kept as ties.
                                 if (valid[picked][t1Calc].Item3 - valid[picked][t1Calc].Item1 < earliestStart)
                                 {
                                     ties.Clear();
                                     ties.Add(valid[picked][t1Calc]);
+                                    earliestStart = valid[picked][t1Calc].Item3 - valid[picked][t1Calc].Item1;
                                 }
                                 else if (valid[picked][t1Calc].Item3 - valid[picked][t1Calc].Item1 == earliestStart)
                                 {
