@@ -201,7 +201,7 @@ public partial class Scheduler
             // Only the first entity of the first construction entity state is used as the building
             // site.
             _buildingEntity = buildingEntityKVP.Key is not null ? buildingEntityKVP.Value[0] : null;
-            _buildingDestinations = (_buildingEntity is not null && GameData.Instance.EntityDestinations.ContainsKey(_buildingEntity)) ? GameData.Instance.EntityDestinations[_buildingEntity] : null;
+            _buildingDestinations = (_buildingEntity is not null && GameData.Instance.EntityDestinations.ContainsKey(_buildingEntity)) ? new List<UnityDestination>(GameData.Instance.EntityDestinations[_buildingEntity]) : null;
             if (_buildingDestinations is not null)
             {
                 // Sometimes entity destinations get more than construction destinations - for example, when an object is placed inside a boat
@@ -271,7 +271,7 @@ public partial class Scheduler
 
             if (GameData.Instance.IsHoliday() == "Halloween")
             {
-                NotHalloweenClothing = new Dictionary<Character, Dictionary<CosmeticSlots, BaseItem>>();
+                NotHalloweenClothing ??= new Dictionary<Character, Dictionary<CosmeticSlots, BaseItem>>();
                 var costumes = GameData.Instance.ConfigData.Costumes;
                 foreach (var kvp in GameData.Instance.Professions)
                 {
@@ -303,13 +303,9 @@ public partial class Scheduler
                                 NotHalloweenClothing[kvp.Key] = new Dictionary<CosmeticSlots, BaseItem>();
                             }
 
-                            if (kvp.Key.Cosmetics.ContainsKey(slot))
+                            if (!NotHalloweenClothing[kvp.Key].ContainsKey(slot))
                             {
-                                NotHalloweenClothing[kvp.Key][slot] = kvp.Key.Cosmetics[slot];
-                            }
-                            else
-                            {
-                                NotHalloweenClothing[kvp.Key][slot] = null;
+                                NotHalloweenClothing[kvp.Key][slot] = kvp.Key.Cosmetics.ContainsKey(slot) ? kvp.Key.Cosmetics[slot] : null;
                             }
                             kvp.Key.Cosmetics[slot] = baseItem;
                         }
