@@ -97,7 +97,7 @@ public class ScrollItemChooserPopup : ItemChooserPopup
         // list gives rows = 0.
         int rows = (baseItems.Count - 1) / 9;
         // Update row size.
-        if (ExtraRows.Length != (rows + 1))
+        if (ExtraRows.Length != rows)
         {
             if (ExtraRows.Length < rows + 1)
             {
@@ -165,13 +165,9 @@ public class ScrollItemChooserPopup : ItemChooserPopup
         {
             Boxes[c].StaticItem = baseItems[c];
             int buyPrice = Shop.BuyPrice(new ItemOrAnimal(baseItems[c]));
-            // The coin label is updated only for a positive price. A box that already showed a
-            // price keeps its old label otherwise.
-            if (buyPrice > 0)
-            {
-                Boxes[c].CoinValue = buyPrice;
-                Boxes[c].UpdateCoinLabel();
-            }
+            // The coin label is updated for every item. A non-positive price is stored as zero.
+            Boxes[c].CoinValue = System.Math.Max(buyPrice, 0);
+            Boxes[c].UpdateCoinLabel();
             BaseItem dye = null;
             if (dyes != null && c < dyes.Count)
             {
