@@ -12,6 +12,8 @@ public class SetUIMaterialDim : MonoBehaviour
         { "UISampled", "Character/Materials/UISampled.mat" }
     };
 
+    private Material copiedMaterial;
+
     private void Start()
     {
         // Copies the material so that the size values do not change the shared material used by
@@ -22,9 +24,18 @@ public class SetUIMaterialDim : MonoBehaviour
         str.SetFloat("_PixelWidth", r.rect.width * r.lossyScale.x);
         str.SetFloat("_PixelHeight", r.rect.height * r.lossyScale.y);
         i.material = str;
+        copiedMaterial = str;
     }
 
     private void Update()
     {
+    }
+
+    private void OnDestroy()
+    {
+        if (copiedMaterial != null)
+        {
+            Destroy(copiedMaterial);
+        }
     }
 }
