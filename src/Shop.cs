@@ -1588,9 +1588,8 @@ public class Shop : MonoBehaviour
     }
 
     /// <summary>
-    /// Finds the stack row for an item with rules like the grouping in UpdatePlayerInventory, but
-    /// Durable items are matched with IsInkEqual and not by durability. Returns -1 if no row
-    /// matches.
+    /// Finds the stack row for an item with the same rules as the grouping in
+    /// UpdatePlayerInventory. Returns -1 if no row matches.
     /// </summary>
     private int FindIndex(StaticItem item)
     {
@@ -1599,7 +1598,15 @@ public class Shop : MonoBehaviour
         {
             if (playerInventory[i][0].Item1.BaseItem == item.BaseItem)
             {
-                if (playerInventory[i][0].Item1.BaseItem.Tags.Contains("Variable"))
+                if (playerInventory[i][0].Item1.BaseItem.Tags.Contains("Durable"))
+                {
+                    if (playerInventory[i][0].Item1.Status["Durability"] == item.Status["Durability"])
+                    {
+                        index = i;
+                        break;
+                    }
+                }
+                else if (playerInventory[i][0].Item1.BaseItem.Tags.Contains("Variable"))
                 {
                     if (playerInventory[i][0].Item1.Status["Quality"] == item.Status["Quality"])
                     {

@@ -336,6 +336,32 @@ public class FarmWorkJobsTests
         }
     }
 
+    // Two axes, one worn by chopping: the new one's box in the trade sells that axe, and the
+    // worn one stays in the bag.
+    [Fact]
+    public void TheNewOfTwoAxesSoldAtTheStoreIsTheOneThatLeavesTheBag()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            run.RunFrames(1);
+            Give(run, Axe, 1);
+            Press("<Keyboard>/1");
+            run.RunFrames(1);
+            Gather(run, WorldObject(Tree), 9521);
+            Give(run, Axe, 1);
+
+            Press(Choice(TalkTo(run, "Ben Marsh"), "Dialog - Trade"));
+            run.RunFrames(2);
+            Shop shop = game.ShopOverlay;
+            MouseClick(run, shop.SellableItems.GetComponentsInChildren<TradeItemBox>().Single(box => box.StaticItem != null && box.StaticItem.BaseItem.Id == Axe && box.StaticItem.Status["Durability"] == 50));
+            MouseClick(run, shop.TradeButton.transform);
+
+            Assert.Equal(40, game.PlayerCharacter.Inventory.Single(kvp => kvp.Key.BaseItem.Id == Axe && kvp.Value > 0).Key.Status["Durability"]);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     [Fact]
     public void TheBlacksmithTakesAWornToolForRepairAndMailsItBackTheNextDay()
     {
