@@ -144,9 +144,11 @@ public class SkillLevels : ScriptableObject {
     /// table use the last row.
     /// </summary>
     public int GenerateQuality(int level) {
-        // Only the upper bound is clamped, so a negative level still indexes out of range.
+        // Both bounds are clamped, so a negative level uses the first row.
         if (QualityRates.Length <= level)
             level = QualityRates.Length - 1;
+        if (level < 0)
+            level = 0;
         int total = QualityRates[level].CopperRate + QualityRates[level].SilverRate + QualityRates[level].GoldRate;
         // Needs a total above zero; with rates 60, 30, 10 a roll of 0-59 is copper, 60-89 silver
         // and 90-99 gold.
