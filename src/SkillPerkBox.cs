@@ -20,8 +20,8 @@ public class SkillPerkBox : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
     public bool CanSkill;
 
     /// <summary>
-    /// Shared by every box; set to null when any box is destroyed and recreated by the next
-    /// OnEnable.
+    /// Shared by every box; created by the first OnEnable, and each box removes itself when it is
+    /// disabled or destroyed.
     /// </summary>
     public static List<SkillPerkBox> All;
     
@@ -68,7 +68,7 @@ public class SkillPerkBox : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
         {
             // A control-scheme switch hides the shared tooltip before it is repositioned for the
             // new input.
-            OnDisable();
+            GameData.Instance.SkillPerkHover.gameObject.SetActive(false);
         }
         if (GameInputManager.GamepadActive)
         {
@@ -201,12 +201,13 @@ public class SkillPerkBox : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
 
     public void OnDisable()
     {
+        All?.Remove(this);
         GameData.Instance.SkillPerkHover.gameObject.SetActive(false);
     }
 
     private void OnDestroy()
     {
-        // Clears the whole shared list, not just this entry.
-        All = null;
+        // Removes only this entry from the shared list.
+        All?.Remove(this);
     }
 }
