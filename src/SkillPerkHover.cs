@@ -57,9 +57,9 @@ public class SkillPerkHover : MonoBehaviour
             for (int i = 0; i < _worldCorners.Length; i++)
             {
                 var adjusted = RectTransformUtility.WorldToScreenPoint(GameData.Instance.UICamera, _worldCorners[i]).y;
-                // When flipped, corners are reflected about the mouse y to give their unflipped
-                // height; e.g. mouse 500, corner 300 gives 700.
-                var width = Flip ? (Mouse.current.position.ReadValue().y * 2) - adjusted : adjusted;
+                // When flipped, corners are reflected about the anchor y to give their unflipped
+                // height; e.g. anchor 500, corner 300 gives 700.
+                var width = Flip ? (query.y * 2) - adjusted : adjusted;
                 if (width > highestPosition)
                 {
                     highestPosition = width;
