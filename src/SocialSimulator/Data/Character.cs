@@ -1773,7 +1773,7 @@ namespace SocialSimulator.Data {
 														qualityIndex = GameData.Instance.ConfigData.SkillLevels.GenerateQuality(
 															gainedItem.Values["TrainSkill"],
 															gainedItem,
-															0
+															rollMultiplier
 														);
 													}
 													else {
@@ -2621,8 +2621,13 @@ namespace SocialSimulator.Data {
 					CancelTask();
 				} else {
 					BaseTask nextBaseTask = BaseTask.AllTasksById[(long) _currentTask.BaseTask.NextTask];
-					// The setter cancels the finished task first, then starts the next task with
-					// the reward items as its targets.
+					// The finished task is cancelled first with the reward items kept back, then the
+					// next task starts with the reward items as its targets.
+					foreach (Item rewardItem in newWorkedInventory.Values) {
+						WorkedInventory.Remove(rewardItem);
+					}
+					CancelTask();
+					WorkedInventory.AddRange(newWorkedInventory.Values);
 					CurrentTask = new CurrentTask { BaseTask = nextBaseTask, Targets = newWorkedInventory };
 					_taskTime = (nextBaseTask.Length == null ? -1 : (long)nextBaseTask.Length);
 				}
@@ -3182,10 +3187,10 @@ namespace SocialSimulator.Data {
 		internal void SetFirstName(string newFirstName) {
 			if (_givenName != newFirstName) {
 				_givenName = newFirstName;
-				UpdateFullName();
 				// A typed first name clears the token so it is shown instead of the localized
 				// name.
 				FirstNameToken = string.Empty;
+				UpdateFullName();
 			}
 		}
 
