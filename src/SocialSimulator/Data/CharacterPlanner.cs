@@ -84,8 +84,7 @@ namespace SocialSimulator.Data
                 var allIndependentOutputs = new Dictionary<Planner, List<Tuple<long, List<Tuple<StaticItem, int, long>>>>>();
                 foreach (var planner in Planners)
                 {
-                    // Independent outputs are read once here; later confirmations do not refresh
-                    // this snapshot.
+                    // Independent outputs are read here and read again after each successful move.
                     allIndependentOutputs[planner] = planner.IndependentOutputs();
                 }
                 bool doSomethingAtStart = true;
@@ -152,6 +151,11 @@ namespace SocialSimulator.Data
                                     Planners[fromMovingResult.Item2[i].Item1].Confirm(fromMovingResult.Item2[i].Item2);
                                 }
                                 _currentScore += fromMovingResult.Item1;
+                                foreach (var planner in Planners)
+                                {
+                                    allIndependentOutputs[planner] = planner.IndependentOutputs();
+                                }
+                                break;
                             }
                         }
                         // If nothing moved, planningTime advances by one so the same start time is
