@@ -18,9 +18,9 @@ namespace SocialSimulator.Data
         /// <returns>The cloned object</returns>
         internal CurrentCondition Clone()
         {
-            // The clone shares the same BaseCondition instance and copies only the remaining
-            // Duration.
-            return new CurrentCondition { BaseCondition = BaseCondition, Duration = Duration };
+            // The clone shares the same BaseCondition instance and copies the remaining
+            // Duration and the CalculatedDuration.
+            return new CurrentCondition { BaseCondition = BaseCondition, Duration = Duration, CalculatedDuration = CalculatedDuration };
         }
     }
 }
