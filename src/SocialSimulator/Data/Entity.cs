@@ -114,6 +114,7 @@ namespace SocialSimulator.Data
             var baseEntity = BaseEntity.BaseEntityById[entitySave.EntityState.BaseId];
             // Status keys added to the base since the save was written take their defaults; saved
             // values win for keys already present. This writes into the save object itself.
+            if (baseEntity.DefaultStatus != null)
             foreach (var status in baseEntity.DefaultStatus)
             {
                 if (!entitySave.EntityState.Status.ContainsKey(status.Key))
@@ -340,7 +341,7 @@ namespace SocialSimulator.Data
             MakeChildren(baseEntity, EntityState.Owner);
             // Only keys the new base defines survive; surviving values are clamped to its range,
             // and dropped keys are discarded. The new base's StatusRange must not be null.
-            var updatedStatus = baseEntity.DefaultStatus.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+            var updatedStatus = baseEntity.DefaultStatus is null ? new Dictionary<string, long>() : baseEntity.DefaultStatus.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
             foreach (var kvp in EntityState.Status)
             {
                 if (updatedStatus.ContainsKey(kvp.Key))
