@@ -98,7 +98,7 @@ namespace SocialSimulator.Data
         {
             long wall = uId - BasePlot.WALL_ID_OFFSET - GetFirstId();
             // Negative offsets return -1, as do offsets beyond the three wall runs.
-            if (wall<0 || wall > Base.DimensionZ + Base.DimensionX + Base.DimensionZ)
+            if (wall<0 || wall >= Base.DimensionZ + Base.DimensionX + Base.DimensionZ)
             {
                 return -1;
             }
