@@ -130,7 +130,11 @@ namespace SocialSimulator.Data
             else
             {
                 toDo.Remove(BaseTask.Move);
-                // toDo can be 0 if they're missing an item
+                // toDo can be 0 if they're missing an item; then no task is picked.
+                if (toDo.Count == 0)
+                {
+                    return null;
+                }
                 BaseTask task = toDo[r.Next(toDo.Count)];
                 var taskItems = character.TaskItems(task, time.GetMonth());
                 Dictionary<int, StaticItem> items = new Dictionary<int, StaticItem>();
@@ -140,8 +144,8 @@ namespace SocialSimulator.Data
                 }
 
                 List<Entity> entities = new List<Entity>();
-                // A task that needs an entity picks a random match across all entity states and
-                // requires at least one. The task, items and entity replace any queued entries, so
+                // A task that needs an entity picks a random match across all entity states; with
+                // none, no task is picked. The task, items and entity replace any queued entries, so
                 // a later call can take them from the queue. This call returns only the entity's
                 // destination, with no items.
                 if (task.Requirements != null && task.Requirements.EntityRequirement != null)
@@ -154,6 +158,10 @@ namespace SocialSimulator.Data
                         }
                     }
 
+                    if (entities.Count == 0)
+                    {
+                        return null;
+                    }
                     Entity nextEntity = entities[r.Next(entities.Count)];
                     _nextTasksAndItems = new List<Tuple<BaseTask, Dictionary<int, StaticItem>, Entity, UnityDestination>> { new Tuple<BaseTask, Dictionary<int, StaticItem>, Entity, UnityDestination>(task, items, nextEntity, null)};
                     return new TaskChoice { BaseTask = task, Items = new Dictionary<int, StaticItem>(), Destination = nextEntity.Destination};
