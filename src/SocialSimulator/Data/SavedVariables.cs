@@ -591,15 +591,15 @@ namespace SocialSimulator.Data
 
             if (Inventory != null)
             {
-                // Unlike status, inventory keys and items are folded in with a multiply between
-                // them, so their enumeration order does affect the result.
+                // Like status, each inventory slot's term is only added, so the dictionary's
+                // enumeration order does not affect the result.
                 hash *= 31;
                 foreach (var itemKVP in Inventory)
                 {
-                    hash += itemKVP.Key.GetHashCode();
-                    hash *= 31;
+                    var entryHash = itemKVP.Key.GetHashCode() * 31;
                     foreach (var item in itemKVP.Value)
-                        hash += (item.Item1.GetHashCode() * 31 + item.Item2.GetHashCode()) * 31;
+                        entryHash += (item.Item1.GetHashCode() * 31 + item.Item2.GetHashCode()) * 31;
+                    hash += entryHash * 31;
                 }
             }
 
