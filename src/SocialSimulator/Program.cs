@@ -195,11 +195,14 @@ namespace SocialSimulator
         }
         public static long CreateRandomId(int seed, int number)
         {
-            // Example: seed 5 with number 2 seeds Random with 7 and reads 8 bytes as a long, so
-            // the id depends only on seed + number.
-            Random rando = new Random(seed + number);
+            // Example: seed 5 with number 2 seeds Random with 5 and keeps the third block of 8
+            // bytes as a long, so the id depends on both seed and number.
+            Random rando = new Random(seed);
             byte[] bytes = new byte[8];
-            rando.NextBytes(bytes);
+            for (int i = 0; i <= number; i++)
+            {
+                rando.NextBytes(bytes);
+            }
 
             return BitConverter.ToInt64(bytes, 0);
         }
