@@ -312,7 +312,7 @@ namespace SocialSimulator
                 }
                 // This mirrors AddEntity: a pending group under the new state is caught up before
                 // the entity joins it.
-                if(!_entitiesByEntityState.ContainsKey(targetEntity.EntityState) && _lastUpdateByEntityState.ContainsKey(targetEntity.EntityState) && _lastUpdateByEntityState[targetEntity.EntityState] < CurrentTime.CurrentTime)
+                if(_entitiesByEntityState.ContainsKey(targetEntity.EntityState) && _lastUpdateByEntityState.ContainsKey(targetEntity.EntityState) && _lastUpdateByEntityState[targetEntity.EntityState] < CurrentTime.CurrentTime)
                 {
                     UpdateOnlySingleState(targetEntity.EntityState);
                 }
@@ -716,9 +716,10 @@ namespace SocialSimulator
                     }
                 }
                 // The sub-step also stops at the next schedule boundary.
-                if (timeLeft > 0 && minTimeLeft > timeLeft)
+                Int64 untilNextBlock = (timeLeft - timeOfDay + 24 * 60 * 60) % (24 * 60 * 60);
+                if (timeLeft > 0 && minTimeLeft > untilNextBlock)
                 {
-                    minTimeLeft = timeLeft;
+                    minTimeLeft = untilNextBlock;
                 }
                 foreach (var nextUpdateKvp in _entitiesByEntityState)
                 {
@@ -799,8 +800,6 @@ namespace SocialSimulator
                                                 if (!cond.LessThanOrEqual)
                                                     needed++;
                                                 Int64 add = Character.DivideRoundUp(needed , tempStatus[cond.StatusName]);
-                                                if (needed % tempStatus[cond.StatusName] != 0)
-                                                    add++;
 
                                                 if(add > 0)
                                                 {
@@ -1518,7 +1517,7 @@ namespace SocialSimulator
                                                         kvp2.Value.UpdateInventory(tempIndex, new List<Tuple<StaticItem, int>>() { new Tuple<StaticItem, int>(item, quantity) });
                                                     }
                                                     SetSingleEntityState(oldState, kvp2.Value);
-                                                    Characters[c].ChangeStat("Product", 0);
+                                                    Characters[c].SetStat("Product", 0);
                                                     break;
                                                 }
                                             }
@@ -1612,6 +1611,7 @@ namespace SocialSimulator
                                 {
                                     usedLocations.Add(locationsChosen[j].Key);
                                     AddEntity(new Entity(BaseEntity.BaseEntityById[spawnType.EntityId], 0, null, null, null) { NeedsLocation = true, Destination = locationsChosen[j].Key });
+                                    _daysSinceSpawn[i] = 0;
                                 }
                             }
                         }
@@ -1757,9 +1757,8 @@ namespace SocialSimulator
                 if(_lastUpdateByEntityState.ContainsKey(keysChanged[i]))
                 {
                     if(UpdateSingleState(diffPerState, allChildren, r, new KeyValuePair<EntityState, List<Entity>>(keysChanged[i], _entitiesByEntityState[keysChanged[i]]), nextEventTime, true))
-                        if(!keysChanged.Contains(keysChanged[i]))
                         {
-                            keysChanged.AddRange(diffPerState[keysChanged[i]].Keys);
+                            keysChanged.AddRange(diffPerState[keysChanged[i]].Keys.Where(key => !keysChanged.Contains(key)).ToList());
                         }
                 }
             }
@@ -1841,9 +1840,8 @@ namespace SocialSimulator
                 if (_lastUpdateByEntityState.ContainsKey(keysChanged[i]))
                 {
                     if (UpdateSingleState(diffPerState, allChildren, r, new KeyValuePair<EntityState, List<Entity>>(keysChanged[i], _entitiesByEntityState[keysChanged[i]]), 0, true))
-                        if (!keysChanged.Contains(keysChanged[i]))
                         {
-                            keysChanged.AddRange(diffPerState[entityState].Keys);
+                            keysChanged.AddRange(diffPerState[keysChanged[i]].Keys.Where(key => !keysChanged.Contains(key)).ToList());
                         }
                 }
             }
@@ -2384,7 +2382,7 @@ namespace SocialSimulator
                                                 SpawnArea = plot.Base.Name,
                                                 SpawnerPlot = plot
                                             };
-                                            AddEntity(plot.Entities[l][k], true);
+                                            allChildren.Add(plot.Entities[l][k]);
                                             plot.Entities[l][k].Destination = plot.Destinations[l][k];
                                         }
                                     }
@@ -2662,7 +2660,8 @@ namespace SocialSimulator
                                     SpawnArea = _plots[i].Base.Name,
                                     SpawnerPlot = _plots[i]
                                 };
-                                AddEntity(_plots[i].Entities[l][k], true);
+                                _entities.Add(_plots[i].Entities[l][k]);
+                                _entitiesById[_plots[i].Entities[l][k].UId] = _plots[i].Entities[l][k];
                             }
                             if(data.Plots[i].FloorIds != null && data.Plots[i].FloorIds[l][k] != -1 && _entitiesById.ContainsKey(data.Plots[i].FloorIds[l][k]))
                             {
@@ -2759,7 +2758,7 @@ namespace SocialSimulator
                             var dim = plot.GetDimensionFromIdWall(plot.Walls[k].UId);
                             if (dim.x >= 0 && dim.z >= 0)
                             {
-                                plot.Walls[k].Destination = plot.Destinations[dim.x][dim.z];
+                                plot.Walls[k].Destination = plot.Destinations[dim.z][dim.x];
                             }
                         }
                     }
@@ -2834,6 +2833,7 @@ namespace SocialSimulator
                                             SpawnerPlot = plot
                                         };
                                         plot.Entities[z][x].Destination = plot.Destinations[z][x];
+                                        plotedEntities.Add(plot.Entities[z][x]);
                                     }
                                 }
                             }
@@ -3044,6 +3044,7 @@ namespace SocialSimulator
                         bool temp = true;
                         foreach (var itemRequirement in task.Requirements.ItemRequirements)
                         {
+                            bool priorTemp = temp;
 
                             IEnumerable<KeyValuePair<StaticItem, int>> itemsUsed;
                             if (string.IsNullOrEmpty(itemRequirement.Tag))
@@ -3174,7 +3175,7 @@ namespace SocialSimulator
                                     }
                                     if (legalItem)
                                     {
-                                        temp = true;
+                                        temp = priorTemp;
                                         break;
                                     }
                                 }
