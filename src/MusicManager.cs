@@ -105,6 +105,11 @@ public class MusicManager : MonoBehaviour
 		ChangeVolume(FarmSceneManager.PlayerConfig.MusicVolume);
 	}
 
+	private void OnDestroy()
+	{
+		FarmSceneManager.PlayerConfigChanged -= FarmSceneManager_ConfigLoaded;
+	}
+
 	public void ChangeVolume(float volume)
 	{
 		GlobalVolume = volume;

@@ -96,13 +96,18 @@ public class SoundEffectManager : MonoBehaviour
 
         EventsByInfo = new Dictionary<SoundEffectInfo, List<EventInstance>>();
         ChangeVolume(FarmSceneManager.PlayerConfig.SoundEffectVolume);
-        // Start subscribes to the config event and never unsubscribes.
+        // Start subscribes to the config event and OnDestroy unsubscribes.
         FarmSceneManager.PlayerConfigChanged += FarmSceneManager_ConfigLoaded;
     }
 
     private void FarmSceneManager_ConfigLoaded(object sender, EventArgs e)
     {
         ChangeVolume(FarmSceneManager.PlayerConfig.SoundEffectVolume);
+    }
+
+    private void OnDestroy()
+    {
+        FarmSceneManager.PlayerConfigChanged -= FarmSceneManager_ConfigLoaded;
     }
     internal void ChangeVolume(float prevSoundEffect)
     {
@@ -250,7 +255,7 @@ public class SoundEffectManager : MonoBehaviour
 
             // For these keyword forms, the first element is a keyword and the rest are values; the
             // result replaces the outcome of the generic tag loop above.
-            if (infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "PlaceTag")
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "PlaceTag")
             {
                 fail = false;
                 // Task id 3000 is treated as the place task; the match needs the placed item's
@@ -267,7 +272,7 @@ public class SoundEffectManager : MonoBehaviour
                     }
                 }
             }
-            if (infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "TaskTag")
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "TaskTag")
             {
                 fail = false;
                 if (lastTask != null && lastTask.BaseTask != null && lastTask.BaseTask.Tags != null)
@@ -282,7 +287,7 @@ public class SoundEffectManager : MonoBehaviour
                     }
                 }
             }
-            if (infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "TaskId")
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length > 1 && infos[i].LocationTags[0] == "TaskId")
             {
                 fail = false;
                 if (lastTask != null)
@@ -299,7 +304,7 @@ public class SoundEffectManager : MonoBehaviour
             }
 
             // A single "Entity:tag" element matches when the entity's base tags contain that tag.
-            if (infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0].StartsWith("Entity:"))
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0].StartsWith("Entity:"))
             {
                 if (entityState == null)
                 {
@@ -319,7 +324,7 @@ public class SoundEffectManager : MonoBehaviour
                 }
             }
 
-            if (infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0] == "Entity" && infos[i].Entities != null)
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0] == "Entity" && infos[i].Entities != null)
             {
                 if (entityState == null)
                 {
@@ -346,7 +351,7 @@ public class SoundEffectManager : MonoBehaviour
                     }
                 }
             }
-            if (infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0] == "EntityStrict" && infos[i].Entities != null)
+            if (infos[i].LocationTags != null && infos[i].LocationTags.Length == 1 && infos[i].LocationTags[0] == "EntityStrict" && infos[i].Entities != null)
             
             {
                 if (entityStateStrict == null)
@@ -453,8 +458,8 @@ public class SoundEffectManager : MonoBehaviour
                     events = EventsByInfo[info];
                     if (events.Count >= info.Limit)
                     {
-                        // Stopped or unreadable instances are pruned in place, and the loop
-                        // returns as soon as the count is still at the limit after a removal.
+                        // Stopped or unreadable instances are pruned in place, and the new sound
+                        // is refused if the count is still at the limit after pruning.
                         for (int i = 0; i < events.Count; i++)
                         {
                             PLAYBACK_STATE state;
@@ -479,10 +484,10 @@ public class SoundEffectManager : MonoBehaviour
                                 events.RemoveAt(i);
                                 i--;
                             }
-                            if (events.Count >= info.Limit)
-                            {
-                                return null;
-                            }
+                        }
+                        if (events.Count >= info.Limit)
+                        {
+                            return null;
                         }
                     }
                 }
