@@ -55,6 +55,11 @@ public class CharacterCreationNameOverlay : MonoBehaviour
         LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
     }
 
+    void OnDestroy()
+    {
+        LocalizationSettings.SelectedLocaleChanged -= OnLocaleChanged;
+    }
+
     void OnLocaleChanged(Locale locale)
     {
         if (!string.IsNullOrEmpty(_firstNameToken))

@@ -56,6 +56,8 @@ public class StringTables : MonoBehaviour
     /// </summary>
     public static LoadedStringTables AllStringTables;
 
+    private System.Action<Locale> localeChangedHandler;
+
     // Start is called before the first frame update
     private void Start()
     {
@@ -66,7 +68,7 @@ public class StringTables : MonoBehaviour
         // frames between steps.
         while (loader.MoveNext()) { }
 
-        LocalizationSettings.SelectedLocaleChanged += delegate
+        localeChangedHandler = delegate
         {
             // Loaded must be cleared first, or LoadTables returns at once and the old locale's
             // tables stay in use.
@@ -74,6 +76,15 @@ public class StringTables : MonoBehaviour
             var reloader = LoadTables();
             while (reloader.MoveNext()) { }
         };
+        LocalizationSettings.SelectedLocaleChanged += localeChangedHandler;
+    }
+
+    private void OnDestroy()
+    {
+        if (localeChangedHandler != null)
+        {
+            LocalizationSettings.SelectedLocaleChanged -= localeChangedHandler;
+        }
     }
 
     /// <summary>
@@ -297,7 +308,7 @@ public class StringTables : MonoBehaviour
 
     /// <summary>
     /// On a null table or a blank id, returns the id itself with no warning. On a missing entry,
-    /// logs a warning and also returns the id, so callers always get a string back.
+    /// logs a warning unless supressWarning is set and also returns the id, so callers always get a string back.
     /// </summary>
     public static string GetLocalizedString(StringTable table, string id, bool supressWarning = false)
     {
@@ -310,7 +321,10 @@ public class StringTables : MonoBehaviour
 
         if(entry == null)
         {
-            Debug.LogWarning($"Could not find id {id} in locale {LocalizationSettings.SelectedLocale} in string table {table.name}");
+            if (!supressWarning)
+            {
+                Debug.LogWarning($"Could not find id {id} in locale {LocalizationSettings.SelectedLocale} in string table {table.name}");
+            }
             return id;
         }
 
