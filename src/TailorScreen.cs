@@ -487,9 +487,9 @@ public class TailorScreen : MonoBehaviour
                     {
                         if (invKvp.Value >= 1 && invKvp.Key.BaseItem == kvp.Value)
                         {
-                            // In dyeable slots every inventory key is added without a duplicate
-                            // check, since each key can differ by dye.
-                            if (data.CanDye || !addItems.Contains(invKvp.Key))
+                            // Inventory keys already listed, such as the worn piece with the same
+                            // dye, are skipped. Keys that differ by dye are still distinct entries.
+                            if (!addItems.Contains(invKvp.Key))
                             {
                                 addItems.Add(invKvp.Key);
                             }
@@ -710,15 +710,15 @@ public class TailorScreen : MonoBehaviour
             _currentCost += kvp.Value;
         }
 
-        // Anything to pay needs strictly more coins than the cost. Equal coins are not enough:
-        // with a cost of 30, 30 coins disables Apply and 31 enables it.
+        // Anything to pay needs at least as many coins as the cost. For example, with a cost of
+        // 30, 29 coins disables Apply and 30 enables it.
         if (_currentCost > 0)
         {
             CostCoinsBackground.SetActive(true);
             CostCoins.text = String.Format(CurrentCoinFormat, _currentCost);
             ApplyText.text = GameData.GetLocalizedUIString("Tailor - Buy & Apply");
             int coins = GameData.Instance.PlayerCharacter.Inventory.ContainsKey(GameData.Coin) ? GameData.Instance.PlayerCharacter.Inventory[GameData.Coin] : 0;
-            ApplyButton.interactable = coins > _currentCost;
+            ApplyButton.interactable = coins >= _currentCost;
             CancelText.text = GameData.GetLocalizedUIString("Tailor - Cancel");
         }
         else
@@ -1045,6 +1045,7 @@ public class TailorScreen : MonoBehaviour
         ApplyButton.interactable = false;
         CancelText.text = GameData.GetLocalizedUIString("Tailor - Exit");
         _costs = new Dictionary<SlotData, int>();
+        _inkCost = 0;
         CurrentCoins.text = String.Format(CurrentCoinFormat, GameData.Instance.PlayerCharacter.Inventory.ContainsKey(GameData.Coin) ? GameData.Instance.PlayerCharacter.Inventory[GameData.Coin] : 0);
         CostCoinsBackground.SetActive(false);
         _currentCost = 0;

@@ -359,6 +359,29 @@ public class DressingJobsTests
         }
     }
 
+    // Coins that just cover the price buy the hat.
+    [Fact]
+    public void TheTailorSellsAHatForJustItsPrice()
+    {
+        using (GameRun run = GameRun.NewGame())
+        {
+            GameData game = run.Game;
+            Character tailor = game.CurrentSimulation.AllCharacters.Single(c => c.GivenName == "Mabel");
+            run.RunUntil(() => tailor.Location.First != null && tailor.Location.First.Name == "Tailor_Counter" && !tailor.Location.Traveling || run.Thrown.Count > 0, 6000);
+            Click(WorldObject(MillinerDoor));
+            run.RunUntil(() => Arrived(game, Milliner) || run.Thrown.Count > 0, 600);
+            TailorScreen screen = game.TailorScreen;
+            Give(run, GameData.Coin.BaseItem.Id, 30);
+            OpenTailor(run, game);
+            PickFromChooser(screen.Slots.Single(slot => slot.Slot == CosmeticSlots.HAT).ItemBox, screen.ItemChooserContent, StrawHat);
+            Press(screen.ItemChooserClose);
+            Press(screen.ApplyButton);
+            Assert.Equal(0, Count(game, GameData.Coin.BaseItem.Id));
+            Assert.Equal(StrawHat, game.PlayerCharacter.Cosmetics[CosmeticSlots.HAT].Id);
+            Assert.Empty(run.Thrown);
+        }
+    }
+
     // Mabel Thimble's Tailor choice opens the tailor's screen in her shop.
     private static void OpenTailor(GameRun run, GameData game)
     {
