@@ -60,15 +60,14 @@ public class BranchTreeHitScript : MonoBehaviour {
         if (EntityData == null)
         {
             EntityData = GetComponentInParent<InteractableData>();
+        }
 
-            // Handlers are hooked only when EntityData is found here; one set in the inspector
-            // gets no task or delete events.
-            if (EntityData != null)
-            {
-                EntityData.CurrentTaskChanged += EntityData_CurrentTaskChanged;
-                EntityData.EntityMarkedForDelete += EntityData_EntityMarkedForDelete;
+        // Handlers are hooked whether EntityData is set in the inspector or found here.
+        if (EntityData != null)
+        {
+            EntityData.CurrentTaskChanged += EntityData_CurrentTaskChanged;
+            EntityData.EntityMarkedForDelete += EntityData_EntityMarkedForDelete;
 
-            }
         }
 
         _fruitData = new Fruit[fruits.Count];

@@ -52,13 +52,13 @@ public class TreeHitScript : MonoBehaviour {
         if (EntityData == null)
         {
             EntityData = GetComponentInParent<InteractableData>();
+        }
 
-            if (EntityData != null)
-            {
-                // Task changes are tracked only when EntityData is found in a parent.
-                EntityData.CurrentTaskChanged += EntityData_CurrentTaskChanged;
+        if (EntityData != null)
+        {
+            // Task changes are tracked whenever EntityData is set or found in a parent.
+            EntityData.CurrentTaskChanged += EntityData_CurrentTaskChanged;
 
-            }
         }
 
         _fruitData = new Fruit[fruits.Count];
@@ -233,6 +233,10 @@ public class TreeHitScript : MonoBehaviour {
                 // [(A,2),(B,1)] gives A, A, B; extra collects grant nothing.
                 dropData.OnCollect = () =>
                 {
+                    while (items.Count > 0 && items[0].Value <= 0)
+                    {
+                        items.RemoveAt(0);
+                    }
                     if (items.Count > 0)
                     {
                         var item = items[0].Key;
