@@ -72,10 +72,11 @@ public class BuildInteractable : MonoBehaviour
                     for (int j = 0; j < Days[i].Objects.Length; j++)
                         Days[i].Objects[j].SetActive(false);
                 }
-                // Only the current day's locations are synced, and their count must equal the
-                // entity's "Locations" value.
-                for (int i = 0; i < Days[_currentDay].Locations.Length; i++)
-                    locs.Add(Days[_currentDay].Locations[i]);
+                // Only the current day's locations (the last stage's once all are built) are synced,
+                // and their count must equal the entity's "Locations" value.
+                var stage = Days[Math.Min(_currentDay, Days.Length - 1)];
+                for (int i = 0; i < stage.Locations.Length; i++)
+                    locs.Add(stage.Locations[i]);
 
                  if (EntityData.Entity.EntityState.Base.Values.ContainsKey("Locations"))
                 {
@@ -155,6 +156,7 @@ public class BuildInteractable : MonoBehaviour
                             // Failures count across all frames and days; more than five aborts
                             // with an exception.
                             _tries++;
+                            _currentDay = -1;
                             
                             
                             if(_tries > _maxTries)
