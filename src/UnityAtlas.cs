@@ -159,7 +159,7 @@ public class UnityAtlas
 					List<UnityDestination> list = new List<UnityDestination>();
 					for (int i = 0; i < num4 - location.PathIndex + 1; i++)
 					{
-						list.Add(location.TravelingTo[i]);
+						list.Add(location.TravelingTo[location.PathIndex + i]);
 					}
 					return new Tuple<float, List<UnityDestination>>(num3, list);
 				}
@@ -763,7 +763,7 @@ public class UnityAtlas
 							}
 						}
 					}
-					if (this.LocalDistances[unityDestination].ContainsKey(destinationCast))
+					if (this.LocalDistances.ContainsKey(unityDestination) && this.LocalDistances[unityDestination].ContainsKey(destinationCast))
 					{
 						Debug.Log("Found Destination");
 						float num3 = num2 + this.LocalDistances[unityDestination][destinationCast];
@@ -783,7 +783,7 @@ public class UnityAtlas
 						{
 							Debug.Log("Adding: LocalDistances");
 						}
-						foreach (KeyValuePair<UnityDestination, float> keyValuePair in this.InterestingLocalDistances.ContainsKey(unityDestination) ? this.InterestingLocalDistances[unityDestination] : this.LocalDistances[unityDestination])
+						foreach (KeyValuePair<UnityDestination, float> keyValuePair in this.InterestingLocalDistances.ContainsKey(unityDestination) ? this.InterestingLocalDistances[unityDestination] : (this.LocalDistances.ContainsKey(unityDestination) ? this.LocalDistances[unityDestination] : new Dictionary<UnityDestination, float>()))
 						{
 							float num4 = num2 + keyValuePair.Value;
 							if (num > num4)
