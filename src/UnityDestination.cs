@@ -126,6 +126,7 @@ public class UnityDestination
 		this.Name = toCopy.Name;
 		this.OffGrid = toCopy.OffGrid;
 		this.Position = new Vector3(toCopy.Position.x, toCopy.Position.y, toCopy.Position.z);
+		this.OnPlot = toCopy.OnPlot;
 		this.Scene = toCopy.Scene;
 		this.Tags = toCopy.Tags;
 		this.TransitionName = toCopy.TransitionName;
@@ -190,6 +191,7 @@ public class UnityDestinationSave
 		this.Name = toCopy.Name;
 		this.OffGrid = toCopy.OffGrid;
 		this.Position = new SerializableVector3(toCopy.Position);
+		this.OnPlot = toCopy.OnPlot;
 		this.Scene = toCopy.Scene;
 		this.Tags = toCopy.Tags;
 		this.TransitionName = toCopy.TransitionName;
