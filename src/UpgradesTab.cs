@@ -1061,6 +1061,13 @@ public class UpgradesTab : MonoBehaviour
 								_construction = true;
 								RemoveItems(blueprint);
 								GameData.Instance.UpdateEntities();
+								if (animals != null)
+								{
+									foreach (Character animal in animals)
+									{
+										GameData.Instance.MoveAnimal(animal, placed);
+									}
+								}
 								UpdateAllPanels();
 							}
 							if (placed != null && combinedInventories != null && combinedInventories.Count > 0)
@@ -1320,8 +1327,11 @@ public class UpgradesTab : MonoBehaviour
 				Parent.Menu.Remove(button);
 			}
 		}
-		// The title field is added on every call, whatever its state.
-		Parent.Menu.Add(panel.TitleInput);
+		// The title field is added once, whatever its state.
+		if (!Parent.Menu.Contains(panel.TitleInput))
+		{
+			Parent.Menu.Add(panel.TitleInput);
+		}
 	}
 
 	private void RemoveSelectables(UpgradePanel panel)
