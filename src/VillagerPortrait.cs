@@ -81,9 +81,8 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
     BaseItem _oldAge;
 
     /// <summary>
-    /// Rebuilds visuals from _character. Only the "???" branch checks for null; the hidden branch
-    /// and the final face-state call read _character directly, so a null character only works while
-    /// it passes as shown.
+    /// Rebuilds visuals from _character. A null character shows the "???" placeholder and gets no
+    /// face state.
     /// </summary>
     void UpdateCharacter()
     {
@@ -183,11 +182,11 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
 
                     Texture3D skin = DefaultSkinTone;
 
-                    // The old skin handle is released but stays stored, so the release in
-                    // OnDestroy can run on it a second time.
+                    // The old skin handle is released and cleared, so it is never released twice.
                     if (_texture3DHandle.HasValue)
                     {
                         Addressables.Release(_texture3DHandle.Value);
+                        _texture3DHandle = null;
                     }
 
                     if (Character.Cosmetics.ContainsKey(CosmeticSlots.SKIN) &&
@@ -232,9 +231,9 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
                 _originalPosition = rt.localPosition;
             }
 
-            rt.localPosition = _originalPosition + new Vector3(0, _character.Cosmetics.ContainsKey(CosmeticSlots.AGE) && _character.Cosmetics[CosmeticSlots.AGE] != null ? ChildYOffset : 0, 0);
+            rt.localPosition = _originalPosition + new Vector3(0, _character != null && _character.Cosmetics.ContainsKey(CosmeticSlots.AGE) && _character.Cosmetics[CosmeticSlots.AGE] != null ? ChildYOffset : 0, 0);
 
-            if (!_character.IsBaby())
+            if (_character == null || !_character.IsBaby())
             {
                 Sprite.gameObject.SetActive(true);
                 BabyImage.gameObject.SetActive(false);
@@ -262,6 +261,7 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
                 if (_texture3DHandle.HasValue)
                 {
                     Addressables.Release(_texture3DHandle.Value);
+                    _texture3DHandle = null;
                 }
 
                 if (Character.Cosmetics.ContainsKey(CosmeticSlots.SKIN) &&
@@ -297,7 +297,8 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
         // Marks Start as done, so Unity's own Start call does not set the face state a second
         // time.
         Sprite.Start();
-        Sprite.SetFaceState(WalkingScript.SetDefaultFaceState(_character), _character.IsKid(), _character.Gender);
+        if (_character != null)
+            Sprite.SetFaceState(WalkingScript.SetDefaultFaceState(_character), _character.IsKid(), _character.Gender);
         _startCalled = true;
     }
 
@@ -359,6 +360,10 @@ public class VillagerPortrait : MonoBehaviour, IPointerEnterHandler, IPointerExi
                         {
                             ShouldBeHovered = false;
                             GameData.Instance.DeactivateCharacterInfoHover();
+                        }
+                        else if (GameData.Instance.FamilyTreeOverlay.HoverCharacter != _character)
+                        {
+                            ShouldBeHovered = false;
                         }
                     }
                     else if (GameData.Instance.FamilyTreeOverlay.HoverCharacter == null)
