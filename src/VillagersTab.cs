@@ -32,6 +32,8 @@ public class VillagersTab : MonoBehaviour
 
     private Dictionary<GameObject, Selectable> _selectables = new Dictionary<GameObject, Selectable>();
 
+    private HashSet<Button> _listenedButtons = new HashSet<Button>();
+
     void Start()
     {
         ScrollRect.verticalNormalizedPosition = 1;
@@ -162,10 +164,12 @@ public class VillagersTab : MonoBehaviour
         List<Character> removeCharacters = new List<Character>();
         foreach (Character character in CharacterPrefabs.Keys)
         {
-            // Characters that have left, become the player or gone into LimboBills have their
-            // instances destroyed.
+            // Characters that have left, become the player, gone into LimboBills or PirateBills,
+            // live off or are the followed ghost have their instances destroyed.
             if (!GameData.Instance.CurrentSimulation.Characters.Contains(character) || character == GameData.Instance.PlayerCharacter ||
-                GameData.Instance.CurrentSimulation.LimboBills.Contains(character))
+                GameData.Instance.CurrentSimulation.LimboBills.Contains(character) ||
+                GameData.Instance.CurrentSimulation.PirateBills.Contains(character) ||
+                character.LivesOff || GameData.Instance.FollowGhostQuest.Ghost == character)
             {
                 removeCharacters.Add(character);
             }
@@ -312,8 +316,9 @@ public class VillagersTab : MonoBehaviour
                     CharacterPrefabs[orderedCharacters[i]].Item2.Button)
                 {
                     Character character = orderedCharacters[i];
-                    // Listeners are added on every enable and never removed, so reused buttons
-                    // build up listeners that all open the same tree.
+                    // The listener is added only once per button, so reused buttons open the tree
+                    // a single time.
+                    if (_listenedButtons.Add(CharacterPrefabs[orderedCharacters[i]].Item2.Button))
                     CharacterPrefabs[orderedCharacters[i]].Item2.Button.onClick.AddListener(() =>
                     {
                         GameData.Instance.OpenFamilyTreeOverlay(character);
