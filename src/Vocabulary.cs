@@ -198,7 +198,7 @@ public class GermanVocabulary : CustomVocabulary
             {@"pie", @"pien"},
             {@"ppe", @"ppen"},
             {@"rag", @"räge"},
-            {@"rau", @"raün"},
+            {@"rau", @"rauen"},
             {@"rbe", @"rben"},
             {@"rde", @"rden"},
             {@"rei", @"reien"},
