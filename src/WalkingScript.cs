@@ -1217,7 +1217,7 @@ public class WalkingScript : MonoBehaviour
 
                 }
 
-                if (GameData.Instance.Tags.ContainsKey(Character)
+                if (Character != null && GameData.Instance.Tags.ContainsKey(Character)
                     && GameData.Instance.Tags[Character].Contains("Ghost"))
                 {
                     if (localTags == null)
@@ -1892,7 +1892,7 @@ public class WalkingScript : MonoBehaviour
                                 }
                                 else
                                 {
-                                    Addressables.Release(result);
+                                    Addressables.Release(result.Item2.Value);
                                 }
                             }
                             else
@@ -2231,6 +2231,7 @@ public class WalkingScript : MonoBehaviour
                                 Instantiate(handle.Result, t.transform);
                                 t.SetActive(true);
                                 _currentBird = birdP;
+                                BirdHandles.Add(handle);
                             }
                             else
                             {
@@ -2987,7 +2988,9 @@ public class WalkingScript : MonoBehaviour
                 AlternateIdle use = null;
                 for (int i = 0; i < unityLocation.First.AlternateIdles.Length; i++)
                 {
-                    var charTags = GameData.Instance.Tags[Character];
+                    var charTags = GameData.Instance.Tags.ContainsKey(Character)
+                                       ? GameData.Instance.Tags[Character]
+                                       : new List<string>();
                     var test = unityLocation.First.AlternateIdles[i];
                     if (TagsMatch(test.Tags, charTags))
                     {
@@ -3016,7 +3019,7 @@ public class WalkingScript : MonoBehaviour
                     {
                         if (ItemGroupIndex == -1)
                         {
-                            ItemGroupIndex = _r.Next(GameData.ItemGroups[unityLocation.First.IdleItemGroup].Length);
+                            ItemGroupIndex = _r.Next(GameData.ItemGroups[use.ItemGroup].Length);
                         }
 
                         itemOverride = GameData.ItemGroups[use.ItemGroup][ItemGroupIndex];
@@ -3077,7 +3080,7 @@ public class WalkingScript : MonoBehaviour
                             if (ItemGroupIndex2 == -1)
                             {
                                 ItemGroupIndex2 =
-                                    _r.Next(GameData.ItemGroups[unityLocation.First.IdleItemGroup].Length);
+                                    _r.Next(GameData.ItemGroups[unityLocation.First.IdleItemGroup2].Length);
                             }
 
                             itemOverride2 = GameData.ItemGroups[unityLocation.First.IdleItemGroup2][ItemGroupIndex2];
@@ -3232,5 +3235,6 @@ public class WalkingScript : MonoBehaviour
         {
             Addressables.Release(a);
         }
+        BirdHandles.Clear();
     }
 }
