@@ -9,6 +9,7 @@ public class WaterQualityChanger : MonoBehaviour
     public Renderer[] Renderers;
     private MaterialPropertyBlock[] _materialPropertyBlock;
     private WaterQualityOptions _prev;
+    private bool _applied;
 
     void Start()
     {
@@ -27,9 +28,9 @@ public class WaterQualityChanger : MonoBehaviour
 
     void Update()
     {
-        // Blocks are only rewritten when the setting changes. Values other than LOW and HIGH leave
+        // Blocks are only rewritten on the first call and when the setting changes. Values other than LOW and HIGH leave
         // them as they were but are still stored in _prev.
-        if (FarmSceneManager.PlayerConfig.WaterQuality != _prev)
+        if (!_applied || FarmSceneManager.PlayerConfig.WaterQuality != _prev)
         {
             if (FarmSceneManager.PlayerConfig.WaterQuality == WaterQualityOptions.LOW)
             {
@@ -49,6 +50,7 @@ public class WaterQualityChanger : MonoBehaviour
             }
 
             _prev = FarmSceneManager.PlayerConfig.WaterQuality;
+            _applied = true;
         }
     }
 }
