@@ -72,44 +72,44 @@ public class WaterSpot : MonoBehaviour
                         if (newFacing == Facing.LEFT_BACK ||
                             newFacing == Facing.LEFT_FRONT ||
                             newFacing == Facing.LEFT)
-                            newFacing = Facing.LEFT_BACK;
+                            CurrentFacing = Facing.LEFT_BACK;
                         else if (newFacing == Facing.RIGHT_BACK ||
                                  newFacing == Facing.RIGHT_FRONT ||
                                  newFacing == Facing.RIGHT)
-                            newFacing = Facing.RIGHT_BACK;
+                            CurrentFacing = Facing.RIGHT_BACK;
                     }
                     else if (CurrentFacing == Facing.FRONT)
                     {
                         if (newFacing == Facing.LEFT_BACK ||
                             newFacing == Facing.LEFT_FRONT ||
                             newFacing == Facing.LEFT)
-                            newFacing = Facing.LEFT_FRONT;
+                            CurrentFacing = Facing.LEFT_FRONT;
                         else if (newFacing == Facing.RIGHT_BACK ||
                                  newFacing == Facing.RIGHT_FRONT ||
                                  newFacing == Facing.RIGHT)
-                            newFacing = Facing.RIGHT_FRONT;
+                            CurrentFacing = Facing.RIGHT_FRONT;
                     }
                     else if (CurrentFacing == Facing.LEFT)
                     {
                         if (newFacing == Facing.LEFT_BACK ||
                             newFacing == Facing.RIGHT_BACK ||
                             newFacing == Facing.BACK)
-                            newFacing = Facing.LEFT_BACK;
+                            CurrentFacing = Facing.LEFT_BACK;
                         else if (newFacing == Facing.LEFT_FRONT ||
                                  newFacing == Facing.RIGHT_FRONT ||
                                  newFacing == Facing.FRONT)
-                            newFacing = Facing.LEFT_FRONT;
+                            CurrentFacing = Facing.LEFT_FRONT;
                     }
                     else if (CurrentFacing == Facing.RIGHT)
                     {
                         if (newFacing == Facing.LEFT_BACK ||
                             newFacing == Facing.RIGHT_BACK ||
                             newFacing == Facing.BACK)
-                            newFacing = Facing.RIGHT_BACK;
+                            CurrentFacing = Facing.RIGHT_BACK;
                         else if (newFacing == Facing.LEFT_FRONT ||
                                  newFacing == Facing.RIGHT_FRONT ||
                                  newFacing == Facing.FRONT)
-                            newFacing = Facing.RIGHT_FRONT;
+                            CurrentFacing = Facing.RIGHT_FRONT;
                     }
                 }
             }
