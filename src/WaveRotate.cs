@@ -70,7 +70,7 @@ public class WaveRotate : MonoBehaviour
         {
             // Every force follows ToRotate[0]'s current up, so ToRotate needs an entry whenever
             // ApplyForce has one.
-            ApplyForce[i].Rigidbody.AddForce(ToRotate[0].GameObject.transform.up * ApplyForce[i].Amount);
+            ApplyForce[i].Rigidbody.AddForce(ToRotate[0].GameObject.transform.up * (ApplyForce[i].Amount * Time.deltaTime), ForceMode.Impulse);
         }
     }
 }

@@ -84,6 +84,12 @@ namespace UnityEngine
     {
     }
 
+    public enum ForceMode
+    {
+        Force = 0,
+        Impulse = 1
+    }
+
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
@@ -95,7 +101,7 @@ namespace UnityEngine
             set { transform.position = value; }
         }
 
-        public void AddForce(Vector3 force)
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
         }
     }
