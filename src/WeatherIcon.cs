@@ -15,10 +15,10 @@ public class WeatherIcon : MonoBehaviour
     public GameObject Stormy;
 
     /// <summary>
-    /// Static, so it is shared by every WeatherIcon; a second icon enabled after the first would
-    /// see no change and keep its own stale icon.
+    /// Per instance, so every WeatherIcon redraws its own icon when it first sees the current
+    /// weather.
     /// </summary>
-    static WeatherType? _previousSimulationWeather = null;
+    WeatherType? _previousSimulationWeather = null;
 
     void Start()
     {
