@@ -55,6 +55,11 @@ public class CharacterCreationNameOverlay : MonoBehaviour
         LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
     }
 
+    void OnDestroy()
+    {
+        LocalizationSettings.SelectedLocaleChanged -= OnLocaleChanged;
+    }
+
     void OnLocaleChanged(Locale locale)
     {
         if (!string.IsNullOrEmpty(_firstNameToken))
@@ -217,7 +222,7 @@ public class CharacterCreationNameOverlay : MonoBehaviour
 
     void OnLastNameChange(string name)
     {
-        if (!string.IsNullOrEmpty(_lastNameToken) && LastName.text != GameData.GetLocalizedString(_lastNameToken, StringTableId.LAST_NAMES))
+        if (!string.IsNullOrEmpty(_lastNameToken) && LastName.text != GameData.GetLocalizedString(_lastNameToken, _lastNameTable))
             _lastNameToken = string.Empty;
         ValidateInput();
     }

@@ -72,9 +72,8 @@ public class Crop2 : MonoBehaviour
     /// </summary>
     public void SingleUpdate()
     {
-        // The state is read before Entity is null-checked on the next line, so a null Entity
-        // throws here first.
-        if (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState))
+        // A frame with no entity yet leaves the plot as it is.
+        if (EntityData.Entity != null && (_oldState == null || !EntityData.Entity.EntityState.Equals(_oldState)))
         {
             // A new base id means a different entity reuses this object, so the old sprite is
             // hidden and cleared to force a reload.
@@ -144,11 +143,12 @@ public class Crop2 : MonoBehaviour
                         
                         if (CurrentSprite != newSprite)
                         {
-                            // An empty sprite name hides the crop but leaves CurrentSprite
-                            // unchanged, so the same empty value is tested again next time.
+                            // An empty sprite name hides the crop and records the empty name, so
+                            // a later non-empty name is loaded and shown again.
                             if (string.IsNullOrEmpty(newSprite))
                             {
                                 CropRenderer.enabled = false;
+                                CurrentSprite = newSprite;
                             }
                             else
                             {
@@ -194,7 +194,7 @@ public class Crop2 : MonoBehaviour
                                 
                                     // Collider bounds come from the first physics shape only;
                                     // sprites without one keep the previous box.
-                                    if (CropRenderer.sprite.GetPhysicsShapeCount() > 0)
+                                    if (CropRenderer.sprite != null && CropRenderer.sprite.GetPhysicsShapeCount() > 0)
                                     {
                                         List<Vector2> physicsShape = new List<Vector2>();
                                         CropRenderer.sprite.GetPhysicsShape(0, physicsShape);

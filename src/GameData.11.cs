@@ -302,7 +302,7 @@ public partial class GameData : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the disease's own conditions, the conditions of phases whose MinDuration is at least
+    /// Removes the disease's own conditions, the conditions of phases whose MinDuration is at most
     /// the current duration, and the cure cooldown condition. Each removal is checked with
     /// HasCondition first, and ids missing from ConditionsById throw.
     /// </summary>
@@ -318,7 +318,7 @@ public partial class GameData : MonoBehaviour
         
         foreach(DiseaseInfoPhase phase in disease.Disease.Phases)
         {
-            if (phase.MinDuration >= disease.Duration)
+            if (phase.MinDuration <= disease.Duration)
             {
                 foreach (long conditionId in phase.Conditions)
                 {
@@ -859,9 +859,9 @@ public partial class GameData : MonoBehaviour
 
         foreach (KeyValuePair<int, Item> targ in oldTargets)
         {
-            // The key is always 1, so with several old targets each one overwrites the last in
-            // newTargets, while every target is still deducted and added to WorkedInventory.
-            KeyValuePair<int, StaticItem> kvp = new KeyValuePair<int, StaticItem>(1, new StaticItem(targ.Value.BaseItem, targ.Value.Status));
+            // Each target keeps its key, so every target moves to newTargets and is deducted and
+            // added to WorkedInventory.
+            KeyValuePair<int, StaticItem> kvp = new KeyValuePair<int, StaticItem>(targ.Key, new StaticItem(targ.Value.BaseItem, targ.Value.Status));
 
             Instance.PlayerCharacter.Inventory[kvp.Value]--;
             if (Instance.PlayerCharacter.Inventory[kvp.Value] < 0)
@@ -883,7 +883,7 @@ public partial class GameData : MonoBehaviour
                 {
                     if (InventorySlots[i].Count > 0 && InventorySlots[i][0].Item1.Equals(kvp.Value))
                     {
-                        _fishingRod = EquippedItem;
+                        _fishingRod = i;
                     }
                 }
             }

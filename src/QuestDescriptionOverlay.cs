@@ -33,7 +33,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
     public RectTransform QuestLinesContainer;
     public Image QuestLines;
     public float bottomQuestDescriptionPadding = 10f;
-    List<Image> _questLines;
+    List<Image> _questLines = new List<Image>();
 
     public VillagerPortrait Portrait;
     public TradeItemBox[] Required;
@@ -76,9 +76,8 @@ public class QuestDescriptionOverlay : MonoBehaviour
         if (GameInputManager.GamepadActive)
         {
             // Keeps the gamepad-selected element in view when it sits inside the description
-            // scroll. This assumes something is selected, or the selected object's transform is
-            // read from null.
-            if (EventSystem.current.currentSelectedGameObject.transform.IsChildOf(DescriptionScroll.transform))
+            // scroll, when something is selected.
+            if (EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.transform.IsChildOf(DescriptionScroll.transform))
             {
                 GameData.PutItemInContentInView(EventSystem.current.currentSelectedGameObject.GetComponent<RectTransform>(), DescriptionScroll.content, DescriptionScroll.viewport);
             }
@@ -284,7 +283,7 @@ public class QuestDescriptionOverlay : MonoBehaviour
         if (q.Quest.AlternateRequirements != null && !canUseOr)
         {
 
-            for (int i = 0; i < q.Quest.AlternateRequirements.Count; i++)
+            for (int i = 0; i < q.Quest.AlternateRequirements.Count && i2 < Required.Length; i++)
             {
                 var alternate = q.Quest.AlternateRequirements[i].Requirements;
                 //add or between previous and next
@@ -295,12 +294,11 @@ public class QuestDescriptionOverlay : MonoBehaviour
                     // alternate from the boxes before it.
                     RequiredOr[i2 - 1].gameObject.SetActive(true);
                 }
-                for (int r = 0; r < alternate.Count; r++)
+                for (int r = 0; r < alternate.Count && i2 < Required.Length; r++)
                 {
                     if (alternate[r].Type == QuestRequirementType.ITEM)
                     {
-                        // Alternates are not bounded by Required.Length, so the main requirements
-                        // and all alternates together must fit in the boxes.
+                        // Alternates stop once every box is filled.
                         Required[i2].gameObject.SetActive(true);
                         Required[i2].StaticItem = new StaticItem(alternate[r].Item != null ? alternate[r].Item.BaseItem : null, null);
                         if (q.Quest.Status != QuestStatus.ACTIVE)

@@ -273,6 +273,7 @@ public class UpgradesTab : MonoBehaviour
 				if (!string.IsNullOrEmpty(value))
 				{
 					GameData.Instance.BuildingInfos[panelAndData.Entity].Name = value;
+					GameData.Instance.BuildingInfos[panelAndData.Entity].IsStringId = false;
 				}
 			});
 			// When editing ends, the typed text replaces the stored name. IsStringId is also
@@ -1060,6 +1061,13 @@ public class UpgradesTab : MonoBehaviour
 								_construction = true;
 								RemoveItems(blueprint);
 								GameData.Instance.UpdateEntities();
+								if (animals != null)
+								{
+									foreach (Character animal in animals)
+									{
+										GameData.Instance.MoveAnimal(animal, placed);
+									}
+								}
 								UpdateAllPanels();
 							}
 							if (placed != null && combinedInventories != null && combinedInventories.Count > 0)
@@ -1319,8 +1327,11 @@ public class UpgradesTab : MonoBehaviour
 				Parent.Menu.Remove(button);
 			}
 		}
-		// The title field is added on every call, whatever its state.
-		Parent.Menu.Add(panel.TitleInput);
+		// The title field is added once, whatever its state.
+		if (!Parent.Menu.Contains(panel.TitleInput))
+		{
+			Parent.Menu.Add(panel.TitleInput);
+		}
 	}
 
 	private void RemoveSelectables(UpgradePanel panel)
