@@ -155,48 +155,48 @@ public class Highlighter : MonoBehaviour
                     {
                         if (GameData.Instance != null)
                         {
-                            var box = GameData.Instance.GetComponent<SpawnIds>();
+                            var spawnIds = GameData.Instance.GetComponent<SpawnIds>();
                             var scene = GameData.Instance._atlas.CurrentScene;
                             // A scene name of the form "scene:id" marks a plot owned by a user.
                             // The part before the colon is compared with the spawn info's scene,
                             // and the part after it is matched against the plot's
                             // ParentEntity.UId. If the id does not parse, long.TryParse leaves
                             // userId at 0 rather than -1.
-                            var playPerut = GameData.Instance._atlas.CurrentScene.Contains(":");
+                            var isUserScene = GameData.Instance._atlas.CurrentScene.Contains(":");
                             var userId = -1L;
-                            if (playPerut)
+                            if (isUserScene)
                             {
                                 scene = GameData.Instance._atlas.CurrentScene.Substring(0, GameData.Instance._atlas.CurrentScene.IndexOf(":"));
                                 long.TryParse(GameData.Instance._atlas.CurrentScene.Substring(GameData.Instance._atlas.CurrentScene.IndexOf(":") + 1), out userId);
                             }
 
-                            foreach (var bus in box.Infos)
+                            foreach (var spawnInfo in spawnIds.Infos)
                             {
-                                if (scene == bus.Scene)
+                                if (scene == spawnInfo.Scene)
                                 {
-                                    foreach (var col in GameData.Instance.CurrentSimulation.Plots)
+                                    foreach (var plot in GameData.Instance.CurrentSimulation.Plots)
                                     {
                                         // For a user scene, the plot is chosen by its owner's UId.
                                         // Otherwise it is chosen by comparing the plot's first
                                         // spawn id with the spawn info for this scene.
-                                        if ((playPerut ? (col.ParentEntity != null && col.ParentEntity.UId == userId) : col.GetFirstId() == bus.FirstSpawnId))
+                                        if ((isUserScene ? (plot.ParentEntity != null && plot.ParentEntity.UId == userId) : plot.GetFirstId() == spawnInfo.FirstSpawnId))
                                         {
-                                            if (wallFacing != null && wallFacing.Plot == col.Base.Id)
+                                            if (wallFacing != null && wallFacing.Plot == plot.Base.Id)
                                             {
-                                                var placest = GameData.Instance.GetEquippedItem();
+                                                var placingItem = GameData.Instance.GetEquippedItem();
                                                 BaseEntity ent = null;
                                                 // The entity being placed comes from the held item.
                                                 // For a Placeable item it is taken from "EntityId".
                                                 // For a PreviewPlaceable item, the "PreviewEntity"
                                                 // value names another key, and that key holds the
                                                 // id. Its tags change how the cell is rounded.
-                                                if (placest != null && placest.BaseItem.Tags.Contains("Placeable"))
+                                                if (placingItem != null && placingItem.BaseItem.Tags.Contains("Placeable"))
                                                 {
-                                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values["EntityId"])];
+                                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values["EntityId"])];
                                                 }
-                                                else if (placest != null && placest.BaseItem.Tags.Contains("PreviewPlaceable"))
+                                                else if (placingItem != null && placingItem.BaseItem.Tags.Contains("PreviewPlaceable"))
                                                 {
-                                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values[placest.BaseItem.Values["PreviewEntity"]])];
+                                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values[placingItem.BaseItem.Values["PreviewEntity"]])];
                                                 }
 
                                                 bool offsetPreview = ent != null && ent.Tags.Contains("OffsetPreview");
@@ -204,7 +204,7 @@ public class Highlighter : MonoBehaviour
                                                 bool offsetPreviewCenter = ent is not null && ent.Tags.Contains("OffsetPreviewCenter");
                                                 float sc = GameData.Instance.PlotOffset;
 
-                                                var offset = hit.point - bus.Position;
+                                                var offset = hit.point - spawnInfo.Position;
                                                 // Grid cell from the world offset, with one cell
                                                 // measuring sc units. For example, with sc = 2 and
                                                 // offset.z = 5, the column is (int)2.5 = 2; with
@@ -218,29 +218,29 @@ public class Highlighter : MonoBehaviour
                                                 int centerPRow = (int)(((offset.x / sc) - (offsetPreview ? 0.5f : 0.0f)) - (offsetPreviewX ? 0.5f : 0.0f));
 
                                                 // Check for a wall facing side
-                                                if (wallFacing.Wall == 0 && col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null)
+                                                if (wallFacing.Wall == 0 && plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null)
                                                 {
                                                     // Find the right bound.
-                                                    centerPRow = col.Base.DimensionX - 1;
-                                                    for (; centerPRow >= 0 && col.Entities[centerPCol][centerPRow] is null; centerPRow--)
+                                                    centerPRow = plot.Base.DimensionX - 1;
+                                                    for (; centerPRow >= 0 && plot.Entities[centerPCol][centerPRow] is null; centerPRow--)
                                                     {
                                                         // Find the right most bound.
                                                     }
                                                 }
-                                                else if (wallFacing.Wall == 1 && col.Entities[0].Length > centerPRow && centerPRow >= 0)
+                                                else if (wallFacing.Wall == 1 && plot.Entities[0].Length > centerPRow && centerPRow >= 0)
                                                 {
                                                     // Find the back bound.
                                                     centerPCol = 0;
-                                                    for (; centerPCol < col.Base.DimensionZ && col.Entities[centerPCol][centerPRow] is null; centerPCol++)
+                                                    for (; centerPCol < plot.Base.DimensionZ && plot.Entities[centerPCol][centerPRow] is null; centerPCol++)
                                                     {
                                                         // Find the back bound.
                                                     }
                                                 }
-                                                else if (wallFacing.Wall == 2 && col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null)
+                                                else if (wallFacing.Wall == 2 && plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null)
                                                 {
                                                     // Find the back bound
                                                     centerPRow = 0;
-                                                    for (; centerPRow < col.Base.DimensionX && col.Entities[centerPCol][centerPRow] is null; centerPRow++)
+                                                    for (; centerPRow < plot.Base.DimensionX && plot.Entities[centerPCol][centerPRow] is null; centerPRow++)
                                                     {
                                                         // Find the back bound
                                                     }
@@ -250,15 +250,15 @@ public class Highlighter : MonoBehaviour
                                                 // inside the jagged Entities array and the cell
                                                 // holds an entity. Otherwise the next plot or hit is
                                                 // tried.
-                                                if (col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null && col.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && col.Entities[centerPCol][centerPRow] is not null)
+                                                if (plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null && plot.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && plot.Entities[centerPCol][centerPRow] is not null)
                                                 {
-                                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                                    var floorDim = (col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
+                                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                                    var floorDim = (plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
                                                     // The wall index is -1 when no wall slot matches
                                                     // this side and cell. In that case wallLookUp stays
                                                     // null and no Walls lookup happens.
-                                                    var wallIndex = col.GetWallIndexFromDimension(wallFacing.Wall, centerPRow, centerPCol);
-                                                    var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                                    var wallIndex = plot.GetWallIndexFromDimension(wallFacing.Wall, centerPRow, centerPCol);
+                                                    var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
 
                                                     // When ignoreEmptyWall is set, a wall side with no
@@ -272,8 +272,8 @@ public class Highlighter : MonoBehaviour
                                                         // below expect that order.
                                                         if (wallLookUp != null && ent is null)
                                                         {
-                                                            wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                                            dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                                            wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                                            dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                                             dim = new Dim2(dim.z, dim.x);
                                                         }
                                                         else
@@ -282,7 +282,7 @@ public class Highlighter : MonoBehaviour
                                                             // own coordinates. This way a placed wall item
                                                             // pivots on the slot and not on the cell the ray
                                                             // hit.
-                                                            dim = col.GetDimensionFromWallIndex(wallIndex);
+                                                            dim = plot.GetDimensionFromWallIndex(wallIndex);
 
                                                             centerPRow = dim.z;
                                                             centerPCol = dim.x;
@@ -299,9 +299,9 @@ public class Highlighter : MonoBehaviour
                                                         {
                                                             WallFacing = wallFacing.Wall,
                                                             WallIndex = wallIndex,
-                                                            WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                                            Entity = col.Entities[centerPCol][centerPRow],
-                                                            FloorEntity = col.Floor[centerPCol][centerPRow],
+                                                            WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                                            Entity = plot.Entities[centerPCol][centerPRow],
+                                                            FloorEntity = plot.Floor[centerPCol][centerPRow],
                                                             WallEntity = wallLookUp,
                                                             X = centerPCol,
                                                             Z = centerPRow,
@@ -311,9 +311,9 @@ public class Highlighter : MonoBehaviour
                                                             PivotZ = dim.z,
                                                             FloorPivotX = floorDim.x,
                                                             FloorPivotZ = floorDim.z,
-                                                            Plot = col,
+                                                            Plot = plot,
                                                             Offset = offset,
-                                                            PlotPosition = bus.Position,
+                                                            PlotPosition = spawnInfo.Position,
                                                         };
                                                     }
                                                 }
@@ -324,15 +324,15 @@ public class Highlighter : MonoBehaviour
                                             // fall through.
                                             if (ignoreEmptyWall || wallFacing == null)
                                             {
-                                                var placest = GameData.Instance.GetEquippedItem();
+                                                var placingItem = GameData.Instance.GetEquippedItem();
                                                 BaseEntity ent = null;
-                                                if (placest != null && placest.BaseItem.Tags.Contains("Placeable"))
+                                                if (placingItem != null && placingItem.BaseItem.Tags.Contains("Placeable"))
                                                 {
-                                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values["EntityId"])];
+                                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values["EntityId"])];
                                                 }
-                                                else if (placest != null && placest.BaseItem.Tags.Contains("PreviewPlaceable"))
+                                                else if (placingItem != null && placingItem.BaseItem.Tags.Contains("PreviewPlaceable"))
                                                 {
-                                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values[placest.BaseItem.Values["PreviewEntity"]])];
+                                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values[placingItem.BaseItem.Values["PreviewEntity"]])];
                                                 }
 
                                                 bool offsetPreview = ent != null && ent.Tags.Contains("OffsetPreview");
@@ -340,19 +340,19 @@ public class Highlighter : MonoBehaviour
                                                 bool offsetPreviewCenter = ent is not null && ent.Tags.Contains("OffsetPreviewCenter");
                                                 float sc = GameData.Instance.PlotOffset;
 
-                                                var offset = hit.point - bus.Position;
+                                                var offset = hit.point - spawnInfo.Position;
                                                 int centerPCol = (int)((offset.z / sc) - (offsetPreview ? 0.5f : 0.0f));
                                                 int centerPRow = (int)(((offset.x / sc) - (offsetPreview ? 0.5f : 0.0f)) - (offsetPreviewX ? 0.5f : 0.0f));
 
-                                                if (col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null && col.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && col.Entities[centerPCol][centerPRow] is not null)
+                                                if (plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null && plot.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && plot.Entities[centerPCol][centerPRow] is not null)
                                                 {
-                                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                                    var floorDim = (col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
+                                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                                    var floorDim = (plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
 
                                                     return new HoverPlotData()
                                                     {
-                                                        Entity = col.Entities[centerPCol][centerPRow],
-                                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                                         X = centerPCol,
                                                         Z = centerPRow,
                                                         MidX = (int)((offset.z - (sc * 0.5f)) / sc),
@@ -361,9 +361,9 @@ public class Highlighter : MonoBehaviour
                                                         PivotZ = dim.z,
                                                         FloorPivotX = floorDim.x,
                                                         FloorPivotZ = floorDim.z,
-                                                        Plot = col,
+                                                        Plot = plot,
                                                         Offset = offset,
-                                                        PlotPosition = bus.Position,
+                                                        PlotPosition = spawnInfo.Position,
                                                     };
                                                 }
 
@@ -383,35 +383,35 @@ public class Highlighter : MonoBehaviour
         {
             // The gamepad branch has no pointer, so the target is derived from the player's last
             // known location instead of a raycast.
-            var box = GameData.Instance.GetComponent<SpawnIds>();
-            foreach (var bus in box.Infos)
+            var spawnIds = GameData.Instance.GetComponent<SpawnIds>();
+            foreach (var spawnInfo in spawnIds.Infos)
             {
-                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == bus.Scene)
+                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == spawnInfo.Scene)
                 {
                     if (GameData.Instance.PlayerCharacter.Location.LastKnownLocation != null)
                     {
                         var scene = GameData.Instance._atlas.CurrentScene;
-                        var playPerut = GameData.Instance._atlas.CurrentScene.Contains(":");
+                        var isUserScene = GameData.Instance._atlas.CurrentScene.Contains(":");
                         var userId = -1L;
-                        if (playPerut)
+                        if (isUserScene)
                         {
                             scene = GameData.Instance._atlas.CurrentScene.Substring(0, GameData.Instance._atlas.CurrentScene.IndexOf(":"));
                             long.TryParse(GameData.Instance._atlas.CurrentScene.Substring(GameData.Instance._atlas.CurrentScene.IndexOf(":") + 1), out userId);
                         }
 
-                        foreach (var col in GameData.Instance.CurrentSimulation.Plots)
+                        foreach (var plot in GameData.Instance.CurrentSimulation.Plots)
                         {
-                            if ((playPerut ? (col.ParentEntity != null && col.ParentEntity.UId == userId) : col.GetFirstId() == bus.FirstSpawnId))
+                            if ((isUserScene ? (plot.ParentEntity != null && plot.ParentEntity.UId == userId) : plot.GetFirstId() == spawnInfo.FirstSpawnId))
                             {
-                                var placest = GameData.Instance.GetEquippedItem();
+                                var placingItem = GameData.Instance.GetEquippedItem();
                                 BaseEntity ent = null;
-                                if (placest != null && placest.BaseItem.Tags.Contains("Placeable"))
+                                if (placingItem != null && placingItem.BaseItem.Tags.Contains("Placeable"))
                                 {
-                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values["EntityId"])];
+                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values["EntityId"])];
                                 }
-                                else if (placest != null && placest.BaseItem.Tags.Contains("PreviewPlaceable"))
+                                else if (placingItem != null && placingItem.BaseItem.Tags.Contains("PreviewPlaceable"))
                                 {
-                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values[placest.BaseItem.Values["PreviewEntity"]])];
+                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values[placingItem.BaseItem.Values["PreviewEntity"]])];
                                 }
 
                                 bool offsetPreview = ent != null && ent.Tags.Contains("OffsetPreview");
@@ -425,7 +425,7 @@ public class Highlighter : MonoBehaviour
                                 // items reach 1.5 units so the aim can get past the edge cells
                                 // onto a wall.
                                 float offsetX = 0.5f;
-                                if (placest is not null && placest.BaseItem.Tags.Contains("WallPlaceable"))
+                                if (placingItem is not null && placingItem.BaseItem.Tags.Contains("WallPlaceable"))
                                 {
                                     offsetX = 1.5f;
                                 }
@@ -449,19 +449,19 @@ public class Highlighter : MonoBehaviour
                                 // that edge picks the wall.
                                 Vector3 dirFrom = a - orgPos;
 
-                                var dist = a - bus.Position;
+                                var dist = a - spawnInfo.Position;
                                 int centerPCol = (int)((dist.z / sc) - (offsetPreview ? 0.5f : 0.0f));
                                 int centerPRow = (int)(((dist.x / sc) - (offsetPreview ? 0.5f : 0.0f)) - (offsetPreviewX ? 0.5f : 0.0f));
 
-                                if (col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null && col.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && col.Entities[centerPCol][centerPRow] is not null)
+                                if (plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null && plot.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && plot.Entities[centerPCol][centerPRow] is not null)
                                 {
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = (col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = (plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
 
                                     return new HoverPlotData()
                                     {
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         X = centerPCol,
                                         Z = centerPRow,
                                         MidX = (int)((dist.z - (sc * 0.5f)) / sc),
@@ -470,34 +470,34 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && centerPCol < 0)
+                                else if (plot.Base.HasWalls && centerPCol < 0)
                                 {
                                     // Left walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
                                     // If the clamped edge cell is empty, this plot is skipped and
                                     // the next one is tried.
-                                    if (col.Entities[centerPCol][centerPRow] is null) { continue; }
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                    var wallIndex = col.GetWallIndexFromDimension(1, centerPRow, centerPCol);
-                                    var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                    if (plot.Entities[centerPCol][centerPRow] is null) { continue; }
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                    var wallIndex = plot.GetWallIndexFromDimension(1, centerPRow, centerPCol);
+                                    var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
                                     if (ignoreEmptyWall && wallLookUp is null) { continue; }
 
 
                                     if (wallLookUp is not null && ent is null)
                                     {
-                                        wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                        dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                        wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                        dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                         dim = new Dim2(dim.z, dim.x);
                                     }
 
@@ -505,9 +505,9 @@ public class Highlighter : MonoBehaviour
                                     {
                                         WallFacing = 1,
                                         WallIndex = wallIndex,
-                                        WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         WallEntity = wallLookUp,
                                         X = centerPCol,
                                         Z = centerPRow,
@@ -517,32 +517,32 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && centerPRow < 0 && dirFrom.x < 0)
+                                else if (plot.Base.HasWalls && centerPRow < 0 && dirFrom.x < 0)
                                 {
                                     // Top walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
-                                    if (col.Entities[centerPCol][centerPRow] is null) { continue; }
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                    var wallIndex = col.GetWallIndexFromDimension(2, centerPRow, centerPCol);
-                                    var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                    if (plot.Entities[centerPCol][centerPRow] is null) { continue; }
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                    var wallIndex = plot.GetWallIndexFromDimension(2, centerPRow, centerPCol);
+                                    var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
                                     if (ignoreEmptyWall && wallLookUp is null) { continue; }
 
 
                                     if (wallLookUp is not null && ent is null)
                                     {
-                                        wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                        dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                        wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                        dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                         dim = new Dim2(dim.z, dim.x);
                                     }
 
@@ -550,9 +550,9 @@ public class Highlighter : MonoBehaviour
                                     {
                                         WallFacing = 2,
                                         WallIndex = wallIndex,
-                                        WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         WallEntity = wallLookUp,
                                         X = centerPCol,
                                         Z = centerPRow,
@@ -562,33 +562,33 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && 0 <= centerPCol && centerPCol < col.Entities.Length && col.Entities[centerPCol] is not null && centerPRow >= col.Entities[centerPCol].Length && dirFrom.x > 0)
+                                else if (plot.Base.HasWalls && 0 <= centerPCol && centerPCol < plot.Entities.Length && plot.Entities[centerPCol] is not null && centerPRow >= plot.Entities[centerPCol].Length && dirFrom.x > 0)
                                 {
                                     // Bottom walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
-                                    if (col.Entities[centerPCol][centerPRow] is not null)
+                                    if (plot.Entities[centerPCol][centerPRow] is not null)
                                     {
-                                        var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                        var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                        var wallIndex = col.GetWallIndexFromDimension(0, centerPRow, centerPCol);
-                                        var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                        var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                        var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                        var wallIndex = plot.GetWallIndexFromDimension(0, centerPRow, centerPCol);
+                                        var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
 
                                         if (ignoreEmptyWall == false || wallLookUp != null)
                                         {
                                             if (wallLookUp is not null && ent is null)
                                             {
-                                                wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                                dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                                wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                                dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                                 dim = new Dim2(dim.z, dim.x);
                                             }
 
@@ -596,9 +596,9 @@ public class Highlighter : MonoBehaviour
                                             {
                                                 WallFacing = 0,
                                                 WallIndex = wallIndex,
-                                                WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                                Entity = col.Entities[centerPCol][centerPRow],
-                                                FloorEntity = col.Floor[centerPCol][centerPRow],
+                                                WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                                Entity = plot.Entities[centerPCol][centerPRow],
+                                                FloorEntity = plot.Floor[centerPCol][centerPRow],
                                                 WallEntity = wallLookUp,
                                                 X = centerPCol,
                                                 Z = centerPRow,
@@ -608,9 +608,9 @@ public class Highlighter : MonoBehaviour
                                                 PivotZ = dim.z,
                                                 FloorPivotX = floorDim.x,
                                                 FloorPivotZ = floorDim.z,
-                                                Plot = col,
+                                                Plot = plot,
                                                 Offset = dist,
-                                                PlotPosition = bus.Position,
+                                                PlotPosition = spawnInfo.Position,
                                             };
                                         }
                                     }
@@ -625,37 +625,37 @@ public class Highlighter : MonoBehaviour
             // This second pass runs only when the first found nothing. It drops the dirFrom
             // requirement for the top and bottom walls, so an edge wall is still found whichever
             // way the player faces.
-            foreach (var bus in box.Infos)
+            foreach (var spawnInfo in spawnIds.Infos)
             {
-                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == bus.Scene)
+                if (GameData.Instance._atlas.CurrentScene.Split(':')[0] == spawnInfo.Scene)
                 {
                     if (GameData.Instance.PlayerCharacter.Location.LastKnownLocation != null)
                     {
                         var scene = GameData.Instance._atlas.CurrentScene;
-                        var playPerut = GameData.Instance._atlas.CurrentScene.Contains(":");
+                        var isUserScene = GameData.Instance._atlas.CurrentScene.Contains(":");
                         var userId = -1L;
-                        if (playPerut)
+                        if (isUserScene)
                         {
                             scene = GameData.Instance._atlas.CurrentScene.Substring(0, GameData.Instance._atlas.CurrentScene.IndexOf(":"));
                             long.TryParse(GameData.Instance._atlas.CurrentScene.Substring(GameData.Instance._atlas.CurrentScene.IndexOf(":") + 1), out userId);
                         }
 
-                        foreach (var col in GameData.Instance.CurrentSimulation.Plots)
+                        foreach (var plot in GameData.Instance.CurrentSimulation.Plots)
                         {
                             // Here a plot with a ParentEntity is matched by owner id whether or
                             // not the scene name carries one. A plot without a ParentEntity is
                             // matched by first spawn id.
-                            if ((col.ParentEntity != null ? col.ParentEntity.UId == userId : col.GetFirstId() == bus.FirstSpawnId))
+                            if ((plot.ParentEntity != null ? plot.ParentEntity.UId == userId : plot.GetFirstId() == spawnInfo.FirstSpawnId))
                             {
-                                var placest = GameData.Instance.GetEquippedItem();
+                                var placingItem = GameData.Instance.GetEquippedItem();
                                 BaseEntity ent = null;
-                                if (placest != null && placest.BaseItem.Tags.Contains("Placeable"))
+                                if (placingItem != null && placingItem.BaseItem.Tags.Contains("Placeable"))
                                 {
-                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values["EntityId"])];
+                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values["EntityId"])];
                                 }
-                                else if (placest != null && placest.BaseItem.Tags.Contains("PreviewPlaceable"))
+                                else if (placingItem != null && placingItem.BaseItem.Tags.Contains("PreviewPlaceable"))
                                 {
-                                    ent = BaseEntity.BaseEntityById[long.Parse(placest.BaseItem.Values[placest.BaseItem.Values["PreviewEntity"]])];
+                                    ent = BaseEntity.BaseEntityById[long.Parse(placingItem.BaseItem.Values[placingItem.BaseItem.Values["PreviewEntity"]])];
                                 }
 
                                 bool offsetPreview = ent != null && ent.Tags.Contains("OffsetPreview");
@@ -666,7 +666,7 @@ public class Highlighter : MonoBehaviour
                                 Vector3 orgPos = pos;
 
                                 float offsetX = 0.5f;
-                                if (placest is not null && placest.BaseItem.Tags.Contains("WallPlaceable"))
+                                if (placingItem is not null && placingItem.BaseItem.Tags.Contains("WallPlaceable"))
                                 {
                                     offsetX = 1.5f;
                                 }
@@ -681,19 +681,19 @@ public class Highlighter : MonoBehaviour
                                 Vector3 a = position - new Vector3(rightStick.x, 0.0f, rightStick.y) * 2f;
                                 Vector3 dirFrom = a - orgPos;
 
-                                var dist = a - bus.Position;
+                                var dist = a - spawnInfo.Position;
                                 int centerPCol = (int)((dist.z / sc) - (offsetPreview ? 0.5f : 0.0f));
                                 int centerPRow = (int)(((dist.x / sc) - (offsetPreview ? 0.5f : 0.0f)) - (offsetPreviewX ? 0.5f : 0.0f));
 
-                                if (col.Entities.Length > centerPCol && centerPCol >= 0 && col.Entities[centerPCol] is not null && col.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && col.Entities[centerPCol][centerPRow] is not null)
+                                if (plot.Entities.Length > centerPCol && centerPCol >= 0 && plot.Entities[centerPCol] is not null && plot.Entities[centerPCol].Length > centerPRow && centerPRow >= 0 && plot.Entities[centerPCol][centerPRow] is not null)
                                 {
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = (col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = (plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : new Dim2(0, 0));
 
                                     return new HoverPlotData()
                                     {
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         X = centerPCol,
                                         Z = centerPRow,
                                         MidX = (int)((dist.z - (sc * 0.5f)) / sc),
@@ -702,32 +702,32 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && centerPCol < 0)
+                                else if (plot.Base.HasWalls && centerPCol < 0)
                                 {
                                     // Left walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
-                                    if (col.Entities[centerPCol][centerPRow] is null) { continue; }
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                    var wallIndex = col.GetWallIndexFromDimension(1, centerPRow, centerPCol);
-                                    var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                    if (plot.Entities[centerPCol][centerPRow] is null) { continue; }
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                    var wallIndex = plot.GetWallIndexFromDimension(1, centerPRow, centerPCol);
+                                    var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
                                     if (ignoreEmptyWall && wallLookUp is null) { continue; }
 
 
                                     if (wallLookUp is not null && ent is null)
                                     {
-                                        wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                        dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                        wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                        dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                         dim = new Dim2(dim.z, dim.x);
                                     }
 
@@ -735,9 +735,9 @@ public class Highlighter : MonoBehaviour
                                     {
                                         WallFacing = 1,
                                         WallIndex = wallIndex,
-                                        WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         WallEntity = wallLookUp,
                                         X = centerPCol,
                                         Z = centerPRow,
@@ -747,32 +747,32 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && centerPRow < 0)
+                                else if (plot.Base.HasWalls && centerPRow < 0)
                                 {
                                     // Top walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
-                                    if (col.Entities[centerPCol][centerPRow] is null) { continue; }
-                                    var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                    var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                    var wallIndex = col.GetWallIndexFromDimension(2, centerPRow, centerPCol);
-                                    var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                    if (plot.Entities[centerPCol][centerPRow] is null) { continue; }
+                                    var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                    var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                    var wallIndex = plot.GetWallIndexFromDimension(2, centerPRow, centerPCol);
+                                    var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
                                     if (ignoreEmptyWall && wallLookUp is null) { continue; }
 
 
                                     if (wallLookUp is not null && ent is null)
                                     {
-                                        wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                        dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                        wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                        dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                         dim = new Dim2(dim.z, dim.x);
                                     }
 
@@ -780,9 +780,9 @@ public class Highlighter : MonoBehaviour
                                     {
                                         WallFacing = 2,
                                         WallIndex = wallIndex,
-                                        WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                        Entity = col.Entities[centerPCol][centerPRow],
-                                        FloorEntity = col.Floor[centerPCol][centerPRow],
+                                        WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                        Entity = plot.Entities[centerPCol][centerPRow],
+                                        FloorEntity = plot.Floor[centerPCol][centerPRow],
                                         WallEntity = wallLookUp,
                                         X = centerPCol,
                                         Z = centerPRow,
@@ -792,33 +792,33 @@ public class Highlighter : MonoBehaviour
                                         PivotZ = dim.z,
                                         FloorPivotX = floorDim.x,
                                         FloorPivotZ = floorDim.z,
-                                        Plot = col,
+                                        Plot = plot,
                                         Offset = dist,
-                                        PlotPosition = bus.Position,
+                                        PlotPosition = spawnInfo.Position,
                                     };
                                 }
-                                else if (col.Base.HasWalls && 0 <= centerPCol && centerPCol < col.Entities.Length && col.Entities[centerPCol] is not null && centerPRow >= col.Entities[centerPCol].Length)
+                                else if (plot.Base.HasWalls && 0 <= centerPCol && centerPCol < plot.Entities.Length && plot.Entities[centerPCol] is not null && centerPRow >= plot.Entities[centerPCol].Length)
                                 {
                                     // Bottom walls
                                     if (centerPCol < 0) { centerPCol = 0; }
-                                    else if (centerPCol >= col.Entities.Length) { centerPCol = col.Entities.Length - 1; }
+                                    else if (centerPCol >= plot.Entities.Length) { centerPCol = plot.Entities.Length - 1; }
                                     if (centerPRow < 0) { centerPRow = 0; }
-                                    else if (centerPRow >= col.Entities[centerPCol].Length) { centerPRow = col.Entities[centerPCol].Length - 1; }
+                                    else if (centerPRow >= plot.Entities[centerPCol].Length) { centerPRow = plot.Entities[centerPCol].Length - 1; }
 
-                                    if (col.Entities[centerPCol][centerPRow] is not null)
+                                    if (plot.Entities[centerPCol][centerPRow] is not null)
                                     {
-                                        var dim = col.GetDimensionFromId(col.Entities[centerPCol][centerPRow].UId);
-                                        var floorDim = col.Floor[centerPCol][centerPRow] is not null ? col.GetDimensionFromIdFloor(col.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
-                                        var wallIndex = col.GetWallIndexFromDimension(0, centerPRow, centerPCol);
-                                        var wallLookUp = wallIndex != -1 ? col.Walls[wallIndex] : null;
+                                        var dim = plot.GetDimensionFromId(plot.Entities[centerPCol][centerPRow].UId);
+                                        var floorDim = plot.Floor[centerPCol][centerPRow] is not null ? plot.GetDimensionFromIdFloor(plot.Floor[centerPCol][centerPRow].UId) : (new Dim2(0, 0));
+                                        var wallIndex = plot.GetWallIndexFromDimension(0, centerPRow, centerPCol);
+                                        var wallLookUp = wallIndex != -1 ? plot.Walls[wallIndex] : null;
 
 
                                         if (ignoreEmptyWall == false || wallLookUp != null)
                                         {
                                             if (wallLookUp is not null && ent is null)
                                             {
-                                                wallIndex = (int)col.GetWallIndexFromId(wallLookUp.UId);
-                                                dim = col.GetDimensionFromIdWall(wallLookUp.UId);
+                                                wallIndex = (int)plot.GetWallIndexFromId(wallLookUp.UId);
+                                                dim = plot.GetDimensionFromIdWall(wallLookUp.UId);
                                                 dim = new Dim2(dim.z, dim.x);
                                             }
 
@@ -826,9 +826,9 @@ public class Highlighter : MonoBehaviour
                                             {
                                                 WallFacing = 0,
                                                 WallIndex = wallIndex,
-                                                WallAllowed = !col.Base.RemovedCoordinatesWall.Contains(wallIndex),
-                                                Entity = col.Entities[centerPCol][centerPRow],
-                                                FloorEntity = col.Floor[centerPCol][centerPRow],
+                                                WallAllowed = !plot.Base.RemovedCoordinatesWall.Contains(wallIndex),
+                                                Entity = plot.Entities[centerPCol][centerPRow],
+                                                FloorEntity = plot.Floor[centerPCol][centerPRow],
                                                 WallEntity = wallLookUp,
                                                 X = centerPCol,
                                                 Z = centerPRow,
@@ -838,9 +838,9 @@ public class Highlighter : MonoBehaviour
                                                 PivotZ = dim.z,
                                                 FloorPivotX = floorDim.x,
                                                 FloorPivotZ = floorDim.z,
-                                                Plot = col,
+                                                Plot = plot,
                                                 Offset = dist,
-                                                PlotPosition = bus.Position,
+                                                PlotPosition = spawnInfo.Position,
                                             };
                                         }
                                     }
@@ -973,18 +973,18 @@ public class Highlighter : MonoBehaviour
                         if (hoverOn.SpawnerPlot != null)
                         {
                             var pivot = new Dim2(xPos, zPos);
-                            var wingception = currEntity.Values.ContainsKey(rotateField) ? currEntity.Values[rotateField] : "P";
+                            var layout = currEntity.Values.ContainsKey(rotateField) ? currEntity.Values[rotateField] : "P";
                             // The 'P' in the rotation's layout string marks the pivot cell, read
                             // row by row with DimensionX cells per row. For example, with
                             // DimensionX = 2, a 'P' at index 3 gives spot 1 and column 1.
-                            var curSpot = wingception.IndexOf('P') % DimensionX;
-                            var curCol = (wingception.IndexOf('P') / DimensionX);
+                            var curSpot = layout.IndexOf('P') % DimensionX;
+                            var curCol = (layout.IndexOf('P') / DimensionX);
                             var colChange = curSpot + entity.Z - pivot.x;
                             var rowChange = curCol + entity.X - pivot.z;
 
-                            var anno = new Dictionary<string, string>();
+                            var values = new Dictionary<string, string>();
 
-                            anno.Add("PlotTile", ((colChange) + ((rowChange) * DimensionX)).ToString());
+                            values.Add("PlotTile", ((colChange) + ((rowChange) * DimensionX)).ToString());
                         }
 
                         var highlightDim = new Dim2(DimensionX, DimensionZ);
