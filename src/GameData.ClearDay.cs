@@ -871,36 +871,36 @@ public partial class GameData : MonoBehaviour
             {
                 foreach (KeyValuePair<Character, int> kvp in ContactTracing[disease.Character])
                 {
-                    Character moviegoer = kvp.Key;
+                    Character contact = kvp.Key;
 
-                    if (!moviegoer.IsBaby() &&
-                        !moviegoer.LivesOff && moviegoer.Type == AnimalType.HUMAN)
+                    if (!contact.IsBaby() &&
+                        !contact.LivesOff && contact.Type == AnimalType.HUMAN)
                     {
-                        if (Professions.ContainsKey(moviegoer) && Professions[moviegoer].name == "Witch")
+                        if (Professions.ContainsKey(contact) && Professions[contact].name == "Witch")
                         {
                             continue;
                         }
-                        if (diseasedCharacters.Contains(moviegoer))
+                        if (diseasedCharacters.Contains(contact))
                         {
                             continue;
                         }
 
-                        if (moviegoer.GetStat($"Immune{disease.Disease.Id}", 0) == 1)
+                        if (contact.GetStat($"Immune{disease.Disease.Id}", 0) == 1)
                         {
                             continue;
                         }
                         
                         if (atStart &&
-                            Professions.ContainsKey(moviegoer) && Professions[moviegoer].name == "Mayor")
+                            Professions.ContainsKey(contact) && Professions[contact].name == "Mayor")
                         {
                             continue;
                         }
 
-                        if (moviegoer.HasCondition(Condition.Soapy))
+                        if (contact.HasCondition(Condition.Soapy))
                         {
                             continue;
                         }
-                        if (HasGeneralImmunity(moviegoer))
+                        if (HasGeneralImmunity(contact))
                         {
                             continue;
                         }
@@ -917,13 +917,13 @@ public partial class GameData : MonoBehaviour
                         // and Weak doubles it.
                         double infection = disease.Disease.Infectious * Math.Min(kvp.Value*perTouching+chance, 1);
 
-                        if (Tags.ContainsKey(moviegoer))
+                        if (Tags.ContainsKey(contact))
                         {
-                            if (Tags[moviegoer].Contains("Strong"))
+                            if (Tags[contact].Contains("Strong"))
                             {
                                 infection /= 2;
                             }
-                            else if (Tags[moviegoer].Contains("Weak"))
+                            else if (Tags[contact].Contains("Weak"))
                             {
                                 infection *= 2;
                             }
@@ -935,18 +935,18 @@ public partial class GameData : MonoBehaviour
                             // loop, because adding to a list while enumerating it throws.
                             newlySickened.Add(new DiseaseState
                             {
-                                Character = moviegoer,
+                                Character = contact,
                                 Disease = disease.Disease, 
-                                LastHealth = moviegoer.GetStat("Health")
+                                LastHealth = contact.GetStat("Health")
                             });
-                            diseasedCharacters.Add(moviegoer);
+                            diseasedCharacters.Add(contact);
                             if (DEVELOPER_MODE)
                             {
                                 Mail.Add(new Mail
                                 {
                                     Title = $"Debug: Disease Spread",
-                                    Message = $"{moviegoer.FullName} got {disease.Disease.Name} from {disease.Character.FullName}",
-                                    Sender = moviegoer,
+                                    Message = $"{contact.FullName} got {disease.Disease.Name} from {disease.Character.FullName}",
+                                    Sender = contact,
                                     Date = CurrentSimulation.CurrentTime.CurrentTime
                                 });
                             }
@@ -1663,50 +1663,50 @@ public partial class GameData : MonoBehaviour
 
         ItemGifted.Clear();
 
-        foreach (Character pregnatifer in CurrentSimulation.Characters)
+        foreach (Character character in CurrentSimulation.Characters)
         {
             // Ages advance by one day. Babies keep aging even when aging is off, so they still
             // grow into kids.
-            if (AgingMode != global::AgingMode.OFF && pregnatifer.Type == AnimalType.HUMAN &&
-                pregnatifer!=PlayerCharacter && !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
+            if (AgingMode != global::AgingMode.OFF && character.Type == AnimalType.HUMAN &&
+                character!=PlayerCharacter && !Tags[character].Contains("Witch") && !Tags[character].Contains("Ghost") && !Tags[character].Contains("Rickett"))
             {
-                pregnatifer.ChangeStat("Age", FarmTime.TICKS_IN_DAY);
+                character.ChangeStat("Age", FarmTime.TICKS_IN_DAY);
             }
-            else if (pregnatifer.IsBaby() && pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
+            else if (character.IsBaby() && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !Tags[character].Contains("Witch") && !Tags[character].Contains("Ghost") && !Tags[character].Contains("Rickett"))
             {
-                pregnatifer.ChangeStat("Age", (long) FarmTime.TICKS_IN_DAY);
+                character.ChangeStat("Age", (long) FarmTime.TICKS_IN_DAY);
             }
 
             // Each stage is triggered a day early (threshold minus one day), so the transition
             // happens on the day the age is crossed. The else-if chain moves a character at most
             // one stage per day.
-            if (pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && pregnatifer.IsBaby() &&
-                pregnatifer.GetStat("Age") > Character.KidAge - FarmTime.TICKS_IN_DAY)
+            if (character.Type == AnimalType.HUMAN && character!=PlayerCharacter && character.IsBaby() &&
+                character.GetStat("Age") > Character.KidAge - FarmTime.TICKS_IN_DAY)
             {
-                AgeToChild(pregnatifer);
+                AgeToChild(character);
             }
-            else if (pregnatifer.Type == AnimalType.HUMAN && pregnatifer!=PlayerCharacter && pregnatifer.IsKid() &&
-                     pregnatifer.GetStat("Age") > Character.AdultAge - FarmTime.TICKS_IN_DAY)
+            else if (character.Type == AnimalType.HUMAN && character!=PlayerCharacter && character.IsKid() &&
+                     character.GetStat("Age") > Character.AdultAge - FarmTime.TICKS_IN_DAY)
             {
-                AgeToAdult(pregnatifer);
+                AgeToAdult(character);
                 // Change profession
-                if (Professions.ContainsKey(pregnatifer))
+                if (Professions.ContainsKey(character))
                 {
-                    if (Professions[pregnatifer] == Instance.Student)
+                    if (Professions[character] == Instance.Student)
                     {
-                        Tags[pregnatifer].Remove(Student.name);
-                        ProfessionData[Student].CharacterData.Remove(pregnatifer);
-                        Professions[pregnatifer] = Instance.Retired;
-                        Tags[pregnatifer].Add(Retired.name);
-                        ProfessionData[Retired].CharacterData[pregnatifer] = new ProfessionCharacterData
+                        Tags[character].Remove(Student.name);
+                        ProfessionData[Student].CharacterData.Remove(character);
+                        Professions[character] = Instance.Retired;
+                        Tags[character].Add(Retired.name);
+                        ProfessionData[Retired].CharacterData[character] = new ProfessionCharacterData
                         {
                             Ranking = ProfessionRanking.HEAD,
                         };
                     }
                     else
                     {
-                        Profession profession = Professions[pregnatifer];
-                        ProfessionData[profession].CharacterData[pregnatifer].Ranking = ProfessionRanking.WORKER;
+                        Profession profession = Professions[character];
+                        ProfessionData[profession].CharacterData[character].Ranking = ProfessionRanking.WORKER;
                     }
                 }
                 if (DEVELOPER_MODE)
@@ -1714,67 +1714,67 @@ public partial class GameData : MonoBehaviour
                     Mail.Add(new Mail
                     {
                         Title = $"Debug: Child -> Adult",
-                        Message = $"{pregnatifer.FullName} grew up!",
-                        Sender = pregnatifer,
+                        Message = $"{character.FullName} grew up!",
+                        Sender = character,
                         Date = CurrentSimulation.CurrentTime.CurrentTime
                     });
                 }
             }
-            else if (pregnatifer.Type == AnimalType.HUMAN && !Tags[pregnatifer].Contains("Elderly") &&
-                pregnatifer.GetStat("Age") > Character.OldAge - FarmTime.TICKS_IN_DAY)
+            else if (character.Type == AnimalType.HUMAN && !Tags[character].Contains("Elderly") &&
+                character.GetStat("Age") > Character.OldAge - FarmTime.TICKS_IN_DAY)
             {
-                AgeToElderly(pregnatifer);
+                AgeToElderly(character);
                 
                 if (DEVELOPER_MODE)
                 {
                     Mail.Add(new Mail
                     {
                         Title = $"Debug: Adult -> Elderly",
-                        Message = $"{pregnatifer.FullName} grew up!",
-                        Sender = pregnatifer,
+                        Message = $"{character.FullName} grew up!",
+                        Sender = character,
                         Date = CurrentSimulation.CurrentTime.CurrentTime
                     });
                 }
             }
-            else if (pregnatifer.Type == AnimalType.HUMAN &&
-                     pregnatifer.GetStat("Age") > Character.DeathRangeMax - FarmTime.TICKS_IN_DAY &&
-                     !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
+            else if (character.Type == AnimalType.HUMAN &&
+                     character.GetStat("Age") > Character.DeathRangeMax - FarmTime.TICKS_IN_DAY &&
+                     !Tags[character].Contains("Witch") && !Tags[character].Contains("Ghost") && !Tags[character].Contains("Rickett"))
             {
                 //KILL THEM
-                if (pregnatifer == PlayerCharacter)
+                if (character == PlayerCharacter)
                 {
                     if (!PlayerAgingOff)
                     {
-                        pregnatifer.SetStat("Health", 0);
+                        character.SetStat("Health", 0);
                     }
                 }
                 else
                 {
                     // In the opening week the mayor does not die of old age.
-                    if (!atStart || !Professions.ContainsKey(pregnatifer) || Professions[pregnatifer].name != "Mayor")
+                    if (!atStart || !Professions.ContainsKey(character) || Professions[character].name != "Mayor")
                     {
-                        toKill.Add(pregnatifer);
-                        toKillReasons[pregnatifer] = new Tuple<DeathReason, long>(DeathReason.OLD_AGE, 0);
+                        toKill.Add(character);
+                        toKillReasons[character] = new Tuple<DeathReason, long>(DeathReason.OLD_AGE, 0);
                     }
                 }
             }
-            else if (AgingMode != global::AgingMode.OFF && pregnatifer.Type == AnimalType.HUMAN &&
-                     pregnatifer.GetStat("Age") > Character.DeathRangeMin - FarmTime.TICKS_IN_DAY &&
-                     !Tags[pregnatifer].Contains("Witch") && !Tags[pregnatifer].Contains("Ghost") && !Tags[pregnatifer].Contains("Rickett"))
+            else if (AgingMode != global::AgingMode.OFF && character.Type == AnimalType.HUMAN &&
+                     character.GetStat("Age") > Character.DeathRangeMin - FarmTime.TICKS_IN_DAY &&
+                     !Tags[character].Contains("Witch") && !Tags[character].Contains("Ghost") && !Tags[character].Contains("Rickett"))
             {
                 //Give them a chance
-                double chance = 1.0 / ((Character.DeathRangeMax - pregnatifer.GetStat("Age")) / FarmTime.TICKS_IN_DAY);
+                double chance = 1.0 / ((Character.DeathRangeMax - character.GetStat("Age")) / FarmTime.TICKS_IN_DAY);
                 if (r.NextDouble() < chance)
                 {
-                    if (pregnatifer == PlayerCharacter)
+                    if (character == PlayerCharacter)
                     {
-                        pregnatifer.SetStat("DeathReason", (long) DeathReason.OLD_AGE);
-                        pregnatifer.SetStat("Health", 0);
+                        character.SetStat("DeathReason", (long) DeathReason.OLD_AGE);
+                        character.SetStat("Health", 0);
                     }
                     else
                     {
-                        toKill.Add(pregnatifer);
-                        toKillReasons[pregnatifer] = new Tuple<DeathReason, long>(DeathReason.OLD_AGE, 0);
+                        toKill.Add(character);
+                        toKillReasons[character] = new Tuple<DeathReason, long>(DeathReason.OLD_AGE, 0);
                     }
                 }
             }

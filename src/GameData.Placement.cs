@@ -256,9 +256,9 @@ public partial class GameData : MonoBehaviour
         if (BeforePreviewScene == "Section_02")
         {
             CutsceneMode = CutsceneMode.NONE;
-            foreach (var HOate in HUD)
+            foreach (var hudItem in HUD)
             {
-                HOate.SetActive(true);
+                hudItem.SetActive(true);
             }
             
             if (_hiddenSprites.Count > 0)
