@@ -78,7 +78,6 @@ public class HideBlocking : MonoBehaviour
         foreach (Tuple<GameObject, bool> target in toTest)
         {
             // which positions to test, this is to test the middle and the corners of the object's collider
-            Vector3 offset;
             // Nine rays per target on a 3x3 grid, spaced 0.5 apart in world X and Y; index
             // (x+1)*3+(y+1) runs 0..8, so (-1,-1) lands at 0 and (1,1) at 8.
             Vector3[] offsets = new Vector3[9];
@@ -92,9 +91,8 @@ public class HideBlocking : MonoBehaviour
                 }
             }
 
-            foreach (Vector3 xxx in offsets)
+            foreach (Vector3 offset in offsets)
             {
-                offset = xxx;
                 // The offset bends the ray direction rather than the origin, so the spread at the
                 // target shrinks as the target gets closer.
                 RaycastHit[] arr = Physics.RaycastAll(transform.position, target.Item1.transform.position - transform.position + offset);

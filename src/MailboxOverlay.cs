@@ -961,11 +961,11 @@ public class MailboxOverlay : MonoBehaviour
             // -1 means no funeral is booked for this sender, and the date is left blank. If
             // several entries match, the last one found wins.
             long dateTime = -1;
-            foreach (KeyValuePair<long, Character> money in GameData.Instance.Funerals)
+            foreach (KeyValuePair<long, Character> funeral in GameData.Instance.Funerals)
             {
-                if (money.Value == mail.Sender)
+                if (funeral.Value == mail.Sender)
                 {
-                    dateTime = money.Key;
+                    dateTime = funeral.Key;
                 }
             }
             if (dateTime == -1)
@@ -993,11 +993,11 @@ public class MailboxOverlay : MonoBehaviour
             this.WeddingInvitation.VillagerPortrait2.Character = mail.Concerns[0];
 
             long dateTime = -1;
-            foreach (KeyValuePair<long, System.Tuple<Character, Character>> money in GameData.Instance.Weddings)
+            foreach (KeyValuePair<long, System.Tuple<Character, Character>> wedding in GameData.Instance.Weddings)
             {
-                if (money.Value.Item1 == mail.Sender || money.Value.Item2 == mail.Concerns[0])
+                if (wedding.Value.Item1 == mail.Sender || wedding.Value.Item2 == mail.Concerns[0])
                 {
-                    dateTime = money.Key;
+                    dateTime = wedding.Key;
                 }
             }
 

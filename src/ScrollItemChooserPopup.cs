@@ -124,8 +124,8 @@ public class ScrollItemChooserPopup : ItemChooserPopup
 
                     // Regather row children.
                     int cJ = 0;
-                    ItemChooserBox[] pog = newRowI.GetComponentsInChildren<ItemChooserBox>();
-                    foreach (ItemChooserBox btn in pog)
+                    ItemChooserBox[] boxes = newRowI.GetComponentsInChildren<ItemChooserBox>();
+                    foreach (ItemChooserBox btn in boxes)
                     {
                         // Box index is (i + 1) * 9 + position, with the +1 accounting for the base
                         // Row. This assumes each row holds exactly 9 boxes.

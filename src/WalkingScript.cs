@@ -230,7 +230,7 @@ public class WalkingScript : MonoBehaviour
         UnityLocation ul = null;
         // Set when the character turns to face the player. It suppresses the destination facing
         // and the velocity-based front/back switch later in the frame.
-        bool byporch = false;
+        bool facingPlayer = false;
         bool isghost = false;
         if (Character != null)
         {
@@ -288,27 +288,27 @@ public class WalkingScript : MonoBehaviour
                         if (nd.x > 0.1f)
                         {
                             scaleDirection = -1;
-                            byporch = true;
+                            facingPlayer = true;
                         }
                         else
                         if (nd.x < -0.1f)
                         {
                             scaleDirection = 1;
-                            byporch = true;
+                            facingPlayer = true;
                         }
 
                         if (nd.z < -0.1f)
                         {
                             BackWalk.SetActive(false);
                             FrontWalk.SetActive(true);
-                            byporch = true;
+                            facingPlayer = true;
                         }
                         else
                         if (nd.z > 0.1f)
                         {
                             FrontWalk.SetActive(false);
                             BackWalk.SetActive(true);
-                            byporch = true;
+                            facingPlayer = true;
                         }
                     }
                 }
@@ -708,25 +708,25 @@ public class WalkingScript : MonoBehaviour
                         if (nd.x > 0.1f)
                         {
                             scaleDirection = -1;
-                            byporch = true;
+                            facingPlayer = true;
                         }
                         else if (nd.x < -0.1f)
                         {
                             scaleDirection = 1;
-                            byporch = true;
+                            facingPlayer = true;
                         }
 
                         if (nd.z < -0.1f)
                         {
                             BackWalk.SetActive(false);
                             FrontWalk.SetActive(true);
-                            byporch = true;
+                            facingPlayer = true;
                         }
                         else if (nd.z > 0.1f)
                         {
                             FrontWalk.SetActive(false);
                             BackWalk.SetActive(true);
-                            byporch = true;
+                            facingPlayer = true;
                         }
                     }
                 }
@@ -1081,7 +1081,7 @@ public class WalkingScript : MonoBehaviour
             // Destination facing applies only once the character has stopped and the destination
             // is not EITHER. The player character is handled this way only during non-fishing
             // cutscenes.
-            if (!byporch
+            if (!facingPlayer
                 && !skipOffset
                 && ul is {First: { }})
             {
@@ -1834,7 +1834,7 @@ public class WalkingScript : MonoBehaviour
             }
         }
 
-        if (!byporch && FrontWalk != null && BackWalk != null && _agent)
+        if (!facingPlayer && FrontWalk != null && BackWalk != null && _agent)
         {
             // The 0.2 threshold on z velocity avoids switching between front and back rigs while
             // moving mostly sideways.
