@@ -170,7 +170,7 @@ public class ButcherScreen : MonoBehaviour
             if (GameData.Instance.CurrentSimulation.Characters[i].Owner == GameData.Instance.PlayerCharacter)
             {
                 // Animals with a nonzero "FallFestival" stat are left out of the list.
-                if (GameData.Instance.CurrentSimulation.Characters[i].GetStat("FallFestival", 0L) == (long)0)
+                if (GameData.Instance.CurrentSimulation.Characters[i].GetStat("FallFestival", 0L) == 0)
                 {
                     AnimalPanel animalPanel;
                     var house = GameData.Instance.CurrentSimulation.Characters[i];

@@ -1674,7 +1674,7 @@ public partial class GameData : MonoBehaviour
             }
             else if (character.IsBaby() && character.Type == AnimalType.HUMAN && character!=PlayerCharacter && !Tags[character].Contains("Witch") && !Tags[character].Contains("Ghost") && !Tags[character].Contains("Rickett"))
             {
-                character.ChangeStat("Age", (long) FarmTime.TICKS_IN_DAY);
+                character.ChangeStat("Age", FarmTime.TICKS_IN_DAY);
             }
 
             // Each stage is triggered a day early (threshold minus one day), so the transition

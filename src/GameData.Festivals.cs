@@ -32,13 +32,13 @@ public partial class GameData : MonoBehaviour
             {
                 ReleaseBakeOffJudges();
             }
-            if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && timeOfDay >= 86400 - 28800 && IsHoliday() == "FishingDay")
+            if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && timeOfDay >= FarmTime.TICKS_IN_DAY - 28800 && IsHoliday() == "FishingDay")
             {
                 FishingData.Teleported = true;
                 SceneAndLocation venue = ConfigData.FishingDayInfo.LocationReserve[0];
                 LoadScene(venue.Scene, venue.Location);
             }
-            else if (CraftingContestData != null && CraftingContestData.Accepted && !CraftingContestData.Teleported && timeOfDay >= 86400 - 32400 && IsHoliday() == "CraftingContest")
+            else if (CraftingContestData != null && CraftingContestData.Accepted && !CraftingContestData.Teleported && timeOfDay >= FarmTime.TICKS_IN_DAY - 32400 && IsHoliday() == "CraftingContest")
             {
                 CraftingContestData.Teleported = true;
                 LoadScene("Section_03_TentInterior", "Contest_Entry");

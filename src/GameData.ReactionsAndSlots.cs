@@ -351,7 +351,7 @@ public partial class GameData : MonoBehaviour
     {
         // Time of day in seconds. A slot matches when the time falls within its start and end,
         // inclusive. The first matching slot in schedule order wins.
-        long time = (int)(currentTime % 86400);
+        long time = currentTime % FarmTime.TICKS_IN_DAY;
 
         foreach (Tuple<long, long, ScheduleSlot> slot in Scheduler.Schedule[c])
         {
@@ -395,8 +395,8 @@ public partial class GameData : MonoBehaviour
     {
         ScheduleSlot nextSlot = null;
 
-        long time = (int)(currentTime % 86400);
-        long tomorrow = Instance.GetEarlyTime(c, 4 * 3600, 5 * 3600, 7 * 3600);
+        long time = currentTime % FarmTime.TICKS_IN_DAY;
+        long tomorrow = Instance.GetEarlyTime(c, Scheduler.MinWakeupTimeEarly, Scheduler.MinWakeupTime, Scheduler.MinWakeupTimeLate);
         // The default next start is tomorrow's early time minus one second, measured from now.
         // Only slots starting later today and before that can replace it. For example, with time
         // 79200 and tomorrow 18000, the default is 25199.

@@ -212,7 +212,7 @@ public partial class GameData : MonoBehaviour
         // stop the fishing quest
         if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > 86400 - 28800)
         {
-            nextTick = 86400 - 28800 - CurrentSimulation.CurrentTime.GetTimeOfDay();
+            nextTick = FarmTime.TICKS_IN_DAY - 28800 - CurrentSimulation.CurrentTime.GetTimeOfDay();
             if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask.Tags != null && PlayerCharacter.CurrentTask.BaseTask.Tags.Contains("Sleep") && PlayerCharacter.TaskTime > nextTick)
             {
                 PlayerCharacter.TaskTime = nextTick;
@@ -222,7 +222,7 @@ public partial class GameData : MonoBehaviour
         // stop the crafting quest
         if (CraftingContestData != null && CraftingContestData.Accepted && !CraftingContestData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > 86400 - 32400)
         {
-            nextTick = 86400 - 32400 - CurrentSimulation.CurrentTime.GetTimeOfDay();
+            nextTick = FarmTime.TICKS_IN_DAY - 32400 - CurrentSimulation.CurrentTime.GetTimeOfDay();
             if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask.Tags != null && PlayerCharacter.CurrentTask.BaseTask.Tags.Contains("Sleep") && PlayerCharacter.TaskTime > nextTick)
             {
                 PlayerCharacter.TaskTime = nextTick;

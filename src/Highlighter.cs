@@ -117,7 +117,6 @@ public class Highlighter : MonoBehaviour
                         {
                             if (hit.collider == item.Collider)
                             {
-                                var dis = dist[hits.ToList().IndexOf(hit)];
                                 wallFacing = item;
                                 break;
                             }

@@ -66,7 +66,7 @@ public partial class Scheduler
                     foreach (ScheduleInterval hours in _intervals[ghost].ToList())
                     {
                         ProfessionSlot berth = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = gameData.BoatHouse.BedScene, Location = gameData.BoatHouse.BedLocation };
-                        long end = Math.Min(hours.End, 24 * 3600);
+                        long end = Math.Min(hours.End, FarmTime.TICKS_IN_DAY);
                         AddSlot(_calculatedSchedule, _intervals, ghost, hours.Start, end, new ScheduleSlot(berth, hours.Start, end, ghost, _inProgressDay), true);
                     }
                 }
@@ -75,7 +75,7 @@ public partial class Scheduler
                 foreach (Character limbo in _limbos.Where(c => c != gameData.PlayerCharacter))
                 {
                     ProfessionSlot place = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_08_Limbo", Location = "Limbo_Ghosts" };
-                    AddSlot(_calculatedSchedule, _intervals, limbo, 0, 24 * 3600, new ScheduleSlot(place, 0, 24 * 3600, limbo, _inProgressDay), true);
+                    AddSlot(_calculatedSchedule, _intervals, limbo, 0, FarmTime.TICKS_IN_DAY, new ScheduleSlot(place, 0, FarmTime.TICKS_IN_DAY, limbo, _inProgressDay), true);
                 }
 
                 // The day's wild animals come in the hours that WildAnimalController drew for them:
@@ -89,18 +89,18 @@ public partial class Scheduler
                 for (int i = 0; visits != null && visits.Animals != null && visits.Schedule != null && i < Math.Min(visits.Animals.Count, visits.Schedule.Count) && wildPlaces.Length > 0; i++)
                 {
                     Character animal = visits.Animals[i];
-                    Dictionary<Character, List<ScheduleInterval>> wildHours = new Dictionary<Character, List<ScheduleInterval>>() { { animal, new List<ScheduleInterval>() { new ScheduleInterval(0, 24 * 3600) } } };
+                    Dictionary<Character, List<ScheduleInterval>> wildHours = new Dictionary<Character, List<ScheduleInterval>>() { { animal, new List<ScheduleInterval>() { new ScheduleInterval(0, FarmTime.TICKS_IN_DAY) } } };
                     ProfessionSlot PlaceAt(UnityDestination place) => new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = place.Scene, Location = place.Name };
-                    long end = Math.Min(visits.Schedule[i].Item2, 24 * 3600);
+                    long end = Math.Min(visits.Schedule[i].Item2, FarmTime.TICKS_IN_DAY);
                     for (long start = visits.Schedule[i].Item1; start <= end; )
                     {
                         long stayEnd = Math.Min(end, start + Between(wild.MinStayTime, wild.MaxStayTime));
                         AddSlot(_calculatedSchedule, wildHours, animal, start, stayEnd, new ScheduleSlot(PlaceAt(wildPlaces[_r.Next(wildPlaces.Length)]), start, stayEnd, animal, _inProgressDay), true);
                         start = stayEnd + 1;
                     }
-                    if (wildExits.Length > 0 && end < 24 * 3600)
+                    if (wildExits.Length > 0 && end < FarmTime.TICKS_IN_DAY)
                     {
-                        AddSlot(_calculatedSchedule, wildHours, animal, end + 1, 24 * 3600, new ScheduleSlot(PlaceAt(wildExits[_r.Next(wildExits.Length)]), end + 1, 24 * 3600, animal, _inProgressDay), true);
+                        AddSlot(_calculatedSchedule, wildHours, animal, end + 1, FarmTime.TICKS_IN_DAY, new ScheduleSlot(PlaceAt(wildExits[_r.Next(wildExits.Length)]), end + 1, FarmTime.TICKS_IN_DAY, animal, _inProgressDay), true);
                     }
                 }
 
@@ -170,7 +170,7 @@ public partial class Scheduler
                     foreach (ProfessionSlot slot in slots.Where(s => (s.DaysOfWeek & _dayOfWeek) == _dayOfWeek && s.Priority > expeditionPriority).OrderByDescending(s => s.Priority))
                     {
                         long start = gameData.GetStartTime(c, slot);
-                        long end = Math.Min(gameData.GetEndTime(c, slot), 24 * 3600);
+                        long end = Math.Min(gameData.GetEndTime(c, slot), FarmTime.TICKS_IN_DAY);
                         if (start > end)
                         {
                             continue;
@@ -206,7 +206,7 @@ public partial class Scheduler
 
                     if (_bedridden.Contains(c))
                     {
-                        AddSlot(_calculatedSchedule, _intervals, c, 0, 24 * 3600, new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 24 * 3600, c, _inProgressDay, true), true);
+                        AddSlot(_calculatedSchedule, _intervals, c, 0, FarmTime.TICKS_IN_DAY, new ScheduleSlot(ScheduleSlotType.SLEEP, 0, FarmTime.TICKS_IN_DAY, c, _inProgressDay, true), true);
                         continue;
                     }
 
@@ -222,7 +222,7 @@ public partial class Scheduler
                     {
                         AddSlot(_calculatedSchedule, _intervals, c, 0, wake - 1, new ScheduleSlot(ScheduleSlotType.SLEEP, 0, wake - 1, c, _inProgressDay, true), true);
                     }
-                    _sleepRange[c] = new Tuple<long, long>(bed, 24 * 3600);
+                    _sleepRange[c] = new Tuple<long, long>(bed, FarmTime.TICKS_IN_DAY);
 
                     if (c.IsBaby() && wake < bed)
                     {

@@ -30,7 +30,7 @@ public partial class Scheduler
     public const long MinSecondMealTime = 18 * 3600;
     public const long MaxSecondMealTime = 22 * 3600;
     public const long MealTime = (long)(0.5f * 3600);
-    public const long MealTimeLonger = (long)1 * 3600;
+    public const long MealTimeLonger = 1 * 3600;
     
     public const long MinBabyTime = 2 * 3600;
     public const long MinBabyInterval = 1800;

@@ -39,7 +39,7 @@ public class SkillsPage : MonoBehaviour
                     var level = skillLevels.All[foundIndex].GetLevel(xp);
                     xp -= skillLevels.All[foundIndex].GetMinExp(level);
                     // Level bar assumes ten levels; e.g. level 4 gives 0.4.
-                    var sliceLevel = level / (float)10f;
+                    var sliceLevel = level / 10f;
                     Infos[i].SkillLevel.localScale = new Vector3(1,sliceLevel,1);
                     var min = skillLevels.All[foundIndex].GetMinExp(level);
                     if (level < skillLevels.All[foundIndex].ExperienceToLevel.Length)
