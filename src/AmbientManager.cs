@@ -333,11 +333,11 @@ public class AmbientManager : MonoBehaviour
 						{
 							if (GameData.Instance.CurrentSimulation.CurrentTime.GetMonth() == 1)
 							{
-								currTOD = (int)(GameData.Instance.ConfigData.WeatherProbabilities.SummerCurve.Evaluate(currTOD / 86400f) * 86400);
+								currTOD = (int)(GameData.Instance.ConfigData.WeatherProbabilities.SummerCurve.Evaluate(currTOD / 86400f) * FarmTime.TICKS_IN_DAY);
 							}
 							else if (GameData.Instance.CurrentSimulation.CurrentTime.GetMonth() == 3)
 							{
-								currTOD = (int)(GameData.Instance.ConfigData.WeatherProbabilities.WinterCurve.Evaluate(currTOD / 86400f) * 86400);
+								currTOD = (int)(GameData.Instance.ConfigData.WeatherProbabilities.WinterCurve.Evaluate(currTOD / 86400f) * FarmTime.TICKS_IN_DAY);
 							}
 						}
 
@@ -575,7 +575,7 @@ public class AmbientManager : MonoBehaviour
 												{
 													Array.Resize(ref lastDay, dayIndex + 1);
 												}
-												lastDay[dayIndex] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400;
+												lastDay[dayIndex] = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY;
  											}
 											if (removeTracks == null)
 											{

@@ -69,7 +69,7 @@ public class AnimalBoard : MonoBehaviour
             Character animal = animals[j];
             // Age stat divided by 7257600 gives whole years; 7257600 is 84 days of 86400 seconds,
             // so 14515200 shows as 2.
-            panel.Age.text = (animal.GetStat("Age") / 7257600).ToString();
+            panel.Age.text = (animal.GetStat("Age") / FarmTime.TICKS_IN_YEAR).ToString();
             panel.Name.text = animal.DisplayFirstName;
             panel.Pregnant.gameObject.SetActive(animal.GetStat("Pregnant", 0L) > 0L);
             panel.Price.text = Shop.SellPrice(new ItemOrAnimal(animal)).ToString();
@@ -84,7 +84,7 @@ public class AnimalBoard : MonoBehaviour
 
             // AdultAge is in days; a stat age of 86400 * AdultAge or more picks the adult image.
             // AdultAge 0 always counts as adult.
-            if (info.AdultAge > 0 && animal.GetStat("Age") < info.AdultAge * 86400)
+            if (info.AdultAge > 0 && animal.GetStat("Age") < info.AdultAge * FarmTime.TICKS_IN_DAY)
             {
                 // A variation beyond the array, or a null entry, falls back to the generic child
                 // prefab, then to ImagePrefab.

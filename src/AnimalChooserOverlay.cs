@@ -104,7 +104,7 @@ public class AnimalChooserOverlay : MonoBehaviour
                 AnimalPrefab info = GameData.Instance.AnimalTypeToInfo[character.Type];
                 // Young animals and house type 2 are never offered; the child-image branch below
                 // is kept the same as the board's.
-                if (!(info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * 86400) && info.HouseType != 2)
+                if (!(info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * FarmTime.TICKS_IN_DAY) && info.HouseType != 2)
                 {
                     GameObject newGameObject = Instantiate(AnimalPanel, Content);
                     AnimalPanel panel = newGameObject.GetComponent<AnimalPanel>();
@@ -113,7 +113,7 @@ public class AnimalChooserOverlay : MonoBehaviour
                     GameObject source = info.ImagePrefab;
                     long variation = character.GetStat("Variation", 0L);
 
-                    if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * 86400)
+                    if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * FarmTime.TICKS_IN_DAY)
                     {
                         if (info.ImageChildVariations.Length > variation && info.ImageChildVariations[variation] != null)
                         {
@@ -138,11 +138,11 @@ public class AnimalChooserOverlay : MonoBehaviour
                     panel.AnimalName.text = character.DisplayFirstName;
                     panel.Description.text = string.Empty;
 
-                    if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * 86400)
+                    if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * FarmTime.TICKS_IN_DAY)
                     {
                         panel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_YOUNG"));
                     }
-                    else if (info.OldAge <= 0 || character.GetStat("Age") < info.OldAge * 86400)
+                    else if (info.OldAge <= 0 || character.GetStat("Age") < info.OldAge * FarmTime.TICKS_IN_DAY)
                     {
                         panel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_ADULT"));
                     }

@@ -121,7 +121,7 @@ public class AnimalInfoHover : MonoBehaviour
         Child.SetActive(false);
         Title.text = Animal.DisplayFirstName;
         // Same 7257600 divisor as the board, so years match between both screens.
-        Years.text = (Animal.GetStat("Age") / 7257600).ToString();
+        Years.text = (Animal.GetStat("Age") / FarmTime.TICKS_IN_YEAR).ToString();
         int index = -1;
         for (int i = 0; i < GameData.Instance.ConfigData.AnimalPrefabs.Items.Length; ++i)
         {

@@ -117,7 +117,7 @@ public class AnimalOverlay : MonoBehaviour
 			AgeName.gameObject.SetActive(true);
 			string age = string.Empty;
 			// Age is stored in seconds; 172800 gives 2 days.
-			long days = c.GetStat("Age", 0) / 86400;
+			long days = c.GetStat("Age", 0) / FarmTime.TICKS_IN_DAY;
 
 			float ageBarP = 0;
 			if (days < a.AdultAge)

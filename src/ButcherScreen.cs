@@ -179,14 +179,14 @@ public class ButcherScreen : MonoBehaviour
                     {
                         // Age is compared in seconds: AdultAge is in days, times 86400, so
                         // AdultAge 3 means 259200. A non-positive AdultAge lets any age through.
-                        if (animalInfo.AdultAge <= 0 || house.GetStat("Age") >= animalInfo.AdultAge * 86400)
+                        if (animalInfo.AdultAge <= 0 || house.GetStat("Age") >= animalInfo.AdultAge * FarmTime.TICKS_IN_DAY)
                         {
                             var animalPanelObject = Instantiate(AnimalPanel, Content);
                             animalPanel = animalPanelObject.GetComponent<AnimalPanel>();
                             Panels.Add(animalPanel);
                             var prefab = animalInfo.ImagePrefab;
                             var variation = house.GetStat("Variation", 0L);
-                            if (animalInfo.AdultAge > 0 && house.GetStat("Age") < animalInfo.AdultAge * 86400)
+                            if (animalInfo.AdultAge > 0 && house.GetStat("Age") < animalInfo.AdultAge * FarmTime.TICKS_IN_DAY)
                             {
                                 if (animalInfo.ImageChildVariations.Length > variation && animalInfo.ImageChildVariations[variation] != null)
                                 {
@@ -207,11 +207,11 @@ public class ButcherScreen : MonoBehaviour
                             animalPanel.Animal = house;
                             animalPanel.AnimalName.text = house.DisplayFirstName;
                             animalPanel.Description.text = string.Empty;
-                            if (animalInfo.AdultAge > 0 && house.GetStat("Age") < animalInfo.AdultAge * 86400)
+                            if (animalInfo.AdultAge > 0 && house.GetStat("Age") < animalInfo.AdultAge * FarmTime.TICKS_IN_DAY)
                             {
                                 animalPanel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_YOUNG"));
                             }
-                            else if (animalInfo.OldAge <= 0 || house.GetStat("Age") < animalInfo.OldAge * 86400)
+                            else if (animalInfo.OldAge <= 0 || house.GetStat("Age") < animalInfo.OldAge * FarmTime.TICKS_IN_DAY)
                             {
                                 animalPanel.Description.text += string.Format("{0}.", GameData.GetLocalizedAnimalString("ANIMAL_AGE_ADULT"));
                             }

@@ -1358,7 +1358,7 @@ public class FamilyTab : MonoBehaviour
 			// The eviction records the player house and the current day number, which is the total
 			// time divided by 86400. FindHouse is then asked to place the character, passing their
 			// profession or null.
-			GameData.Instance.TempHousing[DetailCharacter].Add(new Tuple<House, long>(GameData.Instance.PlayerHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400));
+			GameData.Instance.TempHousing[DetailCharacter].Add(new Tuple<House, long>(GameData.Instance.PlayerHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY));
 			GameData.Instance.FindHouse(DetailCharacter, GameData.Instance.Professions.ContainsKey(DetailCharacter) ? GameData.Instance.Professions[DetailCharacter] : null);
 			// Rebuilds the whole tab so the evicted character drops out of the household list.
 			OnEnable();

@@ -22,7 +22,7 @@ public class FuneralActivate : MonoBehaviour
         {
             // Integer division by 86400 seconds makes a day index, for example 172800 becomes day
             // 2.
-            SetActiveState(GameData.Instance.Funerals.ContainsKey(GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400));
+            SetActiveState(GameData.Instance.Funerals.ContainsKey(GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / SocialSimulator.Data.FarmTime.TICKS_IN_DAY));
         }
     }
 

@@ -557,7 +557,7 @@ public partial class GameData : MonoBehaviour
         // 06:00. Adding a full day before the modulo keeps the value non-negative before 06:00. At
         // 10:00 (36000): (36000-21600+86400)%86400 = 14400, so 72000 s remain. At 02:00 (7200):
         // 72000%86400 = 72000, so 14400 s remain.
-        var timeTillSleep = 86400 - ((Instance.CurrentSimulation.CurrentTime.CurrentTime - (6 * 60 * 60) + 24 * 60 * 60) % (24 * 60 * 60));
+        var timeTillSleep = FarmTime.TICKS_IN_DAY - ((Instance.CurrentSimulation.CurrentTime.CurrentTime - (6 * 60 * 60) + 24 * 60 * 60) % (24 * 60 * 60));
 
         StartCoroutine(Sleep(timeTillSleep, 0, () =>
         {

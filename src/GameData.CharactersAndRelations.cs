@@ -296,7 +296,7 @@ public partial class GameData : MonoBehaviour
                 }
 
                 // Starting animals begin as adults: AdultAge days times 86400 seconds.
-                animalCharacter.SetStat("Age", AnimalTypeToInfo[characterData.StartingAnimals[i].AnimalType].AdultAge * 86400);
+                animalCharacter.SetStat("Age", AnimalTypeToInfo[characterData.StartingAnimals[i].AnimalType].AdultAge * FarmTime.TICKS_IN_DAY);
 
                 if (!animalCharacter.HasStat("Variation"))
                 {
@@ -748,7 +748,7 @@ public partial class GameData : MonoBehaviour
 
                         // Adult animals start at AdultAge days converted to seconds; child items
                         // start at age 0.
-                        animalCharacter.SetStat("Age", animalPrefab.AdultAge * 86400);
+                        animalCharacter.SetStat("Age", animalPrefab.AdultAge * FarmTime.TICKS_IN_DAY);
 
                         // With SetVariant, the variation is the item id's position in ItemIds, so
                         // each item id maps to one fixed look.

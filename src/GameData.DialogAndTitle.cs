@@ -90,7 +90,7 @@ public partial class GameData : MonoBehaviour
         // 2, which is the key looked up in Weddings.
         if(_atlas.CurrentScene == "Section_01_TownHall" && ConfigData.SocialParameters.WeddingStartTime <= CurrentSimulation.CurrentTime.GetTimeOfDay() && 
             CurrentSimulation.CurrentTime.GetTimeOfDay() < ConfigData.SocialParameters.WeddingEndTime &&
-            Weddings.ContainsKey(CurrentSimulation.CurrentTime.CurrentTime / 86400))
+            Weddings.ContainsKey(CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY))
         {
             finalTags.Add("Wedding");
         }
@@ -171,7 +171,7 @@ public partial class GameData : MonoBehaviour
         // Hour of day is (seconds mod 86400) / 3600. For example, 50400 gives 14, which is
         // "Afternoon". Hours 5–11 count as morning, 12–15 as afternoon, 16–19 as evening, and 20–4
         // as night.
-        var dayTime = time.CurrentTime % 86400 / 3600;
+        var dayTime = time.CurrentTime % FarmTime.TICKS_IN_DAY / 3600;
         if (dayTime >= 5 && dayTime <= 11)
         {
             finalTags.Add("Morning");
@@ -197,7 +197,7 @@ public partial class GameData : MonoBehaviour
         finalTags.Add(Weather.WeatherNames[CurrentSimulation.Weather]);
         // 1814400 is 21 days of 86400 seconds, and 7257600 is four of those. The index therefore
         // runs 0–3. For example, day 30 gives 2592000 / 1814400 = 1.
-        finalTags.Add(SeasonYearDisplay.Months[time.CurrentTime % 7257600 / 1814400]);
+        finalTags.Add(SeasonYearDisplay.Months[time.CurrentTime % FarmTime.TICKS_IN_YEAR / FarmTime.TICKS_IN_MONTH]);
         finalTags.Add(FarmTime._dayOfWeek[time.GetDay()]);
         if(PlayerCharacter.Cosmetics.TryGetValue(CosmeticSlots.HAT, out BaseItem cosmetic) && cosmetic != null)
         {

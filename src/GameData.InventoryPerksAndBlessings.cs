@@ -224,20 +224,20 @@ public partial class GameData : MonoBehaviour
     {
         // Hours wrap at 24; times past one day get a "Next Day" prefix instead. Exactly 86400
         // wraps to 00:00:00 without the prefix.
-        int hours = (int)(stringTime % (24 * 3600) / 3600);
+        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / 3600);
         int minutes = (int)(stringTime % 3600 / 60);
         int seconds = (int)(stringTime % 60);
         var time = new DateTime(1900, 1, 1, hours, minutes, seconds);
-        return (stringTime > 24 * 3600 ? "Next Day" : string.Empty) + time.ToString("HH:mm:ss");
+        return (stringTime > FarmTime.TICKS_IN_DAY ? "Next Day" : string.Empty) + time.ToString("HH:mm:ss");
     }
 
     public static string TimeToStringShort(long stringTime)
     {
-        int hours = (int)(stringTime % (24 * 3600) / 3600);
+        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / 3600);
         int minutes = (int)(stringTime % 3600 / 60);
         int seconds = (int)(stringTime % 60);
         var time = new DateTime(1900, 1, 1, hours, minutes, seconds);
-        return (stringTime > 24 * 3600 ? "Next Day" : string.Empty) + time.ToString("H:mm");
+        return (stringTime > FarmTime.TICKS_IN_DAY ? "Next Day" : string.Empty) + time.ToString("H:mm");
     }
 
     public void CopyScheduleToClipboard()
@@ -423,7 +423,7 @@ public partial class GameData : MonoBehaviour
     public void UpdateCharacterRender()
     {
         // Whole day number; a funeral scheduled that day switches the render to that character.
-        _lastRender = CurrentSimulation.CurrentTime.CurrentTime / 86400;
+        _lastRender = CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY;
         Character character = null;
         if (Funerals.ContainsKey(_lastRender))
             character = Funerals[_lastRender];
@@ -753,7 +753,7 @@ public partial class GameData : MonoBehaviour
         {
             // Sleeps until the next midnight once the scene loads; the location is set after the
             // sleep.
-            StartCoroutine(Sleep(86400 - (CurrentSimulation.CurrentTime.CurrentTime % 86400), 0, null, setLocationAfter, supressFade, false));
+            StartCoroutine(Sleep(FarmTime.TICKS_IN_DAY - (CurrentSimulation.CurrentTime.CurrentTime % FarmTime.TICKS_IN_DAY), 0, null, setLocationAfter, supressFade, false));
         };
     }
 

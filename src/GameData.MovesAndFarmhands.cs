@@ -316,7 +316,7 @@ public partial class GameData : MonoBehaviour
             : (long)(_atlas.Distance(from, moveDestination, character.Allowances).Item1 / Character.BaseMoveSpeedPerTick);
         // The walk leaves to arrive as the next slot starts, but not before a gathering's hours end.
         ScheduleSlot hours = Scheduler.Schedule.ContainsKey(character) && !late ? Gathering(GetCurrentSlot(character, begins)) : null;
-        NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(begins + slots.Item3 - Math.Max(1, travelTime), hours != null ? begins - begins % 86400 + hours.Finish : 0), moveDestination, nextSlot.WalkOverride, 0);
+        NextMove[character] = new Tuple<long, UnityDestination, int, float>(Math.Max(begins + slots.Item3 - Math.Max(1, travelTime), hours != null ? begins - begins % FarmTime.TICKS_IN_DAY + hours.Finish : 0), moveDestination, nextSlot.WalkOverride, 0);
         ReservedLocations.Add(moveDestination);
     }
 

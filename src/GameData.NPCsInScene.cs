@@ -286,7 +286,7 @@ public partial class GameData : MonoBehaviour {
             var variation = character.GetStat("Variation", 0L);
             // Age is compared in seconds against AdultAge in days, 86400 seconds each; a young
             // character uses the child variation, then the child prefab, then the default prefab.
-            if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * 86400) {
+            if (info.AdultAge > 0 && character.GetStat("Age") < info.AdultAge * FarmTime.TICKS_IN_DAY) {
                 if (info.ChildVariations.Length > variation && info.ChildVariations[variation] != null) {
                     toSpawn = info.ChildVariations[variation];
                 }

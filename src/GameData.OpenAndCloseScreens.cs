@@ -256,7 +256,7 @@ public partial class GameData : MonoBehaviour
                             newAnimal.Owner = headData.Key;
                             // Stocked adults start at the prefab's adult age; Age is kept in
                             // seconds, 86400 per day.
-                            newAnimal.SetStat("Age", animalPrefab.AdultAge * 86400);
+                            newAnimal.SetStat("Age", animalPrefab.AdultAge * FarmTime.TICKS_IN_DAY);
                             int variation = animalPrefab.ItemIds.ToList().IndexOf(itemId);
                             // With SetVariant the item's position in ItemIds picks the variation,
                             // so ItemIds and Variations are expected to line up.

@@ -128,7 +128,7 @@ public partial class GameData : MonoBehaviour
             }
 
             // Day index of tomorrow, in whole days of 86400 seconds.
-            long weddingDate = (CurrentSimulation.CurrentTime.CurrentTime / 86400) + 1;
+            long weddingDate = (CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY) + 1;
 
             // Weddings skip holidays. Each skipped day adds one to daysLeft for the success
             // message. For example, if tomorrow and the day after are holidays, daysLeft is 3.
@@ -339,12 +339,12 @@ public partial class GameData : MonoBehaviour
 
     public long GetCosmeticTimeOfDay()
     {
-        return GetCosmeticTime() % 86400;
+        return GetCosmeticTime() % FarmTime.TICKS_IN_DAY;
     }
 
     public long GetCosmeticDay()
     {
-        return GetCosmeticTime() / 86400 % 7;
+        return GetCosmeticTime() / FarmTime.TICKS_IN_DAY % 7;
     }
 
     public ScheduleSlot GetCurrentSlot(Character c, long currentTime)
@@ -368,7 +368,7 @@ public partial class GameData : MonoBehaviour
     {
         ScheduleSlot lastSlot = null;
 
-        long time = currentTime % 86400;
+        long time = currentTime % FarmTime.TICKS_IN_DAY;
         // Offsets are negative, relative to now. The slot whose end is nearest before now wins. If
         // none has ended today, a sleep slot for the current day is returned with offset -time,
         // which is midnight.
@@ -386,7 +386,7 @@ public partial class GameData : MonoBehaviour
         }
 
         if (!passed)
-            lastSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, currentTime / 86400);
+            lastSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, currentTime / FarmTime.TICKS_IN_DAY);
 
         return new Tuple<long, ScheduleSlot>(lastEnd, lastSlot);
     }
@@ -400,7 +400,7 @@ public partial class GameData : MonoBehaviour
         // The default next start is tomorrow's early time minus one second, measured from now.
         // Only slots starting later today and before that can replace it. For example, with time
         // 79200 and tomorrow 18000, the default is 25199.
-        long nextStart = 86400 + tomorrow - 1 - time;
+        long nextStart = FarmTime.TICKS_IN_DAY + tomorrow - 1 - time;
         bool passed = false;
 
         foreach (Tuple<long, long, ScheduleSlot> slot in Scheduler.Schedule[c])
@@ -415,9 +415,9 @@ public partial class GameData : MonoBehaviour
 
         if (!passed)
         {
-            nextStart = 86400 + tomorrow - 1 - time;
+            nextStart = FarmTime.TICKS_IN_DAY + tomorrow - 1 - time;
             // With no later slot today, the next slot is sleep, dated by the absolute day it starts on.
-            nextSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, (currentTime + nextStart) / 86400);
+            nextSlot = new ScheduleSlot(ScheduleSlotType.SLEEP, 0, 0, c, (currentTime + nextStart) / FarmTime.TICKS_IN_DAY);
         }
 
         return new Tuple<long, ScheduleSlot>(nextStart, nextSlot);
@@ -437,7 +437,7 @@ public partial class GameData : MonoBehaviour
 
         // Assumes a wedding is recorded for today. Item2 is the partner, not the player.
         if (name == "Partner")
-            return Instance.Weddings[(Instance.CurrentSimulation.CurrentTime.CurrentTime / 86400)].Item2;
+            return Instance.Weddings[(Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY)].Item2;
 
         if (name == "Officiant")
         {

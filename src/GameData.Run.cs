@@ -181,7 +181,7 @@ public partial class GameData : MonoBehaviour
     public bool CanPregnant(Character c)
     {
         var Age = c.GetStat("Age", 0);
-        return Family.ContainsKey(c) && c != PlayerCharacter && Age >= Character.AdultAge && Age < Character.OldAge - 3 * 86400 && !c.HasStat("Pregnant") && !Diseases.Any((state) => state.Character == c);
+        return Family.ContainsKey(c) && c != PlayerCharacter && Age >= Character.AdultAge && Age < Character.OldAge - 3 * FarmTime.TICKS_IN_DAY && !c.HasStat("Pregnant") && !Diseases.Any((state) => state.Character == c);
     }
 
     void Run(long ticks, bool isSleep = false, bool moving = false, bool scheduleSkipped = false)
@@ -198,7 +198,7 @@ public partial class GameData : MonoBehaviour
         // the clock is inside the wedding window. nextTick is then start minus time-of-day, which
         // is zero or negative inside that window, so the while loop below does not advance the
         // clock.
-        if (Weddings.ContainsKey(CurrentSimulation.CurrentTime.CurrentTime / 86400) && Weddings[CurrentSimulation.CurrentTime.CurrentTime / 86400].Item1 == PlayerCharacter && ConfigData.SocialParameters.WeddingStartTime <= CurrentSimulation.CurrentTime.GetTimeOfDay() && CurrentSimulation.CurrentTime.GetTimeOfDay() < ConfigData.SocialParameters.WeddingEndTime)
+        if (Weddings.ContainsKey(CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY) && Weddings[CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY].Item1 == PlayerCharacter && ConfigData.SocialParameters.WeddingStartTime <= CurrentSimulation.CurrentTime.GetTimeOfDay() && CurrentSimulation.CurrentTime.GetTimeOfDay() < ConfigData.SocialParameters.WeddingEndTime)
         {
             nextTick = ConfigData.SocialParameters.WeddingStartTime - CurrentSimulation.CurrentTime.GetTimeOfDay();
             // A sleep task is shortened to the clamped step so the player wakes when the clock
@@ -210,7 +210,7 @@ public partial class GameData : MonoBehaviour
         }
 
         // stop the fishing quest
-        if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > 86400 - 28800)
+        if (FishingData != null && FishingData.Accepted && !FishingData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > FarmTime.TICKS_IN_DAY - 28800)
         {
             nextTick = FarmTime.TICKS_IN_DAY - 28800 - CurrentSimulation.CurrentTime.GetTimeOfDay();
             if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask.Tags != null && PlayerCharacter.CurrentTask.BaseTask.Tags.Contains("Sleep") && PlayerCharacter.TaskTime > nextTick)
@@ -220,7 +220,7 @@ public partial class GameData : MonoBehaviour
         }
 
         // stop the crafting quest
-        if (CraftingContestData != null && CraftingContestData.Accepted && !CraftingContestData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > 86400 - 32400)
+        if (CraftingContestData != null && CraftingContestData.Accepted && !CraftingContestData.Teleported && (PlayerCharacter.CurrentTask == null || PlayerCharacter.CurrentTask.BaseTask != BaseTask.Death) && CurrentSimulation.CurrentTime.GetTimeOfDay() + ticks > FarmTime.TICKS_IN_DAY - 32400)
         {
             nextTick = FarmTime.TICKS_IN_DAY - 32400 - CurrentSimulation.CurrentTime.GetTimeOfDay();
             if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask.Tags != null && PlayerCharacter.CurrentTask.BaseTask.Tags.Contains("Sleep") && PlayerCharacter.TaskTime > nextTick)
@@ -230,9 +230,9 @@ public partial class GameData : MonoBehaviour
         }
 
         // ghost quest
-        if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask == BaseTask.Sleep && !FarmSceneManager.Singleton.DemoMode && !FollowGhostQuest.CutscenePlayed && FollowGhostQuest.Quest == null && CurrentSimulation.CurrentTime.CurrentTime / 86400 >= (SocialSimulator.Data.FarmTime.InitialTime.CurrentTime + StartDifference) / 86400 + ConfigData.FollowGhostQuestInfo.FirstDay && ticks >= PlayerCharacter.TaskTime && PlayerCharacter.TaskTime > 86400 - CurrentSimulation.CurrentTime.GetTimeOfDay())
+        if (PlayerCharacter.CurrentTask != null && PlayerCharacter.CurrentTask.BaseTask == BaseTask.Sleep && !FarmSceneManager.Singleton.DemoMode && !FollowGhostQuest.CutscenePlayed && FollowGhostQuest.Quest == null && CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY >= (SocialSimulator.Data.FarmTime.InitialTime.CurrentTime + StartDifference) / FarmTime.TICKS_IN_DAY + ConfigData.FollowGhostQuestInfo.FirstDay && ticks >= PlayerCharacter.TaskTime && PlayerCharacter.TaskTime > FarmTime.TICKS_IN_DAY - CurrentSimulation.CurrentTime.GetTimeOfDay())
         {
-            nextTick = 86400 - CurrentSimulation.CurrentTime.GetTimeOfDay();
+            nextTick = FarmTime.TICKS_IN_DAY - CurrentSimulation.CurrentTime.GetTimeOfDay();
             PlayerCharacter.TaskTime = nextTick;
             QuestInfo questInfo = null;
             // The quest with Id 19 is looked up by a linear scan. If several entries match, the
@@ -284,7 +284,7 @@ public partial class GameData : MonoBehaviour
                 // Contact tracing runs only during sleep and only when the scheduler cache is for
                 // the current day, because the schedule entries are read as time-of-day ranges for
                 // that day.
-                if (Scheduler.GetCachedDay() == CurrentSimulation.CurrentTime.CurrentTime / 86400)
+                if (Scheduler.GetCachedDay() == CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY)
                 {
                     foreach (var diseaseState in Diseases)
                     {
@@ -431,7 +431,7 @@ public partial class GameData : MonoBehaviour
                 }
             }
 
-            var tillNextDay = 86400 - CurrentSimulation.CurrentTime.GetTimeOfDay();
+            var tillNextDay = FarmTime.TICKS_IN_DAY - CurrentSimulation.CurrentTime.GetTimeOfDay();
             var tod = CurrentSimulation.CurrentTime.GetTimeOfDay();
 
             // When the remaining ticks would reach or pass midnight and this is not already a

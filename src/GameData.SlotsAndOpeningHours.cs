@@ -385,7 +385,7 @@ public partial class GameData : MonoBehaviour
                         // This is the slot's offset from now within the week. For example, a slot
                         // at 3600 on day 2 with now at 180000 gives 3600 + 172800 - 180000 =
                         // -3600, an hour ago.
-                        var rTime = slot.Time + (c2 * 86400) - currentWeekTime;
+                        var rTime = slot.Time + (c2 * SocialSimulator.Data.FarmTime.TICKS_IN_DAY) - currentWeekTime;
 
                         // A past time wraps forward a week to become a next candidate, and a
                         // future time wraps back a week to become a previous candidate. A time of
@@ -501,7 +501,7 @@ public partial class GameData : MonoBehaviour
                                     {
                                         // now is seconds into the day and day is a 0-based weekday
                                         // index.
-                                        var now = CurrentSimulation.CurrentTime.CurrentTime % 86400;
+                                        var now = CurrentSimulation.CurrentTime.CurrentTime % SocialSimulator.Data.FarmTime.TICKS_IN_DAY;
                                         var day = CurrentSimulation.CurrentTime.GetDay();
 
                                         // Start < End is a same-day window. Otherwise the window
@@ -560,7 +560,7 @@ public partial class GameData : MonoBehaviour
                                 {
                                     foreach (var segment in hours.Fragments)
                                     {
-                                        var now = CurrentSimulation.CurrentTime.CurrentTime % 86400;
+                                        var now = CurrentSimulation.CurrentTime.CurrentTime % SocialSimulator.Data.FarmTime.TICKS_IN_DAY;
                                         var day = CurrentSimulation.CurrentTime.GetDay();
 
                                         if (segment.Start < segment.End)

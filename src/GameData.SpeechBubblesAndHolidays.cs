@@ -614,14 +614,14 @@ public partial class GameData : MonoBehaviour
     {
         // 7257600 seconds is 84 days of 86400 seconds, so the current time wraps into an 84-day
         // year and the day index runs 0 to 83; a holiday is matched against that day number.
-        return IsHoliday(CurrentSimulation.CurrentTime.CurrentTime % 7257600 / 86400);
+        return IsHoliday(CurrentSimulation.CurrentTime.CurrentTime % FarmTime.TICKS_IN_YEAR / FarmTime.TICKS_IN_DAY);
     }
 
     public string IsHolidayOffset(long offset)
     {
         // Same yearly wrap as IsHoliday(), applied after adding the offset, so an offset that
         // crosses the year end lands on the early days of the next year.
-        return IsHoliday((CurrentSimulation.CurrentTime.CurrentTime + offset) % 7257600 / 86400);
+        return IsHoliday((CurrentSimulation.CurrentTime.CurrentTime + offset) % FarmTime.TICKS_IN_YEAR / FarmTime.TICKS_IN_DAY);
     }
 
     /// <summary>

@@ -416,7 +416,7 @@ public class MoveInOverlay : MonoBehaviour
     public void Init()
     {
         gameObject.SetActive(true);
-        _spouse = GameData.Instance.Weddings[GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / (24 * 3600)].Item2;
+        _spouse = GameData.Instance.Weddings[GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY].Item2;
         _playerHouse = GameData.Instance.PlayerHouse;
         _spouseHouse = GameData.Instance.CharacterToHouses[_spouse];
         _sameHouse = _spouseHouse == _playerHouse;
@@ -441,7 +441,7 @@ public class MoveInOverlay : MonoBehaviour
         if (!GameData.Instance.TempHousing.ContainsKey(_spouse))
             GameData.Instance.TempHousing[_spouse] = new List<Tuple<House, long>>();
         // Records the spouse's former house stamped with the previous day (day index minus one).
-        GameData.Instance.TempHousing[_spouse].Add(new Tuple<House, long>(_spouseHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / (24 * 3600) - 1));
+        GameData.Instance.TempHousing[_spouse].Add(new Tuple<House, long>(_spouseHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY - 1));
 
         LeftSide = new List<Character>();
         RightSide = new List<Character>();
@@ -602,7 +602,7 @@ public class MoveInOverlay : MonoBehaviour
                 GameData.Instance.CharacterToHouses[RightSide[i]] = _spouseHouse;
                 if(!GameData.Instance.TempHousing.ContainsKey(RightSide[i]))
                     GameData.Instance.TempHousing[RightSide[i]] = new List<Tuple<House, long>>();
-                GameData.Instance.TempHousing[RightSide[i]].Add(new Tuple<House, long>(_playerHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / (24 * 3600) - 1));
+                GameData.Instance.TempHousing[RightSide[i]].Add(new Tuple<House, long>(_playerHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY - 1));
             }
         }
         for (int i = 0; i < LeftSide.Count; i++)
@@ -612,7 +612,7 @@ public class MoveInOverlay : MonoBehaviour
                 GameData.Instance.CharacterToHouses[LeftSide[i]] = _playerHouse;
                 if (!GameData.Instance.TempHousing.ContainsKey(LeftSide[i]))
                     GameData.Instance.TempHousing[LeftSide[i]] = new List<Tuple<House, long>>();
-                GameData.Instance.TempHousing[LeftSide[i]].Add(new Tuple<House, long>(_spouseHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / (24 * 3600) - 1));
+                GameData.Instance.TempHousing[LeftSide[i]].Add(new Tuple<House, long>(_spouseHouse, GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime / FarmTime.TICKS_IN_DAY - 1));
             }
         }
         GameData.Instance.CloseMoveInDialog();

@@ -202,7 +202,7 @@ public class Quest
 						// applied above.
 						if (rewardQuestInfo.Id == 1 && newQuest != null)
 						{
-							newQuest.TimeUntilExpires = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime + 604800 - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime;
+							newQuest.TimeUntilExpires = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime + SocialSimulator.Data.FarmTime.TICKS_IN_WEEK - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime;
 						}
 					}
 				}
@@ -654,7 +654,7 @@ public class Quest
 					{
 						Quest = created.Item1,
 						CannotReject = false,
-						QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * 86400,
+						QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * SocialSimulator.Data.FarmTime.TICKS_IN_DAY,
 						DaysLeft = configData.ProceduralQuests.MinBoardStay + r.Next(configData.ProceduralQuests.MaxBoardStay - configData.ProceduralQuests.MinBoardStay + 1),
 						LocationGroup = created.Item2
 					}
@@ -667,7 +667,7 @@ public class Quest
 				{
 					Quest = created.Item1,
 					CannotReject = false,
-					QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * 86400,
+					QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * SocialSimulator.Data.FarmTime.TICKS_IN_DAY,
 					DaysLeft = configData.ProceduralQuests.MinBoardStay + r.Next(configData.ProceduralQuests.MaxBoardStay - configData.ProceduralQuests.MinBoardStay + 1),
 					LocationGroup = created.Item2
 				});
@@ -678,7 +678,7 @@ public class Quest
 				{
 					Quest = created.Item1,
 					CannotReject = false,
-					QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * 86400,
+					QuestLength = (proceduralQuestInfo.MinDays + r.Next(proceduralQuestInfo.MaxDays - proceduralQuestInfo.MinDays + 1)) * SocialSimulator.Data.FarmTime.TICKS_IN_DAY,
 					DaysLeft = configData.ProceduralQuests.MinPeopleStay + r.Next(configData.ProceduralQuests.MaxPeopleStay - configData.ProceduralQuests.MinPeopleStay + 1),
 					LocationGroup = created.Item2
 				});
@@ -730,7 +730,7 @@ public class Quest
 		bool isSocialQuest = randomQuest.Type == ProceduralQuestType.GIFT || randomQuest.Type == ProceduralQuestType.INSULT || randomQuest.Type == ProceduralQuestType.SICK;
 		// The number of required units grows with the weeks played: week 0 allows 1, week 2 allows
 		// 3. It is also capped by the random [MinRequirements, MaxRequirements] draw.
-		long requirementCount = Math.Min((GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime) / 604800 + 1, randomQuest.MinRequirements + r.Next(randomQuest.MaxRequirements - randomQuest.MinRequirements + 1));
+		long requirementCount = Math.Min((GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime - SocialSimulator.Data.FarmTime.InitialTime.CurrentTime) / SocialSimulator.Data.FarmTime.TICKS_IN_WEEK + 1, randomQuest.MinRequirements + r.Next(randomQuest.MaxRequirements - randomQuest.MinRequirements + 1));
 		float difficulty = 1f;
 		List<QuestRequirement> requirements = new List<QuestRequirement>();
 		List<QuestTags> questTags = new List<QuestTags>();

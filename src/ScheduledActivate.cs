@@ -73,7 +73,7 @@ public class ScheduledActivate : MonoBehaviour
                 }
                 // This condition is always true, because DeactivateTime cannot equal both 0 and
                 // 86400, so the curve branch is always taken.
-                if (ActivateTime != 0 || DeactivateTime != 0 || DeactivateTime != 86400) // 1 day
+                if (ActivateTime != 0 || DeactivateTime != 0 || DeactivateTime != FarmTime.TICKS_IN_DAY) // 1 day
                 {
                     if (_currentSeason == 1) // Summer
                     {

@@ -51,7 +51,7 @@ public partial class Scheduler
                     {
                         _intervals[c] = new List<ScheduleInterval>();
                         // Add one day, if no intervals.
-                        _intervals[c].Add(new ScheduleInterval(0, 86400));
+                        _intervals[c].Add(new ScheduleInterval(0, SocialSimulator.Data.FarmTime.TICKS_IN_DAY));
                     }
                     // The longest interval length is tracked here but nothing below reads it.
                     foreach (ScheduleInterval interval in intervals[c])

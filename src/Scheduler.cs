@@ -193,7 +193,7 @@ public partial class Scheduler
             {
                 _limbos.Add(limbo);
                 // Limbo characters are available for the whole day.
-                _intervals[limbo] = new List<ScheduleInterval>() { new ScheduleInterval(0, 86400) };
+                _intervals[limbo] = new List<ScheduleInterval>() { new ScheduleInterval(0, FarmTime.TICKS_IN_DAY) };
             }
             
             _reservedLocations = new Dictionary<UnityDestination, List<ScheduleSlot>>();

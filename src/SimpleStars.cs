@@ -17,7 +17,7 @@ public class SimpleStars : MonoBehaviour
         {
             // The fraction of the day elapsed is scaled; for example, at 21600 seconds with a
             // scalar of 360 the value is 0.25 × 360 = 90.
-            mat.SetFloat("RotationAmount", ((GameData.Instance.GetCosmeticTime() % 86400) / 86400f) * StarRotationScalar);
+            mat.SetFloat("RotationAmount", ((GameData.Instance.GetCosmeticTime() % SocialSimulator.Data.FarmTime.TICKS_IN_DAY) / 86400f) * StarRotationScalar);
         }
     }
 }

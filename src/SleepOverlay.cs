@@ -83,7 +83,7 @@ public class SleepOverlay : MonoBehaviour
 
         // Counts half-hour steps to the 12th step of the day (06:00). If that time has already
         // passed, 48 steps move it to the next day.
-        var hours = 12 - ((time % 86400) / 1800);
+        var hours = 12 - ((time % SocialSimulator.Data.FarmTime.TICKS_IN_DAY) / 1800);
 
         if (hours <= 0)
         {

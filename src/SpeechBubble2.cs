@@ -1590,7 +1590,7 @@ public class SpeechBubble2 : MonoBehaviour
                                 // AdultAge is in days and Age is in seconds. For example, AdultAge
                                 // 3 needs Age of at least 259200. AdultAge 0 or less counts as
                                 // adult at once.
-                                if ( animalPrefab.AdultAge <= 0 || C.GetStat($"Age") >= animalPrefab.AdultAge * 86400)
+                                if ( animalPrefab.AdultAge <= 0 || C.GetStat($"Age") >= animalPrefab.AdultAge * FarmTime.TICKS_IN_DAY)
                                 {
                                     butcherable = true;
                                     break;

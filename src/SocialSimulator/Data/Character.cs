@@ -133,32 +133,32 @@ namespace SocialSimulator.Data {
         /// </summary>
         public static long KidAge {
 			get {
-				return GameData.ScaleAge(86400 * 3);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 3);
 			}
 		}
 		public static long ApprenticeAge {
 			get {
-				return GameData.ScaleAge(86400 * 21);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 21);
 			}
 		}
 		public static long AdultAge {
 			get {
-				return GameData.ScaleAge(86400 * 42);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 42);
 			}
 		}
 		public static long OldAge {
 			get {
-				return GameData.ScaleAge(86400 * 126);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 126);
 			}
 		}
 		public static long DeathRangeMin {
 			get {
-				return GameData.ScaleAge(86400 * 161);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 161);
 			}
 		}
 		public static long DeathRangeMax {
 			get {
-				return GameData.ScaleAge(86400 * 175);
+				return GameData.ScaleAge(FarmTime.TICKS_IN_DAY * 175);
 			}
 		}
 		#endregion
@@ -865,11 +865,11 @@ namespace SocialSimulator.Data {
 								}
 							}
 							else {
-								if (dt > 86400 + ceiling - timeOfDay) {
+								if (dt > FarmTime.TICKS_IN_DAY + ceiling - timeOfDay) {
 									// The window wraps and we are in its evening part, so it
 									// closes after midnight. For example ceiling 7200 and time
 									// 80000 give 86400 + 7200 - 80000 = 13600.
-									dt = 86400 + ceiling - timeOfDay;
+									dt = FarmTime.TICKS_IN_DAY + ceiling - timeOfDay;
 								}
 							}
 						}
@@ -885,10 +885,10 @@ namespace SocialSimulator.Data {
 							}
 							// if it is a time span that begins tomorrow
 							else {
-								if (dt > 86400 + floor - timeOfDay) {
+								if (dt > FarmTime.TICKS_IN_DAY + floor - timeOfDay) {
 									// The window already closed today and reopens tomorrow, one
 									// 86400-tick day later.
-									dt = 86400 + floor - timeOfDay;
+									dt = FarmTime.TICKS_IN_DAY + floor - timeOfDay;
 								}
 							}
 						}

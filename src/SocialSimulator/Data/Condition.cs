@@ -591,7 +591,7 @@ namespace SocialSimulator.Data
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
-                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (24 * 3600)) })
+                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / FarmTime.TICKS_IN_DAY) })
                 }
             };
             Death3050 = new Condition
@@ -601,7 +601,7 @@ namespace SocialSimulator.Data
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
-                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (24 * 3600)) })
+                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / FarmTime.TICKS_IN_DAY) })
                 }
             };
             Death3060 = new Condition
