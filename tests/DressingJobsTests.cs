@@ -8,8 +8,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
-// The player's looks: character creation in a new game, dress-up from the title menu (A2), the
-// tailor and the makeover (E6), played through their screens' buttons and boxes.
+// The player's looks: character creation in a new game, dress-up from the title menu, the
+// tailor and the makeover, played through their screens' buttons and boxes.
 [Collection("Engine")]
 public class DressingJobsTests
 {

@@ -6,7 +6,7 @@ using Xunit;
 using static FestivalJobsTests;
 using static JobSteps;
 
-// G5: the Fall Festival, reached by letting the calendar run to its day in a new game, and
+// The Fall Festival, reached by letting the calendar run to its day in a new game, and
 // played with clicks and items from data/.
 [Collection("Engine")]
 public class FallFestivalJobsTests

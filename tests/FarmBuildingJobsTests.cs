@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static JobSteps;
 
-// Jobs C7 (farm buildings) and C8 (decorating), played on a new game: the sawmill worker's
+// Farm buildings and decorating, played on a new game: the sawmill worker's
 // building menu, the farm's grid section (Section_02) where buildings are placed and the shed
 // entered, the barn the cow is moved into, and the decorations placed on the first section's
 // farm plot.

@@ -11,8 +11,8 @@ using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
-// Jobs C2 (gathering), C4 (cooking), C5 (crafting), C7 (farm buildings), C8 (decorating) and D1
-// (shops and repair), played on a new game as the player reaches them: world objects that the
+// Gathering, cooking, crafting, farm buildings, decorating, and shops and repair,
+// played on a new game as the player reaches them: world objects that the
 // game spawned from the save, villagers' speech bubbles, and the buttons of the screens these open.
 [Collection("Engine")]
 public class FarmWorkJobsTests

@@ -9,7 +9,7 @@ using UnityEngine.InputSystem;
 using Xunit;
 using static JobSteps;
 
-// Jobs C1 (farming), C3 (fishing) and C6 (animals), played on a new game as the player reaches
+// Farming, fishing and animals, played on a new game as the player reaches
 // them: the farm plot laid out around the start, the pond's fishing spot inside its water spot,
 // the player's cow in the farm's barn and the village's butcher.
 [Collection("Engine")]

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
-// Jobs B3 (bag, hotbar and chest), B4 (sleep), B5 (emote wheel) and walking, played on a new game:
+// The bag, hotbar and chest, sleep, the emote wheel and walking, played on a new game:
 // keys through the game's input actions, the world objects that the game spawned from data
 // through the player's click, screens through their buttons and boxes.
 [Collection("Engine")]

@@ -183,7 +183,7 @@ public class SocialJobsTests
         });
     }
 
-    // E1: talking and a gift priced over 100 raise the relationship; an insult lowers it and
+    // Talking and a gift priced over 100 raise the relationship; an insult lowers it and
     // greys out the friendly choices; the matchmaking letter pairs its receiver with a villager.
     [Fact]
     public void TalkAndGiftsRaiseTheRelationshipWhileAnInsultLowersIt()
@@ -241,7 +241,7 @@ public class SocialJobsTests
         });
     }
 
-    // E2: once the relationship passes the proposal threshold, Date opens the date planner;
+    // Once the relationship passes the proposal threshold, Date opens the date planner;
     // the day and place chosen there by the mouse are booked.
     [Fact]
     public void AskingAVillagerOutBooksTheDateOnTheChosenDayAndPlace()
@@ -349,7 +349,7 @@ public class SocialJobsTests
         return ben;
     }
 
-    // E3: on the date the player proposes with a ring from the chooser; the next day is the
+    // On the date the player proposes with a ring from the chooser; the next day is the
     // wedding, whose move-in dialog moves the spouse into the player's house; at the wedding's
     // hour the player chooses the outfit and the ceremony is held at the town hall.
     [Fact]
@@ -359,7 +359,7 @@ public class SocialJobsTests
         {
             Character ben = Marry(run);
 
-            // E5: the spouse, the shop's head, now earns for the household overnight; the player
+            // The spouse, the shop's head, now earns for the household overnight; the player
             // collects it from them.
             // The coins are counted once the bubble is open: a friend may hand over a gift
             // (coins among them) as the talk begins.
@@ -371,7 +371,7 @@ public class SocialJobsTests
             Assert.False(ben.HasStat("Salary"));
             Close(run, bubble);
 
-            // E5: in the family tab the player puts a straw hat from the bag on the spouse (a
+            // In the family tab the player puts a straw hat from the bag on the spouse (a
             // click on the spouse's hat box opens the bag's hats, and the clothes box does not
             // offer it); the day after the wedding the player may kick the spouse out there.
             Give(run, StrawHat, 1);
@@ -400,7 +400,7 @@ public class SocialJobsTests
         });
     }
 
-    // E4: married and sleeping at home, one night the couple may wish for a baby; the player
+    // Married and sleeping at home, one night the couple may wish for a baby; the player
     // carries it, and three nights on the birth dialog asks its name, which may not be blank.
     [Fact]
     public void AMarriedCoupleHasABabyThatThePlayerNames()
@@ -534,7 +534,7 @@ public class SocialJobsTests
         return tab;
     }
 
-    // E5: the spouse sent in the family tab to look for a job leaves the shop with no adult;
+    // The spouse sent in the family tab to look for a job leaves the shop with no adult;
     // that night the shop's new head is sought among the retired and found in the spouse.
     [Fact]
     public void TheSpouseSentToLookForAJobLeavesTheShopWhoseHeadTheNightFinds()
@@ -561,7 +561,7 @@ public class SocialJobsTests
         });
     }
 
-    // E4: an orphan who is the player's ally takes the adoption papers and moves in.
+    // An orphan who is the player's ally takes the adoption papers and moves in.
     [Fact]
     public void AdoptionPapersBringAnOrphanIntoThePlayersHouse()
     {
@@ -589,7 +589,7 @@ public class SocialJobsTests
         });
     }
 
-    // E5: a housemate's job chosen in the family tab (the Family key) is their job the next day;
+    // A housemate's job chosen in the family tab (the Family key) is their job the next day;
     // the villagers tab shows the housemate among the villagers met; a farmhand's farm tasks are
     // switched on and off there, and the farmhand does those left on in its hours, on the
     // player's tiles, with what the farm's worker chest holds: with only Water on it waters the
@@ -720,7 +720,7 @@ public class SocialJobsTests
         });
     }
 
-    // E5: Tom Flint, the smith's apprentice, takes the player's schoolchild on as an apprentice;
+    // Tom Flint, the smith's apprentice, takes the player's schoolchild on as an apprentice;
     // the family tab shows the child's next job, and the next day the child is an apprentice
     // smith.
     [Fact]
@@ -793,7 +793,7 @@ public class SocialJobsTests
         });
     }
 
-    // E5: the farmhouse's chores go to the household: the adopted child, made Farmhand in the
+    // The farmhouse's chores go to the household: the adopted child, made Farmhand in the
     // family tab, is given the day's chore at the pasture. On mornings when it comes before her
     // shift, she is there at its time and stays there until her move out of it.
     [Fact]
@@ -831,7 +831,7 @@ public class SocialJobsTests
         });
     }
 
-    // E7: the next day the doctor, still the journeyman under the practice's head, inoculates
+    // The next day the doctor, still the journeyman under the practice's head, inoculates
     // the player for her fee.
     [Fact]
     public void InoculationChargesTheFeeAndMakesThePlayerImmune()
@@ -856,7 +856,7 @@ public class SocialJobsTests
         });
     }
 
-    // E9: a death cake given as a gift kills the villager overnight; the funeral is booked and
+    // A death cake given as a gift kills the villager overnight; the funeral is booked and
     // its invitation comes by mail.
     [Fact]
     public void ADeathCakeGiftKillsTheVillagerOvernightAndBooksTheirFuneral()
@@ -913,7 +913,7 @@ public class SocialJobsTests
         });
     }
 
-    // E9: Cora Flint dies of the death cake; on her funeral day her son Tom walks to the
+    // Cora Flint dies of the death cake; on her funeral day her son Tom walks to the
     // graveyard, where he speaks, and the other mourners have their places there through the
     // funeral's hours. The player goes through the graveyard gate in the morning and waits: Tom
     // walks in, is seen there and takes the speaker's place; after the funeral he walks out and
@@ -1256,7 +1256,7 @@ public class SocialJobsTests
         });
     }
 
-    // E8: a player who never eats starves (illness off: one who dies ill dies of the illness); the
+    // A player who never eats starves (illness off: one who dies ill dies of the illness); the
     // adopted kid is offered as the heir, chosen by the pad (A on the heir's row, selected first,
     // then right to Yes and A), and the game goes on as them: after the night the heir wakes in
     // the house and walks out of it.
@@ -1305,7 +1305,7 @@ public class SocialJobsTests
         });
     }
 
-    // E8: with no one to continue as, the player's death ends the game on the death screen.
+    // With no one to continue as, the player's death ends the game on the death screen.
     [Fact]
     public void WithNoHeirThePlayersDeathEndsTheGame()
     {
@@ -1345,7 +1345,7 @@ public class SocialJobsTests
         Assert.True(Ill(game, game.PlayerCharacter));
     }
 
-    // I1: a villager falls ill by the day's roll (the first of the game, with nobody ill to
+    // A villager falls ill by the day's roll (the first of the game, with nobody ill to
     // catch it from), and night after night one who sleeps beside one who is ill catches it from
     // them. The doctors' household is immune, so at the start the one pair that sleeps beside
     // each other is the Flints: one falls ill by the roll, and the other (whom the roll, at most
@@ -1381,7 +1381,7 @@ public class SocialJobsTests
         });
     }
 
-    // I2: the player who wakes ill is offered Diagnose by the journeyman doctor, greyed while
+    // The player who wakes ill is offered Diagnose by the journeyman doctor, greyed while
     // the fee is more than their coins; with the fee it is paid, the doctor tells the cold, and
     // Diagnose is not offered again.
     [Fact]
@@ -1412,7 +1412,7 @@ public class SocialJobsTests
         });
     }
 
-    // I3: the orphan taken in is inoculated by the doctor at the player's asking, and sleeps
+    // The orphan taken in is inoculated by the doctor at the player's asking, and sleeps
     // beside the player through the nights the player is ill without catching it (uninoculated,
     // it catches it on most such nights).
     [Fact]
@@ -1503,7 +1503,7 @@ public class SocialJobsTests
         Assert.Equal(1, Count(game, item));
     }
 
-    // I4: a villager kept in bed by the cold (the day's roll keeps half of the ill there) is not
+    // A villager kept in bed by the cold (the day's roll keeps half of the ill there) is not
     // at their work through its hours that day.
     [Fact]
     public void AnIllVillagerKeptInBedMissesThatDaysWork()
@@ -1564,7 +1564,7 @@ public class SocialJobsTests
         return game.Professions.TryGetValue(c, out Profession job) && job.ProfessionSlots != null ? job.ProfessionSlots.FirstOrDefault(slot => slot.LocationType == SlotType.LOCATION && (slot.DaysOfWeek & today) == today) : null;
     }
 
-    // I5: a cold remedy bought from the doctor and given to a villager on the first day of their
+    // A cold remedy bought from the doctor and given to a villager on the first day of their
     // cold (which lasts a villager three days) cures them that night.
     [Fact]
     public void ARemedyGivenToAnIllVillagerCuresThemThatNight()
@@ -1583,7 +1583,7 @@ public class SocialJobsTests
         });
     }
 
-    // I6: soap bought from the doctor and given to one who sleeps beside a villager on the first
+    // Soap bought from the doctor and given to one who sleeps beside a villager on the first
     // day of their cold keeps them from catching it the two nights after (without it they catch
     // it the first, whose roll spreads the day's contacts before any cure). The boat's visitors,
     // who sleep on board and sail on, are passed over. Such a first day is not in every world
@@ -1619,7 +1619,7 @@ public class SocialJobsTests
         Assert.True(given);
     }
 
-    // I7: a villager ill with the cold asks for the remedy; the player takes the request from
+    // A villager ill with the cold asks for the remedy; the player takes the request from
     // their bubble, buys the remedy from the doctor and hands it in, and they are well the next
     // morning.
     [Fact]
@@ -1649,7 +1649,7 @@ public class SocialJobsTests
         });
     }
 
-    // I8: the first day's inoculation makes everyone in the doctors' house immune to the cold;
+    // The first day's inoculation makes everyone in the doctors' house immune to the cold;
     // those in the other houses only by the chance of InoculateRate.
     [Fact]
     public void TheDoctorsHouseholdIsImmuneFromTheFirstDay()

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Xunit;
 using static JobSteps;
 
-// Jobs B1 (travel between areas) and B2 (fast travel), played on a new game: the player clicks a
+// Travel between areas and fast travel, played on a new game: the player clicks a
 // door or walks into one, and the game fades out, unloads the section it leaves and loads the
 // next one, where the player arrives at the door's spot.
 [Collection("Engine")]
