@@ -37,8 +37,8 @@ public class BakeOffUI : MonoBehaviour
 				{
 					// Time left in seconds; 5400 shows as 1:30, with minutes padded to two digits.
 					var seconds = GameData.Instance.ConfigData.BakeOffInfo.EndTime - GameData.Instance.CurrentSimulation.CurrentTime.GetTimeOfDay();
-					var hours = seconds / 3600;
-					string s = ((seconds % 3600) / 60).ToString(); 
+					var hours = seconds / SocialSimulator.Data.FarmTime.TICKS_IN_HOUR;
+					string s = ((seconds % SocialSimulator.Data.FarmTime.TICKS_IN_HOUR) / 60).ToString(); 
 					s = s.Length == 1 ? "0" + s : s;
 					TimerText.text = $"<mspace=.6em>{hours}</mspace>:<mspace=.6em>{s}";		
 				}

@@ -40,8 +40,8 @@ public class CraftingContestUI : MonoBehaviour
                     // 54000 seconds is 15:00, the same cutoff as the hour check. Example: time
                     // 36000 leaves 18000, shown as 5:00.
                     var totalTime = 54000 - GameData.Instance.CurrentSimulation.CurrentTime.GetTimeOfDay();
-                    int hours = totalTime / 3600;
-                    string minutes = (totalTime % 3600 / 60).ToString();
+                    int hours = totalTime / FarmTime.TICKS_IN_HOUR;
+                    string minutes = (totalTime % FarmTime.TICKS_IN_HOUR / 60).ToString();
                     // Minutes are zero-padded to two digits; hours are not.
                     minutes = minutes.Length == 1 ? "0" + minutes : minutes;
                     TimerText.text = $"<mspace=.6em>{hours}</mspace>:<mspace=.6em>{minutes}";

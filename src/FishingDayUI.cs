@@ -42,9 +42,9 @@ public class FishingDayUI : MonoBehaviour
                     // 57600 seconds is 16:00; at 14:35 (52500 s) this leaves 5100 s, shown as
                     // 1:25.
                     int timeOfDay = 57600 - GameData.Instance.CurrentSimulation.CurrentTime.GetTimeOfDay();
-                    int hour = timeOfDay / 3600;
+                    int hour = timeOfDay / SocialSimulator.Data.FarmTime.TICKS_IN_HOUR;
 
-                    string minute = ((timeOfDay % 3600) / 60).ToString();
+                    string minute = ((timeOfDay % SocialSimulator.Data.FarmTime.TICKS_IN_HOUR) / 60).ToString();
                     // Pads minutes to two digits so 1:5 shows as 1:05.
                     minute = minute.Length == 1 ? "0" + minute : minute;
                     TimerText.text = string.Format("<mspace=.6em>{0}</mspace>:<mspace=.6em>{1}", hour, minute);

@@ -315,10 +315,10 @@ public partial class GameData : MonoBehaviour
                 case DIALOG_TAGS.TIME0:
                     // time0 is in hours and Format takes seconds. For example, 1.5 hours becomes
                     // 5400. The cast truncates, so fractions of a second are dropped.
-                    result[i] = TimeDisplay.Format((long) (time0 * 3600), false);
+                    result[i] = TimeDisplay.Format((long) (time0 * FarmTime.TICKS_IN_HOUR), false);
                     break;
                 case DIALOG_TAGS.TIME1:
-                    result[i] = TimeDisplay.Format((long) (time1 * 3600), false);
+                    result[i] = TimeDisplay.Format((long) (time1 * FarmTime.TICKS_IN_HOUR), false);
                     break;
                 case DIALOG_TAGS.OCCUPATION:
                     // The Professions check uses this instance's dictionary, but the read uses

@@ -171,7 +171,7 @@ public partial class GameData : MonoBehaviour
         // Hour of day is (seconds mod 86400) / 3600. For example, 50400 gives 14, which is
         // "Afternoon". Hours 5–11 count as morning, 12–15 as afternoon, 16–19 as evening, and 20–4
         // as night.
-        var dayTime = time.CurrentTime % FarmTime.TICKS_IN_DAY / 3600;
+        var dayTime = time.CurrentTime % FarmTime.TICKS_IN_DAY / FarmTime.TICKS_IN_HOUR;
         if (dayTime >= 5 && dayTime <= 11)
         {
             finalTags.Add("Morning");

@@ -224,8 +224,8 @@ public partial class GameData : MonoBehaviour
     {
         // Hours wrap at 24; times past one day get a "Next Day" prefix instead. Exactly 86400
         // wraps to 00:00:00 without the prefix.
-        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / 3600);
-        int minutes = (int)(stringTime % 3600 / 60);
+        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / FarmTime.TICKS_IN_HOUR);
+        int minutes = (int)(stringTime % FarmTime.TICKS_IN_HOUR / 60);
         int seconds = (int)(stringTime % 60);
         var time = new DateTime(1900, 1, 1, hours, minutes, seconds);
         return (stringTime > FarmTime.TICKS_IN_DAY ? "Next Day" : string.Empty) + time.ToString("HH:mm:ss");
@@ -233,8 +233,8 @@ public partial class GameData : MonoBehaviour
 
     public static string TimeToStringShort(long stringTime)
     {
-        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / 3600);
-        int minutes = (int)(stringTime % 3600 / 60);
+        int hours = (int)(stringTime % FarmTime.TICKS_IN_DAY / FarmTime.TICKS_IN_HOUR);
+        int minutes = (int)(stringTime % FarmTime.TICKS_IN_HOUR / 60);
         int seconds = (int)(stringTime % 60);
         var time = new DateTime(1900, 1, 1, hours, minutes, seconds);
         return (stringTime > FarmTime.TICKS_IN_DAY ? "Next Day" : string.Empty) + time.ToString("H:mm");

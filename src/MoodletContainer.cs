@@ -260,8 +260,8 @@ public class MoodletContainer : MonoBehaviour
                         {
                             // Example: 5430 seconds gives hours 1 and minutes 30, shown as "1:30";
                             // 3660 gives "1:01".
-                            var minutes = (currCond.CalculatedDuration % 3600) / 60;
-                            var hours = currCond.CalculatedDuration / 3600;
+                            var minutes = (currCond.CalculatedDuration % FarmTime.TICKS_IN_HOUR) / 60;
+                            var hours = currCond.CalculatedDuration / FarmTime.TICKS_IN_HOUR;
 
                             var minuteStr = minutes.ToString();
 
@@ -276,8 +276,8 @@ public class MoodletContainer : MonoBehaviour
                         }
                         else if(currCond.Duration > 0)
                         {
-                            var minutes = (currCond.Duration % 3600) / 60;
-                            var hours = currCond.Duration / 3600;
+                            var minutes = (currCond.Duration % FarmTime.TICKS_IN_HOUR) / 60;
+                            var hours = currCond.Duration / FarmTime.TICKS_IN_HOUR;
 
                             var minuteStr = minutes.ToString();
 

@@ -171,7 +171,7 @@ public class QuestBoard : MonoBehaviour
                     Hover.Description.text = GameData.GetLocalizedUIString(dateInfo.Name);
                     // The hour range is built from the date's own Time plus one hour.
                     // WeddingHoursValue here only sets how many times that range is repeated.
-                    Hover.Tags.text = String.Join(GameData.GetLocalizedUIString("Holiday - Hours Delineator"), GameData.Instance.ConfigData.Holidays.WeddingHoursValue.Select(kvp => string.Format(GameData.GetLocalizedUIString("Holiday - Hours Between"), TimeDisplay.Format(dateInfo.Time, false), TimeDisplay.Format(dateInfo.Time + 3600, false))));
+                    Hover.Tags.text = String.Join(GameData.GetLocalizedUIString("Holiday - Hours Delineator"), GameData.Instance.ConfigData.Holidays.WeddingHoursValue.Select(kvp => string.Format(GameData.GetLocalizedUIString("Holiday - Hours Between"), TimeDisplay.Format(dateInfo.Time, false), TimeDisplay.Format(dateInfo.Time + FarmTime.TICKS_IN_HOUR, false))));
                     Hover.gameObject.SetActive(true);
                     foundHover = true;
                 }

@@ -54,7 +54,7 @@ public partial class Scheduler
                     ProfessionSlot spot = new ProfessionSlot() { LocationType = SlotType.LOCATION, Scene = "Section_01", Location = "Release_Spot_01" };
                     foreach (Character c in gameData.LanternFestivalData.Participants.Where(c => characters.Contains(c) && CanVisitStore(c)))
                     {
-                        AddSlot(_calculatedSchedule, _intervals, c, 20 * 3600, 22 * 3600, new ScheduleSlot(spot, 20 * 3600, 22 * 3600, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
+                        AddSlot(_calculatedSchedule, _intervals, c, 20 * FarmTime.TICKS_IN_HOUR, 22 * FarmTime.TICKS_IN_HOUR, new ScheduleSlot(spot, 20 * FarmTime.TICKS_IN_HOUR, 22 * FarmTime.TICKS_IN_HOUR, c, _inProgressDay, false, ScheduleSlotType.SOCIAL), true);
                     }
                 }
 

@@ -424,6 +424,6 @@ public partial class Scheduler
     /// Buffers of one hour (3600 s) on each side. The window in seconds of day is 32400..61200,
     /// giving buffered bounds of 28800..64800.
     /// </summary>
-    public static long HalloweenTrickOrTreatStartBuffer = Scheduler.HalloweenTrickOrTreatStart - 3600;
-    public static long HalloweenTrickOrTreatEndBuffer = Scheduler.HalloweenTrickOrTreatEnd + 3600;
+    public static long HalloweenTrickOrTreatStartBuffer = Scheduler.HalloweenTrickOrTreatStart - SocialSimulator.Data.FarmTime.TICKS_IN_HOUR;
+    public static long HalloweenTrickOrTreatEndBuffer = Scheduler.HalloweenTrickOrTreatEnd + SocialSimulator.Data.FarmTime.TICKS_IN_HOUR;
 }

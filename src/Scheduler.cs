@@ -11,30 +11,30 @@ using ScriptableObjects;
 public partial class Scheduler
 {
     public Dictionary<Character, List<Tuple<long, long, ScheduleSlot>>> Schedule;
-    public const long MinSleepTime = 6 * 3600;
-    public const long MaxSleepTime = 8 * 3600;
-    public const long MinBedTimeEarly = 19 * 3600;
-    public const long MinBedTime = 20 * 3600;
-    public const long MinBedTimeLate = 23 * 3600;
-    public const long MaxBedTimeEarly = 22 * 3600;
-    public const long MaxBedTime = 23 * 3600 + 50 * 60;
-    public const long MaxBedTimeLate = 23 * 3600 + 50 * 60;
-    public const long MinWakeupTimeEarly = 4 * 3600;
-    public const long MinWakeupTime = 5 * 3600;
-    public const long MinWakeupTimeLate = 7 * 3600;
-    public const long MaxWakeupTimeEarly = 8 * 3600;
-    public const long MaxWakeupTime = 8 * 3600;
-    public const long MaxWakeupTimeLate = 9 * 3600;
-    public const long MinFirstMealTime = 6 * 3600;
-    public const long MaxFirstMealTime = 10 * 3600;
-    public const long MinSecondMealTime = 18 * 3600;
-    public const long MaxSecondMealTime = 22 * 3600;
-    public const long MealTime = (long)(0.5f * 3600);
-    public const long MealTimeLonger = 1 * 3600;
+    public const long MinSleepTime = 6 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxSleepTime = 8 * FarmTime.TICKS_IN_HOUR;
+    public const long MinBedTimeEarly = 19 * FarmTime.TICKS_IN_HOUR;
+    public const long MinBedTime = 20 * FarmTime.TICKS_IN_HOUR;
+    public const long MinBedTimeLate = 23 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxBedTimeEarly = 22 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxBedTime = 23 * FarmTime.TICKS_IN_HOUR + 50 * 60;
+    public const long MaxBedTimeLate = 23 * FarmTime.TICKS_IN_HOUR + 50 * 60;
+    public const long MinWakeupTimeEarly = 4 * FarmTime.TICKS_IN_HOUR;
+    public const long MinWakeupTime = 5 * FarmTime.TICKS_IN_HOUR;
+    public const long MinWakeupTimeLate = 7 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxWakeupTimeEarly = 8 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxWakeupTime = 8 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxWakeupTimeLate = 9 * FarmTime.TICKS_IN_HOUR;
+    public const long MinFirstMealTime = 6 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxFirstMealTime = 10 * FarmTime.TICKS_IN_HOUR;
+    public const long MinSecondMealTime = 18 * FarmTime.TICKS_IN_HOUR;
+    public const long MaxSecondMealTime = 22 * FarmTime.TICKS_IN_HOUR;
+    public const long MealTime = (long)(0.5f * FarmTime.TICKS_IN_HOUR);
+    public const long MealTimeLonger = 1 * FarmTime.TICKS_IN_HOUR;
     
-    public const long MinBabyTime = 2 * 3600;
+    public const long MinBabyTime = 2 * FarmTime.TICKS_IN_HOUR;
     public const long MinBabyInterval = 1800;
-    public const long MaxBabyInterval = 3600;
+    public const long MaxBabyInterval = FarmTime.TICKS_IN_HOUR;
 
     private int _n;
     private long _inProgressDay;
@@ -78,7 +78,7 @@ public partial class Scheduler
         
         cachedDay = -1;
         _inProgressDay = -1;
-        CalculateSchedule(recalculateDay * 3600 * 24 + 2, seed, false);
+        CalculateSchedule(recalculateDay * FarmTime.TICKS_IN_DAY + 2, seed, false);
     }
     
     /// <summary>
@@ -94,7 +94,7 @@ public partial class Scheduler
     {
         // Time is in seconds from the start of play, so a day is 86400 seconds; time 90000 falls
         // on day 1.
-        long day = time / (3600 * 24);
+        long day = time / FarmTime.TICKS_IN_DAY;
         // A finished schedule for this day is already cached, so no work is repeated.
         if (day == cachedDay)
         {
@@ -176,7 +176,7 @@ public partial class Scheduler
                     _intervals[ghost]
                         .Add(new ScheduleInterval(
                             GameData.Instance.ConfigData.BloodMoonInfo.StartTime +
-                            GameData.Instance.ConfigData.BloodMoonInfo.TransitionTime, 3600 * 26));
+                            GameData.Instance.ConfigData.BloodMoonInfo.TransitionTime, FarmTime.TICKS_IN_HOUR * 26));
                 }
                 else if (GameData.Instance.BloodMoonData.Yesterday)
                 {

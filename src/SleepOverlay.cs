@@ -43,7 +43,7 @@ public class SleepOverlay : MonoBehaviour
         Hours.text = string.Format(format, GameData.GetLocalizedUIString("Sleep Overlay - Time"), hours.ToString(), GameData.GetLocalizedCommonToken("Hour"));
 
         // Game time is counted in seconds, so a preview of 2.5 hours adds 9000.
-        var wakeupTime = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime + (long)(hours * 3600);
+        var wakeupTime = GameData.Instance.CurrentSimulation.CurrentTime.CurrentTime + (long)(hours * SocialSimulator.Data.FarmTime.TICKS_IN_HOUR);
         Wakeup.text = string.Format(GameData.GetLocalizedUIString("Sleep Overlay - Wakeup"), TimeDisplay.Format(wakeupTime, false));
     }
 
@@ -62,7 +62,7 @@ public class SleepOverlay : MonoBehaviour
         GameData.Instance.PlayerCharacter.CurrentTask = task;
         // The task length uses the same half-hour steps as the preview, e.g. 4 steps gives 7200
         // seconds.
-        GameData.Instance.PlayerCharacter.TaskTime = (long)(Slider.value * 0.5f * 3600);
+        GameData.Instance.PlayerCharacter.TaskTime = (long)(Slider.value * 0.5f * SocialSimulator.Data.FarmTime.TICKS_IN_HOUR);
 
         GameInputManager.Instance.ClearInteract();
     }

@@ -46,7 +46,7 @@ public class TimeDisplay : MonoBehaviour
         bool clock24 = FarmSceneManager.PlayerConfig.Clock24;
         // Time is in seconds and wraps daily; e.g. 49500 s gives hour 13 and minute 45, shown as
         // "1:45 PM" on a 12-hour clock.
-        long hours = (time / 3600) % 24;
+        long hours = (time / SocialSimulator.Data.FarmTime.TICKS_IN_HOUR) % 24;
         bool pm = false;
         string hhText;
 

@@ -240,7 +240,7 @@ namespace SocialSimulator.Data
                 }
             };
             // 8 * 3600 = 28800 game seconds.
-            WellRested = new Condition {Name = "Well Rested", Duration = 8 * 3600, Id = 5};
+            WellRested = new Condition {Name = "Well Rested", Duration = 8 * FarmTime.TICKS_IN_HOUR, Id = 5};
             Sick = new Condition {Name = "Sick", Id = 6, SpeedModifier = 0.8f};
             // The delta source is a string, not a number, unlike the other entries. The
             // requirement uses GreaterOrEqual with Lower = 1 on LampOil, not a Range.
@@ -262,32 +262,32 @@ namespace SocialSimulator.Data
             // Lucky, Nauseated and Super Lucky below.
             HealthPlus = new Condition
             {
-                Name = "Health Plus", Duration = 12 * 3600, Id = 9,
+                Name = "Health Plus", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 9,
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
                         new StatDelta {Source = new ValueOrSource(150)})
                 }
             };
-            CookingBuff = new Condition {Name = "Cooking Buff", Duration = 12 * 3600, Id = 10,
+            CookingBuff = new Condition {Name = "Cooking Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 10,
                 SkillModifier = new Dictionary<string, int>() {{"Cooking", 3}}
             };
-            FarmingBuff = new Condition {Name = "Farming Buff", Duration = 12 * 3600, Id = 11,
+            FarmingBuff = new Condition {Name = "Farming Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 11,
                 SkillModifier = new Dictionary<string, int>() {{"Farming", 3}}
             };
-            ForagingBuff = new Condition {Name = "Foraging Buff", Duration = 12 * 3600, Id = 12,
+            ForagingBuff = new Condition {Name = "Foraging Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 12,
                 SkillModifier = new Dictionary<string, int>() {{"Foraging", 3}}
             };
-            FishingBuff = new Condition {Name = "Fishing Buff", Duration = 12 * 3600, Id = 13,
+            FishingBuff = new Condition {Name = "Fishing Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 13,
                 SkillModifier = new Dictionary<string, int>() {{"Fishing", 3}}
             };
-            SocialBuff = new Condition {Name = "Social Buff", Duration = 12 * 3600, Id = 14,
+            SocialBuff = new Condition {Name = "Social Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 14,
                 SkillModifier = new Dictionary<string, int>() {{"Social", 3}}
             };
-            CraftingBuff = new Condition {Name = "Crafting Buff", Duration = 12 * 3600, Id = 15,
+            CraftingBuff = new Condition {Name = "Crafting Buff", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 15,
                 SkillModifier = new Dictionary<string, int>() {{"Crafting", 3}}
             };
-            Speedy = new Condition {Name = "Speedy", Duration = 12 * 3600, Id = 16, SpeedModifier = 1.5f};
+            Speedy = new Condition {Name = "Speedy", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 16, SpeedModifier = 1.5f};
             // The per-entry delta is -FullHealth / 3600, using integer division. For a FullHealth
             // of 360000 that is -100; a FullHealth below 3600 gives 0.
             DeathImminent = new Condition
@@ -300,14 +300,14 @@ namespace SocialSimulator.Data
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
-                        new StatDelta {Source = new ValueOrSource(-Character.FullHealth / 3600)})
+                        new StatDelta {Source = new ValueOrSource(-Character.FullHealth / FarmTime.TICKS_IN_HOUR)})
                 }
             };
             // Dizzy, Nauseated and Drunk share the same WalkType, IdleType and priorities. Only
             // their speed and stat deltas differ.
             Dizzy = new Condition
             {
-                Name = "Dizzy", Duration = 12 * 3600, Id = 18, SpeedModifier = 0.8f, WalkType = 6,
+                Name = "Dizzy", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 18, SpeedModifier = 0.8f, WalkType = 6,
                 WalkTypePriority = 1, IdleType = 5, IdleTypePriority = 1
             };
             NoNeeds = new Condition
@@ -325,7 +325,7 @@ namespace SocialSimulator.Data
             };
             // Lucky adds 1 to each of the six skills, and Super Lucky adds 3. The keys must match
             // the skill names used by the single-skill buffs.
-            Lucky = new Condition {Name = "Lucky", Duration = 12 * 3600, Id = 20,
+            Lucky = new Condition {Name = "Lucky", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 20,
                 SkillModifier = new Dictionary<string, int>()
                 {
                     {"Farming", 1},
@@ -338,7 +338,7 @@ namespace SocialSimulator.Data
             };
             Nauseated = new Condition
             {
-                Name = "Nauseated", Duration = 12 * 3600, Id = 21, SpeedModifier = 0.7f, WalkType = 6,
+                Name = "Nauseated", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 21, SpeedModifier = 0.7f, WalkType = 6,
                 WalkTypePriority = 1, IdleType = 5, IdleTypePriority = 1,
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
@@ -346,7 +346,7 @@ namespace SocialSimulator.Data
                         new StatDelta {Source = new ValueOrSource(1)})
                 }
             };
-            SuperLucky = new Condition {Name = "Super Lucky", Duration = 12 * 3600, Id = 22,
+            SuperLucky = new Condition {Name = "Super Lucky", Duration = 12 * FarmTime.TICKS_IN_HOUR, Id = 22,
                 SkillModifier = new Dictionary<string, int>()
                 {
                     {"Farming", 3},
@@ -383,7 +383,7 @@ namespace SocialSimulator.Data
             };
             Drunk = new Condition
             {
-                Name = "Drunk", Duration = 2 * 3600, Id = 25, SpeedModifier = 0.9f, WalkType = 6,
+                Name = "Drunk", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 25, SpeedModifier = 0.9f, WalkType = 6,
                 WalkTypePriority = 1, IdleType = 5, IdleTypePriority = 1,
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
@@ -391,8 +391,8 @@ namespace SocialSimulator.Data
                         new StatDelta {Source = new ValueOrSource(1)})
                 }
             };
-            DissolveDisease = new Condition {Name = "Dissolve Disease", Duration = 2 * 3600, Id = 26};
-            InstantCash = new Condition {Name = "Instant Cash", Duration = 2 * 3600, Id = 27};
+            DissolveDisease = new Condition {Name = "Dissolve Disease", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 26};
+            InstantCash = new Condition {Name = "Instant Cash", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 27};
             // Duration is only 2 game seconds, while the Energy delta is large.
             SleepBeGone = new Condition
             {
@@ -403,10 +403,10 @@ namespace SocialSimulator.Data
                         new StatDelta {Source = new ValueOrSource(8640000)})
                 }
             };
-            TransportToForest = new Condition {Name = "Transport To Forest", Duration = 2 * 3600, Id = 29};
-            HomeSweetHome = new Condition {Name = "Home Sweet Home", Duration = 2 * 3600, Id = 30};
-            ToLimbo = new Condition {Name = "To Limbo", Duration = 2 * 3600, Id = 31};
-            DownYouGo = new Condition {Name = "Down You Go", Duration = 2 * 3600, Id = 32};
+            TransportToForest = new Condition {Name = "Transport To Forest", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 29};
+            HomeSweetHome = new Condition {Name = "Home Sweet Home", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 30};
+            ToLimbo = new Condition {Name = "To Limbo", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 31};
+            DownYouGo = new Condition {Name = "Down You Go", Duration = 2 * FarmTime.TICKS_IN_HOUR, Id = 32};
             Soapy = new Condition
             {
                 Name = "Soapy", Duration = -1, Id = 33
@@ -581,7 +581,7 @@ namespace SocialSimulator.Data
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
-                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (48 * 3600)) })
+                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (48 * FarmTime.TICKS_IN_HOUR)) })
                 }
             };
             Death3040 = new Condition
@@ -611,7 +611,7 @@ namespace SocialSimulator.Data
                 StatDeltas = new List<Tuple<string, StatDelta>>
                 {
                     new Tuple<string, StatDelta>("Health",
-                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (48 * 3600)) })
+                        new StatDelta { Source = new ValueOrSource(-Character.FullHealth / (48 * FarmTime.TICKS_IN_HOUR)) })
                 }
             };
             // Only the stat-driven conditions are listed here. Each entry needs a StatRequirement,
