@@ -272,18 +272,6 @@ public class CharacterSpriteReferences : MonoBehaviour
         }
     }
 
-    private static void TrackHandle<T>(Dictionary<T, AsyncOperationHandle<T>> handles, AsyncOperationHandle<T> handle)
-    {
-        if (handles.ContainsKey(handle.Result))
-        {
-            Addressables.Release(handle);
-        }
-        else
-        {
-            handles[handle.Result] = handle;
-        }
-    }
-
     public void UpdateWithCosmetics(Dictionary<CosmeticSlots, BaseItem> newCosmetics, Dictionary<CosmeticSlots, InkType> newInks, bool forceUpdate = false)
     {
         // Switching ghost state must rebuild materials because every material path carries a
@@ -540,7 +528,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                 var skinHandle = LoadResource<Texture3D>(sprites["CosmeticSkin"].Item1);
                 if (skinHandle.Status == AsyncOperationStatus.Succeeded)
                 {
-                    TrackHandle(Texture3DHandles, skinHandle);
+                    CharacterSpriteReferencesFlat.TrackHandle(Texture3DHandles, skinHandle);
                     SkinTone = skinHandle.Result;
                 }
                 else
@@ -581,7 +569,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         var matHandle = LoadResource<Material>(matTemp + unlitSuffix + ghostSuffix + skinEffectSuffix + ".mat");
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
-                            TrackHandle(MaterialHandles, matHandle);
+                            CharacterSpriteReferencesFlat.TrackHandle(MaterialHandles, matHandle);
                             kvp.Value.material = matHandle.Result;
 
                             var property = _propertiesByRender[kvp.Value];
@@ -669,7 +657,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                                     {
                                         property.SetTexture(sprites[alt0TexKey].Item1, texHandle.Result);
                                         _currentTexture[kvp.Value][sprites[alt0TexKey].Item1] = texHandle.Result;
-                                        TrackHandle(Texture3DHandles, texHandle);
+                                        CharacterSpriteReferencesFlat.TrackHandle(Texture3DHandles, texHandle);
                                     }
                                     else
                                     {
@@ -711,7 +699,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
                             kvp.Value.material = matHandle.Result;
-                            TrackHandle(MaterialHandles, matHandle);
+                            CharacterSpriteReferencesFlat.TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -755,7 +743,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         if (matHandle.Status == AsyncOperationStatus.Succeeded && matHandle.Result != null)
                         {
                             kvp.Value.material = matHandle.Result;
-                            TrackHandle(MaterialHandles, matHandle);
+                            CharacterSpriteReferencesFlat.TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -900,7 +888,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                                 var skinHandle = CharacterSpriteReferencesFlat.LoadResource<Texture3D>(baby.Cosmetics[CosmeticSlots.SKIN].Values["CosmeticSkin"]);
                                 if (skinHandle.Status == AsyncOperationStatus.Succeeded)
                                 {
-                                    TrackHandle(Texture3DHandles, skinHandle);
+                                    CharacterSpriteReferencesFlat.TrackHandle(Texture3DHandles, skinHandle);
                                     skin = skinHandle.Result;
                                 }
                                 else
@@ -931,7 +919,7 @@ public class CharacterSpriteReferences : MonoBehaviour
 
                             if (matHandle.Status == AsyncOperationStatus.Succeeded)
                             {
-                                TrackHandle(MaterialHandles, matHandle);
+                                CharacterSpriteReferencesFlat.TrackHandle(MaterialHandles, matHandle);
                             }
                             else
                             {
@@ -960,7 +948,7 @@ public class CharacterSpriteReferences : MonoBehaviour
                         {
                             _renderersByName["FrontHeld"].material = matHandle.Result;
                             _renderersByName["BackHeld"].material = matHandle.Result;
-                            TrackHandle(MaterialHandles, matHandle);
+                            CharacterSpriteReferencesFlat.TrackHandle(MaterialHandles, matHandle);
                         }
                         else
                         {
@@ -1139,7 +1127,7 @@ public class CharacterSpriteReferences : MonoBehaviour
         {
             // Keyed by the loaded asset: reloading the same asset releases the new handle and
             // keeps the earlier one for OnDestroy.
-            TrackHandle(TextureHandles, texHandle);
+            CharacterSpriteReferencesFlat.TrackHandle(TextureHandles, texHandle);
             return texHandle.Result;
         }
         else
@@ -1238,7 +1226,7 @@ public class CharacterSpriteReferences : MonoBehaviour
             // for release; one without a handle is already held elsewhere.
             if (tuple.Item2.Value.Status == AsyncOperationStatus.Succeeded)
             {
-                TrackHandle(SpriteHandles, tuple.Item2.Value);
+                CharacterSpriteReferencesFlat.TrackHandle(SpriteHandles, tuple.Item2.Value);
                 return tuple.Item2.Value.Result;
             }
             else

@@ -188,7 +188,7 @@ public class CharacterSpriteReferencesFlat : MonoBehaviour
         return s.Substring(0, s.Length - ".mat".Length);
     }
 
-    private static void TrackHandle<T>(Dictionary<T, AsyncOperationHandle<T>> handles, AsyncOperationHandle<T> handle)
+    public static void TrackHandle<T>(Dictionary<T, AsyncOperationHandle<T>> handles, AsyncOperationHandle<T> handle)
     {
         if (handles.ContainsKey(handle.Result))
         {
