@@ -73,8 +73,8 @@ public class CookingProgressBubble : MonoBehaviour
                         ProgressBarMaterial.SetFloat("_Progress", value);
                     }
 
-                    // num counts up from a negative value, so negating it and dividing by the
-                    // per-tick CookTime delta and then 60 gives the seconds left.
+                    // num counts down to zero by the negative per-tick CookTime delta, so negating
+                    // it and dividing by that delta and then 60 gives the seconds left.
                     var timeDifference = -num / Data.Entity.EntityState.Base.Deltas["CookTime"][0].Value / 60L;
                     // Shown as m:ss, for example 125 seconds becomes "2:05".
                     var minutes = (timeDifference / 60L).ToString();
