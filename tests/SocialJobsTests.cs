@@ -1115,7 +1115,8 @@ public class SocialJobsTests
     }
 
     // The villager whose tags hold the painting hobby spends a stay, of the hobby's length, at
-    // its place in its hours: there from the stay's start until its end.
+    // its place in its hours: there from the stay's start until its end, or until they set off in
+    // time for their next slot (bed time, booked last, counts no walk when the stay is placed).
     [Fact]
     public void APainterSpendsAStayAtThePaintingPlace()
     {
@@ -1131,7 +1132,9 @@ public class SocialJobsTests
             Assert.InRange(stay.Item2 - stay.Item1, painting.MinStay, painting.MaxStay);
 
             WaitThere(run, stay);
-            FestivalJobsTests.RunToTimeOfDay(run, stay.Item2 - 60);
+            FarmTime now = game.CurrentSimulation.CurrentTime;
+            long setsOff = game.NextMove[stay.Item3.Character].Item1 - now.CurrentTime + now.GetTimeOfDay();
+            FestivalJobsTests.RunToTimeOfDay(run, Math.Min(stay.Item2, setsOff) - 60);
             Assert.Equal(stay.Item3.Slot.Location, stay.Item3.Character.Location.First.Name);
             Assert.False(stay.Item3.Character.Location.Traveling);
         });
