@@ -479,6 +479,9 @@ public class SocialJobsTests
             family.Dropdown.value = family.Dropdown.options.FindIndex(option => option.text == game.Student.DisplayName);
             Press(family.Parent.CloseButtons[0]);
             NextMorning(run);
+            // As on the days this branch is not taken, the player has just talked with the child:
+            // they stand by him, and no part of the closed menu stays selected.
+            Close(run, TalkTo(run, "Pip Wren"));
         }
         return pip;
     }
