@@ -197,6 +197,8 @@ public class ProgressJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
+            // A cold would let the day's request be one for its cure, from the ill villager.
+            TurnIllnessOff(run);
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping, 3000);
             QuestDescriptionOverlay request = game.QuestDescriptionOverlay;
