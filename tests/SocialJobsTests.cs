@@ -1592,9 +1592,10 @@ public class SocialJobsTests
     // Soap bought from the doctor and given to one who sleeps beside a villager on the first
     // day of their cold keeps them from catching it the two nights after (without it they catch
     // it the first, whose roll spreads the day's contacts before any cure). The boat's visitors,
-    // who sleep on board and sail on, are passed over. Such a first day is not in every world
-    // (the ill may sleep alone, and the immune grow month by month): a world with none in its
-    // first month is left for a new game.
+    // who sleep on board and sail on, are passed over, and so is a baby born in the village,
+    // whom the cold passes over and who lies in its crib, not up to be talked to. Such a first
+    // day is not in every world (the ill may sleep alone, and the immune grow month by month):
+    // a world with none in its first month is left for a new game.
     [Fact]
     public void SoapGivenToAVillagerKeepsThemWellThroughTheNextNights()
     {
@@ -1605,7 +1606,7 @@ public class SocialJobsTests
             {
                 TurnHungerOff(run);
                 Character beside = null;
-                if (SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && game.CharacterToHouses[c].BedScene == Scenes.FirstSection && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null, 30) == null)
+                if (SleepUntilAVillagerIs(run, d => d.Duration == 0 && !game.CurrentSimulation.PirateBills.Contains(d.Character) && (beside = game.CurrentSimulation.Characters.FirstOrDefault(c => c != d.Character && c != game.PlayerCharacter && !c.IsBaby() && game.CharacterToHouses.ContainsKey(c) && SleepBeside(game, c, d.Character) && game.CharacterToHouses[c].BedScene == Scenes.FirstSection && !Ill(game, c) && c.GetStat("Immune" + d.Disease.Id, 0) == 0)) != null, 30) == null)
                 {
                     return;
                 }
