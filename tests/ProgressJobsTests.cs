@@ -146,6 +146,9 @@ public class ProgressJobsTests
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
+            // A cold would let Ada, ill, ask for its cure in person, and one who holds a request
+            // is sent no letter.
+            TurnIllnessOff(run);
             RunToNextDay(run);
             run.RunUntil(() => !game.Sleeping, 3000);
             MailboxOverlay mailbox = game.MailboxOverlay;
