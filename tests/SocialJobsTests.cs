@@ -908,6 +908,9 @@ public class SocialJobsTests
 
             FestivalJobsTests.RunToDayOfYear(run, 34);
             Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c) && c.IsAdult());
+            // Villagers' weddings come by chance, and one may take the newcomer as a guest through its hours.
+            while (game.Weddings.ContainsKey(game.CurrentSimulation.CurrentTime.GetTotalDay()))
+                RunToNextDay(run);
             FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
             ScheduleSlot work = game.Scheduler.Schedule[made].Single(slot => slot.Item1 <= 10 * 3600 && 10 * 3600 < slot.Item2).Item3;
             Assert.Equal(ScheduleSlotType.PROFESSION, work.Type);
