@@ -909,7 +909,7 @@ public class SocialJobsTests
             FestivalJobsTests.RunToDayOfYear(run, 34);
             Character made = Assert.Single(game.Professions.Keys, c => !first.Contains(c) && c.IsAdult());
             // Villagers' weddings come by chance, and one may take the newcomer as a guest through its hours.
-            while (game.Weddings.ContainsKey(game.CurrentSimulation.CurrentTime.GetTotalDay()))
+            while (game.Weddings.ContainsKey(game.CurrentSimulation.CurrentTime.GetTotalDay()) && run.Thrown.Count == 0)
                 RunToNextDay(run);
             FestivalJobsTests.RunToTimeOfDay(run, 10 * 3600);
             ScheduleSlot work = game.Scheduler.Schedule[made].Single(slot => slot.Item1 <= 10 * 3600 && 10 * 3600 < slot.Item2).Item3;
