@@ -72,6 +72,7 @@ public class AnimalBoard : MonoBehaviour
             panel.Age.text = (animal.GetStat("Age") / FarmTime.TICKS_IN_YEAR).ToString();
             panel.Name.text = animal.DisplayFirstName;
             panel.Pregnant.gameObject.SetActive(animal.GetStat("Pregnant", 0L) > 0L);
+            panel.Gender.sprite = animal.Gender == Gender.FEMALE ? panel.FemaleSymbol : panel.MaleSymbol;
             panel.Price.text = Shop.SellPrice(new ItemOrAnimal(animal)).ToString();
             panel.Move.interactable = false;
             // Rename only moves focus to the name field; the rename itself happens through

@@ -122,6 +122,7 @@ public class AnimalInfoHover : MonoBehaviour
         Title.text = Animal.DisplayFirstName;
         // Same 7257600 divisor as the board, so years match between both screens.
         Years.text = (Animal.GetStat("Age") / FarmTime.TICKS_IN_YEAR).ToString();
+        Gender.sprite = Animal.Gender == SocialSimulator.Data.Gender.FEMALE ? FemaleSymbol : MaleSymbol;
         int index = -1;
         for (int i = 0; i < GameData.Instance.ConfigData.AnimalPrefabs.Items.Length; ++i)
         {

@@ -34,14 +34,13 @@ public class BabyStatus : MonoBehaviour
         if (Data == null)
         {
             Data = GetComponentInParent<InteractableData>();
-            // The baby is looked up only when Data was not set in the inspector.
-            foreach (var key in GameData.Instance.CharacterToHouses)
+        }
+        foreach (var key in GameData.Instance.CharacterToHouses)
+        {
+            if (key.Key.IsBaby() && key.Value == GameData.Instance.PlayerHouse)
             {
-                if (key.Key.IsBaby() && key.Value == GameData.Instance.PlayerHouse)
-                {
-                    _baby = key.Key;
-                    break;
-                }
+                _baby = key.Key;
+                break;
             }
         }
     }

@@ -271,6 +271,11 @@ public partial class GameData : MonoBehaviour
             character.SetStat("OverrideFaceState", characterData.OverrideFaceState);
         }
 
+        // Personal stock is built after tags, profession and age are set, because it reads all of
+        // them, and before the starting animals, as its reset takes the owner's animals out of
+        // Characters.
+        CreateDailyInventory(character);
+
         if (characterData.StartingAnimals != null && characterData.StartingAnimals.Length > 0)
         {
             for (var i = 0; i < characterData.StartingAnimals.Length; i++)
@@ -321,9 +326,6 @@ public partial class GameData : MonoBehaviour
             character.SetStat("Pregnant", 3);
             character.AddCondition(Condition.Pregnant);
         }
-        // Personal stock is built last, after tags, profession and age are set, because it reads
-        // all of them.
-        CreateDailyInventory(character);
         return character;
     }
 

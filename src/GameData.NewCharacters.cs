@@ -102,14 +102,12 @@ public partial class GameData : MonoBehaviour
             DressUpCodeVersion version = ConfigData.DressUpCodeVersions[2];
             string code = backerCharacter.CharacterCode;
             bool isHoodie = false;
-            // code holds characters, so code[3] == 1 matches the char with value 1, not the digit
-            // '1'; the same applies to code[2] and code[4] below.
-            if (code[3] == 1) {
+            if (DressUpScreen.AlphaNumCodeToInt(code[3]) == 1) {
                 AgeToElderly(c);
                 c.SetStat("Age", Character.OldAge);
             }
-            c.Gender = code[2] == 0 ? Gender.FEMALE : code[2] == 1 ? Gender.MALE : Gender.NB;
-            c.Cosmetics[CosmeticSlots.HEAD] = code[4] == 0 ?
+            c.Gender = DressUpScreen.AlphaNumCodeToInt(code[2]) == 0 ? Gender.FEMALE : DressUpScreen.AlphaNumCodeToInt(code[2]) == 1 ? Gender.MALE : Gender.NB;
+            c.Cosmetics[CosmeticSlots.HEAD] = DressUpScreen.AlphaNumCodeToInt(code[4]) == 0 ?
                 (isHoodie ? BaseItem.AllItemsById[12004] : BaseItem.AllItemsById[12001])
                 : isHoodie ? BaseItem.AllItemsById[12003] : BaseItem.AllItemsById[12002];
             c.Cosmetics[CosmeticSlots.NOSE] = BaseItem.AllItemsById[DressUpScreen.NoseIds[DressUpScreen.AlphaNumCodeToInt(code[5])]];

@@ -587,6 +587,12 @@ public partial class GameData : MonoBehaviour
                 {
                     for (int entInd = 0; entInd < item.Count; entInd++)
                     {
+                        // A worked item is counted from WorkedInventory, not Inventory.
+                        if (!PlayerCharacter.Inventory.ContainsKey(item[entInd].Key))
+                        {
+                            PlayerCharacter.WorkedInventory.RemoveAll(worked => new StaticItem(worked.BaseItem, worked.Status).Equals(item[entInd].Key));
+                            continue;
+                        }
                         PlayerCharacter.Inventory[item[entInd].Key] -= item[entInd].Value;
                         if (PlayerCharacter.Inventory[item[entInd].Key] == 0)
                         {

@@ -288,14 +288,7 @@ public partial class GameData : MonoBehaviour
 			Inventory = ((this.BakeOffData.Inventory == null) ? null : (from kvp in this.BakeOffData.Inventory
 			select new KeyValuePair<ItemSave, int>(ItemSave.Create(kvp.Key), kvp.Value)).ToList<KeyValuePair<ItemSave, int>>()),
 			ItemDrops = ((this.BakeOffData.ItemDrops == null) ? null : (from item in this.BakeOffData.ItemDrops
-			select new ItemDropInfoSave(item)).Concat(from drop in this._sceneItemDrops
-			select new ItemDropInfoSave(new ItemDropInfo
-			{
-				Items = drop.Items,
-				DayCreated = drop.DayCreated,
-				Location = drop.LastPosition,
-				Scene = this._currentScene
-			})).ToList<ItemDropInfoSave>()),
+			select new ItemDropInfoSave(item)).ToList<ItemDropInfoSave>()),
 			SoundStart = this.BakeOffData.SoundStart,
 			SoundTick = this.BakeOffData.SoundTick,
 			SoundEnd = this.BakeOffData.SoundEnd

@@ -95,7 +95,6 @@ public class Interactable : EventTrigger
                 baseTask = new Tuple<BaseTask, Dictionary<int, StaticItem>, Dictionary<string, string>>(BaseTask.AllTasksById[defaultTaskId], null, null);
             }
             Character player = GameData.Instance.PlayerCharacter;
-            player.TaskTime = 0;
             Entity targetEntity = Data.Entity;
             List<BaseTask> tasks = GameData.Instance.PlayerCharacter.TasksWithRequirementsMet(GameData.Instance.CurrentSimulation, Data.Entity, baseTask.Item3);
             // If the clicked entity cannot take the task, the floor entity on the same plot cell
@@ -134,6 +133,7 @@ public class Interactable : EventTrigger
             if (tasks.Contains(baseTask.Item1))
             {
                 GameData.Instance.PlayerCharacter.CancelTask();
+                player.TaskTime = 0;
                 // A working copy of the inventory counts so that two slots cannot both pick the
                 // last unit of one item.
                 Dictionary<StaticItem, int> itemsLeft = new Dictionary<StaticItem, int>(player.Inventory, player.Inventory.Comparer);
@@ -205,7 +205,7 @@ public class Interactable : EventTrigger
                                         itemToUse = item;
                                     else if (baseTask.Item2.ContainsKey(kvp.Key) && item.Equals(baseTask.Item2[kvp.Key]))
                                         items.Add(item);
-                                    else if (item.Equals(allEquipped))
+                                    else if (allEquipped.Contains(item))
                                         otherItems.Add(item);
                                 }
                             }
@@ -214,16 +214,31 @@ public class Interactable : EventTrigger
                         if (itemToUse != null)
                         {
                             taskItems[kvp.Key] = itemToUse;
+                            itemsLeft[taskItems[kvp.Key]]--;
+                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
+                            {
+                                itemsLeft.Remove(taskItems[kvp.Key]);
+                            }
                             continue;
                         }
                         if (items.Count > 0)
                         {
                             taskItems[kvp.Key] = items[new System.Random().Next(items.Count)];
+                            itemsLeft[taskItems[kvp.Key]]--;
+                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
+                            {
+                                itemsLeft.Remove(taskItems[kvp.Key]);
+                            }
                             continue;
                         } 
                         if (otherItems.Count > 0)
                         {
                             taskItems[kvp.Key] = otherItems[new System.Random().Next(otherItems.Count)];
+                            itemsLeft[taskItems[kvp.Key]]--;
+                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
+                            {
+                                itemsLeft.Remove(taskItems[kvp.Key]);
+                            }
                             continue;
                         }
                         // Any slot that gets no item aborts the whole interaction before inventory
@@ -283,6 +298,8 @@ public class Interactable : EventTrigger
                             if (!GameData.Instance.CanPlaceable(BaseEntity.BaseEntityById[newEntityId], targetEntity,
                                 baseTask != null && baseTask.Item3 != null && baseTask.Item3.ContainsKey("Rotation") ? int.Parse(baseTask.Item3["Rotation"]) : 0, -1))
                             {
+                                // Cancelling again puts the items just taken back in the bag.
+                                GameData.Instance.PlayerCharacter.CancelTask();
                                 return;
                             }
                         }
@@ -293,6 +310,7 @@ public class Interactable : EventTrigger
                 {
                     if (baseTask.Item3 == null || !baseTask.Item3.ContainsKey("Wall") || baseTask.Item3["Wall"] == "-1")
                     {
+                        GameData.Instance.PlayerCharacter.CancelTask();
                         return;
                     }
                 }

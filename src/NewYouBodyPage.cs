@@ -250,8 +250,8 @@ public class NewYouBodyPage : NewYouPage
         MaleEyes.ThisButton.onClick.AddListener(() =>
         {
             SoundEffectManager.Instance.PlayFreeSound(FreeSoundEffect.SELECT);
-            // Elder 12003, otherwise adult 12002; the kid case looks up id 1200.
-            GameData.Instance.NewYouCharacter.Cosmetics[CosmeticSlots.HEAD] = GameData.Instance.NewYouCharacter.IsElder() ? BaseItem.AllItemsById[12003] : GameData.Instance.NewYouCharacter.IsKid() ? BaseItem.AllItemsById[1200] : BaseItem.AllItemsById[12002];
+            // Elder 12003, kid 12006, otherwise adult 12002.
+            GameData.Instance.NewYouCharacter.Cosmetics[CosmeticSlots.HEAD] = GameData.Instance.NewYouCharacter.IsElder() ? BaseItem.AllItemsById[12003] : GameData.Instance.NewYouCharacter.IsKid() ? BaseItem.AllItemsById[12006] : BaseItem.AllItemsById[12002];
             FemaleEyes.State = TradeItemBoxState.NORMAL;
             MaleEyes.State = TradeItemBoxState.ACTIVE;
         });

@@ -507,6 +507,26 @@ public class FestivalJobsTests
             Assert.True(new Vector2(at.x - counter.x, at.z - counter.z).magnitude < 1f);
             Assert.True(game.CurrentSimulation.CurrentTime.GetTimeOfDay() > time);
 
+            // An ingredient taken from the pantry and dropped lies on the contest's ground: saved
+            // and loaded, it is there, and not among the items the contest put away.
+            Click(run, WorldObject(35), () => game.ChestScreen.gameObject.activeSelf);
+            ItemBox pantryBox = game.ChestScreen.BuyableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null);
+            long ingredient = pantryBox.GetBaseItem().Id;
+            pantryBox.OnPointerClick(false);
+            Press(game.ChestScreen.CancelButtons[0].GetComponent<Button>());
+            Press("<Keyboard>/i");
+            run.RunFrames(2);
+            game.TabbedMenu.Tabs[0].GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null && box.GetBaseItem().Id == ingredient).OnPointerClick(false);
+            game.TabbedMenu.GetComponentInChildren<TossButton>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Press("<Keyboard>/i");
+            run.RunFrames(1);
+            SaveAndLoad(run, "Section_04_ForestField");
+            game = run.Game;
+            bakeOff = game.BakeOffData;
+            Assert.True(bakeOff.Running);
+            Assert.Equal(ingredient, UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single().Items.Single().Item1.BaseItem.Id);
+            Assert.Empty(bakeOff.ItemDrops);
+
             // Leaving ends the contest and gives the player's items back.
             WalkTo(run, new Vector3(0f, 0f, -20f), () => game.YesNoDialog.gameObject.activeSelf);
             run.RunFrames(1);

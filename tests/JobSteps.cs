@@ -511,8 +511,8 @@ public static class JobSteps
     }
 
     // The game is saved from the pause menu and that save loaded back: a new game data holds it,
-    // in the first section.
-    public static void SaveAndLoad(GameRun run)
+    // in the first section or the one given. The load list shows the newest save first.
+    public static void SaveAndLoad(GameRun run, string section = Scenes.FirstSection)
     {
         GameData game = run.Game;
         run.RunUntil(() => !game.NeedScheduleCalculate, 100);
@@ -522,9 +522,9 @@ public static class JobSteps
         Scenes.Press(menu.ButtonListParent, "Save");
         Scenes.Press(menu.SaveWindow.transform, "Save");
         Scenes.Press(menu.ButtonListParent, "Load");
-        ClickRow(menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().Single());
+        ClickRow(menu.LoadSaveList.GetComponentsInChildren<SaveSelect>().First());
         Scenes.Press(menu.LoadWindow.transform, "Load");
-        run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, Scenes.FirstSection) || run.Thrown.Count > 0, 1000);
+        run.RunUntil(() => GameData.Instance != null && GameData.Instance != game && Loaded(run, section) || run.Thrown.Count > 0, 1000);
         Assert.Empty(run.Thrown);
     }
 }
