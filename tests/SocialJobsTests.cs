@@ -1337,17 +1337,42 @@ public class SocialJobsTests
         return first.BedScene == second.BedScene && Vector3.Distance(game._atlas.DestinationsBySceneAndName[first.BedScene][first.BedLocation].Position, game._atlas.DestinationsBySceneAndName[second.BedScene][second.BedLocation].Position) < 10f;
     }
 
+    private class PlayerImmune : Exception
+    {
+    }
+
+    private static void PlayUntilIll(Action<GameRun, GameData> test)
+    {
+        for (int newGame = 1; ; newGame++)
+        {
+            try
+            {
+                Play(test);
+                return;
+            }
+            catch (PlayerImmune) when (newGame < 10)
+            {
+            }
+        }
+    }
+
     private static bool Ill(GameData game, Character character)
     {
         return game.Diseases.Any(d => d.Character == character);
     }
 
-    // The player sleeps each night until they wake with an illness.
+    // The player sleeps each night until they wake with an illness. One whom the game's
+    // inoculation (a roll for each, on the first day and on each month's first) has made immune
+    // to the cold cannot catch it: PlayUntilIll then starts the game anew.
     private static void SleepUntilThePlayerIsIll(GameRun run)
     {
         GameData game = run.Game;
         for (int night = 0; night < 200 && !Ill(game, game.PlayerCharacter); night++)
         {
+            if (game.PlayerCharacter.GetStat("Immune" + game.ConfigData.DiseaseInfo.InnoculateId, 0) == 1)
+            {
+                throw new PlayerImmune();
+            }
             SleepTheNight(run);
             Assert.Empty(run.Thrown);
         }
@@ -1396,7 +1421,7 @@ public class SocialJobsTests
     [Fact]
     public void TheIllPlayerIsDiagnosedByTheJourneymanDoctorForTheFeeOnce()
     {
-        Play((run, game) =>
+        PlayUntilIll((run, game) =>
         {
             DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
             TurnHungerOff(run);
@@ -1427,7 +1452,7 @@ public class SocialJobsTests
     [Fact]
     public void AVillagerInoculatedByTheDoctorDoesNotCatchTheColdFromTheIllPlayerBesideThem()
     {
-        Play((run, game) =>
+        PlayUntilIll((run, game) =>
         {
             DiseaseInfo diseases = game.ConfigData.DiseaseInfo;
             TurnHungerOff(run);
