@@ -211,39 +211,26 @@ public class Interactable : EventTrigger
                             }
                         }
                         
-                        if (itemToUse != null)
+                        if (itemToUse == null && items.Count > 0)
                         {
-                            taskItems[kvp.Key] = itemToUse;
-                            itemsLeft[taskItems[kvp.Key]]--;
-                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
-                            {
-                                itemsLeft.Remove(taskItems[kvp.Key]);
-                            }
-                            continue;
+                            itemToUse = items[new System.Random().Next(items.Count)];
                         }
-                        if (items.Count > 0)
+                        if (itemToUse == null && otherItems.Count > 0)
                         {
-                            taskItems[kvp.Key] = items[new System.Random().Next(items.Count)];
-                            itemsLeft[taskItems[kvp.Key]]--;
-                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
-                            {
-                                itemsLeft.Remove(taskItems[kvp.Key]);
-                            }
-                            continue;
-                        } 
-                        if (otherItems.Count > 0)
-                        {
-                            taskItems[kvp.Key] = otherItems[new System.Random().Next(otherItems.Count)];
-                            itemsLeft[taskItems[kvp.Key]]--;
-                            if (itemsLeft[taskItems[kvp.Key]] <= 0)
-                            {
-                                itemsLeft.Remove(taskItems[kvp.Key]);
-                            }
-                            continue;
+                            itemToUse = otherItems[new System.Random().Next(otherItems.Count)];
                         }
                         // Any slot that gets no item aborts the whole interaction before inventory
                         // is touched.
-                        return;
+                        if (itemToUse == null)
+                        {
+                            return;
+                        }
+                        taskItems[kvp.Key] = itemToUse;
+                        itemsLeft[itemToUse]--;
+                        if (itemsLeft[itemToUse] <= 0)
+                        {
+                            itemsLeft.Remove(itemToUse);
+                        }
                     }
                 }
                 

@@ -474,6 +474,7 @@ public class FestivalJobsTests
     public void AtTheBakeOffThePlayerWhoWalksOutOfTheVenueMidContestIsAskedAndLeavesForTheVillageWithTheirOwnItems()
     {
         const long Wheat = 9201;
+        const long Pantry = 35;
         using (GameRun run = GameRun.NewGame())
         {
             GameData game = run.Game;
@@ -509,7 +510,7 @@ public class FestivalJobsTests
 
             // An ingredient taken from the pantry and dropped lies on the contest's ground: saved
             // and loaded, it is there, and not among the items the contest put away.
-            Click(run, WorldObject(35), () => game.ChestScreen.gameObject.activeSelf);
+            Click(run, WorldObject(Pantry), () => game.ChestScreen.gameObject.activeSelf);
             ItemBox pantryBox = game.ChestScreen.BuyableItems.GetComponentsInChildren<ItemBox>().First(box => box.GetBaseItem() != null);
             long ingredient = pantryBox.GetBaseItem().Id;
             pantryBox.OnPointerClick(false);
